@@ -1,0 +1,17 @@
+namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy
+{
+    /// <summary>
+    /// Audit outcome per device; the order fixes stored numbers.
+    /// </summary>
+    public enum SecurityPolicyAuditLogStatus
+    {
+        NoDifference,
+        Differed,
+        DifferedAndRevised,
+        DifferedAndReviseError,
+        DifferedAndRebootError,
+        VersionMismatch,
+        Forbidden,
+        NoResponse
+    };
+}

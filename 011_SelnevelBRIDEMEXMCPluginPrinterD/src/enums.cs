@@ -1,0 +1,32 @@
+namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA
+{
+    /// <summary>
+    /// Serialized by Newtonsoft.Json as the member's number unless a converter says otherwise, so
+    /// reordering members changes stored values.
+    /// </summary>
+    public enum DevicePlatform
+    {
+        NADA_XPT,
+        NCA,
+        NEXUS,
+        XPT_SFP,
+        UNKNOWN
+    }
+
+    public enum DcmJobStatus
+    {
+        /// <summary>
+        /// Member names are kept as spelled because they may be written out by name.
+        /// </summary>
+        Succeessed,
+        Partitial,
+        Fail
+    }
+
+    public enum SpSupport
+    {
+        Support,
+        NotSupport,
+        UNKNOWN
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Linq.Expressions;
+using System.Net;
+using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
+using System.Linq;
+
+namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Agent
+{
+    public class AgentWithDeviceCountTableSettings : TableSettings<AgentWithDeviceCount, AgentWithDeviceCount>
+    {
+        /// <summary>
+        /// Agent with device count table settings constructor.
+        /// </summary>
+        /// <param name="Language">name of default language</param>
+        public AgentWithDeviceCountTableSettings(string Language) : base(Language, "base")
+        {
+            // Agents and devices are all loaded and shaped in memory first, and only then is the
+            // table query (filter, sort, page) applied, since Count and Version exist only on the
+            // combined row.
+            DataFrom<NodeProvider>((query, provider) =>
+            {
+                // Plugin names are suffixed with "-agent" to match the keys used in each agent's
+                // Versions map.
+                var disabledPluginNames = AgentsController.DisabledPluginNames().Select(n => n + "-agent").ToArray();
+                var agents = provider.GetAgents(null).ToList();
+                agents.ForEach(a =>
+                {
+                    // Local agents are shown with the loopback address whatever address they were
+                    // stored with.
+                    if (a.IsLocal)
+                    {
+                        a.IPAddress = IPAddress.Loopback;
+                    }
+                    a.Versions = AgentsController.MaskDisabledPlugins(a.Versions, disabledPluginNames);
+                });
+                // Devices with an empty AgentId belong to no agent and are left out, so they never
+                // add to any agent's count.
+                var counts = provider
+                    .GetDevices(null)
+                    .Where(d => d.AgentId != Guid.Empty)
+                    .GroupBy(d => d.AgentId)
+                    .Select(g => new { Agent = g.Key, Count = g.Count() }).ToList();
+                // Version comes from the "base-agent" entry, so filtering and sorting on column 3
+                // compare real versions, not strings; an agent without that entry gets an empty
+                // Version rather than being dropped. Count falls back to 0 for agents that manage
+                // no devices.
+                return agents
+                    .Select(a => new AgentWithDeviceCount
+                    {
+                        Agent = a,
+                        Count = counts.FirstOrDefault(c => c.Agent == a.AgentId)?.Count ?? 0,
+                        Version = (a.Versions != null && a.Versions.ContainsKey("base-agent")) ? new Version(a.Versions["base-agent"]) : new Version()
+                    }).AsQueryable().ExecuteQuery(query).ToList();
+            });
+
+            // The numbered comments mark each column's index in the table; only the name column is
+            // visible by default.
+            Table(
+            // 0
+            Column(Agent => Agent.Agent.Name, X("agent.name"), displayProperty: "name", filter: Query(Agent => Agent.Agent.Name, filterSettings: null)),
+
+            // 1
+            Column(Agent => Agent.Agent.AgentId, X("agent.agentId"), visible: false),
+
+            // 2
+            Column(Agent => Agent.Agent.State, X("agent.state"), visible: false, displayProperty: "state", filter: Query(Agent => Agent.Agent.State, filterSettings: null)),
+
+            // 3
+            Column(Agent => Agent.Agent.Versions, X("agent.version"), visible: false, displayProperty: "versions", filter: Query(Agent => Agent.Version, filterSettings: null)),
+
+            // 4
+            Column(Agent => Agent.Agent.Status, X("agent.status"), visible: false, displayProperty: "status", filter: Query(Agent => Agent.Agent.Status, filterSettings: null)),
+
+            // 5
+            Column(Agent => Agent.Agent.IPAddress, X("agent.ipAddress"), visible: false, displayProperty: "ipAddress"),
+
+            // 6
+            Column(Agent => Agent.Agent.Timezone, X("agent.timezone"), visible: false, filter: Query(Agent => Agent.Agent.Timezone, filterSettings: null)),
+
+            // 7
+            Column(Agent => Agent.Agent.LastModified, X("common.label.lastModified"), visible: false, displayProperty: "lastModified", filter: Query(Agent => Agent.Agent.LastModified, filterSettings: null)),
+          
+            // 8
+            Column(Agent => Agent.Count, X("common.label.numOfDevices"), visible: false, displayProperty: "counts", filter: Query(Agent => Agent.Count, filterSettings: null))
+            );
+        }
+    }
+}

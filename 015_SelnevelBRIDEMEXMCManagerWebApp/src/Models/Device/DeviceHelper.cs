@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using System.ServiceModel;
+using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Error;
+using Selnevel.BRIDEMEX.MC.ManagerCore.Provider;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Scheduler.Model;
+using Scheduler.Controllers;
+using static Selnevel.BRIDEMEX.MC.Node.NodeProvider;
+
+namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
+{
+    public static class DeviceHelper
+    {
+
+        /// <summary>
+        /// Id kinds that cannot be used as a device target.
+        /// </summary>
+        public static readonly NodeProvider.TypeOfId[] InvalidIdTypes = new[] { NodeProvider.TypeOfId.Unspecified, NodeProvider.TypeOfId.Group, NodeProvider.TypeOfId.Node };
+        public static readonly NodeProvider.TypeOfId[] ValidIdTypes = new[] { NodeProvider.TypeOfId.Device, NodeProvider.TypeOfId.SharedDevice, NodeProvider.TypeOfId.Subnet, NodeProvider.TypeOfId.Ip };
+
+        /// <summary>
+        /// Only device, shared device, subnet and IP ids count as valid.
+        /// </summary>
+        public static bool IsValidId(NodeProvider.TypeOfId idType)
+        {
+            return ValidIdTypes.Contains(idType);
+        }
+
+
+    }
+}

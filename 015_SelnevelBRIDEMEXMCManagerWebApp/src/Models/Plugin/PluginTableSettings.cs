@@ -1,0 +1,54 @@
+using System.ServiceModel;
+using Selnevel.BRIDEMEX.MC.LocalConfig;
+using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
+using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
+using Selnevel.BRIDEMEX.MC.ManagerCore.Model;
+using Selnevel.BRIDEMEX.MC.ManagerCore.Provider;
+using Newtonsoft.Json;
+
+namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Plugin
+{
+    /// <summary>
+    /// Table of installed plugins; the row type is PluginUI, so column keys match its JSON names.
+    /// </summary>
+    public class PluginTableSettings : TableSettings<PluginUI>
+    {
+        /// <summary>
+        /// Columns.All is passed to the base, so every declared column is offered by default.
+        /// </summary>
+        public PluginTableSettings(string Language) : base(Language, Columns.All )
+        {
+            // The last column has an empty title and is only a row flag; its key matches the
+            // "uninstallable" JSON name.
+            Table(
+                Column<string>(PluginUI => PluginUI.DisplayName, X("plugin.displayName"), sortable: true, filterable: true, key: "displayName"),
+                Column<string>(PluginUI => PluginUI.Version, X("plugin.version"),searchable:false, filterable: true),
+                Column<bool>(PluginUI => PluginUI.UnInstallable,"", false, true, key:"uninstallable" )
+            );
+        }
+
+    }
+
+    /// <summary>
+    /// Row shape sent to the browser for the plugin table; property names on the wire are the
+    /// JsonProperty values.
+    /// </summary>
+    public class PluginUI
+    {
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("version")]
+        public string Version { get; set; }
+
+        [JsonProperty("uninstallable")]
+        public bool UnInstallable { get; set; }
+
+        [JsonProperty("configurable")]
+        public bool Configurable { get; set; }
+
+        [JsonProperty("displayName")]
+        public string DisplayName { get; set; }
+        
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Selnevel.BRIDEMEX.MC.Agent.Task;
+using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.DTO.MA;
+using Newtonsoft.Json;
+
+namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStop
+{
+    /// <summary>
+    /// Task entry point for stopping applications; the work itself runs in
+    /// DamApplicationStopSubtask.
+    /// </summary>
+    public class DamApplicationStopTask : ApplicationControlTaskBase
+    {
+        protected override string SubtaskClassFullName
+        {
+            get { return typeof(DamApplicationStopSubtask).FullName; }
+        }
+
+        /// <summary>
+        /// The task contents are a JSON array of StartStopApplicationDto entries, one for each
+        /// application to stop.
+        /// </summary>
+        protected override object DeserializeContents(string contents)
+        {
+            var contents1 = JsonConvert.DeserializeObject<ICollection<StartStopApplicationDto>>(contents);
+            return contents1;
+        }
+
+        protected override string GetHookerName()
+        {
+            return "DamApplicationStop";
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
+using Selnevel.BRIDEMEX.MC.Node.Storage;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.DBModel;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model;
+using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
+{
+    /// <summary>
+    /// Stored applications paired with a licence status that is computed in memory, not stored on
+    /// the entity.
+    /// </summary>
+    public class ApplicationTableSettings : TableSettings<ApplicationWithCaution, ApplicationEntity>
+    {
+        public Func<Query, PrinterDamProvider, IEnumerable<ApplicationWithCaution>> GetDatFun { get; set; }
+
+        public ApplicationTableSettings(string language) : base(language, "dam")
+        {
+            // Kept as a property so derived tables can reuse the same loading logic.
+            GetDatFun = (query, provider) =>
+            {
+                // Get license NApp pairs
+                using (StorageProvider storageProvider = new StorageProvider())
+                {
+                    // Caution does not exist in storage, so a sort on it cannot be pushed down to
+                    // the query.
+                    bool hasSortByQuery = query?.Sort?.Name == nameof(ApplicationWithCaution.Caution);
+                    // Licences are loaded once and materialised, so the per-application lookups
+                    // below do not hit storage again.
+                    var licensesForApp = provider.GetLicenseWithApp(storageProvider, null, language).ToList();
+
+                    // When sorting by caution the whole query is dropped, including any filters or
+                    // paging it carries, and every application is loaded.
+                    var applicationWithStatuss = provider.GetApplications(hasSortByQuery ? null : query).Select(app =>
+                    {
+                        var matchLicenses = licensesForApp.Where(l => l.ApplicationId == app.Id);
+                        var releaseLicenses = matchLicenses.Where(l => l.Active);
+
+                        // No licence for the application gives NoApplicable, licences that are all
+                        // inactive give NoLicense, and any active one gives NoCaution.
+                        return new ApplicationWithCaution()
+                        {
+                            Application = app,
+                            Caution = (!matchLicenses.Any()) ? ApplicationWithCaution.CautionType.NoApplicable
+                                      : (!releaseLicenses.Any()) ? ApplicationWithCaution.CautionType.NoLicense
+                                      : ApplicationWithCaution.CautionType.NoCaution,
+                            LogicalPath = app.GetLogicalPath()
+                        };
+                    });
+
+                    if (hasSortByQuery)
+                    {
+                        // A missing direction defaults to ascending, which orders by the enum's
+                        // declared values.
+                        applicationWithStatuss = (query?.Sort?.Ascending ?? true) ? applicationWithStatuss.OrderBy(a => a.Caution) : applicationWithStatuss.OrderByDescending(a => a.Caution);
+                    }
+                    // Materialised before the using block ends, since the lazy select would
+                    // otherwise run after storageProvider is disposed.
+                    return applicationWithStatuss.ToList();
+                }
+            };
+            DataFrom<PrinterDamProvider>(GetDatFun);
+            // The download and delete columns set removeText so the client can show a button in
+            // place of the file name or id.
+            Table(Column(appWithCaution => appWithCaution.Application.Name, X("application.name"), name: "applicationName", query: Query<string>(ApplicationEntity => ApplicationEntity.Name)),
+                    Column(appWithCaution => appWithCaution.Application.Id, X("application.id"), query: Query<Guid>(ApplicationEntity => ApplicationEntity.ApplicationId)),
+                    Column(appWithCaution => appWithCaution.Caution, X("application.status"), name: "caution",
+                                                                   query: Query(nameof(ApplicationWithCaution.Caution))),
+                    Column(appWithCaution => appWithCaution.Application.Type, X("application.type"), name: "applicationType",
+                               query: Query<string>(ApplicationEntity => ApplicationEntity.Type) as QuerySettings),
+                    Column(appWithCaution => appWithCaution.Application.Vendor, X("application.vendor"), query: Query<string>(ApplicationEntity => ApplicationEntity.Vendor)),
+                    Column(appWithCaution => appWithCaution.Application.Version, X("application.version")),
+                    Column(appWithCaution => appWithCaution.Application.FileName, X("application.filename"), removeText: true, query: Query<string>(ApplicationEntity => ApplicationEntity.FileName), name: "downloadApplication"),
+                    Column(appWithCaution => appWithCaution.Application.Id, X("application.delete"), removeText: true, name: "deleteBtn")
+                    );
+        }
+    }
+}

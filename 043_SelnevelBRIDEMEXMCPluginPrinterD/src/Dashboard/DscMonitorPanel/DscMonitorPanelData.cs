@@ -1,0 +1,24 @@
+namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.DscMonitorPanel
+{
+  using System.Collections.Generic;
+  using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
+  using Newtonsoft.Json;
+
+  /// <summary>
+  /// Represents the data to be shown in Dsc Monitor Panel.
+  /// </summary>
+  public class DscMonitorPanelData
+  {
+    /// <summary>
+    /// Gets or sets the monitor log.
+    /// </summary>
+    [JsonProperty(PropertyName = "logs")]
+    public IEnumerable<DscMonitorLogDigestWithDevice> Logs { get; set; }
+
+    /// <summary>
+    /// Gets or sets the date range of <see cref="Logs"/>
+    /// </summary>
+    [JsonProperty(PropertyName = "days")]
+    public int Days { get; set; }
+  }
+}

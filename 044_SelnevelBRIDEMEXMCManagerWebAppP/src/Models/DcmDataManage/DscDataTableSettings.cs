@@ -1,0 +1,37 @@
+using System;
+using System.Web;
+using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
+using Selnevel.BRIDEMEX.MC.Commons.G10NUtils;
+using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
+using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DBModel;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
+
+namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataManage
+{
+    /// <summary>
+    /// Dsc Data Table Settings
+    /// </summary>
+    public class DscDataTableSettings : DscDataWithoutPwdTableSettings
+    {
+        /// <summary>
+        /// Device-spec data files reuse the configuration data file column names ("dcmDataId",
+        /// "downloadDcmData", "uploadedDate"), so client code keyed on those names works for both
+        /// tables.
+        /// </summary>
+        public DscDataTableSettings(string language)
+            : base(language)
+        {
+            // The link column is not sortable and has no filter, so it cannot be searched.
+            this.Table(
+                this.Column<Guid>(DscData => DscData.DcmId, "ID", false, false, columnName: "dcmDataId"),
+                this.Column<string>(DscData => DscData.Name, X("dcm.data.name"), filter: Query<string>(DscDataEntity => DscDataEntity.Name), columnName: "name"),
+                this.Column<string>(DscData => DscData.DeviceSpecId, X("dsc.data.devSpecId"), filter: Query<string>(DscDataEntity => DscDataEntity.DeviceSpecId), columnName: "devSpecId"),
+                this.Column<string>(DscData => DscData.Link, X("dsc.data.link"), false, columnName : "link"),
+                this.Column<string>(DscData => DscData.StorageFile.FileName, X("dcm.data.filename"), filter: Query("StorageFileName", true), columnName: "downloadDcmData"),
+                this.Column<DateTime>(DscData => DscData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), filter: Query("StorageFileTime", true), columnName: "uploadedDate")
+            );
+        }
+    }
+}

@@ -1,0 +1,54 @@
+namespace Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl
+{
+  [System.Serializable]
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1590.0")]
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.selnevel.com/dynamicServiceLoading/dsldevice")]
+  public enum LicenseCounterNamesType
+  {
+    PrintedImpressions,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-BW")]
+    PrintedImpressionsBW,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-BW-Small")]
+    PrintedImpressionsBWSmall,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-BW-Large")]
+    PrintedImpressionsBWLarge,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-Color")]
+    PrintedImpressionsColor,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-Color-Small")]
+    PrintedImpressionsColorSmall,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-Color-Large")]
+    PrintedImpressionsColorLarge,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-UniColor")]
+    PrintedImpressionsUniColor,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-UniColor-Small")]
+    PrintedImpressionsUniColorSmall,
+    [System.Xml.Serialization.XmlEnumAttribute("PrintedImpressions-UniColor-Large")]
+    PrintedImpressionsUniColorLarge,
+    ScannedImpressions,
+    [System.Xml.Serialization.XmlEnumAttribute("ScannedImpressions-BW")]
+    ScannedImpressionsBW,
+    [System.Xml.Serialization.XmlEnumAttribute("ScannedImpressions-Color")]
+    ScannedImpressionsColor,
+    ColorScan1,
+    ColorScan2,
+    ColorScan3,
+    ColorScan4,
+    BWScan1,
+    BWScan2,
+    BWScan3,
+    BWScan4,
+    FreeRegister1,
+    FreeRegister2,
+    FreeRegister3,
+    FreeRegister4,
+    FreeRegister5,
+    FreeRegister6,
+    FreeRegister7,
+    FreeRegister8,
+    FreeRegister9,
+    FreeRegister10,
+    FreeRegister11,
+    FreeRegister12,
+    Unknown
+  }
+}

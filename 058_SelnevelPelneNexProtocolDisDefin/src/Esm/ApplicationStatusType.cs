@@ -1,0 +1,18 @@
+namespace Selnevel.PelneNex.Protocol.Dis.Definitions.Esm
+{
+  [System.Serializable]
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.6.1590.0")]
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.selnevel.com/esmwebservice/")]
+  public enum ApplicationStatusType
+  {
+    Installed,
+    Started,
+    Stopped,
+    Starting,
+    Stopping,
+    Selected,
+    Unselected,
+    Uninstalled,
+    Unknown
+  }
+}

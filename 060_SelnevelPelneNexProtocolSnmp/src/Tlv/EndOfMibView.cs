@@ -1,0 +1,40 @@
+namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
+{
+    /// <summary>
+    /// TLV構造の要素「EndOfMibView（130）」を扱うための処理クラス
+    /// </summary>
+    public class EndOfMibView : AbstractPrimitiveTlv
+    {
+        /// <summary>
+        /// EndOfMibViewのコンストラクタで、呼出し時にバイト配列を入力する。
+        /// </summary>
+        /// <param name="i_message">変換元となるバイト配列TLVバイナリ</param>
+        /// <param name="i_messageOffset">TLVバイナリの開始地点</param>
+        /// <param name="i_messageLength">TLVバイナリの長さ</param>
+        public EndOfMibView(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            // The message contents are ignored. This marker carries no value.
+            m_DataType = Constants.TagId.ENDOFMIBVIEW;
+        }
+
+
+        /// <summary>
+        /// EndOfMibViewのコンストラクタ
+        /// </summary>
+        public EndOfMibView()
+        {
+            m_DataType = Constants.TagId.ENDOFMIBVIEW;
+        }
+
+
+        /// <summary>
+        /// 自インスタンスをバイナリインスタンスに変換する。
+        /// </summary>
+        /// <returns>変換後バイナリデータ</returns>
+        public override byte[] ToByteArray()
+        {
+            // The encoding is always two bytes: the tag 130, then a zero length.
+            return new byte[] { (byte)Constants.TagId.ENDOFMIBVIEW, 0 };
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Selnevel.Bridemex.Protocol.Sylph.Model.Commands
+{
+    /// <summary>
+    /// アプリケーションインストール状態確認レスポンス
+    /// </summary>
+    public class GetInstallStatusReply : Reply<GetInstallStatusReplyParam>
+    {
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Configuration;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Web.Http.SelfHost;
+using System.Web.Http.SelfHost.Channels;
+
+namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
+{
+    public class AgentHttpSelfHostConfiguration : HttpSelfHostConfiguration
+    {
+        const long DefaultMaxRxLength = 100663296;
+        const string KeyMaxRxLength = "httpMaxRxLength";
+
+        public AgentHttpSelfHostConfiguration(string baseAddress)
+            : base(baseAddress)
+        {
+            MaxReceivedMessageSize = GetMaxRxLength(DefaultMaxRxLength);
+        }
+
+        public AgentHttpSelfHostConfiguration(System.Uri baseAddress)
+            : base(baseAddress)
+        {
+            MaxReceivedMessageSize = GetMaxRxLength(DefaultMaxRxLength);
+        }
+
+        protected override BindingParameterCollection OnConfigureBinding(HttpBinding httpBinding)
+        {
+            if (this.BaseAddress.Scheme == "https")
+            {
+                httpBinding.Security.Mode = HttpBindingSecurityMode.Transport;
+                httpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
+            }
+            return base.OnConfigureBinding(httpBinding);
+        }
+
+        private static long GetMaxRxLength(long _default)
+        {
+            string value = ConfigurationManager.AppSettings[KeyMaxRxLength];
+            Int64 rx_length;
+            if (!string.IsNullOrWhiteSpace(value) && Int64.TryParse(value, out rx_length)) return rx_length;
+            return _default;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SQLite2SQLServerGui
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+    }
+}
