@@ -8,3 +8,5 @@ if [ -n "$need" ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need
 fi
+# Windows always has the LocalMachine "My" certificate store; Mono keeps it here and makes it only on demand.
+mkdir -p /usr/share/.mono/certs/My
