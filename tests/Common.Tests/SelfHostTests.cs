@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+using Selnevel.BRIDEMEX.MC.SelfHostHTTPServer;
+using Selnevel.BRIDEMEX.MC.SelfHostHTTPServer.AuthHandler;
+using Xunit;
+
+namespace Common.Tests
+{
+	public class SelfHostProbeController : ApiController
+	{
+		[HttpGet, Route("api/v1/probe/{id}")]
+		public int Get(int id)
+		{
+			if (id < 0)
+			{
+				throw new AgentWebApiException(HttpStatusCode.NotFound, "no such probe");
+			}
+			return id * 2;
+		}
+	}
+
+	public class SelfHostTests
+	{
+		[Fact]
+		public void Server_RoutesThroughHandlers_AndTurnsExceptionsIntoErrorContent()
+		{
+			// Outside ASP.NET, Mono's FormsAuthentication needs the application paths that the services' start sets.
+			System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
+			System.AppDomain.CurrentDomain.SetData(".appPath", System.AppDomain.CurrentDomain.BaseDirectory);
+			var config = new ServerConfiguration();
+			var auth = new AuthMessageHandler(config);
+			auth.AddAuthHandlers(new AnonymousHandler(new Dictionary<string, ICollection<HttpMethod>> { { "/api/v1/probe", new[] { HttpMethod.Get } } }));
+			config.MessageHandlers = new DelegatingHandler[] { auth };
+			string address = "http://127.0.0.1:" + TestPorts.Free() + "/";
+			using (var server = new Server(config))
+			using (var client = new HttpClient())
+			{
+				server.Start(address);
+
+				Assert.Equal("42", client.GetStringAsync(address + "api/v1/probe/21").Result);
+
+				HttpResponseMessage error = client.GetAsync(address + "api/v1/probe/-1").Result;
+				Assert.Equal(HttpStatusCode.NotFound, error.StatusCode);
+				Assert.Equal("{\"status\":404,\"message\":\"no such probe\"}", error.Content.ReadAsStringAsync().Result);
+				server.Stop();
+			}
+		}
+	}
+}
