@@ -23,8 +23,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp
 		/// <summary>送受信で使用するデフォルトポート番号</summary>
 		public const int DEFAULT_SOURCE_PORT = 0;
 
-		/// <summary>送受信で使用するデフォルトポート番号</summary>
-		public const int SNMP_PORT = 161;
+		/// <summary>送受信で使用するデフォルトポート番号(エージェントのポート。実行・テストでは代わりのエージェントのポートを設定できる)</summary>
+		public static int SNMP_PORT = 161;
 
 		/// <summary>Errorで返るその他OID一覧</summary>
 		public const string ERROR_OID_USMSTATSUNSUPPORTEDSECLEVELS = "1.3.6.1.6.3.15.1.1.1.0";

@@ -6,7 +6,7 @@ using System.Text;
 using Selnevel.PelneNex.Protocol.Snmp.Message;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
-using Selnevel.PelneNex.Protocol.Snmp.Constants;
+using static Selnevel.PelneNex.Protocol.Snmp.Constants;
 
 namespace Selnevel.PelneNex.Protocol.Snmp
 {

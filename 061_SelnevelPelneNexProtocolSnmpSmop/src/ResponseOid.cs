@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Tlv;
+using ObjectIdentifier = Selnevel.PelneNex.Protocol.Snmp.Tlv.ObjectIdentifier;
 using Selnevel.PelneNex.Protocol.Snmp.Tlv.Factory;
 using Selnevel.PelneNex.Protocol.Snmp.Tlv.Utility;
 
@@ -64,6 +65,11 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
 
     /// <summary>Typeが[-1]の場合に設定される。</summary>
     public const int TypeOfNoSuchName = -1;
+
+    /// <summary>応答の例外値(noSuchObject, noSuchInstance, endOfMibView)を表すTypeの値(タグ)。</summary>
+    public const int NOSUCH = (int)Tlv.Constants.TagId.NOSUCHOBJECT;
+    public const int NOSUCH_INSTANCE = (int)Tlv.Constants.TagId.NOSUCHINSTANCE;
+    public const int END_OF_MIB_VIEW = (int)Tlv.Constants.TagId.ENDOFMIBVIEW;
 
     /// <summary>OIDの名前を取得する。</summary>
     [DataMember]

@@ -5,7 +5,7 @@ using Selnevel.PelneNex.Protocol.Snmp.Message.Factory;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Security;
-using Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
+using static Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
 using Selnevel.PelneNex.Protocol.Snmp.Common.Converter;
 using Selnevel.PelneNex.Protocol.Snmp.Communication;
 

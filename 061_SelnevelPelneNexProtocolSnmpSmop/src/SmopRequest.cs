@@ -15,16 +15,16 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
 		/// These constants hold the enum values as decimal strings, the form RequestOid.Type takes
 		/// for sets; setAllResponseStrategy parses it with int.Parse.
 		/// </summary>
-		public static readonly String INTEGER = ((int)SmopResponse.ObjectType.INTEGER).ToString();
-		public static readonly String OCTETSTRING = ((int)SmopResponse.ObjectType.OCTETSTRING).ToString();
-		public static readonly String NULL = ((int)SmopResponse.ObjectType.NULL).ToString();
-		public static readonly String OBJECTIDENTIFIRE = ((int)SmopResponse.ObjectType.OBJECTIDENTIFIRE).ToString();
-		public static readonly String IPADDRESS = ((int)SmopResponse.ObjectType.IPADDRESS).ToString();
-		public static readonly String COUNTER32 = ((int)SmopResponse.ObjectType.COUNTER32).ToString();
-		public static readonly String GAUGE32 = ((int)SmopResponse.ObjectType.GAUGE32).ToString();
-		public static readonly String TIMETICKS = ((int)SmopResponse.ObjectType.TIMETICKS).ToString();
-		public static readonly String OPAQUE = ((int)SmopResponse.ObjectType.OPAQUE).ToString();
-		public static readonly String COUNTER64 = ((int)SmopResponse.ObjectType.COUNTER64).ToString();
+		public static readonly String INTEGER = ((int)SnmpSetRequest.VarBindType.INTEGER).ToString();
+		public static readonly String OCTETSTRING = ((int)SnmpSetRequest.VarBindType.OCTETSTRING).ToString();
+		public static readonly String NULL = ((int)SnmpSetRequest.VarBindType.NULL).ToString();
+		public static readonly String OBJECTIDENTIFIRE = ((int)SnmpSetRequest.VarBindType.OBJECTIDENTIFIRE).ToString();
+		public static readonly String IPADDRESS = ((int)SnmpSetRequest.VarBindType.IPADDRESS).ToString();
+		public static readonly String COUNTER32 = ((int)SnmpSetRequest.VarBindType.COUNTER32).ToString();
+		public static readonly String GAUGE32 = ((int)SnmpSetRequest.VarBindType.GAUGE32).ToString();
+		public static readonly String TIMETICKS = ((int)SnmpSetRequest.VarBindType.TIMETICKS).ToString();
+		public static readonly String OPAQUE = ((int)SnmpSetRequest.VarBindType.OPAQUE).ToString();
+		public static readonly String COUNTER64 = ((int)SnmpSetRequest.VarBindType.COUNTER64).ToString();
 
 		/// <summary>
 		/// Statuses that count as a device answer, so the credential loop stops trying further sets
@@ -366,7 +366,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
 					// END_OF_MIB_VIEW and error replies are dropped, yet the get is still removed
 					// so the loop can end; a get that refers to a dropped one then keeps its
 					// reference and the next round throws the circular-reference error.
-					if (got.Status == ResponseOid.ReplyStatus.NOERROR && got.Type != ResponseOid.NOSUCH && got.Type != ResponseOid.NOSUCH_INSTANCE && got.Type != ResponseOid.END_OF_MIB_VIEW) {
+					if (got.Status == SmopResponse.ErrorStatus.NoError && got.Type != ResponseOid.NOSUCH && got.Type != ResponseOid.NOSUCH_INSTANCE && got.Type != ResponseOid.END_OF_MIB_VIEW) {
 						gots.Add(got);
 						setReferenceValue(oid.Name, got.GetValueAsString());
 					}
@@ -388,7 +388,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
 					if (got == null) {
 						throw new NotImplementedException("could not get mib oid from target.");
 					}
-					if (got.Status == ResponseOid.ReplyStatus.NOERROR && got.Type != ResponseOid.NOSUCH && got.Type != ResponseOid.NOSUCH_INSTANCE && got.Type != ResponseOid.END_OF_MIB_VIEW) {
+					if (got.Status == SmopResponse.ErrorStatus.NoError && got.Type != ResponseOid.NOSUCH && got.Type != ResponseOid.NOSUCH_INSTANCE && got.Type != ResponseOid.END_OF_MIB_VIEW) {
 						gots.Add(got);
 						setReferenceValue(oid.Name, got.GetValueAsString());
 					}
@@ -450,7 +450,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
 
 		IList<ResponseOid> setResponseStrategy(IPAddress i_target, SnmpRequester i_requester, SmopResponse o_response) {
 			var gots = new List<ResponseOid>();
-			var set = @set(i_target, i_requester, Sets.ToArray(), ref o_response);
+			var set = this.@set(i_target, i_requester, Sets.ToArray(), ref o_response);
 			if (set != null) {
 				foreach (var s in set) {
 					gots.Add(s);

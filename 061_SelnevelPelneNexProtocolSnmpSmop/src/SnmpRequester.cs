@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
-using Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
+using static Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 
@@ -119,11 +119,11 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 {
                     // A missing object gets -1 in this slot so callers can tell it apart from
                     // other errors, which get 0.
-                    return new ResponseOid(i_name, i_oid, -1, null, response.ErrorStatus);
+                    return new ResponseOid(i_name, i_oid, -1, null, (SmopResponse.ErrorStatus)response.ErrorStatus);
                 }
                 else
                 {
-                    return new ResponseOid(i_name, i_oid, 0, null, response.ErrorStatus);
+                    return new ResponseOid(i_name, i_oid, 0, null, (SmopResponse.ErrorStatus)response.ErrorStatus);
                 }
             }
 
@@ -157,11 +157,11 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 {
                     // A missing object gets -1 in this slot so callers can tell it apart from
                     // other errors, which get 0.
-                    return new ResponseOid(i_name, i_oid, -1, null, response.ErrorStatus);
+                    return new ResponseOid(i_name, i_oid, -1, null, (SmopResponse.ErrorStatus)response.ErrorStatus);
                 }
                 else
                 {
-                    return new ResponseOid(i_name, i_oid, 0, null, response.ErrorStatus);
+                    return new ResponseOid(i_name, i_oid, 0, null, (SmopResponse.ErrorStatus)response.ErrorStatus);
                 }
             }
 
@@ -197,7 +197,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             {
                 // The status is written only when a response arrived. With no response, o_response
                 // keeps whatever the caller put in it.
-                o_response.Status = response.ErrorStatus;
+                o_response.Status = (SmopResponse.ErrorStatus)response.ErrorStatus;
 
                 // A response with a non-zero error status returns null, the same as no response.
                 // The cause is left in o_response.Status.
@@ -230,7 +230,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
 
             if (response != null)
             {
-                o_response.Status = response.ErrorStatus;
+                o_response.Status = (SmopResponse.ErrorStatus)response.ErrorStatus;
 
                 if (response.ErrorStatus == 0)
                 {
@@ -242,7 +242,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 {
                     // Any error status, including a missing object, is reported with 0 in this
                     // slot.
-                    return new ResponseOid(i_name, i_oid, 0, null, response.ErrorStatus);
+                    return new ResponseOid(i_name, i_oid, 0, null, (SmopResponse.ErrorStatus)response.ErrorStatus);
                 }
             }
 
@@ -487,38 +487,38 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 // fewer varbinds than oids.
                 switch ((SnmpSetRequest.VarBindType)i_types[j])
                 {
-                    case SnmpSetRequest.VarBindType.IpAddress:
+                    case SnmpSetRequest.VarBindType.IPADDRESS:
                         io_request.AddVarBind(new IpAddress(u, b));
                         break;
-                    case SnmpSetRequest.VarBindType.Int:
+                    case SnmpSetRequest.VarBindType.INTEGER:
                         // BitConverter uses the machine byte order and needs at least 4 bytes from
                         // offset 0. Otherwise it throws ArgumentException.
                         io_request.AddVarBind(new Integer(u, BitConverter.ToInt32(b, 0)));
                         break;
-                    case SnmpSetRequest.VarBindType.Gauge:
+                    case SnmpSetRequest.VarBindType.GAUGE32:
                         io_request.AddVarBind(new Gauge32(u, BitConverter.ToUInt32(b, 0)));
                         break;
-                    case SnmpSetRequest.VarBindType.Counter:
+                    case SnmpSetRequest.VarBindType.COUNTER32:
                         io_request.AddVarBind(new Counter32(u, BitConverter.ToUInt32(b, 0)));
                         break;
-                    case SnmpSetRequest.VarBindType.Counter64:
+                    case SnmpSetRequest.VarBindType.COUNTER64:
                         // Needs at least 8 bytes in machine byte order.
                         io_request.AddVarBind(new Counter64(u, BitConverter.ToUInt64(b, 0)));
                         break;
-                    case SnmpSetRequest.VarBindType.OctetStrings:
+                    case SnmpSetRequest.VarBindType.OCTETSTRING:
                         io_request.AddVarBind(new OctetString(u, b));
                         break;
-                    case SnmpSetRequest.VarBindType.Oid:
+                    case SnmpSetRequest.VarBindType.OBJECTIDENTIFIRE:
                         // Each byte becomes one sub-identifier, so every sub-identifier of the
                         // value lies in 0 to 255.
                         uint[] oid = new uint[b.Length];
                         Array.Copy(b, oid, b.Length);
                         io_request.AddVarBind(new ObjectIdentifier(u, oid));
                         break;
-                    case SnmpSetRequest.VarBindType.Timeticks:
+                    case SnmpSetRequest.VarBindType.TIMETICKS:
                         io_request.AddVarBind(new TimeTicks(u, BitConverter.ToUInt32(b, 0)));
                         break;
-                    case SnmpSetRequest.VarBindType.Opaque:
+                    case SnmpSetRequest.VarBindType.OPAQUE:
                         io_request.AddVarBind(new Opaque(u, b));
                         break;
 

@@ -6,7 +6,7 @@ using Selnevel.PelneNex.Protocol.Snmp.Message;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Factory;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
-using Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
+using static Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
 using Selnevel.PelneNex.Protocol.Snmp.Common.Converter;
 using Selnevel.PelneNex.Protocol.Snmp.Communication;
 using System.Net;
@@ -132,7 +132,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] receivedData = new Unicast().SendMessage(0, 161, i_target,
+                byte[] receivedData = new Unicast().SendMessage(0, Snmp.Constants.SNMP_PORT, i_target,
                     i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
                 if (receivedData != null && receivedData.Length > 0)
                 {
@@ -154,7 +154,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] receivedData = await new Unicast().SendMessageAsync(0, 161, i_target,
+                byte[] receivedData = await new Unicast().SendMessageAsync(0, Snmp.Constants.SNMP_PORT, i_target,
                     i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
                 if (receivedData != null && receivedData.Length > 0)
                 {

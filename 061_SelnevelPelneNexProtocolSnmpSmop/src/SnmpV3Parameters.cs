@@ -1,5 +1,5 @@
 using System;
-using SnmpConstants = Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
+using SnmpConstants = Selnevel.PelneNex.Protocol.Snmp.Constants;
 using Selnevel.PelneNex.Protocol.Snmp.Message;
 
 namespace Selnevel.PelneNex.Protocol.Snmp.Smop

@@ -7,7 +7,7 @@ using Selnevel.PelneNex.Protocol.Snmp.Message.Factory;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Security;
-using Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
+using static Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
 using Selnevel.PelneNex.Protocol.Snmp.Common.Converter;
 using Selnevel.PelneNex.Protocol.Snmp.Communication;
 using System.Net;
@@ -119,9 +119,9 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
 
             return
                 new SnmpV3UserBasedSecurityModel(receivedMsg2.SecurityParameters,
-                    i_param.ToHashAlgorithm(),
+                    (SnmpV3UserBasedSecurityModel.AuthenticationHashAlgorithm)i_param.ToHashAlgorithm(),
                     Encoding.UTF8.GetBytes(i_param.AuthenticationPassword),
-                    i_param.ToPrivacyAlgorithm(),
+                    (SnmpV3UserBasedSecurityModel.PrivacyAlgorithm)i_param.ToPrivacyAlgorithm(),
                     Encoding.UTF8.GetBytes(privacyPassword)).ConvertFormat(receivedMsg2).Pdu
                     as GetResponse;
         }
@@ -137,15 +137,15 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                     param.EngineBoots,
                     param.EngineTime,
                     Encoding.UTF8.GetBytes(i_param.UserName),
-                    i_param.ToHashAlgorithm(),
+                    (SnmpV3UserBasedSecurityModel.AuthenticationHashAlgorithm)i_param.ToHashAlgorithm(),
                     Encoding.UTF8.GetBytes(i_param.AuthenticationPassword),
-                    i_param.ToPrivacyAlgorithm(),
+                    (SnmpV3UserBasedSecurityModel.PrivacyAlgorithm)i_param.ToPrivacyAlgorithm(),
                     Encoding.UTF8.GetBytes(i_param.PrivacyPassword));
             SnmpV3PlainFormatMessage requestMsg =
                 new SnmpV3PlainFormatMessage((int)SnmpV3Usm.CreateMsgId(BitConverter.ToInt32(param.EngineId, 0)), 
                     484,
-                    i_param.SecurityLV,
-                    SecurityModel.USM, 
+                    (MsgFlags)i_param.SecurityLV,
+                    SecurityModel.UserbaseSecurityModel, 
                     sec.SecurityParameters,
                     param.EngineId, 
                     Encoding.UTF8.GetBytes(i_param.ContextName));
@@ -169,7 +169,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 m_snmpPreferences.EngineID = param.EngineId;
             }
 
-            SnmpV3Usm snmp = new SnmpV3Usm(0, i_param.SecurityLV,
+            SnmpV3Usm snmp = new SnmpV3Usm(0, i_param.MsgFlag,
                 Encoding.UTF8.GetBytes(i_param.UserName),
                 i_param.ToHashAlgorithm(),
                 Encoding.UTF8.GetBytes(i_param.AuthenticationPassword),
@@ -195,7 +195,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] receivedData = new Unicast().SendMessage(0, 161, i_target,
+                byte[] receivedData = new Unicast().SendMessage(0, Snmp.Constants.SNMP_PORT, i_target,
                     i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
                 if (receivedData != null && receivedData.Length > 0)
                 {
@@ -217,7 +217,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] receivedData = await new Unicast().SendMessageAsync(0, 161, i_target,
+                byte[] receivedData = await new Unicast().SendMessageAsync(0, Snmp.Constants.SNMP_PORT, i_target,
                     i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
                 if (receivedData != null && receivedData.Length > 0)
                 {

@@ -1,6 +1,8 @@
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Tlv;
+using Integer = Selnevel.PelneNex.Protocol.Snmp.Tlv.Integer;
+using OctetString = Selnevel.PelneNex.Protocol.Snmp.Tlv.OctetString;
 using System;
 using System.Text;
 

@@ -91,7 +91,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Factory
 
             // Without the privacy flag, the current node is re-serialised and kept as an unparsed
             // ScopedPdu. With the flag, that node must be an OctetString of ciphertext.
-            if ((msgFlags & Constants.MsgFlags.PrivFlag) == 0) {
+            if ((msgFlags & (Constants.MsgFlags)Constants.MsgFlagsBit.PrivFlag) == 0) {
                 scopedPduData = new ScopedPdu(enumerator.Current.ToByteArray());
             } else {
                 byte[] encryptedPdu;

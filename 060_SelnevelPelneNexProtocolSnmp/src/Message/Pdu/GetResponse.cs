@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Selnevel.PelneNex.Protocol.Snmp.Tlv;
+using Integer = Selnevel.PelneNex.Protocol.Snmp.Tlv.Integer;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 
 namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu

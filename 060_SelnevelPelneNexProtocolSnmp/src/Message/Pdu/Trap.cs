@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 
 using Selnevel.PelneNex.Protocol.Snmp.Tlv;
+using Integer = Selnevel.PelneNex.Protocol.Snmp.Tlv.Integer;
+using ObjectIdentifier = Selnevel.PelneNex.Protocol.Snmp.Tlv.ObjectIdentifier;
+using IpAddress = Selnevel.PelneNex.Protocol.Snmp.Tlv.IpAddress;
+using TimeTicks = Selnevel.PelneNex.Protocol.Snmp.Tlv.TimeTicks;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 
 namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu

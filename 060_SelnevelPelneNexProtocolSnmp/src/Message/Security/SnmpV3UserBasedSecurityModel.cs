@@ -319,8 +319,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         {   // Plain format --> Communication format
             Constants.MsgFlags flags = i_v3PlainFormatMessage.MsgFlags;
             
-            bool requireAuthentication = (Constants.MsgFlags.AuthFlag == (flags & Constants.MsgFlags.AuthFlag)) ? true : false;
-            bool requirePrivacy = (Constants.MsgFlags.PrivFlag == (flags & Constants.MsgFlags.PrivFlag)) ? true : false;
+            bool requireAuthentication = ((Constants.MsgFlags)Constants.MsgFlagsBit.AuthFlag == (flags & (Constants.MsgFlags)Constants.MsgFlagsBit.AuthFlag)) ? true : false;
+            bool requirePrivacy = ((Constants.MsgFlags)Constants.MsgFlagsBit.PrivFlag == (flags & (Constants.MsgFlags)Constants.MsgFlagsBit.PrivFlag)) ? true : false;
 
             // A flag that asks for authentication or privacy with no key throws rather than
             // sending an unprotected message.
@@ -426,8 +426,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         {   // Communication format --> Plain format
             Constants.MsgFlags flags = i_v3CommunicationFormatMessage.MsgFlags;
 
-            bool requireAuthentication = (Constants.MsgFlags.AuthFlag == (flags & Constants.MsgFlags.AuthFlag)) ? true : false;
-            bool requirePrivacy = (Constants.MsgFlags.PrivFlag == (flags & Constants.MsgFlags.PrivFlag)) ? true : false;
+            bool requireAuthentication = ((Constants.MsgFlags)Constants.MsgFlagsBit.AuthFlag == (flags & (Constants.MsgFlags)Constants.MsgFlagsBit.AuthFlag)) ? true : false;
+            bool requirePrivacy = ((Constants.MsgFlags)Constants.MsgFlagsBit.PrivFlag == (flags & (Constants.MsgFlags)Constants.MsgFlagsBit.PrivFlag)) ? true : false;
 
             if (((requireAuthentication) && (null == m_localAuthenticationPassword))
              || ((requirePrivacy) && (null == m_localPrivacyPassword)))

@@ -186,7 +186,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv.Factory
                         l_returnValue.Add(new TrapPdu(i_message, i_messageOffset + l_decodedLength, l_valueLength));
                         break;
 
-                    case (UInt32)Constants.TagId.GETBULKPDU:
+                    case (UInt32)Constants.TagId.GETBULKREQUESTPDU:
                         l_returnValue.Add(new GetBulkPdu(i_message, i_messageOffset + l_decodedLength, l_valueLength));
                         break;
 

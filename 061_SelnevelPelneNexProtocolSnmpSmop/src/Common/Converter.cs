@@ -1,0 +1,3 @@
+namespace Selnevel.PelneNex.Protocol.Snmp.Common.Converter
+{
+}
