@@ -72,7 +72,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm
         /// "null".
         /// </summary>
         public AbmClient(List<EndPointInfo> i_endPointList, WsAccessInfo i_wsAccessInfo,
-            AuthInfo i_authInfo, string i_deviceId)
+            AuthInfo i_authInfo, string i_deviceId = null)
         {
             if (i_endPointList == null) throw new ArgumentNullException("i_endPointList");
             if (i_endPointList.Count == 0) throw new ArgumentException("i_endPointList is empty.");

@@ -7,7 +7,6 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm
     using NLog;
     using Selnevel.PelneNex.Protocol.Snmp.Smop;
     using Common;
-    using Common.Res;
     using Common.Data;
     using ServiceConfig;
 
