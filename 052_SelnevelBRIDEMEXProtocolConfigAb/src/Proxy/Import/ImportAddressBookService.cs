@@ -46,6 +46,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm.Proxy.Import
     public class overwriteAddressOnlyRequest
     {
         [MessageBodyMember(Namespace = "http://www.selnevel.com/ns/active/ImportAddressBook", Order = 0)]
+        [XmlElement(Namespace = "http://www.selnevel.com/ns/active/ImportAddressBook")]
         public overwriteAddressOnly overwriteAddressOnly;
     }
 
@@ -53,6 +54,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm.Proxy.Import
     public class appendAddressOnlyRequest
     {
         [MessageBodyMember(Namespace = "http://www.selnevel.com/ns/active/ImportAddressBook", Order = 0)]
+        [XmlElement(Namespace = "http://www.selnevel.com/ns/active/ImportAddressBook")]
         public appendAddressOnly appendAddressOnly;
     }
 
@@ -96,9 +98,8 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm.Proxy.Import
         public addressBookFile addressBookFile;
 
         /// <summary>
-        /// The file itself; it travels as the SwA attachment, not in the body.
+        /// The file itself (base64); the same file also travels as the SwA attachment.
         /// </summary>
-        [XmlIgnore()]
         public byte[] addressBookFileData;
     }
 

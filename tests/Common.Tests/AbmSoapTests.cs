@@ -1,0 +1,64 @@
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Text;
+using Selnevel.BRIDEMEX.Protocol.Config.Abm.Data;
+using Selnevel.BRIDEMEX.Protocol.Config.Abm.Proxy.Export;
+using Selnevel.BRIDEMEX.Protocol.Config.Abm.Proxy.Import;
+using Stubs.AbmDevice;
+using Xunit;
+
+// Address-book import and export through 052's SOAP clients against the stand-in device service.
+// The binding is the SwA binding's SOAP 1.1 + WS-Addressing message version with a text encoder
+// (057's SwA encoder is not in this build yet), so the exported file itself cannot come back here.
+public class AbmSoapTests
+{
+    private static readonly Binding s_binding = new CustomBinding(
+        new TextMessageEncodingBindingElement(MessageVersion.Soap11WSAddressingAugust2004, Encoding.UTF8),
+        new HttpTransportBindingElement());
+
+    private static ushort Overwrite(AbmDeviceService device, TargetDatabaseType db, WinCodePage wcp, byte[] data)
+    {
+        var client = new ImportAddressBookPortClient(s_binding, new EndpointAddress(device.Url + "active/ImportAddressBook"));
+        using (new OperationContextScope(client.InnerChannel))
+        {
+            return client.overwriteAddressOnly(new overwriteAddressOnly
+            {
+                addressBookFile = new addressBookFile { href = "cid:addressBookAttachment=1@127.0.0.1", targetDatabase = db, targetDatabaseSpecified = true, WCP = wcp, WCPSpecified = true },
+                addressBookFileData = data,
+            });
+        }
+    }
+
+    [Fact]
+    public void ImportAddressBook_OverwriteThenGetState_JobSucceeds()
+    {
+        using (var device = new AbmDeviceService())
+        {
+            ushort job = Overwrite(device, TargetDatabaseType.AddressBook03, WinCodePage.SHIFT_JIS, new byte[] { 1, 2, 3 });
+
+            var client = new ImportAddressBookPortClient(s_binding, new EndpointAddress(device.Url + "active/ImportAddressBook"));
+            using (new OperationContextScope(client.InnerChannel))
+            {
+                Assert.Equal(StateType.C00, client.getState(job));
+            }
+        }
+    }
+
+    [Fact]
+    public void ExportAddressBook_ReturnsTheImportedBooksDatabaseAndCodePage()
+    {
+        using (var device = new AbmDeviceService())
+        {
+            Overwrite(device, TargetDatabaseType.OneTouch, WinCodePage.KS_C_5601, new byte[] { 9 });
+
+            var client = new ExportAddressBookPortClient(s_binding, new EndpointAddress(device.Url + "active/ExportAddressBook"));
+            using (new OperationContextScope(client.InnerChannel))
+            {
+                exportAddressOnlyResponse ret = client.exportAddressOnly(TargetDatabaseType.OneTouch);
+                Assert.True(ret.addressBookFile.targetDatabaseSpecified);
+                Assert.Equal(TargetDatabaseType.OneTouch, ret.addressBookFile.targetDatabase);
+                Assert.Equal(WinCodePage.KS_C_5601, ret.addressBookFile.WCP);
+            }
+        }
+    }
+}
