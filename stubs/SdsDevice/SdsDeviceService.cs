@@ -1,0 +1,131 @@
+// Stands in for the printer's SDS service directory (UDDI version 2 inquiry API over SOAP 1.1, at
+// /active/sds.actv). An HttpListener on 127.0.0.1 answers find_service with the published services
+// whose name matches the request and get_serviceDetail with the access point of each requested key.
+namespace Stubs.SdsDevice
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Security;
+    using System.Text;
+    using System.Threading;
+    using System.Xml;
+
+    public sealed class SdsDeviceService : IDisposable
+    {
+        private const string NS_UDDI = "urn:uddi-org:api_v2";
+        private const string NS_SOAP = "http://schemas.xmlsoap.org/soap/envelope/";
+
+        private readonly HttpListener m_listener = new HttpListener();
+
+        /// <summary>
+        /// Published services: key, name and access point URL.
+        /// </summary>
+        private readonly List<Tuple<string, string, string>> m_services;
+
+        /// <summary>
+        /// Base URL, e.g. http://127.0.0.1:port/
+        /// </summary>
+        public string Url { get; }
+
+        /// <param name="i_services">Service name to access point URL of the services the device publishes.</param>
+        public SdsDeviceService(IDictionary<string, string> i_services)
+        {
+            m_services = i_services.Select(s => Tuple.Create("uuid:" + Guid.NewGuid(), s.Key, s.Value)).ToList();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = "http://127.0.0.1:" + port + "/";
+            m_listener.Prefixes.Add(Url);
+            m_listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            m_listener.Close();
+        }
+
+        private void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext ctx;
+                try
+                {
+                    ctx = m_listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                using (ctx.Response)
+                {
+                    string body;
+                    try
+                    {
+                        body = Answer(ctx.Request.InputStream);
+                    }
+                    catch (Exception e)
+                    {
+                        ctx.Response.StatusCode = 500;
+                        body = "<s:Fault><faultcode>s:Client</faultcode><faultstring>" + SecurityElement.Escape(e.Message) + "</faultstring></s:Fault>";
+                    }
+                    byte[] output = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"" + NS_SOAP + "\"><s:Body>" + body + "</s:Body></s:Envelope>");
+                    ctx.Response.ContentType = "text/xml; charset=utf-8";
+                    ctx.Response.ContentLength64 = output.Length;
+                    ctx.Response.OutputStream.Write(output, 0, output.Length);
+                }
+            }
+        }
+
+        private string Answer(Stream i_request)
+        {
+            var env = new XmlDocument();
+            env.Load(i_request);
+            var nsm = new XmlNamespaceManager(env.NameTable);
+            nsm.AddNamespace("s", NS_SOAP);
+            nsm.AddNamespace("u", NS_UDDI);
+            var op = (XmlElement)env.SelectSingleNode("/s:Envelope/s:Body/u:*", nsm);
+            if (op == null)
+            {
+                throw new ArgumentException("No UDDI request in the body.");
+            }
+
+            var sb = new StringBuilder();
+            if (op.LocalName == "find_service")
+            {
+                var names = op.SelectNodes("u:name", nsm).Cast<XmlNode>().Select(n => n.InnerText).ToList();
+                int maxRows = op.HasAttribute("maxRows") ? int.Parse(op.GetAttribute("maxRows")) : int.MaxValue;
+                sb.Append("<serviceList generic=\"2.0\" xmlns=\"" + NS_UDDI + "\"><serviceInfos>");
+                foreach (var s in m_services.Where(s => names.Count == 0 || names.Contains(s.Item2)).Take(maxRows))
+                {
+                    sb.AppendFormat("<serviceInfo serviceKey=\"{0}\"><name>{1}</name></serviceInfo>", s.Item1, SecurityElement.Escape(s.Item2));
+                }
+                return sb.Append("</serviceInfos></serviceList>").ToString();
+            }
+            if (op.LocalName == "get_serviceDetail")
+            {
+                sb.Append("<serviceDetail generic=\"2.0\" xmlns=\"" + NS_UDDI + "\">");
+                foreach (XmlNode key in op.SelectNodes("u:serviceKey", nsm))
+                {
+                    var s = m_services.FirstOrDefault(x => x.Item1 == key.InnerText);
+                    if (s == null)
+                    {
+                        throw new ArgumentException("E_invalidKeyPassed: " + key.InnerText);
+                    }
+                    sb.AppendFormat("<businessService serviceKey=\"{0}\"><name>{1}</name><bindingTemplates><bindingTemplate serviceKey=\"{0}\">"
+                        + "<accessPoint URLType=\"{2}\">{3}</accessPoint></bindingTemplate></bindingTemplates></businessService>",
+                        s.Item1, SecurityElement.Escape(s.Item2), new Uri(s.Item3).Scheme, SecurityElement.Escape(s.Item3));
+                }
+                return sb.Append("</serviceDetail>").ToString();
+            }
+            throw new ArgumentException("Unsupported request " + op.LocalName + ".");
+        }
+    }
+}
