@@ -11,19 +11,16 @@ namespace Stubs.AbmDevice
     using System.IO;
     using System.Linq;
     using System.Net;
-    using System.Net.Sockets;
     using System.Text;
-    using System.Threading;
     using System.Xml;
 
-    public sealed class AbmDeviceService : IDisposable
+    public sealed class AbmDeviceService : LoopbackSoapService
     {
         private const string NS_IMPORT = "http://www.selnevel.com/ns/active/ImportAddressBook";
         private const string NS_EXPORT = "http://www.selnevel.com/ns/active/ExportAddressBook";
         private const string NS_SOAP = "http://schemas.xmlsoap.org/soap/envelope/";
         private const long SERVICE_VERSION = 1;
 
-        private readonly HttpListener m_listener = new HttpListener();
         private readonly object m_lock = new object();
 
         /// <summary>
@@ -36,57 +33,7 @@ namespace Stubs.AbmDevice
         /// </summary>
         private readonly List<string> m_jobs = new List<string>();
 
-        /// <summary>
-        /// Base URL, e.g. http://127.0.0.1:port/
-        /// </summary>
-        public string Url { get; }
-
-        public AbmDeviceService()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            m_listener.Prefixes.Add(Url);
-            m_listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        public void Dispose()
-        {
-            m_listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext ctx;
-                try
-                {
-                    ctx = m_listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                using (ctx.Response)
-                {
-                    try
-                    {
-                        Handle(ctx);
-                    }
-                    catch (Exception e)
-                    {
-                        Send(ctx, Fault("s:Server", e.Message), null);
-                    }
-                }
-            }
-        }
-
-        private void Handle(HttpListenerContext ctx)
+        protected override void Handle(HttpListenerContext ctx)
         {
             byte[] body;
             using (var ms = new MemoryStream())
@@ -108,7 +55,7 @@ namespace Stubs.AbmDevice
             var op = env.SelectSingleNode("/s:Envelope/s:Body/*", nsm) as XmlElement;
             if (op == null)
             {
-                Send(ctx, Fault("s:Client", "No request in the body."), null);
+                SendXml(ctx, Fault("s:Client", "No request in the body."));
                 return;
             }
 
@@ -142,7 +89,7 @@ namespace Stubs.AbmDevice
                     m_jobs.Add(data != null && db != "" ? "C00" : "C02");
                     jobNumber = m_jobs.Count;
                 }
-                Send(ctx, Reply(NS_IMPORT, opName + "Response", "<jobNumber>" + jobNumber + "</jobNumber>"), null);
+                SendXml(ctx, Reply(NS_IMPORT, opName + "Response", "<jobNumber>" + jobNumber + "</jobNumber>"));
             }
             else if (op.NamespaceURI == NS_IMPORT && opName == "getState")
             {
@@ -152,12 +99,12 @@ namespace Stubs.AbmDevice
                 {
                     state = (jobNumber >= 1 && jobNumber <= m_jobs.Count) ? m_jobs[jobNumber - 1] : null;
                 }
-                Send(ctx, state == null ? Fault("s:Client", "Unknown job " + jobNumber + ".")
-                                        : Reply(NS_IMPORT, "getStateResponse", "<state>" + state + "</state>"), null);
+                SendXml(ctx, state == null ? Fault("s:Client", "Unknown job " + jobNumber + ".")
+                                           : Reply(NS_IMPORT, "getStateResponse", "<state>" + state + "</state>"));
             }
             else if (op.NamespaceURI == NS_IMPORT && opName == "getServiceVersion")
             {
-                Send(ctx, Reply(NS_IMPORT, "getServiceVersionResponse", "<serviceVersion>" + SERVICE_VERSION + "</serviceVersion>"), null);
+                SendXml(ctx, Reply(NS_IMPORT, "getServiceVersionResponse", "<serviceVersion>" + SERVICE_VERSION + "</serviceVersion>"));
             }
             else if (op.NamespaceURI == NS_EXPORT && opName == "exportAddressOnly")
             {
@@ -169,16 +116,24 @@ namespace Stubs.AbmDevice
                 }
                 if (book == null)
                 {
-                    Send(ctx, Fault("s:Client", "No address book in " + db + "."), null);
+                    SendXml(ctx, Fault("s:Client", "No address book in " + db + "."));
                     return;
                 }
                 string cid = "addressBookAttachment=" + Guid.NewGuid() + "@127.0.0.1";
                 string file = string.Format("<addressBookFile href=\"cid:{0}\" targetDatabase=\"{1}\" WCP=\"{2}\" />", cid, db, book.Item1);
-                Send(ctx, Reply(NS_EXPORT, "exportAddressOnlyResponse", file), swa ? Tuple.Create(cid, book.Item2) : null);
+                string reply = Reply(NS_EXPORT, "exportAddressOnlyResponse", file);
+                if (swa)
+                {
+                    SendSwa(ctx, reply, Tuple.Create(cid, book.Item2));
+                }
+                else
+                {
+                    SendXml(ctx, reply);
+                }
             }
             else
             {
-                Send(ctx, Fault("s:Client", "Unknown operation " + op.Name + "."), null);
+                SendXml(ctx, Fault("s:Client", "Unknown operation " + op.Name + "."));
             }
         }
 
@@ -188,37 +143,22 @@ namespace Stubs.AbmDevice
                 + i_content + "</" + i_name + "></s:Body></s:Envelope>";
         }
 
-        private static string Fault(string i_code, string i_text)
-        {
-            return "<s:Envelope xmlns:s=\"" + NS_SOAP + "\"><s:Body><s:Fault><faultcode>" + i_code + "</faultcode><faultstring>"
-                + System.Security.SecurityElement.Escape(i_text) + "</faultstring></s:Fault></s:Body></s:Envelope>";
-        }
-
         /// <summary>
-        /// Sends the envelope, as multipart/related with the attachment (Content-ID, data) when one is given.
+        /// Sends the envelope and the attachment (Content-ID, data) as multipart/related (SwA).
         /// </summary>
-        private static void Send(HttpListenerContext ctx, string i_envelope, Tuple<string, byte[]> i_attachment)
+        private static void SendSwa(HttpListenerContext ctx, string i_envelope, Tuple<string, byte[]> i_attachment)
         {
-            if (i_envelope.Contains("<s:Fault>"))
-            {
-                ctx.Response.StatusCode = 500;
-            }
+            string boundary = "___STANDIN_MIME_" + Guid.NewGuid().ToString("N") + "___";
+            var ms = new MemoryStream();
+            Action<string> text = s => { byte[] b = Encoding.ASCII.GetBytes(s); ms.Write(b, 0, b.Length); };
             byte[] soap = Encoding.UTF8.GetBytes(i_envelope);
-            byte[] output = soap;
-            ctx.Response.ContentType = "text/xml; charset=UTF-8";
-            if (i_attachment != null)
-            {
-                string boundary = "___STANDIN_MIME_" + Guid.NewGuid().ToString("N") + "___";
-                var ms = new MemoryStream();
-                Action<string> text = s => { byte[] b = Encoding.ASCII.GetBytes(s); ms.Write(b, 0, b.Length); };
-                text("--" + boundary + "\r\nContent-Type: text/xml; charset=UTF-8\r\nContent-Transfer-Encoding: binary\r\nContent-ID: <soap@127.0.0.1>\r\n\r\n");
-                ms.Write(soap, 0, soap.Length);
-                text("\r\n--" + boundary + "\r\nContent-Type: application/octet-stream\r\nContent-Transfer-Encoding: binary\r\nContent-ID: <" + i_attachment.Item1 + ">\r\n\r\n");
-                ms.Write(i_attachment.Item2, 0, i_attachment.Item2.Length);
-                text("\r\n--" + boundary + "--");
-                output = ms.ToArray();
-                ctx.Response.ContentType = "Multipart/Related; boundary=\"" + boundary + "\"; start=\"<soap@127.0.0.1>\"; type=\"text/xml\"";
-            }
+            text("--" + boundary + "\r\nContent-Type: text/xml; charset=UTF-8\r\nContent-Transfer-Encoding: binary\r\nContent-ID: <soap@127.0.0.1>\r\n\r\n");
+            ms.Write(soap, 0, soap.Length);
+            text("\r\n--" + boundary + "\r\nContent-Type: application/octet-stream\r\nContent-Transfer-Encoding: binary\r\nContent-ID: <" + i_attachment.Item1 + ">\r\n\r\n");
+            ms.Write(i_attachment.Item2, 0, i_attachment.Item2.Length);
+            text("\r\n--" + boundary + "--");
+            byte[] output = ms.ToArray();
+            ctx.Response.ContentType = "Multipart/Related; boundary=\"" + boundary + "\"; start=\"<soap@127.0.0.1>\"; type=\"text/xml\"";
             ctx.Response.ContentLength64 = output.Length;
             ctx.Response.OutputStream.Write(output, 0, output.Length);
         }

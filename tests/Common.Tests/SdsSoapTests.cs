@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Selnevel.BRIDEMEX.Protocol.Config.Sds.Proxy;
-using Stubs.SdsDevice;
+using Stubs.AbmDevice;
 using Xunit;
 
 // Service lookup through 054's SDS inquiry client against the stand-in service directory: the two

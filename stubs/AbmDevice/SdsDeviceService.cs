@@ -1,87 +1,36 @@
 // Stands in for the printer's SDS service directory (UDDI version 2 inquiry API over SOAP 1.1, at
 // /active/sds.actv). An HttpListener on 127.0.0.1 answers find_service with the published services
 // whose name matches the request and get_serviceDetail with the access point of each requested key.
-namespace Stubs.SdsDevice
+namespace Stubs.AbmDevice
 {
     using System;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Net;
-    using System.Net.Sockets;
     using System.Security;
     using System.Text;
-    using System.Threading;
     using System.Xml;
 
-    public sealed class SdsDeviceService : IDisposable
+    public sealed class SdsDeviceService : LoopbackSoapService
     {
         private const string NS_UDDI = "urn:uddi-org:api_v2";
         private const string NS_SOAP = "http://schemas.xmlsoap.org/soap/envelope/";
-
-        private readonly HttpListener m_listener = new HttpListener();
 
         /// <summary>
         /// Published services: key, name and access point URL.
         /// </summary>
         private readonly List<Tuple<string, string, string>> m_services;
 
-        /// <summary>
-        /// Base URL, e.g. http://127.0.0.1:port/
-        /// </summary>
-        public string Url { get; }
-
         /// <param name="i_services">Service name to access point URL of the services the device publishes.</param>
         public SdsDeviceService(IDictionary<string, string> i_services)
         {
             m_services = i_services.Select(s => Tuple.Create("uuid:" + Guid.NewGuid(), s.Key, s.Value)).ToList();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            m_listener.Prefixes.Add(Url);
-            m_listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        public void Dispose()
+        protected override void Handle(HttpListenerContext ctx)
         {
-            m_listener.Close();
-        }
-
-        private void Serve()
-        {
-            while (true)
-            {
-                HttpListenerContext ctx;
-                try
-                {
-                    ctx = m_listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                using (ctx.Response)
-                {
-                    string body;
-                    try
-                    {
-                        body = Answer(ctx.Request.InputStream);
-                    }
-                    catch (Exception e)
-                    {
-                        ctx.Response.StatusCode = 500;
-                        body = "<s:Fault><faultcode>s:Client</faultcode><faultstring>" + SecurityElement.Escape(e.Message) + "</faultstring></s:Fault>";
-                    }
-                    byte[] output = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"" + NS_SOAP + "\"><s:Body>" + body + "</s:Body></s:Envelope>");
-                    ctx.Response.ContentType = "text/xml; charset=utf-8";
-                    ctx.Response.ContentLength64 = output.Length;
-                    ctx.Response.OutputStream.Write(output, 0, output.Length);
-                }
-            }
+            SendXml(ctx, "<s:Envelope xmlns:s=\"" + NS_SOAP + "\"><s:Body>" + Answer(ctx.Request.InputStream) + "</s:Body></s:Envelope>");
         }
 
         private string Answer(Stream i_request)
