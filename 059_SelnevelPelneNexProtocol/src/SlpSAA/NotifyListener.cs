@@ -201,7 +201,7 @@ namespace Selnevel.PelneNex.Protocol.SlpSAA
                     // 受信データの解析を行いキューに積む.
                     ISLPMessage decodedMessage = SLPDecodeFactory.GetSLPMessage(buffer);
                     EventData ed = null;
-                    if (decodedMessage != null && SLPAttr.FUNCTION_ID.SA_ADVERT == decodedMessage.SLPHeader.FunctionID)
+                    if (decodedMessage != null && SAAdvertisement.FUNCITONID_SAADVERTISEMENT == decodedMessage.SLPHeader.FunctionID)
                     {
                         // SAアドバタイズメント.
                         ed = new EventData((IPEndPoint)senderPoint, (SAAdvertisement)decodedMessage, DateTime.UtcNow);

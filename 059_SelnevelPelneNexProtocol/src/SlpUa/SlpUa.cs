@@ -163,7 +163,7 @@ namespace Selnevel.PelneNex.Protocol.SlpUa
 				// Replies that fail to decode or carry another function ID are dropped silently,
 				// so the result can have fewer entries than responders.
 				ISLPMessage slp_response = SLPDecodeFactory.GetSLPMessage( response.Value );
-				if ( slp_response != null && (int)SrvLocFunctionId.AttrReply == slp_response.SLPHeader.FunctionID )
+				if ( slp_response != null && AttributeReply.FUNCTIONID_ATTRRPLY == slp_response.SLPHeader.FunctionID )
 				{
 					// Keys come from the sendMessage dictionary and are already unique, so Add
 					// cannot hit a duplicate key.

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Selnevel.PelneNex.Protocol.Slp.Message;
+using Selnevel.PelneNex.Protocol.Slp.Utility;
+using Selnevel.PelneNex.Protocol.SlpUa;
+using Xunit;
+
+namespace Common.Tests
+{
+    public class WlsSlpTests
+    {
+        // SLP: an attribute request of SlpUa, sent unicast to a responder on 127.0.0.1:427 that answers
+        // with an AttrRply built from 059's own header and helper classes.
+        [Fact]
+        public async Task SlpUaAttrRqstReadsAttributeReply()
+        {
+            using (var responder = new UdpClient(new IPEndPoint(IPAddress.Loopback, 427)))
+            {
+                Task answer = Task.Run(() =>
+                {
+                    IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] request = responder.Receive(ref from);
+                    SlpHeader rq = new SlpHeader(request);
+                    if (rq.FunctionID != 6) return;
+                    byte[] attrs = Encoding.UTF8.GetBytes("(printer-name=lbp1),(x-status=idle)");
+                    var body = new MemoryStream();
+                    body.Write(SLPHelper.CreateNumberData(0, 2), 0, 2);
+                    body.Write(SLPHelper.CreateNumberData((uint)attrs.Length, 2), 0, 2);
+                    body.Write(attrs, 0, attrs.Length);
+                    body.WriteByte(0);
+                    byte[] head = new SlpHeader(rq.LanguageTag, (byte)AttributeReply.FUNCTIONID_ATTRRPLY, false).EncodeHeader((uint)body.Length);
+                    byte[] reply = new byte[head.Length + body.Length];
+                    head.CopyTo(reply, 0);
+                    body.ToArray().CopyTo(reply, head.Length);
+                    responder.Send(reply, reply.Length, from);
+                });
+
+                var ua = new SlpUa("en") { Destination = IPAddress.Loopback, Timeout = 3000, TTL = 64 };
+                Dictionary<IPAddress, Dictionary<string, string>> result =
+                    ua.AttrRqst("service:printer:lpr://127.0.0.1/queue", new List<string> { "DEFAULT" }, new List<string>());
+
+                await answer;
+                Assert.Equal("lbp1", result[IPAddress.Loopback]["printer-name"]);
+                Assert.Equal("idle", result[IPAddress.Loopback]["x-status"]);
+            }
+        }
+    }
+}
