@@ -2,7 +2,7 @@ using System;
 using System.IdentityModel.Tokens;
 
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.MSCtx;
-using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Policy.WLSCustomTokenClaims;
+using static Selnevel.PelneNex.Protocol.Wls.WlsAccess.Policy.WLSCustomTokenClaims;
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Security;
 
 namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access

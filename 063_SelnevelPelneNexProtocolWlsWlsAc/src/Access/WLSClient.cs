@@ -4,7 +4,7 @@ using System.IdentityModel.Tokens;
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access;
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Definition;
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.MSCtx;
-using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Policy.WLSCustomTokenClaims;
+using static Selnevel.PelneNex.Protocol.Wls.WlsAccess.Policy.WLSCustomTokenClaims;
 
 namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access
 {
