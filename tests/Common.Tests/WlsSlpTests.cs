@@ -5,15 +5,33 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using System.IdentityModel.Tokens;
 using Selnevel.PelneNex.Protocol.Slp.Message;
 using Selnevel.PelneNex.Protocol.Slp.Utility;
 using Selnevel.PelneNex.Protocol.SlpUa;
+using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access;
+using Stubs.WlsDevice;
 using Xunit;
 
 namespace Common.Tests
 {
     public class WlsSlpTests
     {
+        // WLS: SDL token request of WLSClient (RST, challenge RSTR, RSTR answer) against the STS stand-in,
+        // and the SAML assertion read from its final RSTR.
+        [Fact]
+        public void WlsClientAuthenticateReadsSamlToken()
+        {
+            using (var sts = new WlsStsStandIn("admin", "secret"))
+            {
+                var client = new WLSClient("127.0.0.1", sts.Port.ToString());
+                var token = (SamlSecurityToken)client.Authenticate(new WLSCredentialSDL("admin", "secret"));
+
+                Assert.Equal(sts.LastAssertionId, token.Assertion.AssertionId);
+                Assert.Equal("admin", ((SamlAuthenticationStatement)token.Assertion.Statements[0]).SamlSubject.Name);
+            }
+        }
+
         // SLP: an attribute request of SlpUa, sent unicast to a responder on 127.0.0.1:427 that answers
         // with an AttrRply built from 059's own header and helper classes.
         [Fact]

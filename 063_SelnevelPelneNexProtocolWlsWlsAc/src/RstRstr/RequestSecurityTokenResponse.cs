@@ -29,7 +29,8 @@ namespace Selnevel.PelneNex.Protocol.Wls.RstRstr
 		public RequestSecurityTokenResponse(XmlDictionaryReader i_reader)
 			: base(true)
 		{
-			XElement rstr = XElement.Load(i_reader);
+			i_reader.MoveToContent();
+			XElement rstr = (XElement)XNode.ReadFrom(i_reader);
 			Context = (string)rstr.Attribute("Context");
 			AuthData = (string)rstr.Element(s_wls + WSTrustElementNames.WS_TRUST_AUTH_DATA_PARENT_ELEMENT_KEY);
 			XElement requested = rstr.Element(s_wst + "RequestedSecurityToken");
