@@ -9,7 +9,7 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access
 	/// WLSPolicyService（/wls/WLSPolicyService.actv）のSOAPクライアント。
 	/// </summary>
 	[WebServiceBinding(Name = "WLSPolicyServiceBinding", Namespace = WLSPolicyService.POLICY_NS)]
-	internal class WLSPolicyService : SoapHttpClientProtocol
+	public class WLSPolicyService : SoapHttpClientProtocol
 	{
 		public const string POLICY_NS = "http://www.selnevel.com/ns/active/meap/login";
 
