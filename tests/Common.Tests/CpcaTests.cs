@@ -77,7 +77,7 @@ namespace Common.Tests
             {
                 // 700 counters of 8 bytes are more than one 0x1000-byte reply holds.
                 printer.SetList(101u, 1088, expected.Select(p => CpcaPrinter.BigEndian(p.Key, 4).Concat(CpcaPrinter.BigEndian(p.Value, 4)).ToArray()));
-                CpcaPacket.UdpPort = printer.Port;
+                CpcaPacket.UdpPort = printer.UdpPort;
 
                 var counters = new CpcaGetListElement()
                 {
@@ -96,6 +96,50 @@ namespace Common.Tests
                     counts = counts.Concat(value.ToDictionary()).ToDictionary(x => x.Key, x => x.Value);
                 }
                 Assert.Equal(expected, counts);
+            }
+        }
+    
+        private static readonly IDictionary<ushort, Type> s_operations = CpcaPacketFactory.CreatePacketFactoryDictionary(
+            new ushort[] { 102, 105, 49 }, new[] { typeof(CpcaGet2), typeof(CpcaSet2), typeof(CpcaAcquireResource) });
+
+        // The calls of 008's ResourceArea.SetAttribute and GetIccProfileInfo.
+        [Fact]
+        public void AttributeSetBySet2IsReadBackByGet2()
+        {
+            using (var printer = new CpcaPrinter())
+            {
+                CpcaPacket.UdpPort = printer.UdpPort;
+                var set = new CpcaSet2 { ObjectHandle = 5u, Attribute = new CpcaAtt01071_DeviceNumber { Value = "X1" } };
+                Assert.Equal(1, set.GetUdpResponse(s_operations, IPAddress.Loopback).StatusCode);
+                Assert.Equal(new byte[] { 2, (byte)'X', (byte)'1' }, printer.GetValue(5u, 1071));
+
+                var get = new CpcaGet2();
+                get.AddObjectHandle(5u);
+                get.AddAttributeId(1071);
+                get.AddAttributeId(1072);
+                var response = (CpcaGet2)get.GetUdpResponse(s_operations, IPAddress.Loopback);
+                Assert.Equal(33, response.StatusCode);
+                var map = CpcaAttributeFactory.CreateAttributeFactoryDictionary(new ushort[] { 1071 }, new[] { typeof(CpcaAtt01071_DeviceNumber) });
+                var atts = response.ToDictionary(map)[5u];
+                Assert.Equal("X1", ((CpcaAtt01071_DeviceNumber)atts[1071]).Value);
+                Assert.False(atts.ContainsKey(1072));
+            }
+        }
+
+        // The calls of 008's ResourceArea.AcquireData.
+        [Fact]
+        public void AcquireResourceJoinsItsRepliesOverTcp()
+        {
+            byte[] content = Enumerable.Range(0, 2500).Select(i => (byte)i).ToArray();
+            using (var printer = new CpcaPrinter())
+            {
+                printer.SetResource(7u, content);
+                using (var client = CpcaPacket.BindByTcp(IPAddress.Loopback, printer.TcpPort))
+                {
+                    var packets = new CpcaAcquireResource { ObjectHandle = 7u }.GetTcpResponse(s_operations, client).ToList();
+                    Assert.Equal(3, packets.Count);
+                    Assert.Equal(content, packets.SelectMany(p => ((CpcaAcquireResource)p).ResourceData));
+                }
             }
         }
     }

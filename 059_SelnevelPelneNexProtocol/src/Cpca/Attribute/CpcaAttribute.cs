@@ -96,3 +96,35 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Attribute
         }
     }
 }
+
+namespace Selnevel.PelneNex.Protocol.Cpca.Attribute
+{
+    /// <summary>
+    /// Attribute listing two-byte IDs with their support, with a two-byte count.
+    /// </summary>
+    public abstract class CpcaAbsAttUnsignedShortSupportList16 : CpcaAbsAttList16
+    {
+        protected CpcaAbsAttUnsignedShortSupportList16() : base(typeof(CpcaStructUnsignedShortSupport)) { }
+    }
+
+    /// <summary>
+    /// Attribute listing one-byte IDs with their support, with a one-byte count.
+    /// </summary>
+    public abstract class CpcaAbsAttUnsignedByteSupportList8 : CpcaAbsAttList8
+    {
+        protected CpcaAbsAttUnsignedByteSupportList8() : base(typeof(CpcaStructUnsignedByteSupport)) { }
+    }
+}
+
+namespace Selnevel.PelneNex.Protocol.Cpca.Attribute
+{
+    /// <summary>
+    /// Attribute 169: the attributes a resource supports.
+    /// </summary>
+    public class CpcaAtt00169_ResourceAttributesSupported : CpcaAbsAttUnsignedShortSupportList16
+    {
+        public const ushort ID = 169;
+
+        public override ushort AttributeId { get { return ID; } }
+    }
+}

@@ -126,7 +126,7 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Data
     {
         public CpcaAny(byte[] i_value) { Value = i_value; }
 
-        public byte[] Value { get; private set; }
+        public byte[] Value { get; set; }
 
         public int Length { get { return Value.Length; } }
 
