@@ -142,5 +142,25 @@ namespace Common.Tests
                 }
             }
         }
+
+        // 008's ResourceArea.Delete takes a missing reply as null.
+        [Fact]
+        public void SilentPrinterGivesNoResponse()
+        {
+            using (var silent = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                CpcaPacket.UdpPort = ((IPEndPoint)silent.Client.LocalEndPoint).Port;
+                int timeout = CpcaPacket.Timeout;
+                CpcaPacket.Timeout = 300;
+                try
+                {
+                    Assert.Null(new CpcaDelete { ObjectHandle = 1u }.GetUdpResponse(s_operations, IPAddress.Loopback));
+                }
+                finally
+                {
+                    CpcaPacket.Timeout = timeout;
+                }
+            }
+        }
     }
 }

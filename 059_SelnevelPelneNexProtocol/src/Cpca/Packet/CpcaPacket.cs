@@ -45,7 +45,7 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Packet
 
         public ushort StatusCode { get; protected set; }
 
-        public ushort Sequence { get; private set; }
+        private ushort Sequence { get; set; }
 
         /// <summary>
         /// The operation's data; what a request sends and, unless DecodeData is overridden, what
@@ -65,7 +65,7 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Packet
 
         protected virtual void DecodeData(byte[] i_buffer, int i_start) { Data.Decode(i_buffer, i_start); }
 
-        public byte[] Encode()
+        internal byte[] Encode()
         {
             SetPacketMode();
             byte[] data = Data == null ? new byte[0] : Data.ToBytes();
@@ -83,7 +83,7 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Packet
         /// Decodes a reply to this request into a new packet of the type the map gives for its
         /// operation ID.
         /// </summary>
-        public CpcaPacket DecodeResponse(IDictionary<ushort, Type> i_operationMap, byte[] i_buffer)
+        internal CpcaPacket DecodeResponse(IDictionary<ushort, Type> i_operationMap, byte[] i_buffer)
         {
             var response = CpcaPacketFactory.Create(i_operationMap, (ushort)CpcaObject.GetUInt(i_buffer, 0, 2));
             response.FlagContinue = (i_buffer[2] & FLAG_CONTINUE) != 0;

@@ -18,6 +18,8 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
+using Selnevel.PelneNex.Protocol.Cpca.Attribute;
+using Selnevel.PelneNex.Protocol.Cpca.Operation;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
 {
