@@ -13,11 +13,11 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Common.Data
         /// <summary>
         /// Import Address Book Service
         /// </summary>
-        ImportAddressBook = 1,
+        ImportAddressBookService = 1,
 
         /// <summary>
         /// Export Address Book Service
         /// </summary>
-        ExportAddressBook = 2,
+        ExportAddressBookService = 2,
     }
 }

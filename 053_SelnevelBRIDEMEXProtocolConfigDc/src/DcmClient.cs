@@ -70,13 +70,13 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Dcm {
 
 			this.AuthInfo = i_authInfo ?? throw new ArgumentNullException(nameof(i_authInfo));
 
-			// WLS needs a token and DD needs both user name and password before the channel is
+			// WLS needs a token and Basic needs both user name and password before the channel is
 			// built, since the factory receives this auth info unchecked here.
 			if(i_authInfo.Type == AuthType.WLS && (i_authInfo.Token == null)) {
 				throw new ArgumentNullException("i_authInfo.Token");
 			}
 
-			if(i_authInfo.Type == AuthType.DD) {
+			if(i_authInfo.Type == AuthType.Basic) {
 				if(i_authInfo.UserName == null) {
 					throw new ArgumentNullException("i_authInfo.UserName");
 				}

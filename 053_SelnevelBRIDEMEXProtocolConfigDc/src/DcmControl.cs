@@ -75,7 +75,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Dcm {
 					}
 
 					o_endPoint = new EndPointInfo {
-						ServiceType = ServiceType.WLS,
+						ServiceType = ServiceType.DCM,
 						IsValid = true,
 						Url = endPoint
 					};
@@ -89,8 +89,8 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Dcm {
 					// In the MIB fallback both DCM and DCM-N names are accepted and the first
 					// entry returned wins.
 					Dictionary<string, ServiceType> serviceList = new Dictionary<string, ServiceType> {
-						{ SERVICE_NAME, ServiceType.WLS },
-						{ SERVICE_NAME_NEXUS,ServiceType.WLS}
+						{ SERVICE_NAME, ServiceType.DCM },
+						{ SERVICE_NAME_NEXUS,ServiceType.DCM}
 					};
 
 					PreferenceInfo prefInfo = null;
@@ -106,7 +106,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Dcm {
 
 					o_endPoint = result2[0];
 
-					s_logger.Debug($"[{this.DeviceId}] ServiceType=[{ServiceType.WLS}] Url=[{o_endPoint.Url}] from MIB.");
+					s_logger.Debug($"[{this.DeviceId}] ServiceType=[{ServiceType.DCM}] Url=[{o_endPoint.Url}] from MIB.");
 
 					// Preference info is only produced by the MIB path; on the SDS path it stays
 					// null.

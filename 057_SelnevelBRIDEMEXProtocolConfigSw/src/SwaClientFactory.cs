@@ -70,12 +70,12 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa
 
             // SAML needs a token, and user name/password needs both values. Any other type needs
             // nothing and gets an anonymous binding.
-            if(i_authInfo.Type == AuthType.SamlToken && i_authInfo.Token == null)
+            if(i_authInfo.Type == AuthType.WLS && i_authInfo.Token == null)
             {
                 throw new ArgumentNullException("i_authInfo.Token");
             }
 
-            if(i_authInfo.Type == AuthType.UserNamePassword)
+            if(i_authInfo.Type == AuthType.Basic)
             {
                 if(i_authInfo.UserName == null)
                 {
@@ -91,7 +91,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa
             EndpointAddress address = new EndpointAddress(CreateUrl(i_url, useSsl));
             SwaEncodingBindingElement customBindingElement = new SwaEncodingBindingElement();
 
-            if (AuthType.SamlToken == i_authInfo.Type)
+            if (AuthType.WLS == i_authInfo.Type)
             {
                 // Keep-alive is always on, in all three branches.
                 var binding = new ClientSamlHttpBinding(
@@ -108,7 +108,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa
                
                 proxy.Endpoint.Behaviors.Add(stsClientBehavior);
             }
-            else if(AuthType.UserNamePassword == i_authInfo.Type)
+            else if(AuthType.Basic == i_authInfo.Type)
             {
                 var binding = new CustomWsHttpBinding(
                                                  wsAccessInfo.Timeout,

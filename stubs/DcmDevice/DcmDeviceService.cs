@@ -1,0 +1,143 @@
+// Stands in for the printer's DCM (device configuration management) web service, SOAP 1.1 at
+// /active/DCM. An HttpListener on 127.0.0.1 reads each request (text/xml, or SOAP with
+// Attachments as multipart/related) and answers from what the client sent: exportDataA opens a
+// job over the requested DCM command IDs, getState reports the job with one result per command,
+// getExportData sends the exported DCM file back as a SwA attachment (multipart/related),
+// getDCMVersion and getSupportDCMCommandIDList report the device's version and commands.
+namespace Stubs.DcmDevice
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Text;
+    using System.Xml.Linq;
+
+    public sealed class DcmDeviceService : IDisposable
+    {
+        private static readonly XNamespace NS_DCM = "http://www.selnevel.com/ns/active/DCM";
+        private const string NS_SOAP = "http://schemas.xmlsoap.org/soap/envelope/";
+        private const string BOUNDARY = "dcm_stub_boundary";
+
+        private readonly HttpListener m_listener = new HttpListener();
+        private readonly List<string[]> m_jobs = new List<string[]>();
+
+        /// <summary>Commands the device supports.</summary>
+        public string[] SupportedCommands { get; } = { "0001", "0002", "0003" };
+
+        /// <summary>Base URL of the DCM service, e.g. http://127.0.0.1:80/active/DCM</summary>
+        public string Url { get; }
+
+        public DcmDeviceService(int i_port)
+        {
+            Url = $"http://127.0.0.1:{i_port}/active/DCM";
+            m_listener.Prefixes.Add(Url + "/");
+            m_listener.Start();
+            m_listener.BeginGetContext(OnContext, null);
+        }
+
+        private void OnContext(IAsyncResult i_ar)
+        {
+            HttpListenerContext ctx;
+            try { ctx = m_listener.EndGetContext(i_ar); m_listener.BeginGetContext(OnContext, null); }
+            catch { return; }
+            try { Answer(ctx); }
+            catch (Exception ex) { Write(ctx.Response, 500, "text/plain", Encoding.UTF8.GetBytes(ex.ToString())); }
+        }
+
+        private void Answer(HttpListenerContext i_ctx)
+        {
+            byte[] body;
+            using (var ms = new MemoryStream()) { i_ctx.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
+            string text = Encoding.UTF8.GetString(body);
+            // With an attachment the SOAP envelope is the first MIME part; take the envelope element alone.
+            int tag = text.IndexOf(":Envelope", StringComparison.Ordinal);
+            int start = text.LastIndexOf('<', tag);
+            string close = "</" + text.Substring(start + 1, tag - start - 1) + ":Envelope>";
+            int end = text.IndexOf(close, tag, StringComparison.Ordinal) + close.Length;
+            XElement op = XElement.Parse(text.Substring(start, end - start)).Element(XName.Get("Body", NS_SOAP)).Elements().First();
+            XElement reply = new XElement(NS_DCM + (op.Name.LocalName + "Response"));
+            byte[] attachment = null;
+            switch (op.Name.LocalName)
+            {
+                case "getDCMVersion":
+                    reply.Add(new XElement(NS_DCM + "DCMVersion", "1.0"));
+                    break;
+                case "getSupportDCMCommandIDList":
+                    reply.Add(new XElement(NS_DCM + "DCMCommandIDList", SupportedCommands.Select(c => new XElement(NS_DCM + "DCMCommandID", c))));
+                    break;
+                case "exportDataA":
+                    if (string.IsNullOrEmpty((string)op.Element(NS_DCM + "password")))
+                    {
+                        Fault(i_ctx.Response, "password is required");
+                        return;
+                    }
+                    lock (m_jobs) { m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray()); reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count)); }
+                    break;
+                case "getState":
+                    string[] commands = Job(op);
+                    reply.Add(new XElement(NS_DCM + "status",
+                        new XElement(NS_DCM + "jobStatus", "normalEnd"),
+                        commands.Select(c => new XElement(NS_DCM + "eachSettingsStatus", new XAttribute("CmdID", c), SupportedCommands.Contains(c) ? "complete" : "notSupported")),
+                        new XElement(NS_DCM + "settingsReflectionStatus", 0)));
+                    break;
+                case "getExportData":
+                    string cid = "dcmexport@127.0.0.1";
+                    attachment = Encoding.UTF8.GetBytes(new XElement("DCMData", Job(op).Select(c => new XElement("Command", new XAttribute("ID", c)))).ToString());
+                    reply.Add(new XElement(NS_DCM + "DCMFile", new XAttribute("href", "cid:" + cid)));
+                    break;
+                default:
+                    Fault(i_ctx.Response, "unknown operation " + op.Name.LocalName);
+                    return;
+            }
+            byte[] soap = Encoding.UTF8.GetBytes(Envelope(reply.ToString()));
+            if (attachment == null)
+            {
+                Write(i_ctx.Response, 200, "text/xml; charset=UTF-8", soap);
+                return;
+            }
+            using (var ms = new MemoryStream())
+            {
+                Action<string> put = s => { byte[] b = Encoding.ASCII.GetBytes(s); ms.Write(b, 0, b.Length); };
+                put($"--{BOUNDARY}\r\nContent-Type: text/xml; charset=UTF-8\r\nContent-Transfer-Encoding: binary\r\nContent-ID: <root@127.0.0.1>\r\n\r\n");
+                ms.Write(soap, 0, soap.Length);
+                put($"\r\n--{BOUNDARY}\r\nContent-Type: application/octet-stream\r\nContent-Transfer-Encoding: binary\r\nContent-ID: <dcmexport@127.0.0.1>\r\n\r\n");
+                ms.Write(attachment, 0, attachment.Length);
+                put($"\r\n--{BOUNDARY}--\r\n");
+                Write(i_ctx.Response, 200, $"Multipart/Related; boundary=\"{BOUNDARY}\"; start=\"<root@127.0.0.1>\"; type=\"text/xml\"", ms.ToArray());
+            }
+        }
+
+        private string[] Job(XElement i_op)
+        {
+            int jobNumber = (int)i_op.Element(NS_DCM + "jobNumber");
+            lock (m_jobs) { return m_jobs[jobNumber - 1]; }
+        }
+
+        private static string Envelope(string i_body)
+        {
+            return $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><s:Envelope xmlns:s=\"{NS_SOAP}\"><s:Body>{i_body}</s:Body></s:Envelope>";
+        }
+
+        private static void Fault(HttpListenerResponse i_response, string i_message)
+        {
+            string fault = $"<s:Fault><faultcode>s:Client</faultcode><faultstring>{i_message}</faultstring><detail><ns10:error xmlns:ns10=\"{NS_DCM}\">{i_message}</ns10:error></detail></s:Fault>";
+            Write(i_response, 500, "text/xml; charset=UTF-8", Encoding.UTF8.GetBytes(Envelope(fault)));
+        }
+
+        private static void Write(HttpListenerResponse i_response, int i_status, string i_contentType, byte[] i_body)
+        {
+            i_response.StatusCode = i_status;
+            i_response.ContentType = i_contentType;
+            i_response.ContentLength64 = i_body.Length;
+            i_response.OutputStream.Write(i_body, 0, i_body.Length);
+            i_response.Close();
+        }
+
+        public void Dispose()
+        {
+            m_listener.Close();
+        }
+    }
+}
