@@ -50,7 +50,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.SecurityPolicy.Proxy {
 			using (System.Xml.XmlReader xmlReader = returnMessage.GetReaderAtBodyContents()) {
 			// The default namespace must match the response root element, or Deserialize throws
 			// InvalidOperationException.
-			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(authSecAdminResponse), "http://www.vendor.example/ns/active/SecurityPolicy"); 
+			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(authSecAdminResponse), "http://www.selnevel.com/ns/active/SecurityPolicy"); 
 			authSecAdminResponse retVal = serializer.Deserialize(xmlReader) as authSecAdminResponse; 
 			return retVal.AUTH_SEC_ADMIN_RESULT; 
 			}
@@ -70,7 +70,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.SecurityPolicy.Proxy {
 			System.ServiceModel.Channels.Message returnMessage = ((SecurityPolicyPort)(this)).changeSecAdminPassword(inValue);
             SecurityPolicyResponceMessageAnalyzer.ValidateSoapFault(returnMessage);
 			using (System.Xml.XmlReader xmlReader = returnMessage.GetReaderAtBodyContents()) {
-			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(changeSecAdminPasswordResponse), "http://www.vendor.example/ns/active/SecurityPolicy"); 
+			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(changeSecAdminPasswordResponse), "http://www.selnevel.com/ns/active/SecurityPolicy"); 
 			changeSecAdminPasswordResponse retVal = serializer.Deserialize(xmlReader) as changeSecAdminPasswordResponse; 
 			return retVal.CHANGE_SEC_ADMIN_PASSWORD_RESULT; 
 			}
@@ -86,7 +86,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.SecurityPolicy.Proxy {
 			System.ServiceModel.Channels.Message returnMessage = ((SecurityPolicyPort)(this)).getPolicyVersion(inValue);
             SecurityPolicyResponceMessageAnalyzer.ValidateSoapFault(returnMessage);
 			using (System.Xml.XmlReader xmlReader = returnMessage.GetReaderAtBodyContents()) {
-			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(getPolicyVersionResponse), "http://www.vendor.example/ns/active/SecurityPolicy"); 
+			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(getPolicyVersionResponse), "http://www.selnevel.com/ns/active/SecurityPolicy"); 
 			getPolicyVersionResponse retVal = serializer.Deserialize(xmlReader) as getPolicyVersionResponse; 
 			return retVal.POLICY_VERSION; 
 			}
@@ -106,7 +106,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.SecurityPolicy.Proxy {
 			System.ServiceModel.Channels.Message returnMessage = ((SecurityPolicyPort)(this)).getSupportPolicyVersion(inValue);
             SecurityPolicyResponceMessageAnalyzer.ValidateSoapFault(returnMessage);
 			using (System.Xml.XmlReader xmlReader = returnMessage.GetReaderAtBodyContents()) {
-			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(getSupportPolicyVersionResponse), "http://www.vendor.example/ns/active/SecurityPolicy"); 
+			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(getSupportPolicyVersionResponse), "http://www.selnevel.com/ns/active/SecurityPolicy"); 
 			getSupportPolicyVersionResponse retVal = serializer.Deserialize(xmlReader) as getSupportPolicyVersionResponse; 
 			return retVal.POLICY_VERSION; 
 			}
@@ -125,7 +125,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.SecurityPolicy.Proxy {
 			System.ServiceModel.Channels.Message returnMessage = ((SecurityPolicyPort)(this)).getPolicyChangedCount(inValue);
             SecurityPolicyResponceMessageAnalyzer.ValidateSoapFault(returnMessage);
 			using (System.Xml.XmlReader xmlReader = returnMessage.GetReaderAtBodyContents()) {
-			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(getPolicyChangedCountResponse), "http://www.vendor.example/ns/active/SecurityPolicy"); 
+			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(getPolicyChangedCountResponse), "http://www.selnevel.com/ns/active/SecurityPolicy"); 
 			getPolicyChangedCountResponse retVal = serializer.Deserialize(xmlReader) as getPolicyChangedCountResponse; 
 			return retVal.POLICY_CHANGED_COUNT; 
 			}
