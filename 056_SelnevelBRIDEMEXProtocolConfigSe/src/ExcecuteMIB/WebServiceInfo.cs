@@ -164,7 +164,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig.ExcecuteMIB
                 // Each entry's state is written to the state column OID plus its LastOid, so
                 // LastOid must be the row index read back by Get. An entry from a different
                 // address family would address the wrong table.
-                requestOidList.Add(new SnmpSetRequest(webServiceInfoStateOid + "." + i.LastOid, SnmpSetRequest.VarBindType.Int, i.CanWebServiceInfoState));
+                requestOidList.Add(new SnmpSetRequest((webServiceInfoStateOid + "." + i.LastOid).Split('.').Select(uint.Parse).ToArray(), SnmpSetRequest.VarBindType.INTEGER, i.CanWebServiceInfoState));
 
                 // Log output
                 s_logger.Debug($"[{i_deviceId}] RequestOidList Oid=[{webServiceInfoStateOid}] LastOid=[{i.LastOid}] " +
@@ -220,10 +220,10 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig.ExcecuteMIB
                 s_logger.Debug($"[{i_deviceId}] CommunityName=[{communityName}]");
 
                 // Set SNMP
-                result = snmpV1.SetRequest_Unicast(i_targetIp, i_requestOidList, i_snmpV1Params.Timeout, i_snmpV1Params.Retries, ref snmpResponse);
+                result = snmpV1.SetRequest_Unicast(i_targetIp, i_requestOidList, i_snmpV1Params.Timeout, i_snmpV1Params.Retries, out snmpResponse);
 
                 // To communicate succeeded when, store small Community name which communicated in SnmpPreference, and the item.
-                if (result && snmpResponse != null && snmpResponse.ErrorStatus == Constants.SnmpErrorStatus.NOERROR)
+                if (result && snmpResponse != null && snmpResponse.ErrorStatus == Constants.SnmpErrorStatus.NoError)
                 {
                     s_logger.Debug($"[{i_deviceId}] CommunityName=[{communityName}] setResult=[{result}] ErrorStatus=[{snmpResponse.ErrorStatus}]");
 
@@ -287,7 +287,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig.ExcecuteMIB
                                                                     i_snmpV3Params.Timeout, i_snmpV3Params.Retries, out snmpResponse);
 
             // OK when there is no response error status of setting.
-            if (result && snmpResponse != null && snmpResponse.ErrorStatus == Constants.SnmpErrorStatus.NOERROR)
+            if (result && snmpResponse != null && snmpResponse.ErrorStatus == Constants.SnmpErrorStatus.NoError)
             {
                 s_logger.Debug($"[{i_deviceId}] setResult=[{result}] ErrorStatus=[{snmpResponse.ErrorStatus}]");
 
@@ -333,9 +333,9 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig.ExcecuteMIB
                 // actually used. Null user name, passwords and context become empty byte arrays.
                 retSnmpV3Usm = new SnmpV3Usm(SNMPV3_MAX_MESSAGE_SIZE, 
                                                 i_snmpV3Params.MsgFlag, Encoding.UTF8.GetBytes(i_snmpV3Params.UserName ?? string.Empty), 
-                                                (Constants.AuthenticationHashAlgorithm) ((i_snmpV3Params.HashAlgorithmInfo == SnmpV3Parameters.AuthenticationHashAlgorithm.NONE) ? SnmpV3Parameters.AuthenticationHashAlgorithm.HMAC_MD5_96 : i_snmpV3Params.HashAlgorithmInfo), 
+                                                (Constants.AuthenticationHashAlgorithm) ((i_snmpV3Params.HashAlgorithmInfo == SnmpV3Parameters.AuthenticationHashAlgorithm.NOHASH) ? SnmpV3Parameters.AuthenticationHashAlgorithm.MD5 : i_snmpV3Params.HashAlgorithmInfo), 
                                                 Encoding.UTF8.GetBytes(i_snmpV3Params.AuthenticationPassword ?? string.Empty),
-                                                (Constants.PrivacyAlgorithm) ((i_snmpV3Params.PrivacyAlgorithmInfo == SnmpV3Parameters.PrivacyAlgorithm.NONE) ? SnmpV3Parameters.PrivacyAlgorithm.AES_128 : i_snmpV3Params.PrivacyAlgorithmInfo), 
+                                                (Constants.PrivacyAlgorithm) ((i_snmpV3Params.PrivacyAlgorithmInfo == SnmpV3Parameters.PrivacyAlgorithm.NOPRIV) ? SnmpV3Parameters.PrivacyAlgorithm.AES128 : i_snmpV3Params.PrivacyAlgorithmInfo), 
                                                 Encoding.UTF8.GetBytes(i_snmpV3Params.PrivacyPassword ?? string.Empty),
                                                 Encoding.UTF8.GetBytes(i_snmpV3Params.ContextName ?? string.Empty));
 
@@ -347,7 +347,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig.ExcecuteMIB
                                                             tmpUsmSynchronizeParam.EngineId,
                                                             i_snmpV3Params.Timeout,
                                                             i_snmpV3Params.Retries,
-                                                            ref o_synchronizeParam))
+                                                            out o_synchronizeParam))
                 {
                     // OK
                 }
