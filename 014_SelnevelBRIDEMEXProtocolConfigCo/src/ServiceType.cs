@@ -19,5 +19,10 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Common.Data
         /// Export Address Book Service
         /// </summary>
         ExportAddressBookService = 2,
+
+        /// <summary>
+        /// Security Policy Service
+        /// </summary>
+        SecurityPolicy = 3,
     }
 }
