@@ -1,4 +1,3 @@
-using Filter;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using System;
 using System.Collections.Generic;

@@ -146,7 +146,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils {
 			foreach (var c in i_cmds.Where(c => !string.IsNullOrWhiteSpace(c)))
 				m_sqlHelper.ExecuteNonQueryNoParam(CommandType.Text, c);
 			// Created is kept so a fresh database is not reported as Updated.
-			if (m_result == MigrateResult.Nothing)
+			if (m_result == MigrateResult.NoChange)
 				m_result = MigrateResult.Updated;
 		}
 	}

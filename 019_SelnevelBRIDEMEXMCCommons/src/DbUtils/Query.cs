@@ -1,4 +1,3 @@
-using Filter;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
