@@ -157,9 +157,9 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // The filters are copied into a new list, so the caller's collection is never changed
             // by the two filters added below. A null collection simply starts the list empty.
             var filters = deviceFilters == null ? new List<Filter>() : new List<Filter>(deviceFilters);
-            filters.Add(new Filter() { Name = "DeviceType", Operation = Filter.Op.EQUAL, Values = new string[] { deviceType } });
+            filters.Add(new Filter() { Name = "DeviceType", Operation = Filter.Op.Equal, Values = new string[] { deviceType } });
             // Only devices whose State equals the string "0" are counted.
-            filters.Add(new Filter() { Name = "State", Operation = Filter.Op.EQUAL, Values = new string[] { "0" } });
+            filters.Add(new Filter() { Name = "State", Operation = Filter.Op.Equal, Values = new string[] { "0" } });
             var query = new Query(filters);
 
             IEnumerable<Guid> deviceIds;
@@ -295,8 +295,8 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // The filters are copied so the caller's array is left unchanged, and a null array
             // starts empty. Only devices of the given type whose State is "0" are kept.
             var filters = deviceFilters == null ? new List<Filter>() : new List<Filter>(deviceFilters);
-            filters.Add(new Filter() { Name = "DeviceType", Operation = Filter.Op.EQUAL, Values = new string[] { deviceType } });
-            filters.Add(new Filter() { Name = "State", Operation = Filter.Op.EQUAL, Values = new string[] { "0" } });
+            filters.Add(new Filter() { Name = "DeviceType", Operation = Filter.Op.Equal, Values = new string[] { deviceType } });
+            filters.Add(new Filter() { Name = "State", Operation = Filter.Op.Equal, Values = new string[] { "0" } });
             var query = new Query(filters);
 
             IEnumerable<Guid> deviceIds;
@@ -374,8 +374,8 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // All region ids go into one EQUAL filter as several values. Only devices whose State
             // is "0" are counted.
             var filters = new Filter[] {
-                                                    new Filter(){Name = "RegionId", Operation = Filter.Op.EQUAL, Values = regionIds.Select(r=> r.ToString()).ToArray()},
-                                                    new Filter(){Name = "State", Operation = Filter.Op.EQUAL, Values = new string[] { "0" } }
+                                                    new Filter(){Name = "RegionId", Operation = Filter.Op.Equal, Values = regionIds.Select(r=> r.ToString()).ToArray()},
+                                                    new Filter(){Name = "State", Operation = Filter.Op.Equal, Values = new string[] { "0" } }
                         };
             var query = new Query(filters);
             // The date range and the device query are both handed to the store as they are, with

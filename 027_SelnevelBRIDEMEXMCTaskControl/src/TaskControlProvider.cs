@@ -10,7 +10,6 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.DbUtils.Filter;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter;
 using Selnevel.BRIDEMEX.MC.Commons.G10NUtils;

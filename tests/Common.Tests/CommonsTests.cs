@@ -39,6 +39,13 @@ namespace Common.Tests
 		public TestRouting() : base("Controller") { }
 	}
 
+	public class Row
+	{
+		public string Name { get; set; }
+
+		public int Level { get; set; }
+	}
+
 	public class CommonsTests
 	{
 		[Fact]
@@ -96,6 +103,20 @@ namespace Common.Tests
 			routing.SerializedActionCall("Calc", "Store", new[] { "\"x\"", "\"" + id + "\"" });
 			Assert.Equal("x" + id, CalcController.Stored);
 			Assert.Throws<MissingMethodException>(() => routing.FuncCall<int>("Calc", "Hidden"));
+		}
+
+		[Fact]
+		public void ExecuteQueryFiltersSortsPagesAndCounts()
+		{
+			var rows = new[] { "alpha:1", "beta:2", "Alpine:3", "Alphabet:4", "gamma:3" }
+				.Select(r => new Row { Name = r.Split(':')[0], Level = int.Parse(r.Split(':')[1]) }).AsQueryable();
+			var query = new Query(new[] {
+				new Filter { Name = "Level", Operation = Filter.Op.NotEqual, Values = new[] { "2", "3" } },
+				new Filter { Name = "Name", Operation = Filter.Op.iLike, Values = new[] { "ALPH" } } },
+				new Sort("Level", false), 0, 1);
+			Assert.Equal(new[] { "Alphabet" }, rows.ExecuteQuery(query).Select(r => r.Name));
+			Assert.Equal(5, query.Count(Query.Of.Total));
+			Assert.Equal(2, query.Count(Query.Of.Filtered));
 		}
 
 		[Fact]

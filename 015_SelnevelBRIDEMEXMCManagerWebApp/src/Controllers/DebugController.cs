@@ -79,8 +79,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
 
             var filters = new[]
             {
-                    new Filter { Name = "State", Operation = Filter.Op.Eq,	Values = new[] { "1" } },
-                    new Filter { Name = "Status", Operation = Filter.Op.Ne,	Values = new[] { $"{(int)AgentDTO.AgentStatus.Disabled}" } }
+                    new Filter { Name = "State", Operation = Filter.Op.Equal,	Values = new[] { "1" } },
+                    new Filter { Name = "Status", Operation = Filter.Op.NotEqual,	Values = new[] { $"{(int)AgentDTO.AgentStatus.Disabled}" } }
                 };
             var query = new Query(filters, null);
 

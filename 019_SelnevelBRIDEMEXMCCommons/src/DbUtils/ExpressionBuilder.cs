@@ -135,7 +135,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
             return ParameterRebinder.ReplaceParameters(map, operand);
         }
 
-        private static readonly MethodInfo ContainsMethod = typeof(string).GetMethod("Contains");
+        private static readonly MethodInfo ContainsMethod = typeof(string).GetMethod("Contains", new[] { typeof(string) });
         /// <summary>
         /// The string-only overloads are named explicitly because StartsWith and EndsWith have
         /// several overloads.

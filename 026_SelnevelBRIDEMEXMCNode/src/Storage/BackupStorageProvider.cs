@@ -1,5 +1,4 @@
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.DbUtils.Filter;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -324,7 +323,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
             // Filter names are mapped through the resource's ColumnsMap so the same device filters
             // can be applied to resource records. Names missing from the map pass through
             // unchanged.
-            var deviceFiltersForResources = (deviceFilters ?? new List<Filter>()).Select(f => new Commons.DbUtils.Filter.Filter()
+            var deviceFiltersForResources = (deviceFilters ?? new List<Filter>()).Select(f => new Commons.DbUtils.Filter()
             {
                 Name = deviceResource.ColumnsMap.ContainsKey(f.Name) ? deviceResource.ColumnsMap[f.Name] : f.Name,
                 Operation = f.Operation,

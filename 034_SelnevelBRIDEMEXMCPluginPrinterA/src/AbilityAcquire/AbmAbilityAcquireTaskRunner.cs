@@ -115,13 +115,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire
                 new Filter
                 {
                     Name = Reflection.GenerateSelector<DeviceBaseEntity>(d => d.Manufacturer),
-                    Operation = Filter.Op.LIKE,
+                    Operation = Filter.Op.like,
                     Values = new [] { "Selnevel" }
                 },
                 new Filter
                 {
                     Name = Reflection.GenerateSelector<DeviceBaseEntity>(d => d.State),
-                    Operation = Filter.Op.EQUAL,
+                    Operation = Filter.Op.Equal,
                     Values = new[] { "0" }
                 }
             };
@@ -130,7 +130,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire
                 new Filter
                 {
                     Name = Reflection.GenerateSelector<AbmAbility>(a => a.IsSupport),
-                    Operation = Filter.Op.EQUAL,
+                    Operation = Filter.Op.Equal,
                     Values = new[] {"0"}
                 }
             };

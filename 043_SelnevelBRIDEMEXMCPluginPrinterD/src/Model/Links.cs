@@ -84,6 +84,6 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model
             }
         }
 
-        private static Query q_selnevelDevices = new Query(new Filter[] { new Filter { Operation = Filter.Op.Eq, Name = "Manufacturer", Values = new string[] { "Selnevel" } } });
+        private static Query q_selnevelDevices = new Query(new Filter[] { new Filter { Operation = Filter.Op.Equal, Name = "Manufacturer", Values = new string[] { "Selnevel" } } });
     }
 }

@@ -312,25 +312,25 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                 value = value.ToLowerInvariant();
                 switch (filter.Operation)
                 {
-                    case Filter.Op.IN:
+                    case Filter.Op.In:
                         isOk = filter.Values.Contains(value);
                         break;
 
-                    case Filter.Op.BEGINS_WITH:
+                    case Filter.Op.StartsWith:
                         // Ordinal culture-sensitive StartsWith/EndsWith on lowercased strings; an
                         // empty filter value matches every printer.
                         isOk = filter.Values.Any(v => value.StartsWith(v));
                         break;
 
-                    case Filter.Op.ENDS_WITH:
+                    case Filter.Op.EndsWith:
                         isOk = filter.Values.Any(v => value.EndsWith(v));
                         break;
 
-                    case Filter.Op.CONTAINS:
+                    case Filter.Op.Contains:
                         isOk = filter.Values.Any(v => value.Contains(v));
                         break;
 
-                    case Filter.Op.NOT_IN:
+                    case Filter.Op.NotIn:
                         isOk = !filter.Values.Contains(value);
                         break;
                 }

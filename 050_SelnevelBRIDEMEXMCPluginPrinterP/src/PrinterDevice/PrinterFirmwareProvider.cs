@@ -46,7 +46,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
         public PrinterFirmwareReport GetPrinterFirmwares(Guid deviceId)
         {
             // DeviceId is compared as a string, so the Guid is converted with ToString.
-            var filters = new[] {new Filter {Name = "DeviceId", Operation = Filter.Op.Eq, Values = new[] {deviceId.ToString()}}};
+            var filters = new[] {new Filter {Name = "DeviceId", Operation = Filter.Op.Equal, Values = new[] {deviceId.ToString()}}};
 
             var device = GetDevice(deviceId);
             var resources = db.GetResources(typeof(Firmware).Name, filters);

@@ -232,7 +232,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
             // added, so the caller's collection is not changed.
             deviceFilters = new List<Filter>(deviceFilters)
             {
-                { new Filter { Name = "Manufacturer", Operation = Filter.Op.EQ, Values = new[] { "Selnevel" } } }
+                { new Filter { Name = "Manufacturer", Operation = Filter.Op.Equal, Values = new[] { "Selnevel" } } }
             };
             var deviceIds = GetDeviceIds(deviceFilters, i_take: int.MaxValue);
             var query = from res in db.GetResourceWithoutDeviceEntity()

@@ -4,7 +4,6 @@ using System.Data;
 using System.ServiceModel;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.DbUtils.Filter;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
 using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;

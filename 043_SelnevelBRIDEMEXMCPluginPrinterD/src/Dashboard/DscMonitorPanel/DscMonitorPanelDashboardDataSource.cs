@@ -37,7 +37,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.DscMonitorPan
                     new Filter
                     {
                         Name = $"LastModified",
-                        Operation = Filter.Op.Ge,
+                        Operation = Filter.Op.GreaterThanOrEqual,
                         Values = new string[]{ settings.Utc }
                     }
 

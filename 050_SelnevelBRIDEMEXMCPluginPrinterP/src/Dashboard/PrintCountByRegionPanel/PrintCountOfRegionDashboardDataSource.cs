@@ -73,7 +73,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintCount
             return new Filter()
             {
                 Name = columnName,
-                Operation = Filter.Op.EQ,
+                Operation = Filter.Op.Equal,
                 Values = new string[] { regionId.ToString() }
             };
         }

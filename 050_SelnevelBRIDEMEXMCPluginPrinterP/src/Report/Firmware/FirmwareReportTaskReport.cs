@@ -29,7 +29,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Firmware
                     new Filter
                     {
                         Name = "ProductName",
-                        Operation = Filter.Op.EqualTo,
+                        Operation = Filter.Op.Equal,
                         Values = new[] {s.Product},
                     },
                 };
