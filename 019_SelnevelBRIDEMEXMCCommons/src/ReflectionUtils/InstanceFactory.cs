@@ -39,7 +39,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 				if (m_types != null && assemblies.Length == m_assemblyCount)
 					return m_types;
 				var types = new Dictionary<string, Type>();
-				foreach (var type in assemblies.Where(a => !a.IsDynamic).SelectMany(LoadableTypes))
+				foreach (var type in assemblies.Where(a => !a.IsDynamic && !a.GlobalAssemblyCache).SelectMany(LoadableTypes))
 				{
 					if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters || type == typeof(T)
 						|| !typeof(T).IsAssignableFrom(type))

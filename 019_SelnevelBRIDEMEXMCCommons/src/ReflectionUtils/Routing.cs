@@ -42,15 +42,15 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 		}
 
 		/// <summary>
-		/// The method is chosen by name, number of arguments and their types; i_types holds the
-		/// declared types of the arguments (a null argument fits any reference type).
+		/// The method is chosen by name, number of arguments and their types (a null argument fits
+		/// any parameter that can be null).
 		/// </summary>
-		private object Call(string i_controller, string i_operation, Type[] i_types, object[] i_args)
+		private object Call(string i_controller, string i_operation, params object[] i_args)
 		{
 			var instance = InstanceOf(i_controller);
 			var method = Routables(instance, i_operation, i_args.Length).FirstOrDefault(m =>
 				m.GetParameters().Select((p, i) => i_args[i] == null
-					? !p.ParameterType.IsValueType || i_types[i] == p.ParameterType
+					? !p.ParameterType.IsValueType || Nullable.GetUnderlyingType(p.ParameterType) != null
 					: p.ParameterType.IsAssignableFrom(i_args[i].GetType())).All(b => b));
 			if (method == null)
 				throw new MissingMethodException(i_controller, i_operation);
@@ -79,41 +79,37 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 
 		public void ActionCall(string i_controller, string i_operation, params object[] i_args)
 		{
-			i_args = i_args ?? new object[] { null };
-			Call(i_controller, i_operation, i_args.Select(a => a?.GetType() ?? typeof(object)).ToArray(), i_args);
+			Call(i_controller, i_operation, i_args ?? new object[] { null });
 		}
 
 		public void ActionCall<T1>(string i_controller, string i_operation, T1 i_arg1)
 		{
-			Call(i_controller, i_operation, new[] { typeof(T1) }, new object[] { i_arg1 });
+			Call(i_controller, i_operation, i_arg1);
 		}
 
 		public TResult FuncCall<TResult>(string i_controller, string i_operation)
 		{
-			return (TResult)Call(i_controller, i_operation, new Type[0], new object[0]);
+			return (TResult)Call(i_controller, i_operation);
 		}
 
 		public TResult FuncCall<T1, TResult>(string i_controller, string i_operation, T1 i_arg1)
 		{
-			return (TResult)Call(i_controller, i_operation, new[] { typeof(T1) }, new object[] { i_arg1 });
+			return (TResult)Call(i_controller, i_operation, i_arg1);
 		}
 
 		public TResult FuncCall<T1, T2, TResult>(string i_controller, string i_operation, T1 i_arg1, T2 i_arg2)
 		{
-			return (TResult)Call(i_controller, i_operation, new[] { typeof(T1), typeof(T2) },
-				new object[] { i_arg1, i_arg2 });
+			return (TResult)Call(i_controller, i_operation, i_arg1, i_arg2);
 		}
 
 		public TResult FuncCall<T1, T2, T3, TResult>(string i_controller, string i_operation, T1 i_arg1, T2 i_arg2, T3 i_arg3)
 		{
-			return (TResult)Call(i_controller, i_operation, new[] { typeof(T1), typeof(T2), typeof(T3) },
-				new object[] { i_arg1, i_arg2, i_arg3 });
+			return (TResult)Call(i_controller, i_operation, i_arg1, i_arg2, i_arg3);
 		}
 
 		public TResult FuncCall<T1, T2, T3, T4, TResult>(string i_controller, string i_operation, T1 i_arg1, T2 i_arg2, T3 i_arg3, T4 i_arg4)
 		{
-			return (TResult)Call(i_controller, i_operation, new[] { typeof(T1), typeof(T2), typeof(T3), typeof(T4) },
-				new object[] { i_arg1, i_arg2, i_arg3, i_arg4 });
+			return (TResult)Call(i_controller, i_operation, i_arg1, i_arg2, i_arg3, i_arg4);
 		}
 
 		/// <summary>
