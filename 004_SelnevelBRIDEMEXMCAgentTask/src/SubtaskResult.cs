@@ -32,20 +32,20 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
         }
 
         /// <summary>
-        /// Suspended counts as cancelled; any status not listed maps to None.
+        /// CANCELING counts as cancelled and TIMEOUT as an exception; any status not listed maps to None.
         /// </summary>
         public static StatusCode StatusToStatus(SubtaskInstanceDTO.TaskStatus status)
         {
             switch (status)
             {
-                case SubtaskInstanceDTO.TaskStatus.Succeed:
+                case SubtaskInstanceDTO.TaskStatus.COMPLETED:
                     return StatusCode.OK;
-                case SubtaskInstanceDTO.TaskStatus.Cancelled:
-                case SubtaskInstanceDTO.TaskStatus.Suspended:
+                case SubtaskInstanceDTO.TaskStatus.CANCELED:
+                case SubtaskInstanceDTO.TaskStatus.CANCELING:
                     return StatusCode.Cancel;
-                case SubtaskInstanceDTO.TaskStatus.Failure:
+                case SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED:
                     return StatusCode.Error;
-                case SubtaskInstanceDTO.TaskStatus.Exception:
+                case SubtaskInstanceDTO.TaskStatus.TIMEOUT:
                     return StatusCode.Exception;
                 default:
                     return StatusCode.None;

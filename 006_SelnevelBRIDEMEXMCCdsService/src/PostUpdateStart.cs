@@ -76,7 +76,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService
 
             // Only a delivery whose download has started may enter the update. Any other status is
             // rejected before anything is written.
-            if (DeliveryStatus.DOWNLOAD_STARTED != firstFirmDeliveryBase.Status)
+            if (DeliveryStatus.Received != firstFirmDeliveryBase.Status)
             {
                 oResult = new responseType().ToInvalidDeliveryInfo(s_soapMethodType);
                 m_logger.Error($"{oResult.resultCode:X}:invalid status[{firstFirmDeliveryBase.Status}]");
@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService
             }
 
             // ===== ステータスの更新
-            firstFirmDeliveryBase.Status = DeliveryStatus.UPDATE_PROGRESSING;
+            firstFirmDeliveryBase.Status = DeliveryStatus.Updating;
             // The status is written before the start time. If the second write fails, the status
             // has already changed while UpdateStartTime is still unset.
             oResult = DeliveryInfoUtil.UpdateFirmDeliveryBase(s_soapMethodType, provider, firstFirmDeliveryBase);

@@ -273,7 +273,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
         private static bool IsStatusFromDevice(DevStatus status)
         {
             // DeviceError is the only status treated as not reported by the device itself.
-            return status != DevStatus.DeviceError;
+            return status != DevStatus.Unknown;
         }
 
         /// <summary>

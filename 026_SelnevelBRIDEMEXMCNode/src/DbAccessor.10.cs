@@ -2,7 +2,6 @@ using Selnevel.BRIDEMEX.MC.Commons.Constants;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 using Selnevel.BRIDEMEX.MC.Commons.StringUtils;
-using Selnevel.BRIDEMEX.MC.DTO.Device;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;

@@ -12,7 +12,7 @@ using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using Newtonsoft.Json;
 using NLog;
-using Selnevel.BRIDEMEX.MC.DTO.MA.AgentDTO;
+using static Selnevel.BRIDEMEX.MC.DTO.MA.AgentDTO;
 using Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter;
 using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 

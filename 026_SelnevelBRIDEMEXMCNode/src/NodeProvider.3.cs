@@ -10,7 +10,6 @@ using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.DTO.Db;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
-using Selnevel.BRIDEMEX.MC.DTO.MA.UI;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;

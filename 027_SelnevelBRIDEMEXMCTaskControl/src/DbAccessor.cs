@@ -430,7 +430,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                     AgentId = i_entity.AgentId,
                     DeviceId = i_entity.DeviceId,
                     Contents = i_entity.Contents,
-                    Status = SubtaskInstanceDTO.TaskStatus.waiting
+                    Status = SubtaskInstanceDTO.TaskStatus.WAITING
                 };
                 i_IdSetter(entity, agentId);
                 // 子機起動が一か所でも失敗したらタスクが落ちる問題への対応

@@ -112,7 +112,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 using (var provider = new NodeProvider())
                 {
                     var nonActiveAgentIds = from a in provider.GetAgents()
-                                            where a.State != Agent.AgentState.ACTIVE
+                                            where a.State != AgentDTO.AgentState.ACTIVE
                                             select a.AgentId;
                     db.DeleteAgentNotifications(nonActiveAgentIds);
                 }
@@ -1155,7 +1155,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             {
                 // Only ACTIVE agents that also satisfy the predicate get a subtask.
                 ids = (from a in provider.GetAgents()
-                       where a.State == Agent.AgentState.ACTIVE && i_predicate(a)
+                       where a.State == AgentDTO.AgentState.ACTIVE && i_predicate(a)
                        select a.AgentId)
                        .ToList();
             }
@@ -1174,7 +1174,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             using (var provider = new NodeProvider())
             {
                 ids = (from a in provider.GetAgents()
-                       where a.State == Agent.AgentState.ACTIVE
+                       where a.State == AgentDTO.AgentState.ACTIVE
                        select a.AgentId)
                       .ToList();
             }
@@ -1447,7 +1447,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 using (var tp = new TaskControlProvider())
                 {
                     var ids = (from a in provider.GetAgents()
-                               where a.State == Agent.AgentState.ACTIVE
+                               where a.State == AgentDTO.AgentState.ACTIVE
                                select a.AgentId)
                               .ToList();
                     tp.AddAgentNotifications(ids, ob, op, args);

@@ -53,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                     taskProvider.GetTaskTargetDevices(i_batchTaskId)
                         .Join(nodeProvider.GetAgents(null), dev => dev.AgentId, agent => agent.AgentId,
                         (dev, agent) => new {devices = dev, status = agent.State})
-                        .Where(devAgent => devAgent.status == DTO.MA.AgentDTO.AgentState.Normal)
+                        .Where(devAgent => devAgent.status == DTO.MA.AgentDTO.AgentState.ACTIVE)
                         .Select(devAgent => devAgent.devices)?.ToList();
             }
 

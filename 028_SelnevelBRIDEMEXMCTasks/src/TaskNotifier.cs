@@ -33,19 +33,19 @@ namespace Selnevel.BRIDEMEX.MC.Tasks
             // value of 9 mails on success and failure only.
             switch (taskInstance.Status)
             {
-                case SubtaskInstanceDTO.TaskStatus.Succeeded:
+                case SubtaskInstanceDTO.TaskStatus.COMPLETED:
                     if ((taskInstance.NotifyConditions & 0x00000008) != 0)
                         conditionText = L10N.X("base", "taskresult.notify.subject.success", language);
                     break;
-                case SubtaskInstanceDTO.TaskStatus.Failed:
+                case SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED:
                     if ((taskInstance.NotifyConditions & 0x00000001) != 0)
                         conditionText = L10N.X("base", "taskresult.notify.subject.error", language);
                     break;
-                case SubtaskInstanceDTO.TaskStatus.Canceled:
+                case SubtaskInstanceDTO.TaskStatus.CANCELED:
                     if ((taskInstance.NotifyConditions & 0x00000002) != 0)
                         conditionText = L10N.X("base", "taskresult.notify.subject.cancel", language);
                     break;
-                case SubtaskInstanceDTO.TaskStatus.Timeout:
+                case SubtaskInstanceDTO.TaskStatus.TIMEOUT:
                     if ((taskInstance.NotifyConditions & 0x00000004) != 0)
                         conditionText = L10N.X("base", "taskresult.notify.subject.timeout", language);
                     break;

@@ -63,7 +63,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
                 var r = new SubtaskResultDTO();
                 r.AddCommonError(SubtaskErrorStatus.PluginError, AbmSubtaskResultError.AbmAbilityNotSupportErrorStr);
                 instance.Result = JsonConvert.SerializeObject(r);
-                instance.Status = SubtaskInstanceDTO.TaskStatus.WorkingStatusError;
+                instance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 // Setting WorkingStatusError and the UTC end time here closes the subtask at
                 // creation; otherwise it keeps the default status and no end date.
                 instance.EndedDate = DateTime.UtcNow;

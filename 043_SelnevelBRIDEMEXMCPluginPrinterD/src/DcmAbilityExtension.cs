@@ -143,7 +143,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
                 result.AddCommonError(SubtaskErrorStatus.GenericError, erroMsg);
 
                 subtask.Result = Newtonsoft.Json.JsonConvert.SerializeObject(result);
-                subtask.Status = SubtaskInstanceDTO.TaskStatus.Failed;
+                subtask.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 subtask.EndedDate = DateTime.UtcNow;
             }
         }

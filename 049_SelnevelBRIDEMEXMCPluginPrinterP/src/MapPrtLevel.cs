@@ -18,7 +18,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma
             { 0, DeviceStatusDTO.SeverityLevel.Normal }, 
             { 1, DeviceStatusDTO.SeverityLevel.Warning }, 
             { 2, DeviceStatusDTO.SeverityLevel.Error }, 
-            { 3, DeviceStatusDTO.SeverityLevel.Fatal }, 
+            { 3, DeviceStatusDTO.SeverityLevel.Critical }, 
             // Transient 
             { 4, DeviceStatusDTO.SeverityLevel.Error }, 
             // Sleep 

@@ -120,14 +120,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager
             {
                 var allNotifications = provider.GetAgentNotifications().ToList();
                 var startedNotifications = allNotifications
-                    .Where(n => n.IsStartTaskNotification())
+                    .Where(n => n.ToDto().IsStartTaskNotification())
                     .CombineTaskInstanceId(n => n.Arguments[1]);
 
                 // Joins pending cancel requests to pending start requests on task instance id. A
                 // cancel keeps its instance id in argument 0 and a start keeps it in argument 1.
                 // Each matching pair is removed together, so the start is never sent.
                 var op_pairs = allNotifications
-                    .Where(n => n.IsCancelTaskNotification())
+                    .Where(n => n.ToDto().IsCancelTaskNotification())
                     .CombineTaskInstanceId(n => n.Arguments[0])
                     .Join(
                         startedNotifications, // join itself
@@ -143,11 +143,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                     // Only Idle or Snoozing subtasks are cancelled, and subtasks already running
                     // keep their status. The list is materialized before any update is written.
                     foreach (var subtask in provider.GetSubtaskInstances(pair.instanceId)
-                        .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.Idle ||
-                                         subtask.Status == SubtaskInstanceDTO.TaskStatus.Snoozing)
+                        .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.NEW ||
+                                         subtask.Status == SubtaskInstanceDTO.TaskStatus.WAITING)
                         .ToList())
                     {
-                        subtask.Status = SubtaskInstanceDTO.TaskStatus.Cancelled;
+                        subtask.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                         subtask.EndedDate = DateTime.UtcNow;
                         provider.UpdateSubtaskInstance(subtask);
                     }
@@ -156,11 +156,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                     foreach (var t in provider.GetChildrenTaskInstance(pair.instanceId))
                     {
                         foreach (var subtask in provider.GetSubtaskInstances(t.InstanceId)
-                            .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.Idle ||
-                                             subtask.Status == SubtaskInstanceDTO.TaskStatus.Snoozing)
+                            .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.NEW ||
+                                             subtask.Status == SubtaskInstanceDTO.TaskStatus.WAITING)
                             .ToList())
                         {
-                            subtask.Status = SubtaskInstanceDTO.TaskStatus.Cancelled;
+                            subtask.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                             subtask.EndedDate = DateTime.UtcNow;
                             provider.UpdateSubtaskInstance(subtask);
                         }
@@ -177,12 +177,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                 // A start notification still queued after TaskTimeoutSpan (3 hours) is treated as
                 // never delivered.
                 var startNotifications = provider.GetAgentNotifications()
-                    .Where(n => n.IsStartTaskNotification())
+                    .Where(n => n.ToDto().IsStartTaskNotification())
                     .Where(n => (now - n.CreatedDate) > TaskTimeoutSpan)
                     .ToList();
 
                 var cancelNotifications = provider.GetAgentNotifications()
-                    .Where(n => n.IsCancelTaskNotification())
+                    .Where(n => n.ToDto().IsCancelTaskNotification())
                     .CombineTaskInstanceId(n => n.Arguments[0])
                     .ToList();
 
@@ -194,12 +194,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                     var instanceId = Guid.Parse(JsonConvert.DeserializeObject<string>(n.Arguments[1]));
                     var subtasks = provider.GetSubtaskInstances(instanceId, n.AgentId).ToList();
 
-                    var endStatus = SubtaskInstanceDTO.TaskStatus.Timeout;
+                    var endStatus = SubtaskInstanceDTO.TaskStatus.TIMEOUT;
                     // If a cancel for the same instance is also queued, the subtasks end as
                     // Cancelled instead of Timeout.
                     if (cancelNotifications.Any(n_with_tid => n_with_tid.TaskInstanceId == instanceId))
                     {
-                        endStatus = SubtaskInstanceDTO.TaskStatus.Cancelled;
+                        endStatus = SubtaskInstanceDTO.TaskStatus.CANCELED;
                         // delete task cancel notification immediately as no notification send agent corresponding to this task.
                         cancelNotifications.Where(n_with_tid => n_with_tid.TaskInstanceId == instanceId).ToList().ForEach(
                             n_with_tid => provider.DeleteAgentNotification(n_with_tid.AgentNotification.NotificationId));
@@ -231,12 +231,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                 // Instances that still have a queued start notification are handled by
                 // DeleteTimeoutTaskNotifications, so they are excluded here.
                 instanceIds = provider.GetAgentNotifications()
-                  .Where(n => n.IsStartTaskNotification())
+                  .Where(n => n.ToDto().IsStartTaskNotification())
                   .Select(n => Guid.Parse(JsonConvert.DeserializeObject<string>(n.Arguments[1])))
                   .ToList();
                 // getting tasks without start notifications and no end date and all subtask had ended, Should clean up these tasks.
                 tasks = provider.GetTaskInstances().Where(t => !instanceIds.Contains(t.InstanceId) && !t.EndedDate.HasValue && (now - t.CreatedDate > TaskTimeoutSpan))
-                     .Where(t => !t.IsTerminated() && t.Status != SubtaskInstanceDTO.TaskStatus.Idle).ToList();
+                     .Where(t => !t.IsTerminated() && t.Status != SubtaskInstanceDTO.TaskStatus.NEW).ToList();
             }
             foreach (var task in tasks)
             {
@@ -272,8 +272,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                     using (var provider = new TaskControlProvider())
                     {
                         childTaskIds = provider.GetChildrenTaskInstance(task.InstanceId)
-                                .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.Idle ||
-                                                    subtask.Status == SubtaskInstanceDTO.TaskStatus.Snoozing)
+                                .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.NEW ||
+                                                    subtask.Status == SubtaskInstanceDTO.TaskStatus.WAITING)
                                 .Select(t => t.InstanceId)
                                 .ToList();
                     }
@@ -285,22 +285,22 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                         using (var provider = new TaskControlProvider())
                         {
                             var updated_subtasks = provider.GetSubtaskInstancesEntities(ctid)
-                           .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.Idle ||
-                                            subtask.Status == SubtaskInstanceDTO.TaskStatus.Snoozing)
+                           .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.NEW ||
+                                            subtask.Status == SubtaskInstanceDTO.TaskStatus.WAITING)
                            .ToList();
 
-                            provider.BulkUpdateSubtaskInstancesByStatus(updated_subtasks, SubtaskInstanceDTO.TaskStatus.Timeout);
+                            provider.BulkUpdateSubtaskInstancesByStatus(updated_subtasks, SubtaskInstanceDTO.TaskStatus.TIMEOUT);
                             provider.TaskEndedIfAllSubtaskEnded(ctid);
                         }
                     }
                     using (var provider = new TaskControlProvider())
                     {
                         var updated_subtasks = provider.GetSubtaskInstancesEntities(task.InstanceId)
-                       .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.Idle ||
-                                        subtask.Status == SubtaskInstanceDTO.TaskStatus.Snoozing)
+                       .Where(subtask => subtask.Status == SubtaskInstanceDTO.TaskStatus.NEW ||
+                                        subtask.Status == SubtaskInstanceDTO.TaskStatus.WAITING)
                        .ToList();
 
-                        provider.BulkUpdateSubtaskInstancesByStatus(updated_subtasks, SubtaskInstanceDTO.TaskStatus.Timeout);
+                        provider.BulkUpdateSubtaskInstancesByStatus(updated_subtasks, SubtaskInstanceDTO.TaskStatus.TIMEOUT);
                         provider.TaskEndedIfAllSubtaskEnded(task.InstanceId);
                     }
                 }
@@ -451,7 +451,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager
                 using (var nodeProvider = new NodeProvider())
                 {
                     // Only Active agents are pinged, whatever their status flags.
-                    var agents = nodeProvider.GetAgents().Where(a => a.State == AgentDTO.AgentState.Active);
+                    var agents = nodeProvider.GetAgents().Where(a => a.State == AgentDTO.AgentState.ACTIVE);
 
                     foreach (var agent in agents)
                     {

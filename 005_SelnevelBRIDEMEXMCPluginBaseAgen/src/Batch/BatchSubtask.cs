@@ -91,7 +91,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
         {
             foreach (var unit in plan)
             {
-                m_results.Add(unit.TaskId.ToString(), SubtaskInstanceDTO.TaskStatus.Waiting.ToString());
+                m_results.Add(unit.TaskId.ToString(), SubtaskInstanceDTO.TaskStatus.WAITING.ToString());
                 SetAllResultWaiting(unit.If);
                 SetAllResultWaiting(unit.Else);
             }
@@ -106,13 +106,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
             foreach (var subtask in m_subtasks)
             {
                 m_batchTask.CancelSubtask(subtask);
-                m_results[subtask.TaskId] = SubtaskInstanceDTO.TaskStatus.Canceled.ToString();
+                m_results[subtask.TaskId] = SubtaskInstanceDTO.TaskStatus.CANCELED.ToString();
             }
 
-            m_results.Where(r => r.Value == SubtaskInstanceDTO.TaskStatus.Waiting.ToString()).ToList()
+            m_results.Where(r => r.Value == SubtaskInstanceDTO.TaskStatus.WAITING.ToString()).ToList()
                      .ForEach(t =>
                      {
-                         m_results[t.Key] = SubtaskInstanceDTO.TaskStatus.Canceled.ToString();
+                         m_results[t.Key] = SubtaskInstanceDTO.TaskStatus.CANCELED.ToString();
                      });
         }
 
@@ -153,8 +153,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
             }
 
             // 1. change state to Running
-            UpdateSubtaskResult(m_taskId, SubtaskInstanceDTO.TaskStatus.Running);
-            UpdateSubtaskResult(unit.TaskId, SubtaskInstanceDTO.TaskStatus.Running);
+            UpdateSubtaskResult(m_taskId, SubtaskInstanceDTO.TaskStatus.RUNNING);
+            UpdateSubtaskResult(unit.TaskId, SubtaskInstanceDTO.TaskStatus.RUNNING);
 
             // 2. run one subtask, will update the subtask state to: Success | Failed | Cancelled
             var result = RunSubtask(unit.TaskId);
@@ -185,7 +185,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
         {
             m_results[taskId.ToString()] = taskStatus.ToString();
             RouterAPIFacade.PostSubtaskResult("Batch", Guid.Parse(m_batchTask.TaskId), m_target, null, 
-                SubtaskInstanceDTO.TaskStatus.Running, JsonConvert.SerializeObject(m_results), false);
+                SubtaskInstanceDTO.TaskStatus.RUNNING, JsonConvert.SerializeObject(m_results), false);
         }
 
         private SubtaskResult.StatusCode RunSubtask(Guid taskId)
@@ -261,9 +261,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
         {
             switch (subtaskResult)
             {
-                case SubtaskResult.StatusCode.Success: return SubtaskInstanceDTO.TaskStatus.Finished;
-                case SubtaskResult.StatusCode.Cancelled: return SubtaskInstanceDTO.TaskStatus.Canceled;
-                default: return SubtaskInstanceDTO.TaskStatus.Failed;
+                case SubtaskResult.StatusCode.Success: return SubtaskInstanceDTO.TaskStatus.COMPLETED;
+                case SubtaskResult.StatusCode.Cancelled: return SubtaskInstanceDTO.TaskStatus.CANCELED;
+                default: return SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
             }
         }
     }

@@ -100,7 +100,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
         var taskID = Guid.Parse(i_subtask.TaskId);
         var targetID = Guid.Parse(i_subtask.Target);
 
-        RouterAPIFacade.PostSubtaskResult("Batch", taskID, targetID, i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.InProgress, string.Empty, false);
+        RouterAPIFacade.PostSubtaskResult("Batch", taskID, targetID, i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.RUNNING, string.Empty, false);
       }
     }
 
@@ -128,10 +128,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
 
       // Anything that is neither Canceled nor Success is reported as Failed.
       var result_status = (i_result.Status == SubtaskResult.StatusCode.Canceled)
-          ? SubtaskInstanceDTO.TaskStatus.Canceled
+          ? SubtaskInstanceDTO.TaskStatus.CANCELED
           : (i_result.Status == SubtaskResult.StatusCode.Success)
-          ? SubtaskInstanceDTO.TaskStatus.Completed
-          : SubtaskInstanceDTO.TaskStatus.Failed;
+          ? SubtaskInstanceDTO.TaskStatus.COMPLETED
+          : SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
 
       // A null result is posted as an empty string rather than serialised JSON.
       RouterAPIFacade.PostSubtaskResult("Batch", taskID, target, null, result_status, (i_result.Result != null) ? JsonConvert.SerializeObject(i_result.Result) : string.Empty, IsDirect);

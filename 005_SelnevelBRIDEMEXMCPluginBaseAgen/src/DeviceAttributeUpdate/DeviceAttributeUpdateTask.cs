@@ -30,7 +30,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.DeviceAttributeUpdate
         /// </summary>
         protected override bool OnSubtaskEnd(SubtaskResult i_result, bool isLastSubtask)
         {
-            var status = (i_result.Status == SubtaskResult.StatusCode.Success) ? SubtaskInstanceDTO.TaskStatus.Finished : NotSucceed(i_result.Status);
+            var status = (i_result.Status == SubtaskResult.StatusCode.Success) ? SubtaskInstanceDTO.TaskStatus.COMPLETED : NotSucceed(i_result.Status);
 
             var device = RouterAPIFacade.GetDevice(Guid.Parse(i_result.Target));
             // For example, device type "X" posts to "XAttributeUpdate".

@@ -37,7 +37,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
         protected SubtaskInstanceDTO.TaskStatus NotSucceed(SubtaskResult.StatusCode code)
         {
             return code == SubtaskResult.StatusCode.Cancelled ?
-                SubtaskInstanceDTO.TaskStatus.Canceled : SubtaskInstanceDTO.TaskStatus.Failed;
+                SubtaskInstanceDTO.TaskStatus.CANCELED : SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
         }
         
         public DTO.MA.CommSettingsDTO CommSettings { get; set; }
@@ -61,7 +61,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
 
         protected override bool OnSubtaskEnd(SubtaskResult i_result, bool isLastSubtask)
         {
-            var status = (i_result.Status == SubtaskResult.StatusCode.Success) ? SubtaskInstanceDTO.TaskStatus.Finished : NotSucceed(i_result.Status);
+            var status = (i_result.Status == SubtaskResult.StatusCode.Success) ? SubtaskInstanceDTO.TaskStatus.COMPLETED : NotSucceed(i_result.Status);
             RouterAPIFacade.PostSubtaskResult(GetHookerName(), Guid.Parse(i_result.TaskId),Guid.Parse(i_result.Target),null, status, 
                 Newtonsoft.Json.JsonConvert.SerializeObject(i_result.Result), IsDirect);
 
@@ -115,7 +115,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
             // Only the Long queue reports Running. Default-queue subtasks go straight from waiting
             // to their final status.
             if (i_queueName == QueueName.Long)
-                RouterAPIFacade.PostSubtaskResult(this.GetHookerName(), Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target), i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.Running,"", false);
+                RouterAPIFacade.PostSubtaskResult(this.GetHookerName(), Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target), i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.RUNNING,"", false);
         }
 
         private void EnqueueSubtasks()

@@ -422,7 +422,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.Provider
             // predicate calls back into db and cannot be translated to SQL. The predicate then
             // issues up to two lookups per candidate id.
             var timeout = db.GetFirmDeliveryBases().Where(x => statuses.Contains((DeliveryStatus)x.Status)).Select(x => x.DeliveryId).ToList().Where(deliveryTime);
-            db.UpdateFirmDeliveryBases(timeout, statusCode, DeliveryStatus.Timeout);
+            db.UpdateFirmDeliveryBases(timeout, statusCode, DeliveryStatus.Error);
         }
 
         #endregion FirmDelivery

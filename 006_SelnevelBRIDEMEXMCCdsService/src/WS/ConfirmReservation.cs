@@ -87,7 +87,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             FirmDelivery firmDelivery = null;
             // Only reservations waiting for download or update are looked at. Finding none is
             // returned as a normal success below.
-            responseType oResult = DeliveryInfoUtil.GetFirmDeliveryBase(s_soapMethodType, i_provider, m_serialNumber, new List<DeliveryStatus> { DeliveryStatus.RESERVATION_DOWNLOAD_WAIT, DeliveryStatus.RESERVATION_UPDATE_WAIT }, out var firmDeliveryBase);
+            responseType oResult = DeliveryInfoUtil.GetFirmDeliveryBase(s_soapMethodType, i_provider, m_serialNumber, new List<DeliveryStatus> { DeliveryStatus.WaitCom, DeliveryStatus.New }, out var firmDeliveryBase);
             if (!oResult.IsSucceed())
             {
                 // 「該当する情報が存在しない」のを正常の結果として返す
@@ -124,8 +124,8 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                 if (BaseStatus.Public != baseSet.Status)
                 {
                     // ファームバージョンの配送情報を更新(キャンセル)
-                    firmDeliveryBase.Status = DeliveryStatus.CANCEL;
-                    firmDeliveryBase.OperatorTypeCan = OperatorType.Network;
+                    firmDeliveryBase.Status = DeliveryStatus.Cancel;
+                    firmDeliveryBase.OperatorTypeCan = OperatorType.Cds;
                     oResult = DeliveryInfoUtil.UpdateFirmDeliveryBase(s_soapMethodType, i_provider, firmDeliveryBase);
                     m_logger.Info("Cancel. Firm status is not public.");
                     return oResult;
@@ -315,7 +315,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
         private responseType UpdateDeliveryInfo(CdsServiceProvider i_provider, FirmDeliveryBase i_firmDeliveryBase, FirmDelivery i_firmDelivery)
         {
             // ファームバージョンの配送情報を更新
-            i_firmDeliveryBase.Status = DeliveryStatus.UPDATE_WAIT;
+            i_firmDeliveryBase.Status = DeliveryStatus.DeliveryWait;
             // The status is saved before DeliveryStartTime. If the second write fails, the status
             // has already moved to UPDATE_WAIT.
             responseType oResult = DeliveryInfoUtil.UpdateFirmDeliveryBase(s_soapMethodType, i_provider, i_firmDeliveryBase);

@@ -211,7 +211,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                 // Every early exit records a non-executed delivery with the failing result code.
                 // CreateAndSaveNonexecDeliInfo skips the write when the failure is a DB error, and
                 // its own result is ignored here so the original error is returned.
-                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, ret);
+                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, ret);
                 return ret;
             }
 
@@ -225,7 +225,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             if (!ret.IsSucceed())
             {
                 m_logger.Info("FirmInfoUtil.GetDeviceProduct interrupted");
-                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, ret);
+                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, ret);
                 return ret;
             }
 
@@ -246,7 +246,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             if (!ret.IsSucceed())
             {
                 m_logger.Info("FirmInfoUtil.GetExcludedCurrentFirmComponents interrupted");
-                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, ret);
+                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, ret);
                 return ret;
             }
 
@@ -260,7 +260,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             if (!ret.IsSucceed())
             {
                 m_logger.Info("GetRulefile interrupted");
-                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, ret);
+                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, ret);
                 return ret;
             }
 
@@ -278,7 +278,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             if (!ret.IsSucceed())
             {
                 m_logger.Info("GetUpdateFirmData interrupted");
-                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, ret);
+                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, ret);
                 return ret;
             }
 
@@ -287,7 +287,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             {
                 this.m_deliveryId = 0;
                 this.m_deliveryInfo = null;
-                ret = CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUpToDate, new responseType().ToSucceed(s_soapMethodType));
+                ret = CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.UpdateUnnecessary, new responseType().ToSucceed(s_soapMethodType));
                 return ret;
             }
 
@@ -299,7 +299,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             if (!ret.IsSucceed())
             {
                 m_logger.Info("GetEnableFirmUpFlag");
-                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, ret);
+                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, ret);
                 return ret;
             }
 
@@ -310,7 +310,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                 this.m_deliveryInfo = null;
 
                 var versionDownResponse = new responseType().ToBusinessError(s_soapMethodType, 20u, "");
-                ret = CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, versionDownResponse);
+                ret = CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, versionDownResponse);
                 if (ret.IsSucceed())
                 {
                     return versionDownResponse;
@@ -328,7 +328,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             if (!ret.IsSucceed())
             {
                 m_logger.Info("setUpdateFirmComponent interrupted");
-                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.NonexecUnfinished, ret);
+                CreateAndSaveNonexecDeliInfo(i_provider, DeliveryStatus.PreDeliveryError, ret);
                 return ret;
             }
 
@@ -422,10 +422,10 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             // Only deliveries in these pending states are checked for timeout. Finished or already
             // timed-out deliveries are left alone.
             var checkTimeoutStatus = new List<DeliveryStatus>() {
-                DeliveryStatus.Delivery,
-                DeliveryStatus.DeliveryInProgress,
-                DeliveryStatus.DeliveryToSkipped,
-                DeliveryStatus.NonexecDeliveryToSkipped,
+                DeliveryStatus.New,
+                DeliveryStatus.Receiving,
+                DeliveryStatus.DeliveryWait,
+                DeliveryStatus.WaitCom,
             };
             // Each matching delivery is handled in turn. The first failure returns at once, so
             // deliveries earlier in the list may already be marked as timed out while later ones
@@ -481,7 +481,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                                  18u;
                 // The row is changed in place and written back through SetFirmDeliveryBase, so the
                 // in-memory list and the database agree.
-                targetDelivery.Status = DeliveryStatus.DeliveryTimeout;
+                targetDelivery.Status = DeliveryStatus.Error;
                 targetDelivery.ResultCode = (int)resultCode;
                 m_logger.Info("{0:X}:delivery timeout", resultCode);
 
@@ -1448,12 +1448,12 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                 deliveryTime =
                     new deliveryTimeType
                     {
-                        timeSettingType = (byte)TimeSettingsType.Always,
+                        timeSettingType = (byte)TimeSettingsType.Immediate,
                         currentTime = deliveryTime,
                         deliveryTime = deliveryTime,
                     },
                 updateTypeList = new[] { new updateType { id = (int)UpdateTypeKinds.UpdateMethod, value = (int)UpdateTypeUpdMthd.OVER_WRITE }, new updateType{ id = (int)UpdateTypeKinds.XptKind, value = i_updateFirmData.CompatibilityInfoDiff }, },
-                operatorType = (byte)OperatorType.Rusc,
+                operatorType = (byte)OperatorType.Cds,
             };
 
             try
@@ -1472,7 +1472,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                     DeliveryDeviceTime = null,
                     OperatorTypeRsv = (OperatorType)this.m_deliveryInfo.operatorType,
                     OperatorTypeCan = null,
-                    Status = DeliveryStatus.Delivery,
+                    Status = DeliveryStatus.New,
                     ResultCode = 0,
                 };
 
@@ -1609,10 +1609,10 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                 BaseSetId = 0,
                 FirmInfo = "",
                 FirmLabel = "",
-                TimeSettingsType = TimeSettingsType.Always,
+                TimeSettingsType = TimeSettingsType.Immediate,
                 DeliveryTime = DateTime.UtcNow,
                 DeliveryDeviceTime = null,
-                OperatorTypeRsv = OperatorType.Rusc,
+                OperatorTypeRsv = OperatorType.Cds,
                 OperatorTypeCan = null,
                 Status = i_status,
                 ResultCode = i_resultResponse.resultCode,

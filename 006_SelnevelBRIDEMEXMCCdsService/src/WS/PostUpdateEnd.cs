@@ -259,11 +259,11 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             uint resultCode = (uint)(this.m_updateEndRequest.result.resultCode & 0xF0000000);
             if (resultCode == 0x00000000)
             {
-                firmDeliveryBase.Status = DTO.MA.DeliveryStatus.Completed;
+                firmDeliveryBase.Status = DTO.MA.DeliveryStatus.Complete;
             }
             else if (resultCode == 0x80000000)
             {
-                firmDeliveryBase.Status = DTO.MA.DeliveryStatus.Failed;
+                firmDeliveryBase.Status = DTO.MA.DeliveryStatus.Error;
             }
 
             firmDeliveryBase.ResultCode = this.m_updateEndRequest.result.resultCode;

@@ -34,7 +34,7 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard.DevicePowerStatusPanel
 
                 // Error is left out, so this panel shows power states only. Keys become the enum
                 // member names, so the JSON object is keyed by state name.
-                Dictionary<string, int> dicRet = dic.Where(kv => kv.Key != DevStatus.Error)
+                Dictionary<string, int> dicRet = dic.Where(kv => kv.Key != DevStatus.Unknown)
                                                     .ToDictionary(kv => kv.Key.ToString(), kv => kv.Value);
                 if (dicRet == null) return string.Empty;
 

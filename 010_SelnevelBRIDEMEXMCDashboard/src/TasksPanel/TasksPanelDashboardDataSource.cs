@@ -53,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard.TasksPanel
                 // Instances in Waiting state are labelled "Running" too. Their start time is the
                 // creation date.
                 List<PlannedTask> runningTasks = tcProvider.GetTaskInstances().Where(t =>
-                (t.Status == DTO.MA.SubtaskInstanceDTO.TaskStatus.Waiting || t.Status == DTO.MA.SubtaskInstanceDTO.TaskStatus.Running)
+                (t.Status == DTO.MA.SubtaskInstanceDTO.TaskStatus.WAITING || t.Status == DTO.MA.SubtaskInstanceDTO.TaskStatus.RUNNING)
                 && CanAccess(userRegionDto, t)).
                 Select(t => new PlannedTask
                 {

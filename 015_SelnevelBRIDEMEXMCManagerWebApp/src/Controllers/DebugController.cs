@@ -363,7 +363,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 throw new McWebApiException(HttpStatusCode.NotFound, "agnet not found.");
 
             // Only online agents that are not disabled can accept diagnostic command.
-            if (agent.State != AgentDTO.AgentState.Online
+            if (agent.State != AgentDTO.AgentState.ACTIVE
                     || agent.Status == AgentDTO.AgentStatus.Disabled)
             {
                 throw new McWebApiException(HttpStatusCode.Conflict, "agent could not accept the request.");

@@ -126,7 +126,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
 
         private void Hook(SubtaskInstanceDTO dto)
         {
-            if (dto.Status == SubtaskInstanceDTO.TaskStatus.Success
+            if (dto.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED
                 && string.IsNullOrWhiteSpace(dto.Result))
             {
                 using (var provider = new TaskControlProvider())
@@ -140,7 +140,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             var hooked = TaskControlProvider.HookSubtaskInstanceResult(dto);
             if (hooked != null)
             {
-                if (hooked.Status == SubtaskInstanceDTO.TaskStatus.Success)
+                if (hooked.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
                 {
                     hooked.EndedDate = DateTime.UtcNow;
                 }
@@ -721,12 +721,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             }
             ValidateUserRegion(anyRegion, taskRegionIds);
 
-            if (taskInstance.Status != TaskInstanceDTO.TaskStatus.Enqueued && taskInstance.Status != TaskInstanceDTO.TaskStatus.Running)
+            if (taskInstance.Status != SubtaskInstanceDTO.TaskStatus.WAITING && taskInstance.Status != SubtaskInstanceDTO.TaskStatus.RUNNING)
                 throw new McWebApiException(HttpStatusCode.BadRequest);
 
             try
             {
-                taskInstance.Status = TaskInstanceDTO.TaskStatus.Canceled;
+                taskInstance.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                 using (var p = new TaskControlProvider())
                 {
                     p.UpdateTaskInstance(taskInstance);

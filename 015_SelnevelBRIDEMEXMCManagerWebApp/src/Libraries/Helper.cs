@@ -178,7 +178,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 					DeviceId = deviceId,
 					InstanceId = Guid.NewGuid(),
 					OwnerClass = "DeviceAttributeUpdate",
-					Status = SubtaskInstanceDTO.TaskStatus.NotStarted,
+					Status = SubtaskInstanceDTO.TaskStatus.NEW,
 					Contents = null
 				});
 				// An empty agent id leaves the subtask stored without starting it on any agent.
@@ -243,7 +243,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 				// discarded at once so that it does not stay pending.
 				if (!initAgents.Any())
 				{
-					tcp.TaskEnded(task.InstanceId, SubtaskInstanceDTO.TaskStatus.Discarded, ScheduleTaskRunner.ScheduleTaskErrMsg.NoDeviceInAgent); // nothing to do
+					tcp.TaskEnded(task.InstanceId, SubtaskInstanceDTO.TaskStatus.CANCELED, ScheduleTaskRunner.ScheduleTaskErrMsg.NoDeviceInAgent); // nothing to do
 					return;
 				}
 

@@ -37,7 +37,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 				var agents = np.GetAgents(null);
 				// Also true when there are no agents at all. Only one warning is returned, and the
 				// missing-agent warning takes priority.
-				if (agents.All(a => a.State != AgentDTO.AgentState.Online))
+				if (agents.All(a => a.State != AgentDTO.AgentState.ACTIVE))
 				{
 					return new string[] { "Warning:" + L10N.X("base", "login-message.no-active-agent", lang) };
 				}

@@ -60,7 +60,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore
             var buffer = provider.GetAgents(null);
             // Adds to the provider's agent counts the number of connected agents whose address is
             // loopback, meaning they run on this host.
-            agents["local"] = buffer.Count(a => a.State == AgentDTO.AgentState.Connected && IPAddress.IsLoopback(a.IPAddress));
+            agents["local"] = buffer.Count(a => a.State == AgentDTO.AgentState.ACTIVE && IPAddress.IsLoopback(a.IPAddress));
             Write("Agents", JsonConvert.SerializeObject(agents));
         }
 

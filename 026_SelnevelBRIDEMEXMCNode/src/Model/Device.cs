@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceStatusDTO;
+using static Selnevel.BRIDEMEX.MC.DTO.MA.DeviceStatusDTO;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using System.Resources;
 using Newtonsoft.Json.Linq;

@@ -42,7 +42,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
 
         [JsonConverter(typeof(StringEnumConverter))]
         [JsonProperty("status")]
-        public DevStatus Status { get; set; } = DevStatus.OFFLINE;
+        public DevStatus Status { get; set; } = DevStatus.Noresponse;
 
         [JsonConverter(typeof(StringEnumConverter))]
         [JsonProperty("severity")]
@@ -96,24 +96,24 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
         /// </summary>
         public static DeviceStatusDTO.ErrorLevel ToErrorLevel(DeviceStatusDTO.SeverityLevel severityLevel, DeviceStatusDTO.TrainingLevel training)
         {
-            if (training == DeviceStatusDTO.TrainingLevel.UNKNOWN)
+            if (training == DeviceStatusDTO.TrainingLevel.Unknown)
             {
-                return DeviceStatusDTO.ErrorLevel.UNKNOWN;
+                return DeviceStatusDTO.ErrorLevel.Unknown;
             }
-            else if (severityLevel == DeviceStatusDTO.SeverityLevel.FATAL)
+            else if (severityLevel == DeviceStatusDTO.SeverityLevel.Critical)
             {
-                return DeviceStatusDTO.ErrorLevel.CRITICAL;
+                return DeviceStatusDTO.ErrorLevel.Critical;
             }
-            else if (severityLevel == DeviceStatusDTO.SeverityLevel.ERROR)
+            else if (severityLevel == DeviceStatusDTO.SeverityLevel.Error)
             {
-                return DeviceStatusDTO.ErrorLevel.ERROR;
+                return DeviceStatusDTO.ErrorLevel.Error;
             }
-            else if ( severityLevel == DeviceStatusDTO.SeverityLevel.NONE && 
-                      training == DeviceStatusDTO.TrainingLevel.NONE)
+            else if ( severityLevel == DeviceStatusDTO.SeverityLevel.None && 
+                      training == DeviceStatusDTO.TrainingLevel.None)
             {
-                return DeviceStatusDTO.ErrorLevel.OK;
+                return DeviceStatusDTO.ErrorLevel.None;
             }
-            return DeviceStatusDTO.ErrorLevel.WARNING;
+            return DeviceStatusDTO.ErrorLevel.Warning;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
 
         [JsonConverter(typeof(StringEnumConverter))]
         [JsonProperty("status")]
-        public DevStatus Status { get; set; } = DevStatus.OFFLINE;
+        public DevStatus Status { get; set; } = DevStatus.Noresponse;
 
         [JsonProperty("isLast")]
         // True iff this is the last status of the device.

@@ -89,7 +89,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
 
         [JsonProperty(PropertyName = "status")]
         [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-        public Selnevel.BRIDEMEX.MC.DTO.MA.DevStatus Status { get; set; } = Selnevel.BRIDEMEX.MC.DTO.MA.DevStatus.NORMAL;
+        public Selnevel.BRIDEMEX.MC.DTO.MA.DevStatus Status { get; set; } = Selnevel.BRIDEMEX.MC.DTO.MA.DevStatus.Up;
 
         [JsonProperty(PropertyName = "severity")]
         [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]

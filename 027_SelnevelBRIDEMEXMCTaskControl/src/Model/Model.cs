@@ -397,7 +397,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.Model
     public string Name { get; set; }
     [JsonProperty("status"),
       JsonConverter(typeof(StringEnumConverter))]
-    public SubtaskInstanceDTO.TaskStatus Status { get; set; } = SubtaskInstanceDTO.TaskStatus.Created;
+    public SubtaskInstanceDTO.TaskStatus Status { get; set; } = SubtaskInstanceDTO.TaskStatus.NEW;
     [JsonProperty("createdDate"),
       JsonConverter(typeof(IsoDateTimeConverter))]
     public DateTime CreatedDate { get; set; } = DateTime.UtcNow;
@@ -444,15 +444,12 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.Model
     }
 
     /// <summary>
-    /// Succeeded, Failed, Cancelled and TimedOut are the final states; any other status means the
+    /// The final states are those of SubtaskInstanceDTO.IsTerminated; any other status means the
     /// run is still open.
     /// </summary>
     public bool IsTerminated()
     {
-      return Status == SubtaskInstanceDTO.TaskStatus.Succeeded
-             || Status == SubtaskInstanceDTO.TaskStatus.Failed
-             || Status == SubtaskInstanceDTO.TaskStatus.Cancelled
-             || Status == SubtaskInstanceDTO.TaskStatus.TimedOut;
+      return SubtaskInstanceDTO.IsTerminated(Status);
     }
 
     /// <summary>

@@ -53,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
                 // The parent instance is stored as INIT first, so its InstanceId exists before the
                 // child instances that point to it are created.
                 instance = i_task.CreateTaskInstance(regions);
-                instance.Status = SubtaskInstanceDTO.TaskStatus.INIT;
+                instance.Status = SubtaskInstanceDTO.TaskStatus.NEW;
                 provider.AddTaskInstance(instance);
             }
 
@@ -84,7 +84,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
                 // Re-read the instance, because a cancel may have been stored while the children
                 // and devices were being prepared.
                 instance = provider.GetTaskInstance(instance.InstanceId);
-                if (instance.Status == SubtaskInstanceDTO.TaskStatus.CANCEL) {
+                if (instance.Status == SubtaskInstanceDTO.TaskStatus.CANCELED) {
                     this.CancelChildren(instance.InstanceId);
                     CancelTask(instance, ScheduleTaskErrMsg.Canceled);
                     return;
@@ -98,12 +98,12 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
                 // runs. The new subtasks must then be failed as well.
                 instance = provider.GetTaskInstance(instance.InstanceId);
 
-                if (instance.Status == SubtaskInstanceDTO.TaskStatus.CANCEL) {
+                if (instance.Status == SubtaskInstanceDTO.TaskStatus.CANCELED) {
                     this.CancelChildren(instance.InstanceId);
                     IEnumerable<SubtaskInstanceEntity> entities = provider.GetSubtaskInstancesEntities(instance.InstanceId);
                     // The subtasks just created would otherwise be left pending under a cancelled
                     // parent.
-                    provider.BulkUpdateSubtaskInstancesByStatus(entities, SubtaskInstanceDTO.TaskStatus.FAIL);
+                    provider.BulkUpdateSubtaskInstancesByStatus(entities, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED);
 
                     CancelTask(instance, ScheduleTaskErrMsg.Canceled);
                     return;
@@ -134,8 +134,8 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
             using (TaskControlProvider provider = new TaskControlProvider()) {
                 foreach (var childInstanceId in provider.GetChildrenTaskInstance(instanceId).Select(c => c.InstanceId)) {
                     IEnumerable<SubtaskInstanceEntity> entities = provider.GetSubtaskInstancesEntities(childInstanceId);
-                    provider.BulkUpdateSubtaskInstancesByStatus(entities, SubtaskInstanceDTO.TaskStatus.FAIL);
-                    provider.TaskEnded(childInstanceId, SubtaskInstanceDTO.TaskStatus.FAIL, ScheduleTaskErrMsg.Canceled);
+                    provider.BulkUpdateSubtaskInstancesByStatus(entities, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED);
+                    provider.TaskEnded(childInstanceId, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, ScheduleTaskErrMsg.Canceled);
                 }
             }
         }
@@ -303,7 +303,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
         /// </summary>
         private static void CancelTask(TaskInstance instance, string message) {
             using (TaskControlProvider provider = new TaskControlProvider()) {
-                provider.TaskEnded(instance.InstanceId, SubtaskInstanceDTO.TaskStatus.FAIL, message);
+                provider.TaskEnded(instance.InstanceId, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, message);
             }
         }
     }

@@ -73,7 +73,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Report
                 taskInstance = i_task.CreateTaskInstance(regionsStr);
                 // The instance is stored as Running before any report work, so every later exit
                 // must call EndTaskInstance or it stays Running.
-                taskInstance.Status = SubtaskInstanceDTO.TaskStatus.Running;
+                taskInstance.Status = SubtaskInstanceDTO.TaskStatus.RUNNING;
                 taskControlProvider.AddTaskInstance(taskInstance);
             }
             finally
@@ -98,7 +98,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Report
                 // that could never be sent.
                 if (sender.Client == null)
                 {
-                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.Completed_Failed, "base:tasks.report.result.error.nomailserver", "can not start task since mail server is not setted");
+                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, "base:tasks.report.result.error.nomailserver", "can not start task since mail server is not setted");
                     s_logger.Error("No mail server.");
                     return;
                 }
@@ -125,7 +125,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Report
                 }
                 catch
                 {
-                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.Completed_Failed, ScheduleTaskRunner.ScheduleTaskErrMsg.Others, "task failed when creating report data stream for " + contents.OwnerClass);
+                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, ScheduleTaskRunner.ScheduleTaskErrMsg.Others, "task failed when creating report data stream for " + contents.OwnerClass);
                     return;
                 }
 
@@ -146,7 +146,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Report
                 }
                 catch (Exception)
                 {
-                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.Completed_Failed, ScheduleTaskRunner.ScheduleTaskErrMsg.Others, "task failed since file I/O error when create temporary file for mail attachment.");
+                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, ScheduleTaskRunner.ScheduleTaskErrMsg.Others, "task failed since file I/O error when create temporary file for mail attachment.");
                     return;
                 }
 
@@ -156,11 +156,11 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Report
                 // search failed; in that case it is ended a second time here.
                 if (!SendMailWithAttachment(sender, mail, i_task, taskInstance))
                 {
-                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.Completed_Failed, "base:tasks.report.result.error.sendmail", "error occur when send mail");
+                    EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, "base:tasks.report.result.error.sendmail", "error occur when send mail");
                     return;
                 }
 
-                EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.Completed_Successfully, null, null);
+                EndTaskInstance(i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED, null, null);
             }
         }
 
@@ -215,7 +215,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Report
                 }
                 catch (Exception)
                 {
-                    EndTaskInstance(task, taskInstance, SubtaskInstanceDTO.TaskStatus.Completed_Failed, ScheduleTaskRunner.ScheduleTaskErrMsg.Others, "error occur when search files in temporary folder");
+                    EndTaskInstance(task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, ScheduleTaskRunner.ScheduleTaskErrMsg.Others, "error occur when search files in temporary folder");
                     return result;
                 }
 

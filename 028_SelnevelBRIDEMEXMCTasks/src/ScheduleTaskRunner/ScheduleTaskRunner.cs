@@ -75,7 +75,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
                 // The instance is stored as Started before any check, so every early exit below
                 // can mark it Canceled.
                 instance = i_task.CreateTaskInstance(RegionUtils.GetRegionsStr(regionIds, i_task.AnyRegion));
-                instance.Status = SubtaskInstanceDTO.TaskStatus.Started;
+                instance.Status = SubtaskInstanceDTO.TaskStatus.WAITING;
                 provider.AddTaskInstance(instance);
             }
 
@@ -83,7 +83,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
             {
                 agentIds =
                     nodeProvider.GetAgents()
-                        .Where(a => a.State == AgentDTO.AgentState.Actived)
+                        .Where(a => a.State == AgentDTO.AgentState.ACTIVE)
                         .Select(a => a.AgentId)
                         .ToArray();
             }
@@ -183,12 +183,12 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
                     AgentDTO.AgentState wAgentState;
                     // A device whose agent is known but not active gets a subtask that is already
                     // canceled, so the rest of the task can still run.
-                    if (dictAgentIdState.TryGetValue(device.AgentId, out wAgentState) && !wAgentState.Equals(AgentDTO.AgentState.Actived))
+                    if (dictAgentIdState.TryGetValue(device.AgentId, out wAgentState) && !wAgentState.Equals(AgentDTO.AgentState.ACTIVE))
                     {
                         Logger.Info("can not start task since no agents actived : scheduledTask={0}", i_task.TaskId);
-                        sub.Status = SubtaskInstanceDTO.TaskStatus.Canceled;
+                        sub.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                         sub.Result = GenerateSubtaskResult(
-                            SubtaskInstanceDTO.TaskStatus.Canceled.ToString(),
+                            SubtaskInstanceDTO.TaskStatus.CANCELED.ToString(),
                             ScheduleTaskErrMsg.NoActiveAgent);
                         sub.EndedDate = DateTime.UtcNow;
                     }
@@ -198,9 +198,9 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
                     if (device.AgentId == Guid.Empty)
                     {
                         Logger.Info("can not start sub task since the device's agent id is invalid : scheduledTask={0}", i_task.TaskId);
-                        sub.Status = SubtaskInstanceDTO.TaskStatus.Canceled;
+                        sub.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                         sub.Result = GenerateSubtaskResult(
-                            SubtaskInstanceDTO.TaskStatus.Canceled.ToString(),
+                            SubtaskInstanceDTO.TaskStatus.CANCELED.ToString(),
                             SubtaskErrMsg.DeviceNotInAgent);
                         sub.EndedDate = DateTime.UtcNow;
 
@@ -218,7 +218,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
                     // seen before anything is written.
                     instance = taskProvider.GetTaskInstance(instance.InstanceId);
                 }
-                if (instance.Status == SubtaskInstanceDTO.TaskStatus.Canceling)
+                if (instance.Status == SubtaskInstanceDTO.TaskStatus.CANCELING)
                 {
                     count = instances.Count;
                     instances.RemoveRange(0, count);
@@ -255,16 +255,16 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
                 // A second cancel check covers requests that arrive while subtasks are being
                 // written. Any stored subtasks are then marked Canceled too.
                 instance = taskProvider.GetTaskInstance(instance.InstanceId);
-                if (instance.Status == SubtaskInstanceDTO.TaskStatus.Canceling)
+                if (instance.Status == SubtaskInstanceDTO.TaskStatus.CANCELING)
                 {
                     var subTasks = taskProvider.GetSubtaskInstancesEntities(instance.InstanceId);
-                    taskProvider.BulkUpdateSubtaskInstancesByStatus(subTasks, SubtaskInstanceDTO.TaskStatus.Canceled);
-                    taskProvider.TaskEnded(instance.InstanceId, SubtaskInstanceDTO.TaskStatus.Canceled, ScheduleTaskErrMsg.Canceled);
+                    taskProvider.BulkUpdateSubtaskInstancesByStatus(subTasks, SubtaskInstanceDTO.TaskStatus.CANCELED);
+                    taskProvider.TaskEnded(instance.InstanceId, SubtaskInstanceDTO.TaskStatus.CANCELED, ScheduleTaskErrMsg.Canceled);
                     GoFinished();
                     return;
                 }
 
-                instance.Status = SubtaskInstanceDTO.TaskStatus.Running;
+                instance.Status = SubtaskInstanceDTO.TaskStatus.RUNNING;
                 // The start time is reset to the moment the task actually starts running.
                 instance.CreatedDate = DateTime.UtcNow;
 
@@ -333,7 +333,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
         {
             using (var provider = new TaskControlProvider())
             {
-                provider.TaskEnded(instance.InstanceId, SubtaskInstanceDTO.TaskStatus.Canceled, message);
+                provider.TaskEnded(instance.InstanceId, SubtaskInstanceDTO.TaskStatus.CANCELED, message);
             }
         }
     }

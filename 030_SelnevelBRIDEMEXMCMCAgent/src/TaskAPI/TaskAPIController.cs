@@ -81,7 +81,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI
 
         private static bool IsSubtaskNotFinished(SubtaskInstanceDTO t)
         {
-            return t.Status == SubtaskInstanceDTO.TaskStatus.New || t.Status == SubtaskInstanceDTO.TaskStatus.Started;
+            return t.Status == SubtaskInstanceDTO.TaskStatus.NEW || t.Status == SubtaskInstanceDTO.TaskStatus.WAITING;
         }
 
         private const string PathGetDirectSubtaskInstances = "v1/tasks/directsubtask/{0}";

@@ -62,7 +62,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                 // AbmAbilityAcquireTask.
                 var commSettings = ((AbmAbilityAcquireTask) TaskBase).CommSettings;
                 var abilityDiscoveryParameters = Printer.Agent.Commons.Snmp.Device.GetSnmpParameters(device.DeviceId,
-                    DeviceAuthInfoDto.AccessPrivilege.PolicyOverideReadOnly, commSettings.Timeout,
+                    DeviceAuthInfoDto.AccessPrivilege.ReadOnly, commSettings.Timeout,
                     commSettings.Retries);
                 var dcmWrapper = new DcmControlWrapper();
                 var dcmPcStatusResult = dcmWrapper.CreateDcmControl(device.GetAddress(), abilityDiscoveryParameters,

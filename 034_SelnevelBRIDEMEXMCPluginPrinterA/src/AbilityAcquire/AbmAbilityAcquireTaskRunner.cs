@@ -92,7 +92,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire
                         DeviceId = device.DeviceId,
                         InstanceId = Guid.NewGuid(),
                         OwnerClass = OWNERCLASS,
-                        Status = DTO.MA.SubtaskInstanceDTO.TaskStatus.CREATED,
+                        Status = DTO.MA.SubtaskInstanceDTO.TaskStatus.NEW,
                         Contents = null,
                     });
                 }

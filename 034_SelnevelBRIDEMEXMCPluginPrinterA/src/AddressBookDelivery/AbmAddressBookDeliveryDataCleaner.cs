@@ -21,7 +21,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
                     taskControl.GetTaskInstances("AbmAddressBookDelivery")
                     .Where(
                     x =>
-                        (x.Status == (SubtaskInstanceDTO.TaskStatus.Running) || x.Status == (SubtaskInstanceDTO.TaskStatus.Pending))
+                        (x.Status == (SubtaskInstanceDTO.TaskStatus.RUNNING) || x.Status == (SubtaskInstanceDTO.TaskStatus.WAITING))
                         ).Select(y => y.TaskId).ToList();
             }
 

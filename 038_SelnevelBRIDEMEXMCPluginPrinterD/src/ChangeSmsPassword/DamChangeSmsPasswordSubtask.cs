@@ -231,7 +231,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ChangeSmsPassword
             DeviceAuthInfoDto deviceAuth = new DeviceAuthInfoDto()
             {
                 DeviceId = deviceId,
-                Privilege = DeviceAuthInfoDto.AccessPrivilege.Administrator,
+                Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
                 Protocol = "sms",
                 AuthData = JsonConvert.SerializeObject(sms)
             };

@@ -182,7 +182,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                     Guid.Parse(i_subtask.TaskId),
                     Guid.Parse(i_subtask.Target),
                     i_subtask.Contents,
-                    SubtaskInstanceDTO.TaskStatus.Processing,
+                    SubtaskInstanceDTO.TaskStatus.RUNNING,
                     "",
                     false);
             }
@@ -203,15 +203,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
             SubtaskInstanceDTO.TaskStatus subtaskStatus;
             if (i_result.Status == SubtaskResult.StatusCode.OK)
             {
-                subtaskStatus = SubtaskInstanceDTO.TaskStatus.Complete;
+                subtaskStatus = SubtaskInstanceDTO.TaskStatus.COMPLETED;
             }
             else if (i_result.Status == SubtaskResult.StatusCode.Canceled)
             {
-                subtaskStatus = SubtaskInstanceDTO.TaskStatus.Canceled;
+                subtaskStatus = SubtaskInstanceDTO.TaskStatus.CANCELED;
             }
             else
             {
-                subtaskStatus = SubtaskInstanceDTO.TaskStatus.Error;
+                subtaskStatus = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
             }
             
             // The subtask's Result object is sent as JSON text.
@@ -289,7 +289,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                     Guid.Parse(this.TaskId),
                     subtask.DeviceId,
                     null,
-                    SubtaskInstanceDTO.TaskStatus.Canceled,
+                    SubtaskInstanceDTO.TaskStatus.CANCELED,
                     null,
                     IsDirect
                 );

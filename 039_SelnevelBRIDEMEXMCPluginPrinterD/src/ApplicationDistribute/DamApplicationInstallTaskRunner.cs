@@ -147,7 +147,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.ApplicationDistri
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.DeviceNotSupport, SubtaskErrorStr.DeviceNotSupportErrorStr);
                 subtaskInstance.Result = JsonConvert.SerializeObject(result);
-                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.Cancelled;
+                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                 subtaskInstance.EndedDate = DateTime.UtcNow;
             }
 

@@ -22,7 +22,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.ChangeSmsPassword
 
             var result = Tasks.SubtaskResultExtension.SubtaskResultSerializer.Serialize<ChangeSmsPasswordDto>(i_in);
 
-            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Success && result == null)
+            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED && result == null)
             {
                 s_logger.Warn("no result in change SMS password result.");
             }

@@ -107,7 +107,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.ChangeSmsPassword
                 result.AddCommonError(SubtaskErrorStatus.NotSupport, SubtaskErrorStr.DeviceNotSupportErrorStr);
 
                 instance.Result = JsonConvert.SerializeObject(result);
-                instance.Status = SubtaskInstanceDTO.TaskStatus.NotSupport;
+                instance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 instance.EndedDate = DateTime.UtcNow;
             }
 

@@ -199,7 +199,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Commons
                 result.AddCommonError(SubtaskErrorStatus.NotSupport, SubtaskErrorStr.DeviceNotSupportErrorStr);
 
                 instance.Result = JsonConvert.SerializeObject(result);
-                instance.Status = SubtaskInstanceDTO.TaskStatus.NotSupport;
+                instance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 instance.EndedDate = DateTime.UtcNow;
             }
 

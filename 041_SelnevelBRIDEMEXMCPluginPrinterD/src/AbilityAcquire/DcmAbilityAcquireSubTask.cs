@@ -71,7 +71,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                     RouterAPIFacade.SetDeviceCredential(new DeviceAuthInfoDto()
                     {
                         DeviceId = m_target.DeviceId,
-                        Privilege = DeviceAuthInfoDto.AccessPrivilege.AUTH_PRIVILEGE_ADMIN,
+                        Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
                         Protocol = "wls",
                         AuthData = JsonConvert.SerializeObject(WlsUserPasswordAuth)
                     });
@@ -89,7 +89,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 // Read privilege is enough for SNMP, which is only used to create the DCM control
                 // and to check for SDS.
                 SnmpParameters snmpAuth = SnmpDevice.GetSnmpParameters(m_target.DeviceId,
-                                                              DeviceAuthInfoDto.AccessPrivilege.AUTH_PRIVILEGE_READ,
+                                                              DeviceAuthInfoDto.AccessPrivilege.ReadOnly,
                                                               commSettings.Timeout,
                                                               commSettings.Retries);
 

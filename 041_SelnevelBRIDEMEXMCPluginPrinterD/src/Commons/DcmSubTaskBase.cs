@@ -336,7 +336,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 			// Reboot needs both the read-only SNMP parameters from setup and a second set with
 			// reboot privilege, plus the CPCA credentials.
 			var cpcaCreds = Printer.Agent.Commons.Cpca.Device.GetValidCpcaCredentials(TargetDevice.DeviceId, CommSettings.Timeout, CommSettings.Retries).ToList();
-			var snmpParaWithReboot = Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(TargetDevice.DeviceId, DeviceAuthInfoDto.AccessPrivilege.DeviceReboot, CommSettings.Timeout, CommSettings.Retries);
+			var snmpParaWithReboot = Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(TargetDevice.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadWrite, CommSettings.Timeout, CommSettings.Retries);
 			return Printer.Agent.Commons.Device.Reset(IPAddr, SnmpParams, snmpParaWithReboot, cpcaCreds, TargetDevice.DeviceId);
 		}
 

@@ -196,7 +196,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
                 Guid.Parse(DcmSubtask.TaskId),
                 Guid.Parse(DcmSubtask.Target),
                 null,
-                SubtaskInstanceDTO.TaskStatus.Finish,
+                SubtaskInstanceDTO.TaskStatus.COMPLETED,
                 null,
                 IsDirect);
         }

@@ -53,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDeviceConfigurationBac
                 Guid.Parse(DcmSubtask.TaskId),
                 Guid.Parse(DcmSubtask.Target),
                 null,
-                SubtaskInstanceDTO.TaskStatus.Finish,
+                SubtaskInstanceDTO.TaskStatus.COMPLETED,
                 null,
                 IsDirect);
         }

@@ -62,7 +62,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
                 Guid.Parse(DcmSubtask.TaskId),
                 Guid.Parse(DcmSubtask.Target),
                 Newtonsoft.Json.JsonConvert.SerializeObject(Content),
-                Selnevel.BRIDEMEX.MC.DTO.MA.SubtaskInstanceDTO.TaskStatus.InProcess,
+                Selnevel.BRIDEMEX.MC.DTO.MA.SubtaskInstanceDTO.TaskStatus.RUNNING,
                 Newtonsoft.Json.JsonConvert.SerializeObject(CreateResult()),
                 IsDirect);
         }

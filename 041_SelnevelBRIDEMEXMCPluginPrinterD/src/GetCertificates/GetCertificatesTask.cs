@@ -92,7 +92,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.GetCertificates
                 Guid.Parse(subtaskResult.TaskId),
                 Guid.Parse(subtaskResult.Target),
                 null,
-                SubtaskInstanceDTO.TaskStatus.Complete,
+                SubtaskInstanceDTO.TaskStatus.COMPLETED,
                 JsonConvert.SerializeObject(subtaskResult.Result),
                 true);
         }

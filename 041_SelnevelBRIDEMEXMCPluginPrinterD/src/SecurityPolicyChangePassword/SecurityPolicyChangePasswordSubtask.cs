@@ -5,7 +5,6 @@ using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
-using Selnevel.BRIDEMEX.MC.DTO.MA.Management;
 using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp;
@@ -68,7 +67,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 CommSettingsDTO commSettings = ((SecurityPolicyChangePasswordTask)TaskBase).CommSettings;
                 // Only read privilege is asked for, since SNMP is used here to locate the endpoint
                 // and detect the device type, not to write settings.
-                SnmpParameters snmpParams = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetSnmpParameters(deviceDto.DeviceId, DeviceAuthInfoDto.AccessPrivilege.Read, commSettings.Timeout, commSettings.Retries);
+                SnmpParameters snmpParams = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetSnmpParameters(deviceDto.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadOnly, commSettings.Timeout, commSettings.Retries);
                 if (snmpParams == null)
                 {
                     logger.Warn("Fail to get snmpParams");

@@ -88,7 +88,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 
         protected override void SendResults(object sender, ElapsedEventArgs e)
         {
-            RouterAPIFacade.PostSubtaskResult("SecurityPolicyMonitor", Guid.Parse(this.DcmSubtask.TaskId), Guid.Parse(this.DcmSubtask.Target), null, SubtaskInstanceDTO.TaskStatus.DONE, null, this.IsDirect);
+            RouterAPIFacade.PostSubtaskResult("SecurityPolicyMonitor", Guid.Parse(this.DcmSubtask.TaskId), Guid.Parse(this.DcmSubtask.Target), null, SubtaskInstanceDTO.TaskStatus.COMPLETED, null, this.IsDirect);
         }
 
         /// <summary>

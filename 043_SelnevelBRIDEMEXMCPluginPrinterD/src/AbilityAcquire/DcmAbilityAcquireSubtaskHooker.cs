@@ -34,7 +34,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.AbilityAcquire
       var result = i_in.Serialize<DcmAbilityAcquireResultDto>();
       if (result == null)
       {
-        if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Failure)
+        if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED)
         {
           s_logger.Warn("null result in dcm ability acquier subtask result");
         }

@@ -177,7 +177,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.AbilityAcquire
                         DeviceId = device.DeviceId,
                         InstanceId = Guid.NewGuid(),
                         OwnerClass = OWNERCLASS,
-                        Status = SubtaskInstanceDTO.TaskStatus.Defined,
+                        Status = SubtaskInstanceDTO.TaskStatus.NEW,
                         Contents = null
                     });
                 }

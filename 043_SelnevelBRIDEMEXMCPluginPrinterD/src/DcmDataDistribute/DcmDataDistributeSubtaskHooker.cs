@@ -28,7 +28,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DcmDataDistribute
                 // The file name is looked up only for finished subtasks that have a logical path;
                 // the result is rewritten as a SubtaskResultDTO whose Detail holds the updated
                 // DTO.
-                if (resultDto != null && !String.IsNullOrEmpty(resultDto.LogicalPath) && i_in.Status == SubtaskInstanceDTO.TaskStatus.FINISHED)
+                if (resultDto != null && !String.IsNullOrEmpty(resultDto.LogicalPath) && i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
                 {
                     using (var storage = new StorageProvider())
                     {

@@ -34,7 +34,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DeviceConfigurationBack
             var detail = SubtaskResultSerializer.Serialize<DcmBackupResultDto>(i_in);
             if (detail == null || detail.Content == null)
             {
-                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Success)
+                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
                 {
                     s_logger.Warn("null result or content in dcm backup subtask result");
                 }

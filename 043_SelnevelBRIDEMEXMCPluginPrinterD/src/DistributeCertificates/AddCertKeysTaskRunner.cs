@@ -164,7 +164,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
                 SubtaskResultDTO subtaskResult = new SubtaskResultDTO();
                 subtaskResult.AddCommonError(global::Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA.SubtaskErrorStatus.Error, SubtaskErrorStr.PlatformNotSupportErrorStr);
                 subtaskInstance.Result = JsonConvert.SerializeObject(subtaskResult);
-                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.ERROR;
+                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 subtaskInstance.EndedDate = DateTime.UtcNow;
             }
             else if(!requestDto.AddKeyIds.Any())
@@ -172,7 +172,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
                 SubtaskResultDTO subtaskResult = new SubtaskResultDTO();
                 subtaskResult.AddCommonError(global::Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA.SubtaskErrorStatus.Error, NoKeysToAddError);
                 subtaskInstance.Result = JsonConvert.SerializeObject(subtaskResult);
-                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.ERROR;
+                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 subtaskInstance.EndedDate = DateTime.UtcNow;
             }
             return subtaskInstance;

@@ -151,7 +151,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.Failed, SubtaskErrorStr.DeviceNotSupportOrWebServiceNotStartErrorStr);
                 inst.Result = JsonConvert.SerializeObject(result);
-                inst.Status = SubtaskInstanceDTO.TaskStatus.Ended;
+                inst.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 inst.EndedDate = DateTime.UtcNow;
             }
             return inst;

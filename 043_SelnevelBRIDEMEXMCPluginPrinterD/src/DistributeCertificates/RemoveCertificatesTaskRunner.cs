@@ -119,7 +119,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.NotSupport, SubtaskErrorStr.DeviceNotSupportErrorStr);
                 inst.Result = JsonConvert.SerializeObject(result);
-                inst.Status = SubtaskInstanceDTO.TaskStatus.Ended;
+                inst.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 inst.EndedDate = DateTime.UtcNow;
             }
             else if (subtaskDto.DevicePlatform == DevicePlatform.Unknown)
@@ -127,7 +127,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.NotSupport, SubtaskErrorStr.PlatformNotSupportErrorStr);
                 inst.Result = JsonConvert.SerializeObject(result);
-                inst.Status = SubtaskInstanceDTO.TaskStatus.Ended;
+                inst.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 inst.EndedDate = DateTime.UtcNow;
             }
             return inst;

@@ -67,7 +67,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
 
             if (resultDto == null)
             {
-                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Completed)
+                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
                 {
                     s_logger.Warn("no result in device settings value monitor result.");
                 }
@@ -78,7 +78,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
             // so it is logged at Info level rather than Warn.
             if (!resultDto.Results.Any())
             {
-                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Completed)
+                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
                 {
                     s_logger.Info("no results in result, may be device without dsc data selected in batch task.");
                 }
@@ -86,9 +86,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
                 return i_in;
             }
 
-            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Completed
-                || i_in.Status == SubtaskInstanceDTO.TaskStatus.Failed
-                || i_in.Status == SubtaskInstanceDTO.TaskStatus.Warning)
+            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED
+                || i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED
+                || i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_PARTIAL)
             {
                 // Any failure while logging or notifying is swallowed. The envelope is still
                 // re-serialized, just without the digest detail.
@@ -169,8 +169,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
         {
             // Mail is sent only for Completed or Failed. Warning results are logged but never
             // mailed.
-            if (i_in.Status != SubtaskInstanceDTO.TaskStatus.Completed
-                && i_in.Status != SubtaskInstanceDTO.TaskStatus.Failed)
+            if (i_in.Status != SubtaskInstanceDTO.TaskStatus.COMPLETED
+                && i_in.Status != SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED)
 
                 return;
 

@@ -238,7 +238,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
                     SubtaskErrorStatus.SystemError,
                     SubtaskErrorStr.NoAssociationErrorStr);
                 subtaskInstance.Result = JsonConvert.SerializeObject(result);
-                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.ErrorEnded;
+                subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 subtaskInstance.EndedDate = DateTime.UtcNow;
 
             }

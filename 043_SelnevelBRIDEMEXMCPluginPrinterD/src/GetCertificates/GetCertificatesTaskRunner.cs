@@ -107,7 +107,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.ResourceMismatch, SubtaskErrorStr.DeviceNotSupportOrWebServiceNotStartErrorStr);
                 subtask.Result = JsonConvert.SerializeObject(result);
-                subtask.Status = SubtaskInstance.TaskStatus.Aborted;
+                subtask.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                 subtask.EndedDate = DateTime.UtcNow;
             }
 

@@ -24,7 +24,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyChangePas
                 return null;
             }
             var result = Selnevel.BRIDEMEX.MC.Tasks.SubtaskResultExtension.SubtaskResultSerializer.Serialize<SecurityPolicyChangePasswordResultDto>(i_in);
-            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Finished && result == null)
+            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED && result == null)
             {
                 s_logger.Warn("no result in security policy change password result.");
             }

@@ -44,7 +44,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
             var result = i_in.Serialize<SecurityPolicyAuditResultDto>();
             if (result == null)
             {
-                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Fail)
+                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED)
                 {
                     s_logger.Warn("no result in security policy monitor result.");
                 }

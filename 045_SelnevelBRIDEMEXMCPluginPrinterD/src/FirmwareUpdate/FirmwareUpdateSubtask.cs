@@ -193,20 +193,20 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
                 switch (deliveryInfo.Status)
                 {
                     // NONE, ACK and NACK are in-progress states; the loop keeps polling.
-                    case DeliveryStatus.DELIVERY_NONE:  // リクエスト中
+                    case DeliveryStatus.New:  // リクエスト中
                         break;
-                    case DeliveryStatus.DELIVERY_ACK:   // リクエスト受信待ち
+                    case DeliveryStatus.DeliveryWait:   // リクエスト受信待ち
                         break;
-                    case DeliveryStatus.DELIVERY_NACK:  // リクエスト拒絶待ち
+                    case DeliveryStatus.WaitCom:  // リクエスト拒絶待ち
                         break;
-                    case DeliveryStatus.DELIVERY_OK:    // 成功通知待ち
+                    case DeliveryStatus.Complete:    // 成功通知待ち
                         // The device is rescanned before reporting so its stored information
                         // reflects the new firmware.
                         PrinterScannerTask.ScanOne(m_deviceId);
                         return MakeSubtaskResult(subtask, SubtaskResult.StatusCode.Finished, deliveryInfo);
                     // NG and ERROR both end as an UpdaterException, handled in Go as Failed.
-                    case DeliveryStatus.DELIVERY_NG:    // 失敗通知　状態不正
-                    case DeliveryStatus.DELIVERY_ERROR: // 失敗通知　更新失敗
+                    case DeliveryStatus.Cancel:    // 失敗通知　状態不正
+                    case DeliveryStatus.Error: // 失敗通知　更新失敗
                         throw new UpdaterException(string.Empty, deliveryInfo.ResultCode);
                 }
             }
@@ -252,9 +252,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
 
             switch (response.Status)
             {
-                case DeliveryStatus.DIAG_ERROR:
-                case DeliveryStatus.CAUTION:
-                case DeliveryStatus.FATAL:
+                case DeliveryStatus.Error:
+                case DeliveryStatus.PreDeliveryError:
+                case DeliveryStatus.NotExist:
                     s_logger.Warn(String.Format("failed GetDeliveryStatusInfo() for {0}. status: {1}.",
                                                 m_deviceId,
                                                 response.Status));

@@ -130,7 +130,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
             if (i_queueName == SubtaskQueues.QueueName.WriteQueue)
             {
                 RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target), i_subtask.Contents, 
-                    SubtaskInstanceDTO.TaskStatus.SUBMIT, "", false);
+                    SubtaskInstanceDTO.TaskStatus.RUNNING, "", false);
             }
         }
 
@@ -140,9 +140,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
             {
                 // Completed maps to END_SUCCESS, Error to END_ERROR, and any other status to
                 // END_FAILURE.
-                var status = result.Status == SubtaskResult.StatusCode.Completed ? SubtaskInstanceDTO.TaskStatus.END_SUCCESS :
-                    (result.Status == SubtaskResult.StatusCode.Error ? SubtaskInstanceDTO.TaskStatus.END_ERROR :
-                    SubtaskInstanceDTO.TaskStatus.END_FAILURE);
+                var status = result.Status == SubtaskResult.StatusCode.Completed ? SubtaskInstanceDTO.TaskStatus.COMPLETED :
+                    (result.Status == SubtaskResult.StatusCode.Error ? SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED :
+                    SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED);
                 RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(result.TaskId), Guid.Parse(result.Target), null, status,
                     JsonConvert.SerializeObject(result.Result), IsDirect);
             }
@@ -349,13 +349,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
                 if (isError)
                 {
                     RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(TaskId), subtask.DeviceId, null,
-                        SubtaskInstanceDTO.TaskStatus.END_FAILURE, JsonConvert.SerializeObject(subtaskResultDTO),
+                        SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, JsonConvert.SerializeObject(subtaskResultDTO),
                         IsDirect);
                 }
                 else
                 {
                     RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(TaskId), subtask.DeviceId, null,
-                        SubtaskInstanceDTO.TaskStatus.END_SUCCESS, JsonConvert.SerializeObject(subtaskResultDTO),
+                        SubtaskInstanceDTO.TaskStatus.COMPLETED, JsonConvert.SerializeObject(subtaskResultDTO),
                         IsDirect);
                 }
 
@@ -382,7 +382,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
             while ((subtask = m_unprocessedSubtasks.DequeueForce()) != null)
             {
                 RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(TaskId), subtask.DeviceId, null,
-                    SubtaskInstanceDTO.TaskStatus.END_ERROR, null, IsDirect);
+                    SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, null, IsDirect);
                 Interlocked.Decrement(ref m_unprocessedDevicesCount);
             }
             // Updates already in flight still decrement the counter through their callbacks. The

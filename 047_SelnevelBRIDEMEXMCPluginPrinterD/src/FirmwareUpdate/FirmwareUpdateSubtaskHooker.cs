@@ -17,7 +17,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareUpdate
 
             // Subtasks that are already completed pass through untouched; the result is only
             // inspected for other statuses.
-            if (i_in != null && i_in.Status == SubtaskInstanceDTO.TaskStatus.Completed) return i_in;
+            if (i_in != null && i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED) return i_in;
             if (string.IsNullOrWhiteSpace(i_in?.Result))
             {
                 s_logger.Warn("no result in printer dfu subtask result.");
@@ -39,7 +39,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareUpdate
 
             if (opResult == null)
             {
-                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Failed)
+                if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED)
                 {
                     s_logger.Warn("null result in printer dfu subtask result.");
                 }

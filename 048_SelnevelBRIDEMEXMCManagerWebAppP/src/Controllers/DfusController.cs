@@ -278,12 +278,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers
             var firmInfoList = provider.GetFirmDeliveryBases(baseSetId,
                 new[]
                 {
-                    DeliveryStatus.NoDelivery
+                    DeliveryStatus.WaitCom
                 }).ToList();
             firmInfoList.ForEach(d =>
             {
-                d.Status = DeliveryStatus.StoppedOutside;
-                d.OperatorTypeCan = OperatorType.Admin;
+                d.Status = DeliveryStatus.Cancel;
+                d.OperatorTypeCan = OperatorType.User;
                 provider.SetFirmDeliveryBase(d);
             });
         }
@@ -311,8 +311,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers
 
                 var processStatus = new[]
                 {
-                    DeliveryStatus.Processing,
-                    DeliveryStatus.UpdatingStatus,
+                    DeliveryStatus.Receiving,
+                    DeliveryStatus.Updating,
                 };
 
                 var firmInfo = provider.GetFirmDeliveryBases(l_baseSetId, processStatus);

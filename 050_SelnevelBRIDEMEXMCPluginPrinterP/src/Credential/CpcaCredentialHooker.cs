@@ -1,4 +1,4 @@
-using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceAuthInfoDto;
+using static Selnevel.BRIDEMEX.MC.DTO.MA.DeviceAuthInfoDto;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Credential;
 using Selnevel.BRIDEMEX.MC.Node;

@@ -1,4 +1,4 @@
-using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceAuthInfoDto;
+using static Selnevel.BRIDEMEX.MC.DTO.MA.DeviceAuthInfoDto;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Credential;
 using Selnevel.BRIDEMEX.MC.Node;
@@ -25,16 +25,16 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Credential
         {
             // Admin requests get printer-level credentials plus admin ones; every other privilege
             // gets printer-level only.
-            bool usePrinterAdminCredential = privilege == AccessPrivilege.Admin;
+            bool usePrinterAdminCredential = privilege == AccessPrivilege.ReadWrite;
 
             // ToList materializes here, so each store read happens once and before the provider is
             // disposed.
-            var dtos = GetSnmpV1CredentialDtos(AccessPrivilege.Printer, ccaId).ToList();
+            var dtos = GetSnmpV1CredentialDtos(AccessPrivilege.ReadOnly, ccaId).ToList();
             if (usePrinterAdminCredential)
             {
                 // Admin entries follow printer entries, so the serialized order puts printer
                 // credentials first.
-                dtos.AddRange(GetSnmpV1CredentialDtos(AccessPrivilege.Admin, ccaId));
+                dtos.AddRange(GetSnmpV1CredentialDtos(AccessPrivilege.ReadWrite, ccaId));
             }
 
             // let authentication retry logic will determine what is needed to generate v1/v2c/v3

@@ -1,4 +1,4 @@
-using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceAuthInfoDto;
+using static Selnevel.BRIDEMEX.MC.DTO.MA.DeviceAuthInfoDto;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.ManagerCore;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Credential;
@@ -35,12 +35,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Credential
         {
             // Admin requests combine printer and admin credentials; other privileges use printer
             // credentials only.
-            bool usePrinterAdminCredential = privilege == AccessPrivilege.Admin;
+            bool usePrinterAdminCredential = privilege == AccessPrivilege.ReadWrite;
 
-            var dtos = GetSnmpV3CredentialDtos(AccessPrivilege.Printer, ccaId).ToList();
+            var dtos = GetSnmpV3CredentialDtos(AccessPrivilege.ReadOnly, ccaId).ToList();
             if (usePrinterAdminCredential)
             {
-                dtos.AddRange(GetSnmpV3CredentialDtos(AccessPrivilege.Admin, ccaId));
+                dtos.AddRange(GetSnmpV3CredentialDtos(AccessPrivilege.ReadWrite, ccaId));
             }
 
             // Emptiness is checked before FIPS filtering, so when stored credentials exist but

@@ -29,7 +29,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
         public override SubtaskInstanceDTO Hook(SubtaskInstanceDTO i_in)
         {
             // Failed subtasks are passed on unchanged.
-            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.FAILED)
+            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED)
             {
                 return i_in;
             }
@@ -74,7 +74,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                 s_logger.Warn("Failed to deserialize JSON to DiscoveryResultDTO.");
                 s_logger.Warn(e.ToString());
                 i_in.Result = null;
-                i_in.Status = SubtaskInstanceDTO.TaskStatus.FAILED;
+                i_in.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
             }
 
             return i_in;
@@ -85,7 +85,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
         /// </summary>
         public override SubtaskInstanceDTO HookDirect(SubtaskInstanceDTO i_in)
         {
-            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.SUCCEEDED)
+            if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
             {
                 var postDto = JsonConvert.DeserializeObject<PrinterPostDto>(i_in.Result);
                 Printer printer = null;
@@ -116,7 +116,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                     {
                         s_logger.Error(e, "failed to add/update printer.");
                         printer = null;
-                        i_in.Status = SubtaskInstanceDTO.TaskStatus.FAILED;
+                        i_in.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                         i_in.DeviceId = Guid.Empty;
                         // On a save error the subtask becomes FAILED with no device and result
                         // "others".

@@ -93,7 +93,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             taskProvider,
                             i_task,
                             taskInstance,
-                            SubtaskInstanceDTO.TaskStatus.failed,
+                            SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
                             "printer:tasks.metercapture.result.error.nomailserver",
                             "can not start task since mail server is not setted");
 
@@ -114,7 +114,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             taskProvider,
                             i_task,
                             taskInstance,
-                            SubtaskInstanceDTO.TaskStatus.aborted,
+                            SubtaskInstanceDTO.TaskStatus.CANCELED,
                             ScheduleTaskRunner.ScheduleTaskErrMsg.NoTargetDevice,
                             string.Empty);
                         return;
@@ -140,7 +140,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             taskProvider,
                             i_task,
                             taskInstance,
-                            SubtaskInstanceDTO.TaskStatus.failed,
+                            SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
                             ScheduleTaskRunner.ScheduleTaskErrMsg.TaskContentValidation,
                             "can not start task since task content is invalid");
 
@@ -155,7 +155,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             taskProvider,
                             i_task,
                             taskInstance,
-                            SubtaskInstanceDTO.TaskStatus.failed,
+                            SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
                             ScheduleTaskRunner.ScheduleTaskErrMsg.TaskContentValidation,
                             "can not start task since task content is invalid");
 
@@ -188,7 +188,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             taskProvider,
                             i_task,
                             taskInstance,
-                            SubtaskInstanceDTO.TaskStatus.failed,
+                            SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
                             ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
                             "can not start task since TableSetting of metercauture can not be created");
 
@@ -253,7 +253,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                                    taskProvider,
                                    i_task,
                                    taskInstance,
-                                   SubtaskInstanceDTO.TaskStatus.failed,
+                                   SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
                                    ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
                                    "task failed since file IO error when create temporary file for mail attachment");
 
@@ -279,7 +279,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             taskProvider,
                             i_task,
                             taskInstance,
-                            SubtaskInstanceDTO.TaskStatus.failed,
+                            SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
                             "printer:tasks.metercapture.result.error.sendmail",
                             "error occur when send mail");
 
@@ -292,17 +292,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                     var fileOutputNumber = deviceIdlistOfPI.Intersect(targetDevices.Select(a => a.DeviceId.ToString()).ToList()).ToList().Count();
                     // Each device gets its own sub task: succeeded when its id is in the counter
                     // list, failed with a detail key when it is not.
-                    CreateSubTask(targetDevices, deviceIdlistOfPI, taskProvider, taskInstance, SubtaskInstanceDTO.TaskStatus.succeeded);
+                    CreateSubTask(targetDevices, deviceIdlistOfPI, taskProvider, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED);
 
                     // determine the status of this task
                     if (fileOutputNumber != targetDevices.Count())
                     {
-                        EndTaskInstance(taskProvider, i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.failed, "printer:tasks.metercapture.result.error.device.lost",
+                        EndTaskInstance(taskProvider, i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, "printer:tasks.metercapture.result.error.device.lost",
                             "E-mail is sent. But counter information of some device is not included because counter information is not exist.");
                     }
                     else
                     {
-                        EndTaskInstance(taskProvider, i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.succeeded, null, null);
+                        EndTaskInstance(taskProvider, i_task, taskInstance, SubtaskInstanceDTO.TaskStatus.COMPLETED, null, null);
                     }
                 }
             }
@@ -423,7 +423,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                        taskProvider,
                        task,
                        taskInstance,
-                       SubtaskInstanceDTO.TaskStatus.failed,
+                       SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
                        ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
                        "error occur when search files in temporary folder");
 
@@ -487,13 +487,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                     }
                 }
 
-                if (status != SubtaskInstanceDTO.TaskStatus.succeeded)
+                if (status != SubtaskInstanceDTO.TaskStatus.COMPLETED)
                 {
                     subTask.Status = status;
                 }
                 else
                 {
-                    subTask.Status = counterflag ? SubtaskInstanceDTO.TaskStatus.succeeded : SubtaskInstanceDTO.TaskStatus.failed;
+                    subTask.Status = counterflag ? SubtaskInstanceDTO.TaskStatus.COMPLETED : SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                     // Devices that have no counter data get a localization key as their result
                     // detail instead of a plain message.
                     subTask.Result = counterflag ? null : JsonConvert.SerializeObject(new SubtaskResultDTO()

@@ -26,7 +26,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner
 			// empty result on success is not treated as an error.
 			if (string.IsNullOrWhiteSpace(i_in.Result))
 			{
-				if (i_in.Status == SubtaskInstanceDTO.TaskStatus.Failed)
+				if (i_in.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED)
 				{
 					s_logger.Warn("no result in printer scanner subtask result: {0}", i_in.Status);
 				}

@@ -57,7 +57,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner
 				// Only connected agents that have at least one assigned device are told to start,
 				// so idle agents get no scan notification.
 				List<Guid> agents = new List<Guid>();
-				foreach (Guid id in provider.GetAgents().Where(a => a.State == AgentDTO.AgentState.Connected).Select(a => a.AgentId).ToList())
+				foreach (Guid id in provider.GetAgents().Where(a => a.State == AgentDTO.AgentState.ACTIVE).Select(a => a.AgentId).ToList())
 				{
 					if (provider.GetDevicesAsssignedToAgent(id).Any())
 						agents.Add(id);
@@ -111,7 +111,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner
 						DeviceId = device.DeviceId,
 						InstanceId = Guid.NewGuid(),
 						OwnerClass = OWNER_CLASS,
-						Status = SubtaskInstanceDTO.TaskStatus.Created,
+						Status = SubtaskInstanceDTO.TaskStatus.NEW,
 						Contents = null,
 					});
 				}

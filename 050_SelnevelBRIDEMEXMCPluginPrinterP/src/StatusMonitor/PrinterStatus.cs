@@ -177,7 +177,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor
             if (prevStatus != null && prevStatus.Status==newStatus.Status)
             {
                 // The status should not be changed if prev status is just polled the same one.
-                NewStatus.Status = DevStatus.Ok;
+                NewStatus.Status = DevStatus.Up;
             }
         }
 

@@ -49,7 +49,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor
 
             switch (newStatus.Status)
             {
-                case DevStatus.Ready:
+                case DevStatus.Up:
                     // prevAlerts is consumed destructively by IsSameAlerts, which removes matched
                     // entries from its list.
                     var prevAlerts = prevStatus?.GetAlerts<PrinterStatus>();
@@ -65,13 +65,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor
 
                 // An Offline report keeps the last known status and alerts when there is one,
                 // marking it as unchanged rather than flipping the stored status.
-                case DevStatus.Offline:
+                case DevStatus.Noresponse:
                     DeviceStatus deviceStatus;
                     if (prevStatus == null)
                     {
                         deviceStatus = new DeviceStatus(deviceId, receivedDate)
                         {
-                            Status = DevStatus.Offline,
+                            Status = DevStatus.Noresponse,
                             SameAsPrev = false
                         };
                     }
@@ -100,14 +100,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor
         {
             switch (status.Status)
             {
-                case DevStatus.Ready:
+                case DevStatus.Up:
                     using (var provider = new NodeProvider())
                     {
                         provider.SetDeviceAlerts(deviceId, status.Alerts?.Select(a => a.PrtAlertCode).Distinct().ToArray());
                     }
                     break;
 
-                case DevStatus.Offline:
+                case DevStatus.Noresponse:
                     break;
 
                 default:

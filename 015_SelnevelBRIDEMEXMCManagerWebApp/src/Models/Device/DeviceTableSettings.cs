@@ -137,14 +137,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
                     Param(X("device.status.status.up"), DevStatus.Up),
                     Param(X("device.status.status.sleep"), DevStatus.Sleep),
                     Param(X("device.status.status.unknown"), DevStatus.Unknown),
-                    Param(X("device.status.status.noresponse"), DevStatus.NoResponse),
+                    Param(X("device.status.status.noresponse"), DevStatus.Noresponse),
                     Param(X("device.status.status.conflict"), DevStatus.Conflict)
                 }))
                     ,converter: stt => L10N.X("base", $"device.status.status.{UncapitalizeFirstLetter(stt.ToString())}", Language)),
                 Column<DeviceStatusDTO.SeverityLevel> (DeviceBase => DeviceBase.Severity , X("device.status.severity"),true,true,null,"severity",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Severity,true,Filter(FilterSettings.FilterType.List,new []
                 {
                     Param(X("device.status.severity.critical"),DeviceStatusDTO.SeverityLevel.Critical),
-                    Param(X("device.status.severity.info"),DeviceStatusDTO.SeverityLevel.Ok),
+                    Param(X("device.status.severity.info"),DeviceStatusDTO.SeverityLevel.Normal),
                     Param(X("device.status.severity.warning"),DeviceStatusDTO.SeverityLevel.Warning),
                     Param(X("device.status.severity.none"),DeviceStatusDTO.SeverityLevel.None)
                 })),

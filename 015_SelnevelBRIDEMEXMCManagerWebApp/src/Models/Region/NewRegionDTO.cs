@@ -1,7 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 using Selnevel.BRIDEMEX.MC.Commons.JsonUtils;
-using Selnevel.BRIDEMEX.MC.DTO.MA.RegionDTO;
-using Selnevel.BRIDEMEX.MC.DTO.MA.RegionRuleManagementDTO;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -16,7 +16,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.TaskLog
             SubtaskInstance = subtask;
             // The end time is cleared for any status that is neither finished nor running, so a
             // stale value is not shown.
-            SubtaskInstance.EndedDate = IsSubTaskEnded(subtask) || subtask.Status == SubtaskInstanceDTO.TaskStatus.Running ? subtask.EndedDate : null;
+            SubtaskInstance.EndedDate = IsSubTaskEnded(subtask) || subtask.Status == SubtaskInstanceDTO.TaskStatus.RUNNING ? subtask.EndedDate : null;
         }
 
         [JsonProperty(PropertyName="subtaskInstance")]
@@ -24,10 +24,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.TaskLog
 
         private bool IsSubTaskEnded(SubtaskInstance subtask)
         {
-            if ((subtask.Status == SubtaskInstanceDTO.TaskStatus.Completed)
-                || (subtask.Status == SubtaskInstanceDTO.TaskStatus.CompletedWithError)
-                || (subtask.Status == SubtaskInstanceDTO.TaskStatus.Failed)
-                || (subtask.Status == SubtaskInstanceDTO.TaskStatus.Timeout))
+            if ((subtask.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
+                || (subtask.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_PARTIAL)
+                || (subtask.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED)
+                || (subtask.Status == SubtaskInstanceDTO.TaskStatus.TIMEOUT))
             {
                 return true;
             }

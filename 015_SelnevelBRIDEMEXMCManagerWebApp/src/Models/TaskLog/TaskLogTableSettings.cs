@@ -1,5 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.DTO.MA.SubtaskInstanceDTO;
+using static Selnevel.BRIDEMEX.MC.DTO.MA.SubtaskInstanceDTO;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Widget.Api;

@@ -590,7 +590,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         /// </summary>
         public void CheckDelivery(CdsServiceProvider i_provider)
         {
-            DeliveryStatus[] oDelivery = new DeliveryStatus[] { DeliveryStatus.UL, DeliveryStatus.Converting };
+            DeliveryStatus[] oDelivery = new DeliveryStatus[] { DeliveryStatus.Receiving, DeliveryStatus.Updating };
             if (this.RegistInfoChangeType == ChangeType.Skip)
             {
                 s_logger.Info("Skip ID : {0}", this.FirmData.BasesetInfo.BaseSetId);

@@ -258,7 +258,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
                 var credential = new DeviceAuthInfo
                 {
                     AuthData = JsonConvert.SerializeObject(CreateSnmpV3Credential(snmpV3Params)),
-                    Privilege = DeviceAuthInfo.AccessPrivilege.Read,
+                    Privilege = DeviceAuthInfo.AccessPrivilege.ReadOnly,
                     Protocol = "snmpv3",
                 };
                 return new[] { credential };
@@ -275,7 +275,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
                 var deviceCredential = new DeviceAuthInfo
                 {
                     AuthData = JsonConvert.SerializeObject(credential),
-                    Privilege = DeviceAuthInfo.AccessPrivilege.Read,
+                    Privilege = DeviceAuthInfo.AccessPrivilege.ReadOnly,
                     Protocol = "snmpv1",
                 };
                 return new[] { deviceCredential };
@@ -614,7 +614,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         {
             // Writes need Admin privilege. The write parameters are passed on even when null; the
             // overload taking CommSettingsDTO does no null check here, unlike SetDeviceName.
-            SnmpParameters write = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(device.DeviceId, DeviceAuthInfo.AccessPrivilege.Admin, commSettings.Timeout, commSettings.Retries);
+            SnmpParameters write = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(device.DeviceId, DeviceAuthInfo.AccessPrivilege.ReadWrite, commSettings.Timeout, commSettings.Retries);
             return UpdateDeviceAttribute(device, write);
         }
 
@@ -668,7 +668,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         /// <returns>Result.</returns>
         public static ErrorStatus SetDeviceName(Guid deviceId, IPAddress addr, String deviceName, CommSettingsDTO commSettings)
         {
-            SnmpParameters writeSnmpParams = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(deviceId, DeviceAuthInfo.AccessPrivilege.Admin, commSettings.Timeout, commSettings.Retries);
+            SnmpParameters writeSnmpParams = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(deviceId, DeviceAuthInfo.AccessPrivilege.ReadWrite, commSettings.Timeout, commSettings.Retries);
             // A missing Admin-level parameter set is reported as AuthorizationError without
             // contacting the device.
             if (writeSnmpParams == null)
@@ -695,7 +695,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         /// <returns>Result.</returns>
         public static ErrorStatus SetLocation(Guid deviceId, IPAddress addr, String location, CommSettingsDTO commSettings)
         {
-            SnmpParameters writeSnmpParams = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(deviceId, DeviceAuthInfo.AccessPrivilege.Admin, commSettings.Timeout, commSettings.Retries);
+            SnmpParameters writeSnmpParams = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetValidSnmpParameters(deviceId, DeviceAuthInfo.AccessPrivilege.ReadWrite, commSettings.Timeout, commSettings.Retries);
             // A missing Admin-level parameter set is reported as AuthorizationError without
             // contacting the device.
             if (writeSnmpParams == null)

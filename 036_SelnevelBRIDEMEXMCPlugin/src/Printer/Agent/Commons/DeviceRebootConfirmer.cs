@@ -194,7 +194,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
             try
             {
                 var sp = Snmp.Device.GetValidSnmpParameters
-                    (this.DeviceId, DTO.MA.DeviceAuthInfoDto.AccessPrivilege.READ_ONLY,
+                    (this.DeviceId, DTO.MA.DeviceAuthInfoDto.AccessPrivilege.ReadOnly,
                      this.SnmpParams.Timeout / 1000,
                      this.SnmpParams.Retries);
                 if (sp != null)

@@ -75,7 +75,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             {
                 // Only a timeout is caught here; any other communication failure propagates out of
                 // Go.
-                snmpParameters = Commons.Snmp.Device.GetSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.Read, settings.Timeout, settings.Retries);
+                snmpParameters = Commons.Snmp.Device.GetSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadOnly, settings.Timeout, settings.Retries);
             }
             catch (DeviceCommunicationException ex) when (ex.Reason == DeviceCommunicationException.REASON.Timeout)
             {

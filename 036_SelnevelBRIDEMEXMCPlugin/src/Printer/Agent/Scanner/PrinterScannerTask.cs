@@ -152,19 +152,19 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             switch (i_result.Status)
             {
                 case SubtaskResult.StatusCode.OK:
-                    status = SubtaskInstanceDTO.TaskStatus.Ok;
+                    status = SubtaskInstanceDTO.TaskStatus.COMPLETED;
                     // The as cast yields null if Result is not a ScanResultDto, which serializes
                     // as JSON null.
                     result = JsonConvert.SerializeObject(i_result.Result as ScanResultDto);
                     break;
 
                 case SubtaskResult.StatusCode.Cancel:
-                    status = SubtaskInstanceDTO.TaskStatus.Cancel;
+                    status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                     result = null;
                     break;
 
                 default:
-                    status = SubtaskInstanceDTO.TaskStatus.NG;
+                    status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                     result = null;
                     break;
             }

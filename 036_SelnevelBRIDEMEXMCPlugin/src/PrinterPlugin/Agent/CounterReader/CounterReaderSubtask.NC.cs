@@ -174,7 +174,7 @@ C39=[S501]");
             try
             {
                 var snmpParams = Device.GetSnmpParameters(
-                    _device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.read,
+                    _device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadOnly,
                     _commSettings.Timeout, _commSettings.Retries);
                 var snmpDevice = new Device(_addr, snmpParams);
 
@@ -317,7 +317,7 @@ C39=[S501]");
             try
             {
                 snmpParams = Device.GetSnmpParameters(
-                    _device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.read,
+                    _device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadOnly,
                     _commSettings.Timeout, _commSettings.Retries);
             }
             catch (DeviceCommunicationException ex) when (ex.Reason == DeviceCommunicationException.REASON.Timeout)

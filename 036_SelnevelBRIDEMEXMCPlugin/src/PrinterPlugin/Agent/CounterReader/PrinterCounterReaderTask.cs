@@ -99,7 +99,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
                     , Guid.Parse(i_result.TaskId)
                     , Guid.Parse(i_result.Target)
                     , null
-                    , SubtaskInstanceDTO.TaskStatus.Success
+                    , SubtaskInstanceDTO.TaskStatus.COMPLETED
                     , Newtonsoft.Json.JsonConvert.SerializeObject(i_result.Result as DeviceCounterDto)
                     , IsDirect);
             }

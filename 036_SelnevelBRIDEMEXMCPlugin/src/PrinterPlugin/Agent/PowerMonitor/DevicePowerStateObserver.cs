@@ -53,14 +53,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.PowerMonitor
                 DevStatus newDevicePowerState = this.ConvertToDevicePowerState(i_attr["x-can-PowerState"]);
 
                 // Stop when the power state could not be stored or the device is sleeping
-                if(!RouterAPIFacade.SetDevicePowerState(deviceId, newDevicePowerState) || newDevicePowerState == DevStatus.Busy)
+                if(!RouterAPIFacade.SetDevicePowerState(deviceId, newDevicePowerState) || newDevicePowerState == DevStatus.Sleep)
                 {
                     return;
                 }
 
                 // Down and Unknown are posted as a completed status result so the printer shows as
                 // off or unknown without polling it.
-                if (newDevicePowerState != DevStatus.UP)
+                if (newDevicePowerState != DevStatus.Up)
                 {
                     DeviceStatusDTO status = new DeviceStatusDTO
                     {
@@ -77,7 +77,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.PowerMonitor
                         Guid.Empty,
                         deviceId,
                         null,
-                        SubtaskInstanceDTO.TaskStatus.Completed,
+                        SubtaskInstanceDTO.TaskStatus.COMPLETED,
                         Newtonsoft.Json.JsonConvert.SerializeObject(status),
                         false
                         );
@@ -85,7 +85,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.PowerMonitor
 
                 // Only a transition into UP triggers a poll; repeated "on" announcements for an
                 // already-up device do nothing.
-                if (newDevicePowerState == DevStatus.UP && newDevicePowerState != oldDevicePowerState)
+                if (newDevicePowerState == DevStatus.Up && newDevicePowerState != oldDevicePowerState)
                 {
                     s_logger.Debug("device power status has been changed to up, retreive status from {0}.", i_source.Address);
 
@@ -109,10 +109,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.PowerMonitor
                 case "on":
                 case "running":
                 case "wakeup":
-                    return DevStatus.UP;
+                    return DevStatus.Up;
 
                 case "sleep":
-                    return DevStatus.Busy;
+                    return DevStatus.Sleep;
 
                 case "off":
                     return DevStatus.Down;

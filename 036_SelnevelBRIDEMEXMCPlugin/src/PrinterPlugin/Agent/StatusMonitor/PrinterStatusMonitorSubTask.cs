@@ -79,7 +79,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 			SnmpParameters snmpParam;
 			try
 			{
-				snmpParam = Snmp.Device.GetSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.Get,
+				snmpParam = Snmp.Device.GetSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadOnly,
 					parameters.CommSettings.Timeout, parameters.CommSettings.Retries);
 			}
 			catch (DeviceCommunicationException e) when (e.Reason == DeviceCommunicationException.REASON.Timeout)
@@ -88,7 +88,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 				// Unreachable or unidentifiable devices still return Success, with the problem
 				// recorded in the status payload. Only a failed device lookup returns Failure.
 				return MakeResult(SubtaskResult.StatusCode.Success, CreateDeviceStatusDTO(
-					new PrinterStatusDto { Status = DevStatus.NoSnmpParameter }));
+					new PrinterStatusDto { Status = DevStatus.Noresponse }));
 			}
 			s_logger.Trace("got snmp param for {0}", m_device.DeviceId);
 
@@ -97,7 +97,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 			{
 				s_logger.Error("no ip address is set for {0}.", m_device.DeviceId);
 				return MakeResult(SubtaskResult.StatusCode.Success, CreateDeviceStatusDTO(
-					new PrinterStatusDto { Status = DevStatus.NoSnmpParameter }));
+					new PrinterStatusDto { Status = DevStatus.Noresponse }));
 			}
 			s_logger.Trace("address of {0} is {1}", m_device.ProductName, deviceAddr.ToString());
 
@@ -110,14 +110,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 			{
 				s_logger.Info("snmp timeout from {0}/{1}.", m_device.DeviceId, deviceAddr);
 				return MakeResult(SubtaskResult.StatusCode.Success, CreateDeviceStatusDTO(
-					new PrinterStatusDto { Status = DevStatus.NoSnmpParameter }));
+					new PrinterStatusDto { Status = DevStatus.Noresponse }));
 			}
 
 			if (mac == null)
 			{
 				s_logger.Info("failed to get mac/serial from {0}/{1}.", m_device.DeviceId, deviceAddr);
 				return MakeResult(SubtaskResult.StatusCode.Success, CreateDeviceStatusDTO(
-					new PrinterStatusDto { Status = DevStatus.NoSnmpParameter }));
+					new PrinterStatusDto { Status = DevStatus.Noresponse }));
 			}
 
 			// A different MAC means another device now answers at this address. The stored record
@@ -131,7 +131,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 				// Any exception from rediscovery is not caught here and leaves Go.
 				DiscoverPrinter(snmpParam, mac);
 				return MakeResult(SubtaskResult.StatusCode.Success, CreateDeviceStatusDTO(
-						new PrinterStatusDto() { Status = DevStatus.DeviceNotFound }));
+						new PrinterStatusDto() { Status = DevStatus.Noresponse }));
 			}
 			s_logger.Trace("ready to retrive status from {0}/{1}", mac, m_device.DeviceId, deviceAddr);
 
@@ -165,7 +165,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 
 				// The power state is set to Started only after all reads have succeeded. A failure
 				// in any read skips this and reports Error.
-				RouterAPIFacade.SetDevicePowerState(m_device.DeviceId, DevStatus.Started);
+				RouterAPIFacade.SetDevicePowerState(m_device.DeviceId, DevStatus.Up);
 
 				var ret = CreateDeviceStatusDTO(status);
 				s_logger.Debug("rx status from {0}({1})", m_device.DeviceId, m_device.IPv4Address ?? m_device.IPv6Address);
@@ -177,7 +177,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 				s_logger.Warn("exception while retrieving status from {0}: {1}", m_device.DeviceId, ex.Message);
 				s_logger.Trace(ex.InnerException);
 				return MakeResult(SubtaskResult.StatusCode.Success, CreateDeviceStatusDTO(
-					new PrinterStatusDto() { Status = DevStatus.Error }));
+					new PrinterStatusDto() { Status = DevStatus.Unknown }));
 			}
 		}
 
@@ -317,7 +317,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 
 		internal static PrinterStatusDto MakeStatusFromSmopResponse(SmopResponse response)
 		{
-			var stt = new PrinterStatusDto { Status = DevStatus.Ok };
+			var stt = new PrinterStatusDto { Status = DevStatus.Up };
 
 			var oid = response.GetOid("prtMarkerCounterUnit");
 			// A missing scalar gives 0. A value of an unexpected boxed type throws
@@ -752,7 +752,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 		{
 			PrinterStatusDto statusDto = new PrinterStatusDto
 			{
-				Status = DevStatus.Ok,
+				Status = DevStatus.Up,
 				UnitCodes = Array.Empty<string>(),
 				ServiceCall = "",
 				ConsoleDisplayContents = Array.Empty<string>(),
@@ -932,7 +932,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 			};
 
 			// Simulation also marks the device as Started, as a real successful poll does.
-			RouterAPIFacade.SetDevicePowerState(m_device.DeviceId, DevStatus.Started);
+			RouterAPIFacade.SetDevicePowerState(m_device.DeviceId, DevStatus.Up);
 			var deviceStatus = CreateDeviceStatusDTO(statusDto);
 			return MakeResult(SubtaskResult.StatusCode.Success, deviceStatus);
 		}

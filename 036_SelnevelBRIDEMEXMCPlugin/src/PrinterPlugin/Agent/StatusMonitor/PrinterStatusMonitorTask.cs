@@ -32,7 +32,7 @@ using Selnevel.PelneNex.Protocol.Snmp.Message.Security;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Communication;
 using static Selnevel.BRIDEMEX.MC.DTO.MA.DeviceAuthInfoDto;
-using static Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
+using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 {
@@ -600,8 +600,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
         {
             switch (state)
             {
-                case DevStatus.Sleeping:
-                case DevStatus.PowerDown:
+                case DevStatus.Sleep:
+                case DevStatus.Down:
                     return true;
                 default:
                     return false;
@@ -614,7 +614,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 
             // Offline results from a scheduled scan go through PostSubtaskResult; every other
             // result, and all direct runs, go through SendSubtaskResult.
-            if (statusDto.Status == DevStatus.Offline && !IsDirect)
+            if (statusDto.Status == DevStatus.Noresponse && !IsDirect)
             {
                 RouterAPIFacade.PostSubtaskResult(DeviceStatusDTO.HookerName, Guid.Parse(TaskId), deviceId, null,
                 SubtaskInstanceDTO.TaskStatus.COMPLETED, JsonConvert.SerializeObject(status), false);

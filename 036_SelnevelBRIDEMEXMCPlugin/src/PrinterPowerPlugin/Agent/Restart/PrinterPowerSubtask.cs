@@ -75,7 +75,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 }
 
                 CommSettingsDTO defaultCommSetting = ((PrinterPowerTask)TaskBase).CommSettings;
-                SnmpParameters checkSnmpParameters = SnmpDevice.GetValidSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadSet, defaultCommSetting.Timeout, defaultCommSetting.Retries);
+                SnmpParameters checkSnmpParameters = SnmpDevice.GetValidSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadWrite, defaultCommSetting.Timeout, defaultCommSetting.Retries);
                 // The printer check only runs when valid ReadSet SNMP parameters exist; without
                 // them the job goes ahead without confirming the device is a printer.
                 if (checkSnmpParameters != null)
@@ -102,7 +102,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                     // Reboot uses two SNMP parameter sets: snmpV3PrvParams at NonVolatile
                     // privilege and the ReadSet set from the check, plus the CPCA credentials
                     // found for the device.
-                    SnmpParameters snmpV3PrvParams = SnmpDevice.GetSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.NonVolatile, defaultCommSetting.Timeout, defaultCommSetting.Retries);
+                    SnmpParameters snmpV3PrvParams = SnmpDevice.GetSnmpParameters(m_device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadWrite, defaultCommSetting.Timeout, defaultCommSetting.Retries);
                     IEnumerable<CpcaCredentialDto> cpcaCredential = CpcaDevice.GetValidCpcaCredentials(m_device.DeviceId, defaultCommSetting.Timeout, defaultCommSetting.Retries);
                     result = CommonsDevice.Reset(ipAddress, snmpV3PrvParams, checkSnmpParameters, cpcaCredential.ToList(), m_device.DeviceId);
                 }

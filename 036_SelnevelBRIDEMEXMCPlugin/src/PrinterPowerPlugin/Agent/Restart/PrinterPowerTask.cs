@@ -62,7 +62,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
             if (i_queueName == QueueName.NextQueue)
             {
                 RouterAPIFacade.PostSubtaskResult("PrinterPower", Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target),
-                    i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.In_Progress, "", false);
+                    i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.RUNNING, "", false);
             }
         }
 
@@ -115,9 +115,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
             CurrentIndexOfSubtask++; 
             // Success maps to Completed, Cancel maps to Canceled, and every other status maps to
             // Failed.
-            var status = i_result.Status == SubtaskResult.StatusCode.Success ? SubtaskInstanceDTO.TaskStatus.Completed
-                                                                             : i_result.Status == SubtaskResult.StatusCode.Cancel ? SubtaskInstanceDTO.TaskStatus.Canceled
-                                                                                                                                  : SubtaskInstanceDTO.TaskStatus.Failed;
+            var status = i_result.Status == SubtaskResult.StatusCode.Success ? SubtaskInstanceDTO.TaskStatus.COMPLETED
+                                                                             : i_result.Status == SubtaskResult.StatusCode.Cancel ? SubtaskInstanceDTO.TaskStatus.CANCELED
+                                                                                                                                  : SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
             RouterAPIFacade.PostSubtaskResult("PrinterPower", Guid.Parse(this.TaskId), Guid.Parse(i_result.Target), null, status, JsonConvert.SerializeObject(i_result.Result), IsDirect);
 
             s_logger.Debug($"{MethodBase.GetCurrentMethod().Name} End");

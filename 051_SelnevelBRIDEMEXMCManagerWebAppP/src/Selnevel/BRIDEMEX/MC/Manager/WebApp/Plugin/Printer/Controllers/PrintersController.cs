@@ -64,7 +64,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Controllers
                 }
                 agent = provider.GetAgent(agentId);
             }
-            if (agent == null || agent.State != Selnevel.BRIDEMEX.MC.DTO.MA.AgentDTO.AgentState.State_OnLine)
+            if (agent == null || agent.State != Selnevel.BRIDEMEX.MC.DTO.MA.AgentDTO.AgentState.ACTIVE)
             {
                 throw new McWebApiException(HttpStatusCode.BadRequest, "no-agent");
             }
@@ -78,7 +78,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Controllers
                          DeviceId = Guid.Empty,
                          InstanceId = Guid.NewGuid(),
                          OwnerClass = "PrinterDiscovery",
-                         Status = DTO.MA.SubtaskInstanceDTO.TaskStatus.Status_Posted,
+                         Status = DTO.MA.SubtaskInstanceDTO.TaskStatus.NEW,
                          Contents = realAddress.ToString(),
                      });
             }
