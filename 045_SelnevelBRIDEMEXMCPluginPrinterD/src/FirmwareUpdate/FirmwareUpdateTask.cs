@@ -138,8 +138,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
         {
             try
             {
-                // Completed maps to END_SUCCESS, Error to END_ERROR, and any other status to
-                // END_FAILURE.
+                // Completed maps to COMPLETED; Error and any other status map to
+                // COMPLETED_FAILED.
                 var status = result.Status == SubtaskResult.StatusCode.Completed ? SubtaskInstanceDTO.TaskStatus.COMPLETED :
                     (result.Status == SubtaskResult.StatusCode.Error ? SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED :
                     SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED);
@@ -378,7 +378,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
         {
             SubtaskInstanceDTO subtask;
             // DequeueForce ignores due times and returns null when empty. Every remaining device
-            // is reported as END_ERROR.
+            // is reported as COMPLETED_FAILED.
             while ((subtask = m_unprocessedSubtasks.DequeueForce()) != null)
             {
                 RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(TaskId), subtask.DeviceId, null,
