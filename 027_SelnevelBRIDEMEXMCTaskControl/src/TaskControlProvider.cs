@@ -111,7 +111,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 using (var provider = new NodeProvider())
                 {
                     var nonActiveAgentIds = from a in provider.GetAgents()
-                                            where a.State != Agent.AgentState.ACTIVE
+                                            where a.State != AgentDTO.AgentState.ACTIVE
                                             select a.AgentId;
                     db.DeleteAgentNotifications(nonActiveAgentIds);
                 }
@@ -1154,7 +1154,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             {
                 // Only ACTIVE agents that also satisfy the predicate get a subtask.
                 ids = (from a in provider.GetAgents()
-                       where a.State == Agent.AgentState.ACTIVE && i_predicate(a)
+                       where a.State == AgentDTO.AgentState.ACTIVE && i_predicate(a)
                        select a.AgentId)
                        .ToList();
             }
@@ -1173,7 +1173,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             using (var provider = new NodeProvider())
             {
                 ids = (from a in provider.GetAgents()
-                       where a.State == Agent.AgentState.ACTIVE
+                       where a.State == AgentDTO.AgentState.ACTIVE
                        select a.AgentId)
                       .ToList();
             }
@@ -1446,7 +1446,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 using (var tp = new TaskControlProvider())
                 {
                     var ids = (from a in provider.GetAgents()
-                               where a.State == Agent.AgentState.ACTIVE
+                               where a.State == AgentDTO.AgentState.ACTIVE
                                select a.AgentId)
                               .ToList();
                     tp.AddAgentNotifications(ids, ob, op, args);
