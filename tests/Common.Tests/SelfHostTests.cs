@@ -1,9 +1,7 @@
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using Selnevel.BRIDEMEX.MC.SelfHostHTTPServer;
-using Selnevel.BRIDEMEX.MC.SelfHostHTTPServer.AuthHandler;
 using Xunit;
 
 namespace Common.Tests
@@ -24,15 +22,11 @@ namespace Common.Tests
 	public class SelfHostTests
 	{
 		[Fact]
-		public void Server_RoutesThroughHandlers_AndTurnsExceptionsIntoErrorContent()
+		public void Server_RoutesAttributeRoutes_AndTurnsExceptionsIntoErrorContent()
 		{
-			// Outside ASP.NET, Mono's FormsAuthentication needs the application paths that the services' start sets.
-			System.AppDomain.CurrentDomain.SetData(".appVPath", "/");
-			System.AppDomain.CurrentDomain.SetData(".appPath", System.AppDomain.CurrentDomain.BaseDirectory);
-			var config = new ServerConfiguration();
-			var auth = new AuthMessageHandler(config);
-			auth.AddAuthHandlers(new AnonymousHandler(new Dictionary<string, ICollection<HttpMethod>> { { "/api/v1/probe", new[] { HttpMethod.Get } } }));
-			config.MessageHandlers = new DelegatingHandler[] { auth };
+			// The auth handlers (FormsAuthentication) are tried through the services' start: once loaded, Mono's
+			// System.Web reads the entry program's config, not this test assembly's.
+			var config = new ServerConfiguration { MessageHandlers = new DelegatingHandler[0] };
 			string address = "http://127.0.0.1:" + TestPorts.Free() + "/";
 			using (var server = new Server(config))
 			using (var client = new HttpClient())

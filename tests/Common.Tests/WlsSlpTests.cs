@@ -39,7 +39,7 @@ namespace Common.Tests
         {
             using (var responder = new UdpClient(new IPEndPoint(IPAddress.Loopback, 427)))
             {
-                Task answer = Task.Run(() =>
+                Task answer = Task.Factory.StartNew(() =>
                 {
                     IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
                     byte[] request = responder.Receive(ref from);
@@ -56,7 +56,7 @@ namespace Common.Tests
                     head.CopyTo(reply, 0);
                     body.ToArray().CopyTo(reply, head.Length);
                     responder.Send(reply, reply.Length, from);
-                });
+                }, TaskCreationOptions.LongRunning);
 
                 var ua = new SlpUa("en") { Destination = IPAddress.Loopback, Timeout = 3000, TTL = 64 };
                 Dictionary<IPAddress, Dictionary<string, string>> result =

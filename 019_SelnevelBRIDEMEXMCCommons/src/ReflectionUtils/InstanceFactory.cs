@@ -42,7 +42,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 				foreach (var type in assemblies.Where(a => !a.IsDynamic && !a.GlobalAssemblyCache).SelectMany(LoadableTypes))
 				{
 					if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters || type == typeof(T)
-						|| !typeof(T).IsAssignableFrom(type))
+						|| !Fits(type))
 						continue;
 					var name = m_namer(type);
 					if (name != null && !types.ContainsKey(name))
@@ -50,6 +50,21 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 				}
 				m_assemblyCount = assemblies.Length;
 				return m_types = types;
+			}
+		}
+
+		/// <summary>
+		/// A type whose members need an assembly that isn't here can't be T's.
+		/// </summary>
+		private static bool Fits(Type i_type)
+		{
+			try
+			{
+				return typeof(T).IsAssignableFrom(i_type);
+			}
+			catch (TypeLoadException)
+			{
+				return false;
 			}
 		}
 
