@@ -2,22 +2,22 @@ using System;
 
 namespace Selnevel.BRIDEMEX.MC.Commons.Packages
 {
-    /// <summary>
-    /// One update step of a package: the action that takes its data from version From to To.
-    /// </summary>
-    public class UpdateDef
-    {
-        public UpdateDef(string from, string to, Action action)
-        {
-            From = from;
-            To = to;
-            Action = action;
-        }
+	/// <summary>
+	/// One update step of a package: Action brings it from version From to version To.
+	/// </summary>
+	public class UpdateDef
+	{
+		public UpdateDef(string i_from, string i_to, Action i_action)
+		{
+			From = i_from;
+			To = i_to;
+			Action = i_action;
+		}
 
-        public string From { get; }
+		public string From { get; }
 
-        public string To { get; }
+		public string To { get; }
 
-        public Action Action { get; }
-    }
+		public Action Action { get; }
+	}
 }
