@@ -110,14 +110,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor
         /// here.
         /// </summary>
         public string GetPass()
-            => Commons.CryptUtils.So.UnPack<string>(Convert.FromBase64String(_Password));
+            => global::Selnevel.BRIDEMEX.MC.Commons.CryptUtils.So.UnPack<string>(Convert.FromBase64String(_Password));
 
         /// <summary>
         /// Inverse of GetPass; stores the packed bytes as base64 so the value fits a JSON string.
         /// </summary>
         public void SetPass(string pass)
         {
-            var dbPass = Commons.CryptUtils.So.Pack(pass);
+            var dbPass = global::Selnevel.BRIDEMEX.MC.Commons.CryptUtils.So.Pack(pass);
             _Password = Convert.ToBase64String(dbPass);
         }
 

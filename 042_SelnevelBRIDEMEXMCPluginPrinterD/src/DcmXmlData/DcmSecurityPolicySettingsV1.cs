@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.Base;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData

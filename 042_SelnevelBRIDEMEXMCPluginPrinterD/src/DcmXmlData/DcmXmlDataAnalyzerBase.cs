@@ -136,13 +136,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
             SetDeviceType(dcmData);
             switch (_DevicePlatform)
             {
-                case DevicePlatform.XPT:
+                case DevicePlatform.NADA_XPT:
                     return new DcmXmlDataAnalyzerXpt(dcmData, false);
                 case DevicePlatform.NCA:
                     return new DcmXmlDataAnalyzerNca(dcmData, false);
-                case DevicePlatform.SFP:
+                case DevicePlatform.XPT_SFP:
                     return new DcmXmlDataAnalyzerSfp(dcmData, false);
-                case DevicePlatform.Nexus:
+                case DevicePlatform.NEXUS:
                     return new DcmXmlDataAnalyzerNexus(dcmData, false);
                 default:
                     // UnSupportedDevice gives null; callers must check before use.
@@ -160,15 +160,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
             switch (platform)
             {
                 case DcmXmlDataAnalyzerXpt.PLATFORM:
-                    return new string[] { DevicePlatform.XPT.ToString() };
+                    return new string[] { DevicePlatform.NADA_XPT.ToString() };
                 case "NCA":
                     return new string[] { DevicePlatform.NCA.ToString() };
                 case DcmXmlDataAnalyzerSfp.PLATFORM:
-                    return new string[] { DevicePlatform.SFP.ToString() };
+                    return new string[] { DevicePlatform.XPT_SFP.ToString() };
                 case DcmXmlDataAnalyzerNexus.PLATFORM:
-                    return new string[] { DevicePlatform.Nexus.ToString() };
+                    return new string[] { DevicePlatform.NEXUS.ToString() };
                 default:
-                    return new string[] { DevicePlatform.UnSupportedDevice.ToString() };
+                    return new string[] { DevicePlatform.UNKNOWN.ToString() };
             }
         }
 
@@ -265,10 +265,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
                 if (dcmData.SelectNodes(XPATH_DEVICE_CONFIGURATION, nsManager).Count != 1)
                 {
                     //    Nexus or その他の場合
-                    return DevicePlatform.Nexus;
+                    return DevicePlatform.NEXUS;
                 }
 
-                return DevicePlatform.XPT;
+                return DevicePlatform.NADA_XPT;
             }
             else if (nca.Count == 1)
             {
@@ -277,13 +277,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
             }
             else if (sfp.Count == 1)
             {
-                return DevicePlatform.SFP;
+                return DevicePlatform.XPT_SFP;
             }
             else
             {
                 // Reached when compact or sfp appears more than once and the other does not appear
                 // exactly once.
-                return DevicePlatform.UnSupportedDevice;
+                return DevicePlatform.UNKNOWN;
             }
         }
 
@@ -294,7 +294,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
         /// <summary>
         /// Shared by all instances and threads; holds the result of the latest SetDeviceType call.
         /// </summary>
-        private static DevicePlatform _DevicePlatform = DevicePlatform.UnSupportedDevice;
+        private static DevicePlatform _DevicePlatform = DevicePlatform.UNKNOWN;
         private const string XPATH_DEVICE_CONFIGURATION = "./dcmName:device_configuration";
         private readonly string PASSWORD_XPATH = "/*[local-name()='device_configuration']/*[local-name()='dcm_settings']/*[local-name()='password']";
         private readonly string INVALID_DATA = "dcmdata.storageaction.exception.invalid.data";
