@@ -119,7 +119,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData
                 var node = Common.GetChildElement(deviceKeyNode, name);
                 if (node == null)
                 {
-                    node = doc.CreateElement(name, "http://www.vendor.example/ns/active/deviceConfigurationManagement");
+                    node = doc.CreateElement(name, DcmRoot.ns);
                     deviceKeyNode.AppendChild(node);
                     // If the appended node cannot be found again by name, the export would hold a
                     // tag that later lookups miss, so the method stops here.
