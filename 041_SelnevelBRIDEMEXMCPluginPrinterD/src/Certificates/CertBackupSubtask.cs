@@ -171,7 +171,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
             // combining again with TempDirectory still gives the same path.
             var dcmxmldir = Path.GetDirectoryName(Path.Combine(TempDirectory, dcmxmlfile));
             var ret = data.DecryptDcmXmlFile(Path.Combine(TempDirectory, dcmxmlfile));
-            if (ret == DcmData.Decrypt.DcmXml.Result.Succeed)
+            if (ret == DcmData.Decrypt.DcmXml.Result.Success)
             {
                 // Certificate and key files referenced by the XML are resolved relative to the
                 // directory the XML was extracted to.

@@ -136,7 +136,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
                 }
 
                 var dcmXml = new DcmXml(pass);
-                if (dcmXml.DecryptDcmXmlString(xmlData) != DcmXml.Result.DECRYPT_SUCCESS)
+                if (dcmXml.DecryptDcmXmlString(xmlData) != DcmXml.Result.Success)
                 {
                     s_logger.Warn("dcm.xml decrypt error.");
                     throw new FileFormatException("dcm.xml decrypt error.");

@@ -126,7 +126,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
                     dscXmlString = TgzFile.ExtractDcmXmlFile(decryptStream);
                 }
 
-                if (xml.DecryptDcmXmlString(dscXmlString) == DcmXml.Result.Ok)
+                if (xml.DecryptDcmXmlString(dscXmlString) == DcmXml.Result.Success)
                 {
                     // A SortedDictionary keeps the output ordered by label.
                     return xml.GetAllElements().Aggregate(new SortedDictionary<string, string>(), (dict, elem) => {
