@@ -122,10 +122,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData.Decrypt
             return string.Join("-", h.Substring(0, 8), h.Substring(8, 4), h.Substring(12, 4), h.Substring(16, 4), h.Substring(20, 12), h.Substring(32, 4));
         }
 
+        /// <summary>Encrypted settings that have a value; empty ones stay as they are.</summary>
         private static IEnumerable<XmlElement> CryptedNodes(XmlDocument doc)
         {
             return doc.GetElementsByTagName("*").OfType<XmlElement>()
-                .Where(e => DcmCryptableElement.Create(e.GetAttribute(ATTR_TYPE)) != null).ToArray();
+                .Where(e => e.InnerText.Length > 0 && DcmCryptableElement.Create(e.GetAttribute(ATTR_TYPE)) != null).ToArray();
         }
 
         private static DcmCryptableElement ToElement(XmlElement node)
