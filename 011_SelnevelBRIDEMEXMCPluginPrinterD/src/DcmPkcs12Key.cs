@@ -1,4 +1,4 @@
-using Selnevel.BRIDEMEX.MC.Commons;
+using CryptUtils = Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
