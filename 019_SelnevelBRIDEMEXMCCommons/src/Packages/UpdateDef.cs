@@ -2,7 +2,6 @@ using System;
 
 namespace Selnevel.BRIDEMEX.MC.Commons.Packages
 {
-<<<<<<< HEAD
 	/// <summary>
 	/// One update step of a package: Action brings it from version From to version To.
 	/// </summary>
@@ -21,24 +20,4 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Packages
 
 		public Action Action { get; }
 	}
-=======
-    /// <summary>
-    /// One update step of a package: the action that takes its data from version From to To.
-    /// </summary>
-    public class UpdateDef
-    {
-        public UpdateDef(string from, string to, Action action)
-        {
-            From = from;
-            To = to;
-            Action = action;
-        }
-
-        public string From { get; }
-
-        public string To { get; }
-
-        public Action Action { get; }
-    }
->>>>>>> h/commons-b
 }
