@@ -5,6 +5,7 @@ using System.Linq;
 using Selnevel.BRIDEMEX.FontManager.Command;
 using Selnevel.BRIDEMEX.FontManager.Macro;
 using Selnevel.BRIDEMEX.MC.Commons;
+using G10NUtils = Selnevel.BRIDEMEX.MC.Commons.G10NUtils;
 
 namespace Selnevel.BRIDEMEX.FontManager
 {

@@ -1,12 +1,16 @@
 // Stands in for a printer's CPCA service: answers CPCA requests on 127.0.0.1 from attribute
-// values and resource contents that the test sets. UDP: GetListElement (103), Get2 (102) and
-// Set2 (105); TCP: AcquireResource (49).
+// values, resources and users that the test sets and the requests change. UDP: GetListElement
+// (103), Get2 (102), Set2 (105), Delete (11), ListObjects2 (114), Enable/Disable (38/39),
+// ReserveService/UnReserveService (42/43), CheckUserPassword2 (90); TCP: AcquireResource (49),
+// ResourceStart (45), SendResourceData (47), ResourceEnd (46).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 
 namespace Stubs.CpcaPrinter
@@ -19,15 +23,34 @@ namespace Stubs.CpcaPrinter
         private const ushort NO_OBJECT = 2;
         private const ushort CONTINUE = 29;
         private const ushort IMPERFECT = 33;
+        private const ushort READ_ONLY = 6;
+        private const ushort NOT_ENABLED = 14;
 
-        private readonly UdpClient m_udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        private readonly UdpClient m_udp;
         private readonly TcpListener m_tcp = new TcpListener(IPAddress.Loopback, 0);
         private readonly Dictionary<Tuple<uint, ushort>, byte[][]> m_lists = new Dictionary<Tuple<uint, ushort>, byte[][]>();
         private readonly Dictionary<Tuple<uint, ushort>, byte[]> m_values = new Dictionary<Tuple<uint, ushort>, byte[]>();
         private readonly Dictionary<uint, byte[]> m_resources = new Dictionary<uint, byte[]>();
+        private readonly Dictionary<Tuple<uint, ushort>, int> m_countSizes = new Dictionary<Tuple<uint, ushort>, int>();
+        // Resources: handle -> (container, class); the defaults a new resource of a class gets.
+        private readonly Dictionary<uint, Tuple<uint, ushort>> m_objects = new Dictionary<uint, Tuple<uint, ushort>>();
+        private readonly Dictionary<ushort, IDictionary<ushort, byte[]>> m_classDefaults = new Dictionary<ushort, IDictionary<ushort, byte[]>>();
+        private readonly HashSet<uint> m_enabled = new HashSet<uint>();
+        private readonly Dictionary<int, uint> m_reserved = new Dictionary<int, uint>();
+        private readonly Dictionary<string, string> m_users = new Dictionary<string, string>();
+        private readonly HashSet<string> m_tokens = new HashSet<string>();
+        private uint m_nextHandle = 0x10000;
+        private uint m_open;
+        private List<byte> m_openData;
 
-        public CpcaPrinter()
+        public CpcaPrinter() : this(0) { }
+
+        /// <summary>
+        /// Listens for UDP on the given port of 127.0.0.1 (0 for any free one).
+        /// </summary>
+        public CpcaPrinter(int i_udpPort)
         {
+            m_udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, i_udpPort));
             m_tcp.Start();
             new Thread(ServeUdp) { IsBackground = true }.Start();
             new Thread(ServeTcp) { IsBackground = true }.Start();
@@ -40,9 +63,62 @@ namespace Stubs.CpcaPrinter
         /// <summary>
         /// Sets a list attribute of an object, each element already in its wire form.
         /// </summary>
-        public void SetList(uint i_handle, ushort i_attributeId, IEnumerable<byte[]> i_elements)
+        public void SetList(uint i_handle, ushort i_attributeId, IEnumerable<byte[]> i_elements, int i_countSize = 2)
         {
             lock (m_lists) m_lists[Tuple.Create(i_handle, i_attributeId)] = i_elements.ToArray();
+            lock (m_lists) m_countSizes[Tuple.Create(i_handle, i_attributeId)] = i_countSize;
+        }
+
+        /// <summary>
+        /// A user who may log in (CheckUserPassword2); a user ID logs in under its decimal form.
+        /// </summary>
+        public void SetUser(string i_user, string i_password)
+        {
+            lock (m_users) m_users[i_user] = i_password;
+        }
+
+        /// <summary>
+        /// The attributes (wire form) that the printer gives each new resource of the class.
+        /// </summary>
+        public void SetClassDefaults(ushort i_classId, IDictionary<ushort, byte[]> i_values)
+        {
+            lock (m_objects) m_classDefaults[i_classId] = i_values;
+        }
+
+        /// <summary>
+        /// Adds a resource of the class to the container, with the class defaults; its handle.
+        /// </summary>
+        public uint AddResource(uint i_container, ushort i_classId, byte[] i_content)
+        {
+            uint handle;
+            lock (m_objects)
+            {
+                handle = m_nextHandle++;
+                m_objects[handle] = Tuple.Create(i_container, i_classId);
+            }
+            SetResource(handle, i_content);
+            IDictionary<ushort, byte[]> defaults;
+            lock (m_objects) m_classDefaults.TryGetValue(i_classId, out defaults);
+            foreach (var value in defaults ?? new Dictionary<ushort, byte[]>())
+            {
+                SetValue(handle, value.Key, value.Value);
+            }
+            return handle;
+        }
+
+        /// <summary>
+        /// Handles of the resources of a class in a container.
+        /// </summary>
+        public IList<uint> Resources(uint i_container, ushort i_classId)
+        {
+            lock (m_objects) return m_objects.Where(o => o.Value.Equals(Tuple.Create(i_container, i_classId))).Select(o => o.Key).ToList();
+        }
+
+        public byte[] GetResource(uint i_handle)
+        {
+            byte[] content;
+            lock (m_resources) m_resources.TryGetValue(i_handle, out content);
+            return content;
         }
 
         /// <summary>
@@ -101,13 +177,17 @@ namespace Stubs.CpcaPrinter
                 {
                     using (TcpClient client = m_tcp.AcceptTcpClient())
                     {
+                        // Requests one after another until the client closes the connection.
                         NetworkStream stream = client.GetStream();
                         var reader = new BinaryReader(stream);
-                        byte[] header = reader.ReadBytes(HEADER_SIZE);
-                        byte[] request = header.Concat(reader.ReadBytes((int)Read(header, 7, 4))).ToArray();
-                        foreach (byte[] reply in Answer(request))
+                        byte[] header;
+                        while ((header = reader.ReadBytes(HEADER_SIZE)).Length == HEADER_SIZE)
                         {
-                            stream.Write(reply, 0, reply.Length);
+                            byte[] request = header.Concat(reader.ReadBytes((int)Read(header, 7, 4))).ToArray();
+                            foreach (byte[] reply in Answer(request))
+                            {
+                                stream.Write(reply, 0, reply.Length);
+                            }
                         }
                     }
                 }
@@ -123,18 +203,176 @@ namespace Stubs.CpcaPrinter
             {
                 return new byte[0][];
             }
+            if ((i_request[2] & 0x04) != 0)
+            {
+                // A login token (one-byte count) comes before the data; only tokens given out count.
+                string token = Convert.ToBase64String(i_request, HEADER_SIZE + 1, i_request[HEADER_SIZE]);
+                i_request = i_request.Take(HEADER_SIZE).Concat(i_request.Skip(HEADER_SIZE + 1 + i_request[HEADER_SIZE])).ToArray();
+                lock (m_tokens) if (!m_tokens.Contains(token)) return new[] { Reply(i_request, NO_OBJECT, new byte[0], false) };
+            }
             switch (Read(i_request, 0, 2))
             {
                 case 103: return new[] { GetListElement(i_request) };
                 case 102: return new[] { Get2(i_request) };
                 case 105: return new[] { Set2(i_request) };
-                case 49: return AcquireResource(i_request);
+                case 49: return Usable(Read(i_request, HEADER_SIZE, 4)) ? AcquireResource(i_request) : new[] { Reply(i_request, NOT_ENABLED, new byte[0], false) };
+                case 11: return new[] { Delete(i_request) };
+                case 114: return new[] { ListObjects2(i_request) };
+                case 38: return new[] { Enable(i_request, true) };
+                case 39: return new[] { Enable(i_request, false) };
+                case 42: return new[] { ReserveService(i_request) };
+                case 43: return new[] { UnReserveService(i_request) };
+                case 45: return new[] { ResourceStart(i_request) };
+                case 47: return new[] { SendResourceData(i_request) };
+                case 46: return new[] { ResourceEnd(i_request) };
+                case 90: return new[] { CheckUserPassword2(i_request) };
                 default: return new byte[0][];
             }
         }
 
+        // A resource can be used while the service of its container is enabled.
+        private bool Usable(uint i_handle)
+        {
+            Tuple<uint, ushort> owner;
+            lock (m_objects) return !m_objects.TryGetValue(i_handle, out owner) || m_enabled.Contains(owner.Item1);
+        }
+
+        // Request data: handle 4. A resident resource (attribute 178 = 2) is read-only.
+        private byte[] Delete(byte[] i_request)
+        {
+            uint handle = Read(i_request, HEADER_SIZE, 4);
+            byte[] characteristic = GetValue(handle, 178);
+            lock (m_objects)
+            {
+                if (!m_objects.ContainsKey(handle)) return Reply(i_request, NO_OBJECT, new byte[0], false);
+                if (!Usable(handle)) return Reply(i_request, NOT_ENABLED, new byte[0], false);
+                if (characteristic != null && characteristic[0] == 2) return Reply(i_request, READ_ONLY, new byte[0], false);
+                m_objects.Remove(handle);
+            }
+            lock (m_values) foreach (var key in m_values.Keys.Where(k => k.Item1 == handle).ToList()) m_values.Remove(key);
+            lock (m_resources) m_resources.Remove(handle);
+            return Reply(i_request, OK, new byte[0], false);
+        }
+
+        // Request data: container handle 4, class ID 2. Reply data: list16 of handles.
+        private byte[] ListObjects2(byte[] i_request)
+        {
+            IList<uint> handles = Resources(Read(i_request, HEADER_SIZE, 4), (ushort)Read(i_request, HEADER_SIZE + 4, 2));
+            return Reply(i_request, OK, BigEndian((uint)handles.Count, 2).Concat(handles.SelectMany(h => BigEndian(h, 4))).ToArray(), false);
+        }
+
+        // Request data: service handle 4.
+        private byte[] Enable(byte[] i_request, bool i_enable)
+        {
+            uint handle = Read(i_request, HEADER_SIZE, 4);
+            lock (m_objects) if (i_enable) m_enabled.Add(handle); else m_enabled.Remove(handle);
+            return Reply(i_request, OK, new byte[0], false);
+        }
+
+        // Request data: service handle 4. Reply data: the TCP port 2, while the service is enabled.
+        private byte[] ReserveService(byte[] i_request)
+        {
+            lock (m_objects)
+            {
+                uint service = Read(i_request, HEADER_SIZE, 4);
+                if (!m_enabled.Contains(service)) return Reply(i_request, NOT_ENABLED, new byte[0], false);
+                m_reserved[TcpPort] = service;
+            }
+            return Reply(i_request, OK, BigEndian((uint)TcpPort, 2), false);
+        }
+
+        // Request data: port 2.
+        private byte[] UnReserveService(byte[] i_request)
+        {
+            lock (m_objects) return Reply(i_request, m_reserved.Remove((int)Read(i_request, HEADER_SIZE, 2)) ? OK : NO_OBJECT, new byte[0], false);
+        }
+
+        // Request data: container 4 (0: the reserved service), class 2, user ID 4, password 4. Reply
+        // data: the new handle 4.
+        private byte[] ResourceStart(byte[] i_request)
+        {
+            uint container = Read(i_request, HEADER_SIZE, 4);
+            lock (m_objects)
+            {
+                uint reserved;
+                if (!m_reserved.TryGetValue(TcpPort, out reserved)) return Reply(i_request, NOT_ENABLED, new byte[0], false);
+                container = container == 0 ? reserved : container;
+                if (!m_enabled.Contains(container)) return Reply(i_request, NOT_ENABLED, new byte[0], false);
+                m_open = m_nextHandle++;
+                m_objects[m_open] = Tuple.Create(container, (ushort)Read(i_request, HEADER_SIZE + 4, 2));
+                m_openData = new List<byte>();
+                return Reply(i_request, OK, BigEndian(m_open, 4), false);
+            }
+        }
+
+        // Request data: user ID 4, password 4, content.
+        private byte[] SendResourceData(byte[] i_request)
+        {
+            lock (m_objects)
+            {
+                if (m_openData == null) return Reply(i_request, NO_OBJECT, new byte[0], false);
+                m_openData.AddRange(i_request.Skip(HEADER_SIZE + 8));
+            }
+            return Reply(i_request, OK, new byte[0], false);
+        }
+
+        // Request data: user ID 4, password 4. The open resource gets its content and the class defaults.
+        private byte[] ResourceEnd(byte[] i_request)
+        {
+            uint handle;
+            byte[] content;
+            IDictionary<ushort, byte[]> defaults;
+            lock (m_objects)
+            {
+                if (m_openData == null) return Reply(i_request, NO_OBJECT, new byte[0], false);
+                handle = m_open;
+                content = m_openData.ToArray();
+                m_openData = null;
+                m_classDefaults.TryGetValue(m_objects[handle].Item2, out defaults);
+            }
+            SetResource(handle, content);
+            foreach (var value in defaults ?? new Dictionary<ushort, byte[]>()) SetValue(handle, value.Key, value.Value);
+            return Reply(i_request, OK, new byte[0], false);
+        }
+
+        // Request data: authentication type 1, user ID 4, user name (count 1, UTF-8), salt (count 1),
+        // hash (count 1): SHA-256 of salt and password. Reply data: authentication type 1, user ID 4,
+        // user name (count 1), user type 1, result 1 (1 right, 2 wrong), token (count 1; type 3 only).
+        private byte[] CheckUserPassword2(byte[] i_request)
+        {
+            int pos = HEADER_SIZE;
+            byte type = i_request[pos];
+            uint userId = Read(i_request, pos + 1, 4);
+            pos += 5;
+            string name = Encoding.UTF8.GetString(i_request, pos + 1, i_request[pos]);
+            pos += 1 + i_request[pos];
+            byte[] salt = i_request.Skip(pos + 1).Take(i_request[pos]).ToArray();
+            pos += 1 + i_request[pos];
+            byte[] hash = i_request.Skip(pos + 1).Take(i_request[pos]).ToArray();
+            string password;
+            lock (m_users) m_users.TryGetValue(type == 1 ? userId.ToString() : name, out password);
+            bool right = false;
+            if (password != null)
+            {
+                using (var sha = SHA256.Create())
+                {
+                    right = sha.ComputeHash(salt.Concat(Encoding.UTF8.GetBytes(password)).ToArray()).SequenceEqual(hash);
+                }
+            }
+            byte[] token = new byte[0];
+            if (right && type == 3)
+            {
+                token = Guid.NewGuid().ToByteArray();
+                lock (m_tokens) m_tokens.Add(Convert.ToBase64String(token));
+            }
+            byte[] nameBytes = Encoding.ASCII.GetBytes(name);
+            byte[] data = new[] { type }.Concat(BigEndian(userId, 4)).Concat(new[] { (byte)nameBytes.Length }).Concat(nameBytes)
+                .Concat(new byte[] { 1, (byte)(right ? 1 : 2), (byte)token.Length }).Concat(token).ToArray();
+            return Reply(i_request, OK, data, false);
+        }
+
         // Request data: handle 4, attribute ID 2, start index 2, separation size 2. Reply data:
-        // attribute ID 2, next index 2, element count 2, elements.
+        // attribute ID 2, next index 2, element count (2 bytes, or as SetList says), elements.
         private byte[] GetListElement(byte[] i_request)
         {
             uint handle = Read(i_request, HEADER_SIZE, 4);
@@ -148,12 +386,15 @@ namespace Stubs.CpcaPrinter
                 return Reply(i_request, NO_OBJECT, new byte[0], false);
             }
             var sent = new List<byte[]>();
-            for (int i = start; i < elements.Length && (sent.Count == 0 || sent.Sum(e => e.Length) + elements[i].Length <= separation); i++)
+            // A separation size of 0 sets no limit.
+            for (int i = start; i < elements.Length && (sent.Count == 0 || separation == 0 || sent.Sum(e => e.Length) + elements[i].Length <= separation); i++)
             {
                 sent.Add(elements[i]);
             }
             int next = start + sent.Count;
-            byte[] data = BigEndian(attributeId, 2).Concat(BigEndian((uint)next, 2)).Concat(BigEndian((uint)sent.Count, 2))
+            int countSize;
+            lock (m_lists) countSize = m_countSizes[Tuple.Create(handle, attributeId)];
+            byte[] data = BigEndian(attributeId, 2).Concat(BigEndian((uint)next, 2)).Concat(BigEndian((uint)sent.Count, countSize))
                 .Concat(sent.SelectMany(e => e)).ToArray();
             return Reply(i_request, next < elements.Length ? CONTINUE : OK, data, false);
         }

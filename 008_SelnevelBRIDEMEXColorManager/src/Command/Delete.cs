@@ -1,4 +1,5 @@
 using Selnevel.BRIDEMEX.ColorManager.Cpca;
+using Selnevel.PelneNex.Protocol.Cpca.Attribute;
 using System;
 using System.Linq;
 using System.Net;

@@ -50,6 +50,8 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Data
     {
         public CpcaString16() : base(Encoding.ASCII) { }
 
+        public CpcaString16(Encoding i_encoding) : base(i_encoding) { }
+
         protected override int CountSize { get { return 2; } }
     }
 

@@ -20,6 +20,7 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Packet
 
         private const byte FLAG_REQUEST_REPLY = 0x01;
         private const byte FLAG_CONTINUE = 0x02;
+        private const byte FLAG_TOKEN = 0x04;
         private const byte FLAG_RESPONSE = 0x80;
 
         private static int s_sequence;
@@ -54,6 +55,12 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Packet
         public CpcaObject Data { get; protected set; }
 
         /// <summary>
+        /// Login token the request carries (flag 0x04, a one-byte count and the token before the
+        /// data); null for none.
+        /// </summary>
+        public byte[] Token { get; set; }
+
+        /// <summary>
         /// Prepares Data for encoding the request.
         /// </summary>
         protected abstract void SetPacketMode();
@@ -69,9 +76,13 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Packet
         {
             SetPacketMode();
             byte[] data = Data == null ? new byte[0] : Data.ToBytes();
+            if (Token != null)
+            {
+                data = new[] { (byte)Token.Length }.Concat(Token).Concat(data).ToArray();
+            }
             var buffer = new List<byte>();
             CpcaObject.PutUInt(buffer, OperationId, 2);
-            buffer.Add((byte)(FlagRequestReply ? FLAG_REQUEST_REPLY : 0));
+            buffer.Add((byte)((FlagRequestReply ? FLAG_REQUEST_REPLY : 0) | (Token != null ? FLAG_TOKEN : 0)));
             CpcaObject.PutUInt(buffer, Sequence, 2);
             CpcaObject.PutUInt(buffer, StatusCode, 2);
             CpcaObject.PutUInt(buffer, (uint)data.Length, 4);
@@ -126,6 +137,15 @@ namespace Selnevel.PelneNex.Protocol.Cpca.Packet
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Sends a request that carries credentials. Mono has no DTLS, so the request goes over
+        /// UDP as GetUdpResponse sends it; a password travels only as a salted hash.
+        /// </summary>
+        public CpcaPacket GetUdpSslResponse(IDictionary<ushort, Type> i_operationMap, IPAddress i_address)
+        {
+            return GetUdpResponse(i_operationMap, i_address);
         }
 
         /// <summary>
