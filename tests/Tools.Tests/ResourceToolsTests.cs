@@ -181,20 +181,154 @@ namespace Tools.Tests
 			}
 		}
 
+		private const uint Supervisor = 101u;
+		private const ushort BoxClass = 10640;
+		private const ushort FileClass = 12000;
+
+		// A printer with a PCL (1) and a PostScript (2) root file box, FontManager's attributes and
+		// operations, and the user admin/secret.
+		private static CpcaPrinter FontPrinter(out uint o_pclRoot, out uint o_psRoot)
+		{
+			var printer = new CpcaPrinter(s_port);
+			ushort[] attributes = { 12009, 10642, 10643, 12003 };
+			ushort[] operations = { 114, 38, 39, 42, 43, 45, 47, 46, 102, 105, 11 };
+			printer.SetList(Supervisor, 1003, attributes.Select(id => Be(id, 2).Concat(new byte[] { 1 }).ToArray()));
+			printer.SetList(Supervisor, 1001, operations.Select(id => Be(id, 2).Concat(new byte[] { 1 }).ToArray()));
+			byte[] codeSets = { 1, 0, 3, 0, 255 };
+			printer.SetClassDefaults(BoxClass, new Dictionary<ushort, byte[]> { { 10642, CodeSet("") }, { 10643, codeSets } });
+			printer.SetClassDefaults(FileClass, new Dictionary<ushort, byte[]> { { 12003, CodeSet("") } });
+			o_pclRoot = printer.AddResource(Supervisor, BoxClass, new byte[0]);
+			o_psRoot = printer.AddResource(Supervisor, BoxClass, new byte[0]);
+			printer.SetList(Supervisor, 12009, new[] { new byte[] { 1 }.Concat(Be(o_pclRoot, 4)).ToArray(), new byte[] { 2 }.Concat(Be(o_psRoot, 4)).ToArray() });
+			printer.SetUser("admin", "secret");
+			return printer;
+		}
+
+		private static uint AddFile(CpcaPrinter i_printer, uint i_box, string i_name)
+		{
+			uint handle = i_printer.AddResource(i_box, FileClass, Encoding.ASCII.GetBytes(i_name));
+			i_printer.SetValue(handle, 12003, CodeSet(i_name));
+			return handle;
+		}
+
+		// A PostScript Type 1 font (.pfb): text, binary and text segments and the end marker.
+		private static byte[] Type1Font(string i_name)
+		{
+			Func<ushort, byte[], byte[]> segment = (id, body) => Be(id, 2).Concat(BitConverter.GetBytes(body.Length)).Concat(body).ToArray();
+			return segment(0x8001, Encoding.ASCII.GetBytes($"%!PS-AdobeFont-1.0: {i_name}\r/FontName /{i_name} def\r"))
+				.Concat(segment(0x8002, new byte[] { 1, 2, 3, 4 })).Concat(segment(0x8001, Encoding.ASCII.GetBytes("cleartomark\r")))
+				.Concat(new byte[] { 0x80, 0x03 }).ToArray();
+		}
+
+		// A TrueType font (.ttf) holding only a name table with the full name (ID 4) in UTF-16BE.
+		private static byte[] TrueTypeFont(string i_name)
+		{
+			byte[] name = Encoding.BigEndianUnicode.GetBytes(i_name);
+			byte[] table = Be(0, 2).Concat(Be(1, 2)).Concat(Be(18, 2)).Concat(new ushort[] { 3, 1, 0x409, 4, (ushort)name.Length, 0 }.SelectMany(v => Be(v, 2))).Concat(name).ToArray();
+			return Be(0x00010000, 4).Concat(Be(1, 2)).Concat(new byte[6]).Concat(Encoding.ASCII.GetBytes("name")).Concat(Be(0, 4)).Concat(Be(28, 4)).Concat(Be((uint)table.Length, 4)).Concat(table).ToArray();
+		}
+
+		// A PCL macro file (.p5e): a 517-byte header with the title at 111, then the macro.
+		private static byte[] PclMacro(string i_title)
+		{
+			byte[] data = new byte[600];
+			Encoding.ASCII.GetBytes(i_title).CopyTo(data, 111);
+			return data;
+		}
+
+		[Fact]
+		public void FontManager_Check_ShowsPrinterLanguages()
+		{
+			using (FontPrinter(out _, out _))
+			{
+				var result = ToolRunner.Run("FontManager.exe", $"check 127.0.0.1 {Login}", ToolRunner.NewTempDir());
+
+				Assert.Equal(0, result.ExitCode);
+				Assert.Contains("Printer languages: PCL, PostScript", result.Out);
+			}
+		}
+
+		[Fact]
+		public void FontManager_List_PrintsTheFilesOfEveryBox()
+		{
+			using (var printer = FontPrinter(out uint pcl, out uint ps))
+			{
+				AddFile(printer, ps, "Courier");
+				uint fonts = printer.AddResource(pcl, BoxClass, new byte[0]);
+				printer.SetValue(fonts, 10642, CodeSet("fonts"));
+				AddFile(printer, fonts, "Arial");
+
+				var result = ToolRunner.Run("FontManager.exe", $"list 127.0.0.1 {Login}", ToolRunner.NewTempDir());
+
+				Assert.Equal(0, result.ExitCode);
+				Assert.Contains("PCL: /fonts/Arial\nPostScript: /Courier\n", result.Out);
+			}
+		}
+
+		[Fact]
+		public void FontManager_Install_StoresType1TrueTypeAndMacroFiles()
+		{
+			using (var printer = FontPrinter(out uint pcl, out uint ps))
+			{
+				string dir = ToolRunner.NewTempDir();
+				byte[] type1 = Type1Font("TestSerif");
+				WriteFile(dir, "serif.pfb", type1);
+				byte[] trueType = TrueTypeFont("Test Sans");
+				WriteFile(dir, "sans.ttf", trueType);
+				WriteFile(dir, "letter.p5e", PclMacro("Letterhead"));
+
+				var result = ToolRunner.Run("FontManager.exe", $"install 127.0.0.1 serif.pfb sans.ttf letter.p5e {Login}", dir);
+
+				Assert.Equal(0, result.ExitCode);
+				Assert.Equal("", result.Err);
+				Assert.Contains("Installed: ./serif.pfb (TestSerif)\nInstalled: ./sans.ttf (Test Sans)\nInstalled: 0 (Letterhead)", result.Out);
+				uint psFonts = printer.Resources(ps, BoxClass).Single();
+				Assert.Equal(CodeSet("fonts"), printer.GetValue(psFonts, 10642));
+				uint psFont = printer.Resources(psFonts, FileClass).Single();
+				Assert.Equal(CodeSet("TestSerif"), printer.GetValue(psFont, 12003));
+				Assert.Equal(type1.Skip(6).Take(59).Concat(type1.Skip(71).Take(4)).Concat(type1.Skip(81).Take(12)), printer.GetResource(psFont));
+				uint[] pclBoxes = printer.Resources(pcl, BoxClass).ToArray();
+				Assert.Equal(new[] { "fonts", "macros" }, pclBoxes.Select(b => Encoding.ASCII.GetString(printer.GetValue(b, 10642).Skip(3).ToArray())));
+				byte[] pclFont = printer.GetResource(printer.Resources(pclBoxes[0], FileClass).Single());
+				Assert.Equal(Encoding.ASCII.GetBytes("\x1b*c0d2F").Concat(trueType).Concat(Encoding.ASCII.GetBytes("\x1b*c0d5F")), pclFont);
+				uint macro = printer.Resources(pclBoxes[1], FileClass).Single();
+				Assert.Equal(CodeSet("0"), printer.GetValue(macro, 12003));
+				Assert.StartsWith("\x1b&f0Y\x1b&f0X", Encoding.ASCII.GetString(printer.GetResource(macro)));
+			}
+		}
+
+		[Fact]
+		public void FontManager_Delete_RemovesTheNamedFont()
+		{
+			using (var printer = FontPrinter(out uint pcl, out uint ps))
+			{
+				AddFile(printer, ps, "Courier");
+				uint kept = AddFile(printer, ps, "Helvetica");
+
+				var result = ToolRunner.Run("FontManager.exe", $"delete 127.0.0.1 Courier {Login}", ToolRunner.NewTempDir());
+
+				Assert.Equal(0, result.ExitCode);
+				Assert.Contains("Deleted: Courier", result.Out);
+				Assert.Equal(new[] { kept }, printer.Resources(ps, FileClass));
+			}
+		}
+
 		[Fact]
 		public void WrongPasswordAndMissingFile_AreRefused()
 		{
-			using (var printer = ColorPrinter())
+			using (FontPrinter(out _, out _))
 			{
 				string dir = ToolRunner.NewTempDir();
 
-				var wrong = ToolRunner.Run("ColorManager.exe", "list 127.0.0.1 -u admin -p wrong", dir);
-				var missing = ToolRunner.Run("ColorManager.exe", $"install -f hosts.txt x.icc --usage source {Login}", dir);
+				var results = new[] { "ColorManager.exe", "FontManager.exe" }.SelectMany(tool => new[]
+				{
+					ToolRunner.Run(tool, "list 127.0.0.1 -u admin -p wrong", dir),
+					ToolRunner.Run(tool, $"install -f hosts.txt x.icc --usage source {Login}".Replace("--usage source ", tool == "FontManager.exe" ? "" : "--usage source "), dir),
+				}).ToList();
 
-				Assert.Equal(1, wrong.ExitCode);
-				Assert.Contains("Error: The user name or the password is wrong.", wrong.Err);
-				Assert.Equal(1, missing.ExitCode);
-				Assert.Equal("Error: File not found: hosts.txt", missing.Err.Trim());
+				Assert.All(results, r => Assert.Equal(1, r.ExitCode));
+				Assert.All(results.Where((r, i) => i % 2 == 0), r => Assert.Contains("Error: The user name or the password is wrong.", r.Err));
+				Assert.All(results.Where((r, i) => i % 2 == 1), r => Assert.Equal("Error: File not found: hosts.txt", r.Err.Trim()));
 			}
 		}
 	}

@@ -1,4 +1,5 @@
 using Selnevel.BRIDEMEX.FontManager.Cpca;
+using Selnevel.PelneNex.Protocol.Cpca.Attribute;
 using Selnevel.BRIDEMEX.FontManager.Font;
 using Selnevel.BRIDEMEX.FontManager.Macro;
 using Selnevel.BRIDEMEX.ResourceManagement.Commons.File;

@@ -1,3 +1,5 @@
+using Selnevel.PelneNex.Protocol.Cpca.Data;
+
 namespace Selnevel.BRIDEMEX.FontManager.Cpca
 {
     public abstract class CpcaAbsAttLongList16 : CpcaAbsAttList16
