@@ -286,7 +286,7 @@ namespace Tools.Tests
 				Assert.Equal(CodeSet("fonts"), printer.GetValue(psFonts, 10642));
 				uint psFont = printer.Resources(psFonts, FileClass).Single();
 				Assert.Equal(CodeSet("TestSerif"), printer.GetValue(psFont, 12003));
-				Assert.Equal(type1.Skip(6).Take(59).Concat(type1.Skip(71).Take(4)).Concat(type1.Skip(81).Take(12)), printer.GetResource(psFont));
+				Assert.Equal(Encoding.ASCII.GetBytes("%!PS-AdobeFont-1.0: TestSerif\r/FontName /TestSerif def\r\u0001\u0002\u0003\u0004cleartomark\r"), printer.GetResource(psFont));
 				uint[] pclBoxes = printer.Resources(pcl, BoxClass).ToArray();
 				Assert.Equal(new[] { "fonts", "macros" }, pclBoxes.Select(b => Encoding.ASCII.GetString(printer.GetValue(b, 10642).Skip(3).ToArray())));
 				byte[] pclFont = printer.GetResource(printer.Resources(pclBoxes[0], FileClass).Single());
