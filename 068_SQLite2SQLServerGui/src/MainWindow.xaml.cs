@@ -61,6 +61,8 @@ namespace SQLite2SQLServerGui
             SqlSetting setting = new SqlSetting();
             RadioButton_DBType.DataContext = setting;
             RadioButton_AuthType.DataContext = setting;
+            RadioButtonExisting.Checked += (s, e) => setting.DBType = DBEnum.existing;
+            RadioButtonCreate.Checked += (s, e) => setting.DBType = DBEnum.create;
         }
 
         private const string managerExeName = "ManagementConsoleService.exe";
@@ -118,6 +120,7 @@ namespace SQLite2SQLServerGui
         private void RadioButton_windows_CheckChanged(object sender, RoutedEventArgs e)
         {
             SqlSetting setting = RadioButton_AuthType.DataContext as SqlSetting;
+            setting.AuthType = sender == RadioButtonWindows ? AuthEnum.windows : AuthEnum.sql;
             if (setting.AuthType == AuthEnum.windows)
             {
                 textBox_Username.IsEnabled = false;
