@@ -10,7 +10,6 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.DbUtils.Filter;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter;
 using Selnevel.BRIDEMEX.MC.Commons.G10NUtils;
@@ -112,7 +111,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 using (var provider = new NodeProvider())
                 {
                     var nonActiveAgentIds = from a in provider.GetAgents()
-                                            where a.State != Agent.AgentState.ACTIVE
+                                            where a.State != AgentDTO.AgentState.ACTIVE
                                             select a.AgentId;
                     db.DeleteAgentNotifications(nonActiveAgentIds);
                 }
@@ -1155,7 +1154,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             {
                 // Only ACTIVE agents that also satisfy the predicate get a subtask.
                 ids = (from a in provider.GetAgents()
-                       where a.State == Agent.AgentState.ACTIVE && i_predicate(a)
+                       where a.State == AgentDTO.AgentState.ACTIVE && i_predicate(a)
                        select a.AgentId)
                        .ToList();
             }
@@ -1174,7 +1173,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             using (var provider = new NodeProvider())
             {
                 ids = (from a in provider.GetAgents()
-                       where a.State == Agent.AgentState.ACTIVE
+                       where a.State == AgentDTO.AgentState.ACTIVE
                        select a.AgentId)
                       .ToList();
             }
@@ -1447,7 +1446,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 using (var tp = new TaskControlProvider())
                 {
                     var ids = (from a in provider.GetAgents()
-                               where a.State == Agent.AgentState.ACTIVE
+                               where a.State == AgentDTO.AgentState.ACTIVE
                                select a.AgentId)
                               .ToList();
                     tp.AddAgentNotifications(ids, ob, op, args);
