@@ -85,7 +85,7 @@ namespace activatorCui
             try
             {
                 // isLocalHost takes no value; its presence alone turns on local-host mode.
-                ActivateResult result = new Activator(key, httpsPort, httpPort, cmdArgs.ContainsOption("isLocalHost")).Activate();
+                ActivateResult result = new Selnevel.BRIDEMEX.MC.MCAgent.Activate.Activator(key, httpsPort, httpPort, cmdArgs.ContainsOption("isLocalHost")).Activate();
                 if (result.IsSucceed)
                 {
                     Console.Out.WriteLine("SUCCESS");

@@ -59,7 +59,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.Activate
         public static AgentActivationMessage Decrypt(string key)
         {
             var bytes = Convert.FromBase64String(key);
-            return CryptUtils.So.UnPack<AgentActivationMessage>(bytes);
+            return Commons.CryptUtils.So.UnPack<AgentActivationMessage>(bytes);
         }
 
         /// <summary>
