@@ -15,10 +15,12 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
         public enum StatusCode
         {
             None = 0,
-            OK = 1,
-            Error = 2,
+            Success = 1,
+            Failed = 2,
             Exception = 3,
-            Cancel = 4
+            Cancel = 4,
+            Warning = 5,
+            PartiallyFailed = 6
         }
         public StatusCode Status { get; set; }
 
@@ -39,12 +41,12 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
             switch (status)
             {
                 case SubtaskInstanceDTO.TaskStatus.COMPLETED:
-                    return StatusCode.OK;
+                    return StatusCode.Success;
                 case SubtaskInstanceDTO.TaskStatus.CANCELED:
                 case SubtaskInstanceDTO.TaskStatus.CANCELING:
                     return StatusCode.Cancel;
                 case SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED:
-                    return StatusCode.Error;
+                    return StatusCode.Failed;
                 case SubtaskInstanceDTO.TaskStatus.TIMEOUT:
                     return StatusCode.Exception;
                 default:

@@ -24,7 +24,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
 
         private static SubtaskResult.StatusCode[] ReadyToRunCodes = new SubtaskResult.StatusCode[]
         {
-            SubtaskResult.StatusCode.Pending,
+            SubtaskResult.StatusCode.None,
         };
 
         private static SubtaskResult.StatusCode[] SuccessCodes = new SubtaskResult.StatusCode[]
@@ -79,7 +79,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
             {
                 TaskId = i_subtask.TaskId,
                 SubtaskId = i_subtask.SubtaskId,
-                Status = m_batchTask.CancelRequested ? SubtaskResult.StatusCode.Cancelled : statusCode,
+                Status = m_batchTask.CancelRequested ? SubtaskResult.StatusCode.Cancel : statusCode,
                 Target = i_subtask.Target,
                 Result = m_results
             };
@@ -147,7 +147,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
             // Purpose ends it with Error.
             if (unit.UnitType == BatchTaskUnitDto.BatchUnitType.GotoLabel || unit.UnitType == BatchTaskUnitDto.BatchUnitType.Purpose)
             {
-                var subtaskResult = unit.UnitType == BatchTaskUnitDto.BatchUnitType.GotoLabel ? SubtaskResult.StatusCode.Success : SubtaskResult.StatusCode.Error;
+                var subtaskResult = unit.UnitType == BatchTaskUnitDto.BatchUnitType.GotoLabel ? SubtaskResult.StatusCode.Success : SubtaskResult.StatusCode.Failed;
                 UpdateSubtaskResult(unit.TaskId, SubtaskResultToTaskStatus(subtaskResult));
                 return new UnitResult(true, subtaskResult);
             }
@@ -262,7 +262,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
             switch (subtaskResult)
             {
                 case SubtaskResult.StatusCode.Success: return SubtaskInstanceDTO.TaskStatus.COMPLETED;
-                case SubtaskResult.StatusCode.Cancelled: return SubtaskInstanceDTO.TaskStatus.CANCELED;
+                case SubtaskResult.StatusCode.Cancel: return SubtaskInstanceDTO.TaskStatus.CANCELED;
                 default: return SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
             }
         }

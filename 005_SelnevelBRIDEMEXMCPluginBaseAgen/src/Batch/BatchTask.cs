@@ -67,7 +67,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
           // OnSubtaskStart can parse Target back into a Guid.
           Enqueue(new Subtask(TaskId, instance.DeviceId.ToString(),
               typeof(BatchSubtask).FullName, instance.DeviceId.ToString(), instance.Contents),
-              SubtaskQueues.QueueName.Runnable);
+              SubtaskQueues.QueueName.LongTerm);
         }
       }
       else // use target time
@@ -80,7 +80,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
           var device = RouterAPIFacade.GetDevice(instance.DeviceId);
           LazyQueue.Enqueue(taskInstance.LocalDate, device.Timezone, new Subtask(TaskId, instance.DeviceId.ToString(),
               typeof(BatchSubtask).FullName, instance.DeviceId.ToString(), instance.Contents),
-              SubtaskQueues.QueueName.Runnable);
+              SubtaskQueues.QueueName.LongTerm);
         }
         // Arm the timer only after every device has been added to the lazy queue.
         LazyQueue.SetTimer();
@@ -95,7 +95,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
     public override void OnSubtaskStart(Subtask i_subtask, SubtaskQueues.QueueName i_queueName)
     {
       // Only subtasks from the Runnable queue are reported as in progress.
-      if (i_queueName == SubtaskQueues.QueueName.Runnable)
+      if (i_queueName == SubtaskQueues.QueueName.LongTerm)
       {
         var taskID = Guid.Parse(i_subtask.TaskId);
         var targetID = Guid.Parse(i_subtask.Target);
@@ -127,7 +127,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
       var taskID = Guid.Parse(TaskId);
 
       // Anything that is neither Canceled nor Success is reported as Failed.
-      var result_status = (i_result.Status == SubtaskResult.StatusCode.Canceled)
+      var result_status = (i_result.Status == SubtaskResult.StatusCode.Cancel)
           ? SubtaskInstanceDTO.TaskStatus.CANCELED
           : (i_result.Status == SubtaskResult.StatusCode.Success)
           ? SubtaskInstanceDTO.TaskStatus.COMPLETED
@@ -159,7 +159,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
         TaskId = subtask.TaskId,
         SubtaskId = subtask.SubtaskId,
         Result = null,
-        Status = SubtaskResult.StatusCode.Canceled,
+        Status = SubtaskResult.StatusCode.Cancel,
         Target = subtask.Target
       });
     }

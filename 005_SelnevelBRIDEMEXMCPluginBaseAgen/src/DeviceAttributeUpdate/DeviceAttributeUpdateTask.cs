@@ -1,5 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Agent.Task;
-using Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
+using static Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase;
@@ -61,7 +61,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.DeviceAttributeUpdate
 
             // The device id is used as both the subtask id and the target.
             var subtask = new Subtask(TaskId, subtaskInstance.DeviceId.ToString(), type.FullName, subtaskInstance.DeviceId.ToString(), null);
-            Enqueue(subtask, QueueName.Default);
+            Enqueue(subtask, QueueName.ShortTerm);
         }
 
         protected override Subtask MapToSubTask(SubtaskInstanceDTO subtaskInstanceDto)

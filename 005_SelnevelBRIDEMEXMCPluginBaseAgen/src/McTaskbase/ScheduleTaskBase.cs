@@ -1,5 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Agent.Task;
-using Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
+using static Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using NLog;
 using System;
@@ -36,7 +36,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
         /// </summary>
         protected SubtaskInstanceDTO.TaskStatus NotSucceed(SubtaskResult.StatusCode code)
         {
-            return code == SubtaskResult.StatusCode.Cancelled ?
+            return code == SubtaskResult.StatusCode.Cancel ?
                 SubtaskInstanceDTO.TaskStatus.CANCELED : SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
         }
         
@@ -49,7 +49,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
         /// </summary>
         public bool IsCancelling()
         {
-            return this.Controller.ListTasks().FirstOrDefault(t => t.Task.TaskId == this.TaskId && t.Status == TaskController.TaskStatus.Requested) != null;
+            return this.Controller.ListTasks().FirstOrDefault(t => t.Task.TaskId == this.TaskId && t.Status == TaskController.TaskStatus.Cancelling) != null;
         }
 
         protected override void Go()
@@ -93,7 +93,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
 
         public virtual QueueName BeforeEnqueueSubtask(Subtask subtask)
         {
-            return QueueName.Default;
+            return QueueName.ShortTerm;
         }
 
         public virtual void AfterEnqueueSubtask(Subtask subtask)
@@ -114,7 +114,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
         {
             // Only the Long queue reports Running. Default-queue subtasks go straight from waiting
             // to their final status.
-            if (i_queueName == QueueName.Long)
+            if (i_queueName == QueueName.LongTerm)
                 RouterAPIFacade.PostSubtaskResult(this.GetHookerName(), Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target), i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.RUNNING,"", false);
         }
 

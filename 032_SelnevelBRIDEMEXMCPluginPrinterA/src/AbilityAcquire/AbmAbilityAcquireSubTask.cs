@@ -47,7 +47,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                 if (device == null)
                 {
                     failureResult.AddCommonError(SubtaskErrorStatus.Failure, SubtaskErrorStr.GetDeviceErrorStr);
-                    return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failure, failureResult);
+                    return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                 }
                 // In simulation mode no device is contacted; after a random 200-499 ms delay it
                 // always reports a supported NadaXpt device.
@@ -97,7 +97,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                         break;
                     case DcmResult.Timeout:
                         failureResult.AddCommonError(SubtaskErrorStatus.NetworkError, SubtaskErrorStr.TimeoutErrorStr);
-                        return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failure, failureResult);
+                        return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                     // These results are treated as failures unless the NadaXpt probe succeeds.
                     case DcmResult.OtherError:
                     case DcmResult.ProfileError:
@@ -111,7 +111,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                         {
                             failureResult.AddCommonError(SubtaskErrorStatus.Failure,
                                 DcmSubtaskResultError.CreateDcmControllerErrorStr);
-                            return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failure, failureResult);
+                            return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                         }
                         break;
                 }
@@ -152,7 +152,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                     {
                         failureResult.AddCommonError(SubtaskErrorStatus.AuthenticationError,
                             SubtaskErrorStr.WlsAuthErrorStr);
-                        return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failure, failureResult);
+                        return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                     }
 
                     abilityResult.IsSupport = GetOtherAbmAbility(wlsClient, credential, dcmWrapper,
@@ -167,13 +167,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.NetworkError,
                     SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
-                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failure, result);
+                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, result);
             }
             catch (Exception e)
             {
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.Failure, e.Message);
-                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failure, result);
+                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, result);
             }
         }
 

@@ -45,7 +45,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                 var target = instanceDTO.DeviceId.ToString();
                 var subtask = new Subtask(TaskId, target, typeof(AbmAbilityAcquireSubTask).FullName, target, null);
                 // Unlike the backup task, this check is put on the read-only queue.
-                Enqueue(subtask, SubtaskQueues.QueueName.ReadOnly);
+                Enqueue(subtask, SubtaskQueues.QueueName.ShortTerm);
             }
         }
     }

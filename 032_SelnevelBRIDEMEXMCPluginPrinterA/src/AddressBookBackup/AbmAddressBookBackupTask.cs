@@ -22,7 +22,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookBackup
         /// </summary>
         public override SubtaskQueues.QueueName BeforeEnqueueSubtask(Subtask subtask)
         {
-            return SubtaskQueues.QueueName.Writable;
+            return SubtaskQueues.QueueName.LongTerm;
         }
 
         protected override string GetHookerName()

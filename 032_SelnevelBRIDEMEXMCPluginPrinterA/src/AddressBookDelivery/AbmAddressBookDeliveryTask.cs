@@ -16,7 +16,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
 		/// Every subtask of this task goes to the high-priority queue.
 		/// </summary>
 		public override SubtaskQueues.QueueName BeforeEnqueueSubtask(Subtask subtask) =>
-			SubtaskQueues.QueueName.HiQueue;
+			SubtaskQueues.QueueName.HighPriority;
 
 		public override void BatchPrepare(string i_taskId, object i_instance)
 		{

@@ -57,7 +57,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationDistribute
             {
                 // There is no associated applications.
                 result.AddCommonError(SubtaskErrorStatus.Failed, SubtaskErrorStr.NoAssociationErrorStr);
-                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.StatusWarning, result);
+                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Warning, result);
             }
 
             string storageUrlHttp = GetStorageUrl(taskbase.StorageUrlHttp, MCAgent.Program.UrlHttp);
@@ -96,8 +96,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationDistribute
             // A single failed application marks the whole subtask failed, even if the others
             // succeeded.
             return this.MakeSubTaskResult(i_subtask, installResult.InstalledApplications.Any(ret => !ret.IsSucceed)
-                ? SubtaskResult.StatusCode.StatusFailed
-                : SubtaskResult.StatusCode.StatusSucceed, result);
+                ? SubtaskResult.StatusCode.Failed
+                : SubtaskResult.StatusCode.Success, result);
         }
 
         protected override void Release()

@@ -122,7 +122,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ChangeSmsPassword
                 //認証情報更新
                 SetDeviceCredential(device.DeviceId, Contents._NewPassword);
 
-                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Successful, result);
+                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Success, result);
             }
             catch (SoapException excep)
             {

@@ -175,7 +175,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
         {
             // Only subtasks on the Primary queue report Processing, and they post their contents
             // along with it.
-            if (i_queueName == SubtaskQueues.QueueName.Primary)
+            if (i_queueName == SubtaskQueues.QueueName.HighPriority)
             {
                 RouterAPIFacade.PostSubtaskResult(
                     HookerName,
@@ -201,11 +201,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                                 else                    | Error                                               |
              */
             SubtaskInstanceDTO.TaskStatus subtaskStatus;
-            if (i_result.Status == SubtaskResult.StatusCode.OK)
+            if (i_result.Status == SubtaskResult.StatusCode.Success)
             {
                 subtaskStatus = SubtaskInstanceDTO.TaskStatus.COMPLETED;
             }
-            else if (i_result.Status == SubtaskResult.StatusCode.Canceled)
+            else if (i_result.Status == SubtaskResult.StatusCode.Cancel)
             {
                 subtaskStatus = SubtaskInstanceDTO.TaskStatus.CANCELED;
             }
@@ -437,7 +437,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
             var contents = DeserializeContents(subtaskInstance.Contents);
             // Target and the last argument are both the device id string. OnSubtaskStart and
             // OnSubtaskEnd parse Target back into a Guid.
-            Enqueue(new Subtask(this.TaskId, subtaskInstance.DeviceId.ToString(), SubtaskFullName, subtaskInstance.DeviceId.ToString(), contents), SubtaskQueues.QueueName.Primary);
+            Enqueue(new Subtask(this.TaskId, subtaskInstance.DeviceId.ToString(), SubtaskFullName, subtaskInstance.DeviceId.ToString(), contents), SubtaskQueues.QueueName.HighPriority);
             SetDistributeTimer(m_unprocessedSubtasks.IntervalToNextTime());
         }
 

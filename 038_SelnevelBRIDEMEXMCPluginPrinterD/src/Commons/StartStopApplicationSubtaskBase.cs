@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
             if (!installedApps.Any())
             {
                 resultDto.AddDetail(ret);
-                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.PART_SUCCEEDED, resultDto);
+                return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.PartiallyFailed, resultDto);
             }
 
             var normalApps = installedApps.Where(c => c.Type == ApplicationDto.ApplicationType.Normal);
@@ -120,7 +120,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
 
             resultDto.AddDetail(ret);
             // One failed app makes the whole subtask FAILED; otherwise it is SUCCEEDED.
-            return MakeSubTaskResult(i_subtask, retApps.Any(result => !result.IsSucceed) ? SubtaskResult.StatusCode.FAILED : SubtaskResult.StatusCode.SUCCEEDED, resultDto);
+            return MakeSubTaskResult(i_subtask, retApps.Any(result => !result.IsSucceed) ? SubtaskResult.StatusCode.Failed : SubtaskResult.StatusCode.Success, resultDto);
         }
 
         /// <summary>

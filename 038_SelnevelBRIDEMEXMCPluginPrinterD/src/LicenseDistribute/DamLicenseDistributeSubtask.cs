@@ -98,7 +98,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute
             }
 
             // One failed result marks the whole subtask as an error, even when others succeeded.
-            return MakeSubTaskResult(i_subtask, updateLicenseResults.Any(ret => !ret.IsSuccess) ? SubtaskResult.StatusCode.Error : SubtaskResult.StatusCode.Success, subtaskResult);
+            return MakeSubTaskResult(i_subtask, updateLicenseResults.Any(ret => !ret.IsSuccess) ? SubtaskResult.StatusCode.Failed : SubtaskResult.StatusCode.Success, subtaskResult);
         }
 
         protected override void Release()

@@ -52,7 +52,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 if (m_target == null)
                 {
                     subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_FATAL, SubtaskErrorStr.GetDeviceErrorStr);
-                    return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                    return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
                 }
 
                 //simulation
@@ -77,7 +77,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                     });
 
                     subtaskResult.AddDetail(MakeSimulation());
-                    return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_OK, subtaskResult);
+                    return MakeSubTaskResult(SubtaskResult.StatusCode.Success, subtaskResult);
                 }
 
                 var address = m_target.GetAddress();
@@ -125,17 +125,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                         CertificateSupport = false,
                     });
 
-                    return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_OK, subtaskResult);
+                    return MakeSubTaskResult(SubtaskResult.StatusCode.Success, subtaskResult);
                 }
                 else if (result == DcmResult.DCM_RESULT_TIMEOUT)
                 {
                     subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_TIMEOUT, SubtaskErrorStr.TimeoutErrorStr);
-                    return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                    return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
                 }
                 else if (result != DcmResult.DCM_RESULT_OK)
                 {
                     subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_FATAL, DcmSubtaskResultError.CreateDcmControllerErrorStr);
-                    return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                    return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
                 }
 
                 var hasSds = CommonsDevice.HasSds(address, snmpAuth);
@@ -164,7 +164,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_TIMEOUT,
                     SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
 
-                return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
             catch (MessageSecurityException e) when (e.InnerException.GetType() == typeof(WebException))
             {
@@ -172,7 +172,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
 
                 subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_UNAUTH, SubtaskErrorStr.BasicAuthErrorStr);
 
-                return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
             catch (SoapException exc)
             {
@@ -182,7 +182,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
 
                 subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_TIMEOUT, exc.Detail.InnerText);
 
-                return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
             catch (Exception exc)
             {
@@ -199,7 +199,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
 
                 subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_FATAL, exc.Message);
 
-                return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
         }
 
@@ -232,7 +232,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
 
                 subtaskResult.AddDetail(ability);
 
-                return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_OK, subtaskResult);
+                return MakeSubTaskResult(SubtaskResult.StatusCode.Success, subtaskResult);
             }
         }
 
@@ -255,7 +255,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
             if (validWlsCredential == null || validWlsCredential.AuthenticationType == AuthenticationType.COMMON_KEY)
             {
                 subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_UNAUTH, SubtaskErrorStr.WlsAuthErrorStr);
-                return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_ERROR, subtaskResult);
+                return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
 
             SecurityToken securityToken = DcmService.Authenticate(wlsClient,
@@ -276,7 +276,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 // throws, this line is skipped and the token is left uncancelled.
                 DcmService.CancelToken(wlsClient, securityToken);
 
-                return MakeSubTaskResult(SubtaskResult.StatusCode.STATUS_OK, subtaskResult);
+                return MakeSubTaskResult(SubtaskResult.StatusCode.Success, subtaskResult);
             }
         }
 

@@ -50,7 +50,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 var deviceId = subtaskInstanceDto.DeviceId.ToString();
                 var subtask = new Subtask(TaskId, deviceId, typeof(DcmAbilityAcquireSubTask).FullName, deviceId, null);
 
-                Enqueue(subtask, SubtaskQueues.QueueName.COMMON_QUEUE);
+                Enqueue(subtask, SubtaskQueues.QueueName.ShortTerm);
             }
         }
     }

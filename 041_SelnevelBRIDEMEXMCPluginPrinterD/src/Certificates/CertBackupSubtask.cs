@@ -110,13 +110,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
             if (!dcmfileInfo.Item2.Any())
             {
                 subtaskResult.AddCommonError(SubtaskErrorStatus.UnhandleableError, DcmSubtaskResultError.BackUpNoSupportCommandErrorStr);
-                return CreateResult(SubtaskResult.StatusCode.Failure, subtaskResult);
+                return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
             if (string.IsNullOrEmpty(dcmfileInfo.Item1) || !File.Exists(dcmfileInfo.Item1))
             {
                 s_logger.Warn("Could not download DCM file from device.");
                 subtaskResult.AddCommonError(SubtaskErrorStatus.UnhandleableError, DcmSubtaskResultError.DcmBackUpFailErrorStr);
-                return CreateResult(SubtaskResult.StatusCode.Failure, subtaskResult);
+                return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
 
             // An XML file that fails to decrypt gives empty lists here, and the result is still

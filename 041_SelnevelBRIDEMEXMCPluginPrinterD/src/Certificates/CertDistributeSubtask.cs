@@ -81,7 +81,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
                 {
                     subtaskResultDto.AddCommonError(SubtaskErrorStatus.DeviceHasSameUsageKeyErrorResult,
                         DcmSubtaskResultError.KeysDeviceHasSameUsageErrorStr);
-                    return CreateResult(SubtaskResult.StatusCode.Error, subtaskResultDto);
+                    return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResultDto);
                 }
                 // The package is built from everything left in TempDirectory, including the files
                 // that the backup step and the steps above wrote there.
@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
                 {
                     subtaskResultDto.AddCommonError(SubtaskErrorStatus.UnknownErrorResult,
                         DcmSubtaskResultError.DeviceRebootErrorStr);
-                    return CreateResult(SubtaskResult.StatusCode.Error, subtaskResultDto);
+                    return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResultDto);
                 }
 
                 return CreateResult(SubtaskResult.StatusCode.Success, subtaskResultDto);

@@ -75,21 +75,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				s_logger.Error(e, "cannot connect to the device");
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				ret.AddCommonError(SubtaskErrorStatus.DeviceError, SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (SubTaskException e)
 			{
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (Exception e)
 			{
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 
 			DcmWrapper = new DcmControlWrapper();
@@ -101,7 +101,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 			{
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				ret.AddCommonError(SubtaskErrorStatus.SystemError, SubtaskErrorStr.DeviceNotSupportOrWebServiceNotStartErrorStr);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			else if (createRet != DcmResult.Success)
 			{
@@ -109,11 +109,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				if (createRet == DcmResult.Timeout)
 				{
 					ret.AddCommonError(SubtaskErrorStatus.DeviceError, SubtaskErrorStr.TimeoutErrorStr);
-					return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+					return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 				}
 				
 				ret.AddCommonError(SubtaskErrorStatus.SystemError, DcmSubtaskResultError.CreateDcmControllerErrorStr);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 
 			try
@@ -139,7 +139,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (SoapException e)
 			{
@@ -147,7 +147,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				var message = SoapExceptionHandler.GetErrorMessage(e.Detail.InnerText, "dcm");
 				ret.AddCommonError(SubtaskErrorStatus.DeviceError, message);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (AggregateException e) when (e.InnerException.GetType() == typeof(SoapException))
 			{
@@ -156,21 +156,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				var message = SoapExceptionHandler.GetErrorMessage((e.InnerException as SoapException).Detail.InnerText, "dcm");
 				ret.AddCommonError(SubtaskErrorStatus.DeviceError, message);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (MessageSecurityException e) when (e.InnerException.GetType() == typeof(WebException))
 			{
 				s_logger.Warn(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				ret.AddCommonError(SubtaskErrorStatus.DeviceAccessTokenError, SubtaskErrorStr.BasicAuthErrorStr);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (Exception e)
 			{
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
-				return MakeSubTaskResult(SubtaskResult.StatusCode.Error, ret);
+				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			finally
 			{

@@ -58,7 +58,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
             catch (FileNotFoundException)
             {
                 resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportFileNotExistErrorStr);
-                return CreateResult(SubtaskResult.StatusCode.Fail, resultdto);
+                return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
             catch (SoapException)
             {
@@ -71,7 +71,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
             catch (Exception)
             {
                 resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportFileErrorStr);
-                return CreateResult(SubtaskResult.StatusCode.Fail, resultdto);
+                return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
             bool updateResult;
@@ -88,7 +88,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
                 // A failed restart or dynamic update is logged at Info level, but the subtask
                 // still fails.
                 resultdto.AddCommonError(SubtaskErrorStatus.Info, DcmSubtaskResultError.DeviceRebootErrorStr);
-                return CreateResult(SubtaskResult.StatusCode.Fail, resultdto);
+                return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
             List<DcmDataDistributeTaskLog> distributeList = GetDistributeResultList(downloadResult, supportDcmCommands);
@@ -109,12 +109,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
             {
                 resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportPatitiallyErrorStr);
                 resultdto.AddDetail(dto);
-                return CreateResult(SubtaskResult.StatusCode.Fail, resultdto);
+                return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
             resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportFileErrorStr);
             resultdto.AddDetail(dto);
-            return CreateResult(SubtaskResult.StatusCode.Fail, resultdto);
+            return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
         }
 
         /// <summary>

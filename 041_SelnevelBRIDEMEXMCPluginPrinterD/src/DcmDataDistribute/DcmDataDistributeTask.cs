@@ -19,7 +19,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
         public FileCacheAction FileAction { get; set; }
         public override SubtaskQueues.QueueName BeforeEnqueueSubtask(Subtask subtask)
         {
-            return SubtaskQueues.QueueName.BackGround;
+            return SubtaskQueues.QueueName.LongTerm;
         }
 
         public override void BatchPrepare(string i_taskId, object i_instance)

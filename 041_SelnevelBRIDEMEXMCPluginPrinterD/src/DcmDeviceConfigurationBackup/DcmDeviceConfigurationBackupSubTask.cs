@@ -90,14 +90,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDeviceConfigurationBac
             if (!dcmfileInfo.Item2.Any())
             {
                 resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.BackUpNoSupportCommandErrorStr);
-                return CreateResult(SubtaskResult.StatusCode.Fail, resultdto);
+                return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
             if (string.IsNullOrEmpty(dcmfileInfo.Item1) || !File.Exists(dcmfileInfo.Item1))
             {
                 s_logger.Warn("Could not download DCM file from device.");
                 resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.DcmBackUpFailErrorStr);
-                return CreateResult(SubtaskResult.StatusCode.Fail, resultdto);
+                return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
             // The result is rebuilt from the subtask's own contents, so any fields set when it was

@@ -16,7 +16,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDeviceConfigurationBac
     {
         public override SubtaskQueues.QueueName BeforeEnqueueSubtask(Subtask subtask)
         {
-            return SubtaskQueues.QueueName.BackGround;
+            return SubtaskQueues.QueueName.LongTerm;
         }
 
         public override void BatchPrepare(string i_taskId, object i_instance)

@@ -450,15 +450,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
             // No results, or no master found for any request, counts as a full error.
             if (!m_results.Any() || m_results.All(r => r.Status == DscMonitorLogStatus.MasterNotFound))
             {
-                return SubtaskResult.StatusCode.ERROR;
+                return SubtaskResult.StatusCode.Failed;
             }
             // PropertyChanged counts as success. Only other error statuses make the result
             // partial.
             if (m_results.All(r => StatusOK.Contains(r.Status)))
             {
-                return SubtaskResult.StatusCode.SUCCESS;
+                return SubtaskResult.StatusCode.Success;
             }
-            return SubtaskResult.StatusCode.PARTIALERROR;
+            return SubtaskResult.StatusCode.PartiallyFailed;
         }
 
         private bool NeedReboot()

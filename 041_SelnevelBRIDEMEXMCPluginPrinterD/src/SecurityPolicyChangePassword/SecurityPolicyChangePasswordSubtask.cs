@@ -60,7 +60,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 {
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, SubtaskErrorStr.GetDeviceErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
                 IPAddress iPAddr = deviceDto.GetAddress();
@@ -73,7 +73,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                     logger.Warn("Fail to get snmpParams");
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, SubtaskErrorStr.NeedSnmpReadPrivilegeErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
                 // Throws SubTaskException on empty, unparsable or unsupported content, which the
@@ -100,7 +100,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                     logger.Warn("Get wlsCredential error");
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, SubtaskErrorStr.WlsAuthErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
                 WlsCredentialDto wlsCredentialDto = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls.Device.WlsCredentialToDto(wlsCredential);
@@ -112,7 +112,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                     logger.Warn("Fail to get SecurityToken");
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, SubtaskErrorStr.GetTokenErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
                 AuthInfo authInfo = new AuthInfo
                 {
@@ -145,7 +145,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
 
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                     subtaskResultDTO.AddDetail(new DTO.MA.SecurityPolicyChangePassword.SecurityPolicyChangePasswordResultDto() { Result = true });
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.SUCCESS, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Success, subtaskResultDTO);
                 }
             }
             catch (SoapException sex)
@@ -156,14 +156,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                 var error = SoapExceptionHandler.GetErrorMessage(sex.Detail.InnerText, "dcm");
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, error);
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (SubTaskException sex)
             {
                 logger.Error(sex);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, sex.Message);
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (AggregateException aex) when (aex.InnerException.GetType() == typeof(SoapException))
             {
@@ -173,21 +173,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                 var error = SoapExceptionHandler.GetErrorMessage(soapException.Detail.InnerText, "dcm");
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, error);
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (DeviceCommunicationException ex) when (ex.Reason == DeviceCommunicationException.REASON.TIMEOUT)
             {
                 logger.Error(ex, "cannot connect to the device");
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (Exception ex)
             {
                 logger.Error(ex);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, SubtaskErrorStr.UnknownErrorStr);
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             finally
             {
@@ -273,17 +273,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             if (spResult == SecurityPolicyResult.NOT_SUPPORTED)
             {
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, SubtaskErrorStr.DeviceNotSupportErrorStr);
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             else if (spResult == SecurityPolicyResult.TIMEOUT)
             {
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, SubtaskErrorStr.TimeoutErrorStr);
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             else
             {
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.CreateDcmControllerErrorStr);
-                return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
         }
 
@@ -323,13 +323,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 // the same way as a wrong password.
                 case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.DISABLED:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyAuthenticationPasswordErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.LOCKED_OUT:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyAuthenticationLockoutErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 default:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyAuthenticationErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
         }
 
@@ -346,21 +346,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             {
                 case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.PARAMETERS_ERROR:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordParameterErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 // Only a wrong current password and the admin sign-in errors ask the user to act;
                 // policy and lockout failures of the change are plain failures.
                 case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.INVALID_CURRENT_PASSWORD:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyChangePasswordCurrentPasswordErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.INVALID_USER_PASSWORD:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordPolicyErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.LOCKED_OUT:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordLockoutErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 default:
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordErrorStr);
-                    return CreateResult(i_subtask, SubtaskResult.StatusCode.FAILURE, subtaskResultDTO);
+                    return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
         }
 

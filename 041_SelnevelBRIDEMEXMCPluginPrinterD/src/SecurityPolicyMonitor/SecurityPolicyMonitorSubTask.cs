@@ -303,7 +303,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             if (reviseResult.DcmJobStatus != DcmJobStatus.Success)
             {
                 //revise xml failed , return error revise
-                return CreateResultDto(log, SecurityPolicyAuditLogStatus.RevisedFailed, SubtaskResult.StatusCode.SubtaskFailed);
+                return CreateResultDto(log, SecurityPolicyAuditLogStatus.RevisedFailed, SubtaskResult.StatusCode.Failed);
             }
 
             // Describes the settings that were sent, before any re-read. It is reported as the
@@ -320,12 +320,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                     var reboot = Reboot();
                     if (!reboot)
                     {
-                        return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.SubtaskFailed);
+                        return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
                     }
                 }
                 catch
                 {
-                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.SubtaskFailed);
+                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
                 }
                     
                 // Blocks this thread for up to RebootConfirmTimeout, polling every
@@ -333,7 +333,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 var isConfirmed = deviceRebootConfirmer.Confirm(RebootConfirmPeriod, RebootConfirmTimeout);
                 if (!isConfirmed)
                 {
-                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.SubtaskFailed);
+                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
                 }
             }
 
@@ -373,7 +373,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
         {
             var error = new SubtaskResultDTO();
             error.AddCommonError(SubtaskErrorStatus.SubtaskError, auditLogStatus.ToString());
-            return CreateResult(SubtaskResult.StatusCode.SubtaskCanceled, error);
+            return CreateResult(SubtaskResult.StatusCode.Cancel, error);
         }
 
         private SubtaskResult CreateNoMasterResult()
@@ -385,7 +385,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 TaskId = this.DcmSubtask.TaskId,
                 SubtaskId = this.DcmSubtask.SubtaskId,
                 Target = this.DcmSubtask.Target,
-                Status = SubtaskResult.StatusCode.SubtaskCanceled,
+                Status = SubtaskResult.StatusCode.Cancel,
                 Result = error
             };
         }
@@ -399,7 +399,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 TaskId = subtask.TaskId,
                 SubtaskId = subtask.SubtaskId,
                 Target = subtask.Target,
-                Status = SubtaskResult.StatusCode.SubtaskFailed,
+                Status = SubtaskResult.StatusCode.Failed,
                 Result = error
             };
         }

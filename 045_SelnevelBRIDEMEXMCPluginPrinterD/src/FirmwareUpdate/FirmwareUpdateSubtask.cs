@@ -78,7 +78,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
                         return MakeSubtaskResult(subtask,
                                                  result.Item2
                                                      ? SubtaskResult.StatusCode.Failed
-                                                     : SubtaskResult.StatusCode.Finished,
+                                                     : SubtaskResult.StatusCode.Success,
                                                  result.Item1);
                     }
 
@@ -203,7 +203,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
                         // The device is rescanned before reporting so its stored information
                         // reflects the new firmware.
                         PrinterScannerTask.ScanOne(m_deviceId);
-                        return MakeSubtaskResult(subtask, SubtaskResult.StatusCode.Finished, deliveryInfo);
+                        return MakeSubtaskResult(subtask, SubtaskResult.StatusCode.Success, deliveryInfo);
                     // NG and ERROR both end as an UpdaterException, handled in Go as Failed.
                     case DeliveryStatus.Cancel:    // 失敗通知　状態不正
                     case DeliveryStatus.Error: // 失敗通知　更新失敗

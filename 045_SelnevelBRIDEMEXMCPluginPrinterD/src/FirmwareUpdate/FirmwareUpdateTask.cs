@@ -127,7 +127,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
 
         public override void OnSubtaskStart(Subtask i_subtask, SubtaskQueues.QueueName i_queueName)
         {
-            if (i_queueName == SubtaskQueues.QueueName.WriteQueue)
+            if (i_queueName == SubtaskQueues.QueueName.LongTerm)
             {
                 RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target), i_subtask.Contents, 
                     SubtaskInstanceDTO.TaskStatus.RUNNING, "", false);
@@ -140,8 +140,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
             {
                 // Completed maps to END_SUCCESS, Error to END_ERROR, and any other status to
                 // END_FAILURE.
-                var status = result.Status == SubtaskResult.StatusCode.Completed ? SubtaskInstanceDTO.TaskStatus.COMPLETED :
-                    (result.Status == SubtaskResult.StatusCode.Error ? SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED :
+                var status = result.Status == SubtaskResult.StatusCode.Success ? SubtaskInstanceDTO.TaskStatus.COMPLETED :
+                    (result.Status == SubtaskResult.StatusCode.Failed ? SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED :
                     SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED);
                 RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(result.TaskId), Guid.Parse(result.Target), null, status,
                     JsonConvert.SerializeObject(result.Result), IsDirect);
@@ -369,7 +369,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
                 var device = RouterAPIFacade.GetDevice(subtask.DeviceId);
                 UpdateRequestResult result = new UpdateRequestResult(updateRequest, device.SerialNumber);
                 Enqueue(new Subtask(TaskId, subtask.DeviceId.ToString(), typeof(FirmwareUpdateSubtask).FullName,
-                    subtask.DeviceId.ToString(), result), SubtaskQueues.QueueName.WriteQueue);
+                    subtask.DeviceId.ToString(), result), SubtaskQueues.QueueName.LongTerm);
             }
             SetUpdateTimer(m_unprocessedSubtasks.IntervalToNextTime());
         }

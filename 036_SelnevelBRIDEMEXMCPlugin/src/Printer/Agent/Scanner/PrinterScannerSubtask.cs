@@ -67,7 +67,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             if (Flagger.IsEnabled("simulation")) //for simulation
             {
                 Thread.Sleep(new Random(Guid.NewGuid().GetHashCode()).Next(200, 500));
-                return MakeResult(SubtaskResult.StatusCode.OK, MakeSimulation());
+                return MakeResult(SubtaskResult.StatusCode.Success, MakeSimulation());
             }
 
             SnmpParameters snmpParameters;
@@ -144,7 +144,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             }
 
             // The scan result is reported as OK even when individual parts are null.
-            return MakeResult(SubtaskResult.StatusCode.OK, new ScanResultDto()
+            return MakeResult(SubtaskResult.StatusCode.Success, new ScanResultDto()
             {
                 Applications = apps,
                 Options = options,

@@ -72,7 +72,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             var subtask = new Subtask(TaskId, deviceId, typeof(PrinterScannerSubtask).FullName, deviceId, null);
             // True when no subtask instance exists; OnSubtaskEnd then posts with postInfo false.
             m_isScanOne = instance == null;
-            Enqueue(subtask, SubtaskQueues.QueueName.Immediate);
+            Enqueue(subtask, SubtaskQueues.QueueName.HighPriority);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                     var subtask = new Subtask(TaskId, device.DeviceId.ToString(), typeof(PrinterScannerSubtask).FullName, device.DeviceId.ToString(), null);
                     lock (m_locker)
                     {
-                        Enqueue(subtask, SubtaskQueues.QueueName.Immediate);
+                        Enqueue(subtask, SubtaskQueues.QueueName.HighPriority);
                         // Set under the lock together with Enqueue so a subtask that finishes at
                         // once sees whether it was the last one queued.
                         m_enqueueFinished = (--count) == 0;
@@ -151,7 +151,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             string result;
             switch (i_result.Status)
             {
-                case SubtaskResult.StatusCode.OK:
+                case SubtaskResult.StatusCode.Success:
                     status = SubtaskInstanceDTO.TaskStatus.COMPLETED;
                     // The as cast yields null if Result is not a ScanResultDto, which serializes
                     // as JSON null.

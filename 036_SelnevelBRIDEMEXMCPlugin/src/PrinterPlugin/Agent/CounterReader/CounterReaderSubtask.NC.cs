@@ -107,7 +107,7 @@ C39=[S501]");
                     {
                         TaskId = i_subtask.TaskId,
                         SubtaskId = i_subtask.SubtaskId,
-                        Status = SubtaskResult.StatusCode.Complete,
+                        Status = SubtaskResult.StatusCode.Success,
                         Target = i_subtask.Target,
                         Result = MakeSimulation(_device.Timezone)
                     };
@@ -126,7 +126,7 @@ C39=[S501]");
                 {
                     TaskId = i_subtask.TaskId,
                     SubtaskId = i_subtask.SubtaskId,
-                    Status = (dto == null) ? SubtaskResult.StatusCode.Error : SubtaskResult.StatusCode.Complete,
+                    Status = (dto == null) ? SubtaskResult.StatusCode.Failed : SubtaskResult.StatusCode.Success,
                     Target = i_subtask.Target,
                     Result = dto
                 };

@@ -112,7 +112,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
 
             // Subtasks from the previous round are still queued. The check is retried in 30 s
             // without reloading the configuration.
-            if (Routing.FuncCall<SubtaskQueues.QueueName, string, int>("Task", "CountSubtasksInQueue", SubtaskQueues.QueueName.TaskQueue, TaskId) != 0)
+            if (Routing.FuncCall<SubtaskQueues.QueueName, string, int>("Task", "CountSubtasksInQueue", SubtaskQueues.QueueName.ShortTerm, TaskId) != 0)
             {
                 RestartTimer(30000);
                 return;
@@ -249,7 +249,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
                         s_logger.Debug("add {0}/{1} to subtask queue", printer.ProductName, printer.GetAddress());
                         var subtask = new Subtask(TaskId, printer.DeviceId.ToString(), typeof(PrinterCounterReaderSubtask).FullName,
                             printer.DeviceId.ToString(), printer);
-                        Enqueue(subtask, SubtaskQueues.QueueName.TaskQueue);
+                        Enqueue(subtask, SubtaskQueues.QueueName.ShortTerm);
                     }
                 }
             }

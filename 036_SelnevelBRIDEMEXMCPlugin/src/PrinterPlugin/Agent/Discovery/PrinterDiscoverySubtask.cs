@@ -42,7 +42,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
                 {
                     TaskId = i_subtask.TaskId,
                     SubtaskId = i_subtask.SubtaskId,
-                    Status = SubtaskResult.StatusCode.ERROR,
+                    Status = SubtaskResult.StatusCode.Failed,
                     Target = i_subtask.Target,
                     Result = "invalid-address"
                 };
@@ -75,7 +75,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
             {
                 TaskId = i_subtask.TaskId,
                 SubtaskId = i_subtask.SubtaskId,
-                Status = (printer != null) ? SubtaskResult.StatusCode.OK : SubtaskResult.StatusCode.ERROR,
+                Status = (printer != null) ? SubtaskResult.StatusCode.Success : SubtaskResult.StatusCode.Failed,
                 Target = i_subtask.Target,
                 Result = printer
             };

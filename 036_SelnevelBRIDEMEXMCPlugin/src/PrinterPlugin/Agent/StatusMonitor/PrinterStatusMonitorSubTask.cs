@@ -55,13 +55,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 				s_logger.Error(ex, "Failed to get device");
 				// The device is not known yet, so the result carries a null Target and the Unknown
 				// status created above.
-				return MakeResult(SubtaskResult.StatusCode.Failure, CreateDeviceStatusDTO(printerStatus));
+				return MakeResult(SubtaskResult.StatusCode.Failed, CreateDeviceStatusDTO(printerStatus));
 			}
 
 			if (m_device == null)
 			{
 				s_logger.Error("Failed to get device");
-				return MakeResult(SubtaskResult.StatusCode.Failure, CreateDeviceStatusDTO(printerStatus));
+				return MakeResult(SubtaskResult.StatusCode.Failed, CreateDeviceStatusDTO(printerStatus));
 			}
 
 			if (Flagger.IsEnabled("simulation"))

@@ -210,7 +210,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 
             DefaultSettings = new DefaultSettings();
 
-            Enqueue(subtask, SubtaskQueues.QueueName.NormalPriorityQueue);
+            Enqueue(subtask, SubtaskQueues.QueueName.ShortTerm);
         }
 
         /// <summary>
@@ -419,7 +419,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
                 // directly, pausing 5 to 7 s after every tenth one.
                 if (Flagger.IsEnabled("simulation"))
                 {
-                    if (((Routing<AgentController>)Routing).FuncCall<SubtaskQueues.QueueName, string, int>("Task", "CountSubtasksInQueue", SubtaskQueues.QueueName.NormalPriorityQueue, TaskId) != 0)
+                    if (((Routing<AgentController>)Routing).FuncCall<SubtaskQueues.QueueName, string, int>("Task", "CountSubtasksInQueue", SubtaskQueues.QueueName.ShortTerm, TaskId) != 0)
                     {
                         lock (m_timerLocker)
                         {
@@ -574,7 +574,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
                     // Without credentials no probe can be sent, so the printer goes straight to
                     // the emergency queue without retries.
                     s_logger.Debug("subtask {0}/{1} because no credentials", ipAddress, printer.DeviceId);
-                    EnqueueSubtask(printer, SubtaskQueues.QueueName.EmergencyQueue);
+                    EnqueueSubtask(printer, SubtaskQueues.QueueName.HighPriority);
                 }
             }
 
@@ -630,7 +630,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
         {
             s_logger.Debug("{0}: {1}", i_result.Target, i_result.Status);
 
-            if (i_result.Status == SubtaskResult.StatusCode.Done)
+            if (i_result.Status == SubtaskResult.StatusCode.Success)
             {
                 PostSubtaskResult(Guid.Parse(i_result.Target), i_result.Result as DeviceStatusDTO);
             }
@@ -679,7 +679,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
             if (--setting.Count < 0)
             {
                 DeviceDTO printer = RouterAPIFacade.GetDevice(setting.DeviceId);
-                EnqueueSubtask(printer, SubtaskQueues.QueueName.EmergencyQueue);
+                EnqueueSubtask(printer, SubtaskQueues.QueueName.HighPriority);
                 return;
             }
 
@@ -753,7 +753,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
 
             foreach (var printer in GetPrintersWithAddress(addr))
             {
-                EnqueueSubtask(printer, SubtaskQueues.QueueName.NormalPriorityQueue);
+                EnqueueSubtask(printer, SubtaskQueues.QueueName.ShortTerm);
             }
         }
 

@@ -63,7 +63,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 if (m_device == null)
                 {
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UnKnown, SubtaskErrorStr.GetDeviceErrorStr);
-                    return this.MakeResult(SubtaskResult.StatusCode.FAILED, subtaskResultDTO);
+                    return this.MakeResult(SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
                 IPAddress ipAddress = m_device.GetAddress();
@@ -71,7 +71,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 if (!NetUtils.IsValidHostIP(ipAddress))
                 {
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UnKnown, SubtaskErrorStr.InvalidIpErrorStr);
-                    return this.MakeResult(SubtaskResult.StatusCode.FAILED, subtaskResultDTO);
+                    return this.MakeResult(SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
                 CommSettingsDTO defaultCommSetting = ((PrinterPowerTask)TaskBase).CommSettings;
@@ -83,7 +83,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                     if (!SnmpDevice.IsPrinter(ipAddress, checkSnmpParameters))
                     {
                         subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UnKnown, SubtaskErrorStr.NoPrinterErrorStr);
-                        return this.MakeResult(SubtaskResult.StatusCode.FAILED, subtaskResultDTO);
+                        return this.MakeResult(SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                     }
                 }
 
@@ -112,7 +112,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 if (!result)
                 {
                     subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UnKnown, SubtaskErrorStr.UnknownErrorStr);
-                    return this.MakeResult(SubtaskResult.StatusCode.FAILED, subtaskResultDTO);
+                    return this.MakeResult(SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
                 return this.MakeSuccessResult(restartContentsDto.Action);
@@ -124,14 +124,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
             catch (TimeoutException)
             {
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UnKnown, SubtaskErrorStr.WakeupDeviceErrorStr);
-                return this.MakeResult(SubtaskResult.StatusCode.FAILED, subtaskResultDTO);
+                return this.MakeResult(SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (Exception ex)
             {
                 logger.Error(ex, "{0} End", MethodBase.GetCurrentMethod().Name);
 
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UnKnown, SubtaskErrorStr.UnknownErrorStr);
-                return this.MakeResult(SubtaskResult.StatusCode.FAILED, subtaskResultDTO);
+                return this.MakeResult(SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
         }
 
@@ -147,7 +147,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 Action = action
             });
 
-            return this.MakeResult(SubtaskResult.StatusCode.SUCCESS, result);
+            return this.MakeResult(SubtaskResult.StatusCode.Success, result);
         }
 
         private SubtaskResult MakeResult(SubtaskResult.StatusCode statusCode, SubtaskResultDTO result)
@@ -176,7 +176,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 result.AddCommonError(SubtaskErrorStatus.Critical, SubtaskErrorStr.GetDeviceCommunicationExceptionDescription(Enum.GetName(typeof(DeviceCommunicationException.REASON), ex.InnerException.Reason).ToLower()));
             }
 
-            return this.MakeResult(SubtaskResult.StatusCode.FAILED, result);
+            return this.MakeResult(SubtaskResult.StatusCode.Failed, result);
         }
     }
 }

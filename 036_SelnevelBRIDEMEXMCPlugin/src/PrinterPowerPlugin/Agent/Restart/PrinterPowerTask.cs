@@ -1,7 +1,7 @@
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
 using Selnevel.BRIDEMEX.MC.Agent.Commons.Common;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
-using Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
+using static Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
 using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
 using Selnevel.BRIDEMEX.MC.Commons.Http;
@@ -59,7 +59,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
         /// <param name="i_queueName">A name of queue in which the subtask is dequeued</param>
         public override void OnSubtaskStart(Subtask i_subtask, QueueName i_queueName)
         {
-            if (i_queueName == QueueName.NextQueue)
+            if (i_queueName == QueueName.LongTerm)
             {
                 RouterAPIFacade.PostSubtaskResult("PrinterPower", Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target),
                     i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.RUNNING, "", false);
@@ -256,7 +256,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
             var restartContent = JsonConvert.DeserializeObject<RestartContentsDto>(subtaskInstance.Contents);
             // InitializeData actions go to the retryable queue. Only NextQueue subtasks post
             // In_Progress when they start.
-            base.Enqueue(subtask, restartContent.Action == RestartContentsDto.RestartAction.InitializeData ? QueueName.RetryableQueue : QueueName.NextQueue);
+            base.Enqueue(subtask, restartContent.Action == RestartContentsDto.RestartAction.InitializeData ? QueueName.ShortTerm : QueueName.LongTerm);
 
             s_logger.Debug($"{MethodBase.GetCurrentMethod().Name} End");
         }
