@@ -30,7 +30,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs.DeviceTest
 				var response = request.GetResponse (addr, snmpV1Parameters, null);
 				if (response == null)
 					return new TestResult { Status = "ERROR", Result = "No response." };
-				if (response.Status != SmopResponse.ErrorStatus.SMOP_NoError)
+				if (response.Status != SmopResponse.ErrorStatus.NoError)
 					return new TestResult { Status = "ERROR", Result = response.Status.ToString () };
 				if (response.GetOid (HrDeviceDescr.Name) == null)
 					return new TestResult { Status = "ERROR", Result = "No HrDeviceDescr in the SNMP response." };

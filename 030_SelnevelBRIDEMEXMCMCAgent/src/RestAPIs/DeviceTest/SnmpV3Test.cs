@@ -47,18 +47,18 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs.DeviceTest
 		{
 			switch (auth.ToUpperInvariant ()) {
 			case "MD5":
-				return SnmpV3Parameters.AuthenticationHashAlgorithm.HashAlgorithmMD5;
+				return SnmpV3Parameters.AuthenticationHashAlgorithm.MD5;
 			case "SHA1":
-				return SnmpV3Parameters.AuthenticationHashAlgorithm.HashAlgorithmSHA1;
+				return SnmpV3Parameters.AuthenticationHashAlgorithm.SHA1;
 			case "SHA2-256":
-				return SnmpV3Parameters.AuthenticationHashAlgorithm.HashAlgorithmSHA2_256;
+				return SnmpV3Parameters.AuthenticationHashAlgorithm.SHA256;
 			case "SHA2-384":
-				return SnmpV3Parameters.AuthenticationHashAlgorithm.HashAlgorithmSHA2_384;
+				return SnmpV3Parameters.AuthenticationHashAlgorithm.SHA384;
 			case "SHA2-512":
-				return SnmpV3Parameters.AuthenticationHashAlgorithm.HashAlgorithmSHA2_512;
+				return SnmpV3Parameters.AuthenticationHashAlgorithm.SHA512;
 			case "NOAUTH":
 			default:
-				return SnmpV3Parameters.AuthenticationHashAlgorithm.HashAlgorithmNONE;
+				return SnmpV3Parameters.AuthenticationHashAlgorithm.NOHASH;
 			}
 		}
 		
@@ -69,12 +69,12 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs.DeviceTest
 		{
 			switch (priv.ToUpperInvariant ()) {
 			case "DES":
-				return SnmpV3Parameters.PrivacyAlgorithm.PrivacyAlgorithmDesCbc;
+				return SnmpV3Parameters.PrivacyAlgorithm.DES;
 			case "AES":
-				return SnmpV3Parameters.PrivacyAlgorithm.PrivacyAlgorithmAesCfb128;
+				return SnmpV3Parameters.PrivacyAlgorithm.AES128;
 			case "NOPRIV":
 			default:
-				return SnmpV3Parameters.PrivacyAlgorithm.PrivacyAlgorithmNone;
+				return SnmpV3Parameters.PrivacyAlgorithm.NOPRIV;
 			}
 		}
 	}

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Net;
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access;
+using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls;
 using Newtonsoft.Json;
 
 namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs.DeviceTest

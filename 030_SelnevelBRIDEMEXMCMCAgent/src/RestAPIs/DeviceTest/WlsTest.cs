@@ -1,5 +1,6 @@
 using System;
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access;
+using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls;
 using Newtonsoft.Json;
 
 namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs.DeviceTest
