@@ -92,6 +92,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent
             // Mono's FormsAuthentication outside ASP.NET needs the application paths.
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData("DataDirectory", AppDomain.CurrentDomain.BaseDirectory);
             ConfigProvider = new JsonConfigProvider();
             if (int.TryParse(ConfigurationManager.AppSettings["SnmpPort"], out int snmpPort))
                 PelneNex.Protocol.Snmp.Constants.SNMP_PORT = snmpPort;
