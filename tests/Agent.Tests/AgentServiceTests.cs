@@ -20,7 +20,7 @@ namespace Agent.Tests
 	/// The Agent as a user runs it: its build output copied to a temp folder, app_data/configs.json
 	/// written as activatorCui writes it (Manager URL pointed at a loopback listener that records what
 	/// the Agent sends), snmpd started as the stand-in printer, then `mono-service --no-daemon
-	/// mcagent.exe`; stopped by PID.
+	/// -l:mcagent.lock mcagent.exe`; stopped by PID.
 	/// </summary>
 	public sealed class AgentFixture : IDisposable
 	{
@@ -61,8 +61,9 @@ namespace Agent.Tests
 			configs.SetConfig("HttpPort", httpPort.ToString());
 			Url = $"http://127.0.0.1:{httpPort}/";
 
-			m_agent = Start("mono-service", "--no-daemon mcagent.exe", null);
-			for (int i = 0; i < 60 && !File.Exists(Path.Combine(Dir, "Log/mcagent.log")) || !File.ReadAllText(Path.Combine(Dir, "Log/mcagent.log")).Contains("agent started"); i++)
+			m_agent = Start("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe", null);
+			var log = Path.Combine(Dir, "Log/mcagent.log");
+			for (int i = 0; i < 60 && !(File.Exists(log) && File.ReadAllText(log).Contains("agent started")); i++)
 				Thread.Sleep(500);
 		}
 
@@ -82,13 +83,16 @@ namespace Agent.Tests
 
 		void Answer()
 		{
-			while (m_manager.IsListening)
+			try
 			{
-				var context = m_manager.GetContext();
-				ManagerRequests.Add(context.Request);
-				context.Response.StatusCode = 200;
-				context.Response.Close();
+				while (true)
+				{
+					var context = m_manager.GetContext();
+					ManagerRequests.Add(context.Request);
+					context.Response.Close();
+				}
 			}
+			catch (HttpListenerException) { }
 		}
 
 		Process Start(string i_file, string i_args, string i_ready, params (string, string)[] i_env)
@@ -133,7 +137,8 @@ namespace Agent.Tests
 				p.WaitForExit(5000);
 			}
 			m_manager.Close();
-			Directory.Delete(Dir, true);
+			if (Environment.GetEnvironmentVariable("KEEP_AGENT_DIR") == null)
+				Directory.Delete(Dir, true);
 		}
 	}
 
