@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Commons.ConfigProvider;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs.DeviceTest;
 using Xunit;
 
 namespace Agent.Tests
@@ -71,8 +72,8 @@ namespace Agent.Tests
 		public HttpResponseMessage Send(HttpMethod i_method, string i_path, string i_json = null, bool i_sign = true)
 		{
 			var request = new HttpRequestMessage(i_method, Url + i_path);
-			if (i_json != null)
-				request.Content = new StringContent(i_json, System.Text.Encoding.UTF8, "application/json");
+			if (i_method == HttpMethod.Post)
+				request.Content = new StringContent(i_json ?? "", System.Text.Encoding.UTF8, "application/json");
 			request.Headers.Add("X-Selnevel-CCAID", AgentId.ToString());
 			request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
 			if (i_sign)
@@ -158,6 +159,51 @@ namespace Agent.Tests
 			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 			Assert.Contains("utc", response.Content.ReadAsStringAsync().Result);
 			Assert.Equal(HttpStatusCode.Unauthorized, m_agent.Send(HttpMethod.Get, "api/v1/ping", i_sign: false).StatusCode);
+		}
+
+		[Fact]
+		public void DebugRoutesSetTheLogLevelAndReadTheLogFiles()
+		{
+			Assert.Equal("\"Info\"", m_agent.Send(HttpMethod.Get, "api/v1/debug/loglevel").Content.ReadAsStringAsync().Result);
+			Assert.Equal("\"Debug\"", m_agent.Send(HttpMethod.Post, "api/v1/debug/loglevel/Debug").Content.ReadAsStringAsync().Result);
+			Assert.Contains("minlevel=\"Debug\"", File.ReadAllText(Path.Combine(m_agent.Dir, "NLog.config")));
+			Assert.Contains("mcagent.log", m_agent.Send(HttpMethod.Get, "api/v1/debug/logfiles").Content.ReadAsStringAsync().Result);
+			Assert.Contains("agent started", m_agent.Send(HttpMethod.Get, "api/v1/debug/logfiles/mcagent.log").Content.ReadAsStringAsync().Result);
+			var diag = JsonConvert.DeserializeObject<Dictionary<string, bool>>(m_agent.Send(HttpMethod.Get, "api/v1/debug/diag").Content.ReadAsStringAsync().Result);
+			Assert.True(diag["activated"] && diag["database"] && diag["server"]);
+		}
+
+		[Fact]
+		public void NotificationRunsOnTheAgentAndItsPostReachesTheManagerSigned()
+		{
+			var credential = new DeviceAuthInfoDto { DeviceId = Guid.NewGuid(), Protocol = "snmp", AuthData = "public" };
+			var notification = new AgentNotificationDTO
+			{
+				NotificationId = Guid.NewGuid(), AgentId = m_agent.AgentId, ObserverClass = "DeviceAPI", Operation = "SetDeviceCredential",
+				Arguments = new[] { JsonConvert.SerializeObject(credential) }
+			};
+			Assert.Equal(HttpStatusCode.NoContent, m_agent.Send(HttpMethod.Post, "api/v1/agentnotifications", JsonConvert.SerializeObject(new[] { notification })).StatusCode);
+
+			var expected = new[] { "POST /api/v1/devices/credentials/", "DELETE /api/v1/agentnotifications/" + notification.NotificationId };
+			var seen = new List<string>();
+			while (!expected.All(seen.Contains) && m_agent.ManagerRequests.TryTake(out HttpListenerRequest request, 30000))
+			{
+				Assert.StartsWith("SharedKeyHmac ", request.Headers["Authorization"]);
+				seen.Add(request.HttpMethod + " " + request.Url.AbsolutePath);
+			}
+			Assert.Contains("POST /api/v1/devices/credentials/", seen);
+			Assert.Contains("DELETE /api/v1/agentnotifications/" + notification.NotificationId, seen);
+		}
+
+		[Fact]
+		public void SnmpV1AndV3DeviceTestsReadTheStandInPrinter()
+		{
+			Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT = m_agent.SnmpPort;
+			var v1 = new SnmpV1Test { Target = "127.0.0.1", Community = "public" }.Test();
+			Assert.Equal("SUCCESS", v1.Status);
+			Assert.Equal("Stand-in Printer", v1.Result);
+			var v3 = new SnmpV3Test { Target = "127.0.0.1", User = "printerv3", AuthType = "SHA1", Auth = "authpass123", PrivType = "AES", Priv = "privpass123", Context = "" }.Test();
+			Assert.Equal("SUCCESS", v3.Status);
 		}
 	}
 }
