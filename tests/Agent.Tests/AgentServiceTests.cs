@@ -36,11 +36,8 @@ namespace Agent.Tests
 
 		public AgentFixture()
 		{
-			var root = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(root, "build/Agent")))
-				root = Path.GetDirectoryName(root.TrimEnd('/'));
-			var config = AppDomain.CurrentDomain.BaseDirectory.Contains("/Debug/") ? "Debug" : "Release";
-			Copy(Path.Combine(root, "build/Agent/bin", config, "net48"), Dir);
+			Copy(OutputDir(), Dir);
+			var root = Path.GetFullPath(Path.Combine(OutputDir(), "../../../../.."));
 
 			using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 				SnmpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
@@ -120,7 +117,17 @@ namespace Agent.Tests
 			return port;
 		}
 
-		static void Copy(string i_from, string i_to)
+		/// <summary>The Agent's build output (build/Agent/bin/&lt;configuration&gt;/net48).</summary>
+		public static string OutputDir()
+		{
+			var root = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "build/Agent")))
+				root = Path.GetDirectoryName(root.TrimEnd('/'));
+			var config = AppDomain.CurrentDomain.BaseDirectory.Contains("/Debug/") ? "Debug" : "Release";
+			return Path.Combine(root, "build/Agent/bin", config, "net48");
+		}
+
+		public static void Copy(string i_from, string i_to)
 		{
 			foreach (var dir in Directory.GetDirectories(i_from, "*", SearchOption.AllDirectories))
 				Directory.CreateDirectory(dir.Replace(i_from, i_to));
