@@ -43,8 +43,6 @@ namespace Agent.Tests
 				SnmpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
 			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Dir, "snmpd.conf"));
 			m_snmpd = Start("snmpd", $"-f -Lo -C -c {Dir}/snmpd.conf udp:127.0.0.1:{SnmpPort}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", Dir));
-			var exeConfig = Path.Combine(Dir, "mcagent.exe.config");
-			File.WriteAllText(exeConfig, File.ReadAllText(exeConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{SnmpPort}\""));
 
 			int managerPort = FreePort(), httpPort = FreePort();
 			m_manager.Prefixes.Add($"http://127.0.0.1:{managerPort}/");

@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
     /// <param name="i_queueName"></param>
     public override void OnSubtaskStart(Subtask i_subtask, SubtaskQueues.QueueName i_queueName)
     {
-      // Only subtasks from the Runnable queue are reported as in progress.
+      // Only subtasks from the LongTerm queue are reported as in progress.
       if (i_queueName == SubtaskQueues.QueueName.LongTerm)
       {
         var taskID = Guid.Parse(i_subtask.TaskId);

@@ -112,7 +112,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
         }
         public override void OnSubtaskStart(Subtask i_subtask, QueueName i_queueName)
         {
-            // Only the Long queue reports Running. Default-queue subtasks go straight from waiting
+            // Only the LongTerm queue reports Running. ShortTerm subtasks go straight from waiting
             // to their final status.
             if (i_queueName == QueueName.LongTerm)
                 RouterAPIFacade.PostSubtaskResult(this.GetHookerName(), Guid.Parse(i_subtask.TaskId), Guid.Parse(i_subtask.Target), i_subtask.Contents, SubtaskInstanceDTO.TaskStatus.RUNNING,"", false);
