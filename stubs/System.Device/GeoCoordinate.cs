@@ -1,5 +1,5 @@
-// Stand-in for .NET Framework's System.Device.dll (System.Device.Location.GeoCoordinate), which Mono
-// does not ship: DeviceDTO's location and 019's GeoCoordinateConverter use only these members.
+// Stands in for System.Device.Location.GeoCoordinate of the .NET Framework's System.Device.dll,
+// which Mono does not ship; only the members the product uses.
 namespace System.Device.Location
 {
 	public class GeoCoordinate
