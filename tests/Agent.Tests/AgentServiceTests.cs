@@ -61,6 +61,11 @@ namespace Agent.Tests
 			var log = Path.Combine(Dir, "Log/mcagent.log");
 			for (int i = 0; i < 60 && !(File.Exists(log) && File.ReadAllText(log).Contains("agent started")); i++)
 				Thread.Sleep(500);
+			if (!File.Exists(log) || !File.ReadAllText(log).Contains("agent started"))
+			{
+				Dispose();
+				throw new TimeoutException("the agent did not start");
+			}
 		}
 
 		/// <summary>The Manager's side of a request: HMAC-signed with the agent's key.</summary>
@@ -143,8 +148,7 @@ namespace Agent.Tests
 				p.WaitForExit(5000);
 			}
 			m_manager.Close();
-			if (Environment.GetEnvironmentVariable("KEEP_AGENT_DIR") == null)
-				Directory.Delete(Dir, true);
+			Directory.Delete(Dir, true);
 		}
 	}
 
