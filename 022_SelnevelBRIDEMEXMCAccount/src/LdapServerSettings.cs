@@ -1,4 +1,4 @@
-using Selnevel.BRIDEMEX.MC.Manager.LocalConfig;
+using Selnevel.BRIDEMEX.MC.LocalConfig;
 using System.DirectoryServices.AccountManagement;
 using static Selnevel.BRIDEMEX.MC.Account.LdapSettings;
 using Newtonsoft.Json;
