@@ -82,7 +82,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
                     return new TableQueryResult<TMODEL>
                     {
                         Data = Source(query, provider)?.ToList(),
-                        Count = query?.Count()
+                        Count = query?.Count(Commons.DbUtils.Query.Of.Filtered)
                     };
                 }
             }, fileName);
