@@ -1,6 +1,8 @@
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
+using Selnevel.BRIDEMEX.MC.Manager.Notice.NotificationSender;
 
 namespace Selnevel.BRIDEMEX.MC.Manager.Notice.Model
 {
@@ -43,5 +45,21 @@ namespace Selnevel.BRIDEMEX.MC.Manager.Notice.Model
 
         [JsonProperty("options")]
         public string Options { get; set; }
+
+        /// <summary>Senders by name: "Email" for EmailSender, "Webhook" for WebhookSender.</summary>
+        private static readonly NamedInstanceFactory<Sender> s_senders = new NamedInstanceFactory<Sender>(NotificationSender.Sender.NotificationSenderPostfix);
+
+        /// <summary>
+        /// Sends this rule's notification through its Sender. The subject and message are made from the
+        /// rule's Subject and Message templates and its Language. An unknown sender throws KeyNotFoundException.
+        /// </summary>
+        public void Send(Func<string, string, string> i_subject, Func<string, string, string> i_message)
+        {
+            s_senders.Create(Sender)
+                .WithDestination(Destination)
+                .WithCategory(Category)
+                .WithPriority(Priority)
+                .Send(i_subject(Subject, Language), i_message(Message, Language));
+        }
     }
 }
