@@ -1,11 +1,27 @@
 using Selnevel.BRIDEMEX.MC.Account;
 using Selnevel.BRIDEMEX.MC.Account.Model;
+using Selnevel.BRIDEMEX.MC.LocalConfig;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
 namespace Manager.Tests
 {
+	/// <summary>
+	/// The directory server's answer for the LDAP sign-in test: one user, password "pw", in the group McAdmins.
+	/// </summary>
+	public class DirectoryUserForTest : ILdapUser
+	{
+		public IEnumerable<string> Groups { get; private set; } = new string[0];
+
+		public bool SignIn(LdapServerSettings i_settings, string i_domain, string i_username, string i_password)
+		{
+			if (i_password != "pw") throw new System.UnauthorizedAccessException("invalid credentials");
+			Groups = new[] { "CN=McAdmins,DC=corp", "McAdmins" };
+			return i_domain == "CORP" && i_username == "carol";
+		}
+	}
+
 	public class AccountTests
 	{
 		[Fact]
@@ -31,6 +47,27 @@ namespace Manager.Tests
 
 				account.SetUserPreference(admin.UserId, "@disabled-functions", new[] { "maps" });
 				Assert.Equal(new[] { "maps" }, account.GetUserPreference<string[]>(admin.UserId, "@disabled-functions"));
+			}
+		}
+
+		[Fact]
+		public void LdapUserGetsRolesOfItsGroupsAndStaysOutOfTheUserList()
+		{
+			using (var config = new LocalConfigProvider())
+			{
+				config.SetConfigJ(LdapSettings.Owner, LdapSettings.Key, new LdapServerSettings
+				{
+					EnableLDAPUserLogin = true, ServerAddress = "127.0.0.1", AdminGroups = new[] { "mcadmins" }, UserGroups = new[] { "Staff" }
+				});
+			}
+			using (var account = new AccountProvider(typeof(DirectoryUserForTest)))
+			{
+				Assert.Null(account.Authenticate("CORP\\carol", "bad"));
+				var user = account.Authenticate("CORP\\carol", "pw");
+				Assert.Equal(new[] { "Admin" }, user.Roles);
+				Assert.True(user.AnyRegion);
+				Assert.DoesNotContain(account.GetUsers(), u => u.Username == "CORP\\carol");
+				Assert.Throws<System.InvalidOperationException>(() => account.ResetPassword(user, "x"));
 			}
 		}
 
