@@ -915,7 +915,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
         }
 
         /// <summary>
-        /// Agent and Auto targets count their subtasks grouped by the stored status string, parsed
+        /// Device and Agent targets count their subtasks grouped by the stored status string, parsed
         /// without regard to case. A Manager target reports its own status with a count of 1. Any
         /// other target, or a missing instance, gives an empty dictionary.
         /// </summary>
@@ -926,7 +926,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             {
                 return new Dictionary<TaskStatus, int>();
             }
-            if (task.Target == ScheduledTask.TaskTarget.Auto || task.Target == ScheduledTask.TaskTarget.Agent)
+            if (task.Target == ScheduledTask.TaskTarget.Device || task.Target == ScheduledTask.TaskTarget.Agent)
             {
                 return (from subtask in db.GetSubtaskInstances(i_instanceId)
                         group subtask by subtask.Status_ into g

@@ -15,6 +15,14 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.DBModel
     [Table("SYS_ScheduledTasks")]
     public class ScheduledTaskEntity
     {
+        /// <summary>
+        /// Values of Type (an EditableTask.TaskType stored as int); Registered is a task a user made.
+        /// </summary>
+        public static class ScheduledTaskType
+        {
+            public const int Registered = (int)EditableTask.TaskType.Instantiable;
+        }
+
         [Key]
         public Guid TaskId { get; set; }
 

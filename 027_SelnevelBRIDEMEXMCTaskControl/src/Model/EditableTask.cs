@@ -12,7 +12,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.Model
         /// <summary>
         /// Enum names are written to JSON, so renaming a member breaks stored data.
         /// </summary>
-        public enum TaskType { Instantiable, BuiltIn, Internal };
+        public enum TaskType { Instantiable, BuiltIn, Internal, Node, OneTime };
 
         [JsonConverter(typeof(StringEnumConverter))]
         [JsonProperty(PropertyName = "type")]

@@ -171,7 +171,10 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.Model
     {
       Device = 0,
       Agent = 1,
-      Manager = 2
+      Manager = 2,
+      System,
+      Nodes,
+      AllNodes
     }
 
     [JsonProperty(PropertyName = "taskId",

@@ -1,0 +1,9 @@
+// Namespaces that files of the Manager import (using) but whose types none of the built files use:
+// TaskControl.Tasks (015 L10NController), TaskControl.SIM.TaskAssigner and Commons.Extension
+// (DataCleanerTaskRunner), TaskControl.Model.Targets.ProvisioningQuery (015 NodeLoginMessage),
+// TaskControl.Model.RequestInfo (010 DeviceMapPanelDashboardDataSource).
+namespace Selnevel.BRIDEMEX.MC.TaskControl.Tasks { }
+namespace Selnevel.BRIDEMEX.MC.TaskControl.SIM.TaskAssigner { }
+namespace Selnevel.BRIDEMEX.MC.TaskControl.Model.Targets.ProvisioningQuery { }
+namespace Selnevel.BRIDEMEX.MC.TaskControl.Model.RequestInfo { }
+namespace Selnevel.BRIDEMEX.MC.Commons.Extension { }
