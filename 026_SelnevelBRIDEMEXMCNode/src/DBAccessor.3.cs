@@ -30,11 +30,11 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
             // A static group matches only listed devices whose state is Normal.
             if (group.Type == DeviceGroupEntity.GroupType.Static)
-                return group.Devices.Any(d => d.DeviceId == deviceId && d.State == DeviceBaseEntity.DeviceState.Normal);
+                return group.Devices.Any(d => d.DeviceId == deviceId && d.State == (int)DeviceBase.DeviceState.Managed);
             if (group.Type == DeviceGroupEntity.GroupType.Dynamic)
             {
                 var device = GetDevice(deviceId);
-                if (device == null || device.State != DeviceBaseEntity.DeviceState.Normal) return false;
+                if (device == null || device.State != (int)DeviceBase.DeviceState.Managed) return false;
 
                 // A dynamic group has no member list to check. The single device, with its agent
                 // and region names (null when those are missing), is wrapped in a one-item list so

@@ -1,7 +1,6 @@
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Node.Utility;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using NLog;
 using System;
@@ -136,7 +135,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
             // Only devices still in the Discovered state are removed. Any other state, or an
             // unknown id, leaves the database unchanged and returns false.
-            if (entity != null && entity.State == (int)DeviceState.Discovered)
+            if (entity != null && entity.State == (int)DeviceBase.DeviceState.Removed)
             {
                 this.db.SYS_Devices.Remove(entity);
                 this.db.SaveChanges();
@@ -400,7 +399,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             var deviceDic = new Dictionary<string, IDictionary<string, int>>();
             foreach (var deviceType in deviceTypes)
             {
-                var deviceEntity = this.db.SYS_Devices.Where(d => d.DeviceType == deviceType && d.State == (int)DeviceState.InUse);
+                var deviceEntity = this.db.SYS_Devices.Where(d => d.DeviceType == deviceType && d.State == (int)DeviceBase.DeviceState.Managed);
                 // Counts cover only devices in the InUse state, keyed by maker. For example, three
                 // in-use printers from two makers give two entries whose counts add up to 3.
                 deviceDic[deviceType] = deviceEntity.GroupBy(d => d.Manufacturer)

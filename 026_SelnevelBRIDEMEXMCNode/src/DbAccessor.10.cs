@@ -1,4 +1,3 @@
-using Selnevel.BRIDEMEX.MC.Commons.Constants;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 using Selnevel.BRIDEMEX.MC.Commons.StringUtils;

@@ -1,7 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Account.BRIDEMEXData;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.Models.Device;
-using Selnevel.BRIDEMEX.MC.Device;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using NLog;

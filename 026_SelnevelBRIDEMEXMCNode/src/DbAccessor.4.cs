@@ -8,9 +8,7 @@ using NLog;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
-using Selnevel.BRIDEMEX.MC.Node.BaseDriver;
 using System.Data.Entity;
-using Manager.Core.BaseDriver;
 
 namespace Selnevel.BRIDEMEX.MC.Node
 {
@@ -76,9 +74,9 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // Only agents in the connected state are counted; "average", "min" and "max" are added
             // only when at least one non-terminated device exists, so callers must expect a
             // dictionary holding just "count".
-            usage["count"] = db.SYS_Agents.Count(a => a.State == MCTypes.AgentState.A_CONNECTED);
+            usage["count"] = db.SYS_Agents.Count(a => a.State == (int)DTO.MA.AgentDTO.AgentState.ACTIVE);
 
-            var devices = db.SYS_Devices.Where(d => d.State != MCTypes.DeviceState.TERMINATED);
+            var devices = db.SYS_Devices.Where(d => d.State != (int)Model.DeviceBase.DeviceState.Removed);
             if (0 != devices.Count())
             {
                 // Devices are grouped by AgentId, so devices with no agent (Guid.Empty) form a
@@ -197,7 +195,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
         public IQueryable<DeviceCounterEntity> GetDeviceCounters()
         {
-            return db.SYS_DeviceCounters.Where(counter => counter.Device.State == MCTypes.DeviceState.NORMAL);
+            return db.SYS_DeviceCounters.Where(counter => counter.Device.State == (int)DeviceBase.DeviceState.Managed);
         }
         public DeviceCounterEntity GetDeviceCounter(Guid deviceId)
         {
@@ -294,7 +292,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
         public IQueryable<DeviceDailyCounterEntity> GetDeviceDailyCounters()
         {
-            return db.SYS_DeviceDailyCounters.Where(counter => counter.Device.State == MCTypes.DeviceState.NORMAL);
+            return db.SYS_DeviceDailyCounters.Where(counter => counter.Device.State == (int)DeviceBase.DeviceState.Managed);
         }
 
         public DateTime GetLastDailyCounterDate()
@@ -303,7 +301,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // DateTime.MinValue is returned when none exist. The query has no ordering, so if
             // several rows match, which one is returned is not fixed.
             DateTime tomorrow = DateTime.Now.Date.AddDays(1);
-            var entity = db.SYS_DeviceDailyCounters.Where(c => tomorrow <= c.Date && c.Device.State == MCTypes.DeviceState.NORMAL).FirstOrDefault();
+            var entity = db.SYS_DeviceDailyCounters.Where(c => tomorrow <= c.Date && c.Device.State == (int)DeviceBase.DeviceState.Managed).FirstOrDefault();
             return (null != entity) ? entity.Date : DateTime.MinValue;
         }
         #endregion - SYS_DeviceDailyCounters class -

@@ -7,7 +7,6 @@ using Selnevel.BRIDEMEX.MC.Node.Model;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity.Core;
-using Selnevel.BRIDEMEX.MC.Commons.Extensions;
 
 namespace Selnevel.BRIDEMEX.MC.Node
 {

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Transactions;
 using Selnevel.BRIDEMEX.MC.Account;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.Security;
 using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Node.Resources;
 
 namespace Selnevel.BRIDEMEX.MC.Node
 {

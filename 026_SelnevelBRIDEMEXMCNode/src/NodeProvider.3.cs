@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.DTO.Db;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.LocalConfig;

@@ -4,7 +4,6 @@ using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using Selnevel.BRIDEMEX.MC.Commons.PagingUtils;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;

@@ -5,8 +5,6 @@ using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Node.Service;
-using Selnevel.BRIDEMEX.MC.SSE.Model;
 using NLog;
 using System;
 using System.Collections.Generic;

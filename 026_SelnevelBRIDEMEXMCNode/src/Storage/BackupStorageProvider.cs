@@ -264,7 +264,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
             {
                 return new List<Model.DeviceWithLatestBackupStorage>();
             }
-            IEnumerable<DBModel.DeviceBaseEntity> deviceEntities;
+            IEnumerable<Node.DBModel.DeviceBaseEntity> deviceEntities;
             using (var provider = new NodeProvider())
             {
                 // A null filter collection means no device filtering. A group id of default(Guid)
@@ -312,7 +312,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
             {
                 return new List<Model.DeviceWithLatestBackupStorage>();
             }
-            IEnumerable<DBModel.DeviceBaseEntity> deviceEntities;
+            IEnumerable<Node.DBModel.DeviceBaseEntity> deviceEntities;
             using (var provider = new NodeProvider())
             {
                 deviceEntities = deviceFilters == null

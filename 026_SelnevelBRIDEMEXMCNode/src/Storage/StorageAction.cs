@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Principal;
-using Selnevel.BRIDEMEX.MC.Commons.Extensions.Tasks;
-using Selnevel.BRIDEMEX.MC.Commons.Logging;
 using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
 
 namespace Selnevel.BRIDEMEX.MC.Node.Storage

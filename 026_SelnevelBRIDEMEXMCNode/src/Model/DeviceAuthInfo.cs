@@ -1,0 +1,12 @@
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+
+namespace Selnevel.BRIDEMEX.MC.Node.Model
+{
+    /// <summary>
+    /// A device credential as the Manager stores it (SYS_DeviceCredentials); the same data the
+    /// agents get as DeviceAuthInfoDto.
+    /// </summary>
+    public class DeviceAuthInfo : DeviceAuthInfoDto
+    {
+    }
+}

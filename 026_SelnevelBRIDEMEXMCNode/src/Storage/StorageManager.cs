@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
+
+namespace Selnevel.BRIDEMEX.MC.Node.Storage
+{
+    /// <summary>
+    /// Keeps uploaded files under StorageRootDir, each under a new id, and their records (logical
+    /// path, original name) through StorageProvider.
+    /// </summary>
+    public class StorageManager
+    {
+        public static string StorageRootDir { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "storage");
+
+        private const string FolderId = "files";
+
+        /// <summary>
+        /// The record of the file at logicalPath; null when none.
+        /// </summary>
+        public StorageFile Get(string logicalPath, bool needHide = false)
+        {
+            using (var provider = new StorageProvider())
+            {
+                return provider.GetFile(logicalPath);
+            }
+        }
+
+        /// <summary>
+        /// Writes the stream to a new file and records it under logicalPath (replacing the record).
+        /// </summary>
+        public StorageFile Save(string logicalPath, string fileName, Stream stream)
+        {
+            var file = new StorageFile(logicalPath, fileName, FolderId, Guid.NewGuid().ToString("N"), DateTime.UtcNow);
+            var physical = Path.Combine(StorageRootDir, file.PhysicalPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(physical));
+            using (var output = File.Create(physical))
+            {
+                stream.CopyTo(output);
+            }
+            using (var provider = new StorageProvider())
+            {
+                var old = provider.GetFile(logicalPath);
+                var saved = provider.SetFile(file);
+                if (old != null)
+                {
+                    File.Delete(Path.Combine(StorageRootDir, old.PhysicalPath));
+                }
+                return saved;
+            }
+        }
+
+        /// <summary>
+        /// The content of the file at logicalPath; null when there is no such file.
+        /// </summary>
+        public Stream Load(string logicalPath)
+        {
+            var file = Get(logicalPath);
+            return file == null ? null : Load(file);
+        }
+
+        public Stream Load(StorageFile file)
+        {
+            var physical = Path.Combine(StorageRootDir, file.PhysicalPath);
+            return File.Exists(physical) ? File.OpenRead(physical) : null;
+        }
+
+        /// <summary>
+        /// Removes the file and its record; returns the removed record, null when none.
+        /// </summary>
+        public StorageFile Delete(string logicalPath)
+        {
+            if (string.IsNullOrEmpty(logicalPath))
+            {
+                return null;
+            }
+            using (var provider = new StorageProvider())
+            {
+                var file = provider.DeleteFile(logicalPath);
+                if (file != null)
+                {
+                    File.Delete(Path.Combine(StorageRootDir, file.PhysicalPath));
+                }
+                return file;
+            }
+        }
+    }
+}
