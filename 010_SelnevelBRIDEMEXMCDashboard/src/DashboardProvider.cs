@@ -6,7 +6,6 @@ using Selnevel.BRIDEMEX.MC.Dashboard.Model;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Dashboard.DBModel;
 using NLog;
-using EventTypes = Selnevel.BRIDEMEX.MC.Commons.EventLog.EventTypes;
 
 namespace Selnevel.BRIDEMEX.MC.Dashboard
 {
@@ -75,7 +74,7 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 		}
 
 		/// <summary>
-		/// Returns false when the panel id is not found; MoveDistance.Remove deletes the panel
+		/// Returns false when the panel id is not found; MoveDistance.Delete deletes the panel
 		/// instead of moving it.
 		/// </summary>
 		public bool MovePanel(Guid panelId, MoveDistance distance)
@@ -92,7 +91,7 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 		/// Values are passed on as plain ints to the accessor's move switch, so they must stay in
 		/// step with its cases.
 		/// </summary>
-		public enum MoveDistance { Top = -2, Up = -1, Remove = 0, Down = 1, Bottom = 2 }
+		public enum MoveDistance { ToTop = -2, Up = -1, Delete = 0, Down = 1, ToBottom = 2 }
 
 		/// <summary>
 		/// Only name, title, settings and data class prefix are written; DisplayOrder from the

@@ -9,7 +9,6 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 {
 	using NLog;
 
-	using EventTypes = Selnevel.BRIDEMEX.MC.Commons.EventLog.EventTypes;
 
 	internal class DbAccessor : DbDisposable<DashboardDbContext>
 	{

@@ -3,7 +3,6 @@ using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Commons.Log;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Selnevel.BRIDEMEX.MC.Dashboard.Model;

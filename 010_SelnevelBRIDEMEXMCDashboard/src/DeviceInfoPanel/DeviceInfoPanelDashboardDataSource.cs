@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Commons.Log;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;

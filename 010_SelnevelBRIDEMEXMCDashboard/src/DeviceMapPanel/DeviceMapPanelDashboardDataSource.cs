@@ -7,7 +7,6 @@ using Selnevel.BRIDEMEX.MC.ManagerCore.Model;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Provider;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
-using Selnevel.BRIDEMEX.MC.Node.Const;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model.RequestInfo;
 using Newtonsoft.Json;

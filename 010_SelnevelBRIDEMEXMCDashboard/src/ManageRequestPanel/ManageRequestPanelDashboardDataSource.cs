@@ -3,10 +3,6 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard.ManageRequestPanel
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using CPSWrapper.Manager;
-    using CPSWrapper.TaskControlMC;
-    using Manager.ManagerCore;
-    using ManagerNode;
     using Model;
     using Newtonsoft.Json;
 
@@ -57,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard.ManageRequestPanel
 
             switch (type)
             {
-                case RequestType.UserAndAuthority:
+                case RequestType.UserAuthority:
                     dataSamples.ForEach(d => { result.Add(ConvertUserAuthorityData(d)); });
                     break;
                 case RequestType.StatusCode:

@@ -1,5 +1,4 @@
 using Selnevel.BRIDEMEX.MC.Commons.G10NUtils;
-using Selnevel.BRIDEMEX.MC.Commons.Log;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Dashboard.Model;

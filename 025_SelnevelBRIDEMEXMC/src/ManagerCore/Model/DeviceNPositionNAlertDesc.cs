@@ -1,4 +1,3 @@
-using Selnevel.BRIDEMEX.MC.Manager.Core.Device;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using Newtonsoft.Json;
 
