@@ -208,7 +208,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 var curEntity = this.db.SYS_Devices.Find(i_entity.DeviceId);
                 // Values are copied onto the tracked entity rather than attaching i_entity. The
                 // method returns i_entity, not the tracked copy.
-                ModelConverter.EntityToEntity(i_entity, curEntity, ignoreShow:false);
+                ModelConverter.EntityToEntity(i_entity, curEntity, i_copyStatus: true);
                 this.db.SaveChanges();
                 s_logger.Info("device information updated: {0}({1})", i_entity.PhysicalAddress, i_entity.DeviceId);
                 return i_entity;

@@ -22,14 +22,9 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 try
                 {
                     var hostname = !string.IsNullOrEmpty(dev.Hostname);
-                    // Devices with a hostname are matched to an agent by IP, devices without one
-                    // by MAC, and always within the same site. When several agents match, the
-                    // first one in the list wins.
-                    var agent = agents.First(a => dev.Site == a.Site &&
-                        (hostname ?
-                            (a.EthernetIP == dev.EthernetIP || a.WifiIP == dev.WifiIP) :
-                            (a.EthernetMac == dev.EthernetMac || a.WifiMac == dev.WifiMac)
-                        ));
+                    // A device goes to the first agent whose addresses or ranges hold its IPv4
+                    // address, or, with a hostname, whose FQDN suffixes end it.
+                    var agent = agents.First(a => InRange(dev, hostname, a.IPv4Addresses, a.FQDNs));
                     dev.AgentId = agent.AgentId;
                 }
                 catch (InvalidOperationException)
@@ -48,16 +43,8 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 try
                 {
                     var hostname = !string.IsNullOrEmpty(dev.Hostname);
-                    // A region matches only when both the Ethernet and the Wi-Fi address fall
-                    // within its ranges; a device in range on just one interface gets no region.
-                    var region = regions.First(r => dev.Site == r.Site &&
-                        (hostname ?
-                            InRange(dev.EthernetIP, r.StartEthernetIP, r.EndEthernetIP) &&
-                            InRange(dev.WifiIP, r.StartWifiIP, r.EndWifiIP) :
-                            InRange(dev.EthernetMac, r.StartEthernetMac, r.EndEthernetMac) &&
-                            InRange(dev.WifiMac, r.StartWifiMac, r.EndWifiMac)
-                        )
-                    );
+                    // The first region the device falls in; a device in none gets no region.
+                    var region = regions.First(r => InRange(dev, hostname, r.IPv4Addresses, r.FQDNs));
                     dev.RegionId = region.RegionId;
                 }
                 catch (InvalidOperationException)
@@ -66,6 +53,13 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 }
             }
             db.SaveChanges();
+        }
+
+        private static bool InRange(DeviceBaseEntity dev, bool hostname, string ipv4Addresses, string fqdns)
+        {
+            var ipv4s = ModelConverter.ConvertAgentIpV4Addresses(ipv4Addresses);
+            return (dev.IPv4Address != 0 && (ipv4s.Item1.Any(i => i == dev.IPv4Address) || ipv4s.Item2.Any(r => r.FromAddr <= dev.IPv4Address && dev.IPv4Address <= r.ToAddr)))
+                || hostname && ModelConverter.ConvertAgentFqdns(fqdns).Any(n => dev.Hostname.EndsWith(n, StringComparison.InvariantCultureIgnoreCase));
         }
 
         public IDictionary<string, int> GetAgentUsage()
@@ -195,7 +189,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
         public IQueryable<DeviceCounterEntity> GetDeviceCounters()
         {
-            return db.SYS_DeviceCounters.Where(counter => counter.Device.State == (int)DeviceBase.DeviceState.Managed);
+            return db.SYS_DeviceCounters.Where(counter => counter.Device.State == (int)Model.DeviceBase.DeviceState.Managed);
         }
         public DeviceCounterEntity GetDeviceCounter(Guid deviceId)
         {
@@ -292,7 +286,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
         public IQueryable<DeviceDailyCounterEntity> GetDeviceDailyCounters()
         {
-            return db.SYS_DeviceDailyCounters.Where(counter => counter.Device.State == (int)DeviceBase.DeviceState.Managed);
+            return db.SYS_DeviceDailyCounters.Where(counter => counter.Device.State == (int)Model.DeviceBase.DeviceState.Managed);
         }
 
         public DateTime GetLastDailyCounterDate()
@@ -301,7 +295,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // DateTime.MinValue is returned when none exist. The query has no ordering, so if
             // several rows match, which one is returned is not fixed.
             DateTime tomorrow = DateTime.Now.Date.AddDays(1);
-            var entity = db.SYS_DeviceDailyCounters.Where(c => tomorrow <= c.Date && c.Device.State == (int)DeviceBase.DeviceState.Managed).FirstOrDefault();
+            var entity = db.SYS_DeviceDailyCounters.Where(c => tomorrow <= c.Date && c.Device.State == (int)Model.DeviceBase.DeviceState.Managed).FirstOrDefault();
             return (null != entity) ? entity.Date : DateTime.MinValue;
         }
         #endregion - SYS_DeviceDailyCounters class -

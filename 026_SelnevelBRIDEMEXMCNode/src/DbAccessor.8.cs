@@ -42,7 +42,11 @@ namespace Selnevel.BRIDEMEX.MC.Node
                                         MaxNone = g.Max(s => s.LevelNoneMinutes),
                                         MaxUnknown = g.Max(s => s.LevelUnknownMinutes),
                                     };
-                foreach ( var item in query.AsEnumerable().Select(n => new StatusSummaryPerFrequency(n)) )
+                foreach ( var item in query.AsEnumerable().Select(n => new StatusSummaryPerFrequency
+                    {
+                        Date = lower, TotalMinutesInPeriod = (int)(upper - lower).TotalMinutes,
+                        CriticalMinutes = n.SumCritical, ErrorMinutes = n.SumError, WarningMinutes = n.SumWarning, NoneMinutes = n.SumNone, UnknownMinutes = n.SumUnknown
+                    }) )
                 {
                     result.Add( item );
                 }

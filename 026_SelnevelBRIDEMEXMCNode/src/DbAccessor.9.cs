@@ -23,7 +23,8 @@ namespace Selnevel.BRIDEMEX.MC.Node
             {
                 var lower = range[index];
                 var upper = range[index + 1];
-                // GroupBy on a constant folds all matching rows into one group so sums and maxima
+                var total = (int)(upper - lower).TotalMinutes;
+                // GroupBy on a constant folds all matching rows into one group so the sums
                 // come from a single query; a period with no rows yields no group, so it adds
                 // nothing and later summaries shift position.
                 powersByFrequency.AddRange(
@@ -31,18 +32,14 @@ namespace Selnevel.BRIDEMEX.MC.Node
                     .GroupBy(s => true)
                     .Select(g => new PowerSummaryPerFrequency
                     {
-                        SumNoResponse = g.Sum(s => s.StatusNoresponseMinutes),
-                        SumDown = g.Sum(s => s.StatusDownMinutes),
-                        SumSleep = g.Sum(s => s.StatusSleepMinutes),
-                        SumUp = g.Sum(s => s.StatusUpMinutes),
-                        SumUnknown = g.Sum(s => s.StatusUnknownMinutes),
-                        SumConflict = g.Sum(s => s.StatusConflictMinutes),
-                        MaxNoResponse = g.Max(s => s.StatusNoresponseMinutes),
-                        MaxDown = g.Max(s => s.StatusDownMinutes),
-                        MaxSleep = g.Max(s => s.StatusSleepMinutes),
-                        MaxUp = g.Max(s => s.StatusUpMinutes),
-                        MaxUnknown = g.Max(s => s.StatusUnknownMinutes),
-                        MaxConflict = g.Max(s => s.StatusConflictMinutes)
+                        NoResponseMinutes = g.Sum(s => s.StatusNoresponseMinutes),
+                        PowerDownMinutes = g.Sum(s => s.StatusDownMinutes),
+                        SleepMinutes = g.Sum(s => s.StatusSleepMinutes),
+                        PowerUpMinutes = g.Sum(s => s.StatusUpMinutes),
+                        UnknownMinutes = g.Sum(s => s.StatusUnknownMinutes),
+                        ConflictMinutes = g.Sum(s => s.StatusConflictMinutes),
+                        Date = lower,
+                        TotalMinutesInPeriod = total
                     })
                 );
             }

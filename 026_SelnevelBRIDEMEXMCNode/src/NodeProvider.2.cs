@@ -57,7 +57,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // The join is materialised with ToList before ExecuteQuery, so paging and sorting from
             // i_query run in memory over every matching managed device.
             var devices = db.LeftJoinDeviceBaseEntityAndAgent(db.GetDevices().Where(d => d.State == (int)Model.DeviceBase.DeviceState.Managed && devIds.Contains(d.DeviceId)).Distinct()).ToList()
-                .AsQueryable().ExecuteQuery(i_query, null).AsEnumerable()
+                .AsQueryable().ExecuteQuery(i_query).AsEnumerable()
                 .Select(e => e.ToDeviceBaseWithAgentName());
             return devices;
 
@@ -178,7 +178,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             i_device.AgentId = GetAgentIdForDevice(i_device);
             i_device.RegionId = GetRegionIdForDevice(i_device);
 
-            return ModelConverter.EntityToDeviceBase(db.UpdateDevice(i_device.ToEntity()));
+            return ModelConverter.EntityToDeviceBase(db.UpdateDevice(ModelConverter.DeviceBaseToEntity(i_device, db)));
         }
 
         public IEnumerable<string> GetDeviceTimezones()

@@ -309,7 +309,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             if (i_groupId == Guid.Empty) // All managed devices
             {
                 deviceIds =
-                    new HashSet<Guid>(db.GetDevices().Where(deviceFilters.CreateAndExpression<DeviceBaseEntity>())
+                    new HashSet<Guid>(db.GetDevices().Where(Filter.CreateAndExpression<DeviceBaseEntity>(deviceFilters))
                         .Where(d => d.State == (short)DeviceBase.DeviceState.Managed)
                         .Select(d => d.DeviceId));
             }
@@ -320,7 +320,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 // that null.
                 deviceIds =
                     new HashSet<Guid>(db.GetDevicesInDeviceGroup(i_groupId)?
-                        .Where(deviceFilters.CreateAndExpression<DeviceBaseEntity>()).Select(d => d.DeviceId));
+                        .Where(Filter.CreateAndExpression<DeviceBaseEntity>(deviceFilters)).Select(d => d.DeviceId));
             }
             // With no matching device ids the empty result is returned before any counter query
             // runs.

@@ -411,11 +411,11 @@ namespace Selnevel.BRIDEMEX.MC.Node
         public IEnumerable<DeviceBase> GetDevicesAssignedToRegion(Guid i_regionId)
         {
             var entity = db.GetRegion(i_regionId);
-            // An unknown region gives an empty list rather than null. Only devices in the OK state
+            // An unknown region gives an empty list rather than null. Only managed devices
             // are listed.
             if (entity == null) return Enumerable.Empty<DeviceBase>();
             return db.GetDevices()
-                     .Where(d => d.RegionId == entity.RegionId && d.State == (int) DeviceStatusStateType.OK)
+                     .Where(d => d.RegionId == entity.RegionId && d.State == (int) DeviceBase.DeviceState.Managed)
                      .AsEnumerable()
                      .Select(e => ModelConverter.EntityToDeviceBase(e));
         }

@@ -312,7 +312,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
         /// <returns>converted date text</returns>
         public override string ToL10n(DateTime dateTime)
         {
-            return dateTime.ToStringToShortDate(true);
+            return dateTime.ToStringToShortDate(true, false, false);
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.DBModel
 		/// </summary>
 		public static string IPv4Converter(string address)
 		{
-			return NetUtils.IPv4AddressToLong(address).ToString();
+			return NetUtils.IPv4AddressToLong(IPAddress.Parse(address)).ToString();
 		}
 		#endregion
 

@@ -34,7 +34,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
         /// Shared key the requests to and from the agent are signed with.
         /// </summary>
         [JsonIgnore]
-        public byte[] K { get; set; }
+        public byte[] K { get; set; } = CreateNewKey();
 
         /// <summary>
         /// Key being handed over; null when none is pending.
@@ -77,6 +77,22 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
         {
             var host = IPAddress?.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + IPAddress + "]" : IPAddress?.ToString();
             return $"https://{host}:{HttpsPort}/";
+        }
+
+        /// <summary>
+        /// The key an agent still in the CREATED state is activated with.
+        /// </summary>
+        public byte[] GetActivationKey()
+        {
+            return K;
+        }
+
+        /// <summary>
+        /// A new random shared key.
+        /// </summary>
+        public static byte[] CreateNewKey()
+        {
+            return CryptHelper.CreateRandomBytes(32);
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
         /// </summary>
         public static string IPv4Converter(string address)
         {
-            long ip = NetUtils.IPv4AddressToLong(address);
+            long ip = NetUtils.IPv4AddressToLong(IPAddress.Parse(address));
             return ip.ToString();
         }
 
