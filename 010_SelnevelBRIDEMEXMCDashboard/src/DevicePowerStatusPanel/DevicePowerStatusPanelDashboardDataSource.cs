@@ -29,7 +29,7 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard.DevicePowerStatusPanel
                     return string.Empty;
                 }
 
-                IDictionary<DevStatus, int> dic = np.GetDevicePowerStatusCount(DeviceBase.DeviceState.AllState, query);
+                IDictionary<DevStatus, int> dic = np.GetDevicePowerStatusCount(DeviceBase.DeviceState.Managed, query);
 
                 // Error is left out, so this panel shows power states only. Keys become the enum
                 // member names, so the JSON object is keyed by state name.

@@ -41,10 +41,10 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Import
                         {
                             record = csvReader.GetRecord<T>();
                             // Every row is forced to be a Printer in the local time zone and the
-                            // Initialized state, whatever the file says.
+                            // Managed state, whatever the file says.
                             record.DeviceType = "Printer";
                             record.Timezone = TimeZoneInfo.Local;
-                            record.State = DeviceBase.DeviceState.Initialized;
+                            record.State = DeviceBase.DeviceState.Managed;
                         }
                         catch (System.Exception)
                         {

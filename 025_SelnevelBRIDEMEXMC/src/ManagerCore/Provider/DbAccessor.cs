@@ -194,6 +194,15 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider
             base.db.SaveChangesAsync().Wait();
         }
 
+        /// <summary>
+        /// Removes the links of devices placed on a map of another region.
+        /// </summary>
+        internal void RemoveRegionMismatchLinks()
+        {
+            base.db.SYS_DeviceNMaps.RemoveRange(base.db.SYS_DeviceNMaps.Where(l => l.Device.RegionId != l.Map.RegionId).ToList());
+            base.db.SaveChanges();
+        }
+
         internal IDictionary<Guid, int> GetNumOfDevicesForMaps()
         {
             // Counts every link, including devices whose State is not 0, so totals can exceed what

@@ -17,7 +17,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
 
         public const string AnyRegionStr = "*";
 
-        public static bool CanEdit(UserRegionDto userRegionDto, bool targetAnyRegion, IEnumerable<Guid> regionIds)
+        public static bool CanEdit(UserRegionDto userRegionDto, bool targetAnyRegion, IEnumerable<Guid> regionIds = null)
         {
             // Region checks off or an any-region user grants every edit. Otherwise the user needs
             // every target region; an empty or null target list is refused.
