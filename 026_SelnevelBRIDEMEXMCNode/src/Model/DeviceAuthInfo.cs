@@ -1,3 +1,4 @@
+using System;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 
 namespace Selnevel.BRIDEMEX.MC.Node.Model
@@ -8,5 +9,15 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
     /// </summary>
     public class DeviceAuthInfo : DeviceAuthInfoDto
     {
+        public DeviceAuthInfo()
+        {
+        }
+
+        public DeviceAuthInfo(Guid i_deviceId, string i_protocol, AccessPrivilege i_privilege)
+        {
+            DeviceId = i_deviceId;
+            Protocol = i_protocol;
+            Privilege = i_privilege;
+        }
     }
 }
