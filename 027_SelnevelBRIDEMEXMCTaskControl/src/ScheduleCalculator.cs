@@ -4,6 +4,7 @@ using System.Linq;
 
 using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
+using DateTimeUtils = Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 
 

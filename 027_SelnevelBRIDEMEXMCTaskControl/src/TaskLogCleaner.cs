@@ -27,7 +27,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                     // deleted. A negative config value would move the cutoff into the future.
                     conservateBefore =
                         DateTime.UtcNow.AddDays(
-                            -1*configProvider.GetConfig<long>("base",
+                            -1*configProvider.GetConfig("base",
                                 "taskconsv$$", s_defaultConservationPeriod));
                 }
             }
