@@ -6,7 +6,7 @@ using System.Reflection;
 namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 {
 	/// <summary>
-	/// Finds every concrete implementation of T in the assemblies loaded in the AppDomain and
+	/// Finds every concrete implementation of T (but a class's private helpers) in the assemblies loaded in the AppDomain and
 	/// creates them by name; a name is the type's full name.
 	/// </summary>
 	public class InstanceFactory<T> where T : class
@@ -41,7 +41,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 				var types = new Dictionary<string, Type>();
 				foreach (var type in assemblies.Where(a => !a.IsDynamic && !a.GlobalAssemblyCache).SelectMany(LoadableTypes))
 				{
-					if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters || type == typeof(T)
+					if (!type.IsClass || type.IsAbstract || type.IsNestedPrivate || type.ContainsGenericParameters || type == typeof(T)
 						|| !Fits(type))
 						continue;
 					var name = m_namer(type);

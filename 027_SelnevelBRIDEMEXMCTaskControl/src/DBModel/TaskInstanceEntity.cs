@@ -54,7 +54,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.DBModel
         /// </summary>
         [Required]
         [Column("Status")]
-        [StringLength(10)]
+        [StringLength(20)]
         [ConcurrencyCheck]
         public string Status_
         {
