@@ -1,4 +1,5 @@
 using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Manager;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using System;
@@ -26,6 +27,16 @@ namespace Manager.Tests
 		{
 			return provider.AddTaskInstance(new TaskInstance { TaskId = Guid.NewGuid(), OwnerClass = "Test", Name = "t",
 				Target = ScheduledTask.TaskTarget.Device, UseTargetTZ = false, Status = status, CreatedDate = created });
+		}
+
+		private static SubtaskInstance AddSubtask(TaskControlProvider provider, TaskInstance instance)
+		{
+			return provider.AddSubtaskInstance(new SubtaskInstance { InstanceId = instance.InstanceId, AgentId = Guid.NewGuid(), DeviceId = Guid.NewGuid(), Status = TaskStatus.WAITING });
+		}
+
+		private static TaskStatus SubtaskStatus(SubtaskInstance s)
+		{
+			using (var provider = new TaskControlProvider()) return provider.GetSubtaskInstance(s.InstanceId, s.AgentId, s.DeviceId).Status;
 		}
 
 		private static TaskInstance Instance(Guid id)
@@ -101,6 +112,32 @@ namespace Manager.Tests
 				var ended = provider.GetTaskInstance(instance.InstanceId);
 				Assert.Equal(TaskStatus.COMPLETED_FAILED, ended.Status);
 			}
+		}
+	
+		[Fact]
+		public void SchedulerTimesOutInstancesAfterThreeHoursAndCancelsQueuedStarts()
+		{
+			SubtaskInstance stale, fresh, canceled;
+			TaskInstance staleInstance;
+			using (var provider = new TaskControlProvider())
+			{
+				staleInstance = AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow.AddHours(-4));
+				stale = AddSubtask(provider, staleInstance);
+				fresh = AddSubtask(provider, AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow.AddHours(-2)));
+				canceled = AddSubtask(provider, AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow));
+				var id = "\"" + canceled.InstanceId + "\"";
+				provider.AddAgentNotification(new AgentNotification { AgentId = canceled.AgentId, ObserverClass = "Task", Operation = "Start", Arguments = new[] { "\"Test\"", id } });
+				provider.AddAgentNotification(new AgentNotification { AgentId = canceled.AgentId, ObserverClass = "Task", Operation = "Cancel", Arguments = new[] { id } });
+			}
+			using (new Scheduler(1))
+				Until(() => SubtaskStatus(stale) == TaskStatus.TIMEOUT && SubtaskStatus(canceled) == TaskStatus.CANCELED);
+
+			Assert.Equal(TaskStatus.TIMEOUT, SubtaskStatus(stale));
+			Assert.NotNull(Instance(staleInstance.InstanceId).EndedDate);
+			Assert.Equal(TaskStatus.WAITING, SubtaskStatus(fresh));
+			Assert.Equal(TaskStatus.CANCELED, SubtaskStatus(canceled));
+			using (var provider = new TaskControlProvider())
+				Assert.DoesNotContain(provider.GetAgentNotifications(), n => n.AgentId == canceled.AgentId);
 		}
 	}
 }
