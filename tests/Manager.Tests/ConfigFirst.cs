@@ -3,6 +3,9 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
+// The tests share one SQLite database file; test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
 	[AttributeUsage(AttributeTargets.Method)]
