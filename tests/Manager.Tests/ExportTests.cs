@@ -1,5 +1,8 @@
 using Selnevel.BRIDEMEX.MC.Manager.Export;
+using Selnevel.BRIDEMEX.MC.Manager.Import;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Manager.Tests
@@ -10,6 +13,23 @@ namespace Manager.Tests
 		{
 			public string Name { get; set; }
 			public int Level { get; set; }
+		}
+
+		public class RowMap : XlsxClassMap<Row>
+		{
+			public override Row ConvertFromString(IList<string> header, IList<string> row) =>
+				new Row { Name = row[header.IndexOf("Name")], Level = int.Parse(row[header.IndexOf("Level")]) };
+		}
+
+		[Fact]
+		public void XlsxExportIsReadBackByTheImporter()
+		{
+			var settings = new XlsxExporterSettings<Row> { { "Level", r => r.Level }, { "Name", r => r.Name } };
+			using (var stream = new[] { new Row { Name = "A", Level = 1 }, new Row { Name = "B", Level = 2 } }.Export(settings))
+			{
+				var rows = new XlsxImporter<Row, RowMap>().Import(stream);
+				Assert.Equal(new[] { "A1", "B2" }, rows.Select(r => r.Name + r.Level));
+			}
 		}
 
 		[Fact]
