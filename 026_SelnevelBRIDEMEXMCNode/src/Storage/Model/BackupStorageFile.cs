@@ -24,25 +24,25 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage.Model
         }
 
         [JsonProperty("deviceId")]
-        public Guid DeviceId { get; }
+        public Guid DeviceId { get; private set; }
 
         [JsonProperty("logicalPath")]
-        public string LogicalPath { get; }
+        public string LogicalPath { get; private set; }
 
         [JsonProperty("backupType")]
-        public string BackupType { get; }
+        public string BackupType { get; private set; }
 
         [JsonProperty("lastUpdate")]
-        public DateTime LastUpdate { get; }
+        public DateTime LastUpdate { get; private set; }
 
         [JsonProperty("size")]
-        public long Size { get; }
+        public long Size { get; private set; }
 
         [JsonProperty("hash")]
-        public string Hash { get; }
+        public string Hash { get; private set; }
 
         [JsonProperty("toc")]
-        public string Toc { get; }
+        public string Toc { get; private set; }
 
         /// <summary>
         /// The file part of the logical path, a Guid given by Create.

@@ -20,19 +20,19 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage.Model
         }
 
         [JsonProperty("logicalPath")]
-        public string LogicalPath { get; }
+        public string LogicalPath { get; private set; }
 
         [JsonProperty("fileName")]
-        public string FileName { get; }
+        public string FileName { get; private set; }
 
-        [JsonIgnore]
-        public string FolderId { get; }
+        [JsonProperty("folderId")]
+        public string FolderId { get; private set; }
 
-        [JsonIgnore]
-        public string FileId { get; }
+        [JsonProperty("fileId")]
+        public string FileId { get; private set; }
 
         [JsonProperty("timeStamp")]
-        public DateTime TimeStamp { get; }
+        public DateTime TimeStamp { get; private set; }
 
         /// <summary>
         /// Path relative to StorageManager.StorageRootDir.
