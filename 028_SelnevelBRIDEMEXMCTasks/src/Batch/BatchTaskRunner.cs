@@ -68,11 +68,11 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
             using (TaskControlProvider provider = new TaskControlProvider()) {
                 IEnumerable<DeviceBase> devices = provider.GetTaskTargetDevices(i_task.TaskId);
                 devices = RegionUtils.FilterTargetByRegionIds(i_task.AnyRegion, targetRegionIds, devices, d => targetRegionIds.Contains(d.RegionId))
-                    .Where(d => d.State == DeviceBase.DeviceState.Normal);
+                    .Where(d => d.State == DeviceBase.DeviceState.Managed);
                 targetDeviceIds = devices?.Select(d => d.DeviceId);
             }
 
-            // Devices left after the filter are those in the allowed regions and in the Normal
+            // Devices left after the filter are those in the allowed regions and in the Managed
             // state. If none are left, the batch ends as FAIL.
             if (targetDeviceIds == null || !targetDeviceIds.Any()) {
                 s_logger.Info("can not start task since no target devices : batchTask={0}", i_task.TaskId);

@@ -299,13 +299,13 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
         }
 
         /// <summary>
-        /// By default, only the task's target devices whose state is Available are used.
+        /// By default, only the task's target devices whose state is Managed are used.
         /// </summary>
         public virtual ICollection<DeviceBase> GetTargetDevices()
         {
             using (TaskControlProvider wProvider = new TaskControlProvider())
             {
-                return wProvider.GetTaskTargetDevices(ScheduledTask.TaskId).Where(d => d.State == DeviceBase.DeviceState.Available).ToList();
+                return wProvider.GetTaskTargetDevices(ScheduledTask.TaskId).Where(d => d.State == DeviceBase.DeviceState.Managed).ToList();
             }
         }
 
