@@ -17,7 +17,7 @@ namespace Manager.Tests
 		/// <summary>
 		/// The test's SMTP peer on loopback: answers one session and returns what the client sent.
 		/// </summary>
-		static Task<string> SmtpSink(TcpListener listener)
+		internal static Task<string> SmtpSink(TcpListener listener)
 		{
 			return Task.Run(() =>
 			{

@@ -9,10 +9,6 @@ using System.Linq;
 using System.Net;
 using Xunit;
 
-// One test at a time: Mono runs ConfigFirst's module initializer (the migration) without holding
-// other threads back, and an added audit is posted to whatever webhook test listens for "AuditLog".
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Manager.Tests
 {
 	public class NodeTests

@@ -1,0 +1,79 @@
+using Newtonsoft.Json;
+using Selnevel.BRIDEMEX.MC.LocalConfig;
+using Selnevel.BRIDEMEX.MC.Manager.Mail;
+using Selnevel.BRIDEMEX.MC.Manager.Mail.Model;
+using Selnevel.BRIDEMEX.MC.Manager.Notice.Destination;
+using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.DBModel;
+using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.TaskControl;
+using Selnevel.BRIDEMEX.MC.TaskControl.Model;
+using Selnevel.BRIDEMEX.MC.Tasks.Report;
+using Selnevel.BRIDEMEX.MC.Tasks.Report.AuditLog;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+using TaskStatus = Selnevel.BRIDEMEX.MC.DTO.MA.SubtaskInstanceDTO.TaskStatus;
+
+namespace Manager.Tests
+{
+	/// <summary>
+	/// Stands in for the web app's (015) audit-log report table, which is not in build/Manager yet: the table the
+	/// audit-log report task exports, found by name ("AuditLogReport") as the web app's is.
+	/// </summary>
+	public class AuditLogReportTableSettings : TableSettings<Audit, AuditEntity>
+	{
+		public AuditLogReportTableSettings(string Language, string category) : base(Language, "base")
+		{
+			DataFrom<NodeProvider>((query, provider) => provider.GetAudits(query));
+			Table(Column(a => a.UserName, "User", Query: Query((AuditEntity e) => e.UserName)),
+				Column(a => a.Description, "Description", Query: Query((AuditEntity e) => e.Description)),
+				Column(a => a.At, "At", Id: "at", Query: Query((AuditEntity e) => e.At)));
+		}
+	}
+
+	public class ReportTaskTests
+	{
+		[Fact]
+		public void ReportTaskMailsItsCsvFileAndBuildsXlsx()
+		{
+			using (var node = new NodeProvider())
+				node.AddAudit("127.0.0.1", Guid.NewGuid(), "auditor", "Device", "Delete", "removed printer 7", new List<string>());
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var sink = MailTests.SmtpSink(listener);
+			using (var config = new LocalConfigProvider())
+				config.SetConfigJ(MailSender.DefaultOwner, MailSender.DefaultKey, new MailSettings {
+					Server = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, FromAddress = "mc@example.com" });
+			var settings = JsonConvert.SerializeObject(new SettingsDto { Category = Guid.Empty.ToString() });
+			var task = new ScheduledTask { OwnerClass = "Report", Name = "audit report", AnyRegion = true, Contents = JsonConvert.SerializeObject(new ReportTaskDto {
+				OwnerClass = "AuditLog", Format = "Csv", Subject = "Audit report", Settings = settings,
+				MailDestination = JsonConvert.SerializeObject(new MailDestination { Tos = new[] { "ops@example.com" }, Ccs = new string[0], LanguageName = "en" }) }) };
+
+			new ReportTaskRunner().GoAsync(task);
+
+			Assert.True(sink.Wait(20000));
+			var lines = sink.Result.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+			var start = Array.FindIndex(lines, l => l.Contains("Report_AuditLog.csv")) + 1;
+			while (lines[start].Length != 0) start++;
+			var csv = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(lines.Skip(start + 1).TakeWhile(l => l.Length != 0))));
+			Assert.Contains("User,Description,At", csv);
+			Assert.Contains("auditor,removed printer 7,", csv);
+			TaskInstance instance = null;
+			for (var i = 0; i < 50 && instance?.Status != TaskStatus.COMPLETED; i++, Thread.Sleep(100))
+				using (var provider = new TaskControlProvider())
+					instance = provider.GetTaskInstances("Report").Single(t => t.TaskId == task.TaskId);
+			Assert.Equal(TaskStatus.COMPLETED, instance.Status);
+
+			using (var xlsx = new AuditLogReportTaskReport().CreateReport(settings, new CommonSettings { Format = "Xlsx", Language = "en", AnyRegion = true }))
+				Assert.Equal("PK", Encoding.ASCII.GetString(xlsx.ToArray(), 0, 2));
+		}
+	}
+}
