@@ -17,7 +17,7 @@ namespace Manager.Tests
 		/// Devices come in through the plugins' device accessors (the Printer plugin); here a row of
 		/// SYS_Devices is written as the accessor would leave it.
 		/// </summary>
-		private static Guid SeedDevice(string name, string ipv4)
+		internal static Guid SeedDevice(string name, string ipv4)
 		{
 			var id = Guid.NewGuid();
 			using (var conn = SqlHelper.Instance.OpenConnection())

@@ -1,5 +1,7 @@
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using System;
@@ -56,6 +58,10 @@ namespace Manager.Tests
 			{
 				var old = AddInstance(provider, TaskStatus.COMPLETED, DateTime.UtcNow.AddDays(-200));
 				var young = AddInstance(provider, TaskStatus.COMPLETED, DateTime.UtcNow.AddDays(-1));
+				var device = NodeTests.SeedDevice("cleaned", "127.0.0.31");
+				using (var node = new NodeProvider())
+					foreach (var days in new[] { -200, -1 })
+						node.AddDeviceStatus(new DeviceStatus(device, DateTime.UtcNow.AddDays(days)));
 				var task = provider.AddTask(new ScheduledTask { OwnerClass = "DataCleaner", Name = "clean",
 					Target = ScheduledTask.TaskTarget.Manager, UseTargetTZ = false, Schedule = new TaskSchedule {
 						StartDate = DateTime.SpecifyKind(DateTime.UtcNow.Date.AddDays(-2), DateTimeKind.Unspecified),
@@ -69,10 +75,12 @@ namespace Manager.Tests
 
 				provider.RunOnTimeTasks(booked);
 				Assert.Equal(booked.AddHours(1), provider.GetTask(task.TaskId).NextDate);
-				// DataCleanerTaskRunner runs every data cleaner; the task log cleaner drops instances older than 100 days.
-				Until(() => Instance(old.InstanceId) == null);
+				// DataCleanerTaskRunner runs every data cleaner; the task log and status cleaners drop what is older than 100 days.
+				Func<int> statuses = () => { using (var node = new NodeProvider()) return node.GetDeviceStatuses(device).Count(); };
+				Until(() => Instance(old.InstanceId) == null && statuses() == 1);
 				Assert.Null(Instance(old.InstanceId));
 				Assert.NotNull(Instance(young.InstanceId));
+				Assert.Equal(1, statuses());
 			}
 		}
 
