@@ -75,6 +75,8 @@ namespace Manager.Tests
 
 				provider.RunOnTimeTasks(booked);
 				Assert.Equal(booked.AddHours(1), provider.GetTask(task.TaskId).NextDate);
+				// The built-in data cleaner (from the schema) was due as well and is booked for its next daily run.
+				Assert.InRange(provider.GetTasks("DataCleaner").Single(t => t.TaskId != task.TaskId).NextDate.Value, booked, booked.AddDays(1));
 				// DataCleanerTaskRunner runs every data cleaner; the task log and status cleaners drop what is older than 100 days.
 				Func<int> statuses = () => { using (var node = new NodeProvider()) return node.GetDeviceStatuses(device).Count(); };
 				Until(() => Instance(old.InstanceId) == null && statuses() == 1);
