@@ -3,6 +3,9 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
+// All test classes share one SQLite file: run in parallel they meet "database is locked" and half-seen schemas.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
 	[AttributeUsage(AttributeTargets.Method)]
