@@ -14,7 +14,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Credential
     /// </summary>
     public static class CredentialProvider
     {
-        private static string s_credentialPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"resource\credentials");
+        private static string s_credentialPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "credentials");
 
         /// <summary>
         /// Sorted by Order here so every caller gets the same fixed sequence without re-sorting.

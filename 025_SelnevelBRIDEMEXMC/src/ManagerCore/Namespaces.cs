@@ -1,0 +1,7 @@
+// Namespaces that files of the Manager import (using) but whose types none of the built files use:
+// ManagerCore.MaObject, .MaService, .MaTask (015 L10NController, LocalConfigsController),
+// ManagerCore.Provider.Plugin.MA (015 CpcaCredentialTableSettings).
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.MaObject { }
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.MaService { }
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.MaTask { }
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider.Plugin.MA { }
