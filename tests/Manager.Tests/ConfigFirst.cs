@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
-// All test classes share one SQLite file: run in parallel they meet "database is locked" and half-seen schemas.
+// The tests share one SQLite database file; test classes run one after another.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace System.Runtime.CompilerServices

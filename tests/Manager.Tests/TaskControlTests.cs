@@ -1,4 +1,7 @@
 using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Manager;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using System;
@@ -28,6 +31,16 @@ namespace Manager.Tests
 				Target = ScheduledTask.TaskTarget.Device, UseTargetTZ = false, Status = status, CreatedDate = created });
 		}
 
+		private static SubtaskInstance AddSubtask(TaskControlProvider provider, TaskInstance instance)
+		{
+			return provider.AddSubtaskInstance(new SubtaskInstance { InstanceId = instance.InstanceId, AgentId = Guid.NewGuid(), DeviceId = Guid.NewGuid(), Status = TaskStatus.WAITING });
+		}
+
+		private static TaskStatus SubtaskStatus(SubtaskInstance s)
+		{
+			using (var provider = new TaskControlProvider()) return provider.GetSubtaskInstance(s.InstanceId, s.AgentId, s.DeviceId).Status;
+		}
+
 		private static TaskInstance Instance(Guid id)
 		{
 			using (var provider = new TaskControlProvider()) return provider.GetTaskInstance(id);
@@ -45,6 +58,10 @@ namespace Manager.Tests
 			{
 				var old = AddInstance(provider, TaskStatus.COMPLETED, DateTime.UtcNow.AddDays(-200));
 				var young = AddInstance(provider, TaskStatus.COMPLETED, DateTime.UtcNow.AddDays(-1));
+				var device = NodeTests.SeedDevice("cleaned", "127.0.0.31");
+				using (var node = new NodeProvider())
+					foreach (var days in new[] { -200, -1 })
+						node.AddDeviceStatus(new DeviceStatus(device, DateTime.UtcNow.AddDays(days)));
 				var task = provider.AddTask(new ScheduledTask { OwnerClass = "DataCleaner", Name = "clean",
 					Target = ScheduledTask.TaskTarget.Manager, UseTargetTZ = false, Schedule = new TaskSchedule {
 						StartDate = DateTime.SpecifyKind(DateTime.UtcNow.Date.AddDays(-2), DateTimeKind.Unspecified),
@@ -58,10 +75,14 @@ namespace Manager.Tests
 
 				provider.RunOnTimeTasks(booked);
 				Assert.Equal(booked.AddHours(1), provider.GetTask(task.TaskId).NextDate);
-				// DataCleanerTaskRunner runs every data cleaner; the task log cleaner drops instances older than 100 days.
-				Until(() => Instance(old.InstanceId) == null);
+				// The built-in data cleaner (from the schema) was due as well and is booked for its next daily run.
+				Assert.InRange(provider.GetTasks("DataCleaner").Single(t => t.TaskId != task.TaskId).NextDate.Value, booked, booked.AddDays(1));
+				// DataCleanerTaskRunner runs every data cleaner; the task log and status cleaners drop what is older than 100 days.
+				Func<int> statuses = () => { using (var node = new NodeProvider()) return node.GetDeviceStatuses(device).Count(); };
+				Until(() => Instance(old.InstanceId) == null && statuses() == 1);
 				Assert.Null(Instance(old.InstanceId));
 				Assert.NotNull(Instance(young.InstanceId));
+				Assert.Equal(1, statuses());
 			}
 		}
 
@@ -101,6 +122,32 @@ namespace Manager.Tests
 				var ended = provider.GetTaskInstance(instance.InstanceId);
 				Assert.Equal(TaskStatus.COMPLETED_FAILED, ended.Status);
 			}
+		}
+	
+		[Fact]
+		public void SchedulerTimesOutInstancesAfterThreeHoursAndCancelsQueuedStarts()
+		{
+			SubtaskInstance stale, fresh, canceled;
+			TaskInstance staleInstance;
+			using (var provider = new TaskControlProvider())
+			{
+				staleInstance = AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow.AddHours(-4));
+				stale = AddSubtask(provider, staleInstance);
+				fresh = AddSubtask(provider, AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow.AddHours(-2)));
+				canceled = AddSubtask(provider, AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow));
+				var id = "\"" + canceled.InstanceId + "\"";
+				provider.AddAgentNotification(new AgentNotification { AgentId = canceled.AgentId, ObserverClass = "Task", Operation = "Start", Arguments = new[] { "\"Test\"", id } });
+				provider.AddAgentNotification(new AgentNotification { AgentId = canceled.AgentId, ObserverClass = "Task", Operation = "Cancel", Arguments = new[] { id } });
+			}
+			using (new Scheduler(1))
+				Until(() => SubtaskStatus(stale) == TaskStatus.TIMEOUT && SubtaskStatus(canceled) == TaskStatus.CANCELED);
+
+			Assert.Equal(TaskStatus.TIMEOUT, SubtaskStatus(stale));
+			Assert.NotNull(Instance(staleInstance.InstanceId).EndedDate);
+			Assert.Equal(TaskStatus.WAITING, SubtaskStatus(fresh));
+			Assert.Equal(TaskStatus.CANCELED, SubtaskStatus(canceled));
+			using (var provider = new TaskControlProvider())
+				Assert.DoesNotContain(provider.GetAgentNotifications(), n => n.AgentId == canceled.AgentId);
 		}
 	}
 }
