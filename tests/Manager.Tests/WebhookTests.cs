@@ -55,11 +55,11 @@ namespace Manager.Tests
 		[Fact]
 		public void QueuedMessageIsPostedToSubscribedUrl()
 		{
-			using (var sink = new WebhookSink("AuditLog", "s3cret"))
+			using (var sink = new WebhookSink("TestEvent", "s3cret"))
 			{
-				SendWebhookService.Instance.Enqueue(new WebHookMessage { Event = "AuditLog", Content = "{\"action\":\"Login\"}" });
+				SendWebhookService.Instance.Enqueue(new WebHookMessage { Event = "TestEvent", Content = "{\"action\":\"Login\"}" });
 				var (ev, token, body) = sink.Receive();
-				Assert.Equal("AuditLog", ev);
+				Assert.Equal("TestEvent", ev);
 				Assert.Equal("s3cret", token);
 				Assert.Equal("{\"action\":\"Login\"}", body);
 			}
