@@ -26,7 +26,9 @@ namespace Stubs.CpcaPrinter
         private const ushort READ_ONLY = 6;
         private const ushort NOT_ENABLED = 14;
 
-        private readonly UdpClient m_udp;
+        // Mono sets SO_REUSEADDR on UDP sockets; without ExclusiveAddressUse the stand-ins of test runs
+        // at once (other worktrees) share the fixed port, and a request reaches any of them.
+        private readonly UdpClient m_udp = new UdpClient { ExclusiveAddressUse = true };
         private readonly TcpListener m_tcp = new TcpListener(IPAddress.Loopback, 0);
         private readonly Dictionary<Tuple<uint, ushort>, byte[][]> m_lists = new Dictionary<Tuple<uint, ushort>, byte[][]>();
         private readonly Dictionary<Tuple<uint, ushort>, byte[]> m_values = new Dictionary<Tuple<uint, ushort>, byte[]>();
@@ -46,11 +48,23 @@ namespace Stubs.CpcaPrinter
         public CpcaPrinter() : this(0) { }
 
         /// <summary>
-        /// Listens for UDP on the given port of 127.0.0.1 (0 for any free one).
+        /// Listens for UDP on the given port of 127.0.0.1 (0 for any free one); while another
+        /// stand-in holds the port, waits up to a minute for it.
         /// </summary>
         public CpcaPrinter(int i_udpPort)
         {
-            m_udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, i_udpPort));
+            for (int waited = 0; ; waited += 50)
+            {
+                try
+                {
+                    m_udp.Client.Bind(new IPEndPoint(IPAddress.Loopback, i_udpPort));
+                    break;
+                }
+                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.AddressAlreadyInUse && waited < 60000)
+                {
+                    Thread.Sleep(50);
+                }
+            }
             m_tcp.Start();
             new Thread(ServeUdp) { IsBackground = true }.Start();
             new Thread(ServeTcp) { IsBackground = true }.Start();
