@@ -60,10 +60,7 @@ namespace Manager.Tests
 		[Fact]
 		public void PackageUpdaterInitsANewPackageThenUpdatesFromTheStoredVersion()
 		{
-			var plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "plugins");
-			Directory.CreateDirectory(plugins);
-			File.WriteAllText(Path.Combine(plugins, "testpkg.json"), "{\"name\":\"TestPkg\",\"version\":\"1.2\"}");
-
+			// TestPkg (resource/plugins/testpkg.json, version 1.2) is copied to the output with the tests.
 			new ManagerPkgUpdater().Update();
 			using (var config = new LocalConfigProvider())
 			{
