@@ -140,7 +140,8 @@ namespace Manager.Tests
 				provider.AddAgentNotification(new AgentNotification { AgentId = canceled.AgentId, ObserverClass = "Task", Operation = "Cancel", Arguments = new[] { id } });
 			}
 			using (new Scheduler(1))
-				Until(() => SubtaskStatus(stale) == TaskStatus.TIMEOUT && SubtaskStatus(canceled) == TaskStatus.CANCELED);
+				// The scheduler ends the instance after it times out its subtasks.
+				Until(() => Instance(staleInstance.InstanceId).EndedDate != null && SubtaskStatus(canceled) == TaskStatus.CANCELED);
 
 			Assert.Equal(TaskStatus.TIMEOUT, SubtaskStatus(stale));
 			Assert.NotNull(Instance(staleInstance.InstanceId).EndedDate);
