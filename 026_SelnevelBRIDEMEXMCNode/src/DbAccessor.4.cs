@@ -8,9 +8,7 @@ using NLog;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
-using Selnevel.BRIDEMEX.MC.Node.BaseDriver;
 using System.Data.Entity;
-using Manager.Core.BaseDriver;
 
 namespace Selnevel.BRIDEMEX.MC.Node
 {
@@ -24,14 +22,9 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 try
                 {
                     var hostname = !string.IsNullOrEmpty(dev.Hostname);
-                    // Devices with a hostname are matched to an agent by IP, devices without one
-                    // by MAC, and always within the same site. When several agents match, the
-                    // first one in the list wins.
-                    var agent = agents.First(a => dev.Site == a.Site &&
-                        (hostname ?
-                            (a.EthernetIP == dev.EthernetIP || a.WifiIP == dev.WifiIP) :
-                            (a.EthernetMac == dev.EthernetMac || a.WifiMac == dev.WifiMac)
-                        ));
+                    // A device goes to the first agent whose addresses or ranges hold its IPv4
+                    // address, or, with a hostname, whose FQDN suffixes end it.
+                    var agent = agents.First(a => InRange(dev, hostname, a.IPv4Addresses, a.FQDNs));
                     dev.AgentId = agent.AgentId;
                 }
                 catch (InvalidOperationException)
@@ -50,16 +43,8 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 try
                 {
                     var hostname = !string.IsNullOrEmpty(dev.Hostname);
-                    // A region matches only when both the Ethernet and the Wi-Fi address fall
-                    // within its ranges; a device in range on just one interface gets no region.
-                    var region = regions.First(r => dev.Site == r.Site &&
-                        (hostname ?
-                            InRange(dev.EthernetIP, r.StartEthernetIP, r.EndEthernetIP) &&
-                            InRange(dev.WifiIP, r.StartWifiIP, r.EndWifiIP) :
-                            InRange(dev.EthernetMac, r.StartEthernetMac, r.EndEthernetMac) &&
-                            InRange(dev.WifiMac, r.StartWifiMac, r.EndWifiMac)
-                        )
-                    );
+                    // The first region the device falls in; a device in none gets no region.
+                    var region = regions.First(r => InRange(dev, hostname, r.IPv4Addresses, r.FQDNs));
                     dev.RegionId = region.RegionId;
                 }
                 catch (InvalidOperationException)
@@ -70,15 +55,22 @@ namespace Selnevel.BRIDEMEX.MC.Node
             db.SaveChanges();
         }
 
+        private static bool InRange(DeviceBaseEntity dev, bool hostname, string ipv4Addresses, string fqdns)
+        {
+            var ipv4s = ModelConverter.ConvertAgentIpV4Addresses(ipv4Addresses);
+            return (dev.IPv4Address != 0 && (ipv4s.Item1.Any(i => i == dev.IPv4Address) || ipv4s.Item2.Any(r => r.FromAddr <= dev.IPv4Address && dev.IPv4Address <= r.ToAddr)))
+                || hostname && ModelConverter.ConvertAgentFqdns(fqdns).Any(n => dev.Hostname.EndsWith(n, StringComparison.InvariantCultureIgnoreCase));
+        }
+
         public IDictionary<string, int> GetAgentUsage()
         {
             var usage = new Dictionary<string, int>();
             // Only agents in the connected state are counted; "average", "min" and "max" are added
             // only when at least one non-terminated device exists, so callers must expect a
             // dictionary holding just "count".
-            usage["count"] = db.SYS_Agents.Count(a => a.State == MCTypes.AgentState.A_CONNECTED);
+            usage["count"] = db.SYS_Agents.Count(a => a.State == (int)DTO.MA.AgentDTO.AgentState.ACTIVE);
 
-            var devices = db.SYS_Devices.Where(d => d.State != MCTypes.DeviceState.TERMINATED);
+            var devices = db.SYS_Devices.Where(d => d.State != (int)Model.DeviceBase.DeviceState.Removed);
             if (0 != devices.Count())
             {
                 // Devices are grouped by AgentId, so devices with no agent (Guid.Empty) form a
@@ -197,7 +189,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
         public IQueryable<DeviceCounterEntity> GetDeviceCounters()
         {
-            return db.SYS_DeviceCounters.Where(counter => counter.Device.State == MCTypes.DeviceState.NORMAL);
+            return db.SYS_DeviceCounters.Where(counter => counter.Device.State == (int)Model.DeviceBase.DeviceState.Managed);
         }
         public DeviceCounterEntity GetDeviceCounter(Guid deviceId)
         {
@@ -294,7 +286,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
         public IQueryable<DeviceDailyCounterEntity> GetDeviceDailyCounters()
         {
-            return db.SYS_DeviceDailyCounters.Where(counter => counter.Device.State == MCTypes.DeviceState.NORMAL);
+            return db.SYS_DeviceDailyCounters.Where(counter => counter.Device.State == (int)Model.DeviceBase.DeviceState.Managed);
         }
 
         public DateTime GetLastDailyCounterDate()
@@ -303,7 +295,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // DateTime.MinValue is returned when none exist. The query has no ordering, so if
             // several rows match, which one is returned is not fixed.
             DateTime tomorrow = DateTime.Now.Date.AddDays(1);
-            var entity = db.SYS_DeviceDailyCounters.Where(c => tomorrow <= c.Date && c.Device.State == MCTypes.DeviceState.NORMAL).FirstOrDefault();
+            var entity = db.SYS_DeviceDailyCounters.Where(c => tomorrow <= c.Date && c.Device.State == (int)Model.DeviceBase.DeviceState.Managed).FirstOrDefault();
             return (null != entity) ? entity.Date : DateTime.MinValue;
         }
         #endregion - SYS_DeviceDailyCounters class -
