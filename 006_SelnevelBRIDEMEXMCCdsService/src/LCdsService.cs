@@ -1,5 +1,4 @@
 using Selnevel.BRIDEMEX.MC.CdsService.WS;
-using Manager.LocalConfig;
 using NLog;
 using System;
 using System.CodeDom.Compiler;

@@ -3,7 +3,6 @@ using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.CdsService.WS.Common;
 using Selnevel.BRIDEMEX.MC.DTO.DeliveryMA;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
-using Manager.LocalConfig.CdsLogger;
 using System;
 
 namespace Selnevel.BRIDEMEX.MC.CdsService

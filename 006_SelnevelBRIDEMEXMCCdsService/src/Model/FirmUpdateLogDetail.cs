@@ -1,5 +1,4 @@
 using System;
-using System.ServiceModel.Channels;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.CdsService.Common;
-using Selnevel.BRIDEMEX.MC.CdsService.Entity;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.CdsService.WS.Common;

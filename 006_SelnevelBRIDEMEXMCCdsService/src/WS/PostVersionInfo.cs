@@ -1,4 +1,3 @@
-using Selnevel.BRIDEMEX.MC.CdsService.DTO;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.CdsService.WS;

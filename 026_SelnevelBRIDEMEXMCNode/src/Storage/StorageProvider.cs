@@ -29,6 +29,14 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
             return db.GetFiles().AsEnumerable().Select(ModelConverter.FileFromEntity).ToList();
         }
 
+        /// <summary>
+        /// The records whose logical path matches the regular expression (006 CdsServiceProvider).
+        /// </summary>
+        public IEnumerable<StorageFile> GetFiles(string i_pattern)
+        {
+            return GetFiles().Where(f => System.Text.RegularExpressions.Regex.IsMatch(f.LogicalPath, i_pattern)).ToList();
+        }
+
         public StorageFile SetFile(StorageFile file)
         {
             return ModelConverter.FileFromEntity(db.SetFile(ModelConverter.FileToEntity(file, db)));

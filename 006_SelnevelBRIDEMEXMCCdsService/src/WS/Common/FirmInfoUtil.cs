@@ -461,7 +461,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS.Common
             {
                 // Hidden base sets are skipped but keep their index, so the components list stays
                 // aligned.
-                if (i_baseSetInfos[i].Status == BaseStatus.BaseStatusHide)
+                if (i_baseSetInfos[i].Status == BaseStatus.Stop)
                     continue;
 
                 if (IsSameVersion(i_fullSetComponents[i], i_currentFirmComponents))

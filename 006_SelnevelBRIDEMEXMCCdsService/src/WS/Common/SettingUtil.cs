@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using NLog;
 
 using Selnevel.BRIDEMEX.MC.Commons;
+using Selnevel.BRIDEMEX.MC.Commons.ConfigUtils;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 
@@ -149,15 +150,15 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS.Common
             out string o_httpPort, out string o_httpsPort)
         {
             o_hightPriorityProtocol = 0;
-            o_serverName = ConfigUtils.AppSettings.SiteAddress;
+            o_serverName = AppSettings.SiteAddress;
             // A loopback or absent site address would give devices a URL pointing at themselves,
             // so it is replaced with this machine's own address.
             if (o_serverName == null || o_serverName == "localhost" || o_serverName == "127.0.0.1")
             {
                 o_serverName = NetUtils.GetMyAddress().ToString();
             }
-            o_httpPort = ConfigUtils.AppSettings.HttpPort;
-            o_httpsPort = ConfigUtils.AppSettings.HttpsPort;
+            o_httpPort = AppSettings.HttpPort;
+            o_httpsPort = AppSettings.HttpsPort;
 
             if (o_serverName == null || o_httpPort == null || o_httpsPort == null)
             {
@@ -197,7 +198,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS.Common
             }
             else
             {
-                o_hightPriorityProtocol = (byte)eHighPriorityProtocol.Https;
+                o_hightPriorityProtocol = (byte)Model.Protocol.Https;
             }
             return ResponseTypeExtension.ToSucceed(new responseType(), i_soapMethodType);
         }
