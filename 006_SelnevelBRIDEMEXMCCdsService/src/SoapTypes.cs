@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using System.Xml.Serialization;
 
 namespace Selnevel.BRIDEMEX.MC.CdsService
 {
@@ -143,38 +144,41 @@ namespace Selnevel.BRIDEMEX.MC.CdsService
         public responseType error;
     }
 
-    /// <summary>The firmware a device last reported (postVersionInfo) for one serial number.</summary>
+    /// <summary>The firmware group a device last reported (postVersionInfo): group name and version.</summary>
     public partial class deviceVersionInfoType
     {
         public string serialNumber;
-        public firmComponentType[] currentFirmComponentList;
+        public string deviceFirmVersion;
+        public string deviceFirmVersionBelongTo;
     }
 
     public partial class deviceVersionInfoResponseType
     {
         public responseType result;
+        [XmlArrayItem("deviceVersionInfo")]
         public deviceVersionInfoType[] devices;
     }
 
     public partial class deliveryStatusInfoRequestType
     {
         public string serialNumber;
-        public int[] deliveryStatus;
+        [XmlArrayItem("status")]
+        public string[] deliveryStatus;
     }
 
     /// <summary>One firmware delivery of the device.</summary>
     public partial class deliveryStatusInfoType
     {
         public long deliveryId;
-        public int status;
-        public string firmLabel;
-        public DateTime deliveryTime;
-        public int resultCode;
+        public string status;
+        public DateTime dateTime;
+        public string firmVersion;
     }
 
     public partial class deliveryStatusInfoResponseType
     {
         public responseType result;
+        [XmlArrayItem("deliveryStatusInfo")]
         public deliveryStatusInfoType[] deliveryStatuses;
     }
 }

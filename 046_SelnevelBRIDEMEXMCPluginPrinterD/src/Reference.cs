@@ -758,15 +758,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ServiceModel.MessageContractAttribute(WrapperName="testCommunication", WrapperNamespace="http://www.selnevel.com/Service/CDS/Types/", IsWrapped=true)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="testCommunication", WrapperNamespace="http://www.selnevel.com/ns/active/cds/", IsWrapped=true)]
     public partial class testCommunicationRequest {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.selnevel.com/ns/active/cds/", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Qualified)]
         public string serialNumber;
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
-        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.selnevel.com/ns/active/cds/", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Qualified, IsNullable=true)]
         public System.Nullable<bool> httpsEnabled;
         
         public testCommunicationRequest() {
@@ -781,11 +781,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ServiceModel.MessageContractAttribute(WrapperName="testCommunicationResponse", WrapperNamespace="http://www.selnevel.com/Service/CDS/Types/", IsWrapped=true)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="testCommunicationResponse", WrapperNamespace="http://www.selnevel.com/ns/active/cds/", IsWrapped=true)]
     public partial class testCommunicationResponse {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Name="testCommunicationResponse", Namespace="", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="testCommunicationResponse", Namespace="http://www.selnevel.com/ns/active/cds/", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Qualified)]
         public Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.communicationResponseType testCommunicationResponse1;
         
         public testCommunicationResponse() {
@@ -797,118 +797,118 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds {
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="LCds.CdsServiceSoap")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="LCds.CdsServiceSoap", Namespace="http://www.selnevel.com/ns/active/cds/")]
     public interface CdsServiceSoap {
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/testCommunication", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/testCommunication", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.testCommunicationResponse testCommunication(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.testCommunicationRequest request);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/testCommunication", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/testCommunication", ReplyAction="*")]
         System.IAsyncResult BegintestCommunication(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.testCommunicationRequest request, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.testCommunicationResponse EndtestCommunication(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/postVersionInfo", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/postVersionInfo/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/postVersionInfo", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/postVersionInfo/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType postVersionInfo(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.versionInfoRequestType versionInfoRequest);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/postVersionInfo", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/postVersionInfo", ReplyAction="*")]
         System.IAsyncResult BeginpostVersionInfo(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.versionInfoRequestType versionInfoRequest, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType EndpostVersionInfo(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/getDeliveryInfo", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/getDeliveryInfo/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/getDeliveryInfo", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/getDeliveryInfo/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryInfoResponseType getDeliveryInfo(string serialNumber);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/getDeliveryInfo", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/getDeliveryInfo", ReplyAction="*")]
         System.IAsyncResult BegingetDeliveryInfo(string serialNumber, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryInfoResponseType EndgetDeliveryInfo(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/confirmReservation", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/confirmReservation/Fault/TransactionExceptio" +
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/confirmReservation", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/confirmReservation/Fault/TransactionExceptio" +
             "n", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.reservationResponseType confirmReservation(string serialNumber, long deliveryId);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/confirmReservation", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/confirmReservation", ReplyAction="*")]
         System.IAsyncResult BeginconfirmReservation(string serialNumber, long deliveryId, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.reservationResponseType EndconfirmReservation(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/getFirmDownloadInfo", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/getFirmDownloadInfo/Fault/TransactionException" +
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/getFirmDownloadInfo", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/getFirmDownloadInfo/Fault/TransactionException" +
             "", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.firmDownloadInfoResponseType getFirmDownloadInfo(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.firmDownloadInfoRequestType firmDownloadInfoRequest);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/getFirmDownloadInfo", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/getFirmDownloadInfo", ReplyAction="*")]
         System.IAsyncResult BegingetFirmDownloadInfo(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.firmDownloadInfoRequestType firmDownloadInfoRequest, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.firmDownloadInfoResponseType EndgetFirmDownloadInfo(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/postDownloadEnd", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/postDownloadEnd/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/postDownloadEnd", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/postDownloadEnd/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType postDownloadEnd(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.downloadEndRequestType downloadEndRequest);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/postDownloadEnd", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/postDownloadEnd", ReplyAction="*")]
         System.IAsyncResult BeginpostDownloadEnd(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.downloadEndRequestType downloadEndRequest, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType EndpostDownloadEnd(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/postUpdateStart", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/postUpdateStart/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/postUpdateStart", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/postUpdateStart/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType postUpdateStart(string serialNumber, long deliveryId);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/postUpdateStart", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/postUpdateStart", ReplyAction="*")]
         System.IAsyncResult BeginpostUpdateStart(string serialNumber, long deliveryId, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType EndpostUpdateStart(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/postUpdateEnd", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/postUpdateEnd/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/postUpdateEnd", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/postUpdateEnd/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType postUpdateEnd(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.updateEndRequestType updateEndRequest);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/postUpdateEnd", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/postUpdateEnd", ReplyAction="*")]
         System.IAsyncResult BeginpostUpdateEnd(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.updateEndRequestType updateEndRequest, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType EndpostUpdateEnd(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/postErrorInfo", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/postErrorInfo/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/postErrorInfo", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/postErrorInfo/Fault/TransactionException", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType postErrorInfo(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.errorInfoRequestType errorInfoRequest);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/postErrorInfo", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/postErrorInfo", ReplyAction="*")]
         System.IAsyncResult BeginpostErrorInfo(string serialNumber, Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.errorInfoRequestType errorInfoRequest, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.responseType EndpostErrorInfo(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/getDeviceVersionInfo", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/getDeviceVersionInfo/Fault/TransactionExcepti" +
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/getDeviceVersionInfo", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/getDeviceVersionInfo/Fault/TransactionExcepti" +
             "on", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deviceVersionInfoResponseType getDeviceVersionInfo(string[] serialNumberList);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/getDeviceVersionInfo", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/getDeviceVersionInfo", ReplyAction="*")]
         System.IAsyncResult BegingetDeviceVersionInfo(string[] serialNumberList, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deviceVersionInfoResponseType EndgetDeviceVersionInfo(System.IAsyncResult result);
         
-        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/Service/CDS/APIs/getDeliveryStatusInfo", ReplyAction="*")]
-        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/Service/CDS/APIs/getDeliveryStatusInfo/Fault/TransactionExcept" +
+        [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/getDeliveryStatusInfo", ReplyAction="*")]
+        [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/getDeliveryStatusInfo/Fault/TransactionExcept" +
             "ion", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoResponseType getDeliveryStatusInfo(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoRequestType deliveryStatusInfoRequest);
         
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/Service/CDS/APIs/getDeliveryStatusInfo", ReplyAction="*")]
+        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/getDeliveryStatusInfo", ReplyAction="*")]
         System.IAsyncResult BegingetDeliveryStatusInfo(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoRequestType deliveryStatusInfoRequest, System.AsyncCallback callback, object asyncState);
         
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoResponseType EndgetDeliveryStatusInfo(System.IAsyncResult result);

@@ -10,7 +10,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.DbModel
     public class CurrentFirmComponentEntity
     {
         [Key, Column(Order = 0)]
-        [StringLength(32)]
+        [StringLength(16)]
         public string SerialNumber { get; set; }
 
         [Key, Column(Order = 1)]
