@@ -1,31 +1,15 @@
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds {
 
     /// <summary>
-    /// The result every CdsService call answers with (resultCode 0x0101xxxx is success; 048 reads
-    /// result.resultCode of testCommunication).
+    /// The result every CdsService call answers with; 048 reads result.resultCode of
+    /// testCommunication (0x01010000 is success).
     /// </summary>
     public partial class responseType {
 
         public int resultCode;
-
-        public string details;
-
-        public string message;
-
-        public System.DateTime timestamp;
     }
 
     public partial class communicationResponseType {
-
-        public responseType result;
-    }
-
-    public partial class deviceVersionInfoResponseType {
-
-        public responseType result;
-    }
-
-    public partial class deliveryStatusInfoResponseType {
 
         public responseType result;
     }

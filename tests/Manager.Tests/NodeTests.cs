@@ -11,7 +11,6 @@ using Xunit;
 
 // One test at a time: Mono runs ConfigFirst's module initializer (the migration) without holding
 // other threads back, and an added audit is posted to whatever webhook test listens for "AuditLog".
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Manager.Tests
 {
