@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.Transactions;
 using System.Web.Configuration;
@@ -35,48 +36,71 @@ namespace Manager.Tests
 	}
 
 	/// <summary>
-	/// 006's SOAP service hosted as 015's SelfHost hosts its /ws/basic/ endpoint, called through 046's LCdsClient.
+	/// 006's SOAP service hosted as 015's SelfHost hosts it (ServiceHost of LCdsService, WSDL over HTTP GET,
+	/// CdsSoapEndpointBehavior) on a free 127.0.0.1 port.
 	/// </summary>
-	public class CdsServiceTests : IDisposable
+	public class CdsServiceTests
 	{
-		private readonly ServiceHost m_host;
-		private readonly string m_url;
-
-		public CdsServiceTests()
+		private static ServiceHost Host(string i_path, Binding i_binding, out string o_url)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			m_url = $"http://127.0.0.1:{port}/ws/basic/";
+			o_url = $"http://127.0.0.1:{port}/ws/{i_path}/";
 
-			m_host = new ServiceHost(typeof(LCdsService), new Uri(m_url));
-			m_host.Description.Name = "CdsServiceSoap";
-			m_host.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
-			var binding = new BasicHttpBinding { Name = "CdsServiceSoap", Namespace = "http://www.selnevel.com/ns/active/cds/" };
-			var ep = m_host.AddServiceEndpoint(typeof(Selnevel.BRIDEMEX.MC.CdsService.CdsServiceSoap), binding, m_url);
-			ep.Name = "CdsServiceSoap";
+			var host = new ServiceHost(typeof(LCdsService), new Uri(o_url));
+			host.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
+			i_binding.Namespace = "http://www.selnevel.com/ns/active/cds/";
+			var ep = host.AddServiceEndpoint(typeof(Selnevel.BRIDEMEX.MC.CdsService.CdsServiceSoap), i_binding, o_url);
 			ep.EndpointBehaviors.Add(new CdsSoapEndpointBehavior());
-			m_host.Open();
+			host.Open();
 			// Mono's ServiceHost.Open leaves an ambient transaction on the opening thread; SQLite connections opened later
 			// on this thread would enlist in it and lock each other out.
 			Transaction.Current = null;
-		}
-
-		public void Dispose()
-		{
-			m_host.Close();
+			return host;
 		}
 
 		[Fact]
-		public void WsdlAndTestCommunication()
+		public void BasicEndpointServesWsdlAndTestCommunication()
 		{
-			using (var web = new WebClient())
+			var host = Host("basic", new BasicHttpBinding(), out string url);
+			try
 			{
-				Assert.Contains("testCommunication", web.DownloadString(m_url + "?wsdl"));
+				using (var web = new WebClient())
+				{
+					Assert.Contains("testCommunication", web.DownloadString(url + "?wsdl"));
+				}
+				var result = new LCdsClient(url).TestCommunication("AAA00001", false);
+				Assert.Equal("01010000", result.result.resultCode.ToString("x8"));
 			}
-			var result = new LCdsClient(m_url).TestCommunication("AAA00001", false);
-			Assert.Equal("01010000", result.result.resultCode.ToString("x8"));
+			finally
+			{
+				host.Close();
+			}
+		}
+
+		/// <summary>
+		/// The secure endpoint speaks SOAP 1.2; a request without an action is dispatched by its body element.
+		/// </summary>
+		[Fact]
+		public void SecureEndpointDispatchesByBodyElement()
+		{
+			var host = Host("secure", new CustomHttpBinding(false, true, false), out string url);
+			try
+			{
+				using (var web = new WebClient())
+				{
+					web.Headers.Add("Content-Type", "application/soap+xml; charset=utf-8");
+					string reply = web.UploadString(url, "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"><s:Body>" +
+						"<testCommunication xmlns=\"http://www.selnevel.com/ns/active/cds/\"><serialNumber>AAA00002</serialNumber></testCommunication></s:Body></s:Envelope>");
+					Assert.Contains("<resultCode>16842752</resultCode>", reply);
+				}
+			}
+			finally
+			{
+				host.Close();
+			}
 		}
 	}
 

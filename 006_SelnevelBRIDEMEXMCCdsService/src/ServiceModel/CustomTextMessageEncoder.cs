@@ -79,8 +79,13 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.ServiceModel
             if (string.IsNullOrEmpty(message.Headers.Action))
             {
                 // When no Action header is present, the first element's namespace plus local name
-                // stands in as the action.
-                message.Headers.Action = reader.NamespaceURI + reader.LocalName;
+                // stands in as the action. It is read from a copy of the body, because Mono leaves
+                // the reader on the Body element itself rather than on its first child.
+                MessageBuffer buffer = message.CreateBufferedCopy(int.MaxValue);
+                XmlDictionaryReader body = buffer.CreateMessage().GetReaderAtBodyContents();
+                body.MoveToContent();
+                message = buffer.CreateMessage();
+                message.Headers.Action = body.NamespaceURI + body.LocalName;
             }
 
             return message;
