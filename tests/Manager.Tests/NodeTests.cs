@@ -9,9 +9,6 @@ using System.Linq;
 using System.Net;
 using Xunit;
 
-// One test at a time: Mono runs ConfigFirst's module initializer (the migration) without holding
-// other threads back, and an added audit is posted to whatever webhook test listens for "AuditLog".
-
 namespace Manager.Tests
 {
 	public class NodeTests
@@ -20,7 +17,7 @@ namespace Manager.Tests
 		/// Devices come in through the plugins' device accessors (the Printer plugin); here a row of
 		/// SYS_Devices is written as the accessor would leave it.
 		/// </summary>
-		private static Guid SeedDevice(string name, string ipv4)
+		internal static Guid SeedDevice(string name, string ipv4)
 		{
 			var id = Guid.NewGuid();
 			using (var conn = SqlHelper.Instance.OpenConnection())
