@@ -9,7 +9,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.SelfhostService
     /// service installer sets automatic, delayed start.
     /// </summary>
     [RunInstaller(true)]
-    public class SchedulerServiceInsaller : Installer
+    public class SchedulerServiceInsaller : System.Configuration.Install.Installer
     {
         #region public constructor
 

@@ -7,7 +7,7 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Selnevel.BRIDEMEX.MC.Manager
+namespace Selnevel.BRIDEMEX.MC.Scheduler
 {
     /// <summary>
     /// Stamps every outgoing request to an agent with its identity, a UTC date and an authorization

@@ -8,7 +8,6 @@ using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
-using Selnevel.BRIDEMEX.MC.TaskControl.Model.ScheduledTask;
 using NLog;
 using Newtonsoft.Json;
 using System;
@@ -20,7 +19,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Timers;
 
-namespace Selnevel.BRIDEMEX.MC.Manager
+namespace Selnevel.BRIDEMEX.MC.Scheduler
 {
     public sealed class Scheduler : IDisposable
     {

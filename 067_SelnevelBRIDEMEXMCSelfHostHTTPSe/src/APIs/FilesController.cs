@@ -19,7 +19,15 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer.APIs
 
         public FilesController(string i_root)
         {
-            m_root = Path.GetFullPath(i_root);
+            m_root = Path.GetFullPath(i_root.Replace('\\', '/'));
+        }
+
+        /// <summary>
+        /// The debug flag of the Manager's pages: no separate debug files ship, so the same files are served.
+        /// </summary>
+        public HttpResponseMessage Get(string i_path, string i_language, bool i_debug)
+        {
+            return Get(i_path, i_language);
         }
 
         public HttpResponseMessage Get(string i_path, string i_language = null)

@@ -7,7 +7,6 @@ using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
 using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
-using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Node;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Model;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Provider;
 using Selnevel.BRIDEMEX.MC.Node;
