@@ -1,17 +1,21 @@
 using System;
+using Newtonsoft.Json;
 
 namespace Selnevel.BRIDEMEX.MC.DTO.MA
 {
     /// <summary>
-    /// The activation key the Manager generates for an agent (packed with So and Base64-encoded);
-    /// activatorCui decodes it and posts Key back to ManagerUrl.
+    /// What the Manager hands to an agent's activator (packed by So): the agent's id, the
+    /// Manager's URL and the activation key.
     /// </summary>
     public class AgentActivationMessage
     {
+        [JsonProperty(PropertyName = "agentId")]
         public Guid AgentID { get; set; }
 
+        [JsonProperty(PropertyName = "managerUrl")]
         public string ManagerUrl { get; set; }
 
+        [JsonProperty(PropertyName = "key")]
         public byte[] Key { get; set; }
 
         public void SetKey(byte[] i_key)
