@@ -18,3 +18,9 @@ namespace Selnevel.BRIDEMEX.MC.Scheduler.Model { }
 namespace Scheduler.Controllers { }
 namespace Selnevel.BRIDEMEX.MC.Node.Model.Targets { }
 namespace BRIDEMEX.SmartUI.Dashboard.Model { }
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.MaObject { }
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.MaService { }
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.MaTask { }
+namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider.Plugin.MA { }
+namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils.Filter { }
+namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Map { }

@@ -8,6 +8,7 @@ using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
+using static Selnevel.BRIDEMEX.MC.TaskControl.Model.ScheduledTask;
 using NLog;
 using Newtonsoft.Json;
 using System;
@@ -222,8 +223,8 @@ namespace Selnevel.BRIDEMEX.MC.Scheduler
             ICollection<TaskInstance> tasks;
             using (var nodeProvider = new NodeProvider())
             {
-                devTZ = DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetDeviceTimezones().ToList());
-                agentTZ = DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetAgentTimezones().ToList());
+                devTZ = Commons.DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetDeviceTimezones().ToList());
+                agentTZ = Commons.DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetAgentTimezones().ToList());
             }
             using (var provider = new TaskControlProvider())
             {
@@ -316,7 +317,7 @@ namespace Selnevel.BRIDEMEX.MC.Scheduler
             else if (task.Target == TaskTarget.Manager)
                 tz = devTZ;
 
-            return DateTimeUtils.TZ.LocalTimeToUtc(task.LocalDate, tz ?? TimeZoneInfo.Local);
+            return Commons.DateTimeUtils.TZ.LocalTimeToUtc(task.LocalDate, tz ?? TimeZoneInfo.Local);
         }
 
         private void StartTasks()

@@ -440,7 +440,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 Arguments = null
             };
 
-            if (!Scheduler.SendAgentNotification(agent, notification))
+            if (!Scheduler.Scheduler.SendAgentNotification(agent, notification))
                  throw new McWebApiException(HttpStatusCode.BadRequest, "agent-error");
         }
 

@@ -243,7 +243,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 				// discarded at once so that it does not stay pending.
 				if (!initAgents.Any())
 				{
-					tcp.TaskEnded(task.InstanceId, SubtaskInstanceDTO.TaskStatus.CANCELED, ScheduleTaskRunner.ScheduleTaskErrMsg.NoDeviceInAgent); // nothing to do
+					tcp.TaskEnded(task.InstanceId, SubtaskInstanceDTO.TaskStatus.CANCELED, Tasks.ScheduleTaskRunner.ScheduleTaskErrMsg.NoDeviceInAgent); // nothing to do
 					return;
 				}
 

@@ -8,11 +8,13 @@ using System.ServiceModel.Description;
 using System.Web.Http;
 using System.Web.Http.Filters;
 using System.Web.Http.SelfHost;
+#if CDS_SERVICE
 using Selnevel.BRIDEMEX.MC.CdsService;
 using Selnevel.BRIDEMEX.MC.CdsService.ServiceModel;
+using LCdsService = Selnevel.BRIDEMEX.MC.CdsService.LCdsService;
+#endif
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.SelfHostHTTPServer;
-using LCdsService = Selnevel.BRIDEMEX.MC.CdsService.LCdsService;
 
 namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 {
@@ -245,6 +247,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 
         private ServiceHost StartWcfBasicServer(string url)
         {
+#if CDS_SERVICE
             s_logger.Info("starting wcf server: " + url);
             var serviceUri = new Uri(url);
             ServiceHost host = new ServiceHost(typeof (LCdsService), serviceUri);
@@ -281,10 +284,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
             // here, so it propagates out of Start.
             host.Open();
             return host;
+#else
+            // The SOAP service (006) is not in this build (symbol CDS_SERVICE): no host opens.
+            s_logger.Warn("wcf server not built: " + url);
+            return null;
+#endif
         }
 
         private ServiceHost StartWcfSecureServer(string url)
         {
+#if CDS_SERVICE
             s_logger.Info("starting wcf server: " + url);
             var serviceUri = new Uri(url);
             ServiceHost host = new ServiceHost(typeof (LCdsService), serviceUri);
@@ -308,6 +317,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 
             host.Open();
             return host;
+#else
+            // The SOAP service (006) is not in this build (symbol CDS_SERVICE): no host opens.
+            s_logger.Warn("wcf server not built: " + url);
+            return null;
+#endif
         }
     }
 }

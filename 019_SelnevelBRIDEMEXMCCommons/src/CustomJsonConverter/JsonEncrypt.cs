@@ -53,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter
             var prevInfo = GetEncryptInfo(input);
             return MergeContent(content, string.Empty, prevInfo, keepPrev);
         }
-        public static string GetSecureInput(string input, string prev, bool keepPrev = false)
+        public static string GetSecureInput(string input, string prev = null, bool keepPrev = false)
         {
             if (input == null)
             {

@@ -76,7 +76,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.Mail
         public MailSender(string owner) : this(owner, DefaultKey) { }
 
 
-        public bool Send(ICollection<string> to, ICollection<string> cc, string subject, string body, ICollection<string> attachmentFiles)
+        public bool Send(ICollection<string> to, ICollection<string> cc, string subject, string body, ICollection<string> attachmentFiles = null)
         {
             return Send(to, cc, subject, body, attachmentFiles, MailPriority.Normal);
         }

@@ -68,7 +68,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
             using (TaskControlProvider provider = new TaskControlProvider()) {
                 IEnumerable<DeviceBase> devices = provider.GetTaskTargetDevices(i_task.TaskId);
                 devices = RegionUtils.FilterTargetByRegionIds(i_task.AnyRegion, targetRegionIds, devices, d => targetRegionIds.Contains(d.RegionId))
-                    .Where(d => d.State == DeviceBase.DeviceState.Normal);
+                    .Where(d => d.State == DeviceBase.DeviceState.Managed);
                 targetDeviceIds = devices?.Select(d => d.DeviceId);
             }
 

@@ -305,7 +305,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
         {
             using (TaskControlProvider wProvider = new TaskControlProvider())
             {
-                return wProvider.GetTaskTargetDevices(ScheduledTask.TaskId).Where(d => d.State == DeviceBase.DeviceState.Available).ToList();
+                return wProvider.GetTaskTargetDevices(ScheduledTask.TaskId).Where(d => d.State == DeviceBase.DeviceState.Managed).ToList();
             }
         }
 

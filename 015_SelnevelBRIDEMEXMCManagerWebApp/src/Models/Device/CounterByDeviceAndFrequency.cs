@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
-using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base;
 using Selnevel.BRIDEMEX.MC.Node;

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
-using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base;
 using Selnevel.BRIDEMEX.MC.Node;

@@ -2,7 +2,6 @@ using System.ServiceModel;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
-using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Machine;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Provider.Plugin.MA;

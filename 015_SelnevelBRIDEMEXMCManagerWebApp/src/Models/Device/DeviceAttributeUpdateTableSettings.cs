@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
-using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Machine;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
-using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Error;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Provider;
 using Selnevel.BRIDEMEX.MC.Node;
@@ -18,11 +17,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
         /// <summary>
         /// Id kinds that cannot be used as a device target.
         /// </summary>
-        public static readonly NodeProvider.TypeOfId[] InvalidIdTypes = new[] { NodeProvider.TypeOfId.Unspecified, NodeProvider.TypeOfId.Group, NodeProvider.TypeOfId.Node };
-        public static readonly NodeProvider.TypeOfId[] ValidIdTypes = new[] { NodeProvider.TypeOfId.Device, NodeProvider.TypeOfId.SharedDevice, NodeProvider.TypeOfId.Subnet, NodeProvider.TypeOfId.Ip };
+        public static readonly NodeProvider.TypeOfId[] InvalidIdTypes = new[] { NodeProvider.TypeOfId.Others, NodeProvider.TypeOfId.Null };
+        public static readonly NodeProvider.TypeOfId[] ValidIdTypes = new[] { NodeProvider.TypeOfId.Device, NodeProvider.TypeOfId.Agent, NodeProvider.TypeOfId.DeviceGroup, NodeProvider.TypeOfId.Region, NodeProvider.TypeOfId.Empty };
 
         /// <summary>
-        /// Only device, shared device, subnet and IP ids count as valid.
+        /// Ids of devices and of their containers (agent, device group, region; empty: all) count as valid.
         /// </summary>
         public static bool IsValidId(NodeProvider.TypeOfId idType)
         {

@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
-using Selnevel.BRIDEMEX.MC.Manager.Commons.Exceptions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Model;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Provider;
