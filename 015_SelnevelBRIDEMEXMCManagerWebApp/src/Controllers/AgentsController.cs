@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Web.Http;
+using Newtonsoft.Json;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
+
+namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
+{
+    /// <summary>
+    /// Agents: created here with an activation message for activatorCui, which activates the
+    /// agent through "activate/{id}" (003's Activator) and gets the agent's shared key back.
+    /// </summary>
+    [McWebApiHandleError]
+    [RoutePrefix("api/v1/agents")]
+    public class AgentsController : ApiController
+    {
+        public class ActivateResultContent
+        {
+            [JsonProperty(PropertyName = "key")]
+            public string Key { get; set; }
+        }
+
+        [HttpGet]
+        [Route("")]
+        [Authorize(Roles = "Admin, Manager, API")]
+        public IEnumerable<Agent> GetAgents()
+        {
+            using (var provider = new NodeProvider())
+            {
+                return provider.GetAgents().ToList();
+            }
+        }
+
+        [HttpPost]
+        [Route("")]
+        [Authorize(Roles = "Admin, API")]
+        public Agent AddAgent([FromBody] AgentDTO i_agent)
+        {
+            using (var provider = new NodeProvider())
+            {
+                return provider.AddAgent(new Agent { Name = i_agent?.Name, State = AgentDTO.AgentState.CREATED });
+            }
+        }
+
+        [HttpGet]
+        [Route("{id}/activation")]
+        [Authorize(Roles = "Admin, API")]
+        public string GetActivationMessage(Guid id)
+        {
+            using (var provider = new NodeProvider())
+            {
+                return provider.GenerateActivationMessage(id) ?? throw new McWebApiException(HttpStatusCode.NotFound, "agent not found or activated.");
+            }
+        }
+
+        /// <summary>
+        /// The activator's post: the activation key of a created agent gives the agent its shared
+        /// key; the agent's address, ports and time zone are kept for the Manager's requests.
+        /// </summary>
+        [AllowAnonymous]
+        [HttpPost]
+        [Route("activate/{id}")]
+        public ActivateResultContent Activate(Guid id, [FromBody] AgentUpdateDTO i_agent)
+        {
+            using (var provider = new NodeProvider())
+            {
+                var key = i_agent?.Key == null ? new byte[0] : provider.ActivateAgent(id, i_agent.Key);
+                if (key.Length == 0)
+                {
+                    throw new McWebApiException(HttpStatusCode.Forbidden, "activation failed.");
+                }
+                var agent = provider.GetAgent(id);
+                agent.IPAddress = i_agent.IPAddress;
+                agent.HttpsPort = i_agent.HttpsPort;
+                agent.HttpPort = i_agent.HttpPort;
+                agent.Timezone = i_agent.Timezone;
+                provider.UpdateAgent(agent);
+                provider.AddAudit(Helper.GetClientAddress(Request), Guid.Empty, id.ToString(),
+                    Helper.AuditCategories.Agent, "Activate", "base", "audit.agent.activate", new List<string> { id.ToString() }, "");
+                return new ActivateResultContent { Key = Convert.ToBase64String(key) };
+            }
+        }
+
+        [HttpDelete]
+        [Route("{id}")]
+        [Authorize(Roles = "Admin, API")]
+        public void DeleteAgent(Guid id)
+        {
+            using (var provider = new NodeProvider())
+            {
+                provider.DeleteAgent(id);
+            }
+        }
+    }
+}
