@@ -1,7 +1,7 @@
 using Selnevel.BRIDEMEX.MC.CdsService;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.CdsService.Provider;
-using Selnevel.BRIDEMEX.MC.CdsService.ServiceModel;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds;
 using System;
 using System.Configuration;
@@ -9,10 +9,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
-using System.Transactions;
 using System.Web.Configuration;
 using Xunit;
 
@@ -35,71 +31,40 @@ namespace Manager.Tests
 		}
 	}
 
-	/// <summary>
-	/// 006's SOAP service hosted as 015's SelfHost hosts it (ServiceHost of LCdsService, WSDL over HTTP GET,
-	/// CdsSoapEndpointBehavior) on a free 127.0.0.1 port.
-	/// </summary>
 	public class CdsServiceTests
 	{
-		private static ServiceHost Host(string i_path, Binding i_binding, out string o_url)
+		/// <summary>
+		/// 006's SOAP service hosted by the Manager's own SelfHost (015) on a free port of the SiteAddress (127.0.0.2):
+		/// the WSDL, testCommunication through 046's LCdsClient on /ws/basic/, and a SOAP 1.2 request without an action
+		/// on /ws/secure/, which is dispatched by its body element.
+		/// </summary>
+		[Fact]
+		public void SelfHostServesWsdlAndTestCommunication()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
+			var listener = new TcpListener(IPAddress.Parse(SelfHost.GetSiteAddress()), 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			o_url = $"http://127.0.0.1:{port}/ws/{i_path}/";
+			string url = $"http://{SelfHost.GetSiteAddress()}:{port}/ws/";
 
-			var host = new ServiceHost(typeof(LCdsService), new Uri(o_url));
-			host.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
-			i_binding.Namespace = "http://www.selnevel.com/ns/active/cds/";
-			var ep = host.AddServiceEndpoint(typeof(Selnevel.BRIDEMEX.MC.CdsService.CdsServiceSoap), i_binding, o_url);
-			ep.EndpointBehaviors.Add(new CdsSoapEndpointBehavior());
-			host.Open();
-			// Mono's ServiceHost.Open leaves an ambient transaction on the opening thread; SQLite connections opened later
-			// on this thread would enlist in it and lock each other out.
-			Transaction.Current = null;
-			return host;
-		}
-
-		[Fact]
-		public void BasicEndpointServesWsdlAndTestCommunication()
-		{
-			var host = Host("basic", new BasicHttpBinding(), out string url);
+			var selfHost = new SelfHost(0, 0, port, 0);
+			selfHost.Start();
 			try
 			{
 				using (var web = new WebClient())
 				{
-					Assert.Contains("testCommunication", web.DownloadString(url + "?wsdl"));
+					Assert.Contains("testCommunication", web.DownloadString(url + "basic/?wsdl"));
+					web.Headers.Add("Content-Type", "application/soap+xml; charset=utf-8");
+					string reply = web.UploadString(url + "secure/", "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"><s:Body>" +
+						"<testCommunication xmlns=\"http://www.selnevel.com/ns/active/cds/\"><serialNumber>AAA00002</serialNumber></testCommunication></s:Body></s:Envelope>");
+					Assert.Contains("<resultCode>16842752</resultCode>", reply);
 				}
-				var result = new LCdsClient(url).TestCommunication("AAA00001", false);
+				var result = new LCdsClient(url + "basic/").TestCommunication("AAA00001", false);
 				Assert.Equal("01010000", result.result.resultCode.ToString("x8"));
 			}
 			finally
 			{
-				host.Close();
-			}
-		}
-
-		/// <summary>
-		/// The secure endpoint speaks SOAP 1.2; a request without an action is dispatched by its body element.
-		/// </summary>
-		[Fact]
-		public void SecureEndpointDispatchesByBodyElement()
-		{
-			var host = Host("secure", new CustomHttpBinding(false, true, false), out string url);
-			try
-			{
-				using (var web = new WebClient())
-				{
-					web.Headers.Add("Content-Type", "application/soap+xml; charset=utf-8");
-					string reply = web.UploadString(url, "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"><s:Body>" +
-						"<testCommunication xmlns=\"http://www.selnevel.com/ns/active/cds/\"><serialNumber>AAA00002</serialNumber></testCommunication></s:Body></s:Envelope>");
-					Assert.Contains("<resultCode>16842752</resultCode>", reply);
-				}
-			}
-			finally
-			{
-				host.Close();
+				selfHost.Stop();
 			}
 		}
 	}

@@ -259,7 +259,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
                 HttpGetEnabled = serviceUri.Scheme == "http",
                 HttpsGetEnabled = serviceUri.Scheme == "https",
             };
-            behavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+            SetPolicyVersion15(behavior);
             host.Description.Behaviors.Add(behavior);
 
             Binding binding;
@@ -282,7 +282,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 
             // Open can throw, for example if the port is already in use. Nothing catches that
             // here, so it propagates out of Start.
+            // Mono's Open leaves an ambient transaction on this thread; the start's later database work
+            // would enlist in it, so the thread's own one is put back.
+            var ambient = System.Transactions.Transaction.Current;
             host.Open();
+            System.Transactions.Transaction.Current = ambient;
             return host;
 #else
             // The SOAP service (006) is not in this build (symbol CDS_SERVICE): no host opens.
@@ -290,6 +294,30 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
             return null;
 #endif
         }
+
+#if CDS_SERVICE
+        /// <summary>
+        /// Mono's MetadataExporter has no PolicyVersion setter (MissingMethodException when the setter's caller is
+        /// compiled); there the exporter keeps its own policy version.
+        /// </summary>
+        private static void SetPolicyVersion15(ServiceMetadataBehavior i_behavior)
+        {
+            try
+            {
+                SetPolicyVersion(i_behavior, PolicyVersion.Policy15);
+            }
+            catch (MissingMethodException ex)
+            {
+                s_logger.Info(ex.Message);
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SetPolicyVersion(ServiceMetadataBehavior i_behavior, PolicyVersion i_version)
+        {
+            i_behavior.MetadataExporter.PolicyVersion = i_version;
+        }
+#endif
 
         private ServiceHost StartWcfSecureServer(string url)
         {
@@ -303,7 +331,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
                 HttpGetEnabled = serviceUri.Scheme == "http",
                 HttpsGetEnabled = serviceUri.Scheme == "https",
             };
-            behavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+            SetPolicyVersion15(behavior);
             host.Description.Behaviors.Add(behavior);
 
             // The first argument selects HTTPS from the URL scheme. The other flags are passed as
@@ -315,7 +343,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
             ep.Name = "CdsServiceSoap12";
             ep.EndpointBehaviors.Add(new CdsSoapEndpointBehavior());
 
+            // Mono's Open leaves an ambient transaction on this thread; the start's later database work
+            // would enlist in it, so the thread's own one is put back.
+            var ambient = System.Transactions.Transaction.Current;
             host.Open();
+            System.Transactions.Transaction.Current = ambient;
             return host;
 #else
             // The SOAP service (006) is not in this build (symbol CDS_SERVICE): no host opens.
