@@ -21,7 +21,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Timers;
 
-namespace Selnevel.BRIDEMEX.MC.Manager
+namespace Selnevel.BRIDEMEX.MC.Scheduler
 {
     public sealed class Scheduler : IDisposable
     {
@@ -224,8 +224,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager
             ICollection<TaskInstance> tasks;
             using (var nodeProvider = new NodeProvider())
             {
-                devTZ = DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetDeviceTimezones().ToList());
-                agentTZ = DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetAgentTimezones().ToList());
+                devTZ = Commons.DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetDeviceTimezones().ToList());
+                agentTZ = Commons.DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetAgentTimezones().ToList());
             }
             using (var provider = new TaskControlProvider())
             {
@@ -318,7 +318,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager
             else if (task.Target == TaskTarget.Manager)
                 tz = devTZ;
 
-            return DateTimeUtils.TZ.LocalTimeToUtc(task.LocalDate, tz ?? TimeZoneInfo.Local);
+            return Commons.DateTimeUtils.TZ.LocalTimeToUtc(task.LocalDate, tz ?? TimeZoneInfo.Local);
         }
 
         private void StartTasks()
