@@ -24,7 +24,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils
                 new DateTime(i_local.Ticks, DateTimeKind.Unspecified), i_tz);
         }
 
-        public static DateTime LocalTimeToUtc(DateTime i_local, string i_tzId)
+        public static DateTime LocalTimeToUtc(this DateTime i_local, string i_tzId)
         {
             return LocalTimeToUtc(i_local, TimeZoneInfo.FindSystemTimeZoneById(i_tzId));
         }

@@ -2,6 +2,7 @@ using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
+using Newtonsoft.Json;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -45,6 +46,43 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.AttributeUpdate
                 result.SnmpStatus = Device.SetLocation(m_device.GetAddress(), m_device.Location, writeSnmpParams).ToString();
             }
             return result;
+        }
+
+        /// <summary>
+        /// Reads the device's modifiable attributes with its ReadWrite SNMP credential and writes
+        /// back the stored values that differ; the results go in the Detail as JSON.
+        /// </summary>
+        public override SubtaskResult Go(Subtask i_subtask)
+        {
+            m_taskId = i_subtask.TaskId;
+            m_subTaskId = i_subtask.SubtaskId;
+            m_deviceId = Guid.Parse(i_subtask.Target);
+            var result = new SubtaskResultDTO();
+            try
+            {
+                m_device = RouterAPIFacade.GetDevice(m_deviceId);
+                var commSettings = RouterAPIFacade.GetCommSettings();
+                var writeSnmpParams = Snmp.Device.GetValidSnmpParameters(m_deviceId, DeviceAuthInfoDto.AccessPrivilege.ReadWrite, commSettings.Timeout, commSettings.Retries);
+                if (writeSnmpParams == null)
+                {
+                    s_logger.Error("no snmp write parameter for {0}.", m_deviceId);
+                    result.Errors.Add(new ErrorResultDTO { Status = DeviceCommunicationException.REASON.NoSNMPAuthInfo.ToString() });
+                    return MakeResult(StatusCode.Failed, result);
+                }
+                var results = new List<PrinterAttributeUpdateResult>();
+                foreach (var pair in Device.GetModifyableAttributes(m_device, writeSnmpParams))
+                {
+                    results.Add(SetDeviceAttribute(pair, writeSnmpParams));
+                }
+                result.Detail = JsonConvert.SerializeObject(results);
+                return MakeResult(StatusCode.Success, result);
+            }
+            catch (Exception e)
+            {
+                s_logger.Error(e, "failed to update attributes of {0}.", m_deviceId);
+                result.Errors.Add(new ErrorResultDTO { Status = StatusCode.Exception.ToString(), Description = e.Message });
+                return MakeResult(StatusCode.Exception, result);
+            }
         }
 
         /// <summary>

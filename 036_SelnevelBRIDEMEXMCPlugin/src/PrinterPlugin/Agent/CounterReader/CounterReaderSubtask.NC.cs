@@ -12,7 +12,7 @@ using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.Commons.Flagger;
 using Selnevel.BRIDEMEX.MC.Commons.Calc;
 using Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
-using Selnevel.BRIDEMEX.MC.Agent.Task.TaskController;
+using static Selnevel.BRIDEMEX.MC.Agent.Task.TaskController;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader.Snmp;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp;
@@ -20,6 +20,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
 using Selnevel.PelneNex.Protocol.Cpca.Attribute;
 using Selnevel.PelneNex.Protocol.Cpca.Operation;
+using Device = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
 {

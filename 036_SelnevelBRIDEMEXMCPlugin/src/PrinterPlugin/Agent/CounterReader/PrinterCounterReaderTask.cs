@@ -244,7 +244,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
                     // Service periods are checked in the printer's own time zone. Printers that
                     // are skipped here, or skipped after Stop, are not retried until the next
                     // round.
-                    if ((!m_stopped) && (RouterAPIFacade.IsInServicePeriods(DateTimeUtils.TZ.UtcToLocalTime(DateTime.UtcNow, printer.Timezone))))
+                    if ((!m_stopped) && (RouterAPIFacade.IsInServicePeriods(Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils.TZ.UtcToLocalTime(DateTime.UtcNow, printer.Timezone))))
                     {
                         s_logger.Debug("add {0}/{1} to subtask queue", printer.ProductName, printer.GetAddress());
                         var subtask = new Subtask(TaskId, printer.DeviceId.ToString(), typeof(PrinterCounterReaderSubtask).FullName,

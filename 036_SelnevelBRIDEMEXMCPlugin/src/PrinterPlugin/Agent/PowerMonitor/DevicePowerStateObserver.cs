@@ -11,7 +11,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using Selnevel.BRIDEMEX.MC.Agent.Task.TaskController;
+using static Selnevel.BRIDEMEX.MC.Agent.Task.TaskController;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.PowerMonitor
 {

@@ -26,7 +26,7 @@ using Selnevel.BRIDEMEX.MC.Commons.CollectionUtils;
 using System.Text;
 using Selnevel.PelneNex.Protocol.Snmp;
 using Selnevel.PelneNex.Protocol.Snmp.Message;
-using Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
+using static Selnevel.PelneNex.Protocol.Snmp.Message.Constants;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Security;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;

@@ -1,5 +1,4 @@
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
-using Selnevel.BRIDEMEX.MC.Agent.Commons.Common;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using static Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
 using Selnevel.BRIDEMEX.MC.Commons;
