@@ -10,7 +10,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA
         NCA,
         NEXUS,
         XPT_SFP,
-        UNKNOWN
+        UNKNOWN,
+        // The agent's DCM tasks (041) name these platforms too.
+        LBP,
+        Advance,
+        TranslatedNexus
     }
 
     public enum DcmJobStatus

@@ -12,6 +12,15 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.Poster
     {
         private readonly List<PostingDigest> m_digests;
 
+        // Categories whose newer postings replace the older waiting ones (the tasks register them when they load).
+        private static readonly HashSet<string> s_verboseCategories = new HashSet<string>();
+
+        public static void AddVerboseCategory(string i_category)
+        {
+            lock (s_verboseCategories)
+                s_verboseCategories.Add(i_category);
+        }
+
         public DigestQueue(IEnumerable<PostingDigest> i_digests)
         {
             m_digests = i_digests.OrderBy(d => d.PostedAt).ToList();
@@ -25,7 +34,10 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.Poster
         /// </summary>
         public ICollection<PostingDigest> EnqueueOrReplaceVerboseDigests(PostingDigest i_digest)
         {
-            var outdated = m_digests.Where(d => !d.NowPosting && d.Category == i_digest.Category && d.Node == i_digest.Node
+            bool verbose;
+            lock (s_verboseCategories)
+                verbose = s_verboseCategories.Contains(i_digest.Category);
+            var outdated = m_digests.Where(d => verbose && !d.NowPosting && d.Category == i_digest.Category && d.Node == i_digest.Node
                 && d.SeqNo == i_digest.SeqNo && d.PostingId != i_digest.PostingId && d.PostedAt <= i_digest.PostedAt).ToList();
             m_digests.RemoveAll(outdated.Contains);
             m_digests.Add(i_digest);

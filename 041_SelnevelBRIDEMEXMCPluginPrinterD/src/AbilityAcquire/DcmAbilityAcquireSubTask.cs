@@ -51,7 +51,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 // An unknown device is a fatal error, and no communication is attempted.
                 if (m_target == null)
                 {
-                    subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_FATAL, SubtaskErrorStr.GetDeviceErrorStr);
+                    subtaskResult.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.GetDeviceErrorStr);
                     return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
                 }
 
@@ -63,7 +63,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                     Thread.Sleep(new Random(Guid.NewGuid().GetHashCode()).Next(300, 500));
                     WlsCredentialDto WlsUserPasswordAuth = new WlsCredentialDto()
                     {
-                        AuthType = WlsCredentialDto.WlsAuthType.USERNAME,
+                        AuthType = WlsCredentialDto.WlsAuthType.SDL,
                         Username = "1234567",
                         Password = "1234567",
                     };
@@ -113,28 +113,28 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 // A device without DCM is a successful result, not an error. Support is false and
                 // the version is empty, so the caller can record that the device lacks the
                 // ability.
-                if (result == DcmResult.DCM_RESULT_NOT_SUPPORT)
+                if (result == DcmResult.NotSupport)
                 {
                     subtaskResult.AddDetail(new DcmAbilityAcquireResultDto()
                     {
-                        Type = DevicePlatform.DCM_PLATFORM_NOT_SUPPORT,
+                        Type = DevicePlatform.UNKNOWN,
                         Support = false,
                         Version = String.Empty,
-                        SecurityPolicySupport = SpSupport.SP_UNKNOWN,
+                        SecurityPolicySupport = SpSupport.UNKNOWN,
                         SpecificationId = m_specificationId,
                         CertificateSupport = false,
                     });
 
                     return MakeSubTaskResult(SubtaskResult.StatusCode.Success, subtaskResult);
                 }
-                else if (result == DcmResult.DCM_RESULT_TIMEOUT)
+                else if (result == DcmResult.Timeout)
                 {
-                    subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_TIMEOUT, SubtaskErrorStr.TimeoutErrorStr);
+                    subtaskResult.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, SubtaskErrorStr.TimeoutErrorStr);
                     return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
                 }
-                else if (result != DcmResult.DCM_RESULT_OK)
+                else if (result != DcmResult.OK)
                 {
-                    subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_FATAL, DcmSubtaskResultError.CreateDcmControllerErrorStr);
+                    subtaskResult.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.CreateDcmControllerErrorStr);
                     return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
                 }
 
@@ -148,7 +148,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
 
                 // The platform decides the sign-in scheme. SDL2 uses a password credential with no
                 // security token; every other platform must first obtain a WLS token.
-                if (deviceModel == DevicePlatform.DCM_PLATFORM_SDL2)
+                if (deviceModel == DevicePlatform.LBP)
                 {
                     return GetDcmAbilityByBasicAuth(wlsClient, dcmWrapper.EndPointInfo);
                 }
@@ -157,11 +157,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                     return GetDcmAbilityByWlsAuth(wlsClient, dcmWrapper, deviceModel);
                 }
             }
-            catch (DeviceCommunicationException e) when (e.Reason == DeviceCommunicationException.REASON.TIMEOUT_READ)
+            catch (DeviceCommunicationException e) when (e.Reason == DeviceCommunicationException.REASON.Timeout)
             {
                 var subtaskResult = new SubtaskResultDTO();
 
-                subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_TIMEOUT,
+                subtaskResult.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError,
                     SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
 
                 return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
@@ -170,7 +170,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
             {
                 var subtaskResult = new SubtaskResultDTO();
 
-                subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_UNAUTH, SubtaskErrorStr.BasicAuthErrorStr);
+                subtaskResult.AddCommonError(SubtaskErrorStatus.AuthError, SubtaskErrorStr.BasicAuthErrorStr);
 
                 return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
@@ -180,7 +180,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 // as the message.
                 var subtaskResult = new SubtaskResultDTO();
 
-                subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_TIMEOUT, exc.Detail.InnerText);
+                subtaskResult.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, exc.Detail.InnerText);
 
                 return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
@@ -197,7 +197,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
 
                 var subtaskResult = new SubtaskResultDTO();
 
-                subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_FATAL, exc.Message);
+                subtaskResult.AddCommonError(SubtaskErrorStatus.Unexpected, exc.Message);
 
                 return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
@@ -212,7 +212,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
             var subtaskResult = new SubtaskResultDTO();
 
             var credential = wlsClient.GetValidWlsCredential(m_target.DeviceId,
-                    (cred) => DcmService.CheckCredentialPermission(wlsClient, cred, endPointInfo, DevicePlatform.DCM_PLATFORM_SDL2), PASSWORD_PROTOROL);
+                    (cred) => DcmService.CheckCredentialPermission(wlsClient, cred, endPointInfo, DevicePlatform.LBP), PASSWORD_PROTOROL);
 
             // A missing credential, or one of the COMMON_KEY type, is replaced by the
             // Administrator user with an empty password. This path therefore never fails for lack
@@ -222,13 +222,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 credential = new WLSCredentialSDL2(PASSWORD_USERNAME, string.Empty);
             }
 
-            using (var dcmClient = new DcmClientWrapper(DevicePlatform.DCM_PLATFORM_SDL2,
+            using (var dcmClient = new DcmClientWrapper(DevicePlatform.LBP,
                                                         endPointInfo,
                                                         null,
                                                         WlsDevice.WlsCredentialToDto(credential),
                                                         null))
             {
-                var ability = GetDcmAbility(dcmClient, DevicePlatform.DCM_PLATFORM_SDL2);
+                var ability = GetDcmAbility(dcmClient, DevicePlatform.LBP);
 
                 subtaskResult.AddDetail(ability);
 
@@ -254,7 +254,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
             // client.
             if (validWlsCredential == null || validWlsCredential.AuthenticationType == AuthenticationType.COMMON_KEY)
             {
-                subtaskResult.AddCommonError(SubtaskErrorStatus.SUBTASK_STATUS_UNAUTH, SubtaskErrorStr.WlsAuthErrorStr);
+                subtaskResult.AddCommonError(SubtaskErrorStatus.AuthError, SubtaskErrorStr.WlsAuthErrorStr);
                 return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
 
@@ -287,7 +287,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
             // Security policy support is judged from the wrapper's command list, while certificate
             // support is queried from the client itself.
             var spSupport = (clientWrapper.SupportDcmCommands.Exists(c => c == "security_policy_settings")) ?
-                SpSupport.SP_SUPPORT : SpSupport.SP_NOT_SUPPORT;
+                SpSupport.Support : SpSupport.NotSupport;
 
             var certSupport = GetCertAbility(clientWrapper);
 
@@ -340,10 +340,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
         {
             DcmAbilityAcquireResultDto result = new DcmAbilityAcquireResultDto()
             {
-                Type = DevicePlatform.DCM_PLATFORM_SDL1,
+                Type = DevicePlatform.NEXUS,
                 Support = true,
                 Version = "00.01",
-                SecurityPolicySupport = SpSupport.SP_SUPPORT,
+                SecurityPolicySupport = SpSupport.Support,
                 SpecificationId = "2d0c456c-3a47-4a85-9530-978e1f493e01-0100",
                 CertificateSupport = true,
             };

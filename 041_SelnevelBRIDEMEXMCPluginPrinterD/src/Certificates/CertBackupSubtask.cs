@@ -109,13 +109,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
             // all backup failed
             if (!dcmfileInfo.Item2.Any())
             {
-                subtaskResult.AddCommonError(SubtaskErrorStatus.UnhandleableError, DcmSubtaskResultError.BackUpNoSupportCommandErrorStr);
+                subtaskResult.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.BackUpNoSupportCommandErrorStr);
                 return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
             if (string.IsNullOrEmpty(dcmfileInfo.Item1) || !File.Exists(dcmfileInfo.Item1))
             {
                 s_logger.Warn("Could not download DCM file from device.");
-                subtaskResult.AddCommonError(SubtaskErrorStatus.UnhandleableError, DcmSubtaskResultError.DcmBackUpFailErrorStr);
+                subtaskResult.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.DcmBackUpFailErrorStr);
                 return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
 

@@ -79,7 +79,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
                 // the call above.
                 if (!CreateKeyNodes(getResult.DcmXmlPath, certsList.Keys, !certsList.AddKeys.Any() && !certsList.DelKeys.Any()))
                 {
-                    subtaskResultDto.AddCommonError(SubtaskErrorStatus.DeviceHasSameUsageKeyErrorResult,
+                    subtaskResultDto.AddCommonError(SubtaskErrorStatus.Unexpected,
                         DcmSubtaskResultError.KeysDeviceHasSameUsageErrorStr);
                     return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResultDto);
                 }
@@ -92,7 +92,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
                 SendResults(null, null);
                 if (!RebootDevice(jobResult.SettingsReflectionStatus))
                 {
-                    subtaskResultDto.AddCommonError(SubtaskErrorStatus.UnknownErrorResult,
+                    subtaskResultDto.AddCommonError(SubtaskErrorStatus.Unexpected,
                         DcmSubtaskResultError.DeviceRebootErrorStr);
                     return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResultDto);
                 }
@@ -215,7 +215,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
         {
             // Only Nexus devices get an explicit command list taken from the package itself. Other
             // platforms pass null.
-            var nexusTargetCommands = DeviceModel == DevicePlatform.Nexus
+            var nexusTargetCommands = DeviceModel == DevicePlatform.NEXUS
                 ? DcmDataDistributeSubTask.GetNexusTargetCommands(dcmData)
                 : null;
             return UploadDcmFile(dcmData, nexusTargetCommands);

@@ -4,8 +4,6 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.Protocol.Config.Common.Data;
 using Selnevel.BRIDEMEX.Protocol.Config.Dcm;
 using Selnevel.BRIDEMEX.Protocol.Config.Dcm.Data;
-using Selnevel.BRIDEMEX.Protocol.Wls.Access;
-using Selnevel.BRIDEMEX.Protocol.Wls.Access.Models;
 using System;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens;
@@ -60,7 +58,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
             AuthInfo authInfo = new AuthInfo
             {
                 // [CORE+-9510] dcm execute generate and import not check wls token for translated's dto-nexus 
-                Type = deviceModel == DevicePlatform.TranslatedNexus ? AuthType.WlsTokenPassword : AuthType.WSSecurityToken,
+                Type = deviceModel == DevicePlatform.TranslatedNexus ? AuthType.Basic : AuthType.WLS,
                 Token = token,
                 UserName = credentialDto.Username,
                 Password = credentialDto.Password
@@ -73,7 +71,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
             );
 
             // [CORE+-9518] dcm file export: nexus device can not support file export with web service name(DCM-N).
-            if (deviceModel == DevicePlatform.Nexus)
+            if (deviceModel == DevicePlatform.NEXUS)
             {
                 EndPointInfo newInfo = new EndPointInfo()
                 {

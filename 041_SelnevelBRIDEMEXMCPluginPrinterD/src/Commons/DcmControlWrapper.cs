@@ -70,11 +70,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
             // device fails here before any DcmControl is created.
             if (IsEfi(iPAddress, snmpParams))
             {
-                DcmControl = new DcmControl(iP: iPAddress, accessinfo: accessInfo, efiinfo: efiInfo, modelname: iPAddress.ToString());
+                DcmControl = new DcmControl(iPAddress, accessInfo, efiInfo, iPAddress.ToString());
             }
             else
             {
-                DcmControl = new DcmControl(iP: iPAddress, accessinfo: accessInfo, efiinfo: null, modelname: iPAddress.ToString());
+                DcmControl = new DcmControl(iPAddress, accessInfo, null, iPAddress.ToString());
             }
 
             if (needRetry)
@@ -96,7 +96,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
                     this._EndPointInfo = GenerateYeranEndPointInfo(iPAddress.ToString());
                     // The endpoint result is forced to Success because the endpoint was built
                     // locally rather than reported by the device.
-                    endpointResult = DcmResult.Success;
+                    endpointResult = DcmResult.OK;
                 }
             }
 
@@ -108,7 +108,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
             string url = string.Format(FORMAT_URL, ipAddress, SFP_SERVICE_PORT, SFP_SERVICE_URL);
             EndPointInfo yeranEndpoint = new EndPointInfo()
             {
-                ServiceType = ServiceType.XPT_SFP_SOAP_1_2,
+                ServiceType = ServiceType.DCM,
                 IsValid = true,
                 Url = url,
             };
@@ -132,7 +132,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
             {
                 // Any failure, whatever its type, is reported as an SNMP failure. The original
                 // exception is not kept.
-                throw new Yeran.DeviceCommunicationException(Yeran.DeviceCommunicationException.REASON.SNMP_FAILURE);
+                throw new Yeran.DeviceCommunicationException(Yeran.DeviceCommunicationException.REASON.SNMPOthers);
             }
         }
 

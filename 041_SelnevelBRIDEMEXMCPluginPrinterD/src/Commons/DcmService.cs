@@ -59,8 +59,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
         {
             switch (devModel)
             {
-                case DevicePlatform.Nca:
-                case DevicePlatform.Sfp:
+                case DevicePlatform.NCA:
+                case DevicePlatform.XPT_SFP:
                     return 8000;
                 default:
                     return 80;
@@ -77,28 +77,28 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
         {
             if (dcmEndPoint == null)
             {
-                return DevicePlatform.NoDcmEndpoint;
+                return DevicePlatform.UNKNOWN;
             }
 
             // Order matters. "DCM-N" and "DCM-S" both contain "DCM", so the specific names must be
             // tested before the generic one. The match is case-sensitive.
             if (dcmEndPoint.Url.Contains(NEXUS_WEB_SERVICE_NAME))
             {
-                return DevicePlatform.Nexus;
+                return DevicePlatform.NEXUS;
             }
             else if (dcmEndPoint.Url.Contains(XPT_SFP_WEB_SERVICE_NAME))
             {
-                return DevicePlatform.Sfp;
+                return DevicePlatform.XPT_SFP;
             }
             else if (dcmEndPoint.Url.Contains(NCA_OR_NADA_WEB_SERVICE_NAME))
             {
                 // The generic "DCM" service is shared by two platforms; only hasSds tells them
                 // apart.
-                return hasSds ? DevicePlatform.Nca : DevicePlatform.Nada;
+                return hasSds ? DevicePlatform.NCA : DevicePlatform.NADA_XPT;
             }
 
             // A URL with none of the service names is treated the same as having no endpoint.
-            return DevicePlatform.NoDcmEndpoint;
+            return DevicePlatform.UNKNOWN;
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
                 {
                     if (resultList.Any(s => s.Result.ToLower() == "complete"))
                     {
-                        ret.DcmJobStatus = DcmJobStatus.PartialSuccess;
+                        ret.DcmJobStatus = DcmJobStatus.Partitial;
                     }
                     else
                     {
@@ -190,7 +190,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
                 }
                 else
                 {
-                    ret.DcmJobStatus = DcmJobStatus.Success;
+                    ret.DcmJobStatus = DcmJobStatus.Succeessed;
                 }
 
                 return ret;
@@ -238,7 +238,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 
             // On Fail or PartialSuccess, nothing is written and no exception is raised, so the
             // file at filePath may not exist afterwards.
-            if (ret.DcmJobStatus == DcmJobStatus.Success)
+            if (ret.DcmJobStatus == DcmJobStatus.Succeessed)
             {
                 var dcmFileData = client.GetExportData(jobNumber, TimeSpan.FromSeconds(10), 3);
                 using (var fs = new FileStream(filePath, FileMode.OpenOrCreate))
@@ -476,7 +476,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
             {
                 // Sfp devices are contacted without a login token, so only the client creation
                 // below is checked for them.
-                token = deviceModel == DevicePlatform.Sfp ? null : Authenticate(wlsClient, credential, dcmWlsEndPoint).Result;
+                token = deviceModel == DevicePlatform.XPT_SFP ? null : Authenticate(wlsClient, credential, dcmWlsEndPoint).Result;
                 client = new DcmClientWrapper(deviceModel, endPointInfo, token, wls.Wls.Device.WlsCredentialToDto(credential), null);
                 // Success means the client could be created with this token and credential.
                 return true;

@@ -70,25 +70,25 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				// Initialize
 				CheckDeviceCommonSettings();
 			}
-			catch (DeviceCommunicationException e) when (e.Reason == DeviceCommunicationException.REASON.TIMEOUT)
+			catch (DeviceCommunicationException e) when (e.Reason == DeviceCommunicationException.REASON.Timeout)
 			{
 				s_logger.Error(e, "cannot connect to the device");
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				ret.AddCommonError(SubtaskErrorStatus.DeviceError, SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
+				ret.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (SubTaskException e)
 			{
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
+				ret.AddCommonError(SubtaskErrorStatus.Unexpected, e.Message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (Exception e)
 			{
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
+				ret.AddCommonError(SubtaskErrorStatus.Unexpected, e.Message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 
@@ -100,19 +100,19 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 			if (createRet == DcmResult.NotSupport)
 			{
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				ret.AddCommonError(SubtaskErrorStatus.SystemError, SubtaskErrorStr.DeviceNotSupportOrWebServiceNotStartErrorStr);
+				ret.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.DeviceNotSupportOrWebServiceNotStartErrorStr);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
-			else if (createRet != DcmResult.Success)
+			else if (createRet != DcmResult.OK)
 			{
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				if (createRet == DcmResult.Timeout)
 				{
-					ret.AddCommonError(SubtaskErrorStatus.DeviceError, SubtaskErrorStr.TimeoutErrorStr);
+					ret.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, SubtaskErrorStr.TimeoutErrorStr);
 					return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 				}
 				
-				ret.AddCommonError(SubtaskErrorStatus.SystemError, DcmSubtaskResultError.CreateDcmControllerErrorStr);
+				ret.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.CreateDcmControllerErrorStr);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 
@@ -138,7 +138,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 			{
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
+				ret.AddCommonError(SubtaskErrorStatus.Unexpected, e.Message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (SoapException e)
@@ -146,7 +146,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				s_logger.Warn(e.Detail.InnerText);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				var message = SoapExceptionHandler.GetErrorMessage(e.Detail.InnerText, "dcm");
-				ret.AddCommonError(SubtaskErrorStatus.DeviceError, message);
+				ret.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (AggregateException e) when (e.InnerException.GetType() == typeof(SoapException))
@@ -155,21 +155,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 				s_logger.Warn((e.InnerException as SoapException).Detail.InnerText);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
 				var message = SoapExceptionHandler.GetErrorMessage((e.InnerException as SoapException).Detail.InnerText, "dcm");
-				ret.AddCommonError(SubtaskErrorStatus.DeviceError, message);
+				ret.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (MessageSecurityException e) when (e.InnerException.GetType() == typeof(WebException))
 			{
 				s_logger.Warn(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				ret.AddCommonError(SubtaskErrorStatus.DeviceAccessTokenError, SubtaskErrorStr.BasicAuthErrorStr);
+				ret.AddCommonError(SubtaskErrorStatus.AuthError, SubtaskErrorStr.BasicAuthErrorStr);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (Exception e)
 			{
 				s_logger.Error(e);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				ret.AddCommonError(SubtaskErrorStatus.SystemError, e.Message);
+				ret.AddCommonError(SubtaskErrorStatus.Unexpected, e.Message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			finally

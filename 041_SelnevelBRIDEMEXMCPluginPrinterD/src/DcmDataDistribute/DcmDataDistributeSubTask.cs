@@ -37,7 +37,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
             SubtaskResultDTO resultdto = new SubtaskResultDTO();
             DcmJobStatusAndResult downloadResult;
 
-            DcmJobStatus jobResult = DcmJobStatus.Error;
+            DcmJobStatus jobResult = DcmJobStatus.Fail;
             List<string> supportDcmCommands;
 
             try
@@ -49,7 +49,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
                     byte[] dcmFileContent = GetDcmData();
                     // Only the Nexus platform gets an explicit list of target groups taken from
                     // the file; other platforms pass null.
-                    List<string> nexusDistTarget = DeviceModel == DevicePlatform.Nexus ? GetNexusTargetCommands(dcmFileContent) : null;
+                    List<string> nexusDistTarget = DeviceModel == DevicePlatform.NEXUS ? GetNexusTargetCommands(dcmFileContent) : null;
                     downloadResult = DcmService.UploadDcmFile(client, GetPassword(), dcmFileContent, nexusDistTarget);
                     jobResult = downloadResult.DcmJobStatus;
                     supportDcmCommands = client.SupportDcmCommands;
@@ -57,7 +57,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
             }
             catch (FileNotFoundException)
             {
-                resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportFileNotExistErrorStr);
+                resultdto.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.ImportFileNotExistErrorStr);
                 return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
             catch (SoapException)
@@ -70,14 +70,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
             }
             catch (Exception)
             {
-                resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportFileErrorStr);
+                resultdto.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.ImportFileErrorStr);
                 return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
             bool updateResult;
             try
             {
-                bool importResult = jobResult == DcmJobStatus.Complete || jobResult == DcmJobStatus.CompleteWithErrors;
+                bool importResult = jobResult == DcmJobStatus.Succeessed || jobResult == DcmJobStatus.Partitial;
                 // Advance devices need no restart after import. On other platforms the import only
                 // counts as applied if the follow-up step succeeds, and that step runs only after
                 // a Complete or CompleteWithErrors import.
@@ -87,7 +87,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
             {
                 // A failed restart or dynamic update is logged at Info level, but the subtask
                 // still fails.
-                resultdto.AddCommonError(SubtaskErrorStatus.Info, DcmSubtaskResultError.DeviceRebootErrorStr);
+                resultdto.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.DeviceRebootErrorStr);
                 return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
@@ -100,19 +100,19 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDataDistribute
 
             // Only a fully complete import counts as success. CompleteWithErrors gives a
             // partial-import failure that still carries the per-group details.
-            if (updateResult && jobResult == DcmJobStatus.Complete)
+            if (updateResult && jobResult == DcmJobStatus.Succeessed)
             {
                 resultdto.AddDetail(dto);
                 return CreateResult(SubtaskResult.StatusCode.Success, resultdto);
             }
-            else if (updateResult && jobResult == DcmJobStatus.CompleteWithErrors)
+            else if (updateResult && jobResult == DcmJobStatus.Partitial)
             {
-                resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportPatitiallyErrorStr);
+                resultdto.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.ImportPatitiallyErrorStr);
                 resultdto.AddDetail(dto);
                 return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
-            resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.ImportFileErrorStr);
+            resultdto.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.ImportFileErrorStr);
             resultdto.AddDetail(dto);
             return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
         }

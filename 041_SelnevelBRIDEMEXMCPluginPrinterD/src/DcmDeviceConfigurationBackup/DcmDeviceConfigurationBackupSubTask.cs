@@ -89,14 +89,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DcmDeviceConfigurationBac
             // device with no supported groups never reports a download failure.
             if (!dcmfileInfo.Item2.Any())
             {
-                resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.BackUpNoSupportCommandErrorStr);
+                resultdto.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.BackUpNoSupportCommandErrorStr);
                 return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 
             if (string.IsNullOrEmpty(dcmfileInfo.Item1) || !File.Exists(dcmfileInfo.Item1))
             {
                 s_logger.Warn("Could not download DCM file from device.");
-                resultdto.AddCommonError(SubtaskErrorStatus.Fail, DcmSubtaskResultError.DcmBackUpFailErrorStr);
+                resultdto.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.DcmBackUpFailErrorStr);
                 return CreateResult(SubtaskResult.StatusCode.Failed, resultdto);
             }
 

@@ -1,4 +1,3 @@
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DataTranslator;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData.Decrypt;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;

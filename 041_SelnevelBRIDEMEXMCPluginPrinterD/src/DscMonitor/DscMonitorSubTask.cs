@@ -188,7 +188,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
                     // Each upload's reflection status is kept. The highest one later decides
                     // between a dynamic update and a reboot.
                     m_settingsReflectionStatuses.Add(UploadDcmFile(data,
-                        DeviceModel == DevicePlatform.Nexus
+                        DeviceModel == DevicePlatform.NEXUS
                             ? DcmDataDistributeSubTask.GetNexusTargetCommands(data)
                             : null).SettingsReflectionStatus);
                     result.Status = DscMonitorLogStatus.Revised;

@@ -2,20 +2,13 @@ using System;
 using System.Linq;
 using System.IO;
 
-using iWMC.Commons;
-using iWMC.Protocol.Config.Common;
-using iWMC.Protocol.Snmp.Smop;
-using iWMC.Protocol.Wls.Access;
 
 using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DataTranslator;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Collector;
 
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.GetCerfiticates;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates;
-using Selnevel.BRIDEMEX.MC.Agent.Task.ExportImportProtocolFile;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
 

@@ -2,8 +2,6 @@ using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI;
 using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DataTranslator;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Collector;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.GetCerfiticates;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
 using Newtonsoft.Json;
@@ -35,7 +33,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.GetCertificates
             base.CommSettings = commSettings;
 
             // TaskId must be a GUID string, or Guid.Parse throws and the batch is not prepared.
-            SubtaskInstanceDTO[] subInstanceDtoArr = RouterAPIFacade.GetSubtaskInstancesForBatch(Guid.Parse(base.TaskId));
+            SubtaskInstanceDTO[] subInstanceDtoArr = RouterAPIFacade.GetSubtaskInstancesForBatch(Guid.Parse(base.TaskId)).ToArray();
 
             // 各デバイスでサブタスクを実行する
             foreach(Subtask subTask in subInstanceDtoArr

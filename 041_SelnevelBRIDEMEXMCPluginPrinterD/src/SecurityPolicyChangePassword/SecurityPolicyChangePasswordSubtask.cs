@@ -1,6 +1,4 @@
-using Selnevel.PelneNex.Protocol.NSError;
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
-using Selnevel.PelneNex.Protocol.Snmp.Smop.Toolbox;
 using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
@@ -9,9 +7,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.DTO.MA.WorkbookTemplate;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Management.SizeDetection.Tasks;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicyChangePassword;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
@@ -59,7 +55,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 if (deviceDto == null)
                 {
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, SubtaskErrorStr.GetDeviceErrorStr);
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.GetDeviceErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
@@ -72,7 +68,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 {
                     logger.Warn("Fail to get snmpParams");
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, SubtaskErrorStr.NeedSnmpReadPrivilegeErrorStr);
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.AuthError, SubtaskErrorStr.NeedSnmpReadPrivilegeErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
@@ -82,7 +78,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 SecurityPolicyControl control = CreateControl(iPAddr, snmpParams);
                 EndPointInfo endPointInfo;
                 SecurityPolicyResult endPointResult = control.GetEndPoint(out endPointInfo, out preferenceInfo);
-                if (endPointResult != SecurityPolicyResult.SUCCESS)
+                if (endPointResult != SecurityPolicyResult.OK)
                 {
                     return CreateErrorResultBySecurityPolicyResult(i_subtask, endPointResult);
                 }
@@ -99,7 +95,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 {
                     logger.Warn("Get wlsCredential error");
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, SubtaskErrorStr.WlsAuthErrorStr);
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.AuthError, SubtaskErrorStr.WlsAuthErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
 
@@ -111,12 +107,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 {
                     logger.Warn("Fail to get SecurityToken");
                     SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, SubtaskErrorStr.GetTokenErrorStr);
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.AuthError, SubtaskErrorStr.GetTokenErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 }
                 AuthInfo authInfo = new AuthInfo
                 {
-                    Type = AuthType.TOKEN,
+                    Type = AuthType.WLS,
                     Token = token,
                     UserName = wlsCredentialDto.Username,
                     Password = wlsCredentialDto.Password,
@@ -138,7 +134,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                     // The current password is sent again because the change call checks it itself,
                     // so INVALID_CURRENT_PASSWORD can still come back here.
                     var result = client.ChangeSecAdminPassword(securityPolicyChangePasswordDto._CurrentPassword, securityPolicyChangePasswordDto._NewPassword);
-                    if (result.Result != Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.SUCCESS)
+                    if (result.Result != Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.OK)
                     {
                         return CreateErrorResultByChangePasswordResult(i_subtask, result);
                     }
@@ -155,14 +151,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 logger.Error(sex.Detail.InnerText);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                 var error = SoapExceptionHandler.GetErrorMessage(sex.Detail.InnerText, "dcm");
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, error);
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, error);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (SubTaskException sex)
             {
                 logger.Error(sex);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, sex.Message);
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, sex.Message);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (AggregateException aex) when (aex.InnerException.GetType() == typeof(SoapException))
@@ -172,21 +168,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 logger.Error(soapException.Detail.InnerText);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
                 var error = SoapExceptionHandler.GetErrorMessage(soapException.Detail.InnerText, "dcm");
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, error);
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, error);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
-            catch (DeviceCommunicationException ex) when (ex.Reason == DeviceCommunicationException.REASON.TIMEOUT)
+            catch (DeviceCommunicationException ex) when (ex.Reason == DeviceCommunicationException.REASON.Timeout)
             {
                 logger.Error(ex, "cannot connect to the device");
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             catch (Exception ex)
             {
                 logger.Error(ex);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, SubtaskErrorStr.UnknownErrorStr);
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.UnknownErrorStr);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             finally
@@ -270,19 +266,19 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
             // Only NOT_SUPPORTED and TIMEOUT get their own messages; any other endpoint failure
             // reports that the controller could not be created.
-            if (spResult == SecurityPolicyResult.NOT_SUPPORTED)
+            if (spResult == SecurityPolicyResult.NotSupport)
             {
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, SubtaskErrorStr.DeviceNotSupportErrorStr);
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.DeviceNotSupportErrorStr);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
-            else if (spResult == SecurityPolicyResult.TIMEOUT)
+            else if (spResult == SecurityPolicyResult.Timeout)
             {
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.UNKNOWN, SubtaskErrorStr.TimeoutErrorStr);
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.TimeoutErrorStr);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
             else
             {
-                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.CreateDcmControllerErrorStr);
+                subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.CreateDcmControllerErrorStr);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
         }
@@ -297,9 +293,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             // PASSWORD_CHANGE_REQUIRED counts as success because the change that follows is what
             // clears it. DISABLED passes only with an empty current password; with a non-empty one
             // it is reported as a password error.
-            if (result == Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.SUCCESS ||
-                result == Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.PASSWORD_CHANGE_REQUIRED ||
-                (result == Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.DISABLED && string.IsNullOrEmpty(currentPassword)))
+            if (result == Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.OK ||
+                result == Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.OK_INVALID_PASSWORD_POLICY ||
+                (result == Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.OK_NO_PASSWORD && string.IsNullOrEmpty(currentPassword)))
             {
                 return true;
             }
@@ -318,17 +314,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
             switch (authAdminResult.Result)
             {
-                case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.INVALID_PASSWORD:
+                case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.NG_INVALID_PASSWORD:
                 // DISABLED reaches here only with a non-empty current password, so it is reported
                 // the same way as a wrong password.
-                case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.DISABLED:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyAuthenticationPasswordErrorStr);
+                case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.OK_NO_PASSWORD:
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.AuthError, DcmSubtaskResultError.SecurityPolicyAuthenticationPasswordErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
-                case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.LOCKED_OUT:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyAuthenticationLockoutErrorStr);
+                case Protocol.Config.SecurityPolicy.Data.AuthAdmin.Result.NG_LOCKOUT:
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.AuthError, DcmSubtaskResultError.SecurityPolicyAuthenticationLockoutErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 default:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyAuthenticationErrorStr);
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.AuthError, DcmSubtaskResultError.SecurityPolicyAuthenticationErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
         }
@@ -344,22 +340,22 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
             switch (changePasswordResult.Result)
             {
-                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.PARAMETERS_ERROR:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordParameterErrorStr);
+                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.NG_INVALID_PARAMETER:
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.SecurityPolicyChangePasswordParameterErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 // Only a wrong current password and the admin sign-in errors ask the user to act;
                 // policy and lockout failures of the change are plain failures.
-                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.INVALID_CURRENT_PASSWORD:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.NEEDUSER, DcmSubtaskResultError.SecurityPolicyChangePasswordCurrentPasswordErrorStr);
+                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.NG_INVALID_PASSWORD:
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.AuthError, DcmSubtaskResultError.SecurityPolicyChangePasswordCurrentPasswordErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
-                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.INVALID_USER_PASSWORD:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordPolicyErrorStr);
+                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.NG_INVALID_PASSWORD_POLICY:
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.SecurityPolicyChangePasswordPolicyErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
-                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.LOCKED_OUT:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordLockoutErrorStr);
+                case Protocol.Config.SecurityPolicy.Data.ChangePassword.Result.NG_LOCKOUT:
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.SecurityPolicyChangePasswordLockoutErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
                 default:
-                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.FAIL, DcmSubtaskResultError.SecurityPolicyChangePasswordErrorStr);
+                    subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.SecurityPolicyChangePasswordErrorStr);
                     return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
         }
@@ -396,7 +392,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
                 token = DcmService.GetToken(wlsClient, ipAddr, credential, snmpParams);
                 AuthInfo info = new AuthInfo
                 {
-                    Type = AuthType.TOKEN,
+                    Type = AuthType.WLS,
                     Token = token,
                     UserName = wlsCredentialDto.Username,
                     Password = wlsCredentialDto.Password,

@@ -1,24 +1,12 @@
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
-using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Model.FileManagement;
-using Selnevel.BRIDEMEX.MC.Plugin.Payload.Framwork.Common;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Model.Device;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Model.Information;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.DTO.MA.Task;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Validator;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Validator.Constant;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Validator.FeatureValidator;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDCM.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
-using Selnevel.BRIDEMEX.MC.SecuredSystemInfo.API;
 using Newtonsoft.Json;
-using Protocol.Snmp.Mib;
-using Protocol.Wls.Common;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,7 +17,6 @@ using System.Threading.Tasks;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
 using System.Timers;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.File;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 {
@@ -300,7 +287,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             var reviseResult = Revise(dcmfileInfo, data, GetPassword());
             // Only a Success status counts as written. Any other status ends with RevisedFailed
             // and does not reboot.
-            if (reviseResult.DcmJobStatus != DcmJobStatus.Success)
+            if (reviseResult.DcmJobStatus != DcmJobStatus.Succeessed)
             {
                 //revise xml failed , return error revise
                 return CreateResultDto(log, SecurityPolicyAuditLogStatus.RevisedFailed, SubtaskResult.StatusCode.Failed);
@@ -372,14 +359,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
         private SubtaskResult CreateCancelResult(SecurityPolicyAuditLogStatus auditLogStatus)
         {
             var error = new SubtaskResultDTO();
-            error.AddCommonError(SubtaskErrorStatus.SubtaskError, auditLogStatus.ToString());
+            error.AddCommonError(SubtaskErrorStatus.Unexpected, auditLogStatus.ToString());
             return CreateResult(SubtaskResult.StatusCode.Cancel, error);
         }
 
         private SubtaskResult CreateNoMasterResult()
         {
             var error = new SubtaskResultDTO();
-            error.AddCommonError(SubtaskErrorStatus.SubtaskError, DcmSubtaskResultError.GetSecurityPolicyErrorStr);
+            error.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.GetSecurityPolicyErrorStr);
             return new SubtaskResult
             {
                 TaskId = this.DcmSubtask.TaskId,
@@ -393,7 +380,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
         private SubtaskResult CreateErrorResult(Subtask subtask, string errorMessage)
         {
             var error = new SubtaskResultDTO();
-            error.AddCommonError(SubtaskErrorStatus.SubtaskError, errorMessage);
+            error.AddCommonError(SubtaskErrorStatus.Unexpected, errorMessage);
             return new SubtaskResult
             {
                 TaskId = subtask.TaskId,

@@ -1,7 +1,6 @@
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI;
-using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Log;
 using System;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase;

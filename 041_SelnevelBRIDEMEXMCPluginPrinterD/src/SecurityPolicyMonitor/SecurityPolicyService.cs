@@ -25,10 +25,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 
             // Xpt devices are exported without a security token; every other platform needs one,
             // and a missing token ends the read with null.
-            var securityToken = deviceModel == DevicePlatform.Xpt
+            var securityToken = deviceModel == DevicePlatform.XPT_SFP
                                     ? null
                                     : DcmService.GetToken(wlsClient, iPAddr, wLSCredential, snmpParams);
-            if (securityToken == null && deviceModel != DevicePlatform.Xpt)
+            if (securityToken == null && deviceModel != DevicePlatform.XPT_SFP)
                 return null;
 
             var dcmFileFolderPath = DcmService.GetExportFolder(macAddress);
@@ -68,7 +68,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 DcmSecurityPolicySettingsV1 dcmSecurityPolicySettings;
                 // Only Nca uses its own schema; every other platform is read as XPT, and Gen2 is
                 // tried after that.
-                if (deviceModel == DevicePlatform.Nca)
+                if (deviceModel == DevicePlatform.NCA)
                 {
                     dcmSecurityPolicySettings = DcmRoot.DeserializeNca<DcmSettingsV1NCA>(fileStream, password, true);
                 }
@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
         {
             // Validation covers the Nca and XPT schemas only; Gen2 files are checked against the
             // XPT schema.
-            return deviceModel == DevicePlatform.Nca ? DcmSecurityPolicyDataValidator.ValidateXmlFile<DcmSettingsV1NCA>(dcmXmlFilePath)
+            return deviceModel == DevicePlatform.NCA ? DcmSecurityPolicyDataValidator.ValidateXmlFile<DcmSettingsV1NCA>(dcmXmlFilePath)
                                                      : DcmSecurityPolicyDataValidator.ValidateXmlFile<DcmSettingsV1XPT>(dcmXmlFilePath);
         }
 

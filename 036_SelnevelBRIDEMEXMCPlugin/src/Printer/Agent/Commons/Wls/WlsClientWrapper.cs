@@ -28,5 +28,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls
         {
             return m_client.Authenticate(i_credential);
         }
+
+        public void RenewToken(SecurityToken i_token)
+        {
+            m_client.RenewToken(i_token);
+        }
+
+        public void CancelToken(SecurityToken i_token)
+        {
+            m_client.CancelToken(i_token);
+        }
     }
 }
