@@ -49,6 +49,7 @@ public class ApplicationDto
         Unknown,
         OptionProduct,
         JavaUI,
+        SDK,
     }
 
     #endregion Public Enumerations

@@ -33,5 +33,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         /// Unexpected
         /// </summary>
         Unexpected,
+
+        UnKnown,
+
+        Critical,
     }
 }

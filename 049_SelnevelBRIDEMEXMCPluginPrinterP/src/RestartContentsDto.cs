@@ -18,6 +18,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma
             /// </summary>
             Restart = 0,
             PowerOff,
+            InitializeData,
         }
 
         /// <summary>

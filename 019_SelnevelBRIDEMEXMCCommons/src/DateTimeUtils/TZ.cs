@@ -18,7 +18,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils
             return UtcToLocalTime(i_utc, TimeZoneInfo.FindSystemTimeZoneById(i_tzId));
         }
 
-        public static DateTime LocalTimeToUtc(DateTime i_local, TimeZoneInfo i_tz)
+        public static DateTime LocalTimeToUtc(this DateTime i_local, TimeZoneInfo i_tz)
         {
             return TimeZoneInfo.ConvertTimeToUtc(
                 new DateTime(i_local.Ticks, DateTimeKind.Unspecified), i_tz);

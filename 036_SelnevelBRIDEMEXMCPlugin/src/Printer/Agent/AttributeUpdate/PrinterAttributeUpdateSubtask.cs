@@ -62,7 +62,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.AttributeUpdate
             {
                 m_device = RouterAPIFacade.GetDevice(m_deviceId);
                 var commSettings = RouterAPIFacade.GetCommSettings();
-                var writeSnmpParams = Snmp.Device.GetValidSnmpParameters(m_deviceId, DeviceAuthInfoDto.AccessPrivilege.ReadWrite, commSettings.Timeout, commSettings.Retries);
+                var writeSnmpParams = Commons.Snmp.Device.GetValidSnmpParameters(m_deviceId, DeviceAuthInfoDto.AccessPrivilege.ReadWrite, commSettings.Timeout, commSettings.Retries);
                 if (writeSnmpParams == null)
                 {
                     s_logger.Error("no snmp write parameter for {0}.", m_deviceId);

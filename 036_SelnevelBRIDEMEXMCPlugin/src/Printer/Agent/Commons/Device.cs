@@ -396,7 +396,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
                     Id = aladdin.AppNo.ToString(),
                     Name = aladdin.Name,
                     Version = aladdin.Version.ToString(),
-                    Status = aladdin.Enable ? ApplicationDto.AppStatus.Running : ApplicationDto.AppStatus.Stopped,
+                    Status = aladdin.Enable ? ApplicationDto.AppStatus.Started : ApplicationDto.AppStatus.Stopped,
                     Platform = Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma.ApplicationDto.ApplicationPlatform.Aladdin
                 },
                 License = null // License information is unavailable
@@ -411,10 +411,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
                 {
                     Id = from.appDevInfo.id,
                     Name = from.appDevInfo.name,
-                    Status = from.appDevInfo.status,
+                    Status = (ApplicationDto.AppStatus)from.appDevInfo.status,
                     Version = from.appDevInfo.version,
-                    AppType = from.appDevInfo.appType,
-                    Platform = Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma.ApplicationDto.ApplicationPlatform.Dsl
+                    AppType = (ApplicationDto.MeapApplicationType)from.appDevInfo.appType,
+                    Platform = Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma.ApplicationDto.ApplicationPlatform.Meap
                 },
             };
 
@@ -424,7 +424,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
                 {
                     Reqd = from.licenseInfo.licenseReqd,
                     Expiration = from.licenseInfo.expirationDate,
-                    Status = from.licenseInfo.licenseStatus
+                    Status = (Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma.LicenseDto.LicenseStatus)from.licenseInfo.licenseStatus
                 };
             }
             else

@@ -52,10 +52,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
             var smp = ((PrinterDiscoveryTask)this.TaskBase).SnmpParameters;
 
             // get vendorId
-            Guid vendorId = Device.GetVendorId(address, smp);
+            int vendorId = Device.GetVendorId(address, smp);
             // The vendor found in the first query selects the private MIB used to read the printer
             // details.
-            Snmp.PrivateMibSetting privateMibSetting = ((PrinterDiscoveryTask) TaskBase).GetPrivateMibSetting(vendorId);
+            Printer.Agent.Commons.Snmp.PrivateMibSetting privateMibSetting = ((PrinterDiscoveryTask) TaskBase).GetPrivateMibSetting(vendorId);
 
             var printer = Device.GetPrinter(address, smp, privateMibSetting);
             

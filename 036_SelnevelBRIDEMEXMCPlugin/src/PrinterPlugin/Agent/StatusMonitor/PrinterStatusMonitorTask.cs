@@ -12,7 +12,6 @@ using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp;
 using System.Runtime.CompilerServices;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.Agent.Router;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Ma.Slp;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.MCAgent;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
@@ -206,7 +205,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
         protected override void GoDirect()
         {
             var subtaskInstanceDto = RouterAPIFacade.GetSubtaskInstance(Guid.Parse(TaskId));
-            var subtask = new Subtask(TaskId, subtaskInstanceDto.DeviceId.ToString(), typeof(PrinterStatusMonitorSubTask).FullName, subtaskInstanceDto.DeviceId.ToString());
+            var subtask = new Subtask(TaskId, subtaskInstanceDto.DeviceId.ToString(), typeof(PrinterStatusMonitorSubTask).FullName, subtaskInstanceDto.DeviceId.ToString(), null);
 
             DefaultSettings = new DefaultSettings();
 
@@ -548,7 +547,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
                 bool requireV3 = false;
                 // SNMPv1 credentials take precedence; SNMPv3 is tried only when no v1 community is
                 // stored. For v3 only an engine-ID discovery is sent, since any reply is enough.
-                string snmpV1 = RouterAPIFacade.GetDeviceCredential(printer.DeviceId, "snmpv1")?.AuthData;
+                string snmpV1 = RouterAPIFacade.GetDeviceCredential(printer.DeviceId, "snmpv1", DeviceAuthInfoDto.AccessPrivilege.ReadOnly)?.AuthData;
                 if (!string.IsNullOrEmpty(snmpV1))
                 {
                     var snmpV1Credential = JsonConvert.DeserializeObject<SnmpV1CredentialDto>(snmpV1);
@@ -557,7 +556,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
                 }
                 else
                 {
-                    string snmpV3 = RouterAPIFacade.GetDeviceCredential(printer.DeviceId, "snmpv3")?.AuthData;
+                    string snmpV3 = RouterAPIFacade.GetDeviceCredential(printer.DeviceId, "snmpv3", DeviceAuthInfoDto.AccessPrivilege.ReadOnly)?.AuthData;
                     if (!string.IsNullOrEmpty(snmpV3))
                     {
                         requireV3 = true;
@@ -760,7 +759,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
         internal void EnqueueSubtask(DeviceDTO printer, SubtaskQueues.QueueName queue)
         {
             var printerId = printer.DeviceId;
-            var subtask = new Subtask(TaskId, printerId.ToString(), typeof(PrinterStatusMonitorSubTask).FullName, printerId.ToString());
+            var subtask = new Subtask(TaskId, printerId.ToString(), typeof(PrinterStatusMonitorSubTask).FullName, printerId.ToString(), null);
 
             s_logger.Debug("add {0}/{1} to subtask queue", printer.ProductName, printer.GetAddress());
             Enqueue(subtask, queue);
@@ -784,7 +783,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
             // v3 credential.
             var packet = new SnmpV3PlainFormatMessage(
                 CreateMsgId(MSGID_FOR_ENGINEID_DISCOVERY), 484,
-                (byte)(MsgFlags.Reportable), SecurityModel.UserBasedSecurityModel, usm.SecurityParameters,
+                (MsgFlags.ReportableNoAuthNoPriv), SecurityModel.UserbaseSecurityModel, usm.SecurityParameters,
                 new byte[0], new byte[0]);
 
             var getreq = new GetRequest();

@@ -97,7 +97,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                     // than failing.
                     result = CommonsDevice.PowerOff(ipAddress, checkSnmpParameters);
                 }
-                else if (restartContentsDto.Action == RestartContentsDto.RestartAction.Reboot)
+                else if (restartContentsDto.Action == RestartContentsDto.RestartAction.Restart)
                 {
                     // Reboot uses two SNMP parameter sets: snmpV3PrvParams at NonVolatile
                     // privilege and the ReadSet set from the check, plus the CPCA credentials

@@ -3,7 +3,6 @@ using Selnevel.BRIDEMEX.MC.Agent.Task;
 using static Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
 using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
-using Selnevel.BRIDEMEX.MC.Commons.Http;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;

@@ -2,16 +2,12 @@ using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Managers.Common.Snmp;
-using iWMC.DTO.MA;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using Selnevel.PelneNex.Protocol.Common.Shared;
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
-using Selnevel.PelneNex.Protocol.Snmp.Smop.Agent;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp
 {

@@ -11,7 +11,7 @@ using Selnevel.PelneNex.Protocol.Cpca.Packet;
 using Stubs.CpcaPrinter;
 using Xunit;
 
-namespace Common.Tests
+namespace Agent.Tests
 {
     public class CpcaTests
     {
