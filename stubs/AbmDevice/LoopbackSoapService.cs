@@ -16,9 +16,10 @@ namespace Stubs.AbmDevice
         /// </summary>
         public string Url { get; }
 
-        protected LoopbackSoapService()
+        /// <param name="i_port">The port a device serves on (e.g. 80 for SDS), or 0 for a free one.</param>
+        protected LoopbackSoapService(int i_port = 0)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Loopback, i_port);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();

@@ -23,7 +23,8 @@ namespace Stubs.AbmDevice
         private readonly List<Tuple<string, string, string>> m_services;
 
         /// <param name="i_services">Service name to access point URL of the services the device publishes.</param>
-        public SdsDeviceService(IDictionary<string, string> i_services)
+        /// <param name="i_port">Port to answer on; the agent's SDS client asks port 80.</param>
+        public SdsDeviceService(IDictionary<string, string> i_services, int i_port = 0) : base(i_port)
         {
             m_services = i_services.Select(s => Tuple.Create("uuid:" + Guid.NewGuid(), s.Key, s.Value)).ToList();
         }
