@@ -92,7 +92,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
                 DcmId = request.DcmId,
                 Filename = request.Filename,
                 DeviceSpecId = request.DeviceSpecId,
-                Status = DscMonitorLogStatus.Ok,
+                Status = DscMonitorLogStatus.NoDifference,
                 Diffs = Array.Empty<DscMonitorDiff>()
             };
             // The base class hooks read the current request for the password, command category and
@@ -102,7 +102,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
             var master = GetMaster(request.DcmId);
             if (master == null)
             {
-                result.Status = DscMonitorLogStatus.MasterNotFound;
+                result.Status = DscMonitorLogStatus.NotFound;
                 return result;
             }
 
@@ -169,7 +169,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
                 }
 
                 result.Diffs = diffs.ToArray();
-                result.Status = diffs.Any() ? DscMonitorLogStatus.PropertyChanged : DscMonitorLogStatus.Ok;
+                result.Status = diffs.Any() ? DscMonitorLogStatus.Differed : DscMonitorLogStatus.NoDifference;
             }
             catch (Exception e)
             {
@@ -180,7 +180,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
 
             // The master is written back only when the revise option is on and differences were
             // found. Errors and Ok results are never uploaded.
-            if (result.Status == DscMonitorLogStatus.PropertyChanged && NeedRevise())
+            if (result.Status == DscMonitorLogStatus.Differed && NeedRevise())
             {
                 var data = GetData(request.FilePath);
                 try
@@ -191,7 +191,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
                         DeviceModel == DevicePlatform.NEXUS
                             ? DcmDataDistributeSubTask.GetNexusTargetCommands(data)
                             : null).SettingsReflectionStatus);
-                    result.Status = DscMonitorLogStatus.Revised;
+                    result.Status = DscMonitorLogStatus.DifferedAndRevised;
                 }
                 catch (Exception e)
                 {
@@ -214,22 +214,22 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
             if (e is SoapException)
             {
                 var soapEx = e as SoapException;
-                result.Status = DscMonitorLogStatus.PrintErrorCode;
+                result.Status = DscMonitorLogStatus.SoapException;
                 result.SoapMessage = SoapExceptionHandler.GetErrorMessage(soapEx.Detail.InnerText, "dcm");
             }
             else if (e is AggregateException && e.InnerException is SoapException)
             {
                 var soapEx = e.InnerException as SoapException;
-                result.Status = DscMonitorLogStatus.PrintErrorCode;
+                result.Status = DscMonitorLogStatus.SoapException;
                 result.SoapMessage = SoapExceptionHandler.GetErrorMessage(soapEx.Detail.InnerText, "dcm");
             }
             else if (e is MessageSecurityException && e.InnerException is WebException)
             {
-                result.Status = DscMonitorLogStatus.AuthenticationError;
+                result.Status = DscMonitorLogStatus.Forbidden;
             }
             else
             {
-                result.Status = DscMonitorLogStatus.UnexpectedError;
+                result.Status = DscMonitorLogStatus.UnknownError;
             }
 
             return result;
@@ -391,7 +391,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
         private const int LdapUtf8PassLength = 100;
         private static Regex RegexIsZeros = new Regex(@"^X'[0]+'$", RegexOptions.Compiled);
 
-        private static DscMonitorLogStatus[] StatusOK = { DscMonitorLogStatus.Ok, DscMonitorLogStatus.PropertyChanged, DscMonitorLogStatus.Revised };
+        private static DscMonitorLogStatus[] StatusOK = { DscMonitorLogStatus.NoDifference, DscMonitorLogStatus.Differed, DscMonitorLogStatus.DifferedAndRevised };
 
         private static string ConvertValue(bool crypted, string path, string val, bool actual)
         {
@@ -448,7 +448,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
         private SubtaskResult.StatusCode GetSubtaskResultStatus()
         {
             // No results, or no master found for any request, counts as a full error.
-            if (!m_results.Any() || m_results.All(r => r.Status == DscMonitorLogStatus.MasterNotFound))
+            if (!m_results.Any() || m_results.All(r => r.Status == DscMonitorLogStatus.NotFound))
             {
                 return SubtaskResult.StatusCode.Failed;
             }
@@ -463,7 +463,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
 
         private bool NeedReboot()
         {
-            return m_results.Any(r => r.Status == DscMonitorLogStatus.Revised);
+            return m_results.Any(r => r.Status == DscMonitorLogStatus.DifferedAndRevised);
         }
 
         private void RebootDevice(ushort settingsReflectionStatus)
@@ -503,9 +503,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
             // Revised results whose reboot was not confirmed are reported as RebootTimedOut.
             if (!rebootCompleted)
             {
-                foreach (var r in m_results.Where(r => r.Status == DscMonitorLogStatus.Revised))
+                foreach (var r in m_results.Where(r => r.Status == DscMonitorLogStatus.DifferedAndRevised))
                 {
-                    r.Status = DscMonitorLogStatus.RebootTimedOut;
+                    r.Status = DscMonitorLogStatus.DifferedAndRebootError;
                 }
             }
         }
