@@ -199,7 +199,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 // version must match the logged version, or the run is cancelled and not audited.
                 if (!IsSameVersion(data))
                 {
-                    return CreateCancelResult(SecurityPolicyAuditLogStatus.VersionError);
+                    return CreateCancelResult(SecurityPolicyAuditLogStatus.VersionMismatch);
                 }
 
                 if (!Content.NeedRevise)
@@ -238,7 +238,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             // When it is set, the device's changed count must also match it exactly.
             bool isSpecifiedAndEqual = !Content.DesiredCount.HasValue || (long)log.ChangedCount == Content.DesiredCount;
 
-            return CreateResultDto(log, isEqual && isSpecifiedAndEqual ? SecurityPolicyAuditLogStatus.Consistent : SecurityPolicyAuditLogStatus.Inconsistent);
+            return CreateResultDto(log, isEqual && isSpecifiedAndEqual ? SecurityPolicyAuditLogStatus.NoDifference : SecurityPolicyAuditLogStatus.Differed);
         }
 
         private SubtaskResult ExecuteMonitorAndRevise(
@@ -257,12 +257,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             //if is equal both changed then return success
             if (isEqual && isSpecifiedAndEqual)
             {
-                return CreateResultDto(log, SecurityPolicyAuditLogStatus.Consistent);
+                return CreateResultDto(log, SecurityPolicyAuditLogStatus.NoDifference);
             }
             //if changed count is not equal , return inconsistent ,prevent infinite reboot
             if (!isSpecifiedAndEqual && isEqual)
             {
-                return CreateResultDto(log, SecurityPolicyAuditLogStatus.Inconsistent);
+                return CreateResultDto(log, SecurityPolicyAuditLogStatus.Differed);
             }
 
             // The master policy overwrites the parsed device data in place. From here on, data
@@ -290,7 +290,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             if (reviseResult.DcmJobStatus != DcmJobStatus.Succeessed)
             {
                 //revise xml failed , return error revise
-                return CreateResultDto(log, SecurityPolicyAuditLogStatus.RevisedFailed, SubtaskResult.StatusCode.Failed);
+                return CreateResultDto(log, SecurityPolicyAuditLogStatus.DifferedAndReviseError, SubtaskResult.StatusCode.Failed);
             }
 
             // Describes the settings that were sent, before any re-read. It is reported as the
@@ -307,12 +307,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                     var reboot = Reboot();
                     if (!reboot)
                     {
-                        return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
+                        return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRebootError, SubtaskResult.StatusCode.Failed);
                     }
                 }
                 catch
                 {
-                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
+                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRebootError, SubtaskResult.StatusCode.Failed);
                 }
                     
                 // Blocks this thread for up to RebootConfirmTimeout, polling every
@@ -320,7 +320,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 var isConfirmed = deviceRebootConfirmer.Confirm(RebootConfirmPeriod, RebootConfirmTimeout);
                 if (!isConfirmed)
                 {
-                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
+                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRebootError, SubtaskResult.StatusCode.Failed);
                 }
             }
 
@@ -342,14 +342,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 
             if (dcmSecurityPolicySettingsV1 == null)
             {
-                return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.Revised);
+                return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRevised);
             }
 
             // A successful read replaces the sent values with what the device actually reports,
             // including its current changed count.
             toLog = CreateSecurityPolicyLogDto(GetSecurityPolicyChangedCount(dcmSecurityPolicySettingsV1), dcmSecurityPolicySettingsV1.ToSecurityPolicy());
 
-            return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.Revised);
+            return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRevised);
         }
 
         /// <summary>
