@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json;
+using Selnevel.BRIDEMEX.MC.Agent.Router;
+using Selnevel.BRIDEMEX.MC.Agent.Task;
+using Selnevel.BRIDEMEX.MC.Commons;
+using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
+using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
+using Xunit;
+
+// The SNMP port of 060 is one static setting, and each fixture starts its own snmpd.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Agent.Tests
+{
+	/// <summary>
+	/// What the Agent's routing reaches of the Manager (its DeviceAPI and TaskAPI): one printer at
+	/// 127.0.0.1 with SNMPv1 credentials (public to read, private to write), the task and subtask
+	/// instances the test sets, and the results the tasks post.
+	/// </summary>
+	public class ManagerStandIn : AgentController
+	{
+		public DeviceDTO Printer = new DeviceDTO
+		{
+			DeviceId = Guid.NewGuid(), DeviceType = "Printer", IPv4Address = IPAddress.Loopback, Manufacturer = "Stand-in", ProductName = "Printer",
+			PhysicalAddress = PhysicalAddress.Parse("02-00-00-7F-00-01"), Timezone = TimeZoneInfo.Utc
+		};
+		public SubtaskInstanceDTO Instance;
+		public readonly BlockingCollection<(string Hooker, SubtaskInstanceDTO.TaskStatus Status, string Result)> Posts = new BlockingCollection<(string, SubtaskInstanceDTO.TaskStatus, string)>();
+
+		static string Community(DeviceAuthInfoDto.AccessPrivilege i_privilege) => i_privilege == DeviceAuthInfoDto.AccessPrivilege.ReadOnly ? "public" : "private";
+
+		[Routable] public DeviceDTO GetDevice(Guid i_id) => i_id == Printer.DeviceId ? Printer : null;
+		[Routable] public ICollection<DeviceDTO> GetDevices() => new[] { Printer };
+		[Routable] public CommSettingsDTO GetCommSettings() => new CommSettingsDTO { Timeout = 2, Retries = 1 };
+		[Routable] public bool IsInServicePeriods(DateTime i_local) => true;
+		[Routable] public bool SetDevicePowerState(Guid i_id, DevStatus i_state) => true;
+		[Routable] public string GetTaskConfig(string i_class, Guid i_id, string i_name, string[] i_args) => null;
+		[Routable] public TaskInstanceDTO GetTaskInstance(Guid i_id) => new TaskInstanceDTO();
+		[Routable] public SubtaskInstanceDTO GetSubtaskInstance(Guid i_id) => Instance;
+		[Routable] public ICollection<SubtaskInstanceDTO> GetSubtaskInstances(Guid i_id) => new[] { Instance };
+
+		[Routable]
+		public DeviceAuthInfoDto GetDeviceCredential(Guid i_id, string i_protocol, DeviceAuthInfoDto.AccessPrivilege i_privilege) => i_protocol != "snmpv1" ? null
+			: new DeviceAuthInfoDto { DeviceId = i_id, Protocol = i_protocol, Privilege = i_privilege, AuthData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = Community(i_privilege) }) };
+
+		[Routable]
+		public string GetDefaultCredentials(string i_protocol, DeviceAuthInfoDto.AccessPrivilege i_privilege) =>
+			JsonConvert.SerializeObject(i_protocol == "snmpv1" ? new[] { new SnmpV1CredentialDto { Community = "public" } } : new SnmpV1CredentialDto[0]);
+
+		[Routable]
+		public void PostSubtaskResult(string i_hooker, Guid i_instanceId, Guid i_deviceId, string i_contents, SubtaskInstanceDTO.TaskStatus i_status, string i_result, bool i_isDirect) =>
+			Posts.Add((i_hooker, i_status, i_result));
+
+		[Routable]
+		public void SendSubtaskResult(string i_hooker, Guid i_instanceId, Guid i_deviceId, string i_contents, SubtaskInstanceDTO.TaskStatus i_status, string i_result, bool i_isDirect) =>
+			Posts.Add((i_hooker, i_status, i_result));
+
+		public (string Hooker, SubtaskInstanceDTO.TaskStatus Status, string Result) Next(string i_hooker, int i_seconds = 60)
+		{
+			while (Posts.TryTake(out var post, i_seconds * 1000))
+				if (post.Hooker == i_hooker)
+					return post;
+			throw new TimeoutException("no post to " + i_hooker);
+		}
+	}
+
+	/// <summary>
+	/// The stand-in printer (snmpd with stubs/snmpd/printer-snmpd.conf on a loopback port) and the
+	/// Agent's task engine in this process, its routing pointed at the Manager stand-in.
+	/// </summary>
+	public sealed class PrinterAgentFixture : IDisposable
+	{
+		public readonly ManagerStandIn Manager = new ManagerStandIn();
+		public readonly TaskController Tasks;
+		readonly string m_dir = Path.Combine(Path.GetTempPath(), "printer-" + Guid.NewGuid().ToString("N"));
+		readonly Process m_snmpd;
+
+		public PrinterAgentFixture()
+		{
+			var root = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf")))
+				root = Path.GetDirectoryName(root.TrimEnd('/'));
+			Directory.CreateDirectory(m_dir);
+			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(m_dir, "snmpd.conf"));
+			int port;
+			using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+				port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+			var ready = new ManualResetEventSlim();
+			var psi = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {m_dir}/snmpd.conf udp:127.0.0.1:{port}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			psi.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = m_dir;
+			m_snmpd = Process.Start(psi);
+			m_snmpd.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("NET-SNMP version")) ready.Set(); };
+			m_snmpd.ErrorDataReceived += (s, e) => { };
+			m_snmpd.BeginOutputReadLine();
+			m_snmpd.BeginErrorReadLine();
+			Assert.True(ready.Wait(15000), "snmpd did not start");
+			Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT = port;
+
+			Routing.Instance.AddController("DeviceAPI", Manager);
+			Routing.Instance.AddController("TaskAPI", Manager);
+			RouterAPIFacade.Routing = Routing.Instance;
+			Tasks = new TaskController(new TaskControllerConfig(Routing.Instance));
+		}
+
+		public void Dispose()
+		{
+			Tasks.StopController();
+			if (!m_snmpd.HasExited)
+				m_snmpd.Kill();
+			m_snmpd.WaitForExit(5000);
+			Directory.Delete(m_dir, true);
+		}
+	}
+
+	public class PrinterAgentTests : IClassFixture<PrinterAgentFixture>
+	{
+		readonly PrinterAgentFixture m_agent;
+		ManagerStandIn Manager => m_agent.Manager;
+
+		public PrinterAgentTests(PrinterAgentFixture i_agent)
+		{
+			m_agent = i_agent;
+			while (Manager.Posts.TryTake(out _)) { }
+		}
+
+		string NewInstance(object i_contents)
+		{
+			Manager.Instance = new SubtaskInstanceDTO { InstanceId = Guid.NewGuid(), DeviceId = Manager.Printer.DeviceId, Contents = i_contents as string ?? JsonConvert.SerializeObject(i_contents) };
+			return Manager.Instance.InstanceId.ToString();
+		}
+
+		[Fact]
+		public void DiscoveryFindsTheStandInPrinterInAnAddressRange()
+		{
+			var range = new AddressRange { From = NetUtils.IPv4AddressToLong(IPAddress.Parse("127.0.0.1")), To = NetUtils.IPv4AddressToLong(IPAddress.Parse("127.0.0.2")) };
+			m_agent.Tasks.Start("PrinterDiscovery", NewInstance(new DiscoverySettingsDto { IPv4AddressRanges = new[] { range } }));
+
+			var found = new List<PrinterPostDto>();
+			DiscoveryResultDto result;
+			do
+			{
+				var post = Manager.Next(DiscoveryResultDto.HookerName);
+				result = JsonConvert.DeserializeObject<DiscoveryResultDto>(post.Result);
+				found.AddRange(result.Printers);
+				if (post.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
+					break;
+			} while (true);
+
+			Assert.Equal(2, result.ScanTotal);
+			Assert.Equal(2, result.ScanProgress);
+			var printer = Assert.Single(found);
+			Assert.Equal(IPAddress.Loopback, printer.IPv4Address);
+			Assert.Equal("SN123", printer.SerialNumber);
+			Assert.Equal(Manager.Printer.PhysicalAddress, printer.PhysicalAddress);
+			Assert.Equal(new[] { "Stand-in", "Printer" }, new[] { printer.Manufacturer, printer.ProductName });
+			Assert.Equal("snmpv1", Assert.Single(printer.Credentials).Protocol);
+		}
+
+		[Fact]
+		public void StatusMonitorReadsTheStatusAndAlerts()
+		{
+			m_agent.Tasks.StartDirect("PrinterStatusMonitor", NewInstance(null));
+
+			var post = Manager.Next(DeviceStatusDTO.HookerName);
+			var status = JsonConvert.DeserializeObject<PrinterStatusDto>(JsonConvert.DeserializeObject<DeviceStatusDTO>(post.Result).StatusJson);
+			Assert.NotEqual(DevStatus.Noresponse, status.Status);
+			Assert.Equal(12345u, status.PrtMarkerLifeCount);
+			var alert = Assert.Single(status.Alerts);
+			Assert.Equal("Black Toner Low", alert.PrtAlertDescription);
+			Assert.Equal(2, status.Supplies.Count);
+		}
+
+		[Fact]
+		public void CounterReaderReadsTheLifeCount()
+		{
+			m_agent.Tasks.Start("PrinterCounterReader", Guid.NewGuid().ToString());
+
+			var counter = JsonConvert.DeserializeObject<DeviceCounterDto>(Manager.Next("Counter", 90).Result);
+			Assert.Contains(12345L, counter.Counts.Values);
+		}
+
+		[Fact]
+		public void AttributeUpdateWritesDeviceNameAndLocationOverSnmp()
+		{
+			Manager.Printer.DeviceName = "front-desk";
+			Manager.Printer.Location = "Room 101";
+			m_agent.Tasks.StartDirect("DeviceAttributeUpdate", NewInstance(null));
+
+			var post = Manager.Next("PrinterAttributeUpdate");
+			Assert.Equal(SubtaskInstanceDTO.TaskStatus.COMPLETED, post.Status);
+			var results = JsonConvert.DeserializeObject<List<PrinterAttributeUpdateResult>>(JsonConvert.DeserializeObject<SubtaskResultDTO>(post.Result).Detail);
+			Assert.Equal(new[] { "NoError", "NoError" }, results.Select(r => r.SnmpStatus));
+			var read = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.SnmpParams.CreateSnmpParameters("", JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "public" }), 1, 0).Single();
+			Assert.Equal("front-desk", Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetDeviceName(IPAddress.Loopback, read));
+			Assert.Equal("Room 101", Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetLocation(IPAddress.Loopback, read));
+		}
+	}
+}
