@@ -11,11 +11,14 @@ using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassword;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicyChangePassword;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
+using Selnevel.PelneNex.Protocol.Cpca.Packet;
 using Stubs.AbmDevice;
+using Stubs.CpcaPrinter;
 using Xunit;
 
 namespace Agent.Tests
@@ -40,6 +43,9 @@ namespace Agent.Tests
 				return i_protocol != "snmpv1" ? null : new DeviceAuthInfoDto { DeviceId = i_deviceId, Protocol = i_protocol, Privilege = i_privilege,
 					AuthData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "public" }) };
 			}
+
+			[Routable]
+			public string GetDefaultCredentials(string i_protocol, DeviceAuthInfoDto.AccessPrivilege i_privilege) => "[]";
 		}
 
 		readonly string m_dir = Path.Combine(Path.GetTempPath(), "dcmagent-" + Guid.NewGuid().ToString("N"));
@@ -81,6 +87,24 @@ namespace Agent.Tests
 			var runner = SubtaskFactory.Create(subtask.Name);
 			runner.TaskBase = i_task;
 			return runner.Go(subtask);
+		}
+
+		// A DCM device (its SDS lists DCM) for which the Manager holds no WLS credential: the ability
+		// check stops unauthorized before any DCM call.
+		[Fact]
+		public void AbilityCheckOfADcmDeviceWithoutAWlsCredentialIsUnauthorized()
+		{
+			using (var printer = new CpcaPrinter())
+			using (new SdsDeviceService(new Dictionary<string, string> { { "DCM", "http://127.0.0.1:80/active/DCM" } }, 80))
+			{
+				CpcaPacket.UdpPort = printer.UdpPort;
+				var task = new DcmAbilityAcquireTask { CommSettings = new CommSettingsDTO { Timeout = 2000, Retries = 1 } };
+				var result = Run(task, typeof(DcmAbilityAcquireSubTask), null);
+
+				Assert.Equal(SubtaskResult.StatusCode.Failed, result.Status);
+				var error = Assert.Single(((SubtaskResultDTO)result.Result).Errors);
+				Assert.Equal(SubtaskErrorStr.WlsAuthErrorStr, error.Description);
+			}
 		}
 
 		// The device's service directory (SDS, port 80) lists no SecurityPolicy service: the change
