@@ -51,6 +51,7 @@ namespace Agent.Tests
 		readonly string m_dir = Path.Combine(Path.GetTempPath(), "dcmagent-" + Guid.NewGuid().ToString("N"));
 		readonly Process m_snmpd;
 		readonly DeviceApiOfTheManager m_manager = new DeviceApiOfTheManager();
+		readonly int m_cpcaPort = CpcaPacket.UdpPort;
 
 		public DcmAgentTests()
 		{
@@ -75,6 +76,7 @@ namespace Agent.Tests
 
 		public void Dispose()
 		{
+			CpcaPacket.UdpPort = m_cpcaPort;
 			m_snmpd.Kill();
 			m_snmpd.WaitForExit();
 			Directory.Delete(m_dir, true);
