@@ -86,7 +86,8 @@ namespace Agent.Tests
 		public readonly ManagerStandIn Manager = new ManagerStandIn();
 		public readonly TaskController Tasks;
 		readonly string m_dir = Path.Combine(Path.GetTempPath(), "printer-" + Guid.NewGuid().ToString("N"));
-		readonly Process m_snmpd;
+		readonly int m_port;
+		Process m_snmpd;
 
 		public PrinterAgentFixture()
 		{
@@ -94,25 +95,38 @@ namespace Agent.Tests
 			while (!File.Exists(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf")))
 				root = Path.GetDirectoryName(root.TrimEnd('/'));
 			Directory.CreateDirectory(m_dir);
-			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(m_dir, "snmpd.conf"));
-			int port;
+			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(m_dir, "printer.conf"));
 			using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-				port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-			var ready = new ManualResetEventSlim();
-			var psi = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {m_dir}/snmpd.conf udp:127.0.0.1:{port}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			psi.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = m_dir;
-			m_snmpd = Process.Start(psi);
-			m_snmpd.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("NET-SNMP version")) ready.Set(); };
-			m_snmpd.ErrorDataReceived += (s, e) => { };
-			m_snmpd.BeginOutputReadLine();
-			m_snmpd.BeginErrorReadLine();
-			Assert.True(ready.Wait(15000), "snmpd did not start");
-			Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT = port;
+				m_port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+			m_snmpd = StartPrinter();
+			Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT = m_port;
 
 			Routing.Instance.AddController("DeviceAPI", Manager);
 			Routing.Instance.AddController("TaskAPI", Manager);
 			RouterAPIFacade.Routing = Routing.Instance;
 			Tasks = new TaskController(new TaskControllerConfig(Routing.Instance));
+		}
+
+		Process StartPrinter()
+		{
+			var ready = new ManualResetEventSlim();
+			var psi = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {m_dir}/printer.conf udp:127.0.0.1:{m_port}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			psi.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = m_dir;
+			var snmpd = Process.Start(psi);
+			snmpd.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("NET-SNMP version")) ready.Set(); };
+			snmpd.ErrorDataReceived += (s, e) => { };
+			snmpd.BeginOutputReadLine();
+			snmpd.BeginErrorReadLine();
+			Assert.True(ready.Wait(15000), "snmpd did not start");
+			return snmpd;
+		}
+
+		/// <summary>The stand-in printer going down and up again, as a restart does.</summary>
+		public void RestartPrinter()
+		{
+			m_snmpd.Kill();
+			m_snmpd.WaitForExit(5000);
+			m_snmpd = StartPrinter();
 		}
 
 		public void Dispose()
@@ -190,6 +204,25 @@ namespace Agent.Tests
 
 			var counter = JsonConvert.DeserializeObject<DeviceCounterDto>(Manager.Next("Counter", 90).Result);
 			Assert.Contains(12345L, counter.Counts.Values);
+		}
+
+		[Fact]
+		public void PowerRestartResetsThePrinterOverSnmpAndSeesItComeBack()
+		{
+			m_agent.Tasks.Start("PrinterPower", NewInstance(new RestartContentsDto { Action = RestartContentsDto.RestartAction.Restart }));
+
+			var reset = new Selnevel.PelneNex.Protocol.Snmp.Smop.SmopRequest();
+			reset.Gets.Add(new Selnevel.PelneNex.Protocol.Snmp.Smop.RequestOid("reset", "1.3.6.1.2.1.43.5.1.1.3.1"));
+			var read = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.SnmpParams.CreateSnmpParameters("", JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "public" }), 1, 0).Single();
+			for (int i = 0; i < 60 && reset.GetResponse(IPAddress.Loopback, read).GetOid("reset").GetValueAsString() != "4"; i++)
+				Thread.Sleep(500);
+			Thread.Sleep(6000);
+			m_agent.RestartPrinter();
+
+			var post = Manager.Next("PrinterPower", 120);
+			while (post.Status == SubtaskInstanceDTO.TaskStatus.RUNNING)
+				post = Manager.Next("PrinterPower", 120);
+			Assert.Equal(SubtaskInstanceDTO.TaskStatus.COMPLETED, post.Status);
 		}
 
 		[Fact]
