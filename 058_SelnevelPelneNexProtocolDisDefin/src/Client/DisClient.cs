@@ -15,7 +15,7 @@ namespace Selnevel.PelneNex.Protocol.Dis
     /// over HTTP. The address is the app setting "DisDeviceUrl" ({0} = device address,
     /// {1} = protocol version), by default http://{0}/dsl/device?version={1}.
     /// </summary>
-    public static class DisClient
+    public class DisClient
     {
         private static readonly XmlSerializer s_serializer = new XmlSerializer(typeof(DeviceType));
 
