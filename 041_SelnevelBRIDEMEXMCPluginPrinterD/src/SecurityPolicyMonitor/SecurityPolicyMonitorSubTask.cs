@@ -1,24 +1,12 @@
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
-using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Model.FileManagement;
-using Selnevel.BRIDEMEX.MC.Plugin.Payload.Framwork.Common;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Model.Device;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Model.Information;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.DTO.MA.Task;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Validator;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Validator.Constant;
-using Selnevel.BRIDEMEX.MC.Plugin.Printer.Validator.FeatureValidator;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDCM.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
-using Selnevel.BRIDEMEX.MC.SecuredSystemInfo.API;
 using Newtonsoft.Json;
-using Protocol.Snmp.Mib;
-using Protocol.Wls.Common;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,7 +17,6 @@ using System.Threading.Tasks;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
 using System.Timers;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.File;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 {
@@ -212,7 +199,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 // version must match the logged version, or the run is cancelled and not audited.
                 if (!IsSameVersion(data))
                 {
-                    return CreateCancelResult(SecurityPolicyAuditLogStatus.VersionError);
+                    return CreateCancelResult(SecurityPolicyAuditLogStatus.VersionMismatch);
                 }
 
                 if (!Content.NeedRevise)
@@ -251,7 +238,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             // When it is set, the device's changed count must also match it exactly.
             bool isSpecifiedAndEqual = !Content.DesiredCount.HasValue || (long)log.ChangedCount == Content.DesiredCount;
 
-            return CreateResultDto(log, isEqual && isSpecifiedAndEqual ? SecurityPolicyAuditLogStatus.Consistent : SecurityPolicyAuditLogStatus.Inconsistent);
+            return CreateResultDto(log, isEqual && isSpecifiedAndEqual ? SecurityPolicyAuditLogStatus.NoDifference : SecurityPolicyAuditLogStatus.Differed);
         }
 
         private SubtaskResult ExecuteMonitorAndRevise(
@@ -270,12 +257,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             //if is equal both changed then return success
             if (isEqual && isSpecifiedAndEqual)
             {
-                return CreateResultDto(log, SecurityPolicyAuditLogStatus.Consistent);
+                return CreateResultDto(log, SecurityPolicyAuditLogStatus.NoDifference);
             }
             //if changed count is not equal , return inconsistent ,prevent infinite reboot
             if (!isSpecifiedAndEqual && isEqual)
             {
-                return CreateResultDto(log, SecurityPolicyAuditLogStatus.Inconsistent);
+                return CreateResultDto(log, SecurityPolicyAuditLogStatus.Differed);
             }
 
             // The master policy overwrites the parsed device data in place. From here on, data
@@ -300,10 +287,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             var reviseResult = Revise(dcmfileInfo, data, GetPassword());
             // Only a Success status counts as written. Any other status ends with RevisedFailed
             // and does not reboot.
-            if (reviseResult.DcmJobStatus != DcmJobStatus.Success)
+            if (reviseResult.DcmJobStatus != DcmJobStatus.Succeessed)
             {
                 //revise xml failed , return error revise
-                return CreateResultDto(log, SecurityPolicyAuditLogStatus.RevisedFailed, SubtaskResult.StatusCode.Failed);
+                return CreateResultDto(log, SecurityPolicyAuditLogStatus.DifferedAndReviseError, SubtaskResult.StatusCode.Failed);
             }
 
             // Describes the settings that were sent, before any re-read. It is reported as the
@@ -320,12 +307,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                     var reboot = Reboot();
                     if (!reboot)
                     {
-                        return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
+                        return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRebootError, SubtaskResult.StatusCode.Failed);
                     }
                 }
                 catch
                 {
-                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
+                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRebootError, SubtaskResult.StatusCode.Failed);
                 }
                     
                 // Blocks this thread for up to RebootConfirmTimeout, polling every
@@ -333,7 +320,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 var isConfirmed = deviceRebootConfirmer.Confirm(RebootConfirmPeriod, RebootConfirmTimeout);
                 if (!isConfirmed)
                 {
-                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.RevisedButNotReflect, SubtaskResult.StatusCode.Failed);
+                    return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRebootError, SubtaskResult.StatusCode.Failed);
                 }
             }
 
@@ -355,14 +342,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 
             if (dcmSecurityPolicySettingsV1 == null)
             {
-                return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.Revised);
+                return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRevised);
             }
 
             // A successful read replaces the sent values with what the device actually reports,
             // including its current changed count.
             toLog = CreateSecurityPolicyLogDto(GetSecurityPolicyChangedCount(dcmSecurityPolicySettingsV1), dcmSecurityPolicySettingsV1.ToSecurityPolicy());
 
-            return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.Revised);
+            return CreateRevisedResult(log, toLog, SecurityPolicyAuditLogStatus.DifferedAndRevised);
         }
 
         /// <summary>
@@ -372,14 +359,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
         private SubtaskResult CreateCancelResult(SecurityPolicyAuditLogStatus auditLogStatus)
         {
             var error = new SubtaskResultDTO();
-            error.AddCommonError(SubtaskErrorStatus.SubtaskError, auditLogStatus.ToString());
+            error.AddCommonError(SubtaskErrorStatus.Unexpected, auditLogStatus.ToString());
             return CreateResult(SubtaskResult.StatusCode.Cancel, error);
         }
 
         private SubtaskResult CreateNoMasterResult()
         {
             var error = new SubtaskResultDTO();
-            error.AddCommonError(SubtaskErrorStatus.SubtaskError, DcmSubtaskResultError.GetSecurityPolicyErrorStr);
+            error.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.GetSecurityPolicyErrorStr);
             return new SubtaskResult
             {
                 TaskId = this.DcmSubtask.TaskId,
@@ -393,7 +380,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
         private SubtaskResult CreateErrorResult(Subtask subtask, string errorMessage)
         {
             var error = new SubtaskResultDTO();
-            error.AddCommonError(SubtaskErrorStatus.SubtaskError, errorMessage);
+            error.AddCommonError(SubtaskErrorStatus.Unexpected, errorMessage);
             return new SubtaskResult
             {
                 TaskId = subtask.TaskId,

@@ -1,10 +1,8 @@
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
-using Selnevel.BRIDEMEX.MC.Agent.Commons.Common;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using static Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
 using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.DateTimeUtils;
-using Selnevel.BRIDEMEX.MC.Commons.Http;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons;
