@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Linq;
+using Selnevel.BRIDEMEX.MC.Commons.Crypto;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
+using Selnevel.BRIDEMEX.MC.Node.Log;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using DeviceBaseEntity = Selnevel.BRIDEMEX.MC.Node.DBModel.DeviceBaseEntity;
 
