@@ -12,16 +12,20 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
         const long DefaultMaxRxLength = 100663296;
         const string KeyMaxRxLength = "httpMaxRxLength";
 
+        // Mono's WCF holds a pool thread for each pending receive: the default (100 per CPU) starves
+        // the thread pool, and the service's own async calls (e.g. to the Manager) wait for threads.
         public AgentHttpSelfHostConfiguration(string baseAddress)
             : base(baseAddress)
         {
             MaxReceivedMessageSize = GetMaxRxLength(DefaultMaxRxLength);
+            MaxConcurrentRequests = Math.Max(1, Environment.ProcessorCount / 2);
         }
 
         public AgentHttpSelfHostConfiguration(System.Uri baseAddress)
             : base(baseAddress)
         {
             MaxReceivedMessageSize = GetMaxRxLength(DefaultMaxRxLength);
+            MaxConcurrentRequests = Math.Max(1, Environment.ProcessorCount / 2);
         }
 
         protected override BindingParameterCollection OnConfigureBinding(HttpBinding httpBinding)
