@@ -9,7 +9,6 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using static Selnevel.BRIDEMEX.MC.Agent.Task.SubtaskQueues;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
@@ -28,7 +27,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
         private readonly object m_locker = new object();
         private PrivateMibSettings m_privateMibs;
         private Guid m_deviceId;
-        private bool m_enqueueFinished;
+        private bool m_endMarkerEnded;
         private long m_scanTotal;
         private long m_scanProgress;
         private long m_discovered;
@@ -73,13 +72,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
                 m_scanTotal = targets.Count;
                 s_logger.Info("discovery task {0}: {1} addresses", TaskId, m_scanTotal);
                 foreach (var target in targets.Concat(new[] { string.Empty }))
-                {
-                    lock (m_locker)
-                    {
-                        m_enqueueFinished = target.Length == 0;
-                        Enqueue(new Subtask(TaskId, Guid.NewGuid().ToString(), typeof(PrinterDiscoverySubtask).FullName, target, null), QueueName.ShortTerm);
-                    }
-                }
+                    Enqueue(new Subtask(TaskId, Guid.NewGuid().ToString(), typeof(PrinterDiscoverySubtask).FullName, target, null), QueueName.ShortTerm);
             }
             catch (Exception e)
             {
@@ -105,38 +98,42 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
             }
         }
 
+        /// <summary>
+        /// Counts and posts under the lock: the last to end (all addresses and the end marker)
+        /// completes, after every printer's post.
+        /// </summary>
         protected override bool OnSubtaskEnd(SubtaskResult i_result, bool isLastSubtask)
         {
             var printer = i_result.Result as PrinterPostDto;
-            bool last;
-            DiscoveryResultDto progress;
             lock (m_locker)
             {
-                if (!string.IsNullOrEmpty(i_result.Target))
+                if (string.IsNullOrEmpty(i_result.Target))
+                    m_endMarkerEnded = true;
+                else
                     m_scanProgress++;
                 if (printer != null)
                     m_discovered++;
-                last = isLastSubtask && m_enqueueFinished;
-                progress = new DiscoveryResultDto
+                bool last = m_endMarkerEnded && m_scanProgress == m_scanTotal;
+                if (IsDirect)
                 {
-                    Discovered = m_discovered,
-                    ScanTotal = m_scanTotal,
-                    ScanProgress = m_scanProgress,
-                    Printers = printer != null ? new List<PrinterPostDto> { printer } : new List<PrinterPostDto>()
-                };
-            }
-            if (IsDirect)
-            {
-                if (printer != null)
+                    if (printer != null)
+                        RouterAPIFacade.PostSubtaskResult(DiscoveryResultDto.HookerName, Guid.Parse(TaskId), m_deviceId, null,
+                            SubtaskInstanceDTO.TaskStatus.COMPLETED, JsonConvert.SerializeObject(printer), true);
+                }
+                else if (printer != null || last)
+                {
+                    var progress = new DiscoveryResultDto
+                    {
+                        Discovered = m_discovered,
+                        ScanTotal = m_scanTotal,
+                        ScanProgress = m_scanProgress,
+                        Printers = printer != null ? new List<PrinterPostDto> { printer } : new List<PrinterPostDto>()
+                    };
                     RouterAPIFacade.PostSubtaskResult(DiscoveryResultDto.HookerName, Guid.Parse(TaskId), m_deviceId, null,
-                        SubtaskInstanceDTO.TaskStatus.COMPLETED, JsonConvert.SerializeObject(printer), true);
+                        last ? SubtaskInstanceDTO.TaskStatus.COMPLETED : SubtaskInstanceDTO.TaskStatus.RUNNING, JsonConvert.SerializeObject(progress), false);
+                }
+                return last;
             }
-            else if (printer != null || last)
-            {
-                RouterAPIFacade.PostSubtaskResult(DiscoveryResultDto.HookerName, Guid.Parse(TaskId), m_deviceId, null,
-                    last ? SubtaskInstanceDTO.TaskStatus.COMPLETED : SubtaskInstanceDTO.TaskStatus.RUNNING, JsonConvert.SerializeObject(progress), false);
-            }
-            return last;
         }
     }
 }
