@@ -54,7 +54,7 @@ namespace Selnevel.BRIDEMEX.MC.LocalConfig
 		/// <param name="f">暗号化/復号化処理</param>
 		static byte[] C(string p, byte[] d, Func<Aes, Func<byte[], byte[], ICryptoTransform>> f)
 		{
-			if (d == default) { return new byte[] { }; }
+			if (d == default || d.Length == 0) { return new byte[] { }; }
 			// Key bytes are drawn before IV bytes from one derivation; swapping them changes both.
 			using (var hash = Aes.Create())
 			using (var bytes = Get2898Bytes(p))

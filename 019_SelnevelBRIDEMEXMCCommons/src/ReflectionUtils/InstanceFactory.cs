@@ -41,7 +41,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 				var types = new Dictionary<string, Type>();
 				foreach (var type in assemblies.Where(a => !a.IsDynamic && !a.GlobalAssemblyCache).SelectMany(LoadableTypes))
 				{
-					if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters || type == typeof(T)
+					if (!type.IsClass || type.IsAbstract || type.IsNestedPrivate || type.ContainsGenericParameters || type == typeof(T)
 						|| !Fits(type))
 						continue;
 					var name = m_namer(type);

@@ -1,0 +1,191 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Xunit;
+
+namespace ManagerService.Tests
+{
+	/// <summary>
+	/// The Manager as a user runs it: its build output copied to a temp folder, the loopback ports
+	/// written into its exe config, then `mono-service --no-daemon -l:manager.lock
+	/// ManagementConsoleService.exe`; the first admin is created; stopped by PID.
+	/// </summary>
+	public sealed class ManagerFixture : IDisposable
+	{
+		public const string Password = "Adm1n!Passw0rd#";
+		public readonly string Dir = Path.Combine(Path.GetTempPath(), "manager-" + Guid.NewGuid().ToString("N"));
+		public readonly string Url;
+		public readonly string Cookie;
+		readonly Process m_manager;
+
+		public ManagerFixture()
+		{
+			var output = OutputDir();
+			foreach (var dir in Directory.GetDirectories(output, "*", SearchOption.AllDirectories))
+				Directory.CreateDirectory(dir.Replace(output, Dir));
+			// A run from the build folder leaves its log and database there: the copy starts fresh.
+			foreach (var file in Directory.GetFiles(output, "*", SearchOption.AllDirectories).Where(f => !f.Contains("/Log/") && !f.Contains("/app_data/manager.db") && !f.EndsWith("/app_data/configs.json")))
+				File.Copy(file, file.Replace(output, Dir));
+			int port = FreePort();
+			var exeConfig = Path.Combine(Dir, "ManagementConsoleService.exe.config");
+			File.WriteAllText(exeConfig, File.ReadAllText(exeConfig)
+				.Replace("key=\"HttpPort\" value=\"10080\"", $"key=\"HttpPort\" value=\"{port}\"")
+				.Replace("key=\"WcfHttpPort\" value=\"10081\"", "key=\"WcfHttpPort\" value=\"0\""));
+			Url = $"http://127.0.0.2:{port}/";
+
+			m_manager = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:manager.lock ManagementConsoleService.exe")
+				{ WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			m_manager.BeginOutputReadLine();
+			m_manager.BeginErrorReadLine();
+			var log = Path.Combine(Dir, "Log/manager.log");
+			for (int i = 0; i < 120 && !(File.Exists(log) && File.ReadAllText(log).Contains("manager started")); i++)
+				Thread.Sleep(500);
+
+			try
+			{
+				Assert.Contains("Create the administrator", Send(HttpMethod.Get, "account/signincomponent").Content.ReadAsStringAsync().Result);
+				var created = Send(HttpMethod.Post, "api/v1/accounts/createfirstuser", new { password = Password, email = "admin@example.com" });
+				Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+				Cookie = SignIn(Password);
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		public string SignIn(string i_password)
+		{
+			var response = Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = i_password, returnUrl = "/" });
+			return response.Headers.TryGetValues("Set-Cookie", out var cookies) ? cookies.First().Split(';')[0] : null;
+		}
+
+		/// <summary>A request with the JSON body, the cookie and the headers given.</summary>
+		public HttpResponseMessage Send(HttpMethod i_method, string i_path, object i_body = null, string i_cookie = null, Action<HttpRequestMessage> i_sign = null)
+		{
+			var request = new HttpRequestMessage(i_method, Url + i_path);
+			if (i_body != null || i_method == HttpMethod.Post)
+				request.Content = new StringContent(i_body == null ? "" : JsonConvert.SerializeObject(i_body), System.Text.Encoding.UTF8, "application/json");
+			if (i_cookie != null)
+				request.Headers.Add("Cookie", i_cookie);
+			i_sign?.Invoke(request);
+			using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { Timeout = TimeSpan.FromSeconds(60) })
+				return client.SendAsync(request).Result;
+		}
+
+		public JToken Json(HttpMethod i_method, string i_path, object i_body = null)
+		{
+			var response = Send(i_method, i_path, i_body, Cookie);
+			var text = response.Content.ReadAsStringAsync().Result;
+			Assert.True(response.IsSuccessStatusCode, i_path + ": " + text);
+			return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
+		}
+
+		static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>The Manager's build output (build/Manager/bin/&lt;configuration&gt;/net48).</summary>
+		static string OutputDir()
+		{
+			var root = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(root, "build/Manager")))
+				root = Path.GetDirectoryName(root.TrimEnd('/'));
+			var config = AppDomain.CurrentDomain.BaseDirectory.Contains("/Debug/") ? "Debug" : "Release";
+			return Path.Combine(root, "build/Manager/bin", config, "net48");
+		}
+
+		public void Dispose()
+		{
+			if (!m_manager.HasExited)
+				m_manager.Kill();
+			m_manager.WaitForExit(5000);
+			if (Environment.GetEnvironmentVariable("KEEP_MANAGER_DIR") == null)
+				Directory.Delete(Dir, true);
+		}
+	}
+
+	public class ManagerServiceTests : IClassFixture<ManagerFixture>
+	{
+		readonly ManagerFixture m_manager;
+
+		public ManagerServiceTests(ManagerFixture i_manager)
+		{
+			m_manager = i_manager;
+		}
+
+		[Fact]
+		public void SignInRefusesAWrongPasswordAndSignOutEndsTheSession()
+		{
+			Assert.Null(m_manager.SignIn("wrong"));
+			Assert.Equal(HttpStatusCode.Unauthorized, m_manager.Send(HttpMethod.Get, "api/v1/accounts").StatusCode);
+			Assert.Equal(HttpStatusCode.Found, m_manager.Send(HttpMethod.Get, "", i_cookie: null).StatusCode);
+
+			var cookie = m_manager.SignIn(ManagerFixture.Password);
+			Assert.Contains("Administrator", m_manager.Send(HttpMethod.Get, "api/v1/accounts", i_cookie: cookie).Content.ReadAsStringAsync().Result);
+			Assert.Equal(HttpStatusCode.Found, m_manager.Send(HttpMethod.Post, "api/v1/accounts/signout", new { username = "Administrator" }, cookie).StatusCode);
+			Assert.Equal(HttpStatusCode.Unauthorized, m_manager.Send(HttpMethod.Get, "api/v1/accounts", i_cookie: cookie).StatusCode);
+		}
+
+		[Fact]
+		public void AgentActivatesOnceAndSignsItsRequestsWithTheKeyItGot()
+		{
+			var agent = m_manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1" });
+			var id = (string)agent["agentId"];
+			var message = (string)m_manager.Json(HttpMethod.Get, $"api/v1/agents/{id}/activation");
+			var activation = So.UnPack<AgentActivationMessage>(Convert.FromBase64String(message));
+			var body = new AgentUpdateDTO { AgentId = activation.AgentID, Key = activation.Key, IPAddress = IPAddress.Loopback, HttpPort = 10090, HttpsPort = 10443 };
+
+			var activated = m_manager.Send(HttpMethod.Post, "api/v1/agents/activate/" + id, body);
+			Assert.Equal(HttpStatusCode.OK, activated.StatusCode);
+			var key = Convert.FromBase64String((string)JToken.Parse(activated.Content.ReadAsStringAsync().Result)["key"]);
+			Assert.Equal(HttpStatusCode.Forbidden, m_manager.Send(HttpMethod.Post, "api/v1/agents/activate/" + id, body).StatusCode);
+
+			Action<HttpRequestMessage> sign = r =>
+			{
+				r.Headers.Add("X-Selnevel-CCAID", id);
+				r.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+				r.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(key, r.Method, r.Headers));
+			};
+			Assert.Equal("[]", m_manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + id, i_sign: sign).Content.ReadAsStringAsync().Result);
+			Assert.Equal(HttpStatusCode.Unauthorized, m_manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + id).StatusCode);
+		}
+
+		[Fact]
+		public void RegionIsCreatedRenamedAndDeleted()
+		{
+			var region = m_manager.Json(HttpMethod.Post, "api/v1/region", new { name = "north", iPv4Addresses = new[] { 2130706433L } });
+			var id = (string)region["regionId"];
+			region["name"] = "south";
+			Assert.Equal("south", (string)m_manager.Json(HttpMethod.Post, "api/v1/region/" + id, region)["name"]);
+			Assert.Contains(m_manager.Json(HttpMethod.Get, "api/v1/region"), r => (string)r["regionId"] == id);
+			m_manager.Json(HttpMethod.Delete, "api/v1/region/" + id);
+			Assert.DoesNotContain(m_manager.Json(HttpMethod.Get, "api/v1/region"), r => (string)r["regionId"] == id);
+		}
+
+		[Fact]
+		public void DebugSetsTheLogLevelAndReadsTheLog()
+		{
+			var manager = Guid.Empty;
+			Assert.Equal("Debug", (string)m_manager.Json(HttpMethod.Post, $"api/v1/debug/loglevel/{manager}/Debug"));
+			Assert.Equal("Debug", (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/loglevel/{manager}"));
+			Assert.Contains("manager.log", m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}").ToString());
+			Assert.Contains("manager started", (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}/manager.log"));
+		}
+	}
+}
