@@ -52,7 +52,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 }
             }
 
-            return deviceGroups?.GroupBy(deviceGroup => deviceGroup is StaticDeviceGroup ?  DeviceGroupBase.DeviceGroupType.STATIC : DeviceGroupBase.DeviceGroupType.DYNAMIC).ToDictionary(groupedGroup => groupedGroup.Key, groupedGroup => groupedGroup.ToList());
+            return deviceGroups?.GroupBy(deviceGroup => deviceGroup is StaticDeviceGroup ?  DeviceGroupBase.DeviceGroupType.Static : DeviceGroupBase.DeviceGroupType.Dynamic).ToDictionary(groupedGroup => groupedGroup.Key, groupedGroup => groupedGroup.ToList());
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 }
             }
 
-            return deviceGroups?.GroupBy(deviceGroup => deviceGroup is StaticDeviceGroup ? DeviceGroupBase.DeviceGroupType.STATIC : DeviceGroupBase.DeviceGroupType.DYNAMIC).ToDictionary(groupedGroup => groupedGroup.Key, groupedGroup => groupedGroup.ToList());
+            return deviceGroups?.GroupBy(deviceGroup => deviceGroup is StaticDeviceGroup ? DeviceGroupBase.DeviceGroupType.Static : DeviceGroupBase.DeviceGroupType.Dynamic).ToDictionary(groupedGroup => groupedGroup.Key, groupedGroup => groupedGroup.ToList());
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 var userRegionDto = nodeProvider.GetUserRegionInfo(User.Identity.Name);
 
-                return nodeProvider.GetDeviceGroups().Where(d => CanAccessDeviceGroup(userRegionDto, d, nodeProvider)).GroupBy(deviceGroup => deviceGroup is StaticDeviceGroup ? DeviceGroupBase.DeviceGroupType.STATIC : DeviceGroupBase.DeviceGroupType.DYNAMIC).FirstOrDefault(groupedGroup => groupedGroup.Key == type)?.ToList();
+                return nodeProvider.GetDeviceGroups().Where(d => CanAccessDeviceGroup(userRegionDto, d, nodeProvider)).GroupBy(deviceGroup => deviceGroup is StaticDeviceGroup ? DeviceGroupBase.DeviceGroupType.Static : DeviceGroupBase.DeviceGroupType.Dynamic).FirstOrDefault(groupedGroup => groupedGroup.Key == type)?.ToList();
             }
         }
 
@@ -138,7 +138,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 var deviceGroup = nodeProvider.GetDeviceGroup(deviceGroupId);
 
-                if (deviceGroup == null || ((deviceGroup is StaticDeviceGroup && type != DeviceGroupBase.DeviceGroupType.STATIC) || (deviceGroup is DynamicDeviceGroup && type != DeviceGroupBase.DeviceGroupType.DYNAMIC)))
+                if (deviceGroup == null || ((deviceGroup is StaticDeviceGroup && type != DeviceGroupBase.DeviceGroupType.Static) || (deviceGroup is DynamicDeviceGroup && type != DeviceGroupBase.DeviceGroupType.Dynamic)))
                 {
                     throw new McWebApiException(HttpStatusCode.NotFound, "");
                 }
@@ -666,13 +666,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             try
             {
-                if(type == DeviceGroupBase.DeviceGroupType.STATIC)
+                if(type == DeviceGroupBase.DeviceGroupType.Static)
                 {
                     var deviceGroup = JsonConvert.DeserializeObject<StaticDeviceGroupAndRegions>(JsonConvert.SerializeObject(json));
 
                     return new DeviceGroupAndRegions(deviceGroup.DeviceGroup, deviceGroup.RegionsIds);
                 }
-                else if(type == DeviceGroupBase.DeviceGroupType.DYNAMIC)
+                else if(type == DeviceGroupBase.DeviceGroupType.Dynamic)
                 {
                     var deviceGroup = JsonConvert.DeserializeObject<DynamicDeviceGroupAndRegions>(JsonConvert.SerializeObject(json));
 

@@ -13,6 +13,7 @@ using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Encrypt;
+using JsonEncrypt = Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Encrypt.JsonEncrypt;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
@@ -177,8 +178,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             using (var taskControlProvider = new TaskControlProvider())
             {
                 return string.IsNullOrWhiteSpace(ownerClass)
-                    ? taskControlProvider.GetTasks(null).ToList()
-                    : taskControlProvider.GetTasks(null).Where(t => t.OwnerClass == ownerClass).ToList();
+                    ? taskControlProvider.GetTasks().ToList()
+                    : taskControlProvider.GetTasks().Where(t => t.OwnerClass == ownerClass).ToList();
             }
         }
 
@@ -429,7 +430,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? "en";
             Func<string, string> X = (string key) =>
             {
-                return G10NUtils.L10N.X("base", key, lang);
+                return Commons.G10NUtils.L10N.X("base", key, lang);
             };
 
             ScheduledTask copiedTask;

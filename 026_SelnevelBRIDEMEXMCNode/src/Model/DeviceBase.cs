@@ -45,6 +45,12 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
         [JsonProperty("deviceId")]
         public Guid DeviceId { get; set; } = Guid.NewGuid();
 
+        /// <summary>
+        /// Same value as DeviceId (the id a group member is listed by).
+        /// </summary>
+        [JsonIgnore]
+        public Guid UniqueId => DeviceId;
+
         [JsonProperty("deviceName")]
         public string DeviceName { get; set; }
 

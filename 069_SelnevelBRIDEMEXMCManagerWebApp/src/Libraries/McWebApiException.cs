@@ -33,6 +33,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
             Index = index;
         }
 
+        public McWebApiException(HttpStatusCode code) : this(code, "")
+        {
+        }
+
         public McWebApiException(HttpStatusCode code, string msg) : base(msg)
         {
             Status = code;

@@ -252,7 +252,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.DeviceGroup
         /// </summary>
         private UserRegionDto GenerateUserRegionDto(Filter regionIdFilter)
         {
-            var regions = regionIdFilter.Values.Select(v => new Region { RegionId = new Guid(v) });
+            var regions = regionIdFilter.Values.Select(v => new Node.Model.Region { RegionId = new Guid(v) });
             return new UserRegionDto
             {
                 IsRegionEnable = true,
