@@ -187,5 +187,21 @@ namespace ManagerService.Tests
 			Assert.Contains("manager.log", m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}").ToString());
 			Assert.Contains("manager started", (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}/manager.log"));
 		}
+
+		[Fact]
+		public void ScheduledTaskIsCreatedReadUpdatedAndDeleted()
+		{
+			var task = m_manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", new
+			{
+				ownerClass = "DataCleaner", name = "clean", target = "Manager", useTargetTZ = false, contents = "{}",
+				schedule = new { startDate = "2030-01-01T00:00:00", timezone = "UTC", recurrence = new { frequency = "Hour", interval = 1 } }
+			});
+			var id = (string)task["taskId"];
+			Assert.Equal("clean", (string)m_manager.Json(HttpMethod.Get, "api/v1/tasks/scheduled/" + id)["scheduledTask"]["name"]);
+			task["name"] = "clean hourly";
+			Assert.Equal("clean hourly", (string)m_manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled/" + id, task)["name"]);
+			m_manager.Json(HttpMethod.Delete, "api/v1/tasks/scheduled/" + id);
+			Assert.DoesNotContain(m_manager.Json(HttpMethod.Get, "api/v1/tasks/scheduled"), t => (string)t["taskId"] == id);
+		}
 	}
 }
