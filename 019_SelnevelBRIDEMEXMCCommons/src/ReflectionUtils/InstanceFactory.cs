@@ -6,7 +6,7 @@ using System.Reflection;
 namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 {
 	/// <summary>
-	/// Finds every concrete implementation of T in the assemblies loaded in the AppDomain and
+	/// Finds every concrete implementation of T (but a class's private helpers) in the assemblies loaded in the AppDomain and
 	/// creates them by name; a name is the type's full name.
 	/// </summary>
 	public class InstanceFactory<T> where T : class

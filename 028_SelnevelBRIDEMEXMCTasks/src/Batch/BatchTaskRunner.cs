@@ -72,7 +72,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
                 targetDeviceIds = devices?.Select(d => d.DeviceId);
             }
 
-            // Devices left after the filter are those in the allowed regions and in the Normal
+            // Devices left after the filter are those in the allowed regions and in the Managed
             // state. If none are left, the batch ends as FAIL.
             if (targetDeviceIds == null || !targetDeviceIds.Any()) {
                 s_logger.Info("can not start task since no target devices : batchTask={0}", i_task.TaskId);

@@ -299,7 +299,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner
         }
 
         /// <summary>
-        /// By default, only the task's target devices whose state is Available are used.
+        /// By default, only the task's target devices whose state is Managed are used.
         /// </summary>
         public virtual ICollection<DeviceBase> GetTargetDevices()
         {
