@@ -43,8 +43,6 @@ namespace Agent.Tests
 				SnmpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
 			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Dir, "snmpd.conf"));
 			m_snmpd = Start("snmpd", $"-f -Lo -C -c {Dir}/snmpd.conf udp:127.0.0.1:{SnmpPort}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", Dir));
-			var exeConfig = Path.Combine(Dir, "mcagent.exe.config");
-			File.WriteAllText(exeConfig, File.ReadAllText(exeConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{SnmpPort}\""));
 
 			int managerPort = FreePort(), httpPort = FreePort();
 			m_manager.Prefixes.Add($"http://127.0.0.1:{managerPort}/");
@@ -63,6 +61,11 @@ namespace Agent.Tests
 			var log = Path.Combine(Dir, "Log/mcagent.log");
 			for (int i = 0; i < 60 && !(File.Exists(log) && File.ReadAllText(log).Contains("agent started")); i++)
 				Thread.Sleep(500);
+			if (!File.Exists(log) || !File.ReadAllText(log).Contains("agent started"))
+			{
+				Dispose();
+				throw new TimeoutException("the agent did not start");
+			}
 		}
 
 		/// <summary>The Manager's side of a request: HMAC-signed with the agent's key.</summary>
@@ -145,8 +148,7 @@ namespace Agent.Tests
 				p.WaitForExit(5000);
 			}
 			m_manager.Close();
-			if (Environment.GetEnvironmentVariable("KEEP_AGENT_DIR") == null)
-				Directory.Delete(Dir, true);
+			Directory.Delete(Dir, true);
 		}
 	}
 

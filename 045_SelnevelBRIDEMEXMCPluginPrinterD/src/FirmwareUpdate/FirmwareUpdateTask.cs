@@ -138,17 +138,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
         {
             try
             {
-<<<<<<< HEAD
-                // Completed maps to COMPLETED; Error and any other status map to
+                // Success maps to COMPLETED; Failed and any other status map to
                 // COMPLETED_FAILED.
-                var status = result.Status == SubtaskResult.StatusCode.Completed ? SubtaskInstanceDTO.TaskStatus.COMPLETED :
-                    (result.Status == SubtaskResult.StatusCode.Error ? SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED :
-=======
-                // Completed maps to END_SUCCESS, Error to END_ERROR, and any other status to
-                // END_FAILURE.
                 var status = result.Status == SubtaskResult.StatusCode.Success ? SubtaskInstanceDTO.TaskStatus.COMPLETED :
                     (result.Status == SubtaskResult.StatusCode.Failed ? SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED :
->>>>>>> h/agent
                     SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED);
                 RouterAPIFacade.PostSubtaskResult("FirmwareUpdate", Guid.Parse(result.TaskId), Guid.Parse(result.Target), null, status,
                     JsonConvert.SerializeObject(result.Result), IsDirect);
