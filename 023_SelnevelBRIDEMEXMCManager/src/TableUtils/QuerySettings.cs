@@ -26,7 +26,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
             Percentage,
             Date,
             MacAddress,
-            CategolizedSelect
+            CategolizedSelect,
+            IntegerArray
         }
 
         /// <summary>

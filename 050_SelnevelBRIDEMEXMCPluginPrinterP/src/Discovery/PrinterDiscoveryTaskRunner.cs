@@ -15,7 +15,7 @@ using NLog;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using Selnevel.BRIDEMEX.MC.Commons.Flagger;
-using static Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner;
+using static Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner.ScheduleTaskRunner;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
 {

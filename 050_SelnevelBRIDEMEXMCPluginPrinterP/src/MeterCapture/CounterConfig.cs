@@ -1,6 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.Manager.Core.MA;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
 using Newtonsoft.Json;

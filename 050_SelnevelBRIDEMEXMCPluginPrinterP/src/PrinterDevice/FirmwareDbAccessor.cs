@@ -26,7 +26,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
         /// </summary>
         internal IQueryable<DeviceResourceEntity> GetResources(
             string i_type,
-            ICollection<Filter> filters)
+            ICollection<Filter> filters = null)
         {
 
             // The filters are combined with AND and applied after the ResType match.

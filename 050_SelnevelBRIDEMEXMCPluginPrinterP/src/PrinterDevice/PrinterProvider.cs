@@ -24,9 +24,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
         /// </summary>
         private static int[] InstallableApplicationTypes = new int[]
         {
-            (int)Application.TYPE.FOR_OTHERS,
-            (int)Application.TYPE.ONETOUCH_UTILITY,
-            (int)Application.TYPE.ONETOUCH_UTILITY_ADVANCED_AUTH
+            (int)ApplicationDto.MeapApplicationType.Normal,
+            (int)ApplicationDto.MeapApplicationType.LoginService,
+            (int)ApplicationDto.MeapApplicationType.CpLogin
         };
 
         private readonly PrinterDbAccessor db;
@@ -201,7 +201,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
         {
             var query = from res in db.GetResource()
                         where res.ResType == typeof(Application).Name &&
-                            res.Device.State == (int)Printer.State.Success &&
+                            res.Device.State == (int)DeviceBase.DeviceState.Managed &&
                             InstallableApplicationTypes.Contains(res.Num3)
                         select res;
             // Rows are grouped by Str0 and Str2, which are the same fields GetApplication matches
@@ -237,7 +237,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
             var deviceIds = GetDeviceIds(deviceFilters, i_take: int.MaxValue);
             var query = from res in db.GetResourceWithoutDeviceEntity()
                         where res.ResType == typeof(Application).Name &&
-                            res.Device.State == (int)Printer.State.Success &&
+                            res.Device.State == (int)DeviceBase.DeviceState.Managed &&
                             InstallableApplicationTypes.Contains(res.Num3)
                         select res;
             // Device ids are matched in memory, so every application resource row is loaded before
@@ -265,7 +265,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
             // condition, so an application held only by devices in other states is still returned,
             // with a count of 0.
             var count = db.GetResource().Count(res => res.ResType == typeof(Application).Name &&
-                        res.Device.State == (int)Printer.State.Success &&
+                        res.Device.State == (int)DeviceBase.DeviceState.Managed &&
                         res.Str0 == appId &&
                         res.Str2 == version &&
                         (res.Num3 == 0 ||
@@ -341,7 +341,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice
         private ApplicationType ConvertApplicationType(ApplicationDto.MeapApplicationType appType)
         {
             // Every type other than StandardApplication maps to LoginApplication.
-            if (appType == ApplicationDto.MeapApplicationType.StandardApplication)
+            if (appType == ApplicationDto.MeapApplicationType.Normal)
                 return ApplicationType.Application;
             else
                 return ApplicationType.LoginApplication;

@@ -1,4 +1,4 @@
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor.Input;
+using static Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor.Input;
 using System;
 using System.Collections.Generic;
 using System.IO;

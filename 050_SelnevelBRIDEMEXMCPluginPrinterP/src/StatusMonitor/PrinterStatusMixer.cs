@@ -5,7 +5,6 @@ using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using NLog;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.LocalConfig;
 using System.Collections.Generic;
 using System.Linq;
 using MathNet.Numerics;

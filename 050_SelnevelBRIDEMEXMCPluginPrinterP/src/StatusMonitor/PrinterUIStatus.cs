@@ -1,6 +1,5 @@
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Web;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Classes;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

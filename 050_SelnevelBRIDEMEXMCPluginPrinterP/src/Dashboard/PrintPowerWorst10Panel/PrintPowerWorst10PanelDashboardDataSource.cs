@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.G10NUtils;
-using Selnevel.BRIDEMEX.MC.Manager.Task;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;

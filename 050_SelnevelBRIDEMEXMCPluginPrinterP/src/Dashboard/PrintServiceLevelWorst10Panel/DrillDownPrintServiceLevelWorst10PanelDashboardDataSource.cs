@@ -3,7 +3,6 @@ using Selnevel.BRIDEMEX.MC.Dashboard;
 using Selnevel.BRIDEMEX.MC.Dashboard.Model;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintServiceLevelPanel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintWorst10PanelBase;
 using Newtonsoft.Json;
 using System;

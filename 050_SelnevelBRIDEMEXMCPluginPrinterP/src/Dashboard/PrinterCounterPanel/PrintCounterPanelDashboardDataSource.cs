@@ -4,7 +4,6 @@ using Selnevel.BRIDEMEX.MC.Dashboard.Model;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintServiceLevelPanel;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device;
 using Newtonsoft.Json;
 using System;

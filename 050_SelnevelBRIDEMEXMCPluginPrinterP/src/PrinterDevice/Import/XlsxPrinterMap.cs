@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using Selnevel.BRIDEMEX.MC.Manager.Import;
-using Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase;
+using static Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice.Model;
 
