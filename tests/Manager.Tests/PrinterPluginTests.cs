@@ -1,7 +1,12 @@
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Manager.Notice;
 using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor;
+using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -40,6 +45,42 @@ namespace Manager.Tests
 			NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { dto }));
 			using (var node = new NodeProvider())
 				Assert.Equal("renamed", node.GetDevices().Single(d => d.SerialNumber == "SN0001").DeviceName);
+		}
+
+		internal static Guid AddPrinter(string serial, string ipv4)
+		{
+			NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { NewPrinter(serial, ipv4) }));
+			using (var node = new NodeProvider())
+				return node.GetDevices().Single(d => d.SerialNumber == serial).DeviceId;
+		}
+
+		[Fact]
+		public void AgentsStatusReportIsStoredAndFiresTheMatchingRule()
+		{
+			var id = AddPrinter("SN0002", "127.0.0.32");
+			using (var sink = new WebhookSink("PrinterJam", null))
+			{
+				using (var rules = new NotificationRuleProvider())
+					rules.SetNotification(new PrinterUiNotificationRule
+					{
+						Category = PrinterStatus.RuleCategory, Name = "jam", Sender = "Webhook", Destination = "PrinterJam", Subject = "jam at $DEVICENAME", Message = "", Language = "en", Options = new Dictionary<string, bool>(),
+						UiConditions = new[] { new UiCondition { Event = new ErrorEvent { Type = ErrorEvent.EventType.Occured },
+							Conditions = new[] { new ConditionItem { Name = "AlertCode", Operation = "Equal", Values = new[] { "8" } } } } }
+					}.ToNotificationRule());
+
+				var status = new PrinterStatusDto { Status = DevStatus.Up, Alerts = { new AlertDto { PrtAlertCode = 8, PrtAlertSeverityLevel = 3, PrtAlertTrainingLevel = 3, PrtAlertGroup = 13 } } };
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Status", Result = JsonConvert.SerializeObject(
+					new DeviceStatusDTO { Mixer = PrinterStatusDto.MixerName, ReceivedDate = DateTime.UtcNow, StatusJson = JsonConvert.SerializeObject(status) }) });
+
+				var (ev, _, body) = sink.Receive();
+				Assert.Equal("PrinterJam", ev);
+				Assert.Contains("jam at printer SN0002", body);
+				using (var node = new NodeProvider())
+				{
+					Assert.Equal(DevStatus.Up, node.GetLastDeviceStatus(id).Status);
+					Assert.Equal(new[] { 8 }, node.GetDeviceAlerts(id));
+				}
+			}
 		}
 	}
 }
