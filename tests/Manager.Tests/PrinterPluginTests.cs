@@ -82,5 +82,23 @@ namespace Manager.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void PrinterCountersBecomeDailyCounters()
+		{
+			var id = AddPrinter("SN0003", "127.0.0.33");
+			var day = new DateTime(2026, 3, 2, 9, 0, 0);
+			foreach (var (at, total, color) in new[] { (day, 1000L, 400L), (day.AddHours(3), 1150L, 450L), (day.AddHours(6), 1200L, 470L) })
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(
+					new DeviceCounterDto { Reducer = "Printer", AtUtc = at, AtLocal = at, Counts = new Dictionary<string, long> { { "C00", total }, { "C01", color } } }) });
+
+			using (var node = new NodeProvider())
+			{
+				var daily = node.GetDeviceDailyCounters(id).Single();
+				Assert.Equal(day.Date, daily.Date);
+				Assert.Equal(200L, daily.Counts[0]);
+				Assert.Equal(70L, daily.Counts[1]);
+			}
+		}
 	}
 }
