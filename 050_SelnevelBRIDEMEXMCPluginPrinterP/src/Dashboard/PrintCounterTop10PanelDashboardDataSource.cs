@@ -58,7 +58,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard
                     return JsonConvert.SerializeObject(Array.Empty<PrintCounterPanelData>());
                 }
 
-                if (typeOfType == NodeProvider.TypeOfId.Site)
+                if (typeOfType == NodeProvider.TypeOfId.Region)
                 {
                     // A site outside the user's regions returns nothing, so a site id in the
                     // settings cannot widen what the user sees.
@@ -102,7 +102,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard
                 // Any other counter type falls through to the empty list at the end.
                 switch (setting.PrintCounterType)
                 {
-                    case PrintCounterType.ColorVsMono:
+                    case PrintCounterType.ColorVsWhiteBlack:
                         var dataColor = PrintDashboardHelper.MakeColorData(pieData, Language);
                         return JsonConvert.SerializeObject(dataColor);
                     case PrintCounterType.OneSideVsTwoSides:

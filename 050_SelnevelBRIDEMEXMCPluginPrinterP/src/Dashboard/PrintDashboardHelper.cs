@@ -26,11 +26,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard
             DateTime startDate, endDate;
             switch (frequency)
             {
-                case Frequency.DAY:
+                case Frequency.Daily:
                     startDate = new DateTime(date.Date.Year, date.Date.Month, date.Date.Day, 0, 0, 0);
                     endDate = startDate.AddDays(1);
                     break;
-                case Frequency.WEEK:
+                case Frequency.Weekly:
                     // Weeks start on Sunday because DayOfWeek counts Sunday as 0, e.g. a Wednesday
                     // steps back 3 days.
                     startDate = date.AddDays(0 - (int)date.DayOfWeek);
@@ -39,7 +39,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard
                     startDate = new DateTime(startDate.Date.Year, startDate.Date.Month, startDate.Date.Day, 0, 0, 0);
                     endDate = startDate.AddDays(7);
                     break;
-                case Frequency.MONTH:
+                case Frequency.Monthly:
                     // Month start keeps exact month lengths, since AddMonths(1) gives the next
                     // first day.
                     startDate = new DateTime(date.Date.Year, date.Date.Month, 1, 0, 0, 0); ;

@@ -85,7 +85,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
             return query.Filters.FirstOrDefault(f => f.Name == columnName);
         }
 
-        public static Filter GetRegionFilterInQuery(Query query)
+        public static Filter GetRegionFilterInQuery(this Query query)
         {
             return GetRegionFilterInQuery(query, DefaultRegionIdColumn);
         }
@@ -255,7 +255,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
             return query;
         }
 
-        public static Query MergeRegionFilter(Query query, IEnumerable<Guid> regionIds)
+        public static Query MergeRegionFilter(this Query query, IEnumerable<Guid> regionIds)
         {
             return MergeRegionFilter(query, regionIds, DefaultRegionIdColumn);
         }
@@ -295,7 +295,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
             return new Filter {Name = columnName, Operation = Filter.Op.In, Values = ids.ToArray()};
         }
 
-        public static Query GenerateQueryByUserRegion(UserRegionDto userRegionDto)
+        public static Query GenerateQueryByUserRegion(this UserRegionDto userRegionDto)
         {
             return GenerateQueryByUserRegion(userRegionDto, DefaultRegionIdColumn);
         }

@@ -58,7 +58,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintCount
                 });
                 if (data.Any())
                 {
-                    if (settings.PrintCounterType == PrintCounterType.ColorVsMono)
+                    if (settings.PrintCounterType == PrintCounterType.ColorVsWhiteBlack)
                     {
                         return
                             JsonConvert.SerializeObject(
@@ -85,7 +85,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintCount
             string counter1 = "";
             string counter2 = "";
             // For any other counter type both series names stay empty strings.
-            if (type == PrintCounterType.ColorVsMono)
+            if (type == PrintCounterType.ColorVsWhiteBlack)
             {
                 counter1 = L10N.X("printer", "print-counter-panel.counter.color", lang);
                 counter2 = L10N.X("printer", "print-counter-panel.counter.white.black", lang);

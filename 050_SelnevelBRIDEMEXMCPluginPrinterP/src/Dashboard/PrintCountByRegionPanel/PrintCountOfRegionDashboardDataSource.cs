@@ -59,7 +59,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintCount
             var dateList = timeFrequency.MakeTimePeriods().Reverse();
             var labelList = dateList.Select(x => timeFrequency.ToL10n(x));
 
-            if (settings.PrintCounterType == PrintCounterType.ColorVsMonochrome)
+            if (settings.PrintCounterType == PrintCounterType.ColorVsWhiteBlack)
                 return JsonConvert.SerializeObject(PrintDashboardHelper.MakeColorData(dateList, labelList, data, Language));
             else if (settings.PrintCounterType == PrintCounterType.OneSideVsTwoSides)
                 return JsonConvert.SerializeObject(PrintDashboardHelper.MakeSideData(dateList, labelList, data, Language));

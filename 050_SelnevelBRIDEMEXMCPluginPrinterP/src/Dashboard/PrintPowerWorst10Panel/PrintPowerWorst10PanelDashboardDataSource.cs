@@ -36,7 +36,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintPower
         private static readonly IDictionary<PowerSummaryType, Func<PowerSummariesPerDeviceAndFrequency, long?>> SumFunctions = new Dictionary<PowerSummaryType, Func<PowerSummariesPerDeviceAndFrequency, long?>>
         {
             { PowerSummaryType.NoResponse, summary => summary.PowerNoResponseMinutes },
-            { PowerSummaryType.Down, summary => summary.PowerOffMinutes }
+            { PowerSummaryType.NoResponseOrDown, summary => summary.PowerOffMinutes }
         };
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintPower
         private static readonly IDictionary<PowerSummaryType, Expression<Func<DeviceDailyStatusSummaryEntity, long?>>> SumExpressions = new Dictionary<PowerSummaryType, Expression<Func<DeviceDailyStatusSummaryEntity, long?>>>
         {
             { PowerSummaryType.NoResponse, summary => summary.StatusNoresponseMinutes ?? 0 },
-            { PowerSummaryType.Down, summary => (summary.StatusNoresponseMinutes ?? 0) + (summary.StatusDownMinutes ?? 0) }
+            { PowerSummaryType.NoResponseOrDown, summary => (summary.StatusNoresponseMinutes ?? 0) + (summary.StatusDownMinutes ?? 0) }
         };
         #endregion
 
@@ -140,7 +140,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintPower
 
                 // Down shows two series, no-response and down-only, which together add up to the
                 // full off time.
-                case PowerSummaryType.Down:
+                case PowerSummaryType.NoResponseOrDown:
                     seriesList.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.PowerNoResponseMinutes", Language), GetCounter(noResponse, allPower)));
                     seriesList.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.PowerDownMinutes", Language), GetCounter(down, allPower)));
                     break;

@@ -21,11 +21,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintServi
         /// </summary>
         private static readonly IDictionary<StatusSummaryType, System.Linq.Expressions.Expression<Func<DeviceDailyStatusSummaryEntity, long?>>> SumExpressions =
                     new Dictionary<StatusSummaryType, System.Linq.Expressions.Expression<Func<DeviceDailyStatusSummaryEntity, long?>>>{
-                        {StatusSummaryType.CriticalOnly,
+                        {StatusSummaryType.ServiceCall,
                             (summary => summary.LevelCriticalMinutes ?? 0)},
-                        {StatusSummaryType.CriticalAndError,
+                        {StatusSummaryType.ServiceCallOrError,
                             (summary => (summary.LevelCriticalMinutes ?? 0) + (summary.LevelErrorMinutes ?? 0))},
-                        {StatusSummaryType.CriticalErrorWarning,
+                        {StatusSummaryType.ServiceCallOrErrorOrWarning,
                             (summary => (summary.LevelCriticalMinutes ?? 0) +(summary.LevelErrorMinutes ?? 0) + (summary.LevelWarningMinutes ?? 0))}
                     };
 
@@ -36,9 +36,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintServi
         /// </summary>
         private static readonly IDictionary<StatusSummaryType, Func<StatusSummariesPerDeviceAndFrequency, long?>> SumFunctions =
             new Dictionary<StatusSummaryType, Func<StatusSummariesPerDeviceAndFrequency, long?>>{
-                {StatusSummaryType.CriticalOnly, (summary => (long)summary.LevelCriticalMinutes)},
-                {StatusSummaryType.CriticalAndError, (summary => (long)summary.LevelErrorMinutes)},
-                {StatusSummaryType.CriticalErrorWarning, (summary => (long)summary.LevelWarningMinutes)}
+                {StatusSummaryType.ServiceCall, (summary => (long)summary.LevelCriticalMinutes)},
+                {StatusSummaryType.ServiceCallOrError, (summary => (long)summary.LevelErrorMinutes)},
+                {StatusSummaryType.ServiceCallOrErrorOrWarning, (summary => (long)summary.LevelWarningMinutes)}
             };
    
         public PrintServiceLevelWorst10PanelDashboardDataSource(string lang, string userName) : base(lang, userName) {
@@ -157,14 +157,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintServi
             var warningMinutes = deviceAndStatusSummaries.LevelWarningMinutes - deviceAndStatusSummaries.LevelErrorMinutes;
             
             switch (stype) {
-                case StatusSummaryType.CriticalOnly:
+                case StatusSummaryType.ServiceCall:
                     result.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.LevelCriticalMinutes",Language),GetCounter(criticalMinutes, totalMinutes)));
                     break;
-                case StatusSummaryType.CriticalAndError:
+                case StatusSummaryType.ServiceCallOrError:
                     result.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.LevelCriticalMinutes", Language), GetCounter(criticalMinutes, totalMinutes)));
                     result.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.LevelErrorMinutes", Language), GetCounter(errorMinutes, totalMinutes)));
                     break;
-                case StatusSummaryType.CriticalErrorWarning:
+                case StatusSummaryType.ServiceCallOrErrorOrWarning:
                     result.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.LevelCriticalMinutes", Language), GetCounter(criticalMinutes, totalMinutes)));
                     result.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.LevelErrorMinutes", Language), GetCounter(errorMinutes, totalMinutes)));
                     result.Add(new PrintCountData(L10N.X("base", "report.status.summary.detail.type.LevelWarningMinutes", Language), GetCounter(warningMinutes, totalMinutes)));

@@ -63,7 +63,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrintWorst
 
                 // A site must lie within the user's regions; it then becomes a region filter and
                 // the group id is cleared.
-                if (typeOfType == NodeProvider.TypeOfId.Site)
+                if (typeOfType == NodeProvider.TypeOfId.Region)
                 {
                     if (!RegionUtils.RegionInUserRegions(deviceGroupId, userRegion, provider))
                     {

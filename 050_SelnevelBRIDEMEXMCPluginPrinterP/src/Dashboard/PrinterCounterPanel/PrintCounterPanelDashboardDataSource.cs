@@ -53,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrinterCou
                     return JsonConvert.SerializeObject(Array.Empty<PrintCounterPanelData>()); //No Permission
                 }
 
-                if (typeId == NodeProvider.TypeOfId.Group)
+                if (typeId == NodeProvider.TypeOfId.Region)
                 {
                     if (!RegionUtils.RegionInUserRegions(deviceGroupId, regionInfo, provider))
                     {
@@ -71,7 +71,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrinterCou
                     for (var i = 0; i < 3; ++i) //Query 3 Years Data
                     {
                         deviceCounterSummaries = settings.DeviceId == Guid.Empty
-                            ? provider.GetCounterSummariesByFrequency("Printer", settings.Frequency, endDate, deviceGroupId, regionFilter).ToList()
+                            ? provider.GetCounterSummariesByFrequency("Printer", settings.Frequency, endDate, deviceGroupId, regionFilter == null ? null : new[] { regionFilter }).ToList()
                             : provider.GetCounterSummariesOfDeviceByFrequency(settings.DeviceId, settings.Frequency, endDate).ToList();
 
                         counters.Add(deviceCounterSummaries);
@@ -83,7 +83,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrinterCou
                     return JsonConvert.SerializeObject(CountersToGroupedPanelData(counters, startYear));
                 }
                 deviceCounterSummaries = settings.DeviceId == Guid.Empty
-                    ? provider.GetCounterSummariesByFrequency("Printer", settings.Frequency, endDate, deviceGroupId, regionFilter).ToList()
+                    ? provider.GetCounterSummariesByFrequency("Printer", settings.Frequency, endDate, deviceGroupId, regionFilter == null ? null : new[] { regionFilter }).ToList()
                      : provider.GetCounterSummariesOfDeviceByFrequency(settings.DeviceId, settings.Frequency, endDate).ToList();
             }
 
@@ -91,7 +91,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrinterCou
             timePeriods = timeFrequency.MakeTimePeriods().Reverse();
             timePeriodsL10n = timePeriods.Select(x => timeFrequency.ToL10n(x));
 
-            if (settings.PrintCounterType == PrintCounterType.Color)
+            if (settings.PrintCounterType == PrintCounterType.ColorVsWhiteBlack)
             {
                 return JsonConvert.SerializeObject(PrintDashboardHelper.MakeColorData(timePeriods, timePeriodsL10n, deviceCounterSummaries, Language));
             }
