@@ -2,6 +2,7 @@ using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.Notice;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor;
+using Dashboard = Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
 using Newtonsoft.Json;
@@ -99,6 +100,21 @@ namespace Manager.Tests
 				Assert.Equal(200L, daily.Counts[0]);
 				Assert.Equal(70L, daily.Counts[1]);
 			}
+		}
+
+		[Fact]
+		public void PrintCounterPanelShowsTheDaysColorAndBlackWhitePagesOfTheUsersPrinters()
+		{
+			var id = AddPrinter("SN0004", "127.0.44.10");
+			Seed.RegionAndUser("print floor", "127.0.44", "print-viewer");
+			var today = DateTime.Now.Date;
+			foreach (var (at, total, blackWhite) in new[] { (today.AddMinutes(1), 500L, 300L), (today.AddMinutes(2), 560L, 340L) })
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(
+					new DeviceCounterDto { Reducer = "Printer", AtUtc = at.ToUniversalTime(), AtLocal = at, Counts = new Dictionary<string, long> { { "C00", total }, { "C03", blackWhite } } }) });
+
+			var settings = "{\"deviceGroupId\":\"" + Guid.Empty + "\",\"printCounterType\":\"ColorVsWhiteBlack\",\"frequency\":\"Daily\"}";
+			var days = JsonConvert.DeserializeObject<List<Dashboard.PrintCounterPanelData>>(Seed.PanelData("PrintCounterPanel", "print-viewer", settings));
+			Assert.Equal(new[] { 20.0, 40.0 }, days.Last().Series.Select(v => v.Value));
 		}
 	}
 }
