@@ -157,7 +157,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                             agent = provider.GetAgent(i_in.AgentId);
                         }
 
-                        Scheduler.SendAgentNotification(agent, notification);
+                        Scheduler.Scheduler.SendAgentNotification(agent, notification);
                     }
 
                     // run comlemental postprocesses
@@ -242,14 +242,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                                     nodeProvider.RemoveDevice(savedPrinter.DeviceId);
                                     // Only the in-memory state is set; it is read below for the
                                     // count.
-                                    savedPrinter.State = DeviceBase.DeviceState.UNMANAGED;
+                                    savedPrinter.State = DeviceBase.DeviceState.Removed;
                                 }
                             } else if (Flagger.IsEnabled(FlagRenmevik))
                             {
                                 if (savedPrinter.Manufacturer.ToLowerInvariant() != "selnevel")
                                 {
                                     nodeProvider.RemoveDevice(savedPrinter.DeviceId);
-                                    savedPrinter.State = DeviceBase.DeviceState.UNMANAGED;
+                                    savedPrinter.State = DeviceBase.DeviceState.Removed;
                                 }
                             }
                         }
@@ -268,7 +268,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                             }
 
                             // A printer counts once, as unmanaged or as added, never both.
-                            if (savedPrinter.State == DeviceBase.DeviceState.UNMANAGED)
+                            if (savedPrinter.State == DeviceBase.DeviceState.Removed)
                             {
                                 ++unmanagedCount;
                             }

@@ -15,7 +15,7 @@ using NLog;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using Selnevel.BRIDEMEX.MC.Commons.Flagger;
-using static Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner.ScheduleTaskRunner;
+using Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
 {

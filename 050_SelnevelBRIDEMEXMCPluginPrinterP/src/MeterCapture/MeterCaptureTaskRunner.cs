@@ -115,7 +115,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             i_task,
                             taskInstance,
                             SubtaskInstanceDTO.TaskStatus.CANCELED,
-                            ScheduleTaskRunner.ScheduleTaskErrMsg.NoTargetDevice,
+                            Tasks.ScheduleTaskRunner.ScheduleTaskErrMsg.NoTargetDevice,
                             string.Empty);
                         return;
                     }
@@ -141,7 +141,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             i_task,
                             taskInstance,
                             SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
-                            ScheduleTaskRunner.ScheduleTaskErrMsg.TaskContentValidation,
+                            Tasks.ScheduleTaskRunner.ScheduleTaskErrMsg.TaskContentValidation,
                             "can not start task since task content is invalid");
 
                         return;
@@ -156,7 +156,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             i_task,
                             taskInstance,
                             SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
-                            ScheduleTaskRunner.ScheduleTaskErrMsg.TaskContentValidation,
+                            Tasks.ScheduleTaskRunner.ScheduleTaskErrMsg.TaskContentValidation,
                             "can not start task since task content is invalid");
 
                         return;
@@ -189,7 +189,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                             i_task,
                             taskInstance,
                             SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
-                            ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
+                            Tasks.ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
                             "can not start task since TableSetting of metercauture can not be created");
 
                         return;
@@ -225,7 +225,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
 
                     string dataOfMCD;
                     using (var sr = new StreamReader(ExportFromMCD(
-                        new Query(filterPI), ExportAs.Csv).Stream))
+                        new Query(filterPI), ExportAs.CSV).Stream))
                     {
                         dataOfMCD = sr.ReadToEnd();
                     }
@@ -254,7 +254,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                                    i_task,
                                    taskInstance,
                                    SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
-                                   ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
+                                   Tasks.ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
                                    "task failed since file IO error when create temporary file for mail attachment");
 
                             return;
@@ -325,7 +325,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
             // applied.
             var targetDevices = taskProvider
                             .GetTaskTargetDevices(scheduledTask.TaskId)
-                            .Where(d => d.State == DeviceBase.DeviceState.normal);
+                            .Where(d => d.State == DeviceBase.DeviceState.Managed);
 
             if (!scheduledTask.AnyRegion)
             {
@@ -424,7 +424,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                        task,
                        taskInstance,
                        SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
-                       ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
+                       Tasks.ScheduleTaskRunner.ScheduleTaskErrMsg.Others,
                        "error occur when search files in temporary folder");
 
                 return result;

@@ -17,7 +17,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner
 		{
 			if (name.ToLowerInvariant() == "privatemibsettings")
 			{
-				return JsonConvert.SerializeObject(Resource.Strategies.GetStrategies(s_strategiesDirectory));
+				return JsonConvert.SerializeObject(ManagerCore.Resource.Strategies.GetStrategies(s_strategiesDirectory));
 			}
 
 			return null;

@@ -129,7 +129,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner
 					},
 				};
 
-				Selnevel.BRIDEMEX.MC.Manager.Scheduler.SendAgentNotification(agent, notification);
+				Selnevel.BRIDEMEX.MC.Scheduler.Scheduler.SendAgentNotification(agent, notification);
 			}
 		}
         #endregion

@@ -49,7 +49,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Application
                 sort = new Sort("Device.DeviceName", true);
             }
 
-            return def.DataSourceSettings.ExportFrom(new Query(sort: sort), ConvertFileFormatToExportAs(commons.Format))
+            return def.DataSourceSettings.ExportFrom(new Query(Sort: sort), ConvertFileFormatToExportAs(commons.Format))
                       .Stream;
         }
     }

@@ -31,7 +31,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Supply
                 JsonConvert.SerializeObject(regions)
             );
             // Rows are always sorted ascending by device name, whatever the settings hold.
-            return def.DataSourceSettings.ExportFrom(new Query(sort: new Sort("DeviceName", true)), ConvertFileFormatToExportAs(commons.Format)).Stream;
+            return def.DataSourceSettings.ExportFrom(new Query(Sort: new Sort("DeviceName", true)), ConvertFileFormatToExportAs(commons.Format)).Stream;
         }
     }
 }
