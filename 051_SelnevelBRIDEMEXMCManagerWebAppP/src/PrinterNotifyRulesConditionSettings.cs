@@ -8,8 +8,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
     using Manager.TableUtils;
     using Newtonsoft.Json;
     using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor;
-    using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor.Alert;
-    using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor.PrinterUIStatus;
+    using static Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor.Alert;
+    using static Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor.PrinterUIStatus;
 
     #endregion
 
@@ -95,7 +95,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
                             FilterSettings.FilterType.MultiSelectCheckbox,
                             "AlertCode",
                             X(DialogRelatedPath + "alert-code"),
-                            Alerts.MakeFilterParams(lang)),
+                            Alert.MakeFilterParams(lang)),
 
                         new ConditionSettings(
                             FilterSettings.FilterType.NumericRange,

@@ -27,7 +27,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
             Date,
             MacAddress,
             CategolizedSelect,
-            IntegerArray
+            IntegerArray,
+            NumericRange,
+            MultiSelect,
+            MultiSelectCheckbox
         }
 
         /// <summary>

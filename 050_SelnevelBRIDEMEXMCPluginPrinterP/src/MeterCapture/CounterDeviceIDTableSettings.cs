@@ -17,7 +17,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
         protected override void BuildSettings()
         {
             Table(
-                Column<Guid>(x => x.DeviceId, "deviceId", dbIsNeeded: true)
+                Column<Guid>(x => x.DeviceId, "deviceId")
             );
         }
     }

@@ -71,10 +71,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
         {
             var columnSettings = new List<ColumnSettings>
             {
-                Column<string>(x => x.DeviceName, X("device.deviceName"), allowFilter: true),
-                Column<string>(x => x.SerialNumber, X("device.serialNumber"), allowFilter: true),
-                Column<string>(x => x.ProductName, X("device.productName"), allowFilter: true),
-                Column<string>(x => x.Manufacturer, X("device.manufacturer"), allowFilter: true),
+                Column<string>(x => x.DeviceName, X("device.deviceName"), Query: Query(null, Filter: new FilterSettings(FilterSettings.FilterType.String))),
+                Column<string>(x => x.SerialNumber, X("device.serialNumber"), Query: Query(null, Filter: new FilterSettings(FilterSettings.FilterType.String))),
+                Column<string>(x => x.ProductName, X("device.productName"), Query: Query(null, Filter: new FilterSettings(FilterSettings.FilterType.String))),
+                Column<string>(x => x.Manufacturer, X("device.manufacturer"), Query: Query(null, Filter: new FilterSettings(FilterSettings.FilterType.String))),
             };
 
             if (!ExcludeIpAddr)

@@ -1,4 +1,3 @@
-using Selnevel.BRIDEMEX.MC.Commons.Extensions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;

@@ -1,4 +1,3 @@
-using Selnevel.BRIDEMEX.MC.Commons.Extensions;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
