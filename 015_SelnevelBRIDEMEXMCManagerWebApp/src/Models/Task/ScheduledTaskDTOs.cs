@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 
 namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task
@@ -17,8 +18,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task
             RegionIds = i_regionIds;
         }
 
+        [JsonProperty(PropertyName = "scheduledTask")]
         public ScheduledTask ScheduledTask { get; set; }
 
+        [JsonProperty(PropertyName = "regionIds")]
         public ICollection<Guid> RegionIds { get; set; }
     }
 
@@ -28,8 +31,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task
     /// </summary>
     public class ScheduledTaskWithTargetsAndRegionsDto
     {
+        [JsonProperty(PropertyName = "scheduledTaskAndTargets")]
         public ScheduledTaskAndTargets ScheduledTaskAndTargets { get; set; }
 
+        [JsonProperty(PropertyName = "regionIds")]
         public ICollection<Guid> RegionIds { get; set; }
     }
 
@@ -38,8 +43,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task
     /// </summary>
     public class ScheduledTaskAndTargets
     {
+        [JsonProperty(PropertyName = "scheduledTask")]
         public ScheduledTask ScheduledTask { get; set; }
 
+        [JsonProperty(PropertyName = "targets")]
         public IDictionary<TaskTargetNode.TargetType, ICollection<Guid>> Targets { get; set; }
     }
 
@@ -56,8 +63,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task
             TargetDeviceIds = i_deviceIds ?? new List<Guid>();
         }
 
+        [JsonProperty(PropertyName = "targetGroupIds")]
         public ICollection<Guid> TargetGroupIds { get; set; } = new List<Guid>();
 
+        [JsonProperty(PropertyName = "targetDeviceIds")]
         public ICollection<Guid> TargetDeviceIds { get; set; } = new List<Guid>();
     }
 
@@ -66,10 +75,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task
     /// </summary>
     public class ScheduledTaskRegionsAndTargets
     {
+        [JsonProperty(PropertyName = "regionIds")]
         public ICollection<Guid> RegionIds { get; set; } = new List<Guid>();
 
+        [JsonProperty(PropertyName = "targetGroupIds")]
         public ICollection<Guid> TargetGroupIds { get; set; } = new List<Guid>();
 
+        [JsonProperty(PropertyName = "targetDeviceIds")]
         public ICollection<Guid> TargetDeviceIds { get; set; } = new List<Guid>();
     }
 
@@ -78,10 +90,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Task
     /// </summary>
     public class SelectedRegionsAndTargets
     {
+        [JsonProperty(PropertyName = "preRegionIds")]
         public ICollection<Guid> PreRegionIds { get; set; }
 
+        [JsonProperty(PropertyName = "curRegionIds")]
         public ICollection<Guid> CurRegionIds { get; set; }
 
+        [JsonProperty(PropertyName = "targets")]
         public TargetsGroupsAndDevices Targets { get; set; }
     }
 }
