@@ -26,7 +26,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
             Percentage,
             Date,
             MacAddress,
-            CategolizedSelect
+            CategolizedSelect,
+            IntegerArray,
+            NumericRange,
+            MultiSelect,
+            MultiSelectCheckbox
         }
 
         /// <summary>

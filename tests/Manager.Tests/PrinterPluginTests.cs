@@ -1,0 +1,120 @@
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Manager.Notice;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor;
+using Dashboard = Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard;
+using Selnevel.BRIDEMEX.MC.TaskControl;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using Xunit;
+
+namespace Manager.Tests
+{
+	public class PrinterPluginTests
+	{
+		internal static PrinterDto NewPrinter(string serial, string ipv4)
+		{
+			return new PrinterDto
+			{
+				DeviceId = Guid.NewGuid(), DeviceName = "printer " + serial, DeviceType = PrinterDto.DeviceTypeName,
+				IPv4Address = IPAddress.Parse(ipv4), Manufacturer = "Selnevel", ProductName = "PR-2", SerialNumber = serial,
+				PhysicalAddress = PhysicalAddress.Parse("0000853A0B" + serial.Substring(serial.Length - 2)), Timezone = TimeZoneInfo.Utc, NumOfColors = 4
+			};
+		}
+
+		[Fact]
+		public void PrinterAddedThroughTheDeviceAccessorIsInNodesDeviceList()
+		{
+			var dto = NewPrinter("SN0001", "127.0.0.31");
+			Assert.True(NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { dto })));
+
+			using (var node = new NodeProvider())
+			{
+				var device = node.GetDevices().Single(d => d.SerialNumber == "SN0001");
+				Assert.Equal("Printer", device.DeviceType);
+				Assert.Equal(IPAddress.Parse("127.0.0.31"), device.IPv4Address);
+				var printer = JsonConvert.DeserializeObject<PrinterDto>(NodeProvider.GetConcreteDevice(device.DeviceId));
+				Assert.Equal(4, printer.NumOfColors);
+			}
+			// Sent again (rediscovered), the same printer is updated, not added twice.
+			dto.DeviceName = "renamed";
+			NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { dto }));
+			using (var node = new NodeProvider())
+				Assert.Equal("renamed", node.GetDevices().Single(d => d.SerialNumber == "SN0001").DeviceName);
+		}
+
+		internal static Guid AddPrinter(string serial, string ipv4)
+		{
+			NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { NewPrinter(serial, ipv4) }));
+			using (var node = new NodeProvider())
+				return node.GetDevices().Single(d => d.SerialNumber == serial).DeviceId;
+		}
+
+		[Fact]
+		public void AgentsStatusReportIsStoredAndFiresTheMatchingRule()
+		{
+			var id = AddPrinter("SN0002", "127.0.0.32");
+			using (var sink = new WebhookSink("PrinterJam", null))
+			{
+				using (var rules = new NotificationRuleProvider())
+					rules.SetNotification(new PrinterUiNotificationRule
+					{
+						Category = PrinterStatus.RuleCategory, Name = "jam", Sender = "Webhook", Destination = "PrinterJam", Subject = "jam at $DEVICENAME", Message = "", Language = "en", Options = new Dictionary<string, bool>(),
+						UiConditions = new[] { new UiCondition { Event = new ErrorEvent { Type = ErrorEvent.EventType.Occured },
+							Conditions = new[] { new ConditionItem { Name = "AlertCode", Operation = "Equal", Values = new[] { "8" } } } } }
+					}.ToNotificationRule());
+
+				var status = new PrinterStatusDto { Status = DevStatus.Up, Alerts = { new AlertDto { PrtAlertCode = 8, PrtAlertSeverityLevel = 3, PrtAlertTrainingLevel = 3, PrtAlertGroup = 13 } } };
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Status", Result = JsonConvert.SerializeObject(
+					new DeviceStatusDTO { Mixer = PrinterStatusDto.MixerName, ReceivedDate = DateTime.UtcNow, StatusJson = JsonConvert.SerializeObject(status) }) });
+
+				var (ev, _, body) = sink.Receive();
+				Assert.Equal("PrinterJam", ev);
+				Assert.Contains("jam at printer SN0002", body);
+				using (var node = new NodeProvider())
+				{
+					Assert.Equal(DevStatus.Up, node.GetLastDeviceStatus(id).Status);
+					Assert.Equal(new[] { 8 }, node.GetDeviceAlerts(id));
+				}
+			}
+		}
+
+		[Fact]
+		public void PrinterCountersBecomeDailyCounters()
+		{
+			var id = AddPrinter("SN0003", "127.0.0.33");
+			var day = new DateTime(2026, 3, 2, 9, 0, 0);
+			foreach (var (at, total, color) in new[] { (day, 1000L, 400L), (day.AddHours(3), 1150L, 450L), (day.AddHours(6), 1200L, 470L) })
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(
+					new DeviceCounterDto { Reducer = "Printer", AtUtc = at, AtLocal = at, Counts = new Dictionary<string, long> { { "C00", total }, { "C01", color } } }) });
+
+			using (var node = new NodeProvider())
+			{
+				var daily = node.GetDeviceDailyCounters(id).Single();
+				Assert.Equal(day.Date, daily.Date);
+				Assert.Equal(200L, daily.Counts[0]);
+				Assert.Equal(70L, daily.Counts[1]);
+			}
+		}
+
+		[Fact]
+		public void PrintCounterPanelShowsTheDaysColorAndBlackWhitePagesOfTheUsersPrinters()
+		{
+			var id = AddPrinter("SN0004", "127.0.44.10");
+			Seed.RegionAndUser("print floor", "127.0.44", "print-viewer");
+			var today = DateTime.Now.Date;
+			foreach (var (at, total, blackWhite) in new[] { (today.AddMinutes(1), 500L, 300L), (today.AddMinutes(2), 560L, 340L) })
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(
+					new DeviceCounterDto { Reducer = "Printer", AtUtc = at.ToUniversalTime(), AtLocal = at, Counts = new Dictionary<string, long> { { "C00", total }, { "C03", blackWhite } } }) });
+
+			var settings = "{\"deviceGroupId\":\"" + Guid.Empty + "\",\"printCounterType\":\"ColorVsWhiteBlack\",\"frequency\":\"Daily\"}";
+			var days = JsonConvert.DeserializeObject<List<Dashboard.PrintCounterPanelData>>(Seed.PanelData("PrintCounterPanel", "print-viewer", settings));
+			Assert.Equal(new[] { 20.0, 40.0 }, days.Last().Series.Select(v => v.Value));
+		}
+	}
+}
