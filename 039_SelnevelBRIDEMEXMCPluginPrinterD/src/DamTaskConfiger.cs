@@ -30,10 +30,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager
                     }
 
                 case "httpport":
-                    return ConfigUtils.AppSettings.HttpPort;
+                    return MC.Commons.ConfigUtils.AppSettings.HttpPort;
 
                 case "httpsport":
-                    return ConfigUtils.AppSettings.HttpsPort;
+                    return MC.Commons.ConfigUtils.AppSettings.HttpsPort;
 
                 case "fetch":
                     return JsonConvert.SerializeObject(subtaskUpperLimit.Fetch(instanceId, coefficient));

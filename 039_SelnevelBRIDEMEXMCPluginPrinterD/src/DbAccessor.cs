@@ -79,7 +79,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager
       else if (0 != lic.Category && !string.IsNullOrEmpty(lic.FunctionId))
       {
         // Without an explicit language, the current thread's culture name is used.
-        return Commons.G10NUtils.L10N.X("printer-dam-iroptions", lic.FunctionId, lang ?? Thread.CurrentThread.CurrentCulture.Name);
+        return MC.Commons.G10NUtils.L10N.X("printer-dam-iroptions", lic.FunctionId, lang ?? Thread.CurrentThread.CurrentCulture.Name);
       }
       return lic.ApplicationId.ToString();
     }

@@ -25,6 +25,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager
         private const string Option_License_Id = "Option-License-Id";
 
         private const string License_Category = "License-Category";
+        // The file's License-Category values; Option and Function licences are both matched by function id.
+        private static readonly IDictionary<string, LicenseCategory> s_categories = new Dictionary<string, LicenseCategory>
+        {
+            { "Product", LicenseCategory.ApplicationProduct }, { "Option", LicenseCategory.OptionProduct }, { "Function", LicenseCategory.OptionProduct }
+        };
 
         private const string License_Type = "License-Type";
 
@@ -87,17 +92,16 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager
             // Without a License-Category key the licence is treated as a Product; the name is
             // matched case-sensitively.
             result.Category = dict.ContainsKey(License_Category)
-                ? (LicenseCategory) Enum.Parse(typeof(LicenseCategory), dict[License_Category])
-                : LicenseCategory.Product;
+                ? s_categories[dict[License_Category]]
+                : LicenseCategory.ApplicationProduct;
 
             switch (result.Category)
             {
-                case LicenseCategory.Product:
+                case LicenseCategory.ApplicationProduct:
                     SetAppProductInfo(result, dict);
                     break;
 
-                case LicenseCategory.Option:
-                case LicenseCategory.Function:
+                case LicenseCategory.OptionProduct:
                     // Option and Function licences take their ApplicationId from Option-License-Id
                     // and have no type, period or contract dates set.
                     result.ApplicationId = Guid.Parse(dict[Option_License_Id]);

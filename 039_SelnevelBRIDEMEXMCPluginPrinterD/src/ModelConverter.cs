@@ -5,7 +5,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
-
+using LicenseCategory = Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model.LicenseCategory;
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager
 {
     /// <summary>

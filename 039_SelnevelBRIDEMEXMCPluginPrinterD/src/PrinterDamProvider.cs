@@ -7,6 +7,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.DBModel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using ApplicationModel = Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model.Application;

@@ -37,5 +37,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         UnKnown,
 
         Critical,
+
+        NotSupport,
+
+        NormalError,
     }
 }

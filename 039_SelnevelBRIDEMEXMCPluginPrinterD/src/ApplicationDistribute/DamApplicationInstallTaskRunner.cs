@@ -145,7 +145,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.ApplicationDistri
             if (device.Manufacturer != "Selnevel" || !IsDeviceHaveApplication(device.DeviceId))
             {
                 var result = new SubtaskResultDTO();
-                result.AddCommonError(SubtaskErrorStatus.DeviceNotSupport, SubtaskErrorStr.DeviceNotSupportErrorStr);
+                result.AddCommonError(SubtaskErrorStatus.NotSupport, SubtaskErrorStr.DeviceNotSupportErrorStr);
                 subtaskInstance.Result = JsonConvert.SerializeObject(result);
                 subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                 subtaskInstance.EndedDate = DateTime.UtcNow;
@@ -216,7 +216,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.ApplicationDistri
                 {
                     ApplicationId = application.Id,
                     Version = application.Version,
-                    Type = application.Type,
+                    Type = (ApplicationDto.ApplicationType)application.Type,
                     LogicalPathOfLicense = licPath,
                     LogicalPathOfApp = application.GetLogicalPath(),
                     NeedStart = setting.NeedStart

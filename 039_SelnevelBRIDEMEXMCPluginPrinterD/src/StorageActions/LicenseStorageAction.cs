@@ -10,6 +10,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.StorageActions
     using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
     using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.DTO.MA;
     using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model;
+    using LicenseCategory = Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model.LicenseCategory;
 
     /// <summary>
     /// Imports a single licence file or a zip holding several of them; each licence may itself be a

@@ -116,9 +116,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner.Model
 			this.ApplicationStatus = (int)dto.Application.Status;
             this.ApplicationType = (int)dto.Application.AppType;
 			this.Platform = (int)dto.Application.Platform;
-            // License data is read only for the Regular platform; any other platform is stored as
-            // no license required, status Valid and no expiration.
-            if (dto.Application.Platform == ApplicationDto.ApplicationPlatform.Regular)
+            // License data is read only for the Meap platform; any other platform is stored as
+            // no license required, status Unnecessary and no expiration.
+            if (dto.Application.Platform == ApplicationDto.ApplicationPlatform.Meap)
             {
                 this.Reqd = dto.License.Reqd ? 1 : 0;
                 this.LicenseStatus = (int)dto.License.Status;
@@ -127,7 +127,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner.Model
             else // always valid for lib now.
             {
                 this.Reqd = 0;
-                this.LicenseStatus = (int)LicenseDto.LicenseStatus.Valid;
+                this.LicenseStatus = (int)LicenseDto.LicenseStatus.Unnecessary;
                 this.Expiration = null;
             }
         }
