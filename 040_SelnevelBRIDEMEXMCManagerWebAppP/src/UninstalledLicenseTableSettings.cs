@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Selnevel.BRIDEMEX.MC.Commons;
-using Selnevel.BRIDEMEX.MC.Manager.WebApp.Settings.Region;
+using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
