@@ -41,5 +41,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         NotSupport,
 
         NormalError,
+
+        CriticalError,
+
+        Warn,
+
+        Failed,
     }
 }

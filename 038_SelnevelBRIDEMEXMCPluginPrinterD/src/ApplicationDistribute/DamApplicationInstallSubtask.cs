@@ -68,7 +68,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationDistribute
 
             // Null entries are dropped by the null-conditional type checks; only the first login
             // application is used, any others are ignored.
-            var appList = data.Applications.Where(app => app?.Type == ApplicationDto.ApplicationType.MEAP).ToList();
+            var appList = data.Applications.Where(app => app?.Type == ApplicationDto.ApplicationType.Application).ToList();
             var loginApp = data.Applications.FirstOrDefault(app => app?.Type == ApplicationDto.ApplicationType.LoginApplication);
 
             InstallApplicationResultDto installResult = new InstallApplicationResultDto();
@@ -157,8 +157,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationDistribute
                 // if meap has already installed
                 if (installedApp != null && installedApp.appDevInfo.version == app.Version)
                 {
-                    // RUNNING and NORMAL_EXECUTION both count as started.
-                    bool isStarted = installedApp.appDevInfo.status == ApplicationStatusType.RUNNING || installedApp.appDevInfo.status == ApplicationStatusType.NORMAL_EXECUTION;
+                    // Started counts as started.
+                    bool isStarted = installedApp.appDevInfo.status == ApplicationStatusType.Started;
                     // Same version and already in the desired state: nothing to do, reported as
                     // success.
                     if (app.NeedStart == isStarted)
@@ -251,7 +251,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationDistribute
                 }
 
                 bool isStarted = installedApp != null
-                    && (installedApp.appDevInfo.status == ApplicationStatusType.RUNNING || installedApp.appDevInfo.status == ApplicationStatusType.NORMAL_EXECUTION);
+                    && installedApp.appDevInfo.status == ApplicationStatusType.Started;
 
                 // Credentials are needed whenever the device will be rebooted: a running login app
                 // must be switched away from, or the new one must be started.

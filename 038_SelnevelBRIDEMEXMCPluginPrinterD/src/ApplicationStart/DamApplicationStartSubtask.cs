@@ -55,7 +55,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStart
             var id = appType.appDevInfo.id;
             // An application already running is reported as already started and the device is not
             // asked to start it again.
-            if (appType.appDevInfo.status == ApplicationStatusType.__INSTALLED_AND_STARTUP)
+            if (appType.appDevInfo.status == ApplicationStatusType.Started)
             {
                 resultInfo.Message = DamSubtaskResultError.StartAppAlreadyStart;
             }
@@ -65,8 +65,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStart
                 {
                     // ST_INSTALLED and ST_NON both count as an accepted start request, so the
                     // result keeps its prior message and success flag.
-                    case EsmApplicationStatusType.ST_INSTALLED:
-                    case EsmApplicationStatusType.ST_NON:
+                    case EsmApplicationStatusType.Started:
+                    case EsmApplicationStatusType.Starting:
                         break;
                     default:
                         resultInfo.Message = DamSubtaskResultError.StartAppError;
@@ -82,7 +82,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStart
             var needReboot = true;
             // A reboot happens only when some sign-in application is reserved to start at the next
             // boot; if none is, the method returns true without rebooting.
-            if (GetAppTypes(loginApps).Any(app => app.appDevInfo.status == ApplicationStatusType.__INSTALLED_AND_STARTUP_RESERVED))
+            if (GetAppTypes(loginApps).Any(app => app.appDevInfo.status == ApplicationStatusType.Starting))
             {
                 SnmpParameters rwParam, roParam;
                 ICollection<CpcaCredentialDto> credentialResult;
@@ -117,7 +117,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStart
                 {
                     // An application that started without error but is not running after the
                     // reboot is turned into a start error.
-                    if (info.IsSucceed && type.appDevInfo.status != ApplicationStatusType.__INSTALLED_AND_STARTUP)
+                    if (info.IsSucceed && type.appDevInfo.status != ApplicationStatusType.Started)
                     {
                         info.IsSucceed = false;
                         info.Message = DamSubtaskResultError.StartAppError;

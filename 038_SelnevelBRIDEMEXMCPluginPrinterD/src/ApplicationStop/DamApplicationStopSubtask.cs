@@ -49,11 +49,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStop
         {
             // An application that is only installed and not running is reported as already stopped
             // and keeps its success flag.
-            if (appType.appDevInfo.status == ApplicationStatusType.__INSTALLED)
+            if (appType.appDevInfo.status == ApplicationStatusType.Installed)
             {
                 resultInfo.Message = DamSubtaskResultError.StopAppAlreadyStop;
             }
-            else if (DisDevice.StopApp(appType.appDevInfo.id) != EsmApplicationStatusType.ST_STOPPED)
+            else if (DisDevice.StopApp(appType.appDevInfo.id) != EsmApplicationStatusType.Stopped)
             {
                 resultInfo.Message = DamSubtaskResultError.StopAppError;
                 resultInfo.IsSucceed = false;

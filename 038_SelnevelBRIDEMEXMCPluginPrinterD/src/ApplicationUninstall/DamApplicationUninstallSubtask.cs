@@ -49,13 +49,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationUninstall
                 return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDto);
             }
 
-            var javaApps = installedUninstallApps.Where(c => c.Type == ApplicationDto.ApplicationType.Java);
+            var javaApps = installedUninstallApps.Where(c => c.Type == ApplicationDto.ApplicationType.Application);
             if (javaApps.Any())
             {
                 appWithLicenseInfos.AddRange(javaApps.Select(app => GetAppType(app)).Select(app => UninstallApplication(app)));
             }
 
-            var loginApps = installedUninstallApps.Where(c => c.Type == ApplicationDto.ApplicationType.Login);
+            var loginApps = installedUninstallApps.Where(c => c.Type == ApplicationDto.ApplicationType.LoginApplication);
             if (loginApps.Any())
             {
                 var deviceDefaultLoginApps = GetDefaultLoginApps();
@@ -216,7 +216,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationUninstall
                         {
                             Id = app.appDevInfo.id,
                             Version = app.appDevInfo.version,
-                            Type = ApplicationDto.ApplicationType.Login
+                            Type = ApplicationDto.ApplicationType.LoginApplication
                         }).ToList();
         }
 

@@ -28,7 +28,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
             // preparation set.
             CommSettings = DefaultSettings.GetDefaultCommSettings();
 
-            SubtaskInstanceDTO[] instances = RouterAPIFacade.GetSubtaskInstancesForBatch(Guid.Parse(TaskId));
+            var instances = RouterAPIFacade.GetSubtaskInstancesForBatch(Guid.Parse(TaskId));
             foreach (var item in instances.Select(MapToSubTask))
             {
                 AddBatchSubtask(Guid.Parse(item.Target), item);

@@ -487,7 +487,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                    where relatives.Item2 != null
                    select new Tuple<SubtaskInstanceDTO, DateTime>(
                        relatives.Item1,
-                       ((relatives.Item2.Timezone == null) ? local : DateTimeUtils.TZ.LocalTimeToUtc(local, relatives.Item2.Timezone))
+                       ((relatives.Item2.Timezone == null) ? local : MC.Commons.DateTimeUtils.TZ.LocalTimeToUtc(local, relatives.Item2.Timezone))
                        );
         }
 

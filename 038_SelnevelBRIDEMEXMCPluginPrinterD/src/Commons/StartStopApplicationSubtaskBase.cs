@@ -97,7 +97,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                 return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.PartiallyFailed, resultDto);
             }
 
-            var normalApps = installedApps.Where(c => c.Type == ApplicationDto.ApplicationType.Normal);
+            var normalApps = installedApps.Where(c => c.Type == ApplicationDto.ApplicationType.Application);
             if (normalApps.Any())
             {
                 // Each delegate is expected to append its own results to retApps, since the final
@@ -105,7 +105,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                 startOrStopNormalApps(normalApps, retApps);
             }
 
-            var loginApps = installedApps.Where(c => c.Type == ApplicationDto.ApplicationType.LoginApp);
+            var loginApps = installedApps.Where(c => c.Type == ApplicationDto.ApplicationType.LoginApplication);
             if (loginApps.Any())
             {
                 startOrStopLoginApps(loginApps, retApps);
@@ -133,7 +133,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
         {
             // The item is built before the try block, so a device id that is not a GUID throws out
             // of this method instead of being recorded as a failure. Any category other than
-            // standardAppli is mapped to LoginApp.
+            // Normal is mapped to LoginApplication.
             var item = new PowerResultAppInfo
             {
                 ApplicationId = Guid.Parse(appType.appDevInfo.id),
@@ -141,7 +141,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                 IsSucceed = true,
                 Message = DamSubtaskResultError.Success,
                 Name = appType.appDevInfo.name,
-                Type = appType.appDevInfo.appType == MEAPApplicationCategoryType.standardAppli ? ApplicationDto.ApplicationType.Normal : ApplicationDto.ApplicationType.LoginApp
+                Type = appType.appDevInfo.appType == MEAPApplicationCategoryType.Normal ? ApplicationDto.ApplicationType.Application : ApplicationDto.ApplicationType.LoginApplication
             };
 
             try

@@ -57,7 +57,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute
 
 
             //Firmware application should restart device
-            var optionProductLicIds = taskContent.Licenses.Where(lic => lic.Category != LicenseCategory.Application).Select(res => res.FileId);
+            var optionProductLicIds = taskContent.Licenses.Where(lic => lic.Category != LicenseCategory.ApplicationProduct).Select(res => res.FileId);
             // The reboot happens once per device, and only when at least one successful result
             // belongs to a licence that is not an application licence.
             if (updateLicenseResults.Where(res => res.IsSuccess).Any(lic => optionProductLicIds.Contains(lic.LicenseFileId)))
@@ -115,14 +115,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute
             if (string.IsNullOrWhiteSpace(content))
             {
                 s_logger.Warn("Failed to get license");
-                throw new McTaskbase.SubTaskException(DamSubtaskResultError.GetLicenseErrorStr);
+                throw new Base.Agent.McTaskbase.SubTaskException(DamSubtaskResultError.GetLicenseErrorStr);
             }
 
             DistributeLicensesDto taskContent = JsonConvert.DeserializeObject<DistributeLicensesDto>(content);
 
             if (!taskContent.Licenses.Any())
             {
-                throw new McTaskbase.SubTaskException(DamSubtaskResultError.NoRelatedLicenseErrorStr);
+                throw new Base.Agent.McTaskbase.SubTaskException(DamSubtaskResultError.NoRelatedLicenseErrorStr);
             }
             return taskContent;
         }
@@ -131,7 +131,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute
         {
             // Package licences can yield several results from one file; all other categories yield
             // exactly one.
-            if (lic.Category == LicenseCategory.Package)
+            if (lic.Category == LicenseCategory.OptionPackage)
             {
                 return UpdatePackageLicense(device, storageUrlHttp, storageUrlHttps, isHttps, lic);
             }
@@ -191,7 +191,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute
                 // licences, which install without an application and report a null name.
                 if (installedApp == null)
                 {
-                    if (!lic.Category.Equals(LicenseCategory.Option))
+                    if (!lic.Category.Equals(LicenseCategory.OptionProduct))
                     {
                         return new List<UpdateLicenseResultDto>() { GenerateResultDto(Tuple.Create(false, string.Empty, DamSubtaskResultError.DistributeLicenseNoApplicationErrorStr, string.Empty), lic) };
                     }

@@ -138,7 +138,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                 {
                     firmwares = new List<FirmwareDto>()
                     {
-                        new FirmwareDto() { Type = FirmwareType.firmwareDevice, Version = productVersion }
+                        new FirmwareDto() { Type = FirmwareType.Main, Version = productVersion }
                     };
                 }
             }
@@ -215,7 +215,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                 SubnetMask = m_device.SubnetMask,
                 SerialNumber = m_device.SerialNumber,
                 MediaPathMaxSpeed = 4800,
-                MediaPathMaxSpeedPrintUnit = PrinterDto.MaxSpeedPrintUnit.ppm,
+                MediaPathMaxSpeedPrintUnit = PrinterDto.MaxSpeedPrintUnit.SheetsPerHour,
                 NumOfColors = 4,
             };
             
@@ -230,12 +230,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                         Id = "4af4d4ce-0115-1000-9c36-00e000c4ae6f",
                         Name = "Single Sign-On H",
                         Version = "2.12.2.0",
-                        Status = ApplicationDto.AppStatus.Running,
-                        AppType = ApplicationDto.MeapApplicationType.peripheral,
+                        Status = ApplicationDto.AppStatus.Started,
+                        AppType = ApplicationDto.MeapApplicationType.Normal,
                     },
                     License = new LicenseDto()
                     {
-                        Status = LicenseDto.LicenseStatus.OK,
+                        Status = LicenseDto.LicenseStatus.Installed,
                         Reqd = true,
                         Expiration = null
                     }
@@ -247,12 +247,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                         Id = "ec007375-012a-1000-8757-00e000c4ae6f",
                         Name = "USBDriver_FeliCaMIFARE",
                         Version = "1.3.0",
-                        Status = ApplicationDto.AppStatus.Stop,
-                        AppType = ApplicationDto.MeapApplicationType.iwmc,
+                        Status = ApplicationDto.AppStatus.Stopped,
+                        AppType = ApplicationDto.MeapApplicationType.Normal,
                     },
                     License = new LicenseDto()
                     {
-                        Status = LicenseDto.LicenseStatus.OK,
+                        Status = LicenseDto.LicenseStatus.Installed,
                         Reqd = true,
                         Expiration = null
                     }
@@ -264,12 +264,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                         Id = "7769327a-0121-1000-86c3-00e000c4ae6f",
                         Name = "Anyplace Print for MEAP ADVANCE",
                         Version = "1.5.0",
-                        Status = ApplicationDto.AppStatus.Stop,
-                        AppType = ApplicationDto.MeapApplicationType.peripheral,
+                        Status = ApplicationDto.AppStatus.Stopped,
+                        AppType = ApplicationDto.MeapApplicationType.Normal,
                     },
                     License = new LicenseDto()
                     {
-                        Status = LicenseDto.LicenseStatus.OK,
+                        Status = LicenseDto.LicenseStatus.Installed,
                         Reqd = true,
                         Expiration = null
                     }
@@ -281,12 +281,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                         Id = "c6b78400-9a49-45a7-a08e-9aa393e62287",
                         Name = "Service Management Service",
                         Version = "2.12.1.1",
-                        Status = ApplicationDto.AppStatus.Stop,
-                        AppType = ApplicationDto.MeapApplicationType.iWMC,
+                        Status = ApplicationDto.AppStatus.Stopped,
+                        AppType = ApplicationDto.MeapApplicationType.Normal,
                     },
                     License = new LicenseDto()
                     {
-                        Status = LicenseDto.LicenseStatus.OK,
+                        Status = LicenseDto.LicenseStatus.Installed,
                         Reqd = true,
                         Expiration = null
                     }
@@ -299,7 +299,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             {
                 new FirmwareDto()
                 {
-                    Type = FirmwareType.firmwareDevice,
+                    Type = FirmwareType.Main,
                     Name = "",
                     Localize = "00.00",
                     Version = "58.02",
@@ -307,7 +307,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                 },
                 new FirmwareDto()
                 {
-                    Type = FirmwareType.dcon,
+                    Type = FirmwareType.Print,
                     Name = "",
                     Localize = "00.00",
                     Version = "18.02",
@@ -315,7 +315,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                 },
                 new FirmwareDto()
                 {
-                    Type = FirmwareType.controller,
+                    Type = FirmwareType.Main,
                     Name = "",
                     Localize = "00.00",
                     Version = "23.02",
@@ -323,7 +323,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                 },
                 new FirmwareDto()
                 {
-                    Type = FirmwareType.mioc,
+                    Type = FirmwareType.Other,
                     Name = "",
                     Localize = "00.00",
                     Version = "00.00",
@@ -331,7 +331,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                 },
                 new FirmwareDto()
                 {
-                    Type = FirmwareType.js,
+                    Type = FirmwareType.Other,
                     Name = "",
                     Localize = "00.00",
                     Version = "22.01",

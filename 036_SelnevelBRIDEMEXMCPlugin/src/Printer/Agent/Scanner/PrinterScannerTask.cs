@@ -169,7 +169,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                     break;
             }
 
-            RouterAPIFacade.PostSubtaskResult(TASK_NAME, Guid.Parse(TaskId), Guid.Parse(i_result.SubtaskId), result: result, status: status, postInfo: IsDirect && !m_isScanOne);
+            RouterAPIFacade.PostSubtaskResult(TASK_NAME, Guid.Parse(TaskId), Guid.Parse(i_result.SubtaskId), null, status, result, IsDirect && !m_isScanOne);
 
             lock (m_locker)
             {
