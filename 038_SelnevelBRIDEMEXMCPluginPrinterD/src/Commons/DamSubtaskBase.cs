@@ -108,7 +108,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
                 // the device answered with an error status: no DIS service
                 return PingToDeviceResult.NotSupported;
             }
-            catch (InvalidOperationException e) when (!(e is HttpRequestException))
+            catch (InvalidOperationException)
             {
                 // an answer that is no device description
                 return PingToDeviceResult.NotSupported;
