@@ -15,6 +15,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStart;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStop;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationUninstall;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ChangeSmsPassword;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.DTO.MA;
 using Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl;
 using Stubs.DisDevice;
@@ -49,6 +50,11 @@ namespace Agent.Tests
 		class InstallTask : DamApplicationInstallTask
 		{
 			public InstallTask(string i_storageUrl) { StorageUrlHttp = i_storageUrl; }
+		}
+
+		class LicenseTask : DamLicenseDistributeTask
+		{
+			public LicenseTask(string i_storageUrl) { StorageUrlHttp = i_storageUrl; }
 		}
 
 		const string AppId = "0b9a6f2e-4c11-4b7e-9d55-3f0e2a1c7d01";
@@ -103,6 +109,20 @@ namespace Agent.Tests
 			Assert.Equal(("1.2.0", ApplicationStatusType.Started), (app.version, app.status));
 			Assert.Equal("licence of the scan app", m_printer.Licenses[AppId]);
 			Assert.Equal(new[] { m_manager.Device.DeviceId.ToString() }, m_manager.Rescans);
+		}
+
+		[Fact]
+		public void DistributedLicenceReachesTheApplicationOnTheDevice()
+		{
+			m_printer.Add(AppId, "1.2.0", "Scan App", ApplicationStatusType.Started);
+			File.WriteAllText(Path.Combine(m_storage, "lic"), "renewed licence");
+			var contents = new DistributeLicensesDto { Licenses = new[] { new LicenseDto {
+				FileId = Guid.NewGuid(), ApplicationId = Guid.Parse(AppId), LogicalPath = "lic", Category = LicenseCategory.ApplicationProduct } } };
+
+			var result = Run(new LicenseTask(new Uri(m_storage).AbsoluteUri + "/"), typeof(DamLicenseDistributeSubtask), contents);
+
+			Assert.Equal(SubtaskResult.StatusCode.Success, result.Status);
+			Assert.Equal("renewed licence", m_printer.Licenses[AppId]);
 		}
 
 		[Fact]
