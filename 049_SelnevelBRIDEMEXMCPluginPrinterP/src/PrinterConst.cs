@@ -37,5 +37,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         UnKnown,
 
         Critical,
+
+        NotSupport,
+
+        NormalError,
+
+        CriticalError,
+
+        Warn,
+
+        Failed,
     }
 }

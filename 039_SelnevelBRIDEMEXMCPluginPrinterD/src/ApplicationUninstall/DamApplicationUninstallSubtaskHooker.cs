@@ -150,7 +150,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.ApplicationUninst
                 ValidatedPeriod = GetValidatedPeriod(appWithLicense.LicenseContent),
                 License = new UninstalledLicenseDto
                 {
-                    Type = installedApp.AppType,
+                    Type = (ApplicationDto.ApplicationType)installedApp.AppType,
                     Name = installedApp.Name,
                     Version = installedApp.Version,
                     LicenseContent = appWithLicense.LicenseContent,
