@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
 
 namespace Selnevel.BRIDEMEX.MC.Node.Storage
@@ -82,6 +84,36 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
                 }
                 return file;
             }
+        }
+
+        /// <summary>
+        /// Saves each (logical path, file name, local file path) in turn.
+        /// </summary>
+        public void AddSave(IEnumerable<Tuple<string, string, string>> files)
+        {
+            foreach (var f in files)
+            {
+                using (var stream = File.OpenRead(f.Item3))
+                {
+                    Save(f.Item1, f.Item2, stream);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The records whose logical path matches the pattern.
+        /// </summary>
+        public IEnumerable<StorageFile> List(string pattern, bool needHide = false)
+        {
+            using (var provider = new StorageProvider())
+            {
+                return provider.GetFiles(pattern).ToList();
+            }
+        }
+
+        public StorageFile Delete(StorageFile file)
+        {
+            return Delete(file?.LogicalPath);
         }
     }
 }

@@ -367,7 +367,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister
                         RegisterProgress.Ended,
                         new RegisterEnded()
                         {
-                            RegisterResult = warns.Any(d => !d.IsSkippedOnlyFirmwareUpdates) ? RegisterResult.Failed : RegisterResult.Successful,
+                            RegisterResult = warns.Any(d => !d.IsSkippedOnlyFirmwareUpdates) ? RegisterResult.Failed : RegisterResult.Succeeded,
                             ResultDetails = warns
                         }
                     ))
@@ -440,14 +440,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister
         {
             switch (range)
             {
-                case UpdateRange.UpdateAll:
-                    return CompatibilityValue.UpdateAll;
-                case UpdateRange.SelectedProductOnly:
-                    return CompatibilityValue.UpdateSelected;
+                case UpdateRange.All:
+                    return CompatibilityValue.Off;
+                case UpdateRange.OnlyDifference:
+                    return CompatibilityValue.On;
             }
             // Any value other than UpdateAll, including values not listed here, maps to
             // UpdateSelected.
-            return CompatibilityValue.UpdateSelected;
+            return CompatibilityValue.On;
         }
 
         /// <summary>

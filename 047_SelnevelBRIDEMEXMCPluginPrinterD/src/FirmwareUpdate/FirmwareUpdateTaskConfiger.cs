@@ -24,7 +24,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareUpdate
 
         public override string GetConfig(Guid instanceId, string name, params string[] args)
         {
-            string siteAddress = ConfigUtils.AppSettings.SiteAddress;
+            string siteAddress = Commons.ConfigUtils.AppSettings.SiteAddress;
             // A loopback or unset site address is useless to remote agents, so the host's own
             // network address is used instead.
             if (siteAddress == null || siteAddress == "localhost" || siteAddress == "127.0.0.1")

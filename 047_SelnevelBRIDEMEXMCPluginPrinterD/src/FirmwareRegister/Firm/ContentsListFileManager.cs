@@ -113,7 +113,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         private long GetCheckFirmKindWarnTarget(CdsServiceProvider i_provider, string i_devProCode)
         {
             // baseSetId取得基底処理
-            BaseStatus baseSetStatus = BaseStatus.Valid;
+            BaseStatus baseSetStatus = BaseStatus.Public;
             // Only base sets in Valid status are considered, so disabled or pending sets never
             // drive the warning.
             var setItemList = i_provider.GetBaseSetInfos(i_devProCode, baseSetStatus);

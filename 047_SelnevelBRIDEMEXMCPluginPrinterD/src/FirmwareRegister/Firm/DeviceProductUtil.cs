@@ -30,6 +30,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         public const int RESULT_RANGE_ERROR = 2;
 
         /// <summary>
+        /// A data band "from-to" splits into these two items.
+        /// </summary>
+        public const int DATA_BAND_ARRAY_SIZE = 2;
+        public const int DATABAND_FROM_INDEX = 0;
+        public const int DATABAND_TO_INDEX = 1;
+
+        /// <summary>
         /// プロダクトデータバンド最大文字数(Type1)
         /// </summary>
         private const int MAX_TYPE1_DATABAND = 8;

@@ -10,7 +10,7 @@ using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Holder;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.RuleFileManager;
+using static Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm.RuleFileManager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model;
 
@@ -340,7 +340,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             return new Dictionary<ComparisionFirmTypeKind, long>
                 {
                    { ComparisionFirmTypeKind.OutTypeDataBand , 50724876 },
-                   { ComparisionFirmTypeKind.ExcludeDataBand , 50724882 }
+                   { ComparisionFirmTypeKind.ExcludeCompareDataBand , 50724882 }
                 };
         }
 
@@ -353,9 +353,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             return new Dictionary<ComparisionFirmTypeKind, string>
             {
                 { ComparisionFirmTypeKind.OutTypeDataBand, "OUT_TYPE_DATA_BAND" },
-                { ComparisionFirmTypeKind.OutTypeAll, "OUT_TYPE_ALL" },
-                { ComparisionFirmTypeKind.ExcludeDataBand, "EXCLUDE_COMPARE_DATA_BAND" },
-                { ComparisionFirmTypeKind.ExcludeAll, "EXCLUDE_COMPARE_ALL" }
+                { ComparisionFirmTypeKind.OutType, "OUT_TYPE_ALL" },
+                { ComparisionFirmTypeKind.ExcludeCompareDataBand, "EXCLUDE_COMPARE_DATA_BAND" },
+                { ComparisionFirmTypeKind.ExcludeCompare, "EXCLUDE_COMPARE_ALL" }
             };
         }
 

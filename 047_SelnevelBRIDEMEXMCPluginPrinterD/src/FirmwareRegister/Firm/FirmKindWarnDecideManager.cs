@@ -36,7 +36,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         public FirmKindInfo()
         {
             FirmVersion = "-";
-            FirmSeriesId = FamilyKind.NotSpecified;
+            FirmSeriesId = FamilyKind.Unknown;
         }
     }
 

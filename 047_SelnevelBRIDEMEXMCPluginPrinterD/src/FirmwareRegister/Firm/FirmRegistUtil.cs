@@ -525,8 +525,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 FirmGroupId = i_groupId,
                 FirmInfo = i_baseSetInfo.FirmInfo,
                 FirmLabel = i_baseSetInfo.FirmLabel,
-                Protocol = Protocol.PULL,
-                Status = i_isTarget ? BaseStatus.IsTrg : BaseStatus.IsNotTrg,
+                Protocol = Selnevel.BRIDEMEX.MC.CdsService.Model.Protocol.Http,
+                Status = i_isTarget ? BaseStatus.Public : BaseStatus.Stop,
                 UpdateCount = i_baseSetInfo.UpdateCount,
                 UpdateCountDataBand = i_baseSetInfo.UpdateCountDataBand
             };
@@ -557,12 +557,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                                    {
                                        BaseSetId = i_baseSetId,
                                        Id = CompatibilityId.Diff,
-                                       Value = CompatibilityValue.NoDiff
+                                       Value = CompatibilityValue.Off
                                    },
                                new CompatibilityInfo
                                    {
                                        BaseSetId = i_baseSetId,
-                                       Id = CompatibilityId.IsTarget,
+                                       Id = CompatibilityId.AutoUp,
                                        Value = i_diff
                                    }
                            };

@@ -1567,7 +1567,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 // At least one non-'*' OUT_TYPE line is required. A file with only a '*' line
                 // fails here.
                 CheckExistOutTypeInfoByFirmTypeKind(OutFirmTypeInfo.DeviceProductRegistInfoTable, 
-                    ComparisionFirmTypeKind.OUT_TYPE);
+                    ComparisionFirmTypeKind.OutTypeDataBand);
             }
 
             /// <summary>
@@ -1645,11 +1645,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
 
                     if (strDevProCode == CdsConstant.ASTARISK)
                     {
-                        oFirmTypeTable[ComparisionFirmTypeKind.ASTARISK_OUT_TYPE] = lstOutFirmType;
+                        oFirmTypeTable[ComparisionFirmTypeKind.OutType] = lstOutFirmType;
                     }
                     else
                     {
-                        oFirmTypeTable[ComparisionFirmTypeKind.OUT_TYPE] = lstOutFirmType;
+                        oFirmTypeTable[ComparisionFirmTypeKind.OutTypeDataBand] = lstOutFirmType;
                     }
 
                     o_deviceProductRegistInfo.DeviceProductInfo = deviceProduct;
@@ -1768,7 +1768,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 {
                     CheckExistOutTypeInfoByFirmTypeKind(
                         OutFirmTypeInfo.DeviceProductRegistInfoTable, 
-                        ComparisionFirmTypeKind.INCLUDE_COMPARE);
+                        ComparisionFirmTypeKind.ExcludeCompareDataBand);
                 }
 
                 // This runs whether or not the section exists. Every band must have both an
@@ -1812,11 +1812,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 {
                     // '*' lists are kept under their own kinds. This lets
                     // CreateDeviceProductRegistInfoList copy them into every real band later.
-                    deviceProductRegistInfo.OutFirmTypeTable[ComparisionFirmTypeKind.ASTARISK_INCLUDE_COMPARE] = strLstOutFirmType;
+                    deviceProductRegistInfo.OutFirmTypeTable[ComparisionFirmTypeKind.ExcludeCompare] = strLstOutFirmType;
                 }
                 else
                 {
-                    deviceProductRegistInfo.OutFirmTypeTable[ComparisionFirmTypeKind.INCLUDE_COMPARE] = strLstOutFirmType;
+                    deviceProductRegistInfo.OutFirmTypeTable[ComparisionFirmTypeKind.ExcludeCompareDataBand] = strLstOutFirmType;
                 }
                 OutFirmTypeInfo.DeviceProductRegistInfoTable[strDevProCode] = deviceProductRegistInfo;
             }
@@ -1922,13 +1922,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                         // DeviceProductRegistInfoTable keep only their own lists.
                         DeviceProductRegistInfo updatedInfo = new DeviceProductRegistInfo(deviceProductRegistInfo);
                         List<string> tmp;
-                        if(oTable.TryGetValue(ComparisionFirmTypeKind.ASTARISK_OUT_TYPE, out tmp))
+                        if(oTable.TryGetValue(ComparisionFirmTypeKind.OutType, out tmp))
                         {
-                            updatedInfo.OutFirmTypeTable[ComparisionFirmTypeKind.ASTARISK_OUT_TYPE] = tmp;
+                            updatedInfo.OutFirmTypeTable[ComparisionFirmTypeKind.OutType] = tmp;
                         }
-                        if(oTable.TryGetValue(ComparisionFirmTypeKind.ASTARISK_INCLUDE_COMPARE, out tmp))
+                        if(oTable.TryGetValue(ComparisionFirmTypeKind.ExcludeCompare, out tmp))
                         {
-                            updatedInfo.OutFirmTypeTable[ComparisionFirmTypeKind.ASTARISK_INCLUDE_COMPARE] = tmp;
+                            updatedInfo.OutFirmTypeTable[ComparisionFirmTypeKind.ExcludeCompare] = tmp;
                         }
                         lstDeviceProductRegistInfo.Add(updatedInfo);
                     }
@@ -2136,7 +2136,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 if (i_devProCode == CdsConstant.ASTARISK)
                 {
                     if (registInfo.OutFirmTypeTable.ContainsKey(
-                        ComparisionFirmTypeKind.ASTARISK_INCLUDE_COMPARE))
+                        ComparisionFirmTypeKind.ExcludeCompare))
                     {
                         string strMessage = "[format] Duplicate EXCLUDE_COMPARE data band.";
                         s_logger.Error(strMessage);
@@ -2146,7 +2146,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 }
                 else
                 {
-                    if (registInfo.OutFirmTypeTable.ContainsKey(ComparisionFirmTypeKind.INCLUDE_COMPARE))
+                    if (registInfo.OutFirmTypeTable.ContainsKey(ComparisionFirmTypeKind.ExcludeCompareDataBand))
                     {
                         string strMessage = "[format] Duplicate EXCLUDE_COMPARE data band.";
                         s_logger.Error(strMessage);
@@ -2259,8 +2259,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             {
                 // A band is rejected when it has exactly one of the two lists. The '*' entry uses
                 // the ASTARISK_ keys, so it passes this check unless it also holds plain keys.
-                if(i_devProRegInfoTable.Values.Any(d => d.OutFirmTypeTable.ContainsKey(ComparisionFirmTypeKind.OUT_TYPE) !=
-                    d.OutFirmTypeTable.ContainsKey(ComparisionFirmTypeKind.INCLUDE_COMPARE)))
+                if(i_devProRegInfoTable.Values.Any(d => d.OutFirmTypeTable.ContainsKey(ComparisionFirmTypeKind.OutTypeDataBand) !=
+                    d.OutFirmTypeTable.ContainsKey(ComparisionFirmTypeKind.ExcludeCompareDataBand)))
                 {
                     string strMessage = "[format] Not match Out type and Exclude compare data band.";
                     s_logger.Error(strMessage);
@@ -2405,7 +2405,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 // This method sets m_updateFormatVersionFlag, and GetFormatVersion reads it.
                 // Create relies on the object initializer running its assignments in the order
                 // written, so AllUpdate must stay listed before FormatVersion.
-                if(VersionFileUtil.ChangeType.CompleteUpdate == m_versionFileUtil.RegistInfoChangeType)
+                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType)
                 {   
                     if(!m_versionFileUtil.TargetFlag)
                     {
@@ -2451,7 +2451,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
 
             private string GetFormatVersion()
             {
-                if(VersionFileUtil.ChangeType.CompleteUpdate == m_versionFileUtil.RegistInfoChangeType)
+                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType)
                 {
                     return m_formatVersion;                    
                 }
@@ -2488,7 +2488,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             /// </summary>
             private DateTime GetExportTime()
             {
-                if(VersionFileUtil.ChangeType.CompleteUpdate == m_versionFileUtil.RegistInfoChangeType)
+                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType)
                 {
                     return m_exportTime;
                 }
@@ -2543,12 +2543,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             {
                 int nMajorVersion = int.Parse(m_ruleFileRegDecision.RulefileFormatVersion.Split(new char[]{'.'})[0]);
                 List<ComparisionFirmTypeKind> firmTypeKindList = 
-                    new List<ComparisionFirmTypeKind>{ComparisionFirmTypeKind.OUT_TYPE};
+                    new List<ComparisionFirmTypeKind>{ComparisionFirmTypeKind.OutTypeDataBand};
                 if(nMajorVersion >= (int)CdsConstant.RuleFileFormat.Ver2_0)
                 {
-                    firmTypeKindList.Add(ComparisionFirmTypeKind.ASTARISK_OUT_TYPE);
-                    firmTypeKindList.Add(ComparisionFirmTypeKind.INCLUDE_COMPARE);
-                    firmTypeKindList.Add(ComparisionFirmTypeKind.ASTARISK_INCLUDE_COMPARE);
+                    firmTypeKindList.Add(ComparisionFirmTypeKind.OutType);
+                    firmTypeKindList.Add(ComparisionFirmTypeKind.ExcludeCompareDataBand);
+                    firmTypeKindList.Add(ComparisionFirmTypeKind.ExcludeCompare);
                 }   
                 return firmTypeKindList.ToArray();
             }

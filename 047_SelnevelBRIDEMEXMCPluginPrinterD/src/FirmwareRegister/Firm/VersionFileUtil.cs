@@ -110,7 +110,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         /// The stored group being replaced. It is set only when the decision is Update (or a later
         /// refinement of it), and RegistData and HoldExistentInfo read its FirmGroupId.
         /// </summary>
-        private FirmGroup m_backUpGroup;
+        private CdsService.Model.FirmGroup m_backUpGroup;
 
         public FirmRegInfoData FirmData { get; set; }
         public bool TargetFlag { get; set; }
@@ -140,7 +140,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             // compared.
             this.RegistInfoChangeType = ChangeType.New;
             // Each instance starts in base set mode; see m_setType.
-            this.m_setType = CdsConst.FirmSetType.SET_BASESET;
+            this.m_setType = CdsConst.FirmSetType.XPT1;
             this.FirmData.BasesetInfo.RuleInfoList = i_ruleList;
             this.m_backUpGroup = null;
             this.ExistentRuleFileInfo = new RuleFile();
@@ -1403,13 +1403,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             // Check CONTENTS_LIST_VER
             if (i_versionData.FirmType.Equals(FIRM_TYPE_CONTENTSLIST))
             {
-                if ((i_isAddset) || (this.m_setType == CdsConst.FirmSetType.SET_OPLANG))
+                if ((i_isAddset) || (this.m_setType == CdsConst.FirmSetType.XPT2))
                 {
                     s_logger.Error("[format]CONTENTS_LIST_VER Invalid.");
                     return RESULT_FAIL_FORMAT_FIRMWAREINFO;
                 }
 
-                this.m_setType = CdsConst.FirmSetType.SET_OPLANG;
+                this.m_setType = CdsConst.FirmSetType.XPT2;
             }
 
             return 0;
@@ -1428,10 +1428,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             }
 
             // Lang Count
-            if (((this.m_setType == CdsConst.FirmSetType.SET_BASESET)
+            if (((this.m_setType == CdsConst.FirmSetType.XPT1)
                 && i_versionData.FirmType.StartsWith(FIRM_TYPE_LABEL_LANG))
                 ||
-                ((this.m_setType == CdsConst.FirmSetType.SET_OPLANG)
+                ((this.m_setType == CdsConst.FirmSetType.XPT2)
                 && i_versionData.FirmType.StartsWith(FIRM_TYPE_LABEL_OPLANG)))
             {
                 i_langCount += 1;
@@ -1737,7 +1737,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                     }
 
                     // Basic Check
-                    if ((this.m_setType == CdsConst.FirmSetType.SET_BASESET)
+                    if ((this.m_setType == CdsConst.FirmSetType.XPT1)
                         && (i_strFirmType.StartsWith(FIRM_TYPE_LABEL_LANG)))
                     {
                         s_logger.Error("[format]Same Lang FirmType : {0}", i_strFirmType);
@@ -1745,7 +1745,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                     }
 
                     // OpLang Check
-                    if ((this.m_setType == CdsConst.FirmSetType.SET_OPLANG)
+                    if ((this.m_setType == CdsConst.FirmSetType.XPT2)
                         && (i_strFirmType.StartsWith(FIRM_TYPE_LABEL_OPLANG)))
                     {
                         s_logger.Error("[format]Same optlang FirmType : {0}", i_strFirmType);
@@ -1795,12 +1795,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         private void CheckRegistFirm(CdsServiceProvider i_provider)
         {
             Guid firmGroupId = Guid.Empty;
-            IEnumerable<FirmGroup> firmGroupList = i_provider.GetFirmGroups();
-            BaseSet oBaseset = i_provider.GetBaseSet(this.FirmData.BasesetInfo.BaseSetId);
+            var firmGroupList = i_provider.GetFirmGroups();
+            var oBaseset = i_provider.GetBaseSet(this.FirmData.BasesetInfo.BaseSetId);
 
             if (oBaseset != null)
             {
-                FirmGroup oFirmGroup = firmGroupList?.
+                var oFirmGroup = firmGroupList?.
                     FirstOrDefault(p => p.FirmGroupId.Equals(oBaseset.FirmGroupId));
 
                 if (oFirmGroup == null)
@@ -1833,7 +1833,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         /// files present, is refused as a downgrade. An equal count with files present is skipped.
         /// Anything else (a newer file, or stored files missing) replaces the stored data.
         /// </summary>
-        private void SetTargetFirmRegistType(BaseSet i_baseSet, FirmGroup i_groupData)
+        private void SetTargetFirmRegistType(CdsService.Model.BaseSet i_baseSet, CdsService.Model.FirmGroup i_groupData)
         {
             this.RegistInfoChangeType = ChangeType.Update;
             this.m_backUpGroup = i_groupData;
@@ -1856,7 +1856,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         /// Non-target firmware is replaced only when the file's count is newer and the stored group
         /// has no files; otherwise it is skipped.
         /// </summary>
-        private void SetVersionFirmRegistType(BaseSet i_baseSet, FirmGroup i_groupData)
+        private void SetVersionFirmRegistType(CdsService.Model.BaseSet i_baseSet, CdsService.Model.FirmGroup i_groupData)
         {
             this.RegistInfoChangeType = ChangeType.Skip;
 
@@ -1873,7 +1873,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         /// Update gives NotChangeDataBandOnly and keeps 3, so newer stored bands are not
         /// overwritten by older ones.
         /// </summary>
-        private void CheckUpdateCountDataBand(BaseSet i_baseSet)
+        private void CheckUpdateCountDataBand(CdsService.Model.BaseSet i_baseSet)
         {
             if ((i_baseSet.UpdateCountDataBand < FirmData.BasesetInfo.UpdateCount)
                 && (this.RegistInfoChangeType == ChangeType.Skip))
@@ -1895,9 +1895,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         /// the group of this base set. With i_groupId empty (no stored base set), any such group is
         /// rejected.
         /// </summary>
-        private void CheckFirmGroupInfo(IEnumerable<FirmGroup> i_groupList, Guid i_groupId)
+        private void CheckFirmGroupInfo(IEnumerable<CdsService.Model.FirmGroup> i_groupList, Guid i_groupId)
         {
-            FirmGroup oSameGroup = this.GetFirmGroup(i_groupList,
+            CdsService.Model.FirmGroup oSameGroup = this.GetFirmGroup(i_groupList,
                 FirmData.FirmGroupInfo.FirmGroupName,
                 FirmData.FirmGroupInfo.FirmGroupVersion);
 
@@ -1916,9 +1916,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         /// <summary>
         /// GetFirmGroup By FirmName And Version
         /// </summary>
-        private FirmGroup GetFirmGroup(IEnumerable<FirmGroup> i_firmGroupList, string i_groupName, string i_groupVer)
+        private CdsService.Model.FirmGroup GetFirmGroup(IEnumerable<CdsService.Model.FirmGroup> i_firmGroupList, string i_groupName, string i_groupVer)
         {
-            IEnumerable<FirmGroup> oGroupList =
+            IEnumerable<CdsService.Model.FirmGroup> oGroupList =
                 i_firmGroupList?.Where(p => ((p.FirmGroupName.Equals(i_groupName))
                 && (FirmUtil.CompareGroupVer(p.FirmGroupVersion, i_groupVer) == 0)));
 

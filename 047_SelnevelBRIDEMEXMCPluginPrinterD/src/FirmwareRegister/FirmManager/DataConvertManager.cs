@@ -7,6 +7,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using BaseSet = Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm.BaseSet;
+using AdditionalSet = Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm.AdditionalSet;
+using BaseSetInfo = Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Common.BaseSetInfo;
+using FirmGroup = Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm.FirmGroup;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.FirmManager
 {
@@ -366,10 +370,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.FirmMa
 			// FirmTypeKind in the upload data are not carried into OutFirmTypeTable.
 			var conditionList = new[]
 			{
-				ComparisionFirmTypeKind.Other,
-				ComparisionFirmTypeKind.Engine,
-				ComparisionFirmTypeKind.Copier,
-				ComparisionFirmTypeKind.PrinterIf,
+				ComparisionFirmTypeKind.OutTypeDataBand,
+				ComparisionFirmTypeKind.OutType,
+				ComparisionFirmTypeKind.ExcludeCompareDataBand,
+				ComparisionFirmTypeKind.ExcludeCompare,
 			};
 
 			return i_deviceProductForRegistInfoList.Select(deviceProductForRegistInfo =>

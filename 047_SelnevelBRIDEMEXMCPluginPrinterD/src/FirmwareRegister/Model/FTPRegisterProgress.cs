@@ -137,7 +137,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model
                 FirmGroupName = from.FirmGroupName,
                 FirmGroupVersion = from.FirmGroupVersion,
 
-                Status = BaseStatus.NOT_READY,
+                Status = BaseStatus.Stop,
 
                 //ルール上存在しないが、CDSから取得する値
                 FileDir = "",
@@ -171,12 +171,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model
                 ConfirmationType = from.FirmKindWarnInfo.FirmKindWarnResult switch
                 {
                     //0.ファームウェア一致
-                    0 => FamilyKindConfirmationType.MatchJustNow,
+                    0 => FamilyKindConfirmationType.NoNeedConfirmation,
                     //1.今までと別系列のファームウェア
-                    1 => FamilyKindConfirmationType.Change,
+                    1 => FamilyKindConfirmationType.ConfirmDifferentCase,
                     //2.今のファームウェアが別系列のファームウェア
-                    2 => FamilyKindConfirmationType.MisMatch,
-                    _ => FamilyKindConfirmationType.MatchJustNow,
+                    2 => FamilyKindConfirmationType.ConfirmSameCase,
+                    _ => FamilyKindConfirmationType.NoNeedConfirmation,
                 },
             };
 

@@ -38,7 +38,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.Report.FirmwareUpdate
             // Rows come back sorted by device name ascending, with no filter applied.
             Query query = new Query(null, new Sort("DeviceName", true));
 
-            ExportResult eResult = ts.DataSourceSettings.ExportFrom(query, ConvertFileFormatToExportAs(commons.Format));
+            TableExportResult eResult = ts.DataSourceSettings.ExportFrom(query, ConvertFileFormatToExportAs(commons.Format));
             return eResult.Stream;
         }
     }
