@@ -190,7 +190,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister
                     // Every folder under Firm\Temp except this upload's own working folder is
                     // removed first, so only one upload's data can exist there and later steps
                     // read the right files.
-                    if (folder != m_firmFileManageUtil.TempFolder)
+                    if (Path.GetFullPath(folder) != Path.GetFullPath(m_firmFileManageUtil.TempFolder))
 
                     {
                         s_logger.Info(@"Delete extra directory : {0}", folder);

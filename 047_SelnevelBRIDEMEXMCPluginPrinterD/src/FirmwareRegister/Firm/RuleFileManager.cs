@@ -2405,7 +2405,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 // This method sets m_updateFormatVersionFlag, and GetFormatVersion reads it.
                 // Create relies on the object initializer running its assignments in the order
                 // written, so AllUpdate must stay listed before FormatVersion.
-                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType)
+                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType || VersionFileUtil.ChangeType.New == m_versionFileUtil.RegistInfoChangeType)
                 {   
                     if(!m_versionFileUtil.TargetFlag)
                     {
@@ -2451,7 +2451,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
 
             private string GetFormatVersion()
             {
-                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType)
+                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType || VersionFileUtil.ChangeType.New == m_versionFileUtil.RegistInfoChangeType)
                 {
                     return m_formatVersion;                    
                 }
@@ -2488,7 +2488,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
             /// </summary>
             private DateTime GetExportTime()
             {
-                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType)
+                if(VersionFileUtil.ChangeType.Update == m_versionFileUtil.RegistInfoChangeType || VersionFileUtil.ChangeType.New == m_versionFileUtil.RegistInfoChangeType)
                 {
                     return m_exportTime;
                 }

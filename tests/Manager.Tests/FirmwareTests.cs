@@ -1,0 +1,73 @@
+using Selnevel.BRIDEMEX.MC.CdsService.Model;
+using Selnevel.BRIDEMEX.MC.CdsService.Provider;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model;
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
+using Xunit;
+
+namespace Manager.Tests
+{
+	public class FirmwareTests
+	{
+		private const string SetId = "10000000000000000001";
+
+		/// <summary>
+		/// A firmware archive as 047 reads it: a rule file (format 1.0) naming the target version's base set folder,
+		/// the base set's version file and its firmware file.
+		/// </summary>
+		private static string MakeArchive(string folder)
+		{
+			string zip = Path.Combine(folder, "firm.zip");
+			using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+			{
+				void Add(string name, string text)
+				{
+					using (var w = new StreamWriter(archive.CreateEntry(name).Open())) { w.Write(text); }
+				}
+				Add("rule.csv", string.Join("\r\n", "##", "VERSION,01.00", "#", "BASE_DIR,base/" + SetId, "##",
+					"OUT_TYPE_DATE,2020/01/01 00:00:00", "OUT_TYPE,AAA00001-AAA99999,MAIN"));
+				Add("base/" + SetId + "/version.csv", string.Join("\r\n", "VERSIONFILE_FORMAT,1.0", "DEVICE_DATA_BAND,AAA00001-AAA99999",
+					"FIRM_GROUP_NAME,GROUP-A", "FIRM_GROUP_VERSION,01.00", "##", "SET_ID," + SetId, "FIRM_INFO,Main firmware",
+					"FIRM_LABEL,Main", "#", "FIRM_TYPE,FIRM_FILE_NAME,FIRM_VERSION,FIRM_REVISION,NO_DL_FLG", "MAIN,main.bin,01.00,00,"));
+				Add("base/" + SetId + "/main.bin", "firmware");
+			}
+			return zip;
+		}
+
+		private static RegisterProgressInfo WaitWhile(RegisterProgress busy)
+		{
+			for (int i = 0; i < 300 && ThreadManager.Instance.GetProgress().Progress == busy; i++)
+			{
+				Thread.Sleep(100);
+			}
+			return ThreadManager.Instance.GetProgress();
+		}
+
+		/// <summary>
+		/// Upload checks the archive (ApprovalPending), register stores the firmware group and base set (Ended, Succeeded).
+		/// </summary>
+		[Fact]
+		public void UploadAndRegisterFirmwareArchive()
+		{
+			string shared = Path.Combine(Path.GetTempPath(), "dfu-" + Guid.NewGuid().ToString("N"));
+			string upload = Path.Combine(shared, "Firm\\Temp", Guid.NewGuid().ToString());
+			Directory.CreateDirectory(upload);
+
+			Assert.Equal(RegisterPostingResult.Success, ThreadManager.Instance.StartFileUpload(MakeArchive(upload), shared));
+			var uploaded = WaitWhile(RegisterProgress.Uploading);
+			Assert.True(uploaded.Progress == RegisterProgress.ApprovalPending, uploaded.Detail);
+
+			Assert.Equal(RegisterPostingResult.Success, ThreadManager.Instance.StartRegistFirmware(UpdateRange.All, shared));
+			var ended = WaitWhile(RegisterProgress.Registering);
+			Assert.True(ended.Progress == RegisterProgress.Ended, ended.Detail);
+			Assert.Contains("\"Succeeded\"", ended.Detail);
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.NotNull(provider.GetBaseSet(long.Parse(SetId.Substring(0, 17))));
+			}
+		}
+	}
+}
