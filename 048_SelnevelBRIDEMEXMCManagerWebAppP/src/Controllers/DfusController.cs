@@ -243,7 +243,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers
                         //ファームファイル名取得
                         delFileNames = provider.GetFirmFiles(firmGroup.FirmGroupId).Select(f => f.FilePath).ToList();
                         // ステータスを準備中に戻す
-                        provider.UpdateBaseSetsStatus(new[] { l_baseSetId }, BaseStatus.PreparingForRegistry);
+                        provider.UpdateBaseSetsStatus(new[] { l_baseSetId }, BaseStatus.Stop);
                         // 機器とファームファイルの関係を削除
                         provider.DeleteFirmFiles(firmGroup.FirmGroupId);
 
@@ -323,8 +323,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers
                     return UpdateFirmwareResult.Processing;
                 }
 
-                var updateRangeInfo = provider.GetCompatibilityInfo(l_baseSetId, CompatibilityId.UpdateRange);
-                updateRangeInfo.Value = (updateRange == UpdateRange.Latest) ? CompatibilityValue.Sequential : CompatibilityValue.Single;
+                var updateRangeInfo = provider.GetCompatibilityInfo(l_baseSetId, CompatibilityId.AutoUp);
+                updateRangeInfo.Value = (updateRange == UpdateRange.OnlyDifference) ? CompatibilityValue.On : CompatibilityValue.Off;
                 provider.SetCompatibilityInfo(updateRangeInfo);
             }
 
@@ -351,7 +351,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers
                     throw new McWebApiException(HttpStatusCode.NotFound);
                 }
 
-                var updateRangeInfo = provider.GetCompatibilityInfo(l_baseSetId, CompatibilityId.UpdateRange);
+                var updateRangeInfo = provider.GetCompatibilityInfo(l_baseSetId, CompatibilityId.AutoUp);
 
                 var applicableModels = baseSetInfo.FileExists ?
                     provider.GetUpdateRules().Where(r =>
@@ -373,7 +373,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers
                 {
                     RuleFormatVersion = ruleFile?.FormatVersion ?? "",  // サーチで使用。ファイル情報なしの場合はカラ文字
                     FileName = "",
-                    UpdateRange = (updateRangeInfo.Value == CompatibilityValue.Single) ? UpdateRange.All : UpdateRange.Latest,
+                    UpdateRange = (updateRangeInfo.Value == CompatibilityValue.Off) ? UpdateRange.All : UpdateRange.OnlyDifference,
                     FirmwareFamilyTypeInfo = (firmFamilyKind == null) ? null :
                         new FirmwareFamilyTypeInfo()
                         {
@@ -436,7 +436,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers
                 var baseSet = provider.GetBaseSet(l_baseSetId);
                 if (baseSet == null || provider.GetFirmGroup(baseSet.FirmGroupId)?.FileExists != true) { throw new McWebApiException(HttpStatusCode.NotFound); }
 
-                baseSet.Status = (baseSet.Status == BaseStatus.Published) ? BaseStatus.PreparingForRegistry : BaseStatus.Published;
+                baseSet.Status = (baseSet.Status == BaseStatus.Public) ? BaseStatus.Stop : BaseStatus.Public;
                 return provider.SetBaseSet(baseSet);
             }
         }

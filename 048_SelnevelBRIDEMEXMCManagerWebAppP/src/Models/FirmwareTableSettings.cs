@@ -4,7 +4,6 @@ using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
-using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.File;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,7 +60,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Models
             });
             Table(
                 Column(Firmware => Firmware.Public, X("firmware.public"), true, true, null, "publicToggle",
-                       Query<byte>(BaseSetEntity => BaseSetEntity.Status, true, Filter(FilterSettings.FilterType.Dropdown, Param(X("baseSet.status.public"), BaseStatus.Public), Param(X("baseSet.status.stop"), BaseStatus.UnPublic))), null),
+                       Query<byte>(BaseSetEntity => BaseSetEntity.Status, true, Filter(FilterSettings.FilterType.Selection, Param(X("baseSet.status.public"), BaseStatus.Public), Param(X("baseSet.status.stop"), BaseStatus.Stop))), null),
                 Column(Firmware => Firmware.FirmlabelGroupName, X("firmware.firmLabelGroupName"), true, true, null, "firmLabelGroupName",
                        Query<string>(BaseSetEntity => BaseSetEntity.FirmLabel, true)),
                 Column(Firmware => Firmware.FirmGroupVersion, X("firmware.firmGroupVersion"), false, true, null, "firmGroupVersion",

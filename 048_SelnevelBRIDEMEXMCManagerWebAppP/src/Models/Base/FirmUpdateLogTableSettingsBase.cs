@@ -74,7 +74,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Models.Base
                         return new List<FirmUpdateLog>();
                     }
 
-                    if (idType == NodeProvider.TypeOfId.Printer)
+                    if (idType == NodeProvider.TypeOfId.Device)
                     {
                         // A printer outside every region the user may see yields no rows rather
                         // than an error.
