@@ -1,5 +1,6 @@
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.CdsService.Provider;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model;
 using System;
@@ -46,28 +47,66 @@ namespace Manager.Tests
 			return ThreadManager.Instance.GetProgress();
 		}
 
+		private static readonly long BaseSetId = long.Parse(SetId.Substring(0, 17));
+
 		/// <summary>
-		/// Upload checks the archive (ApprovalPending), register stores the firmware group and base set (Ended, Succeeded).
+		/// Upload checks the archive (ApprovalPending), register stores the firmware group and base set (Ended); once per run.
 		/// </summary>
-		[Fact]
-		public void UploadAndRegisterFirmwareArchive()
+		private static readonly Lazy<RegisterProgressInfo[]> Registered = new Lazy<RegisterProgressInfo[]>(() =>
 		{
 			string shared = Path.Combine(Path.GetTempPath(), "dfu-" + Guid.NewGuid().ToString("N"));
 			string upload = Path.Combine(shared, "Firm\\Temp", Guid.NewGuid().ToString());
 			Directory.CreateDirectory(upload);
-
 			Assert.Equal(RegisterPostingResult.Success, ThreadManager.Instance.StartFileUpload(MakeArchive(upload), shared));
 			var uploaded = WaitWhile(RegisterProgress.Uploading);
-			Assert.True(uploaded.Progress == RegisterProgress.ApprovalPending, uploaded.Detail);
-
 			Assert.Equal(RegisterPostingResult.Success, ThreadManager.Instance.StartRegistFirmware(UpdateRange.All, shared));
-			var ended = WaitWhile(RegisterProgress.Registering);
+			return new[] { uploaded, WaitWhile(RegisterProgress.Registering) };
+		});
+
+		[Fact]
+		public void UploadAndRegisterFirmwareArchive()
+		{
+			var uploaded = Registered.Value[0];
+			var ended = Registered.Value[1];
+			Assert.True(uploaded.Progress == RegisterProgress.ApprovalPending, uploaded.Detail);
 			Assert.True(ended.Progress == RegisterProgress.Ended, ended.Detail);
 			Assert.Contains("\"Succeeded\"", ended.Detail);
 			using (var provider = new CdsServiceProvider())
 			{
-				Assert.NotNull(provider.GetBaseSet(long.Parse(SetId.Substring(0, 17))));
+				Assert.Equal("GROUP-A", provider.GetFirmGroup(provider.GetBaseSet(BaseSetId).FirmGroupId).FirmGroupName);
 			}
+		}
+
+		/// <summary>
+		/// Delivery settings (048): "latest only" and "all" are kept as the base set's AutoUp compatibility.
+		/// </summary>
+		[Fact]
+		public void DeliverySettingsAreStored()
+		{
+			_ = Registered.Value;
+			var controller = new DfusController();
+			Assert.Equal(DfusController.UpdateFirmwareResult.Success, controller.SetDeliverySettings(BaseSetId.ToString(), UpdateRange.OnlyDifference));
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.Equal(CompatibilityValue.On, provider.GetCompatibilityInfo(BaseSetId, CompatibilityId.AutoUp).Value);
+			}
+			Assert.Equal(DfusController.UpdateFirmwareResult.Success, controller.SetDeliverySettings(BaseSetId.ToString(), UpdateRange.All));
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.Equal(CompatibilityValue.Off, provider.GetCompatibilityInfo(BaseSetId, CompatibilityId.AutoUp).Value);
+			}
+		}
+
+		/// <summary>
+		/// Enabling/disabling a firmware (048) toggles the base set between Public and Stop.
+		/// </summary>
+		[Fact]
+		public void ToggleDisablesAndEnablesFirmware()
+		{
+			_ = Registered.Value;
+			var controller = new DfusController();
+			Assert.Equal(BaseStatus.Stop, controller.ToggleFirmwareStatus(BaseSetId.ToString()).Status);
+			Assert.Equal(BaseStatus.Public, controller.ToggleFirmwareStatus(BaseSetId.ToString()).Status);
 		}
 	}
 }
