@@ -110,3 +110,34 @@ namespace Manager.Tests
 		}
 	}
 }
+
+namespace Manager.Tests
+{
+	public class FirmwareLCdsTests
+	{
+		/// <summary>
+		/// The LCDS connection test (048 lcds/testcommunication) against the SOAP service the Manager's SelfHost opens, and
+		/// against a port where nothing answers.
+		/// </summary>
+		[Fact]
+		public void LCdsConnectionTest()
+		{
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse(Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost.GetSiteAddress()), 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var selfHost = new Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost(0, 0, port, 0);
+			selfHost.Start();
+			try
+			{
+				var controller = new DfusController();
+				Assert.True(controller.LCdsTestCommunication($"http://{Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost.GetSiteAddress()}:{port}/ws/basic/"));
+			}
+			finally
+			{
+				selfHost.Stop();
+			}
+			Assert.False(new DfusController().LCdsTestCommunication($"http://127.0.0.1:{port}/ws/basic/"));
+		}
+	}
+}
