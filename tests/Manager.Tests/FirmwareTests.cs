@@ -1,3 +1,4 @@
+using Selnevel.BRIDEMEX.MC.CdsService;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers;
@@ -14,10 +15,11 @@ namespace Manager.Tests
 	public class FirmwareTests
 	{
 		private const string SetId = "10000000000000000001";
+		private const string PastSetId = "10000000000000001001";
 
 		/// <summary>
-		/// A firmware archive as 047 reads it: a rule file (format 1.0) naming the target version's base set folder,
-		/// the base set's version file and its firmware file.
+		/// A firmware archive as 047 reads it: a rule file (format 1.0) naming the base set folders of the target and a past
+		/// version, each with its version file and firmware file.
 		/// </summary>
 		private static string MakeArchive(string folder)
 		{
@@ -28,12 +30,19 @@ namespace Manager.Tests
 				{
 					using (var w = new StreamWriter(archive.CreateEntry(name).Open())) { w.Write(text); }
 				}
+				void AddSet(string dir, string setId, string version)
+				{
+					Add(dir + "/" + setId + "/version.csv", string.Join("\r\n", "VERSIONFILE_FORMAT,1.0", "DEVICE_DATA_BAND,AAA00001-AAA99999",
+						"FIRM_GROUP_NAME,GROUP-A", "FIRM_GROUP_VERSION," + version, "##", "SET_ID," + setId, "FIRM_INFO,Main firmware",
+						"FIRM_LABEL,Main", "#", "FIRM_TYPE,FIRM_FILE_NAME,FIRM_VERSION,FIRM_REVISION,NO_DL_FLG", "MAIN,main" + version + ".bin," + version + ",00,"));
+					Add(dir + "/" + setId + "/main" + version + ".bin", "firmware " + version);
+				}
+				// The target version 01.00 and the past version 00.50 the device stand-in runs.
 				Add("rule.csv", string.Join("\r\n", "##", "VERSION,01.00", "#", "BASE_DIR,base/" + SetId, "##",
-					"OUT_TYPE_DATE,2020/01/01 00:00:00", "OUT_TYPE,AAA00001-AAA99999,MAIN"));
-				Add("base/" + SetId + "/version.csv", string.Join("\r\n", "VERSIONFILE_FORMAT,1.0", "DEVICE_DATA_BAND,AAA00001-AAA99999",
-					"FIRM_GROUP_NAME,GROUP-A", "FIRM_GROUP_VERSION,01.00", "##", "SET_ID," + SetId, "FIRM_INFO,Main firmware",
-					"FIRM_LABEL,Main", "#", "FIRM_TYPE,FIRM_FILE_NAME,FIRM_VERSION,FIRM_REVISION,NO_DL_FLG", "MAIN,main.bin,01.00,00,"));
-				Add("base/" + SetId + "/main.bin", "firmware");
+					"PAST_VERSION,00.50", "REMOTE_UPDATE_FLG,1", "#", "BASE_DIR,past/" + PastSetId, "##",
+					"OUT_TYPE_DATE,2020/01/01 00:00:00", "OUT_TYPE,AAA00001-AAA99999,"));
+				AddSet("base", SetId, "01.00");
+				AddSet("past", PastSetId, "00.50");
 			}
 			return zip;
 		}
@@ -75,6 +84,27 @@ namespace Manager.Tests
 			{
 				Assert.Equal("GROUP-A", provider.GetFirmGroup(provider.GetBaseSet(BaseSetId).FirmGroupId).FirmGroupName);
 			}
+		}
+
+		/// <summary>
+		/// The firmware update as the device stand-in runs it against the SOAP service (006): it reports its version, asks
+		/// for its delivery info and download info, posts download end, update start and update end; the delivery ends Complete.
+		/// </summary>
+		[Fact]
+		public void DeviceUpdatesFirmwareThroughTheService()
+		{
+			_ = Registered.Value;
+			const string serial = "AAA00010";
+			var service = new LCdsService();
+			var old = new[] { new firmComponentType { firmType = "MAIN", firmVersion = "00.50" } };
+			var version = service.postVersionInfo(new postVersionInfoRequest(serial, new versionInfoRequestType { areaCode = "JP", currentFirmComponentList = old })).versionInfoResponse;
+			Assert.True(version.resultCode >= 0, version.resultCode.ToString("x8") + " " + version.details);
+			var delivery = service.getDeliveryInfo(new getDeliveryInfoRequest(serial)).deliveryInfoResponse;
+			Assert.True(delivery.deliveryId != 0, delivery.result.resultCode.ToString("x8") + " " + delivery.result.details);
+			Assert.Equal(BaseSetId, delivery.deliveryInfo.installSetInfo.baseSetInfo.baseSetId);
+			var download = service.getFirmDownloadInfo(new getFirmDownloadInfoRequest(serial, new firmDownloadInfoRequestType { deliveryId = delivery.deliveryId, currentFirmComponentList = old })).firmDownloadInfoResponse;
+			Assert.True(download.result.resultCode >= 0, download.result.resultCode.ToString("x8") + " " + download.result.details);
+			Assert.Contains(download.dlFirmComponentList, c => c.firmComponentInfo.firmType == "MAIN" && c.dlFileInfoList[0].fileUrl.EndsWith("main01.00.bin"));
 		}
 
 		/// <summary>

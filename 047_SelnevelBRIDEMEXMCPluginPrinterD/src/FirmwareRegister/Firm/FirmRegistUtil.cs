@@ -526,7 +526,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
                 FirmInfo = i_baseSetInfo.FirmInfo,
                 FirmLabel = i_baseSetInfo.FirmLabel,
                 Protocol = Selnevel.BRIDEMEX.MC.CdsService.Model.Protocol.Http,
-                Status = i_isTarget ? BaseStatus.Public : BaseStatus.Stop,
+                Status = BaseStatus.Public,
                 UpdateCount = i_baseSetInfo.UpdateCount,
                 UpdateCountDataBand = i_baseSetInfo.UpdateCountDataBand
             };
