@@ -88,7 +88,7 @@ namespace Manager.Tests
 
 		/// <summary>
 		/// The firmware update as the device stand-in runs it against the SOAP service (006): it reports its version, asks
-		/// for its delivery info and download info, posts download end, update start and update end; the delivery ends Complete.
+		/// for its delivery info, confirms it, asks for the download info, posts download end, update start and update end; the delivery ends Complete.
 		/// </summary>
 		[Fact]
 		public void DeviceUpdatesFirmwareThroughTheService()
@@ -102,9 +102,24 @@ namespace Manager.Tests
 			var delivery = service.getDeliveryInfo(new getDeliveryInfoRequest(serial)).deliveryInfoResponse;
 			Assert.True(delivery.deliveryId != 0, delivery.result.resultCode.ToString("x8") + " " + delivery.result.details);
 			Assert.Equal(BaseSetId, delivery.deliveryInfo.installSetInfo.baseSetInfo.baseSetId);
+			var reservation = service.confirmReservation(new confirmReservationRequest(serial, delivery.deliveryId)).reservationResponse;
+			Assert.True(reservation.result.resultCode >= 0, reservation.result.resultCode.ToString("x8") + " " + reservation.result.details);
 			var download = service.getFirmDownloadInfo(new getFirmDownloadInfoRequest(serial, new firmDownloadInfoRequestType { deliveryId = delivery.deliveryId, currentFirmComponentList = old })).firmDownloadInfoResponse;
 			Assert.True(download.result.resultCode >= 0, download.result.resultCode.ToString("x8") + " " + download.result.details);
 			Assert.Contains(download.dlFirmComponentList, c => c.firmComponentInfo.firmType == "MAIN" && c.dlFileInfoList[0].fileUrl.EndsWith("main01.00.bin"));
+			var ok = new responseType { resultCode = 0 };
+			var posted = new[]
+			{
+				service.postDownloadEnd(new postDownloadEndRequest(serial, new downloadEndRequestType { deliveryId = delivery.deliveryId, result = ok })).downloadEndResponse,
+				service.postUpdateStart(new postUpdateStartRequest(serial, delivery.deliveryId)).updateStartResponse,
+				service.postUpdateEnd(new postUpdateEndRequest(serial, new updateEndRequestType { deliveryId = delivery.deliveryId, result = ok,
+					currentFirmComponentList = new[] { new firmComponentType { firmType = "MAIN", firmVersion = "01.00" } } })).updateEndResponse,
+			};
+			Assert.All(posted, r => Assert.True(r.resultCode >= 0, r.resultCode.ToString("x8") + " " + r.details));
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, provider.GetFirmDeliveryBase(delivery.deliveryId).Status);
+			}
 		}
 
 		/// <summary>

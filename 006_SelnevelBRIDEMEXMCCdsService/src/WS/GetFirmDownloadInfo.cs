@@ -102,6 +102,13 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
                 m_logger.Warn("GetDownloadInfo interrupted");
                 return response;
             }
+            // The device receives the files now: postDownloadEnd takes a delivery in Receiving only.
+            response = DeliveryInfoUtil.GetFirmDeliveryBase(s_soapMethodType, i_provider, m_serialNumber, m_firmDownloadInfo.deliveryId, out FirmDeliveryBase firmDeliveryBase);
+            if (response.IsSucceed() && firmDeliveryBase.Status == DeliveryStatus.DeliveryWait)
+            {
+                firmDeliveryBase.Status = DeliveryStatus.Receiving;
+                response = DeliveryInfoUtil.UpdateFirmDeliveryBase(s_soapMethodType, i_provider, firmDeliveryBase);
+            }
 
             return response;
         }
