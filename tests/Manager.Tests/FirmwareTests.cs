@@ -2,6 +2,8 @@ using Selnevel.BRIDEMEX.MC.CdsService;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.Report.FirmwareUpdate;
+using Selnevel.BRIDEMEX.MC.Tasks.Report;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model;
 using System;
@@ -90,8 +92,7 @@ namespace Manager.Tests
 		/// The firmware update as the device stand-in runs it against the SOAP service (006): it reports its version, asks
 		/// for its delivery info, confirms it, asks for the download info, posts download end, update start and update end; the delivery ends Complete.
 		/// </summary>
-		[Fact]
-		public void DeviceUpdatesFirmwareThroughTheService()
+		private static readonly Lazy<long> Updated = new Lazy<long>(() =>
 		{
 			_ = Registered.Value;
 			const string serial = "AAA00010";
@@ -116,9 +117,43 @@ namespace Manager.Tests
 					currentFirmComponentList = new[] { new firmComponentType { firmType = "MAIN", firmVersion = "01.00" } } })).updateEndResponse,
 			};
 			Assert.All(posted, r => Assert.True(r.resultCode >= 0, r.resultCode.ToString("x8") + " " + r.details));
+			return delivery.deliveryId;
+		});
+
+		[Fact]
+		public void DeviceUpdatesFirmwareThroughTheService()
+		{
 			using (var provider = new CdsServiceProvider())
 			{
-				Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, provider.GetFirmDeliveryBase(delivery.deliveryId).Status);
+				Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, provider.GetFirmDeliveryBase(Updated.Value).Status);
+			}
+		}
+
+		/// <summary>
+		/// The firmware update report (047) lists the device's completed update from the update log once the device is in the inventory.
+		/// </summary>
+		[Fact]
+		public void FirmwareUpdateReportListsTheUpdate()
+		{
+			_ = Updated.Value;
+			var device = NodeTests.SeedDevice("dfu-printer", "127.0.0.41");
+			using (var conn = Selnevel.BRIDEMEX.MC.Commons.DbUtils.SqlHelper.Instance.OpenConnection())
+			using (var cmd = conn.CreateCommand())
+			{
+				conn.Open();
+				cmd.CommandText = "UPDATE [SYS_Devices] SET [SerialNumber] = 'AAA00010' WHERE [DeviceId] = @id";
+				var param = cmd.CreateParameter();
+				param.ParameterName = "@id";
+				param.Value = device;
+				cmd.Parameters.Add(param);
+				cmd.ExecuteNonQuery();
+			}
+			string settings = "{\"devices\":\"" + Guid.Empty + "\",\"options\":{}}";
+			using (var report = new FirmwareUpdateReportTaskReport().CreateReport(settings, new CommonSettings { Format = "Csv", Language = "en", AnyRegion = true }))
+			{
+				string csv = System.Text.Encoding.UTF8.GetString(report.ToArray());
+				Assert.Contains("dfu-printer", csv);
+				Assert.Contains("complete", csv.ToLowerInvariant());
 			}
 		}
 

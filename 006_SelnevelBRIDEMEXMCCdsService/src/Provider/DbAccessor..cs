@@ -21,7 +21,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.Provider
         {
             // GetDevices(null) is read in full and narrowed in memory by group membership and then
             // by the filters.
-            var dbset = ndProvider.GetDevices(null).AsQueryable();
+            var dbset = ndProvider.GetDevices(null).ToList().AsQueryable();
             // Guid.Empty means no group restriction: every device is kept before the filters are
             // applied.
             if (groupId != Guid.Empty)
