@@ -130,6 +130,17 @@ namespace Manager.Tests
 		}
 
 		/// <summary>
+		/// The firmware update task's Agent half polls the delivery's state through the task config (047's configer, found by
+		/// TaskControl under "FirmwareUpdate"): it sees the device's update Complete.
+		/// </summary>
+		[Fact]
+		public void UpdateTaskReadsTheDeliveryStatusFromItsConfig()
+		{
+			string json = Selnevel.BRIDEMEX.MC.TaskControl.TaskControlProvider.GetTaskConfig("FirmwareUpdate", Guid.NewGuid().ToString(), "status", Updated.Value.ToString());
+			Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, Newtonsoft.Json.JsonConvert.DeserializeObject<Selnevel.BRIDEMEX.MC.DTO.MA.FirmDeliveryBase>(json).Status);
+		}
+
+		/// <summary>
 		/// The firmware update report (047) lists the device's completed update from the update log once the device is in the inventory.
 		/// </summary>
 		[Fact]
