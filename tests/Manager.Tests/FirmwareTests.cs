@@ -1,0 +1,234 @@
+using Selnevel.BRIDEMEX.MC.CdsService;
+using Selnevel.BRIDEMEX.MC.CdsService.Model;
+using Selnevel.BRIDEMEX.MC.CdsService.Provider;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.Report.FirmwareUpdate;
+using Selnevel.BRIDEMEX.MC.Tasks.Report;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model;
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
+using Xunit;
+
+namespace Manager.Tests
+{
+	public class FirmwareTests
+	{
+		private const string SetId = "10000000000000000001";
+		private const string PastSetId = "10000000000000001001";
+
+		/// <summary>
+		/// A firmware archive as 047 reads it: a rule file (format 1.0) naming the base set folders of the target and a past
+		/// version, each with its version file and firmware file.
+		/// </summary>
+		private static string MakeArchive(string folder)
+		{
+			string zip = Path.Combine(folder, "firm.zip");
+			using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+			{
+				void Add(string name, string text)
+				{
+					using (var w = new StreamWriter(archive.CreateEntry(name).Open())) { w.Write(text); }
+				}
+				void AddSet(string dir, string setId, string version)
+				{
+					Add(dir + "/" + setId + "/version.csv", string.Join("\r\n", "VERSIONFILE_FORMAT,1.0", "DEVICE_DATA_BAND,AAA00001-AAA99999",
+						"FIRM_GROUP_NAME,GROUP-A", "FIRM_GROUP_VERSION," + version, "##", "SET_ID," + setId, "FIRM_INFO,Main firmware",
+						"FIRM_LABEL,Main", "#", "FIRM_TYPE,FIRM_FILE_NAME,FIRM_VERSION,FIRM_REVISION,NO_DL_FLG", "MAIN,main" + version + ".bin," + version + ",00,"));
+					Add(dir + "/" + setId + "/main" + version + ".bin", "firmware " + version);
+				}
+				// The target version 01.00 and the past version 00.50 the device stand-in runs.
+				Add("rule.csv", string.Join("\r\n", "##", "VERSION,01.00", "#", "BASE_DIR,base/" + SetId, "##",
+					"PAST_VERSION,00.50", "REMOTE_UPDATE_FLG,1", "#", "BASE_DIR,past/" + PastSetId, "##",
+					"OUT_TYPE_DATE,2020/01/01 00:00:00", "OUT_TYPE,AAA00001-AAA99999,"));
+				AddSet("base", SetId, "01.00");
+				AddSet("past", PastSetId, "00.50");
+			}
+			return zip;
+		}
+
+		private static RegisterProgressInfo WaitWhile(RegisterProgress busy)
+		{
+			for (int i = 0; i < 300 && ThreadManager.Instance.GetProgress().Progress == busy; i++)
+			{
+				Thread.Sleep(100);
+			}
+			return ThreadManager.Instance.GetProgress();
+		}
+
+		private static readonly long BaseSetId = long.Parse(SetId.Substring(0, 17));
+
+		/// <summary>
+		/// Upload checks the archive (ApprovalPending), register stores the firmware group and base set (Ended); once per run.
+		/// </summary>
+		private static readonly Lazy<RegisterProgressInfo[]> Registered = new Lazy<RegisterProgressInfo[]>(() =>
+		{
+			string shared = Path.Combine(Path.GetTempPath(), "dfu-" + Guid.NewGuid().ToString("N"));
+			string upload = Path.Combine(shared, "Firm\\Temp", Guid.NewGuid().ToString());
+			Directory.CreateDirectory(upload);
+			Assert.Equal(RegisterPostingResult.Success, ThreadManager.Instance.StartFileUpload(MakeArchive(upload), shared));
+			var uploaded = WaitWhile(RegisterProgress.Uploading);
+			Assert.Equal(RegisterPostingResult.Success, ThreadManager.Instance.StartRegistFirmware(UpdateRange.All, shared));
+			return new[] { uploaded, WaitWhile(RegisterProgress.Registering) };
+		});
+
+		[Fact]
+		public void UploadAndRegisterFirmwareArchive()
+		{
+			var uploaded = Registered.Value[0];
+			var ended = Registered.Value[1];
+			Assert.True(uploaded.Progress == RegisterProgress.ApprovalPending, uploaded.Detail);
+			Assert.True(ended.Progress == RegisterProgress.Ended, ended.Detail);
+			Assert.Contains("\"Succeeded\"", ended.Detail);
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.Equal("GROUP-A", provider.GetFirmGroup(provider.GetBaseSet(BaseSetId).FirmGroupId).FirmGroupName);
+			}
+		}
+
+		/// <summary>
+		/// The firmware update as the device stand-in runs it against the SOAP service (006): it reports its version, asks
+		/// for its delivery info, confirms it, asks for the download info, posts download end, update start and update end; the delivery ends Complete.
+		/// </summary>
+		private static readonly Lazy<long> Updated = new Lazy<long>(() =>
+		{
+			_ = Registered.Value;
+			const string serial = "AAA00010";
+			var service = new LCdsService();
+			var old = new[] { new firmComponentType { firmType = "MAIN", firmVersion = "00.50" } };
+			var version = service.postVersionInfo(new postVersionInfoRequest(serial, new versionInfoRequestType { areaCode = "JP", currentFirmComponentList = old })).versionInfoResponse;
+			Assert.True(version.resultCode >= 0, version.resultCode.ToString("x8") + " " + version.details);
+			var delivery = service.getDeliveryInfo(new getDeliveryInfoRequest(serial)).deliveryInfoResponse;
+			Assert.True(delivery.deliveryId != 0, delivery.result.resultCode.ToString("x8") + " " + delivery.result.details);
+			Assert.Equal(BaseSetId, delivery.deliveryInfo.installSetInfo.baseSetInfo.baseSetId);
+			var reservation = service.confirmReservation(new confirmReservationRequest(serial, delivery.deliveryId)).reservationResponse;
+			Assert.True(reservation.result.resultCode >= 0, reservation.result.resultCode.ToString("x8") + " " + reservation.result.details);
+			var download = service.getFirmDownloadInfo(new getFirmDownloadInfoRequest(serial, new firmDownloadInfoRequestType { deliveryId = delivery.deliveryId, currentFirmComponentList = old })).firmDownloadInfoResponse;
+			Assert.True(download.result.resultCode >= 0, download.result.resultCode.ToString("x8") + " " + download.result.details);
+			Assert.Contains(download.dlFirmComponentList, c => c.firmComponentInfo.firmType == "MAIN" && c.dlFileInfoList[0].fileUrl.EndsWith("main01.00.bin"));
+			var ok = new responseType { resultCode = 0 };
+			var posted = new[]
+			{
+				service.postDownloadEnd(new postDownloadEndRequest(serial, new downloadEndRequestType { deliveryId = delivery.deliveryId, result = ok })).downloadEndResponse,
+				service.postUpdateStart(new postUpdateStartRequest(serial, delivery.deliveryId)).updateStartResponse,
+				service.postUpdateEnd(new postUpdateEndRequest(serial, new updateEndRequestType { deliveryId = delivery.deliveryId, result = ok,
+					currentFirmComponentList = new[] { new firmComponentType { firmType = "MAIN", firmVersion = "01.00" } } })).updateEndResponse,
+			};
+			Assert.All(posted, r => Assert.True(r.resultCode >= 0, r.resultCode.ToString("x8") + " " + r.details));
+			return delivery.deliveryId;
+		});
+
+		[Fact]
+		public void DeviceUpdatesFirmwareThroughTheService()
+		{
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, provider.GetFirmDeliveryBase(Updated.Value).Status);
+			}
+		}
+
+		/// <summary>
+		/// The firmware update task's Agent half polls the delivery's state through the task config (047's configer, found by
+		/// TaskControl under "FirmwareUpdate"): it sees the device's update Complete.
+		/// </summary>
+		[Fact]
+		public void UpdateTaskReadsTheDeliveryStatusFromItsConfig()
+		{
+			string json = Selnevel.BRIDEMEX.MC.TaskControl.TaskControlProvider.GetTaskConfig("FirmwareUpdate", Guid.NewGuid().ToString(), "status", Updated.Value.ToString());
+			Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, Newtonsoft.Json.JsonConvert.DeserializeObject<Selnevel.BRIDEMEX.MC.DTO.MA.FirmDeliveryBase>(json).Status);
+		}
+
+		/// <summary>
+		/// The firmware update report (047) lists the device's completed update from the update log once the device is in the inventory.
+		/// </summary>
+		[Fact]
+		public void FirmwareUpdateReportListsTheUpdate()
+		{
+			_ = Updated.Value;
+			var device = NodeTests.SeedDevice("dfu-printer", "127.0.0.41");
+			using (var conn = Selnevel.BRIDEMEX.MC.Commons.DbUtils.SqlHelper.Instance.OpenConnection())
+			using (var cmd = conn.CreateCommand())
+			{
+				conn.Open();
+				cmd.CommandText = "UPDATE [SYS_Devices] SET [SerialNumber] = 'AAA00010' WHERE [DeviceId] = @id";
+				var param = cmd.CreateParameter();
+				param.ParameterName = "@id";
+				param.Value = device;
+				cmd.Parameters.Add(param);
+				cmd.ExecuteNonQuery();
+			}
+			string settings = "{\"devices\":\"" + Guid.Empty + "\",\"options\":{}}";
+			using (var report = new FirmwareUpdateReportTaskReport().CreateReport(settings, new CommonSettings { Format = "Csv", Language = "en", AnyRegion = true }))
+			{
+				string csv = System.Text.Encoding.UTF8.GetString(report.ToArray());
+				Assert.Contains("dfu-printer", csv);
+				Assert.Contains("complete", csv.ToLowerInvariant());
+			}
+		}
+
+		/// <summary>
+		/// Delivery settings (048): "latest only" and "all" are kept as the base set's AutoUp compatibility.
+		/// </summary>
+		[Fact]
+		public void DeliverySettingsAreStored()
+		{
+			_ = Registered.Value;
+			var controller = new DfusController();
+			Assert.Equal(DfusController.UpdateFirmwareResult.Success, controller.SetDeliverySettings(BaseSetId.ToString(), UpdateRange.OnlyDifference));
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.Equal(CompatibilityValue.On, provider.GetCompatibilityInfo(BaseSetId, CompatibilityId.AutoUp).Value);
+			}
+			Assert.Equal(DfusController.UpdateFirmwareResult.Success, controller.SetDeliverySettings(BaseSetId.ToString(), UpdateRange.All));
+			using (var provider = new CdsServiceProvider())
+			{
+				Assert.Equal(CompatibilityValue.Off, provider.GetCompatibilityInfo(BaseSetId, CompatibilityId.AutoUp).Value);
+			}
+		}
+
+		/// <summary>
+		/// Enabling/disabling a firmware (048) toggles the base set between Public and Stop.
+		/// </summary>
+		[Fact]
+		public void ToggleDisablesAndEnablesFirmware()
+		{
+			_ = Registered.Value;
+			var controller = new DfusController();
+			Assert.Equal(BaseStatus.Stop, controller.ToggleFirmwareStatus(BaseSetId.ToString()).Status);
+			Assert.Equal(BaseStatus.Public, controller.ToggleFirmwareStatus(BaseSetId.ToString()).Status);
+		}
+	}
+}
+
+namespace Manager.Tests
+{
+	public class FirmwareLCdsTests
+	{
+		/// <summary>
+		/// The LCDS connection test (048 lcds/testcommunication) against the SOAP service the Manager's SelfHost opens, and
+		/// against a port where nothing answers.
+		/// </summary>
+		[Fact]
+		public void LCdsConnectionTest()
+		{
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse(Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost.GetSiteAddress()), 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var selfHost = new Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost(0, 0, port, 0);
+			selfHost.Start();
+			try
+			{
+				var controller = new DfusController();
+				Assert.True(controller.LCdsTestCommunication($"http://{Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost.GetSiteAddress()}:{port}/ws/basic/"));
+			}
+			finally
+			{
+				selfHost.Stop();
+			}
+			Assert.False(new DfusController().LCdsTestCommunication($"http://127.0.0.1:{port}/ws/basic/"));
+		}
+	}
+}
