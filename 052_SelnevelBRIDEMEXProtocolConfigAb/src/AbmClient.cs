@@ -98,12 +98,12 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm
             // Each auth type needs its own credentials: WLS needs a token, and Basic over SSL
             // needs both a user name and a password. Other auth types are passed on to the factory
             // without any checks.
-            if (i_authInfo.Type == AuthType.WindowsLiveIdWithSslBinary)
+            if (i_authInfo.Type == AuthType.WLS)
             {
                 if (i_authInfo.Token == null) throw new ArgumentNullException("i_authInfo.Token");
             }
 
-            if (i_authInfo.Type == AuthType.BasicAuthOverSsl)
+            if (i_authInfo.Type == AuthType.Basic)
             {
                 if (i_authInfo.UserName == null) throw new ArgumentNullException("i_authInfo.UserName");
                 if (i_authInfo.Password == null) throw new ArgumentNullException("i_authInfo.Password");
@@ -126,7 +126,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm
         {
             // A token only means something for WLS auth, so for any other auth type the call is a
             // logged no-op and the proxies stay untouched.
-            if (AuthInfo.Type != AuthType.WindowsLiveIdWithSslBinary)
+            if (AuthInfo.Type != AuthType.WLS)
             {
                 s_logger.Debug(string.Format(
                     "[{0}] AuthType is not WLS. AuthType=[{1}]", DeviceId, AuthInfo.Type));
