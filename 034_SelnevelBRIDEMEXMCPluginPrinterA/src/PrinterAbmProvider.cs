@@ -10,7 +10,6 @@ using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.DBModel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.exception;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
 {

@@ -170,13 +170,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
                     // numbers. Without it, the file is a one-touch book keyed by dn.
                     if (dic.TryGetValue("# SubAddressBookName", out headerSubAddressBookName))
                     {
-                        addressBook.Type = AddrBookType.CUSTOM;
+                        addressBook.Type = AddrBookType.Normal;
                         addressBook.Name = headerSubAddressBookName;
                         addressBook.UseDstNumber = false;
                     }
                     else
                     {
-                        addressBook.Type = AddrBookType.ONE_TOUCH;
+                        addressBook.Type = AddrBookType.OneTouch;
                         addressBook.Name = AbkFileTransform.IMPORT_ONE_TOUCH_NAME;
                         addressBook.UseDstNumber = true;
                     }
@@ -533,19 +533,19 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
                 addressInfoDic.TryGetValue(OBJECTCLASS, out value);
                 if (Array.IndexOf(value, AbkAddrType.email.ToString()) != -1)
                 {
-                    return GenerateEmailAddress(AddrType.EMAIL, addressInfoDic); 
+                    return GenerateEmailAddress(AddrType.Email, addressInfoDic); 
                 }
                 if (Array.IndexOf(value, AbkAddrType.g3fax.ToString()) != -1 || Array.IndexOf(value, AbkAddrType.ipfax.ToString()) != -1)
                 {
-                    return GenerateG3faxAddress(AddrType.FAX, addressInfoDic, pwdLevel, key);
+                    return GenerateG3faxAddress(AddrType.Fax, addressInfoDic, pwdLevel, key);
                 }
                 if (Array.IndexOf(value, AbkAddrType.ifax.ToString()) != -1)
                 {
-                    return GenerateIfaxAddress(AddrType.IFAX, addressInfoDic);
+                    return GenerateIfaxAddress(AddrType.IFax, addressInfoDic);
                 }
                 if (Array.IndexOf(value, AbkAddrType.remotefilesystem.ToString()) != -1)
                 {
-                    return GenerateFileAddress(AddrType.FILE, addressInfoDic, pwdLevel, key);
+                    return GenerateFileAddress(AddrType.File, addressInfoDic, pwdLevel, key);
                 }
                 return null;
             }
@@ -757,7 +757,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
             // CSV is always read as UTF-8, and other formats use the header's encoding. This
             // encoding is used only to Base64-encode values, since the reader itself detects the
             // encoding or defaults to UTF-8.
-            if (fileFormat != ExportAddressBook.ExportFileFormat.CSV)
+            if (fileFormat != ExportAddressBook.ExportFileFormat.Csv)
             {
                 encoding = GetEncoding(stream);
             }
@@ -778,7 +778,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
         public static void WriteWithEncryptedPwd(Stream stream, StreamWriter writer, ExportAddressBook.ExportFileFormat fileFormat, PWDLevel level, string key, bool isOneTouch, bool isURIFormat = false)
         {
             Encoding encoding = Encoding.UTF8;
-            if (fileFormat != ExportAddressBook.ExportFileFormat.CSV)
+            if (fileFormat != ExportAddressBook.ExportFileFormat.Csv)
             {
                 encoding = GetEncoding(stream);
             }
@@ -844,7 +844,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
                     writer.WriteLine(DN_FIXED);
                     continue;
                 }
-                else if (fileFormat == ExportAddressBook.ExportFileFormat.CSV && line.StartsWith("# CharSet"))
+                else if (fileFormat == ExportAddressBook.ExportFileFormat.Csv && line.StartsWith("# CharSet"))
                 {
                     writer.WriteLine(CHARSET_UTF8);
                     continue;

@@ -1,6 +1,5 @@
 using CsvHelper;
 using CsvHelper.Configuration;
-using Selnevel.BRIDEMEX.MC.Manager.Constant;
 using Selnevel.BRIDEMEX.MC.Manager.Export;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Export;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
@@ -91,13 +90,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
                 // set address book info
                 if (headerInfo.TryGetValue("# SubAddressBookName", out var res))
                 {
-                    addressBook.Type = AddrBookType.subaddressbook;
+                    addressBook.Type = AddrBookType.Normal;
                     addressBook.Name = res;
                     addressBook.UseDstNumber = false;
                 }
                 else
                 {
-                    addressBook.Type = AddrBookType.onetouch;
+                    addressBook.Type = AddrBookType.OneTouch;
                     addressBook.Name = "OneTouch";
                     addressBook.UseDstNumber = true;
                 }
@@ -336,7 +335,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
         private static EmailAddress ConvertEmailAddress(AddressCsvInfo csvInfo)
         {
             var res = new EmailAddress();
-            GetBaseAddressInfo(res, csvInfo, AddrType.email);
+            GetBaseAddressInfo(res, csvInfo, AddrType.Email);
             res.EnablePartial = IsEnabel(csvInfo.Enablepartial, false);
             res.MailAddress = RemoveBrackets(csvInfo.Mailaddress);
             return res;
@@ -345,7 +344,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
         private static FaxAddress ConvertG3FaxAddress(AddressCsvInfo csvInfo)
         {
             var res = new FaxAddress();
-            GetBaseAddressInfo(res, csvInfo, AddrType.g3Fax);
+            GetBaseAddressInfo(res, csvInfo, AddrType.Fax);
             res.Password = csvInfo.Pwd;
             res.DialData = RemoveBrackets(csvInfo.Dialdata);
             res.SubAddress = RemoveBrackets(csvInfo.Sub);
@@ -363,7 +362,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
         private static IFaxAddress ConvertIFaxAddress(AddressCsvInfo csvInfo)
         {
             var res = new IFaxAddress();
-            GetBaseAddressInfo(res, csvInfo, AddrType.iFax);
+            GetBaseAddressInfo(res, csvInfo, AddrType.IFax);
 
             res.EnablePartial = IsEnabel(csvInfo.Enablepartial, false);
             res.MailAddress = RemoveBrackets(csvInfo.Mailaddress);
@@ -397,7 +396,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
         private static FileAddress ConvertFileAddress(AddressCsvInfo csvInfo)
         {
             var res = new FileAddress();
-            GetBaseAddressInfo(res, csvInfo, AddrType.fileSystem);
+            GetBaseAddressInfo(res, csvInfo, AddrType.File);
             res.HostName = RemoveBrackets(csvInfo.Url);
             res.Password = csvInfo.Pwd;
             res.UserName = RemoveBrackets(csvInfo.Username);
@@ -473,7 +472,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
             return value;
         }
 
-        public static string[] GetValueList(string value, string[] defaultValue)
+        public static string[] GetValueList(string value, params string[] defaultValue)
         {
             if (string.IsNullOrEmpty(value))
             {

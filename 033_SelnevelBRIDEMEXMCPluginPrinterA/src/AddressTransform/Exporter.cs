@@ -212,10 +212,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
             {
                 // Device format gets level 1; CSV and advanced-security formats get level 2; any
                 // other format gets no encryption.
-                case ExportAddressBook.ExportFileFormat.Ruiabk:
+                case ExportAddressBook.ExportFileFormat.Abk1:
                     return PWDLevel.level1;
                 case ExportAddressBook.ExportFileFormat.Csv:
-                case ExportAddressBook.ExportFileFormat.AdvSecurity:
+                case ExportAddressBook.ExportFileFormat.Abk2:
                     return PWDLevel.level2;
                 default:
                     return PWDLevel.NoEncryption;

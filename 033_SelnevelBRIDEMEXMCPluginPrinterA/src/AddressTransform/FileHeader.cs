@@ -1,4 +1,3 @@
-using Selnevel.CMP.Plugin.PrinterAbm.Commons.AddressTransform;
 using System;
 using System.Text;
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Selnevel.BRIDEMEX.MC.Commons.DebugUtils;
-using Selnevel.BRIDEMEX.MC.Commons.ExceptionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;

@@ -7,6 +7,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
     using PrinterAbm.DTO.MA;
     using PrinterAbmPlugin.Manager.Model;
     using AddressType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrType;
+    using EmailAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.EmailAddress;
+    using FaxAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.FaxAddress;
+    using FileAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.FileAddress;
+    using IFaxAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.IFaxAddress;
     using DevicePlatform = Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DevicePlatform;
 
     /// <summary>

@@ -318,7 +318,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model
             /// <summary>
             /// Addressbook one-touch
             /// </summary>
-            OneTouch
+            OneTouch,
+
+            /// <summary>
+            /// The books of a whole set (the exporter's file-name suffix)
+            /// </summary>
+            Set
         }
     }
 

@@ -57,7 +57,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model
             /// <summary>
             /// abk type 2
             /// </summary>
-            Abk2 = 2
+            Abk2 = 2,
+
+            // The file formats the transforms (033) read and write: the device's ABK file, LDIF, the address list CSV.
+            ABK = 3,
+            LDIF = 4,
+            Address = 5
         }
     }
 }
