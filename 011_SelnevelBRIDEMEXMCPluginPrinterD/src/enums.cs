@@ -14,7 +14,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA
         // The agent's DCM tasks (041) name these platforms too.
         LBP,
         Advance,
-        TranslatedNexus
+        TranslatedNexus,
+        // The address-book delivery (034) names devices without the ability V4.
+        V4
     }
 
     public enum DcmJobStatus

@@ -277,7 +277,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
                     // Only the device links whose device is in state Exist are kept, so devices in
                     // any other state are dropped from the returned set. The null-conditional
                     // keeps a null collection null.
-                    x.DeviceAddressBookSets = x.DeviceAddressBookSets?.Where(dev => dev.Device.State == NodeState.Exist).ToList();
+                    x.DeviceAddressBookSets = x.DeviceAddressBookSets?.Where(dev => dev.Device.State == (int)DeviceBase.DeviceState.Managed).ToList();
                     return x;
                 })
                 .Select(x => new AddressBookSet(x));
@@ -389,7 +389,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
                 // in state Exist are counted.
                 using (var provider = new PrinterAbmProvider())
                 {
-                    ret += provider.db.GetDevices().Where(d => d.State == NodeState.Exist && hash.Contains(d.DeviceId)).AsEnumerable().Count();
+                    ret += provider.db.GetDevices().Where(d => d.State == (int)DeviceBase.DeviceState.Managed && hash.Contains(d.DeviceId)).AsEnumerable().Count();
                 }
             }
             return ret;

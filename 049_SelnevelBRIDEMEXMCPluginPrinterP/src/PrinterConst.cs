@@ -37,5 +37,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         UnKnown,
 
         Critical,
+
+        /// <summary>
+        /// The plugin does not run the job on the device (034: the device lacks the ability)
+        /// </summary>
+        PluginError,
     }
 }

@@ -80,7 +80,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookBackup
                 string addressBookNameJson = Newtonsoft.Json.JsonConvert.SerializeObject(detail.AddressBookNames);
                 // The file extension follows the content's source: a device backup is stored as
                 // zip and anything else as dcm.
-                string fileName = detail.Source == DataFrom.Device ? "ManagedBackupFile.zip"
+                string fileName = detail.Source == DataFrom.ABM ? "ManagedBackupFile.zip"
                                                             : "ManagedBackupFile.dcm";
 
                 try

@@ -11,6 +11,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
     using FaxAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.FaxAddress;
     using FileAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.FileAddress;
     using IFaxAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.IFaxAddress;
+    using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
     using DevicePlatform = Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DevicePlatform;
 
     /// <summary>
@@ -80,11 +81,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
             result.ValueMatchNCAAllAsciiCodeLimit = this.CheckIsAsciiCodeValidity(
                 DevicePlatform.NCA, addressBookSetBooks);
             result.ValueMatchNEXUSAllAsciiCodeLimit = this.CheckIsAsciiCodeValidity(
-                DevicePlatform.Nexus, addressBookSetBooks);
+                DevicePlatform.NEXUS, addressBookSetBooks);
             result.ValueLengthMatchNCALimit = this.CheckInputValidity(
                 DevicePlatform.NCA, addressBookSetBooks);
             result.ValueLengthMatchNEXUSLimit = this.CheckInputValidity(
-                DevicePlatform.Nexus, addressBookSetBooks);
+                DevicePlatform.NEXUS, addressBookSetBooks);
             // CheckNumber returns a deferred query, so each enumeration of the cached result opens
             // a provider and reads the address books again.
             result.NumberCheckResuts = this.CheckNumber(addressBookSetBooks);
@@ -368,7 +369,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         /// <returns>检查结果</returns>
         public bool CheckEmailIsAsciiCodeValidity(DevicePlatform devicePlatform, EmailAddress address)
         {
-            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.Nexus) &&
+            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.NEXUS) &&
                 !IsStrAllAsciiCode(address.MailAddress))
             {
                 return false;
@@ -385,7 +386,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         /// <returns>检查结果</returns>
         public bool CheckIFaxIsAsciiCodeValidity(DevicePlatform devicePlatform, IFaxAddress address)
         {
-            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.Nexus) &&
+            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.NEXUS) &&
                 !IsStrAllAsciiCode(address.MailAddress))
             {
                 return false;
@@ -404,7 +405,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         {
             // Only Nexus with ftp checks file fields for ASCII; NCA and other protocols always
             // pass. An empty path is allowed, but a null host name throws.
-            if (devicePlatform == DevicePlatform.Nexus && address.Protocol == "ftp" &&
+            if (devicePlatform == DevicePlatform.NEXUS && address.Protocol == "ftp" &&
                 (!IsStrAllAsciiCode(address.HostName) ||
                 (!string.IsNullOrEmpty(address.Path) && !IsStrAllAsciiCode(address.Path))))
             {
@@ -424,7 +425,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         {
             // A null MailAddress throws here; CheckNotNullValidity is the check that reports empty
             // values.
-            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.Nexus) &&
+            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.NEXUS) &&
                 address.MailAddress.Length > EMAIL_ADDRESS_MAX_LENGTH_FOR_NCA_NEXUS)
             {
                 return false;
@@ -441,7 +442,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         /// <returns>检查结果</returns>
         public bool CheckIFaxValidity(DevicePlatform devicePlatform, IFaxAddress address)
         {
-            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.Nexus) &&
+            if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.NEXUS) &&
                 address.MailAddress.Length > IFAX_ADDRESS_MAX_LENGTH_FOR_NCA_NEXUS)
             {
                 return false;
@@ -474,7 +475,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
                     }
 
                     break;
-                case DevicePlatform.Nexus:
+                case DevicePlatform.NEXUS:
                     if (address.Protocol == "ftp")
                     {
                         // Nexus ftp host limit is 47 characters, much shorter than the 120 allowed
@@ -545,7 +546,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
                 // ids.
                 if (addressBook != null)
                 {
-                    result.Type = addressBook.Type;
+                    result.Type = (PrinterAbm.DTO.MA.AddrBookType)addressBook.Type;
                     result.UseDstNumber = addressBook.UseDstNumber;
 
                     CheckAddressBookNumber(addressBook, result);

@@ -126,7 +126,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model
 
             // Input that contains the placeholder character but is not exactly the placeholder
             // yields null instead of a new password.
-            return newPassword.Contains(SecureInput[0]) ? null : newPassword;
+            return newPassword.IndexOf(SecureInput[0]) >= 0 ? null : newPassword;
         }
 
         public static AddressEntity ModelToEntity(this AddressBase i_Addr, PrinterAbmDbAccessor i_db)
