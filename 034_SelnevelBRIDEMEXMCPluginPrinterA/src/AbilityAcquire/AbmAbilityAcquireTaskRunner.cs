@@ -104,7 +104,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire
                     Operation = "StartDirect",
                     Arguments = new string[]{ JsonConvert.SerializeObject(OWNERCLASS), JsonConvert.SerializeObject(subtaskInstance.InstanceId.ToString())} 
                 };
-                global::Selnevel.BRIDEMEX.MC.Manager.Scheduler.SendAgentNotification(agent, notification);
+                global::Selnevel.BRIDEMEX.MC.Scheduler.Scheduler.SendAgentNotification(agent, notification);
             }
         }
 
