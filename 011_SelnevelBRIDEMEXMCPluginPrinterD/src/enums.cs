@@ -16,7 +16,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA
         Advance,
         TranslatedNexus,
         // The address-book delivery (034) names devices without the ability V4.
-        V4
+        V4,
+        // The address-book agent half (032): Generic70 never supports address books; CoreOS serves them on port 8000.
+        Generic70,
+        CoreOS
     }
 
     public enum DcmJobStatus

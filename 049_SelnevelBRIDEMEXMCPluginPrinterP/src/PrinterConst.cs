@@ -42,5 +42,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         /// The plugin does not run the job on the device (034: the device lacks the ability)
         /// </summary>
         PluginError,
+
+        /// <summary>
+        /// The job ran but left something undone (032: address-book delivery)
+        /// </summary>
+        Warning,
     }
 }

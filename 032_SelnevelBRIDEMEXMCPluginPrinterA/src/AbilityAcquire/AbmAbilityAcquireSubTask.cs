@@ -46,7 +46,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                 var failureResult = new SubtaskResultDTO();
                 if (device == null)
                 {
-                    failureResult.AddCommonError(SubtaskErrorStatus.Failure, SubtaskErrorStr.GetDeviceErrorStr);
+                    failureResult.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.GetDeviceErrorStr);
                     return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                 }
                 // In simulation mode no device is contacted; after a random 200-499 ms delay it
@@ -69,7 +69,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                     false);
                 var abilityResult = new AbilityAcquireResultDto
                 {
-                    DevicePlatform = DevicePlatform.Unkown,
+                    DevicePlatform = DevicePlatform.UNKNOWN,
                     IsSupport = false
                 };
 
@@ -79,37 +79,37 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                 {
                     // Access denied is not treated as an error: the device may still be NadaXpt,
                     // and if not, an unsupported result is reported as success.
-                    case DcmResult.AccessDenied:
+                    case DcmResult.NotSupport:
                         abilityResult.IsSupport = GetNadaXptAbmAbility(device.GetAddress(), abilityDiscoveryParameters);
                         if (abilityResult.IsSupport)
                         {
-                            abilityResult.DevicePlatform = DevicePlatform.NadaXpt;
+                            abilityResult.DevicePlatform = DevicePlatform.NADA_XPT;
                         }
                         else
                         {
                             failureResult.AddDetail(new AbilityAcquireResultDto
                             {
                                 IsSupport = false,
-                                DevicePlatform = DevicePlatform.Unkown
+                                DevicePlatform = DevicePlatform.UNKNOWN
                             });
                             return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Success, failureResult);
                         }
                         break;
                     case DcmResult.Timeout:
-                        failureResult.AddCommonError(SubtaskErrorStatus.NetworkError, SubtaskErrorStr.TimeoutErrorStr);
+                        failureResult.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, SubtaskErrorStr.TimeoutErrorStr);
                         return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                     // These results are treated as failures unless the NadaXpt probe succeeds.
-                    case DcmResult.OtherError:
-                    case DcmResult.ProfileError:
-                    case DcmResult.WrongArgument:
+                    case DcmResult.NG:
+                    case DcmResult.SystemError:
+                    case DcmResult.BadParam:
                         abilityResult.IsSupport = GetNadaXptAbmAbility(device.GetAddress(), abilityDiscoveryParameters);
                         if (abilityResult.IsSupport)
                         {
-                            abilityResult.DevicePlatform = DevicePlatform.NadaXpt;
+                            abilityResult.DevicePlatform = DevicePlatform.NADA_XPT;
                         }
                         else
                         {
-                            failureResult.AddCommonError(SubtaskErrorStatus.Failure,
+                            failureResult.AddCommonError(SubtaskErrorStatus.Unexpected,
                                 DcmSubtaskResultError.CreateDcmControllerErrorStr);
                             return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                         }
@@ -118,7 +118,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
 
                 // Only reached with an unknown platform when the control was created, or with
                 // NadaXpt after a successful probe.
-                if (abilityResult.DevicePlatform == DevicePlatform.Unkown)
+                if (abilityResult.DevicePlatform == DevicePlatform.UNKNOWN)
                 {
                     var hasSds = Printer.Agent.Commons.Device.HasSds(device.GetAddress(), abilityDiscoveryParameters);
                     abilityResult.DevicePlatform = DcmService.GetDeviceType(dcmWrapper.EndPointInfo, hasSds);
@@ -126,11 +126,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
 
                 // Generic70 and unresolved platforms never support address book management.
                 if ((abilityResult.DevicePlatform == DevicePlatform.Generic70) ||
-                        (abilityResult.DevicePlatform == DevicePlatform.Unkown))
+                        (abilityResult.DevicePlatform == DevicePlatform.UNKNOWN))
                 {
                     abilityResult.IsSupport = false;
                 }
-                else if (abilityResult.DevicePlatform == DevicePlatform.NadaXpt)
+                else if (abilityResult.DevicePlatform == DevicePlatform.NADA_XPT)
                 {
                     // For NadaXpt reached through the platform lookup, support is probed again
                     // here.
@@ -150,7 +150,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                                 abilityResult.DevicePlatform, dcmWrapper.DcmControl.GetWlsEndPoint()), "wls");
                     if (credential == null)
                     {
-                        failureResult.AddCommonError(SubtaskErrorStatus.AuthenticationError,
+                        failureResult.AddCommonError(SubtaskErrorStatus.AuthError,
                             SubtaskErrorStr.WlsAuthErrorStr);
                         return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, failureResult);
                     }
@@ -162,17 +162,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
                 return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Success, failureResult);
             }
             catch (DeviceCommunicationException dce)
-                when (dce.Reason == DeviceCommunicationException.REASON.ResonTimeout)
+                when (dce.Reason == DeviceCommunicationException.REASON.Timeout)
             {
                 var result = new SubtaskResultDTO();
-                result.AddCommonError(SubtaskErrorStatus.NetworkError,
+                result.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError,
                     SubtaskErrorStr.GetDeviceCommunicationExceptionDescription("timeout"));
                 return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, result);
             }
             catch (Exception e)
             {
                 var result = new SubtaskResultDTO();
-                result.AddCommonError(SubtaskErrorStatus.Failure, e.Message);
+                result.AddCommonError(SubtaskErrorStatus.Unexpected, e.Message);
                 return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, result);
             }
         }
@@ -186,7 +186,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
             var abmControlWrapper = new AbmControlWrapper();
             if (abmControlWrapper.CreateAbmControl(iPAddress, snmpParams, false) == AbmResult.Success)
             {
-                if (abmControlWrapper.EndPointInfos.Any(endpint => endpint.ServiceType == ServiceType.EwsAccessible))
+                if (abmControlWrapper.EndPointInfos.Any(endpint => endpint.ServiceType == ServiceType.ImportAddressBookService))
                 {
                     return true;
                 }
@@ -231,7 +231,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire
         {
             return new AbilityAcquireResultDto
             {
-                DevicePlatform = DevicePlatform.NadaXpt,
+                DevicePlatform = DevicePlatform.NADA_XPT,
                 IsSupport = true
             };
         }

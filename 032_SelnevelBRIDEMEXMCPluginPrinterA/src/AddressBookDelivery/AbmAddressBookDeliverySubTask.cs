@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                 if (device == null)
                 {
                     // Failed to get Device Information
-                    err.AddCommonError(SubtaskErrorStatus.Failed, SubtaskErrorStr.GetDeviceErrorStr);
+                    err.AddCommonError(SubtaskErrorStatus.Unexpected, SubtaskErrorStr.GetDeviceErrorStr);
                     return MakeSubTaskResult(i_subtask, SubtaskResult.StatusCode.Failed, err);
                 }
 
@@ -102,7 +102,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                 // calls before this line runs.
                 wlsClient = new WlsClientWrapper(targetDeviceAddr, AbmService.Port(devicePlatform));
 
-                if (devicePlatform == DevicePlatform.XPT) result = DeliverUsingDidf(device);
+                if (devicePlatform == DevicePlatform.NADA_XPT) result = DeliverUsingDidf(device);
                 else result = DeliverUsingDcm(device.DeviceId);
 
                 // Set the response data.
@@ -120,7 +120,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
             }
             catch (SubTaskException ex)
             {
-                err.AddCommonError(SubtaskErrorStatus.Failed, ex.Message);
+                err.AddCommonError(SubtaskErrorStatus.Unexpected, ex.Message);
                 result = SubtaskResult.StatusCode.Failed;
             }
             catch (SoapException ex)
@@ -134,7 +134,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
             catch (Exception ex)
             {
                 s_logger.Error(ex);
-                err.AddCommonError(SubtaskErrorStatus.Failed, ex.Message);
+                err.AddCommonError(SubtaskErrorStatus.Unexpected, ex.Message);
                 result = SubtaskResult.StatusCode.Failed;
             }
             return MakeSubTaskResult(i_subtask, result, err);
@@ -174,7 +174,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                 snmpParamsOfRead = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.Device.GetSnmpParameters(device.DeviceId, DeviceAuthInfoDto.AccessPrivilege.ReadOnly,
                 deviceComSettingDto.Timeout, deviceComSettingDto.Retries);
             }
-            catch (DeviceCommunicationException ex) when (ex.Reason == DeviceCommunicationException.REASON.SNMP_TIMEOUT)
+            catch (DeviceCommunicationException ex) when (ex.Reason == DeviceCommunicationException.REASON.Timeout)
             {
                 s_logger.Warn(ex, string.Format("Failed to connect the device. Device: {0} Id: {1}", targetDeviceAddr, i_subtask.Target));
                 throw new SubTaskException(SubtaskErrorStr.TimeoutErrorStr);
@@ -199,7 +199,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                 throw new SubTaskException(AbmSubtaskResultError.EnableAccessToAbkFailErrorStr);
 
             var endPoint = wrapper.EndPointInfos
-                .Find(p => p.ServiceType == ServiceType.ManagementWebservice);
+                .Find(p => p.ServiceType == ServiceType.ImportAddressBookService);
             // EndPointInfos can hold several services, but only the management web service
             // endpoint has to exist and be valid before importing. The whole list is still passed
             // on.
@@ -426,7 +426,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                 importResult.Wait();
 
                 // Set the return code depending on the execution result.
-                deliveryStatus = importResult.Result.DcmJobStatus == DcmJobStatus.Success ?
+                deliveryStatus = importResult.Result.DcmJobStatus == DcmJobStatus.Succeessed ?
                     SubtaskResult.StatusCode.Success : SubtaskResult.StatusCode.Failed;
             }
             catch (AggregateException ex) when (ex.InnerException.GetType() == typeof(SoapException))
@@ -535,7 +535,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
         private bool IsSupportAddressCountLimit()
         {
             // only XPT devices support the address count limit
-            if (devicePlatform == DevicePlatform.XPT)
+            if (devicePlatform == DevicePlatform.NADA_XPT)
             {
                 var addressAndGroupCounts = 0;
                 var addressAndGroupCountsOfOneTouch = 0;
@@ -543,7 +543,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                 {
                     // Assumes every data entry has a matching book. FirstOrDefault returning null
                     // would throw on AddressBookSetType.
-                    if (targetAddressBooks.FirstOrDefault(book => book.AddressBookId.Equals(data.AddressBookId)).AddressBookSetType != SetType.ONETOUCH_ADDRESS)
+                    if (targetAddressBooks.FirstOrDefault(book => book.AddressBookId.Equals(data.AddressBookId)).AddressBookSetType != SetType.OneTouch)
                     {
                         addressAndGroupCounts += data.Addresses.Count() + data.Groups.Count();
                     }
@@ -573,19 +573,19 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                     {
                         // First throws if a group refers to an AddressId that is not among this
                         // book's addresses. An empty group satisfies every All check.
-                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.E_MAIL;
+                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.Email;
                     });
                     bool isOnlyIfaxAddrInAddrGroup = addrGroup.AddressIds.All(id =>
                     {
-                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.INTERNET_FAX;
+                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.IFax;
                     });
                     bool isOnlyFaxAddrInAddrGroup = addrGroup.AddressIds.All(id =>
                     {
-                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.FAX_DESTINATION;
+                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.Fax;
                     });
                     bool isOnlyFileAddrInAddrGroup = addrGroup.AddressIds.All(id =>
                     {
-                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.FILE;
+                        return data.Addresses.First(addr => addr.AddressId == id).AddressType == AddrType.File;
                     });
 
                     var addressCount = addrGroup.AddressIds.Count();
@@ -866,7 +866,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
             // new DTO instances every time.
             var wlsCredentialDtos = credentials.Select(c => new WlsCredentialDto()
             {
-                AuthType = WlsCredentialDto.WlsAuthType.LoginMaintenance,
+                AuthType = WlsCredentialDto.WlsAuthType.DeptID,
                 Username = c.Username,
                 Password = c.Password
             });
@@ -950,7 +950,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                 s_logger.Debug("Try to get WLS token from {0} with {1}({2})", targetDeviceAddr, wlsCredential.AuthenticationType,
                     Device.WlsCredentialToDto(wlsCredential).Username);
                 // Retrieve WLS Token
-                token = AbmService.GetToken(wlsClient, targetDeviceAddr, wlsCredential, snmpParamsOfRead, ServiceType.ManagementWebservice);
+                token = AbmService.GetToken(wlsClient, targetDeviceAddr, wlsCredential, snmpParamsOfRead, ServiceType.ImportAddressBookService);
             }
             catch (Exception ex)
             {

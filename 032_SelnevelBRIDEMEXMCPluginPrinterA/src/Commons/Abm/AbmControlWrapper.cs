@@ -148,8 +148,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.Abm
             {
                 return false;
             }
-            EndPointInfo addressBookService = endPointInfos.Find(p => p != null && p.ServiceType == ServiceType.AbmService);
-            EndPointInfo userService = endPointInfos.Find(p => p != null && p.ServiceType == ServiceType.UserService);
+            EndPointInfo addressBookService = endPointInfos.Find(p => p != null && p.ServiceType == ServiceType.ImportAddressBookService);
+            EndPointInfo userService = endPointInfos.Find(p => p != null && p.ServiceType == ServiceType.ExportAddressBookService);
             if (addressBookService == null || userService == null)
             {
                 return false;

@@ -13,9 +13,7 @@ using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Exception;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.Client;
 using Selnevel.BRIDEMEX.Protocol.Config.Common.Data;
 
 
@@ -95,8 +93,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.Abm
             try
             {
                 WlsCredentialDto credentialDto = Printer.Agent.Commons.Wls.Device.WlsCredentialToDto(credential);
-                token = GetToken(wlsClient, ipAddr, credential, snmpParams, ServiceType.AbmService);
-                var authInfo = new AuthInfo(){ Type = AuthType.WlsToken, Token = token, UserName = credentialDto.Username, Password = credentialDto.Password } ;
+                token = GetToken(wlsClient, ipAddr, credential, snmpParams, ServiceType.ImportAddressBookService);
+                var authInfo = new AuthInfo(){ Type = AuthType.WLS, Token = token, UserName = credentialDto.Username, Password = credentialDto.Password } ;
                 client = new AbmClient(endPointInfos, new WsAccessInfo(), authInfo);
                 // Up to 6 attempts 10 s apart, so a refusal takes about a minute to report.
                 AbmRetryExport(client, 0, 10000, 6);

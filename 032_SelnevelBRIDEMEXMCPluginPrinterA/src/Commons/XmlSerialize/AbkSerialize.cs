@@ -1,4 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA.Libraries;
 using System.Text;
 using System.Web;
@@ -27,7 +28,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
 
         public AbkSerialize()
         {
-            this.importRequest = new ImportRequestSerialize(this.MaxCountOfOneTouch, DevicePlatform.Ss);
+            this.importRequest = new ImportRequestSerialize(this.MaxCountOfOneTouch, DevicePlatform.NADA_XPT);
         }
 
         /// <summary>

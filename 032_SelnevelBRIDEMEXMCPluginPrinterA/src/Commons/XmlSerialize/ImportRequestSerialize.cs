@@ -96,8 +96,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
         {
             switch (this.Platform)
             {
-                case DevicePlatform.Ss:
-                    if (abkType == SetType.OneTouchRegistrationInformation)
+                case DevicePlatform.NADA_XPT:
+                    if (abkType == SetType.OneTouch)
                     {
                         return dstNumber;
                     }
@@ -105,9 +105,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
                     // For Ss, the number is the position in the book. For example, with a maximum
                     // of 200 the first entry becomes 201.
                     return initId++;
-                case DevicePlatform.Cxsp:
-                case DevicePlatform.Er2i:
-                    if (abkType == SetType.OneTouchRegistrationInformation)
+                case DevicePlatform.NCA:
+                case DevicePlatform.NEXUS:
+                    if (abkType == SetType.OneTouch)
                     {
                         return dstNumber;
                     }
@@ -128,7 +128,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
         private int GetInitIndexId(SetType abkType)
         {
             int index = 1;
-            if (abkType == SetType.OneTouchRegistrationInformation)
+            if (abkType == SetType.OneTouch)
             {
                 index = 1;
             }

@@ -1,4 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA.Libraries;
 using System;
 using System.Collections.Generic;
@@ -27,7 +28,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
 
         public NcaSerialize()
         {
-            this.importRequest = new ImportRequestSerialize(this.MaxCountOfOneTouch, DevicePlatform.Cxsp);
+            this.importRequest = new ImportRequestSerialize(this.MaxCountOfOneTouch, DevicePlatform.NCA);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA.Libraries;
 using System;
 using System.Collections.Generic;
@@ -24,7 +25,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
 
         public NexusSerialize()
         {
-            this.importRequest = new ImportRequestSerialize(this.MaxCountOfOneTouch, DevicePlatform.Er2i);
+            this.importRequest = new ImportRequestSerialize(this.MaxCountOfOneTouch, DevicePlatform.NEXUS);
         }
 
         /// <summary>
