@@ -1,6 +1,14 @@
+using Newtonsoft.Json;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Node.Storage;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookBackup;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
+using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
+using AddressBase = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddressBase;
+using EmailAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.EmailAddress;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +51,30 @@ namespace Manager.Tests
 				var mails = provider.GetExistAddressesInAddressBook(bookId).Select(a => ((EmailAddress)a.Address).MailAddress).OrderBy(m => m);
 				Assert.Equal(new[] { "alice@example.com", "bob@example.com" }, mails);
 				Assert.Equal("set", provider.GetDevicesAddressBookSets(new[] { deviceId }).Single().SetName);
+			}
+		}
+
+		/// <summary>
+		/// A device's address books as the agent's backup subtask reports them are kept among the device's backups.
+		/// </summary>
+		[Fact]
+		public void AddressBookBackupIsStoredInTheDevicesBackups()
+		{
+			var deviceId = NodeTests.SeedDevice("abm-2", "127.0.0.1");
+			var content = new byte[] { 0x50, 0x4B, 5, 6 };
+			var detail = new AddressBookBackupResultDto { Content = content, AddressBookNames = new[] { "AddressBook01" }, Source = DataFrom.ABM };
+			var instance = new SubtaskInstanceDTO { DeviceId = deviceId, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
+				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(detail) }) };
+
+			new AbmAddressBookBackupSubtaskHooker().Hook(instance);
+
+			using (var storage = new BackupStorageProvider())
+			{
+				var file = storage.GetLatestBackupFile(deviceId, "abm");
+				Assert.NotNull(file);
+				var saved = new System.IO.MemoryStream();
+				storage.Load(file).CopyTo(saved);
+				Assert.Equal(content, saved.ToArray());
 			}
 		}
 	}
