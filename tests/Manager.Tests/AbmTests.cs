@@ -1,6 +1,14 @@
 using Newtonsoft.Json;
+using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.Node.Storage;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelivery;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.TaskControl;
+using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookBackup;
@@ -13,6 +21,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using System.Text;
 using Xunit;
 
@@ -27,11 +37,27 @@ namespace Manager.Tests
 		[Fact]
 		public void AddressBookSetBuiltFromCsvImport()
 		{
+			var deviceId = NodeTests.SeedDevice("abm-1", "127.0.0.1");
+			var bookId = BuildSetFromCsv("set", deviceId);
+			using (var provider = new PrinterAbmProvider())
+			{
+				var set = provider.GetAddressBookSets().Single(s => s.Name == "set" && s.DeviceAddressBookSets.Any(d => d.DeviceId == deviceId));
+				Assert.Equal(bookId, set.AddressBookSetBooks.Single().AddressBookId);
+				var mails = provider.GetExistAddressesInAddressBook(bookId).Select(a => ((EmailAddress)a.Address).MailAddress).OrderBy(m => m);
+				Assert.Equal(new[] { "alice@example.com", "bob@example.com" }, mails);
+				Assert.Equal("set", provider.GetDevicesAddressBookSets(new[] { deviceId }).Single().SetName);
+			}
+		}
+
+		/// <summary>
+		/// E-mail addresses imported from CSV, put in an address book, the book in a set for the device; returns the book's id.
+		/// </summary>
+		static Guid BuildSetFromCsv(string name, Guid deviceId)
+		{
 			var csv = "AddressId,AddressType,Name,Furigana,AccessCode,Protocol,MailAddress,EnablePartial\n"
 				+ ",Email,Alice,,,smtp,alice@example.com,false\n,Email,Bob,,,smtp,bob@example.com,false\n";
 			var imported = new EmailCsvImporter<EmailAddress, CsvEmailAddressMap>().Import(new MemoryStream(Encoding.UTF8.GetBytes(csv)), new List<string> { "," });
 			Assert.Equal(2, imported.Count(x => x != null));
-			var deviceId = NodeTests.SeedDevice("abm-1", "127.0.0.1");
 			using (var provider = new PrinterAbmProvider())
 			{
 				AddressImportResult result = null;
@@ -39,19 +65,73 @@ namespace Manager.Tests
 				Assert.Equal(0, result.ErrorCount);
 				var book = provider.SaveAddressBook(new AddressBook { BookId = Guid.NewGuid(), Name = "book", Type = AddrBookType.Normal,
 					Addresses = ids.Select((id, i) => new AddressBookAddress { AddressId = id, ButtonName = "b" + i }).ToList() });
-				var set = new AddressBookSet { Name = "set" };
+				var set = new AddressBookSet { Name = name };
 				set.AddressBookSetBooks.Add(new AddressBookSetBook { AddressBookId = book.BookId, Type = AddressBookSetBook.SetType.AddressBook01 });
 				set.DeviceAddressBookSets.Add(new DeviceAddressBookSet { DeviceId = deviceId });
 				provider.AddOrUpdateAddressBookSet(set);
+				return book.BookId;
 			}
+		}
+
+		/// <summary>
+		/// A delivery of a set: the device the ability check marked supporting address books gets a subtask naming the
+		/// set's book, and the book's addresses are stored for the agent to fetch.
+		/// </summary>
+		[Fact]
+		public void DeliveryOfASetGivesItsDeviceTheBooksAddresses()
+		{
+			var deviceId = NodeTests.SeedDevice("abm-3", "127.0.0.1");
+			var bookId = BuildSetFromCsv("delivered", deviceId);
+			Guid setId;
 			using (var provider = new PrinterAbmProvider())
+				setId = provider.GetAddressBookSets().Single(s => s.Name == "delivered").AddressBookSetId;
+			var agent = new Agent { AgentId = Guid.NewGuid(), Name = "abm", State = AgentDTO.AgentState.ACTIVE, IPAddress = IPAddress.Loopback,
+				HttpPort = 1, HttpsPort = 1, Timezone = TimeZoneInfo.Utc, CreationDate = DateTime.UtcNow };
+			using (var node = new NodeProvider())
 			{
-				var set = provider.GetAddressBookSets().Single(s => s.Name == "set" && s.DeviceAddressBookSets.Any(d => d.DeviceId == deviceId));
-				var bookId = set.AddressBookSetBooks.Single().AddressBookId;
-				var mails = provider.GetExistAddressesInAddressBook(bookId).Select(a => ((EmailAddress)a.Address).MailAddress).OrderBy(m => m);
-				Assert.Equal(new[] { "alice@example.com", "bob@example.com" }, mails);
-				Assert.Equal("set", provider.GetDevicesAddressBookSets(new[] { deviceId }).Single().SetName);
+				agent = node.AddAgent(agent);
+				agent.State = AgentDTO.AgentState.ACTIVE;
+				node.UpdateAgent(agent);
 			}
+			using (var conn = SqlHelper.Instance.OpenConnection())
+			using (var cmd = conn.CreateCommand())
+			{
+				conn.Open();
+				cmd.CommandText = "UPDATE [SYS_Devices] SET [AgentId] = @agent WHERE [DeviceId] = @id";
+				foreach (var p in new Dictionary<string, object> { { "@agent", agent.AgentId }, { "@id", deviceId } })
+				{
+					var param = cmd.CreateParameter();
+					param.ParameterName = p.Key;
+					param.Value = p.Value;
+					cmd.Parameters.Add(param);
+				}
+				cmd.ExecuteNonQuery();
+			}
+			var ability = new AbilityAcquireResultDto { IsSupport = true, DevicePlatform = DevicePlatform.NADA_XPT };
+			new AbmAbilityAcquireSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = deviceId, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
+				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(ability) }) });
+			var task = new ScheduledTask { OwnerClass = "AbmAddressBookDelivery", Name = "deliver", AnyRegion = true,
+				Contents = JsonConvert.SerializeObject(new AddressBookDeliverySettingsDto { TargetSelection = false, AddressBookSetIds = new[] { setId } }) };
+
+			new AbmAddressBookDeliveryTaskRunner().GoAsync(task);
+
+			SubtaskInstance subtask = null;
+			for (var i = 0; i < 100 && subtask == null; i++, Thread.Sleep(100))
+				using (var provider = new TaskControlProvider())
+				{
+					var instance = provider.GetTaskInstances("AbmAddressBookDelivery").SingleOrDefault(t => t.TaskId == task.TaskId);
+					subtask = instance == null ? null : provider.GetSubtaskInstances(instance.InstanceId).SingleOrDefault(x => x.DeviceId == deviceId);
+				}
+			Assert.NotNull(subtask);
+			var content = JsonConvert.DeserializeObject<AddressBookDeliveryDto>(subtask.Contents);
+			Assert.True(content.IsSupport);
+			Assert.Equal(bookId, content.AddressBookSets.Single().AddressBooks.Single().AddressBookId);
+			Stream file = null;
+			for (var i = 0; i < 50 && file == null; i++, Thread.Sleep(100))
+				file = new StorageManager().Load($"AbmAddressBookDelivery/{subtask.InstanceId}/{bookId}");
+			Assert.NotNull(file);
+			using (var reader = new StreamReader(file))
+				Assert.Contains("bob@example.com", reader.ReadToEnd());
 		}
 
 		/// <summary>
