@@ -1,3 +1,6 @@
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
@@ -38,7 +41,7 @@ namespace Manager.Tests
 		public void AddressBookSetBuiltFromCsvImport()
 		{
 			var deviceId = NodeTests.SeedDevice("abm-1", "127.0.0.1");
-			var bookId = BuildSetFromCsv("set", deviceId);
+			var bookId = BuildSet("set", deviceId, ImportCsv());
 			using (var provider = new PrinterAbmProvider())
 			{
 				var set = provider.GetAddressBookSets().Single(s => s.Name == "set" && s.DeviceAddressBookSets.Any(d => d.DeviceId == deviceId));
@@ -49,14 +52,39 @@ namespace Manager.Tests
 			}
 		}
 
-		/// <summary>
-		/// E-mail addresses imported from CSV, put in an address book, the book in a set for the device; returns the book's id.
-		/// </summary>
-		static Guid BuildSetFromCsv(string name, Guid deviceId)
+		static IList<EmailAddress> ImportCsv()
 		{
 			var csv = "AddressId,AddressType,Name,Furigana,AccessCode,Protocol,MailAddress,EnablePartial\n"
 				+ ",Email,Alice,,,smtp,alice@example.com,false\n,Email,Bob,,,smtp,bob@example.com,false\n";
-			var imported = new EmailCsvImporter<EmailAddress, CsvEmailAddressMap>().Import(new MemoryStream(Encoding.UTF8.GetBytes(csv)), new List<string> { "," });
+			return new EmailCsvImporter<EmailAddress, CsvEmailAddressMap>().Import(new MemoryStream(Encoding.UTF8.GetBytes(csv)), new List<string> { "," });
+		}
+
+		/// <summary>
+		/// The Email sheet of an address list workbook, read by the XLSX importer.
+		/// </summary>
+		static IList<EmailAddress> ImportXlsx()
+		{
+			var rows = new[] { new[] { "AddressId", "AddressType", "Name", "Furigana", "AccessCode", "Protocol", "MailAddress", "EnablePartial" },
+				new[] { "", "Email", "Alice", "", "", "smtp", "alice@example.com", "false" }, new[] { "", "Email", "Bob", "", "", "smtp", "bob@example.com", "false" } };
+			var stream = new MemoryStream();
+			using (var doc = SpreadsheetDocument.Create(stream, SpreadsheetDocumentType.Workbook))
+			{
+				var workbook = doc.AddWorkbookPart();
+				workbook.Workbook = new Workbook();
+				var sheet = workbook.AddNewPart<WorksheetPart>();
+				sheet.Worksheet = new Worksheet(new SheetData(rows.Select((r, i) => new Row(r.Select((v, j) => new Cell { CellReference = (char)('A' + j) + (i + 1).ToString(),
+					DataType = CellValues.InlineString, InlineString = new InlineString(new Text(v)) })) { RowIndex = (uint)(i + 1) })));
+				workbook.Workbook.AppendChild(new Sheets(new Sheet { Id = workbook.GetIdOfPart(sheet), SheetId = 1, Name = "Email" }));
+			}
+			stream.Position = 0;
+			return new AbmXlsxImporter<EmailAddress, XlsxEmailAddressMap>().Import(stream, "Email");
+		}
+
+		/// <summary>
+		/// The imported addresses put in an address book, the book in a set for the device; returns the book's id.
+		/// </summary>
+		static Guid BuildSet(string name, Guid deviceId, IList<EmailAddress> imported)
+		{
 			Assert.Equal(2, imported.Count(x => x != null));
 			using (var provider = new PrinterAbmProvider())
 			{
@@ -74,14 +102,14 @@ namespace Manager.Tests
 		}
 
 		/// <summary>
-		/// A delivery of a set: the device the ability check marked supporting address books gets a subtask naming the
+		/// A delivery of a set (its addresses imported from XLSX): the device the ability check marked supporting address books gets a subtask naming the
 		/// set's book, and the book's addresses are stored for the agent to fetch.
 		/// </summary>
 		[Fact]
 		public void DeliveryOfASetGivesItsDeviceTheBooksAddresses()
 		{
 			var deviceId = NodeTests.SeedDevice("abm-3", "127.0.0.1");
-			var bookId = BuildSetFromCsv("delivered", deviceId);
+			var bookId = BuildSet("delivered", deviceId, ImportXlsx());
 			Guid setId;
 			using (var provider = new PrinterAbmProvider())
 				setId = provider.GetAddressBookSets().Single(s => s.Name == "delivered").AddressBookSetId;
