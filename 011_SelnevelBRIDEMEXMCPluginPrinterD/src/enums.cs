@@ -14,7 +14,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA
         // The agent's DCM tasks (041) name these platforms too.
         LBP,
         Advance,
-        TranslatedNexus
+        TranslatedNexus,
+        // The address-book delivery (034) names devices without the ability V4.
+        V4,
+        // The address-book agent half (032): Generic70 never supports address books; CoreOS serves them on port 8000.
+        Generic70,
+        CoreOS
     }
 
     public enum DcmJobStatus

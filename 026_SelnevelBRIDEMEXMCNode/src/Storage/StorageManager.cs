@@ -103,7 +103,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
         /// <summary>
         /// The records whose logical path matches the pattern.
         /// </summary>
-        public IEnumerable<StorageFile> List(string pattern, bool needHide = false)
+        public ICollection<StorageFile> List(string pattern, bool needHide = false)
         {
             using (var provider = new StorageProvider())
             {
