@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Web.Http;
 
 namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
@@ -20,6 +23,25 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 return false;
             }
+        }
+
+        public class AuditCategory
+        {
+            public string Name { get; set; }
+            /// <summary>"&lt;res&gt;:&lt;key&gt;" for L10N.X; no resource holds category texts, so the name itself.</summary>
+            public string L10n { get; set; }
+        }
+
+        /// <summary>
+        /// Audit categories by owner: "app" holds the Manager's own (Helper.AuditCategories).
+        /// </summary>
+        public static IDictionary<string, List<AuditCategory>> GetAuditCategories()
+        {
+            return new Dictionary<string, List<AuditCategory>>
+            {
+                ["app"] = typeof(Libraries.Helper.AuditCategories).GetFields(BindingFlags.Public | BindingFlags.Static)
+                    .Select(f => (string)f.GetValue(null)).Select(n => new AuditCategory { Name = n, L10n = n }).ToList()
+            };
         }
     }
 }

@@ -104,12 +104,18 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
 
         public ColumnSettings Column<TKEY>(
             Expression<Func<TMODEL, TKEY>> Key, string Title, bool Clickable = false, bool Show = true, int? Order = default, string Id = null, QuerySettings Query = null,
-            System.Func<TKEY, string> ExportFormatter = null, bool Exportable = true
+            System.Func<TKEY, string> ExportFormatter = null, bool Exportable = true, bool sortable = false
         )        {
             string selector = Reflection.GenerateJsonSelector(Key);
             // Throws when no JSON selector can be built from Key, for example when it is not a
             // member access.
             if (string.IsNullOrEmpty(selector)) throw new ArgumentException("Required arguments are not provided.");
+            // sortable marks the column's query sortable; a column without a query sorts by its own key.
+            if (sortable)
+            {
+                Query = Query ?? new QuerySettings();
+                Query.Sortable = true;
+            }
             return this.Column(selector, Title, Clickable, Show, Order, Id, Query, this.Export(Key, ExportFormatter, Show));
         }
     }

@@ -37,10 +37,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Region
                 }, "");
 
             this.Table(
-                this.Column<string>(Region => Region.Region.Name, this.X("region.name"), querySettings: Query<string>(Region => Region.Region.Name), allowSort: true, propertyName: "name"),
+                this.Column<string>(Region => Region.Region.Name, this.X("region.name"), Query: Query<string>(Region => Region.Region.Name), sortable: true, Id: "name"),
                 this.Column<Guid>(Region => Region.Region.RegionId, this.X("region.regionId")),
-                this.Column<DateTime?>(Region => Region.Region.LastModified, this.X("common.label.lastModified"), querySettings: Query<DateTime?>(Region => Region.Region.LastModified), propertyName: "lastModified"),
-                this.Column<int>(Region => Region.Count, this.X("common.label.numOfDevices"), querySettings: Query<int>(Region => Region.Count), propertyName: "count")
+                this.Column<DateTime?>(Region => Region.Region.LastModified, this.X("common.label.lastModified"), Query: Query<DateTime?>(Region => Region.Region.LastModified), Id: "lastModified"),
+                this.Column<int>(Region => Region.Count, this.X("common.label.numOfDevices"), Query: Query<int>(Region => Region.Count), Id: "count")
                 );
         }
     }

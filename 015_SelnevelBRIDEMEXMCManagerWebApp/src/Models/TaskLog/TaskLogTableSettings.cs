@@ -118,14 +118,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.TaskLog
                 (query, provider) => this.GetTaskLogs(provider, logType, query), "");
 
             this.Table(
-                this.Column<string>(TaskInstance => TaskInstance.Name, this.X("tasklog.name"), querySettings: Query<string>(TaskInstanceEntity => TaskInstanceEntity.Name)),
-                this.Column<string>(TaskInstance => TaskInstance.OwnerClass, this.X("tasklog.ownerClass"), querySettings: Query<string>(TaskInstanceEntity => TaskInstanceEntity.OwnerClass), propertyName: "ownerClass"),
-                this.Column<TaskStatus>(TaskInstance => TaskInstance.Status, this.X("tasklog.status"), allowSort: true, querySettings: Query<string>(TaskInstanceEntity => TaskInstanceEntity.Status_), propertyName: "status"),
-                this.Column<TaskStatus>(TaskInstance => TaskInstance.Status, this.X("tasklog.recovery"), allowSort: true, propertyName: "recovery"),
-                this.Column<Guid>(TaskInstance => TaskInstance.TaskId, this.X("tasklog.taskId"), propertyName: "taskId"),
+                this.Column<string>(TaskInstance => TaskInstance.Name, this.X("tasklog.name"), Query: Query<string>(TaskInstanceEntity => TaskInstanceEntity.Name)),
+                this.Column<string>(TaskInstance => TaskInstance.OwnerClass, this.X("tasklog.ownerClass"), Query: Query<string>(TaskInstanceEntity => TaskInstanceEntity.OwnerClass), Id: "ownerClass"),
+                this.Column<TaskStatus>(TaskInstance => TaskInstance.Status, this.X("tasklog.status"), sortable: true, Query: Query<string>(TaskInstanceEntity => TaskInstanceEntity.Status_), Id: "status"),
+                this.Column<TaskStatus>(TaskInstance => TaskInstance.Status, this.X("tasklog.recovery"), sortable: true, Id: "recovery"),
+                this.Column<Guid>(TaskInstance => TaskInstance.TaskId, this.X("tasklog.taskId"), Id: "taskId"),
                 this.Column<Guid>(TaskInstance => TaskInstance.InstanceId, this.X("tasklog.instanceId")),
-                this.Column<ScheduledTask.TaskTarget>(TaskInstance => TaskInstance.Target, this.X("tasklog.target"), querySettings: Query<string>(TaskInstanceEntity => TaskInstanceEntity.Target_), propertyName: "target"),
-                this.Column<DateTime?>(TaskInstance => TaskInstance.EndedDate, this.X("tasklog.endedDate"), querySettings: Query<DateTime?>(TaskInstanceEntity => TaskInstanceEntity.EndedDate), propertyName: "localeDate"));
+                this.Column<ScheduledTask.TaskTarget>(TaskInstance => TaskInstance.Target, this.X("tasklog.target"), Query: Query<string>(TaskInstanceEntity => TaskInstanceEntity.Target_), Id: "target"),
+                this.Column<DateTime?>(TaskInstance => TaskInstance.EndedDate, this.X("tasklog.endedDate"), Query: Query<DateTime?>(TaskInstanceEntity => TaskInstanceEntity.EndedDate), Id: "localeDate"));
         }
     }
 }
