@@ -75,37 +75,37 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Backup
                 Column(DeviceWithLatestBackup => DeviceWithLatestBackup.DeviceName,
                     X("device.deviceName"), true,
                     true,
-                    null, "deviceName", Query(DeviceBackupStorageFileEntity => DeviceBackupStorageFileEntity.deviceBaseEntity.DeviceName, true, Filter(FilterSettings.FilterType.TextBox)),
+                    null, "deviceName", Query(DeviceBackupStorageFileEntity => DeviceBackupStorageFileEntity.deviceBaseEntity.DeviceName, true, Filter(FilterSettings.FilterType.String)),
                     null, true),
                 Column(DeviceWithLatestBackup => DeviceWithLatestBackup.ProductName,
                     X("device.productName"), false,
                     true, null, null,
                     Query(DeviceBackupStorageFileEntity => DeviceBackupStorageFileEntity.deviceBaseEntity.ProductName, true,
-                        Filter(FilterSettings.FilterType.TextBox))
+                        Filter(FilterSettings.FilterType.String))
                     , null, true),
                 Column(DeviceWithLatestBackup => DeviceWithLatestBackup.SerialNumber,
                     X("device.serialNumber"), false,
                     true, null, null,
                     Query(DeviceBackupStorageFileEntity => DeviceBackupStorageFileEntity.deviceBaseEntity.SerialNumber, true,
-                        Filter(FilterSettings.FilterType.TextBox))
+                        Filter(FilterSettings.FilterType.String))
                     , null, true),
                 Column(DeviceWithLatestBackup => DeviceWithLatestBackup.IPv4Address,
                     X("device.ipv4Address"), false,
                     true, null, null,
                     Query(DeviceBackupStorageFileEntity => DeviceBackupStorageFileEntity.deviceBaseEntity.IPv4Address,
-                        true, Filter(FilterSettings.FilterType.NumberFrom))
+                        true, Filter(FilterSettings.FilterType.Number))
                     , null, true),
                 Column(DeviceWithLatestBackup => DeviceWithLatestBackup.Location,
                     X("device.location"), false,
                     true, null, null,
                     Query(DeviceBackupStorageFileEntity => DeviceBackupStorageFileEntity.deviceBaseEntity.Location
-                        , true, Filter(FilterSettings.FilterType.TextBox))
+                        , true, Filter(FilterSettings.FilterType.String))
                     , null, true),
                 Column(DeviceWithLatestBackup => DeviceWithLatestBackup.Organization,
                     X("device.organization"), false,
                     true, null, null,
                     Query(DeviceBackupStorageFileEntity => DeviceBackupStorageFileEntity.deviceBaseEntity.Organization
-                        , true, Filter(FilterSettings.FilterType.TextBox))
+                        , true, Filter(FilterSettings.FilterType.String))
                     , null, true)
             );
         }

@@ -115,24 +115,24 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
             });
             List<ColumnSettings> cols = new List<ColumnSettings>
             {
-                Column<string> (DeviceBase => DeviceBase.DeviceName, X("device.deviceName"), true, true,null,"deviceName", Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.DeviceName,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.ProductName , X("device.productName"),false,true,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.ProductName,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.Manufacturer , X("device.manufacturer"),false,true,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Manufacturer,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.DeviceType , X("device.type"),false,false,null,"deviceType",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.DeviceType,true,Filter(FilterSettings.FilterType.List,GetDeviceTypes(Language)))),
-                Column<string> (DeviceBase => DeviceBase.SerialNumber , X("device.serialNumber"),false,true,null,"serialNumber",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.SerialNumber,true,Filter(FilterSettings.FilterType.Unfilterable))),
+                Column<string> (DeviceBase => DeviceBase.DeviceName, X("device.deviceName"), true, true,null,"deviceName", Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.DeviceName,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.ProductName , X("device.productName"),false,true,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.ProductName,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.Manufacturer , X("device.manufacturer"),false,true,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Manufacturer,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.DeviceType , X("device.type"),false,false,null,"deviceType",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.DeviceType,true,Filter(FilterSettings.FilterType.Selection,GetDeviceTypes(Language)))),
+                Column<string> (DeviceBase => DeviceBase.SerialNumber , X("device.serialNumber"),false,true,null,"serialNumber",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.SerialNumber,true,Filter(FilterSettings.FilterType.None))),
                 Column<IPAddress> (DeviceBase => DeviceBase.IPv4Address , X("device.ipv4Address"),true,true,null,"ipv4Address",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.IPv4Address,true,Filter(FilterSettings.FilterType.None))),
                 Column<IPAddress> (DeviceBase => DeviceBase.SubnetMask , X("device.subnetMask"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.SubnetMask,true)),
                 Column<IPAddress> (DeviceBase => DeviceBase.GatewayAddress , X("device.gatewayAddress"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.GatewayAddress,true)),
-                Column<IPAddress> (DeviceBase => DeviceBase.IPv6Address , X("device.ipv6Address"),true,false,null,"ipv6Address",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.IPv6Address,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.Hostname , X("device.hostname"),false,false,null,"hostname",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Hostname,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<PhysicalAddress> (DeviceBase => DeviceBase.PhysicalAddress , X("device.macAddress"),false,false,null,"macAddress",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.PhysicalAddress,true,Filter(FilterSettings.FilterType.PhysicalAddress))),
-                Column<TimeZoneInfo> (DeviceBase => DeviceBase.Timezone , X("device.timezone"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Timezone,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.Location , X("device.location"),true,true,null,"location",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Location,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.Organization , X("device.organization"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Organization,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.Hint , X("device.hint"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Hint,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.Note , X("device.note"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Note,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.Link , X("device.link"),true,false,null,"link",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Link,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<DevStatus> (DeviceBase => DeviceBase.Status, X("printer.status.status", "printer"),true,true,null,"printerStatus",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Status,true,Filter(FilterSettings.FilterType.List,new []{
+                Column<IPAddress> (DeviceBase => DeviceBase.IPv6Address , X("device.ipv6Address"),true,false,null,"ipv6Address",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.IPv6Address,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.Hostname , X("device.hostname"),false,false,null,"hostname",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Hostname,true,Filter(FilterSettings.FilterType.None))),
+                Column<PhysicalAddress> (DeviceBase => DeviceBase.PhysicalAddress , X("device.macAddress"),false,false,null,"macAddress",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.PhysicalAddress,true,Filter(FilterSettings.FilterType.MacAddress))),
+                Column<TimeZoneInfo> (DeviceBase => DeviceBase.Timezone , X("device.timezone"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Timezone,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.Location , X("device.location"),true,true,null,"location",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Location,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.Organization , X("device.organization"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Organization,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.Hint , X("device.hint"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Hint,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.Note , X("device.note"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Note,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.Link , X("device.link"),true,false,null,"link",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Link,true,Filter(FilterSettings.FilterType.None))),
+                Column<DevStatus> (DeviceBase => DeviceBase.Status, X("printer.status.status", "printer"),true,true,null,"printerStatus",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Status,true,Filter(FilterSettings.FilterType.Selection,new []{
                     Param(X("device.status.status.down"), DevStatus.Down),
                     Param(X("device.status.status.up"), DevStatus.Up),
                     Param(X("device.status.status.sleep"), DevStatus.Sleep),
@@ -140,16 +140,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
                     Param(X("device.status.status.noresponse"), DevStatus.Noresponse),
                     Param(X("device.status.status.conflict"), DevStatus.Conflict)
                 }))
-                    ,converter: stt => L10N.X("base", $"device.status.status.{UncapitalizeFirstLetter(stt.ToString())}", Language)),
-                Column<DeviceStatusDTO.SeverityLevel> (DeviceBase => DeviceBase.Severity , X("device.status.severity"),true,true,null,"severity",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Severity,true,Filter(FilterSettings.FilterType.List,new []
+                    ,ExportFormatter: stt => L10N.X("base", $"device.status.status.{UncapitalizeFirstLetter(stt.ToString())}", Language)),
+                Column<DeviceStatusDTO.SeverityLevel> (DeviceBase => DeviceBase.Severity , X("device.status.severity"),true,true,null,"severity",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Severity,true,Filter(FilterSettings.FilterType.Selection,new []
                 {
                     Param(X("device.status.severity.critical"),DeviceStatusDTO.SeverityLevel.Critical),
                     Param(X("device.status.severity.info"),DeviceStatusDTO.SeverityLevel.Normal),
                     Param(X("device.status.severity.warning"),DeviceStatusDTO.SeverityLevel.Warning),
                     Param(X("device.status.severity.none"),DeviceStatusDTO.SeverityLevel.None)
                 })),
-                    converter: svr => L10N.X("base", $"device.status.severity.{UncapitalizeFirstLetter(svr.ToString())}", Language)),
-                Column <DeviceStatusDTO.TrainingLevel> (DeviceBase => DeviceBase.Training , X("device.status.training"),true,true,null,"training",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Training,true,Filter(FilterSettings.FilterType.List,new []
+                    ExportFormatter: svr => L10N.X("base", $"device.status.severity.{UncapitalizeFirstLetter(svr.ToString())}", Language)),
+                Column <DeviceStatusDTO.TrainingLevel> (DeviceBase => DeviceBase.Training , X("device.status.training"),true,true,null,"training",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.Training,true,Filter(FilterSettings.FilterType.Selection,new []
                 {
                     Param(X("device.status.train.fieldService"),DeviceStatusDTO.TrainingLevel.FieldService),
                     Param(X("device.status.train.management"),DeviceStatusDTO.TrainingLevel.Management),
@@ -158,8 +158,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
                     Param(X("device.status.train.unknown"),DeviceStatusDTO.TrainingLevel.Unknown),
                     Param(X("device.status.train.untrained"),DeviceStatusDTO.TrainingLevel.Untrained),
                 })),
-                    converter: trn => L10N.X("base", $"device.status.train.{UncapitalizeFirstLetter(trn.ToString())}",Language)),
-                Column<string[]> (DeviceBase => DeviceBase.Alerts, X("device.status.alerts"),false,true,null,"alerts",converter: alerts => string.Join(", ", alerts))
+                    ExportFormatter: trn => L10N.X("base", $"device.status.train.{UncapitalizeFirstLetter(trn.ToString())}",Language)),
+                Column<string[]> (DeviceBase => DeviceBase.Alerts, X("device.status.alerts"),false,true,null,"alerts",ExportFormatter: alerts => string.Join(", ", alerts))
             };
 
             // newCols refers to the same list as cols, so the Add and AddRange calls below change
@@ -187,8 +187,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
             {
                 Column<DateTime> (DeviceBase => DeviceBase.ReceivedDate , X("device.status.receivedDate"),false,true,null,"receivedDate",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.ReceivedDate,true,Filter(FilterSettings.FilterType.Date))),
                 Column<DateTime> (DeviceBase => DeviceBase.CreationDate , X("device.creationDate"),false,false,null,"createDate",Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.CreationDate,true,Filter(FilterSettings.FilterType.Date))),
-                Column<string> (DeviceBase => DeviceBase.AgentName , X("device.agentName"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.AgentName,true,Filter(FilterSettings.FilterType.Unfilterable))),
-                Column<string> (DeviceBase => DeviceBase.RegionName , X("device.regionName"), false, false, null, null, Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.RegionName, true, Filter(FilterSettings.FilterType.Unfilterable))),
+                Column<string> (DeviceBase => DeviceBase.AgentName , X("device.agentName"),false,false,null,null,Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.AgentName,true,Filter(FilterSettings.FilterType.None))),
+                Column<string> (DeviceBase => DeviceBase.RegionName , X("device.regionName"), false, false, null, null, Query(DeviceBaseEntityWithAgentName => DeviceBaseEntityWithAgentName.RegionName, true, Filter(FilterSettings.FilterType.None))),
                 Column<Guid> (DeviceBase => DeviceBase.DeviceId , X("device.deviceId"),false,false,null,"deviceId")
                                     });
             // The column order in this array is the default display order.

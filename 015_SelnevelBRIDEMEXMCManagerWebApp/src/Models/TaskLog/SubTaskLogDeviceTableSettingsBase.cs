@@ -140,8 +140,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.TaskLog
         {
             var superClass = new List<ColumnSettings>
             {
-                Column(vm => vm.DeviceName, X("device.deviceName"), sortable: true, headerClass: "deviceName",
-                    query: Query<string>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.DeviceName))
+                Column(vm => vm.DeviceName, X("device.deviceName"), sortable: true, Id: "deviceName",
+                    Query: Query<string>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.DeviceName))
             };
 
             // The IP column is on by default and dropped only when report options exist without a
@@ -149,31 +149,31 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.TaskLog
             // when their flag is true.
             if (m_options == null || (m_options.TryGetValue("includeIp", out bool flag) && flag))
             {
-                superClass.Add(Column(vm => vm.IPv4Address, X("device.ipv4Address"), sortable: true, headerClass: "ipv4Address",
-                    query: Query<long>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.IPv4Address)));
+                superClass.Add(Column(vm => vm.IPv4Address, X("device.ipv4Address"), sortable: true, Id: "ipv4Address",
+                    Query: Query<long>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.IPv4Address)));
             }
             
             if (m_options != null && (m_options.TryGetValue("includeMac", out flag) && flag))
             {
                 superClass.Add(Column(vm => vm.MacAddress, X("device.macAddress"), sortable: true,
-                    query: Query<string>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.MacAddress)));
+                    Query: Query<string>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.MacAddress)));
             }
             
             if (m_options != null && (m_options.TryGetValue("includeHost", out flag) && flag))
             {
                 superClass.Add(Column(vm => vm.Hostname, X("device.hostname"), sortable: true,
-                    query: Query<string>(SubtaskNDeviceInstanceEntity=> SubtaskNDeviceInstanceEntity.Hostname)));
+                    Query: Query<string>(SubtaskNDeviceInstanceEntity=> SubtaskNDeviceInstanceEntity.Hostname)));
             }
             
             if (m_options != null && (m_options.TryGetValue("includeSerial", out flag) && flag))
             {
                 superClass.Add(Column(vm => vm.SerialNumber, X("device.serialNumber"), sortable: true,
-                    query: Query<string>(SubtaskNDeviceInstanceEntity=> SubtaskNDeviceInstanceEntity.SerialNumber)));
+                    Query: Query<string>(SubtaskNDeviceInstanceEntity=> SubtaskNDeviceInstanceEntity.SerialNumber)));
             }
             
             superClass.AddRange(new[] {
-                Column(vm => vm.Location, X("device.location"), sortable: true, headerClass: "location",
-                    query: Query<string>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.Location)),
+                Column(vm => vm.Location, X("device.location"), sortable: true, Id: "location",
+                    Query: Query<string>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.Location)),
                 Column(vm => vm.SubtaskInstance.Status, X("subtasklog.status"), true, true, null, "status",
                     Query<string>(SubtaskNDeviceInstanceEntity=>SubtaskNDeviceInstanceEntity.Status_),
                     stt => L10N.X("base", "tasklog.status." + stt, Language), true),

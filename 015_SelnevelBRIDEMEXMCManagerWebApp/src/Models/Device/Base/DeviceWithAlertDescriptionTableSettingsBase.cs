@@ -54,7 +54,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
                     query = Selnevel.BRIDEMEX.MC.ManagerCore.Region.RegionUtils.MergeRegionFilter(query, new[] { groupId });
                 }
 
-                var devices = groupIdType == NodeProvider.TypeOfId.Group ? provider.GetGroupMembersWithAgentName(groupId, query) : provider.GetDevicesWithAgentName(query);
+                var devices = groupIdType == NodeProvider.TypeOfId.DeviceGroup ? provider.GetGroupMembersWithAgentName(groupId, query) : provider.GetDevicesWithAgentName(query);
                 // A positive page size marks a paged web request, and only then are popup and map
                 // data fetched per row, since each row opens its own providers.
                 bool isWebUI = query.Take != null && query.Take.Value > 0;
