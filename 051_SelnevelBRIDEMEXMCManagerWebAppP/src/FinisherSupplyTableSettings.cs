@@ -13,13 +13,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
     {
         public FinisherSupplyTableSettings(string language) : base(language, "printer")
         {
-            Table( Column<int>(Supply => Supply.FinSupplyIndex, "markerSupplies.PrtMarkerSuppliesIndex", serializable: true, sortable: true),
-                   Column<MarkerSupplies.PrtMarkerSuppliesTypeTC>(Supply => Supply.FinSupplyType, "markerSupplies.PrtMarkerSuppliesType", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesType"),
-                   Column<int>(Supply => Supply.FinSupplyCurrentLevel, "markerSupplies.PrtMarkerSuppliesCurrent", serializable: true, sortable: true, sqlField: "finSupplyCurrentPercent"),
-                   Column<int>(Supply => Supply.FinSupplyCurrentLevel, "markerSupplies.PrtMarkerSuppliesLevel", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesLevel"),
-                   Column<int>(Supply => Supply.FinSupplyMaxCapacity, "markerSupplies.PrtMarkerSuppliesMaxCapacity", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesMaxCapacity"),
-                   Column<MarkerSupplies.PrtMarkerSuppliesSupplyUnitTC>(Supply => Supply.FinSupplyUnit, "markerSupplies.PrtMarkerSuppliesSupplyUnit", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesSupplyUnit"),
-                   Column<string>(Supply => Supply.FinSupplyDescription, "markerSupplies.PrtMarkerSuppliesDescription", serializable: true, sortable: true, sqlField: "finSupplyDescription"));
+            Table( Column<int>(Supply => Supply.FinSupplyIndex, "markerSupplies.PrtMarkerSuppliesIndex", Exportable: true, sortable: true),
+                   Column<MarkerSupplies.PrtMarkerSuppliesTypeTC>(Supply => Supply.FinSupplyType, "markerSupplies.PrtMarkerSuppliesType", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesType")),
+                   Column<int>(Supply => Supply.FinSupplyCurrentLevel, "markerSupplies.PrtMarkerSuppliesCurrent", Exportable: true, sortable: true, Query: Query("finSupplyCurrentPercent")),
+                   Column<int>(Supply => Supply.FinSupplyCurrentLevel, "markerSupplies.PrtMarkerSuppliesLevel", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesLevel")),
+                   Column<int>(Supply => Supply.FinSupplyMaxCapacity, "markerSupplies.PrtMarkerSuppliesMaxCapacity", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesMaxCapacity")),
+                   Column<MarkerSupplies.PrtMarkerSuppliesSupplyUnitTC>(Supply => Supply.FinSupplyUnit, "markerSupplies.PrtMarkerSuppliesSupplyUnit", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesSupplyUnit")),
+                   Column<string>(Supply => Supply.FinSupplyDescription, "markerSupplies.PrtMarkerSuppliesDescription", Exportable: true, sortable: true, Query: Query("finSupplyDescription")));
         }
     }
 }

@@ -21,10 +21,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
                 this.Column(installedApp => installedApp.Application.Id, this.X("printer.application.id"), false, true),
                 this.Column(installedApp => installedApp.Application.Name, this.X("printer.application.name"), false, true),
                 this.Column(installedApp => installedApp.Application.Version, this.X("printer.application.version"), false, true),
-                this.Column(installedApp => installedApp.Application.Status, this.X("printer.application.status"), false, true, queryColumnName: "appStatus"),
-                this.Column(installedApp => installedApp.License.Reqd, this.X("printer.application.license.reqd"), false, true, queryColumnName: "required"),
+                this.Column(installedApp => installedApp.Application.Status, this.X("printer.application.status"), false, true, Id: "appStatus"),
+                this.Column(installedApp => installedApp.License.Reqd, this.X("printer.application.license.reqd"), false, true, Id: "required"),
                 this.Column(installedApp => installedApp.License.Expiration, this.X("printer.application.license.expiration"), false, true),
-                this.Column(installedApp => installedApp.License.Status, this.X("printer.application.license.status"), false, true, queryColumnName: "licStatus")
+                this.Column(installedApp => installedApp.License.Status, this.X("printer.application.license.status"), false, true, Id: "licStatus")
                 );
         }
     }

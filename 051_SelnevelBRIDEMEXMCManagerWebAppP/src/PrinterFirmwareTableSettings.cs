@@ -15,7 +15,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
         public PrinterFirmwareTableSettings(string language) : base(language, "printer")
         {
             this.Table(
-                this.Column(firmwareDTO => firmwareDTO.Type, this.X("printer.firmware.type"), false, true, queryColumnName: "firmwareType"),
+                this.Column(firmwareDTO => firmwareDTO.Type, this.X("printer.firmware.type"), false, true, Id: "firmwareType"),
                 this.Column(firmwareDTO => firmwareDTO.Name, this.X("printer.firmware.name"), false, true),
                 this.Column(firmwareDTO => firmwareDTO.Version, this.X("printer.firmware.version"), false, true),
                 this.Column(firmwareDTO => firmwareDTO.Revision, this.X("printer.firmware.revision"), false, true),

@@ -11,11 +11,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
     {
         public PrinterHrStorageTableSettings(string language) : base(language, "printer")
         {
-            // Only the storage type column names an sqlField, while description and size sort
+            // Only the storage type column names its query key, while description and size sort
             // under their default mapping.
-            Table(Column<int>(hrStorage => hrStorage.StorageType, "printer.hrStorage.storageType", serializable: true, sortable: true, sqlField: "storageType"),
-                  Column<string>(hrStorage => hrStorage.Description, "printer.hrStorage.description", serializable: true, sortable: true),
-                  Column<string>(hrStorage => hrStorage.SizeString, "printer.hrStorage.size", serializable: true, sortable: true));
+            Table(Column<int>(hrStorage => hrStorage.StorageType, "printer.hrStorage.storageType", Exportable: true, sortable: true, Query: Query("storageType")),
+                  Column<string>(hrStorage => hrStorage.Description, "printer.hrStorage.description", Exportable: true, sortable: true),
+                  Column<string>(hrStorage => hrStorage.SizeString, "printer.hrStorage.size", Exportable: true, sortable: true));
         }
     }
 }

@@ -11,14 +11,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
     {
         public PrinterInputTableSettings(string language) : base(language, "printer")
         {
-            Table( Column<int>(Input => Input.PrtInputIndex, "input.PrtInputIndex", serializable: true, sortable: true),
-                   Column<string>(Input => Input.PrtInputName, "input.PrtInputName", serializable: true, sortable: true),
-                   Column<Input.PrtInputTypeTC>(Input => Input.PrtInputType, "input.PrtInputType", serializable: true, sortable: true, sqlField: "prtInputType"),
-                   Column<string>(Input => Input.PrtInputMedia, "input.PrtInputMedia", serializable: true, sortable: true),
-                   Column<int>(Input => Input.PrtInputCurrentLevel, "input.PrtInputCurrent", serializable: true, sortable: true, sqlField: "prtInputCurrentPercent"),
-                   Column<int>(Input => Input.PrtInputCurrentLevel, "input.PrtInputCurrentLevel", serializable: true, sortable: true, sqlField: "prtInputCurrentLevel"),
-                   Column<int>(Input => Input.PrtInputMaxCapacity, "input.PrtInputMaxCapacity", serializable: true, sortable: true, sqlField: "prtInputMaxCapacity"),
-                   Column<Input.PrtCapacityUnitTC>(Input => Input.PrtInputCapacityUnit, "input.PrtInputCapacityUnit", serializable: true, sortable: true, sqlField: "prtInputCapacityUnit"),
+            Table( Column<int>(Input => Input.PrtInputIndex, "input.PrtInputIndex", Exportable: true, sortable: true),
+                   Column<string>(Input => Input.PrtInputName, "input.PrtInputName", Exportable: true, sortable: true),
+                   Column<Input.PrtInputTypeTC>(Input => Input.PrtInputType, "input.PrtInputType", Exportable: true, sortable: true, Query: Query("prtInputType")),
+                   Column<string>(Input => Input.PrtInputMedia, "input.PrtInputMedia", Exportable: true, sortable: true),
+                   Column<int>(Input => Input.PrtInputCurrentLevel, "input.PrtInputCurrent", Exportable: true, sortable: true, Query: Query("prtInputCurrentPercent")),
+                   Column<int>(Input => Input.PrtInputCurrentLevel, "input.PrtInputCurrentLevel", Exportable: true, sortable: true, Query: Query("prtInputCurrentLevel")),
+                   Column<int>(Input => Input.PrtInputMaxCapacity, "input.PrtInputMaxCapacity", Exportable: true, sortable: true, Query: Query("prtInputMaxCapacity")),
+                   Column<Input.PrtCapacityUnitTC>(Input => Input.PrtInputCapacityUnit, "input.PrtInputCapacityUnit", Exportable: true, sortable: true, Query: Query("prtInputCapacityUnit")),
                    Column<ICollection<Input.PrtSubUnitStatusTC>>(Input => Input.PrtInputStatus, "input.PrtInputStatus"));
         }
     }

@@ -16,7 +16,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
         public PrinterInterpreterTableSettings(string language) : base(language, "printer")
         {
             this.Table(
-                this.Column(interpreterDTO => interpreterDTO.LangFamily, this.X("printer.interpreter.langFamily"), false, false, queryColumnName: "langFamily"),
+                this.Column(interpreterDTO => interpreterDTO.LangFamily, this.X("printer.interpreter.langFamily"), false, false, Id: "langFamily"),
                 this.Column(interpreterDTO => interpreterDTO.Description, this.X("printer.interpreter.description"), false, true),
                 this.Column(interpreterDTO => interpreterDTO.LangLevel, this.X("printer.interpreter.langLevel"), false, true),
                 this.Column(interpreterDTO => interpreterDTO.Version, this.X("printer.interpreter.version"), false, true)

@@ -10,14 +10,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models
     {
         public PrinterMarkerSuppliesTableSettings(string language) : base(language, "printer")
         {
-            Table(Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesIndex, "markerSupplies.PrtMarkerSuppliesIndex", serializable: true, sortable: true),
-                  Column<string>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesColorant, "markerSupplies.PrtMarkerSuppliesColorant", serializable: true, sortable: true),
-                  Column<MarkerSupplies.PrtMarkerSuppliesTypeTC>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesType, "markerSupplies.PrtMarkerSuppliesType", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesType"),
-                  Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesLevel, "markerSupplies.PrtMarkerSuppliesCurrent", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesCurrentPercent"),
-                  Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesLevel, "markerSupplies.PrtMarkerSuppliesLevel", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesLevel"),
-                  Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesMaxCapacity, "markerSupplies.PrtMarkerSuppliesMaxCapacity", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesMaxCapacity"),
-                  Column<MarkerSupplies.PrtMarkerSuppliesSupplyUnitTC>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesSupplyUnit, "markerSupplies.PrtMarkerSuppliesSupplyUnit", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesSupplyUnit"),
-                  Column<string>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesDescription, "markerSupplies.PrtMarkerSuppliesDescription", serializable: true, sortable: true, sqlField: "prtMarkerSuppliesDescription"));
+            Table(Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesIndex, "markerSupplies.PrtMarkerSuppliesIndex", Exportable: true, sortable: true),
+                  Column<string>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesColorant, "markerSupplies.PrtMarkerSuppliesColorant", Exportable: true, sortable: true),
+                  Column<MarkerSupplies.PrtMarkerSuppliesTypeTC>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesType, "markerSupplies.PrtMarkerSuppliesType", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesType")),
+                  Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesLevel, "markerSupplies.PrtMarkerSuppliesCurrent", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesCurrentPercent")),
+                  Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesLevel, "markerSupplies.PrtMarkerSuppliesLevel", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesLevel")),
+                  Column<int>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesMaxCapacity, "markerSupplies.PrtMarkerSuppliesMaxCapacity", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesMaxCapacity")),
+                  Column<MarkerSupplies.PrtMarkerSuppliesSupplyUnitTC>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesSupplyUnit, "markerSupplies.PrtMarkerSuppliesSupplyUnit", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesSupplyUnit")),
+                  Column<string>(MarkerSupplies => MarkerSupplies.PrtMarkerSuppliesDescription, "markerSupplies.PrtMarkerSuppliesDescription", Exportable: true, sortable: true, Query: Query("prtMarkerSuppliesDescription")));
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models.Base
                     // When the id is a single printer, the region filter is narrowed to that
                     // printer and the group id cleared, so the provider queries by filter alone
                     // instead of by group.
-                    if (typeOfId == NodeProvider.TypeOfId.Printer)
+                    if (typeOfId == NodeProvider.TypeOfId.Device)
                     {
                         // A printer outside the user's regions yields no rows rather than an
                         // error.
@@ -134,42 +134,42 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models.Base
                 Column(
                     printerfirmware => printerfirmware.DeviceName,
                     X("report.device.deviceName"),
-                    isSortable: true,
-                    id: "deviceName",
-                    query: Query("DeviceName")
+                    sortable: true,
+                    Id: "deviceName",
+                    Query: Query("DeviceName")
                 ),
                 Column(
                     printerfirmware => printerfirmware.SerialNumber,
                     X("report.device.serialNumber"),
                     false,
-                    id: "serialNumber",
-                    query: Query("SerialNumber")
+                    Id: "serialNumber",
+                    Query: Query("SerialNumber")
                 ),
                 Column(
                     printerfirmware => printerfirmware.ProductName,
                     X("report.device.productName"),    
-                    query: Query("ProductName")
+                    Query: Query("ProductName")
                 ),
                 Column(
                     printerfirmware => printerfirmware.Manufacturer,
                     X("report.device.manufacturer"),    
-                    query: Query("Manufacturer")
+                    Query: Query("Manufacturer")
                 ),
                 Column(
                     printerfirmware => printerfirmware.IPv4Address,
                     X("report.device.ipv4Address"),
-                    id: "ipv4Address",
-                    query: Query("IPv4Address")
+                    Id: "ipv4Address",
+                    Query: Query("IPv4Address")
                 ),
                 Column(
                     printerfirmware => printerfirmware.Hostname,
                     X("report.device.hostname"),
-                    id: "hostname"
+                    Id: "hostname"
                 ),
                 Column(
                     printerfirmware => printerfirmware.MacAddress,
                     X("report.device.macAddress"),
-                    id: "macAddress"
+                    Id: "macAddress"
                 )
             };
 
