@@ -14,12 +14,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
         {
             // Status and description headers come from the shared "base" resources, so every task
             // log labels these two the same way.
-            Table(Column(e => e.Result, L10N.X("base", "subtask.log.status", language), name: "result"),
-                  Column(e => e.Name, X("damapplication-install.tasklog.name"), name: "applicationName"),
+            Table(Column(e => e.Result, L10N.X("base", "subtask.log.status", language), Id: "result"),
+                  Column(e => e.Name, X("damapplication-install.tasklog.name"), Id: "applicationName"),
                   Column(e => e.Vendor, X("damapplication-install.tasklog.vendor")),
                   Column(e => e.Version, X("damapplication-install.tasklog.app.version")),
                   Column(e => e.FileName, X("damapplication-install.tasklog.fileName")),
-                  Column(e => e.Message, L10N.X("base", "subtask.log.description", language), name: "message")
+                  Column(e => e.Message, L10N.X("base", "subtask.log.description", language), Id: "message")
             );
         }
     }

@@ -13,11 +13,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
         {
             // The "result" and "message" names match the other task logs, so the client can render
             // these columns the same way.
-            Table(Column(e => e.IsSucceed, L10N.X("base", "subtask.log.status", language), name: "result"),
-                Column(e => e.Name, X("application.name"), name: "applicationName"),
-                Column(e => e.Type, X("application.type"), name: "type"),
+            Table(Column(e => e.IsSucceed, L10N.X("base", "subtask.log.status", language), Id: "result"),
+                Column(e => e.Name, X("application.name"), Id: "applicationName"),
+                Column(e => e.Type, X("application.type"), Id: "type"),
                 Column(e => e.Version, X("damapplication-install.tasklog.app.version")),
-                Column(e => e.Message, L10N.X("base", "subtask.log.description", language), name: "message")
+                Column(e => e.Message, L10N.X("base", "subtask.log.description", language), Id: "message")
                 );
         }
     }

@@ -12,11 +12,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
         public ApplicationUninstallTasklogTableSettings(string language) : base(language, "dam")
         {
             // Status is the boolean IsSucceed here, whereas the install log shows a Result value.
-            Table(Column(e => e.IsSucceed, L10N.X("base", "subtask.log.status", language), name:"result"),
-                  Column(e => e.Name, X("application.name"), name:"applicationName"),
-                  Column(e => e.Type, X("application.type"), name:"type"),
+            Table(Column(e => e.IsSucceed, L10N.X("base", "subtask.log.status", language), Id: "result"),
+                  Column(e => e.Name, X("application.name"), Id: "applicationName"),
+                  Column(e => e.Type, X("application.type"), Id: "type"),
                   Column(e => e.Version, X("damapplication-install.tasklog.app.version")),
-                  Column(e => e.Message, L10N.X("base", "subtask.log.description", language), name: "message")
+                  Column(e => e.Message, L10N.X("base", "subtask.log.description", language), Id: "message")
             );
         }
     }

@@ -27,16 +27,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
             Table(
                 Column(License => License.Active, X("license.active"), true, true, null, "activeToggle"),
                 Column(License => License.FileId, X("license.id"), false, true, null, "licenseId", Query(filter => filter.FileId, true)),
-                Column(License => License.ApplicationName, X("license.name"), false, true, null, "applicationName", Query(filter => filter.ApplicationName, true, Filter(FilterSettings.FilterType.Like))),
+                Column(License => License.ApplicationName, X("license.name"), false, true, null, "applicationName", Query(filter => filter.ApplicationName, true, Filter(FilterSettings.FilterType.String))),
                 Column(License => License.Category, X("license.type"), false, true, null, "licenseCategory", Query(filter => filter.Category, true,
-                Filter(FilterSettings.FilterType.EnumList,
-                    Param(X("license.filter.type.application"), LicenseCategory.Application),
-                    Param(X("license.filter.type.option"), LicenseCategory.Option)))),
+                Filter(FilterSettings.FilterType.Selection,
+                    Param(X("license.filter.type.application"), LicenseCategory.ApplicationProduct),
+                    Param(X("license.filter.type.option"), LicenseCategory.OptionProduct)))),
                 Column(License => License.SerialNos, X("license.devices"), true, true, null, "devicesCount"),
-                Column(License => License.ValidatedPeriod, X("license.remain"), false, true, null, "validPeriod", Query(filter => filter.ValidatedPeriod, true, Filter(FilterSettings.FilterType.NumberRange))),
+                Column(License => License.ValidatedPeriod, X("license.remain"), false, true, null, "validPeriod", Query(filter => filter.ValidatedPeriod, true, Filter(FilterSettings.FilterType.NumericRange))),
                 Column(License => License.ContractStartDate, X("license.period"), false, true, null, "contractPeriod", Query(filter => filter.ContractStartDate, true)),
-                Column(License => License.FileName, X("license.fileName"), true, true, null, "downloadLicense", Query(filter => filter.FileName, true, Filter(FilterSettings.FilterType.Like))),
-                Column(License => License.UploadedDate, X("license.uploadedDate"), false, true, null, "uploadedDate", Query(filter => filter.UploadedDate, true, Filter(FilterSettings.FilterType.DateRange)))
+                Column(License => License.FileName, X("license.fileName"), true, true, null, "downloadLicense", Query(filter => filter.FileName, true, Filter(FilterSettings.FilterType.String))),
+                Column(License => License.UploadedDate, X("license.uploadedDate"), false, true, null, "uploadedDate", Query(filter => filter.UploadedDate, true, Filter(FilterSettings.FilterType.Date)))
             );
         }
     }

@@ -34,24 +34,24 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
             // query but no filter, so it sorts without a filter box.
             Table(
                 Column(v => v.ApplicationName, X("license.name"),
-                    query: Query(t => t.ApplicationName, filter: Filter(FilterType.String)),
-                        tableKey: "applicationName"),
+                    Query: Query(t => t.ApplicationName, Filter: Filter(FilterType.String)),
+                        Id: "applicationName"),
                 Column(v => v.Category, X("license.type"),
-                    query: Query(t => t.Category, filter: Filter(FilterType.Enum,
-                            Param(X("license.filter.type.application"), LicenseCategory.Application),
-                            Param(X("license.filter.type.option"), LicenseCategory.Option))),
-                        tableKey: "licenseCategory"),
+                    Query: Query(t => t.Category, Filter: Filter(FilterType.Selection,
+                            Param(X("license.filter.type.application"), LicenseCategory.ApplicationProduct),
+                            Param(X("license.filter.type.option"), LicenseCategory.OptionProduct))),
+                        Id: "licenseCategory"),
                 Column(v => v.ValidatedPeriod, X("license.remain"),
-                    query: Query(t => t.ValidatedPeriod, filter: Filter(FilterType.Int)),
-                        tableKey: "validPeriod"),
+                    Query: Query(t => t.ValidatedPeriod, Filter: Filter(FilterType.Number)),
+                        Id: "validPeriod"),
                 Column(v => v.ContractStartDate, X("license.period"),
-                    query: Query(t => t.ContractStartDate),
-                        tableKey: "contractPeriod"),
+                    Query: Query(t => t.ContractStartDate),
+                        Id: "contractPeriod"),
                 Column(v => v.FileName, X("license.fileName"),
-                    query: Query(t => t.FileName, filter: Filter(FilterType.String))),
+                    Query: Query(t => t.FileName, Filter: Filter(FilterType.String))),
                 Column(v => v.UploadedDate, X("license.uploadedDate"),
-                    query: Query(t => t.UploadedDate, filter: Filter(FilterType.DateTime)),
-                        tableKey: "uploadedDate"));
+                    Query: Query(t => t.UploadedDate, Filter: Filter(FilterType.Date)),
+                        Id: "uploadedDate"));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
             // Only name and versions are shown, and neither column has a query, so this table sets
             // no filter on the server side.
             this.Table(
-                Column(app => app.Name, X("application.name"), tableKey: "applicationName"),
+                Column(app => app.Name, X("application.name"), Id: "applicationName"),
                 Column(app => app.Versions, X("application.version")));
         }
     }

@@ -11,10 +11,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
     {
         public UninstallAppTableSettings(string language) : base(language, "dam")
         {
-            // Only name and type carry a tableKey; version and id have none.
+            // Only name and type carry an Id; version and id have none.
             this.Table(
-                Column(app => app.Name, X("application.name"), tableKey: "applicationName"),
-                Column(app => app.Type, X("application.type"), tableKey: "applicationType"),
+                Column(app => app.Name, X("application.name"), Id: "applicationName"),
+                Column(app => app.Type, X("application.type"), Id: "applicationType"),
                 Column(app => app.Version, X("application.version")),
                 Column(app => app.Id, X("application.id")));
         }

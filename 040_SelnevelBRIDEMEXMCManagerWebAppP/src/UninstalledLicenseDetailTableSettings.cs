@@ -18,38 +18,38 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
                 Column(
                 UninstalledLicenseDevice => UninstalledLicenseDevice.DeviceName,
                 X("uninstalledlicenses-detail.devicename"),
-                query: Query(t => t.Device.DeviceName),
-                tableKey: "deviceName"),
+                Query: Query(t => t.Device.DeviceName),
+                Id: "deviceName"),
                 Column(
                 UninstalledLicenseDevice => UninstalledLicenseDevice.Location,
                 X("uninstalledlicenses-detail.location"),
-                query: Query(t => t.Device.Location),
-                tableKey: "location"),
+                Query: Query(t => t.Device.Location),
+                Id: "location"),
                 Column(
                 UninstalledLicenseDevice => UninstalledLicenseDevice.IPv4Address,
                 X("uninstalledlicenses-detail.ipv4"),
-                query: Query(t => t.Device.IPv4Address),
-                tableKey: "ipv4"),
+                Query: Query(t => t.Device.IPv4Address),
+                Id: "ipv4"),
                 Column(
                 UninstalledLicenseDevice => UninstalledLicenseDevice.ReceivedDate,
                 X("uninstalledlicenses-detail.receiveddate"),
-                query: Query(t => t.ReceivedDate),
-                tableKey: "receivedDate"),
+                Query: Query(t => t.ReceivedDate),
+                Id: "receivedDate"),
                 Column(
                 UninstalledLicenseDevice => UninstalledLicenseDevice.ValidatedPeriod,
                 X("uninstalledlicenses-detail.validperiod"),
-                query: Query(t => t.ValidatedPeriod),
-                tableKey: "validPeriod"),
+                Query: Query(t => t.ValidatedPeriod),
+                Id: "validPeriod"),
             Column(
                 UninstalledLicenseDevice => UninstalledLicenseDevice.DeviceName,
                 X("uninstalledlicenses-detail.transfer"),
-                canSort: true,
-                tableKey: "transferButton"),
+                sortable: true,
+                Id: "transferButton"),
             Column(
                 UninstalledLicenseDevice => UninstalledLicenseDevice.Location,
                 X("uninstalledlicenses-detail.delete"),
-                canSort: true,
-                tableKey: "deleteButton")
+                sortable: true,
+                Id: "deleteButton")
                 );
         }
     }

@@ -52,39 +52,39 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
             }, string.Empty);
             
             // The transfer and delete columns reuse ApplicationId and ApplicationName as row
-            // values for the buttons; their tableKey tells the client to draw a button.
+            // values for the buttons; their Id tells the client to draw a button.
             Table(
                 Column(
                 UninstalledLicensesSummary => UninstalledLicensesSummary.ApplicationName,
                 X("uninstalledlicenses-summary.name"),
-                query: Query(t => t.ApplicationName)),
+                Query: Query(t => t.ApplicationName)),
                 Column(
                 UninstalledLicensesSummary => UninstalledLicensesSummary.Type,
                 X("uninstalledlicenses-summary.type"),
-                query: Query(t => t.Type),
-                tableKey: "applicationType"),
+                Query: Query(t => t.Type),
+                Id: "applicationType"),
                 Column(
                 UninstalledLicensesSummary => UninstalledLicensesSummary.ApplicationVersion,
                 X("uninstalledlicenses-summary.version")),
                 Column(
                 UninstalledLicensesSummary => UninstalledLicensesSummary.ApplicationId,
                 X("uninstalledlicenses-summary.id"),
-                query: Query(t => t.ApplicationId)),
+                Query: Query(t => t.ApplicationId)),
                 Column(
                 UninstalledLicensesSummary => UninstalledLicensesSummary.Count,
                 X("uninstalledlicenses-summary.count"),
-                canSort: true,
-                tableKey: "devicesCount"),
+                sortable: true,
+                Id: "devicesCount"),
                 Column(
                 UninstalledLicensesSummary => UninstalledLicensesSummary.ApplicationId,
                 X("uninstalledlicenses-summary.transfer"),
-                canSort: true,
-                tableKey: "transferButton"),
+                sortable: true,
+                Id: "transferButton"),
                 Column(
                 UninstalledLicensesSummary => UninstalledLicensesSummary.ApplicationName,
                 X("uninstalledlicenses-summary.delete"),
-                canSort: true,
-                tableKey: "deleteButton"));
+                sortable: true,
+                Id: "deleteButton"));
         }
 
         /// <summary>
