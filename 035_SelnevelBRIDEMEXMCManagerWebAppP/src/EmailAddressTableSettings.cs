@@ -26,7 +26,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                 // This runs after the chained constructor has already registered a source, so this
                 // call comes second and is meant to replace it with one limited to the chosen
                 // book; keep the chaining order or the book filter would be registered first.
-                DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<EmailAddress>(query, provider, bookId, AddrType.EMAIL), "");
+                DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<EmailAddress>(query, provider, bookId, AddrType.Email), "");
             }
         }
 
@@ -38,7 +38,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
         {
             // The default source loads only entries of type EMAIL across all books; the
             // book-limited constructor registers its own source after this one.
-            DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<EmailAddress>(query, provider, AddrType.EMAIL), "");
+            DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<EmailAddress>(query, provider, AddrType.Email), "");
             // The furigana column is shown and gets a text filter only when the language code
             // starts with "ja"; for other languages it is still defined but hidden and has no
             // filter. The column keys such as "addressName" and "accessCode" are the names the
@@ -54,7 +54,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Name,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -67,7 +67,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Furigana,
                         true,
-                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.TEXT) : null),
+                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.String) : null),
                     null,
                     true),
                 Column(
@@ -80,7 +80,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.MailAddress,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -93,7 +93,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.AccessCode,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true)
             );

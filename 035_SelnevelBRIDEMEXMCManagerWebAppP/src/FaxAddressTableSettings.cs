@@ -27,7 +27,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                 // this body runs, so this later call is the one that limits loading to the
                 // selected book. The type stays FAX so that other address kinds in the same book
                 // are not listed.
-                DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FaxAddress>(query, provider, bookId, AddrType.FAX), "");
+                DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FaxAddress>(query, provider, bookId, AddrType.Fax), "");
             }
         }
 
@@ -40,7 +40,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
             // The default source loads only FAX entries from every book. It must stay registered
             // before the table columns, since the book-limited constructor depends on running
             // after this whole body.
-            DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FaxAddress>(query, provider, AddrType.FAX), "");
+            DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FaxAddress>(query, provider, AddrType.Fax), "");
             // The furigana column is visible and filterable only for language codes starting with
             // "ja", and it has no filter otherwise. The dial data and URI columns both use
             // free-text filters, so partial numbers or addresses can be searched.
@@ -55,7 +55,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Name,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -68,7 +68,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Furigana,
                         true,
-                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.TEXT) : null),
+                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.String) : null),
                     null,
                     true),
                 Column(
@@ -81,7 +81,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.DialData,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Uri,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -107,7 +107,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.AccessCode,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true)
             );

@@ -26,7 +26,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                 // This runs after the one-argument constructor has finished, so this source comes
                 // after the default one and restricts FILE entries to the selected book.
                 // Reordering the constructors would reverse which source is registered last.
-                DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FileAddress>(query, provider, bookId, AddrType.FILE), "");
+                DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FileAddress>(query, provider, bookId, AddrType.File), "");
             }
         }
 
@@ -38,7 +38,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
         {
             // The default source lists FILE entries from all books. The book-limited constructor
             // registers its narrower source only after this one.
-            DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FileAddress>(query, provider, AddrType.FILE), "");
+            DataFrom<PrinterAbmProvider>((query, provider) => SqliteQueryHelper.DataFrom<FileAddress>(query, provider, AddrType.File), "");
             // The protocol column uses a choice filter rather than free text. Each option pairs a
             // translated label with the stored protocol value, so the value strings must match
             // what is saved for entries exactly, including the WebDAV option whose stored value is
@@ -55,7 +55,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Name,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -68,7 +68,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Furigana,
                         true,
-                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.TEXT) : null),
+                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.String) : null),
                     null,
                     true),
                 Column(
@@ -81,7 +81,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Protocol,
                         true,
-                        Filter(FilterSettings.FilterType.SELECT, Param(X("select.address.file.protocol.ftp"), "ftp"),
+                        Filter(FilterSettings.FilterType.Selection, Param(X("select.address.file.protocol.ftp"), "ftp"),
                                                                  Param(X("select.address.file.protocol.smb"), "smb"),
                                                                  Param(X("select.address.file.protocol.ipx"), "ipx"),
                                                                  Param(X("select.address.file.protocol.webdav"), "addonprotocol0225"))),
@@ -97,7 +97,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.HostName,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -110,7 +110,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.Path,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true),
                 Column(
@@ -123,7 +123,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query(
                         AddressEntity => AddressEntity.AccessCode,
                         true,
-                        Filter(FilterSettings.FilterType.TEXT)),
+                        Filter(FilterSettings.FilterType.String)),
                     null,
                     true)
             );

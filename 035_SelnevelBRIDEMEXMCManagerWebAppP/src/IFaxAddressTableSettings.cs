@@ -93,58 +93,58 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                 Column(
                     IFaxAddress => IFaxAddress.Name,
                     X("address.common.addressName"),
-                    defautShow: true,
-                    globalSearch: true,
-                    position: null,
-                    className: "addressName",
-                    queryColumn: Query(
+                    Clickable: true,
+                    Show: true,
+                    Order: null,
+                    Id: "addressName",
+                    Query: Query(
                         AddressEntity => AddressEntity.Name,
                         true,
-                        Filter(FilterSettings.FilterType.Text)
+                        Filter(FilterSettings.FilterType.String)
                     ),
-                    false
+                    Exportable: false
                 ),
                 Column(
                     IFaxAddress => IFaxAddress.Furigana,
                     X("address.common.furigana"),
-                    defautShow: false,
-                    globalSearch: language.StartsWith("ja"),
-                    position: null,
-                    className: "furigana",
-                    queryColumn: Query(
+                    Clickable: false,
+                    Show: language.StartsWith("ja"),
+                    Order: null,
+                    Id: "furigana",
+                    Query: Query(
                         AddressEntity => AddressEntity.Furigana,
                         true,
-                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.Text) : null
+                        language.StartsWith("ja") ? Filter(FilterSettings.FilterType.String) : null
                     ),
-                    false
+                    Exportable: false
                 ),
                 Column(
                     IFaxAddress => IFaxAddress.MailAddress,
                     X("address.ifax.mailAddr"),
-                    defautShow: false,
-                    globalSearch: true,
-                    position: null,
-                    className: "mailAddress",
-                    queryColumn: Query(
+                    Clickable: false,
+                    Show: true,
+                    Order: null,
+                    Id: "mailAddress",
+                    Query: Query(
                         AddressEntity => AddressEntity.MailAddress,
                         true,
-                        Filter(FilterSettings.FilterType.Text)
+                        Filter(FilterSettings.FilterType.String)
                     ),
-                    false
+                    Exportable: false
                 ),
                 Column(
                     IFaxAddress => IFaxAddress.AccessCode,
                     X("address.common.accessCode"),
-                    defautShow: false,
-                    globalSearch: true,
-                    position: null,
-                    className: "accessCode",
-                    queryColumn: Query(
+                    Clickable: false,
+                    Show: true,
+                    Order: null,
+                    Id: "accessCode",
+                    Query: Query(
                         AddressEntity => AddressEntity.AccessCode,
                         true,
-                        Filter(FilterSettings.FilterType.Text)
+                        Filter(FilterSettings.FilterType.String)
                     ),
-                    false
+                    Exportable: false
                 )
             );
         }
