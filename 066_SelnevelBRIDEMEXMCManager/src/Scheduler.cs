@@ -224,8 +224,8 @@ namespace Selnevel.BRIDEMEX.MC.Scheduler
             ICollection<TaskInstance> tasks;
             using (var nodeProvider = new NodeProvider())
             {
-                devTZ = Commons.DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetDeviceTimezones().ToList());
-                agentTZ = Commons.DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetAgentTimezones().ToList());
+                devTZ = DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetDeviceTimezones().ToList());
+                agentTZ = DateTimeUtils.TZ.MinOffsetTimezone(nodeProvider.GetAgentTimezones().ToList());
             }
             using (var provider = new TaskControlProvider())
             {
@@ -318,7 +318,7 @@ namespace Selnevel.BRIDEMEX.MC.Scheduler
             else if (task.Target == TaskTarget.Manager)
                 tz = devTZ;
 
-            return Commons.DateTimeUtils.TZ.LocalTimeToUtc(task.LocalDate, tz ?? TimeZoneInfo.Local);
+            return DateTimeUtils.TZ.LocalTimeToUtc(task.LocalDate, tz ?? TimeZoneInfo.Local);
         }
 
         private void StartTasks()

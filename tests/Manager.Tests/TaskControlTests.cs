@@ -1,5 +1,6 @@
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager;
+using Scheduler = Selnevel.BRIDEMEX.MC.Scheduler.Scheduler;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.Scheduler;
