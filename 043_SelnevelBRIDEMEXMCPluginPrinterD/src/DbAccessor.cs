@@ -497,7 +497,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             var deviceIds = this.db.DCM_CertsNDevices.Where(r => r.CertId == certId).Select(r => r.DeviceId);
             // Only devices in the Active state are returned, even when an inactive device is still
             // linked to the certificate.
-            return this.db.SYS_Devices.Where(d => d.State == (int)Selnevel.BRIDEMEX.MC.Node.Types.DeviceState.Active && deviceIds.Contains(d.DeviceId)).ExecuteQuery<DeviceBaseEntity>(query).ToList();
+            return this.db.SYS_Devices.Where(d => d.State == (int)Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase.DeviceState.Managed && deviceIds.Contains(d.DeviceId)).ExecuteQuery<DeviceBaseEntity>(query).ToList();
         }
 
         public IEnumerable<DeviceBaseEntity> GetDeviceHasCerts(Query query)
@@ -505,7 +505,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             // Distinct keeps a device linked to several certificates from being matched more than
             // once by the Contains test.
             var deviceIds = this.db.DCM_CertsNDevices.Select(r => r.DeviceId).Distinct();
-            return this.db.SYS_Devices.Where(d => d.State == (int)Selnevel.BRIDEMEX.MC.Node.Types.DeviceState.Active && deviceIds.Contains(d.DeviceId)).ExecuteQuery<DeviceBaseEntity>(query).ToList();
+            return this.db.SYS_Devices.Where(d => d.State == (int)Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase.DeviceState.Managed && deviceIds.Contains(d.DeviceId)).ExecuteQuery<DeviceBaseEntity>(query).ToList();
         }
 
         public IDictionary<string, int> GetNumOfDevicesForCerts()
@@ -520,7 +520,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
 
         private IDictionary<string, int> GetNumOfDevicesForCertsOrKeys(bool isCert)
         {
-            var relations = this.db.DCM_CertsNDevices.Where(r => r.Device.State == (int)Selnevel.BRIDEMEX.MC.Node.Types.DeviceState.Active);
+            var relations = this.db.DCM_CertsNDevices.Where(r => r.Device.State == (int)Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase.DeviceState.Managed);
             var certs = this.db.DCM_Certificates.Where(c => c.IsP12 != isCert);
 
             // Only relations whose device is Active and whose certificate matches the requested
@@ -555,7 +555,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             // The tuple holds the group count first and then the device count. Only Active devices
             // are counted, while groups are counted without any filter.
             return new Tuple<int, int>(
-                this.db.DCM_KeysNGroups.Count(g => g.CertId == certId), this.db.DCM_KeysNDevices.Count(d => d.CertId == certId && d.Device.State == (int)Selnevel.BRIDEMEX.MC.Node.Types.DeviceState.Active));
+                this.db.DCM_KeysNGroups.Count(g => g.CertId == certId), this.db.DCM_KeysNDevices.Count(d => d.CertId == certId && d.Device.State == (int)Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase.DeviceState.Managed));
         }
 
         /// <summary>

@@ -1,0 +1,224 @@
+using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DBModel;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor;
+using System;
+using System.Security.Cryptography.X509Certificates;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
+{
+    /// <summary>
+    /// Facade over DbAccessor for the DCM plugin's data (security policies and their logs, DCM/DSC
+    /// data, DSC monitor items and logs, certificates and keys); entities become models through ModelConverter.
+    /// </summary>
+    public class PrinterDcmProvider : ProviderDisposable
+    {
+        private readonly DbAccessor db;
+
+        public PrinterDcmProvider() : base(new DbAccessor())
+        {
+            db = DbAccessor as DbAccessor;
+        }
+        #region SecurityPolicyMaster
+        public IEnumerable<SecurityPolicyMaster> GetSecurityPolicyMasters(Query query = null)
+        {
+            return db.GetSecurityPolicyMasters().ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToModel(e));
+        }
+
+        public SecurityPolicyMaster GetSecurityPolicyMaster(Guid masterId)
+        {
+            return ModelConverter.EntityToModel(db.GetSecurityPolicyMaster(masterId));
+        }
+
+        public SecurityPolicyMaster SetSecurityPolicyMaster(SecurityPolicyMaster master)
+        {
+            return ModelConverter.EntityToModel(db.AddOrUpdateSecurityMaster(ModelConverter.ModelToEntity(master, db)));
+        }
+
+        public SecurityPolicyMaster DeleteSecurityPolicyMaster(Guid masterId)
+        {
+            return ModelConverter.EntityToModel(db.DeleteSecurityPolicyMaster(masterId));
+        }
+
+        public void PurgeSecurityPolicyLog(DateTime until)
+        {
+            db.PurgeSecurityPolicyLogs(until);
+        }
+        #endregion
+
+        #region DcmData / DscData
+        public IEnumerable<DcmData> GetDcmData()
+        {
+            return db.GetDcmData().AsEnumerable().Select(e => ModelConverter.EntityToModel(e)).ToList();
+        }
+
+        public DcmData GetDcmData(Guid dcmId)
+        {
+            return ModelConverter.EntityToModel(db.GetDcmData(dcmId));
+        }
+
+        public IEnumerable<DscData> GetDscData()
+        {
+            return db.GetDscData().AsEnumerable().Select(e => ModelConverter.EntityToModel(e)).ToList();
+        }
+
+        public DscData GetDscData(Guid dcmId)
+        {
+            return ModelConverter.EntityToModel(db.GetDscData(dcmId));
+        }
+
+        public Links GetDscLinks(Guid dcmId)
+        {
+            return db.GetDscLinks(dcmId);
+        }
+        #endregion
+
+        #region DscMonitorItems
+        public IEnumerable<DscMonitorItems> GetDscMonitorItems(Query query)
+        {
+            return db.GetDscMonitorItems().ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToModel(e));
+        }
+
+        public DscMonitorItems GetDscMonitorItems(Guid itemsId)
+        {
+            return ModelConverter.EntityToModel(db.GetDscMonitorItems(itemsId));
+        }
+
+        public DscMonitorItems AddOrUpdateDscMonitorItems(DscMonitorItems items)
+        {
+            return ModelConverter.EntityToModel(db.AddOrUpdateDscMonitorItems(ModelConverter.ModelToEntity(items, db)));
+        }
+
+        public DscMonitorItems DeleteDscMonitorItems(Guid itemsId)
+        {
+            return ModelConverter.EntityToModel(db.DeleteDscMonitorItems(itemsId));
+        }
+        #endregion
+
+        #region DscMonitorLog
+        public DscMonitorLog AddDscMonitorLog(Guid deviceId, DateTime loggedAt, DscMonitorLogStatus status, Guid dcmId, string filename, string deviceSpecId, IEnumerable<DscMonitorDiff> diffs)
+        {
+            return ModelConverter.EntityToModel(db.AddDscMonitorLog(deviceId, loggedAt, status, dcmId, filename, deviceSpecId, diffs));
+        }
+
+        public DscMonitorLog UpdateDscMonitorLogLastModified(Guid logId, DateTime at)
+        {
+            return ModelConverter.EntityToModel(db.UpdateDscMonitorLogLastModified(logId, at));
+        }
+
+        public DscMonitorLog GetDscMonitorLog(Guid logId)
+        {
+            return ModelConverter.EntityToModel(db.GetDscMonitorLog(logId));
+        }
+
+        public DscMonitorLog GetLastDscMonitorLog(Guid deviceId, Guid dcmId)
+        {
+            return ModelConverter.EntityToModel(db.GetLastDscMonitorLog(deviceId, dcmId));
+        }
+
+        public IEnumerable<DscMonitorLogDigest> GetDscMonitorLogs(Guid deviceId, Query query)
+        {
+            return db.GetDscMonitorLogs(deviceId).ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToDigest(e)).ToList();
+        }
+
+        public void PurgeDscMonitorLogs(DateTime before)
+        {
+            db.PurgeDscMonitoryLogs(before);
+        }
+        #endregion
+
+        #region Certificate / Pkcs12Key
+        public IEnumerable<Certificate> GetCerts(Query query = null)
+        {
+            return db.GetCerts().ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToCert(e)).ToList();
+        }
+
+        public IEnumerable<Pkcs12Key> GetKeys(Query query = null)
+        {
+            return db.GetKeys().ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToKey(e)).ToList();
+        }
+
+        public Certificate GetCert(string certId)
+        {
+            var entity = db.GetCert(certId);
+            return (entity == null || entity.IsP12) ? null : ModelConverter.EntityToCert(entity);
+        }
+
+        public Pkcs12Key GetKey(string keyId)
+        {
+            var entity = db.GetCert(keyId);
+            return (entity == null || !entity.IsP12) ? null : ModelConverter.EntityToKey(entity);
+        }
+
+        public bool IsPkcs12(string certId)
+        {
+            return db.IsPkcs12(certId);
+        }
+
+        public Certificate AddCert(X509Certificate2 cert)
+        {
+            return ModelConverter.EntityToCert(db.AddCert(ModelConverter.ModelToEntity(new Certificate(cert))));
+        }
+
+        public Certificate DeleteCert(string certId)
+        {
+            var entity = db.DeleteCert(certId);
+            return (entity == null) ? null : entity.IsP12 ? ModelConverter.EntityToKey(entity) : ModelConverter.EntityToCert(entity);
+        }
+
+        public void UpdateVerifyResult(Certificate cert)
+        {
+            db.UpdateVerifyResult(cert);
+        }
+
+        public IDictionary<string, int> GetNumOfDevicesForCerts()
+        {
+            return db.GetNumOfDevicesForCerts();
+        }
+
+        public IDictionary<string, int> GetNumOfDevicesForKeys()
+        {
+            return db.GetNumOfDevicesForKeys();
+        }
+
+        public bool DevicesHasCertExist(string certId)
+        {
+            return db.DevicesHasCertExist(certId);
+        }
+
+        public Links GetKeyLinks(string keyId)
+        {
+            return db.GetKeyLinks(keyId);
+        }
+
+        public Tuple<int, int> GetKeyLinksCount(string keyId)
+        {
+            return db.GetKeyLinksCount(keyId);
+        }
+        #endregion
+
+        /// <summary>The ids among deviceIds of devices in the managed state.</summary>
+        public IEnumerable<Guid> FilterManaged(IEnumerable<Guid> deviceIds)
+        {
+            var ids = deviceIds.ToList();
+            return db.GetDevices().Where(d => d.State == (int)Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase.DeviceState.Managed && ids.Contains(d.DeviceId)).Select(d => d.DeviceId).ToList();
+        }
+        /// <summary>The ids among deviceIds whose DCM ability (resource DcmAbility) names one of the platforms (Str0).</summary>
+        public IEnumerable<Guid> FilterDcmByPlatforms(IEnumerable<Guid> deviceIds, IEnumerable<string> platforms)
+        {
+            var ids = deviceIds.ToList();
+            var names = platforms.ToList();
+            return db.GetDeviceResources().Where(r => r.ResType == nameof(DcmAbility) && ids.Contains(r.DeviceId) && names.Contains(r.Str0)).Select(r => r.DeviceId).ToList();
+        }
+
+        /// <summary>The ids among deviceIds whose DCM ability has one of the specification ids (Str2).</summary>
+        public IEnumerable<Guid> FilterDcmBySpecificationIds(IEnumerable<Guid> deviceIds, IEnumerable<string> specIds)
+        {
+            var ids = deviceIds.ToList();
+            var names = specIds.ToList();
+            return db.GetDeviceResources().Where(r => r.ResType == nameof(DcmAbility) && ids.Contains(r.DeviceId) && names.Contains(r.Str2)).Select(r => r.DeviceId).ToList();
+        }
+    }
+}
