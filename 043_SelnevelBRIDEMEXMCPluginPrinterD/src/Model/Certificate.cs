@@ -82,8 +82,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model
         /// </summary>
         public virtual X509Certificate2 GetCert()
         {
-            var cert = new X509Certificate2();
-            cert.Import(RawData);
+            // Mono: X509Certificate2 is immutable (no Import); the constructor reads the same bytes.
+            var cert = new X509Certificate2(RawData);
             return cert;
         }
 

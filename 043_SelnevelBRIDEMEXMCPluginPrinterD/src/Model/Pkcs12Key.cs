@@ -168,9 +168,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model
 
         public override X509Certificate2 GetCert()
         {
-            X509Certificate2 ret = new X509Certificate2();
-            // Exportable keeps the private key exportable from the returned certificate.
-            ret.Import(RawData, GetExport(), X509KeyStorageFlags.Exportable);
+            // Exportable keeps the private key exportable from the returned certificate (the constructor: Mono has no Import).
+            X509Certificate2 ret = new X509Certificate2(RawData, GetExport(), X509KeyStorageFlags.Exportable);
             return ret;
         }
 

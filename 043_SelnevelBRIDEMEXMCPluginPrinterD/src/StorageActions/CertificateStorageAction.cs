@@ -38,7 +38,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.StorageActions
                 {
                     // Any failure from here on, including from the provider or audit, is reported
                     // as a bad certificate file with status 400.
-                    certificate2.Import(memory.ToArray());
+                    certificate2 = new X509Certificate2(memory.ToArray()); // Mono: X509Certificate2 is immutable (no Import); the constructor reads the same bytes
                     using (PrinterDcmProvider dp = new PrinterDcmProvider())
                     {
                         Certificate cert = dp.AddCert(certificate2);

@@ -1,0 +1,82 @@
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.StorageActions;
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Manager.Tests
+{
+	public class DcmManagerTests
+	{
+		[Fact]
+		public void SecurityPolicyMasterIsAddedUpdatedAndDeleted()
+		{
+			using (var provider = new PrinterDcmProvider())
+			{
+				var master = new SecurityPolicyMaster { Name = "strict", Version = "1.0", Num3 = 42, Str1 = "tls1.2" };
+				master.SetBool(5, true);
+				provider.SetSecurityPolicyMaster(master);
+
+				var read = provider.GetSecurityPolicyMaster(master.MasterId);
+				Assert.Equal("strict", read.Name);
+				Assert.Equal(42, read.Num3);
+				Assert.True(read.GetBool(5));
+				Assert.NotNull(read.LastModified);
+
+				read.Name = "strict-2";
+				provider.SetSecurityPolicyMaster(read);
+				Assert.Equal(new[] { "strict-2" }, provider.GetSecurityPolicyMasters().Where(m => m.MasterId == master.MasterId).Select(m => m.Name));
+
+				Assert.Equal("strict-2", provider.DeleteSecurityPolicyMaster(master.MasterId).Name);
+				Assert.Null(provider.GetSecurityPolicyMaster(master.MasterId));
+				Assert.Null(provider.DeleteSecurityPolicyMaster(master.MasterId));
+			}
+		}
+
+		[Fact]
+		public void DscMonitorItemAndItsLogEntryAreKept()
+		{
+			var device = NodeTests.SeedDevice("dcm-monitored", "127.0.0.41");
+			using (var provider = new PrinterDcmProvider())
+			{
+				var items = provider.AddOrUpdateDscMonitorItems(new DscMonitorItems("watch", new[] { "network/ipv4", "security/tls" }, new[] { "network" }));
+				var read = provider.GetDscMonitorItems(items.MonitorItemsId);
+				Assert.Equal(new[] { "network/ipv4", "security/tls" }, read.Nodes);
+				Assert.Equal(new[] { "network" }, read.Groups);
+
+				var dcmId = Guid.NewGuid();
+				var at = DateTime.UtcNow.AddMinutes(-5);
+				var log = provider.AddDscMonitorLog(device, at, DscMonitorLogStatus.Differed, dcmId, "watch.dcm", "spec-1",
+					new[] { new DscMonitorDiff { Path = "security/tls", Expected = "on", Actual = "off" } });
+
+				var digest = Assert.Single(provider.GetDscMonitorLogs(device, null));
+				Assert.Equal(DscMonitorLogStatus.Differed, digest.Status);
+				Assert.Equal(1, digest.NumOfDiffs);
+				Assert.Equal("off", provider.GetDscMonitorLog(log.LogId).Diffs.Single().Actual);
+
+				provider.UpdateDscMonitorLogLastModified(log.LogId, at.AddMinutes(3));
+				Assert.Equal(log.LogId, provider.GetLastDscMonitorLog(device, dcmId).LogId);
+				provider.PurgeDscMonitorLogs(at.AddMinutes(1));
+				Assert.NotNull(provider.GetDscMonitorLog(log.LogId));
+			}
+		}
+
+		[Fact]
+		public void UploadedCertificateIsListed()
+		{
+			var der = Convert.FromBase64String("MIICAjCCAWugAwIBAgIUR+fAVfxNQvKhfdr4slBNrhCxu3cwDQYJKoZIhvcNAQELBQAwEzERMA8GA1UEAwwIZGNtLXRlc3QwHhcNMjYxMjEzMTUyMDI2WhcNMzYxMjEwMTUyMDI2WjATMREwDwYDVQQDDAhkY20tdGVzdDCBnzANBgkqhkiG9w0BAQEFAAOBjQAwgYkCgYEAngjVyyE56SHmyfh0tVJKj8+SXGIc8xL2V7udFvzgvz+TlS5qeUd3Yh9a1kw/jHfnJh6ED2N4AVrJ7K3DsFpar9ay17OmRH8p0gfS6Qvn/lJOqLyttbQ9pe+QrFf1Ec6sSUcE3FcP6hLRMKZsxEeAL0HeeSXLeUb4nOWmoSgaMEkCAwEAAaNTMFEwHQYDVR0OBBYEFHq/RHTUxRcNQKI7v4VC+m7kJX5zMB8GA1UdIwQYMBaAFHq/RHTUxRcNQKI7v4VC+m7kJX5zMA8GA1UdEwEB/wQFMAMBAf8wDQYJKoZIhvcNAQELBQADgYEAL1/3jy0QK7h+ZXcROAxoXch9xPuMw0nKh86f1lzEDpn0AsXb81z9E/HCPH3Eh8yMIQq2lKrtOTwC/PAyZDiSFzh0HYK+PwTsLMhGV7hHe3bY55lBwX/nJzabYSzbfFV1sCPITDvWh7iQW4Vvq4KjRgIB3LyQPwpWxrbES9SFfzE=");
+			var subject = new CertificateStorageAction().Process(null, "dcm/certificates", "test.cer", new MemoryStream(der), null, "127.0.0.1");
+			Assert.Equal("CN=dcm-test", subject);
+			using (var provider = new PrinterDcmProvider())
+			{
+				var cert = Assert.Single(provider.GetCerts(), c => c.Subject == "CN=dcm-test");
+				Assert.False(provider.IsPkcs12(cert.CertId));
+				Assert.Equal(der, provider.GetCert(cert.CertId).RawData);
+				Assert.Null(provider.GetKey(cert.CertId));
+			}
+		}
+	}
+}
