@@ -187,7 +187,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SsDb
 
             try
             {
-                string valueId = dbItems[0]["ValueID"];
+                string valueId = dbItems[0]["ValueId"];
 
                 string commandText =
                       "select a.AliasValue, a.AliasResourceIdName "

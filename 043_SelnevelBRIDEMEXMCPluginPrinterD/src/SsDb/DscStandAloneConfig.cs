@@ -15,9 +15,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SsDb
         public string[] ModelDataVersion { get; set; }
         [XmlElement("SupportRegion")]
         public string[] SupportRegion { get; set; }
-        [XmlElement("SupportDevice")]
+        [XmlArray("SupportDevices"), XmlArrayItem("SupportDevice")]
         public SupportDeviceInfo[] SupportDevice { get; set; }
-        [XmlElement("ConvertDevice")]
+        [XmlArray("ConvertDevices"), XmlArrayItem("ConvertDevice")]
         public ConvertDeviceInfo[] ConvertDevice { get; set; }
     }
 
