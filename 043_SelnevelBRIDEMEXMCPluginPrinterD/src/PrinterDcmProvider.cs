@@ -73,6 +73,36 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
         {
             return db.GetDscLinks(dcmId);
         }
+
+        public DcmData AddOrUpdateDcmData(DcmData data)
+        {
+            return ModelConverter.EntityToModel(db.AddOrUpdateDcmData(ModelConverter.ModelToEntity(data, db)));
+        }
+
+        public DcmData DeleteDcmData(Guid dcmId)
+        {
+            return ModelConverter.EntityToModel(db.DeleteDcmData(dcmId));
+        }
+
+        public DscData AddOrUpdateDscData(DscData data)
+        {
+            return ModelConverter.EntityToModel(db.AddOrUpdateDscData(ModelConverter.ModelToEntity(data, db)));
+        }
+
+        public DscData DeleteDscData(Guid dcmId)
+        {
+            return ModelConverter.EntityToModel(db.DeleteDscData(dcmId));
+        }
+
+        public void AddDscLinks(Guid dcmId, Links links)
+        {
+            db.AddDscLinks(dcmId, links);
+        }
+
+        public void RemoveDscLinks(Guid dcmId, Links links)
+        {
+            db.RemoveDscLinks(dcmId, links);
+        }
         #endregion
 
         #region DscMonitorItems
@@ -196,6 +226,16 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
         public Tuple<int, int> GetKeyLinksCount(string keyId)
         {
             return db.GetKeyLinksCount(keyId);
+        }
+
+        public void AddKeyLinks(string keyId, Links links)
+        {
+            db.AddKeyLinks(keyId, links);
+        }
+
+        public void RemoveKeyLinks(string keyId, Links links)
+        {
+            db.RemoveKeyLinks(keyId, links);
         }
         #endregion
 
