@@ -22,13 +22,12 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils {
 		internal IDictionary<Of, Func<int?>> Counters { get; } =
 			new Dictionary<Of, Func<int?>>();
 
-		// Parameter names as the callers name them (filters:, sort:, start:, count:).
-		public Query(ICollection<Filter> filters = null,
-			Sort sort = null, int? start = null, int? count = null) {
-			this.Filters = filters;
-			this.Sort = sort;
-			this.Skip = start;
-			this.Take = count;
+		public Query(ICollection<Filter> Filters = null,
+			Sort Sort = null, int? Skip = null, int? Take = null) {
+			this.Filters = Filters;
+			this.Sort = Sort;
+			this.Skip = Skip;
+			this.Take = Take;
 		}
 
 		[JsonProperty("sort")]
