@@ -64,7 +64,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             var devRes = source.FirstOrDefault((devWithRes) => devWithRes.DeviceBase.DeviceId == deviceId)?.DeviceResource;
             if (devRes == null)
             {
-                return DevicePlatform.Unknown;
+                return DevicePlatform.UNKNOWN;
             }
             else
             {
@@ -76,7 +76,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
                 }
                 else
                 {
-                    return DevicePlatform.Unknown;
+                    return DevicePlatform.UNKNOWN;
                 }
             }
         }

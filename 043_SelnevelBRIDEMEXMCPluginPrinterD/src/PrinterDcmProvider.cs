@@ -42,6 +42,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             return ModelConverter.EntityToModel(db.DeleteSecurityPolicyMaster(masterId));
         }
 
+        /// <summary>The device's security-policy logs, newest LoggedFrom first.</summary>
+        public IEnumerable<SecurityPolicyLog> GetSecuritPolicyLogs(Guid deviceId)
+        {
+            return db.GetSecurityPolicyLogs(deviceId).Select(e => ModelConverter.EntityToModel(e)).ToList();
+        }
+
         public void PurgeSecurityPolicyLog(DateTime until)
         {
             db.PurgeSecurityPolicyLogs(until);

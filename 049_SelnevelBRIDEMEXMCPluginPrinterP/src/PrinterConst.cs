@@ -37,5 +37,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         UnKnown,
 
         Critical,
+
+        /// <summary>
+        /// GenericError (the DCM manager half's common error of a device without the ability)
+        /// </summary>
+        GenericError,
     }
 }

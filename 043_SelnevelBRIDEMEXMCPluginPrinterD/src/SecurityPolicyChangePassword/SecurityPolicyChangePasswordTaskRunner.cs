@@ -46,7 +46,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyChangePas
             var ability = new SPAbility() { SecurityPolicySupport = SpSupport.Support.ToString() };
 
             DeviceWithResources = taskBoundaryTargetDevices
-                .FilterByAbility(ability.GetSpAbilityFilter())
+                .FilterByAbility<SPAbility>(ability.GetSpAbilityFilter())
                 .ToList();
 
             // Throws ScheduleTaskValidateException on empty or invalid contents before any task
@@ -98,7 +98,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyChangePas
             var ability = new SPAbility() { SecurityPolicySupport = SpSupport.Support.ToString() };
 
             DeviceWithResources = base.GetTargetDevices()
-                .FilterByAbility(ability.GetSpAbilityFilter())
+                .FilterByAbility<SPAbility>(ability.GetSpAbilityFilter())
                 .ToList();
 
             return DeviceWithResources.Select(devWithRes => devWithRes.DeviceBase).ToList();
@@ -136,7 +136,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyChangePas
 
             if (policy == null || !Enum.TryParse(policy.DevicePlatform, out DevicePlatform platform))
             {
-                ChangePasswordDto.Platform = DevicePlatform.Unknown;
+                ChangePasswordDto.Platform = DevicePlatform.UNKNOWN;
                 ChangePasswordDto.IsSupport = false;
             }
             else

@@ -55,7 +55,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
             var ability = new SPAbility() { SecurityPolicySupport = SpSupport.Support.ToString() };
 
             DeviceWithResources = taskBoundaryTargetDevices
-                .FilterByAbility(ability.GetSpAbilityFilter())
+                .FilterByAbility<SPAbility>(ability.GetSpAbilityFilter())
                 .ToList();
 
             // Null when the master id is missing, malformed or not in the database; subtasks are
@@ -120,7 +120,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
             var ability = new SPAbility() { SecurityPolicySupport = SpSupport.Support.ToString() };
 
             DeviceWithResources = base.GetTargetDevices()
-                .FilterByAbility(ability.GetSpAbilityFilter())
+                .FilterByAbility<SPAbility>(ability.GetSpAbilityFilter())
                 .ToList();
 
             return DeviceWithResources.Select(devWithRes => devWithRes.DeviceBase).ToList();
