@@ -234,6 +234,27 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             return db.GetKeyLinksCount(keyId);
         }
 
+        /// <summary>The CA certificates read from a device: each is stored once and the device's certificate links become exactly these.</summary>
+        public void AddCertsInDevice(Guid deviceId, IEnumerable<X509Certificate2> certs)
+        {
+            var models = certs.Select(c => new Certificate(c)).ToList();
+            models.ForEach(m => db.AddCert(ModelConverter.ModelToEntity(m)));
+            db.UpdateCertsNDevice(deviceId, new HashSet<string>(models.Select(m => m.CertId)), true);
+        }
+
+        /// <summary>The key pairs read from a device: each is stored once and the device's key links become exactly these.</summary>
+        public void AddKeysInDevice(Guid deviceId, IEnumerable<Pkcs12Key> keys)
+        {
+            var models = keys.ToList();
+            models.ForEach(m => db.AddCert(ModelConverter.ModelToEntity(m)));
+            db.UpdateCertsNDevice(deviceId, new HashSet<string>(models.Select(m => m.CertId)), false);
+        }
+
+        public IEnumerable<Certificate> GetCertsInDevice(Guid deviceId, Query query)
+        {
+            return db.GetCertsInDevice(deviceId, query).Select(e => ModelConverter.EntityToCert(e)).ToList();
+        }
+
         public void AddKeyLinks(string keyId, Links links)
         {
             db.AddKeyLinks(keyId, links);

@@ -1,4 +1,8 @@
+using Newtonsoft.Json;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.GetCerfiticates;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.StorageActions;
@@ -64,19 +68,35 @@ namespace Manager.Tests
 			}
 		}
 
+		private static readonly byte[] Der = Convert.FromBase64String("MIICAjCCAWugAwIBAgIUR+fAVfxNQvKhfdr4slBNrhCxu3cwDQYJKoZIhvcNAQELBQAwEzERMA8GA1UEAwwIZGNtLXRlc3QwHhcNMjYxMjEzMTUyMDI2WhcNMzYxMjEwMTUyMDI2WjATMREwDwYDVQQDDAhkY20tdGVzdDCBnzANBgkqhkiG9w0BAQEFAAOBjQAwgYkCgYEAngjVyyE56SHmyfh0tVJKj8+SXGIc8xL2V7udFvzgvz+TlS5qeUd3Yh9a1kw/jHfnJh6ED2N4AVrJ7K3DsFpar9ay17OmRH8p0gfS6Qvn/lJOqLyttbQ9pe+QrFf1Ec6sSUcE3FcP6hLRMKZsxEeAL0HeeSXLeUb4nOWmoSgaMEkCAwEAAaNTMFEwHQYDVR0OBBYEFHq/RHTUxRcNQKI7v4VC+m7kJX5zMB8GA1UdIwQYMBaAFHq/RHTUxRcNQKI7v4VC+m7kJX5zMA8GA1UdEwEB/wQFMAMBAf8wDQYJKoZIhvcNAQELBQADgYEAL1/3jy0QK7h+ZXcROAxoXch9xPuMw0nKh86f1lzEDpn0AsXb81z9E/HCPH3Eh8yMIQq2lKrtOTwC/PAyZDiSFzh0HYK+PwTsLMhGV7hHe3bY55lBwX/nJzabYSzbfFV1sCPITDvWh7iQW4Vvq4KjRgIB3LyQPwpWxrbES9SFfzE=");
+
 		[Fact]
 		public void UploadedCertificateIsListed()
 		{
-			var der = Convert.FromBase64String("MIICAjCCAWugAwIBAgIUR+fAVfxNQvKhfdr4slBNrhCxu3cwDQYJKoZIhvcNAQELBQAwEzERMA8GA1UEAwwIZGNtLXRlc3QwHhcNMjYxMjEzMTUyMDI2WhcNMzYxMjEwMTUyMDI2WjATMREwDwYDVQQDDAhkY20tdGVzdDCBnzANBgkqhkiG9w0BAQEFAAOBjQAwgYkCgYEAngjVyyE56SHmyfh0tVJKj8+SXGIc8xL2V7udFvzgvz+TlS5qeUd3Yh9a1kw/jHfnJh6ED2N4AVrJ7K3DsFpar9ay17OmRH8p0gfS6Qvn/lJOqLyttbQ9pe+QrFf1Ec6sSUcE3FcP6hLRMKZsxEeAL0HeeSXLeUb4nOWmoSgaMEkCAwEAAaNTMFEwHQYDVR0OBBYEFHq/RHTUxRcNQKI7v4VC+m7kJX5zMB8GA1UdIwQYMBaAFHq/RHTUxRcNQKI7v4VC+m7kJX5zMA8GA1UdEwEB/wQFMAMBAf8wDQYJKoZIhvcNAQELBQADgYEAL1/3jy0QK7h+ZXcROAxoXch9xPuMw0nKh86f1lzEDpn0AsXb81z9E/HCPH3Eh8yMIQq2lKrtOTwC/PAyZDiSFzh0HYK+PwTsLMhGV7hHe3bY55lBwX/nJzabYSzbfFV1sCPITDvWh7iQW4Vvq4KjRgIB3LyQPwpWxrbES9SFfzE=");
-			var subject = new CertificateStorageAction().Process(null, "dcm/certificates", "test.cer", new MemoryStream(der), null, "127.0.0.1");
+			var subject = new CertificateStorageAction().Process(null, "dcm/certificates", "test.cer", new MemoryStream(Der), null, "127.0.0.1");
 			Assert.Equal("CN=dcm-test", subject);
 			using (var provider = new PrinterDcmProvider())
 			{
 				var cert = Assert.Single(provider.GetCerts(), c => c.Subject == "CN=dcm-test");
 				Assert.False(provider.IsPkcs12(cert.CertId));
-				Assert.Equal(der, provider.GetCert(cert.CertId).RawData);
+				Assert.Equal(Der, provider.GetCert(cert.CertId).RawData);
 				Assert.Null(provider.GetKey(cert.CertId));
 			}
+		}
+		[Fact]
+		public void CertificatesReadFromADeviceAreListedForIt()
+		{
+			var device = NodeTests.SeedDevice("dcm-certs", "127.0.0.42");
+			Func<byte[][], SubtaskInstanceDTO> read = certs => new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
+				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(new GetCertificatesSubtaskResultDto { Certs = certs, Keys = new byte[0][] }) }) };
+
+			new GetCertificatesSubtaskHooker().Hook(read(new[] { Der }));
+			using (var provider = new PrinterDcmProvider())
+				Assert.Equal("CN=dcm-test", Assert.Single(provider.GetCertsInDevice(device, null)).Subject);
+
+			new GetCertificatesSubtaskHooker().Hook(read(new byte[0][]));
+			using (var provider = new PrinterDcmProvider())
+				Assert.Empty(provider.GetCertsInDevice(device, null));
 		}
 	}
 }

@@ -56,7 +56,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DcmDataDistribute
             {
                 IsSupport=true
             };
-            DeviceWithResources = base.GetTargetDevices().FilterByAbility(deviceAbility.GetDcmAbilityFilter()).ToList();
+            DeviceWithResources = base.GetTargetDevices().FilterByAbility<DcmAbility>(deviceAbility.GetDcmAbilityFilter()).ToList();
             return DeviceWithResources.Select(devWithRes => devWithRes.DeviceBase).ToList();
         }
         
@@ -71,7 +71,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DcmDataDistribute
             {
                 IsSupport = true
             };
-            DeviceWithResources = targetBases.FilterByAbility(deviceAbility.GetDcmAbilityFilter()).ToList();
+            DeviceWithResources = targetBases.FilterByAbility<DcmAbility>(deviceAbility.GetDcmAbilityFilter()).ToList();
             // Loaded before any subtask is built, because each device's content copies this DTO.
             dcmDataFile = GetDcmDataFiles(GetSetting(i_task.Contents));
 

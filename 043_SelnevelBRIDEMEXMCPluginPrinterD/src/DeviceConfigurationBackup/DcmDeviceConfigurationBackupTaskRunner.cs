@@ -91,7 +91,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DeviceConfigurationBack
             };
             // Only devices whose resource passes the DCM ability filter are kept; platform lookup
             // and ability lookup later read from this list.
-            DeviceWithResources = targetBases.FilterByAbility(deviceAbility.GetDcmAbilityFilter()).ToList();
+            DeviceWithResources = targetBases.FilterByAbility<DcmAbility>(deviceAbility.GetDcmAbilityFilter()).ToList();
 
             // Must run before subtasks are built, because GetSubtaskContent serializes the setting
             // this call loads.
@@ -128,7 +128,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DeviceConfigurationBack
             {
                 IsSupport = true
             };
-            DeviceWithResources = base.GetTargetDevices().FilterByAbility(deviceAbility.GetDcmAbilityFilter()).ToList();
+            DeviceWithResources = base.GetTargetDevices().FilterByAbility<DcmAbility>(deviceAbility.GetDcmAbilityFilter()).ToList();
 
             return DeviceWithResources.Select(devWithRes => devWithRes.DeviceBase).ToList();            
         }

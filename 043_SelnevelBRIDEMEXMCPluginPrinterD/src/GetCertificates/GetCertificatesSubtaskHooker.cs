@@ -5,6 +5,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.Tasks;
+using Selnevel.BRIDEMEX.MC.Tasks.SubtaskResultExtension;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -64,18 +65,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates
         {
             var certX509s = certs.Select(cert =>
             {
-                var certX509 = new X509Certificate2();
-                certX509.Import(cert);
+                // Mono: X509Certificate2 is immutable (no Import); the constructor reads the same bytes.
+                var certX509 = new X509Certificate2(cert);
                 return certX509;
             }).ToArray();
 
             var keyX509s = keys.Select(key =>
             {
                 var desKey = new DcmPkcs12Key(key);
-                var keyX509 = new X509Certificate2();
                 // Keys are imported as Exportable so the stored Pkcs12Key can be written out again
                 // later.
-                keyX509.Import(desKey.X509, desKey.Export, X509KeyStorageFlags.Exportable);
+                var keyX509 = new X509Certificate2(desKey.X509, desKey.Export, X509KeyStorageFlags.Exportable); // the constructor: Mono has no Import
                 return new Pkcs12Key(keyX509, desKey.Name, (Pkcs12Key.KeyUsage)desKey.Usage, desKey.Export);
             }).ToArray();
 
