@@ -61,7 +61,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
                 // The failed subtask carries a serialized SubtaskResultDTO with one plugin error,
                 // so readers of Result see why it ended without running.
                 var r = new SubtaskResultDTO();
-                r.AddCommonError(SubtaskErrorStatus.PluginError, AbmSubtaskResultError.AbmAbilityNotSupportErrorStr);
+                r.AddCommonError(SubtaskErrorStatus.NotSupport, AbmSubtaskResultError.AbmAbilityNotSupportErrorStr);
                 instance.Result = JsonConvert.SerializeObject(r);
                 instance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 // Setting WorkingStatusError and the UTC end time here closes the subtask at

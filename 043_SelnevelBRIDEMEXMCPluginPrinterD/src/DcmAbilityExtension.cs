@@ -64,7 +64,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             var devRes = source.FirstOrDefault((devWithRes) => devWithRes.DeviceBase.DeviceId == deviceId)?.DeviceResource;
             if (devRes == null)
             {
-                return DevicePlatform.Unknown;
+                return DevicePlatform.UNKNOWN;
             }
             else
             {
@@ -76,7 +76,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
                 }
                 else
                 {
-                    return DevicePlatform.Unknown;
+                    return DevicePlatform.UNKNOWN;
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             if (!hasAbility)
             {
                 var result = new SubtaskResultDTO();
-                result.AddCommonError(SubtaskErrorStatus.GenericError, erroMsg);
+                result.AddCommonError(SubtaskErrorStatus.NotSupport, erroMsg);
 
                 subtask.Result = Newtonsoft.Json.JsonConvert.SerializeObject(result);
                 subtask.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;

@@ -47,10 +47,5 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         Warn,
 
         Failed,
-
-        /// <summary>
-        /// The plugin does not run the job on the device (034: the device lacks the ability)
-        /// </summary>
-        PluginError,
     }
 }

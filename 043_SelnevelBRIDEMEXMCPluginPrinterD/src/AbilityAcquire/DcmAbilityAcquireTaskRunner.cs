@@ -196,7 +196,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.AbilityAcquire
                             JsonConvert.SerializeObject(child.InstanceId.ToString())
                         }
                 };
-                Scheduler.SendAgentNotification(agent, notification);
+                Scheduler.Scheduler.SendAgentNotification(agent, notification);
             }
         }
     }
