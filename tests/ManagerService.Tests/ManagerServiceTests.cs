@@ -27,7 +27,10 @@ namespace ManagerService.Tests
 		public readonly string Cookie;
 		readonly Process m_manager;
 
-		public ManagerFixture()
+		public ManagerFixture() : this(c => c) { }
+
+		/// <summary>i_config edits the copied exe config (ports, intervals) before the start.</summary>
+		internal ManagerFixture(Func<string, string> i_config)
 		{
 			var output = OutputDir();
 			foreach (var dir in Directory.GetDirectories(output, "*", SearchOption.AllDirectories))
@@ -37,9 +40,9 @@ namespace ManagerService.Tests
 				File.Copy(file, file.Replace(output, Dir));
 			int port = FreePort();
 			var exeConfig = Path.Combine(Dir, "ManagementConsoleService.exe.config");
-			File.WriteAllText(exeConfig, File.ReadAllText(exeConfig)
+			File.WriteAllText(exeConfig, i_config(File.ReadAllText(exeConfig)
 				.Replace("key=\"HttpPort\" value=\"10080\"", $"key=\"HttpPort\" value=\"{port}\"")
-				.Replace("key=\"WcfHttpPort\" value=\"10081\"", "key=\"WcfHttpPort\" value=\"0\""));
+				.Replace("key=\"WcfHttpPort\" value=\"10081\"", "key=\"WcfHttpPort\" value=\"0\"")));
 			Url = $"http://127.0.0.2:{port}/";
 
 			m_manager = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:manager.lock ManagementConsoleService.exe")
@@ -91,7 +94,7 @@ namespace ManagerService.Tests
 			return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
 		}
 
-		static int FreePort()
+		internal static int FreePort()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();

@@ -43,7 +43,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             using (var provider = new NodeProvider())
             {
-                return provider.AddAgent(new Agent { Name = i_agent?.Name, State = AgentDTO.AgentState.CREATED });
+                return provider.AddAgent(new Agent { AgentId = Guid.NewGuid(), Name = i_agent?.Name, State = AgentDTO.AgentState.CREATED });
             }
         }
 

@@ -1,0 +1,169 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Xunit;
+
+namespace ManagerService.Tests
+{
+	/// <summary>
+	/// The Manager and the Agent on loopback as a new user runs them. They talk HTTPS only
+	/// (SiteHelper's and Agent.GetUrl's https URLs), so each HTTPS port gets a makecert certificate in
+	/// Mono's httplistener folder and cert-sync trusts it, both under this run's XDG_CONFIG_HOME.
+	/// The Manager (HttpsPort set, a 1 s SchedulerInterval) makes the first admin and an agent; the
+	/// agent's activation message is activatorCui's key file; the Agent starts from its README command
+	/// with its SnmpPort at the snmpd stand-in printer. All are stopped by PID.
+	/// </summary>
+	public sealed class ManagerAgentFixture : IDisposable
+	{
+		public readonly string Config = Path.Combine(Path.GetTempPath(), "e2e-" + Guid.NewGuid().ToString("N"));
+		public readonly string AgentDir;
+		public readonly ManagerFixture Manager;
+		public readonly string AgentId;
+		public readonly int SnmpPort;
+		readonly Process m_agent, m_snmpd;
+
+		public ManagerAgentFixture()
+		{
+			int managerHttps = ManagerFixture.FreePort(), agentHttps = ManagerFixture.FreePort();
+			Directory.CreateDirectory(Path.Combine(Config, ".mono/httplistener"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Config);
+			Certificate("127.0.0.2", managerHttps);
+			Certificate("127.0.0.1", agentHttps);
+			Manager = new ManagerFixture(c => c.Replace("key=\"HttpsPort\" value=\"0\"", $"key=\"HttpsPort\" value=\"{managerHttps}\"")
+				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"1\""));
+			try
+			{
+				AgentId = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1" })["agentId"];
+				var root = AppDomain.CurrentDomain.BaseDirectory;
+				while (!Directory.Exists(Path.Combine(root, "build/Agent")))
+					root = Path.GetDirectoryName(root.TrimEnd('/'));
+				var output = Path.Combine(root, "build/Agent/bin", AppDomain.CurrentDomain.BaseDirectory.Contains("/Debug/") ? "Debug" : "Release", "net48");
+				AgentDir = Path.Combine(Config, "agent");
+				Copy(output, AgentDir);
+				File.WriteAllText(Path.Combine(AgentDir, "key.txt"), (string)Manager.Json(HttpMethod.Get, $"api/v1/agents/{AgentId}/activation"));
+				SnmpPort = ManagerFixture.FreePort();
+				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
+				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{SnmpPort}\""));
+				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
+				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{SnmpPort}") { UseShellExecute = false };
+				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
+				m_snmpd = Process.Start(snmpd);
+
+				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
+				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
+				Assert.True(WaitFor(Path.Combine(AgentDir, "Log/mcagent.log"), "agent started", 60), "the agent did not start");
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		void Certificate(string i_address, int i_port)
+		{
+			var cer = Path.Combine(Config, $".mono/httplistener/{i_port}.cer");
+			Run(Config, "makecert", $"-r -n CN={i_address} -sv {Path.ChangeExtension(cer, "pvk")} {cer}");
+			File.WriteAllText(cer + ".pem", "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(File.ReadAllBytes(cer), Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
+			Run(Config, "cert-sync", $"--user {cer}.pem");
+		}
+
+		public static (int Exit, string Output) Run(string i_dir, string i_file, string i_args)
+		{
+			using (var process = Process.Start(new ProcessStartInfo(i_file, i_args) { WorkingDirectory = i_dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+			{
+				var output = process.StandardOutput.ReadToEndAsync();
+				var error = process.StandardError.ReadToEnd();
+				process.WaitForExit(60000);
+				return (process.ExitCode, output.Result + error);
+			}
+		}
+
+		/// <summary>True once the log holds the text (read with the writer still open).</summary>
+		public static bool WaitFor(string i_log, string i_text, int i_seconds)
+		{
+			for (int i = 0; i < i_seconds * 2; i++, Thread.Sleep(500))
+				if (File.Exists(i_log) && Read(i_log).Contains(i_text))
+					return true;
+			return false;
+		}
+
+		public static string Read(string i_file)
+		{
+			using (var stream = new FileStream(i_file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (var reader = new StreamReader(stream))
+				return reader.ReadToEnd();
+		}
+
+		public static void Copy(string i_from, string i_to)
+		{
+			foreach (var dir in Directory.GetDirectories(i_from, "*", SearchOption.AllDirectories).Append(i_from))
+				Directory.CreateDirectory(dir.Replace(i_from, i_to));
+			foreach (var file in Directory.GetFiles(i_from, "*", SearchOption.AllDirectories).Where(f => !f.Contains("/Log/")))
+				File.Copy(file, file.Replace(i_from, i_to), true);
+		}
+
+		public void Dispose()
+		{
+			foreach (var process in new[] { m_agent, m_snmpd }.Where(p => p != null && !p.HasExited))
+			{
+				process.Kill();
+				process.WaitForExit(5000);
+			}
+			Manager?.Dispose();
+			if (Environment.GetEnvironmentVariable("KEEP_MANAGER_DIR") == null)
+				Directory.Delete(Config, true);
+		}
+	}
+
+	public class ManagerAgentTests : IClassFixture<ManagerAgentFixture>
+	{
+		readonly ManagerAgentFixture m_e2e;
+		ManagerFixture Manager => m_e2e.Manager;
+
+		public ManagerAgentTests(ManagerAgentFixture i_e2e)
+		{
+			m_e2e = i_e2e;
+		}
+
+		JToken Agent(string i_id) => Manager.Json(HttpMethod.Get, "api/v1/agents").Single(a => (string)a["agentId"] == i_id);
+
+		[Fact]
+		public void AgentActivatedWithTheManagersKeyIsPingedAndAWrongKeyIsRefused()
+		{
+			Assert.Equal((int)AgentDTO.AgentState.ACTIVE, (int)Agent(m_e2e.AgentId)["state"]);
+			var log = Path.Combine(Manager.Dir, "Log/manager.log");
+			Assert.True(ManagerAgentFixture.WaitFor(log, "send ping to url: https://127.0.0.1:", 30));
+			Thread.Sleep(5000);
+			Assert.DoesNotContain("ping to agent", ManagerAgentFixture.Read(log));
+			Assert.Equal((int)AgentDTO.AgentStatus.Normal, (int)Agent(m_e2e.AgentId)["status"]);
+
+			// A second agent's message with another key: the Manager refuses it, the agent stays created.
+			var other = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent2" })["agentId"];
+			var message = So.UnPack<AgentActivationMessage>(Convert.FromBase64String((string)Manager.Json(HttpMethod.Get, $"api/v1/agents/{other}/activation")));
+			message.SetKey(CryptHelper.CreateRandomBytes(32));
+			var dir = Path.Combine(m_e2e.Config, "activator");
+			ManagerAgentFixture.Copy(m_e2e.AgentDir, dir);
+			File.Delete(Path.Combine(dir, "app_data/configs.json"));
+			File.WriteAllText(Path.Combine(dir, "key.txt"), Convert.ToBase64String(So.Pack(message)));
+			var run = ManagerAgentFixture.Run(dir, "mono", "activatorCui.exe -k key.txt -l");
+			Assert.Equal(1, run.Exit);
+			Assert.Contains("ERROR", run.Output);
+			Assert.Equal((int)AgentDTO.AgentState.CREATED, (int)Agent(other)["state"]);
+		}
+
+		[Fact]
+		public void NotificationFromTheManagerReachesTheAgent()
+		{
+			// A new region changes the agents' device scopes: the Manager notifies DeviceAPI.OnUpdateDevices.
+			Manager.Json(HttpMethod.Post, "api/v1/region", new { name = "e2e", iPv4Addresses = new[] { 2130706433L } });
+			Assert.True(ManagerAgentFixture.WaitFor(Path.Combine(m_e2e.AgentDir, "Log/mcagent.log"), "DeviceAPI OnUpdateDevices", 60));
+		}
+	}
+}
