@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using Selnevel.BRIDEMEX.MC.Commons.ConfigProvider;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Xunit;
@@ -39,7 +40,7 @@ namespace ManagerService.Tests
 				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"1\""));
 			try
 			{
-				AgentId = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1" })["agentId"];
+				AgentId = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1", ipv4Addresses = new[] { 2130706433L } })["agentId"];
 				var root = AppDomain.CurrentDomain.BaseDirectory;
 				while (!Directory.Exists(Path.Combine(root, "build/Agent")))
 					root = Path.GetDirectoryName(root.TrimEnd('/'));
@@ -51,9 +52,11 @@ namespace ManagerService.Tests
 				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
 				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{SnmpPort}\""));
 				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
-				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{SnmpPort}") { UseShellExecute = false };
+				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{SnmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
 				m_snmpd = Process.Start(snmpd);
+				m_snmpd.BeginOutputReadLine();
+				m_snmpd.BeginErrorReadLine();
 
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
@@ -164,6 +167,29 @@ namespace ManagerService.Tests
 			// A new region changes the agents' device scopes: the Manager notifies DeviceAPI.OnUpdateDevices.
 			Manager.Json(HttpMethod.Post, "api/v1/region", new { name = "e2e", iPv4Addresses = new[] { 2130706433L } });
 			Assert.True(ManagerAgentFixture.WaitFor(Path.Combine(m_e2e.AgentDir, "Log/mcagent.log"), "DeviceAPI OnUpdateDevices", 60));
+		}
+
+		[Fact]
+		public void DiscoveryStartedFromTheManagerFindsThePrinterAndTheManagerListsIt()
+		{
+			// "Discover" on the Manager starts a direct PrinterDiscovery on the agent whose scope holds 127.0.0.1.
+			Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
+
+			// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).
+			JsonConfigProvider.SetConfigFile(Path.Combine(m_e2e.AgentDir, "app_data/configs.json"));
+			var key = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
+			Action<HttpRequestMessage> sign = r =>
+			{
+				r.Headers.Add("X-Selnevel-CCAID", m_e2e.AgentId);
+				r.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+				r.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(key, r.Method, r.Headers));
+			};
+			JArray devices = null;
+			for (int i = 0; i < 60 && !(devices?.Count > 0); i++, Thread.Sleep(1000))
+				devices = JArray.Parse(Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + m_e2e.AgentId, i_sign: sign).Content.ReadAsStringAsync().Result);
+			var printer = Assert.Single(devices);
+			Assert.Equal("127.0.0.1", (string)printer["ipv4Address"]);
+			Assert.Equal("Printer", (string)printer["deviceType"]);
 		}
 	}
 }

@@ -39,11 +39,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         [HttpPost]
         [Route("")]
         [Authorize(Roles = "Admin, API")]
-        public Agent AddAgent([FromBody] AgentDTO i_agent)
+        public Agent AddAgent([FromBody] Agent i_agent)
         {
             using (var provider = new NodeProvider())
             {
-                return provider.AddAgent(new Agent { AgentId = Guid.NewGuid(), Name = i_agent?.Name, State = AgentDTO.AgentState.CREATED });
+                // The agent's scope (addresses, ranges, FQDNs) picks it for a device (GetAgentIdForDevice).
+                return provider.AddAgent(new Agent { AgentId = Guid.NewGuid(), Name = i_agent?.Name, State = AgentDTO.AgentState.CREATED,
+                    IPv4Addresses = i_agent?.IPv4Addresses ?? new List<long>(), IPv4AddressRanges = i_agent?.IPv4AddressRanges ?? new List<Commons.IPUtils.AddressRange>(), FQDNs = i_agent?.FQDNs ?? new List<string>() });
             }
         }
 

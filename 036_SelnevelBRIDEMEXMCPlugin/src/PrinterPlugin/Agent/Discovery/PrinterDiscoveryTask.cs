@@ -67,7 +67,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
                 SnmpParameters = SnmpParams.GetDefaultSnmpParameters(commSettings.Timeout, commSettings.Retries);
                 m_privateMibs = new PrivateMibSettings();
 
-                var settings = JsonConvert.DeserializeObject<DiscoverySettingsDto>(i_instance.Contents ?? "") ?? new DiscoverySettingsDto();
+                // A direct discovery (the Manager's "discover") carries one address, not settings.
+                var settings = i_instance.Contents?.TrimStart().StartsWith("{") == false ? new DiscoverySettingsDto { Hostnames = new[] { i_instance.Contents } }
+                    : JsonConvert.DeserializeObject<DiscoverySettingsDto>(i_instance.Contents ?? "") ?? new DiscoverySettingsDto();
                 var targets = GetTargets(settings).Distinct().ToList();
                 m_scanTotal = targets.Count;
                 s_logger.Info("discovery task {0}: {1} addresses", TaskId, m_scanTotal);
