@@ -435,10 +435,10 @@ namespace Selnevel.BRIDEMEX.MC.Scheduler
         {
             using (var nodeProvider = new NodeProvider())
             {
-                // Clears only the clock-related flags from the stored status and keeps every other
-                // flag. The new status is then OR-ed in, so a ping result replaces an older clock
-                // flag instead of adding to it.
-                var origin = (nodeProvider.GetAgent(agentId).Status) & ~(AgentDTO.AgentStatus.ClockDiffWarning | AgentDTO.AgentStatus.ClockError);
+                // Clears the flags a ping sets (clock and no-response) from the stored status and
+                // keeps every other flag. The new status is then OR-ed in, so a ping result replaces
+                // an older ping result instead of adding to it.
+                var origin = (nodeProvider.GetAgent(agentId).Status) & ~(AgentDTO.AgentStatus.ClockDiffWarning | AgentDTO.AgentStatus.ClockError | AgentDTO.AgentStatus.NoResponse);
                 nodeProvider.UpdateAgentStatus(agentId, status | origin, force);
             }
         }

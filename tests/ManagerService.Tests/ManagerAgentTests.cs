@@ -141,10 +141,10 @@ namespace ManagerService.Tests
 		public void AgentActivatedWithTheManagersKeyIsPingedAndAWrongKeyIsRefused()
 		{
 			Assert.Equal((int)AgentDTO.AgentState.ACTIVE, (int)Agent(m_e2e.AgentId)["state"]);
-			var log = Path.Combine(Manager.Dir, "Log/manager.log");
-			Assert.True(ManagerAgentFixture.WaitFor(log, "send ping to url: https://127.0.0.1:", 30));
-			Thread.Sleep(5000);
-			Assert.DoesNotContain("ping to agent", ManagerAgentFixture.Read(log));
+			// The Scheduler's pings reach the running agent, and one after its start clears a NoResponse of the pings before it.
+			Assert.True(ManagerAgentFixture.WaitFor(Path.Combine(m_e2e.AgentDir, "Log/mcagent.log"), "Process request to https://127.0.0.1:", 30));
+			for (int i = 0; i < 20 && (int)Agent(m_e2e.AgentId)["status"] != 0; i++)
+				Thread.Sleep(1000);
 			Assert.Equal((int)AgentDTO.AgentStatus.Normal, (int)Agent(m_e2e.AgentId)["status"]);
 
 			// A second agent's message with another key: the Manager refuses it, the agent stays created.
@@ -172,6 +172,10 @@ namespace ManagerService.Tests
 		[Fact]
 		public void DiscoveryStartedFromTheManagerFindsThePrinterAndTheManagerListsIt()
 		{
+			// The first admin starts with no region; given any region, as on the accounts page.
+			var me = Manager.Json(HttpMethod.Get, "api/v1/accounts/me");
+			me["anyRegion"] = true;
+			Manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
 			// "Discover" on the Manager starts a direct PrinterDiscovery on the agent whose scope holds 127.0.0.1.
 			Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 
