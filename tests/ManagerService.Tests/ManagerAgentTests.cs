@@ -61,6 +61,9 @@ namespace ManagerService.Tests
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
 				Assert.True(WaitFor(Path.Combine(AgentDir, "Log/mcagent.log"), "agent started", 60), "the agent did not start");
+				// Settled once a ping answered after the start (the agent's task starts hold its threads a while).
+				for (int i = 0; i < 90 && (int)Manager.Json(HttpMethod.Get, "api/v1/agents").Single(a => (string)a["agentId"] == AgentId)["status"] != 0; i++)
+					Thread.Sleep(1000);
 			}
 			catch
 			{
@@ -141,10 +144,8 @@ namespace ManagerService.Tests
 		public void AgentActivatedWithTheManagersKeyIsPingedAndAWrongKeyIsRefused()
 		{
 			Assert.Equal((int)AgentDTO.AgentState.ACTIVE, (int)Agent(m_e2e.AgentId)["state"]);
-			// The Scheduler's pings reach the running agent, and one after its start clears a NoResponse of the pings before it.
-			Assert.True(ManagerAgentFixture.WaitFor(Path.Combine(m_e2e.AgentDir, "Log/mcagent.log"), "Process request to https://127.0.0.1:", 30));
-			for (int i = 0; i < 20 && (int)Agent(m_e2e.AgentId)["status"] != 0; i++)
-				Thread.Sleep(1000);
+			// The Scheduler's pings reach the running agent; one after its start clears the NoResponse of the pings before it.
+			Assert.Contains("Process request to https://127.0.0.1:", ManagerAgentFixture.Read(Path.Combine(m_e2e.AgentDir, "Log/mcagent.log")));
 			Assert.Equal((int)AgentDTO.AgentStatus.Normal, (int)Agent(m_e2e.AgentId)["status"]);
 
 			// A second agent's message with another key: the Manager refuses it, the agent stays created.
@@ -176,6 +177,8 @@ namespace ManagerService.Tests
 			var me = Manager.Json(HttpMethod.Get, "api/v1/accounts/me");
 			me["anyRegion"] = true;
 			Manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
+			// The SNMP timeout and retries the agent's tasks read (the settings page's comm settings).
+			Manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
 			// "Discover" on the Manager starts a direct PrinterDiscovery on the agent whose scope holds 127.0.0.1.
 			Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 
