@@ -16,7 +16,7 @@ namespace ManagerService.Tests
 	/// The Manager and the Agent on loopback as a new user runs them. They talk HTTPS only
 	/// (SiteHelper's and Agent.GetUrl's https URLs), so each HTTPS port gets a makecert certificate in
 	/// Mono's httplistener folder and cert-sync trusts it, both under this run's XDG_CONFIG_HOME.
-	/// The Manager (HttpsPort set, a 1 s SchedulerInterval) makes the first admin and an agent; the
+	/// The Manager (HttpsPort set, a 5 s SchedulerInterval) makes the first admin and an agent; the
 	/// agent's activation message is activatorCui's key file; the Agent starts from its README command
 	/// with its SnmpPort at the snmpd stand-in printer. All are stopped by PID.
 	/// </summary>
@@ -37,7 +37,7 @@ namespace ManagerService.Tests
 			Certificate("127.0.0.2", managerHttps);
 			Certificate("127.0.0.1", agentHttps);
 			Manager = new ManagerFixture(c => c.Replace("key=\"HttpsPort\" value=\"0\"", $"key=\"HttpsPort\" value=\"{managerHttps}\"")
-				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"1\""));
+				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"5\""));
 			try
 			{
 				AgentId = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1", ipv4Addresses = new[] { 2130706433L } })["agentId"];
