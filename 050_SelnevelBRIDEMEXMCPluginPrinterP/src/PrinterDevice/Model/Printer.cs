@@ -30,9 +30,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice.Model
 		/// </summary>
 		internal void AssignAgent()
 		{
-			if (AgentId != Guid.Empty) return;
-			var stored = Stored();
-			if (stored != null) AgentId = stored.AgentId;
+			using (var provider = new NodeProvider())
+			{
+				// Else the agent whose scope holds the address; a new device takes its agent's time zone.
+				if (AgentId == Guid.Empty) AgentId = Stored()?.AgentId ?? provider.GetAgentIdForDevice(this);
+				if (Timezone == null) Timezone = provider.GetAgent(AgentId)?.Timezone ?? TimeZoneInfo.Utc;
+			}
 		}
 
 		/// <summary>
