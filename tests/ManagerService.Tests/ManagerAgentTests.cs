@@ -26,7 +26,6 @@ namespace ManagerService.Tests
 		public readonly string AgentDir;
 		public readonly ManagerFixture Manager;
 		public readonly string AgentId;
-		public readonly int SnmpPort;
 		readonly Process m_agent, m_snmpd;
 
 		public ManagerAgentFixture()
@@ -48,11 +47,11 @@ namespace ManagerService.Tests
 				AgentDir = Path.Combine(Config, "agent");
 				Copy(output, AgentDir);
 				File.WriteAllText(Path.Combine(AgentDir, "key.txt"), (string)Manager.Json(HttpMethod.Get, $"api/v1/agents/{AgentId}/activation"));
-				SnmpPort = ManagerFixture.FreePort();
+				int snmpPort = ManagerFixture.FreePort();
 				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
-				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{SnmpPort}\""));
+				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\""));
 				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
-				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{SnmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{snmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
 				m_snmpd = Process.Start(snmpd);
 				m_snmpd.BeginOutputReadLine();
