@@ -43,7 +43,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.AbilityAcquire
                 }
 
                 // Callers always get a platform name for this config key, never null.
-                return DevicePlatform.Unknown.ToString();
+                return DevicePlatform.UNKNOWN.ToString();
             }
             else
             {
