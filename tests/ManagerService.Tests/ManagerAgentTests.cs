@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.ConfigProvider;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
@@ -26,6 +28,8 @@ namespace ManagerService.Tests
 		public readonly string AgentDir;
 		public readonly ManagerFixture Manager;
 		public readonly string AgentId;
+		public readonly string AgentUrl;
+		public readonly byte[] AgentKey;
 		readonly Process m_agent, m_snmpd;
 
 		public ManagerAgentFixture()
@@ -35,6 +39,7 @@ namespace ManagerService.Tests
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Config);
 			Certificate("127.0.0.2", managerHttps);
 			Certificate("127.0.0.1", agentHttps);
+			AgentUrl = $"https://127.0.0.1:{agentHttps}/";
 			Manager = new ManagerFixture(c => c.Replace("key=\"HttpsPort\" value=\"0\"", $"key=\"HttpsPort\" value=\"{managerHttps}\"")
 				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"5\""));
 			try
@@ -58,6 +63,8 @@ namespace ManagerService.Tests
 				m_snmpd.BeginErrorReadLine();
 
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
+				JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
+				AgentKey = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
 				Assert.True(WaitFor(Path.Combine(AgentDir, "Log/mcagent.log"), "agent started", 60), "the agent did not start");
 				// Settled once a ping answered after the start (the agent's task starts hold its threads a while).
@@ -139,6 +146,53 @@ namespace ManagerService.Tests
 
 		JToken Agent(string i_id) => Manager.Json(HttpMethod.Get, "api/v1/agents").Single(a => (string)a["agentId"] == i_id);
 
+		/// <summary>Signs a request with the agent's key, as the agent and the Manager sign theirs to each other.</summary>
+		void Sign(HttpRequestMessage i_request)
+		{
+			i_request.Headers.Add("X-Selnevel-CCAID", m_e2e.AgentId);
+			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+			i_request.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(m_e2e.AgentKey, i_request.Method, i_request.Headers));
+		}
+
+		/// <summary>A request to the Agent's HTTPS server with the JSON body, the cookie and the signing given.</summary>
+		HttpResponseMessage AgentSend(HttpMethod i_method, string i_path, object i_body = null, string i_cookie = null, Action<HttpRequestMessage> i_sign = null)
+		{
+			var request = new HttpRequestMessage(i_method, m_e2e.AgentUrl + i_path);
+			if (i_body != null)
+				request.Content = new StringContent(JsonConvert.SerializeObject(i_body), System.Text.Encoding.UTF8, "application/json");
+			if (i_cookie != null)
+				request.Headers.Add("Cookie", i_cookie);
+			i_sign?.Invoke(request);
+			using (var client = new HttpClient(new HttpClientHandler { UseCookies = false }) { Timeout = TimeSpan.FromSeconds(60) })
+				return client.SendAsync(request).Result;
+		}
+
+		[Fact]
+		public void WebUiSignInAsksTheManagerAndItsCookieOpensTheInfoRoutes()
+		{
+			// The Agent's validate asks the Manager's remotevalidate; the Manager's admin gets the forms cookie.
+			Assert.Equal(HttpStatusCode.BadRequest, AgentSend(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = "wrong" }).StatusCode);
+			var signin = AgentSend(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = ManagerFixture.Password, returnUrl = "/web/" });
+			Assert.Equal(HttpStatusCode.OK, signin.StatusCode);
+			var cookie = signin.Headers.GetValues("Set-Cookie").First().Split(';')[0];
+
+			var agentId = AgentSend(HttpMethod.Get, "api/v1/webui/agentid", i_cookie: cookie);
+			Assert.Equal(m_e2e.AgentId, JToken.Parse(agentId.Content.ReadAsStringAsync().Result).ToString());
+			Assert.Equal(HttpStatusCode.Unauthorized, AgentSend(HttpMethod.Get, "api/v1/webui/agentid").StatusCode);
+		}
+
+		[Fact]
+		public void PublicFileIsServedToTheManagersSignedRequestOnly()
+		{
+			// The folder PublicFilesController serves (its OpenForWrite writes there).
+			var dir = Path.Combine(m_e2e.AgentDir, "app_data\\public", "e2e");
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "hello.txt"), "hello");
+			var file = AgentSend(HttpMethod.Get, "public/e2e/hello.txt", i_sign: Sign);
+			Assert.Equal("hello", file.Content.ReadAsStringAsync().Result);
+			Assert.Equal(HttpStatusCode.Unauthorized, AgentSend(HttpMethod.Get, "public/e2e/hello.txt").StatusCode);
+		}
+
 		[Fact]
 		public void AgentActivatedWithTheManagersKeyIsPingedAndAWrongKeyIsRefused()
 		{
@@ -182,17 +236,9 @@ namespace ManagerService.Tests
 			Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 
 			// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).
-			JsonConfigProvider.SetConfigFile(Path.Combine(m_e2e.AgentDir, "app_data/configs.json"));
-			var key = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
-			Action<HttpRequestMessage> sign = r =>
-			{
-				r.Headers.Add("X-Selnevel-CCAID", m_e2e.AgentId);
-				r.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-				r.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(key, r.Method, r.Headers));
-			};
 			JArray devices = null;
 			for (int i = 0; i < 60 && !(devices?.Count > 0); i++, Thread.Sleep(1000))
-				devices = JArray.Parse(Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + m_e2e.AgentId, i_sign: sign).Content.ReadAsStringAsync().Result);
+				devices = JArray.Parse(Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + m_e2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result);
 			var printer = Assert.Single(devices);
 			Assert.Equal("127.0.0.1", (string)printer["ipv4Address"]);
 			Assert.Equal("Printer", (string)printer["deviceType"]);
