@@ -30,7 +30,6 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             using LocalConfigProvider lp = new();
             using AccountProvider ap = new();
-            using MailSender ms = new();
 
             ap.GetUser(id).SProfiles.TryGetValue("email", out var email);
             var receivers = new List<string> { email };
@@ -46,6 +45,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             }
 
             lp.SetConfig("base", "$mail$$", content);
+            using MailSender ms = new();
 
             // Send Mail
             var lang = Request.Headers.AcceptLanguage.First().Value;

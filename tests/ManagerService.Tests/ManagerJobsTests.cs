@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace ManagerService.Tests
+{
+	/// <summary>Issue 7's jobs, tried as a new user would against the running Manager.</summary>
+	public class ManagerJobsTests : IClassFixture<ManagerFixture>
+	{
+		readonly ManagerFixture m_manager;
+
+		public ManagerJobsTests(ManagerFixture i_manager)
+		{
+			m_manager = i_manager;
+		}
+
+		/// <summary>The test's SMTP peer on loopback: answers one session and returns what the client sent.</summary>
+		static Task<string> SmtpSink(TcpListener i_listener)
+		{
+			return Task.Run(() =>
+			{
+				var log = new StringBuilder();
+				using (var client = i_listener.AcceptTcpClient())
+				using (var reader = new StreamReader(client.GetStream(), Encoding.ASCII))
+				using (var writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
+				{
+					writer.WriteLine("220 localhost SMTP sink");
+					string line;
+					var data = false;
+					while ((line = reader.ReadLine()) != null)
+					{
+						log.AppendLine(line);
+						if (data) { if (line == ".") { data = false; writer.WriteLine("250 queued"); } continue; }
+						var verb = line.Split(' ')[0].ToUpperInvariant();
+						if (verb == "DATA") { data = true; writer.WriteLine("354 go ahead"); }
+						else if (verb == "QUIT") { writer.WriteLine("221 bye"); break; }
+						else writer.WriteLine("250 OK");
+					}
+				}
+				i_listener.Stop();
+				return log.ToString();
+			});
+		}
+
+		[Fact]
+		public void MailSettingsAreSavedAndTheTestMailGoesThroughThem()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var sink = SmtpSink(listener);
+			var admin = m_manager.Json(HttpMethod.Get, "api/v1/accounts").First(u => (string)u["username"] == "Administrator");
+			var settings = new { Server = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, FromAddress = "mc@example.com" };
+
+			var response = m_manager.Send(HttpMethod.Post, "api/v1/setting/communication/testmail/" + admin["userId"], settings, m_manager.Cookie,
+				r => r.Headers.Add("Accept-Language", "en"));
+			Assert.Equal("true", response.Content.ReadAsStringAsync().Result);
+			Assert.True(sink.Wait(10000));
+			Assert.Contains("RCPT TO:<admin@example.com>", sink.Result);
+			Assert.Contains("MAIL FROM:<mc@example.com>", sink.Result);
+		}
+
+		[Fact]
+		public void AuditLogTableIsQueriedAndDownloadedAsCsv()
+		{
+			var user = "svc-" + Guid.NewGuid().ToString("N");
+			m_manager.Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = user, password = "x", returnUrl = "/" });
+			var all = Guid.Empty.ToString();
+
+			Assert.Contains(user, m_manager.Json(HttpMethod.Post, "api/v1/tables/AuditLogReport/query/" + all, new { }).ToString());
+			var csv = m_manager.Send(HttpMethod.Post, "api/v1/tables/AuditLogReport/download/CSV/" + all, new { }, m_manager.Cookie);
+			Assert.Equal(HttpStatusCode.OK, csv.StatusCode);
+			Assert.Contains(user, csv.Content.ReadAsStringAsync().Result);
+		}
+
+		[Fact]
+		public void StoredSqlQueryIsSavedAndRun()
+		{
+			m_manager.Json(HttpMethod.Post, "api/v1/sqlqueries/Svc/role", "SELECT [RoleName] FROM [SYS_Roles] WHERE [RoleName] = @s_role");
+			Assert.Equal("[{\"RoleName\":\"Admin\"}]", m_manager.Json(HttpMethod.Get, "api/v1/sqlqueries/Svc/role?s_role=Admin").ToString(Newtonsoft.Json.Formatting.None));
+		}
+	}
+}
