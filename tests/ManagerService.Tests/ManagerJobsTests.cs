@@ -84,5 +84,28 @@ namespace ManagerService.Tests
 			m_manager.Json(HttpMethod.Post, "api/v1/sqlqueries/Svc/role", "SELECT [RoleName] FROM [SYS_Roles] WHERE [RoleName] = @s_role");
 			Assert.Equal("[{\"RoleName\":\"Admin\"}]", m_manager.Json(HttpMethod.Get, "api/v1/sqlqueries/Svc/role?s_role=Admin").ToString(Newtonsoft.Json.Formatting.None));
 		}
+
+		[Fact]
+		public void SavedWebhookIsPostedOnAnAuditEvent()
+		{
+			var url = $"http://127.0.0.1:{ManagerFixture.FreePort()}/hook/";
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add(url);
+				listener.Start();
+				m_manager.Json(HttpMethod.Post, "api/v1/webhook/create", new { name = "svc", url, secretToken = "t0ken", events = new[] { "AuditLog" } });
+				var user = "hook-" + Guid.NewGuid().ToString("N");
+				m_manager.Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = user, password = "x", returnUrl = "/" });
+
+				for (var body = ""; !body.Contains(user);)
+				{
+					var context = listener.GetContextAsync();
+					Assert.True(context.Wait(20000), "no webhook post for " + user);
+					Assert.Equal("POST", context.Result.Request.HttpMethod);
+					body = new StreamReader(context.Result.Request.InputStream).ReadToEnd();
+					context.Result.Response.Close();
+				}
+			}
+		}
 	}
 }
