@@ -107,5 +107,22 @@ namespace ManagerService.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void ApplicationFileIsUploadedToStoragesAndDownloaded()
+		{
+			var id = Guid.NewGuid();
+			var zip = new MemoryStream();
+			using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+			using (var manifest = new StreamWriter(archive.CreateEntry("META-INF/MANIFEST.MF").Open()))
+				manifest.Write($"Application-Id: {id}\r\nBundle-Name: Svc\r\nBundle-Version: 1.0\r\n");
+			var upload = new MultipartFormDataContent { { new ByteArrayContent(zip.ToArray()), "file", "svc.jar" } };
+
+			var response = m_manager.Send(HttpMethod.Post, "api/v1/storages/apps/svc.jar?action=Application", null, m_manager.Cookie, r => r.Content = upload);
+			Assert.Contains(id.ToString(), response.Content.ReadAsStringAsync().Result);
+			var download = m_manager.Send(HttpMethod.Get, $"api/v1/storages/public/{id}1.0", null, m_manager.Cookie);
+			Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+			Assert.Equal(zip.ToArray(), download.Content.ReadAsByteArrayAsync().Result);
+		}
 	}
 }

@@ -89,6 +89,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.StorageActions
             {
                 return null;
             }
+            // The manifest read left the stream at the zip's central directory: the whole file is saved.
+            stream.Position = 0;
             var storage = save(app.GetLogicalPath(), fileName, stream);
             // The stored name stays null when the save callback returns null, and the application
             // is still recorded.
