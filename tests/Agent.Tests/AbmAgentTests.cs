@@ -43,13 +43,7 @@ namespace Agent.Tests
 			File.WriteAllText(Path.Combine(m_dir, "snmpd.conf"), File.ReadAllText(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"))
 				+ $"\noverride {table}.2.1.1 integer 1\noverride {table}.3.1.1 octet_str \"ImportAddressBook\"\noverride {table}.4.1.1 octet_str \"{m_abm.Url}active/ImportAddressBook\"\n"
 				+ $"override {table}.2.1.2 integer 1\noverride {table}.3.1.2 octet_str \"ExportAddressBook\"\noverride {table}.4.1.2 octet_str \"{m_abm.Url}active/ExportAddressBook\"\n");
-			var psi = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {m_dir}/snmpd.conf udp:127.0.0.1:{port}") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = m_dir;
-			var ready = new ManualResetEventSlim();
-			m_snmpd = Process.Start(psi);
-			m_snmpd.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("NET-SNMP version")) ready.Set(); };
-			m_snmpd.BeginOutputReadLine();
-			Assert.True(ready.Wait(15000), "snmpd did not start");
+			m_snmpd = AgentFixture.Start(m_dir, "snmpd", $"-f -Lo -C -c {m_dir}/snmpd.conf udp:127.0.0.1:{port}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", m_dir));
 			Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT = port;
 
 			Routing.Instance.AddController("DeviceAPI", m_manager);

@@ -42,7 +42,7 @@ namespace Agent.Tests
 			using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 				SnmpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
 			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Dir, "snmpd.conf"));
-			m_snmpd = Start("snmpd", $"-f -Lo -C -c {Dir}/snmpd.conf udp:127.0.0.1:{SnmpPort}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", Dir));
+			m_snmpd = Start(Dir, "snmpd", $"-f -Lo -C -c {Dir}/snmpd.conf udp:127.0.0.1:{SnmpPort}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", Dir));
 
 			int managerPort = FreePort(), httpPort = FreePort();
 			m_manager.Prefixes.Add($"http://127.0.0.1:{managerPort}/");
@@ -57,7 +57,7 @@ namespace Agent.Tests
 			configs.SetConfig("HttpPort", httpPort.ToString());
 			Url = $"http://127.0.0.1:{httpPort}/";
 
-			m_agent = Start("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe", null);
+			m_agent = Start(Dir, "mono-service", "--no-daemon -l:mcagent.lock mcagent.exe", null);
 			var log = Path.Combine(Dir, "Log/mcagent.log");
 			for (int i = 0; i < 60 && !(File.Exists(log) && File.ReadAllText(log).Contains("agent started")); i++)
 				Thread.Sleep(500);
@@ -96,10 +96,11 @@ namespace Agent.Tests
 			catch (HttpListenerException) { }
 		}
 
-		Process Start(string i_file, string i_args, string i_ready, params (string, string)[] i_env)
+		/// <summary>Starts a program in i_dir and waits for the line that says it is ready (null: none).</summary>
+		internal static Process Start(string i_dir, string i_file, string i_args, string i_ready, params (string, string)[] i_env)
 		{
 			var ready = new ManualResetEventSlim(i_ready == null);
-			var psi = new ProcessStartInfo(i_file, i_args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			var psi = new ProcessStartInfo(i_file, i_args) { WorkingDirectory = i_dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 			foreach (var (name, value) in i_env)
 				psi.EnvironmentVariables[name] = value;
 			var process = Process.Start(psi);

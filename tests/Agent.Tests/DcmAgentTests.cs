@@ -61,13 +61,7 @@ namespace Agent.Tests
 				port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
 			var root = Path.GetFullPath(Path.Combine(AgentFixture.OutputDir(), "../../../../.."));
 			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(m_dir, "snmpd.conf"));
-			var psi = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {m_dir}/snmpd.conf udp:127.0.0.1:{port}") { UseShellExecute = false, RedirectStandardOutput = true };
-			psi.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = m_dir;
-			var ready = new ManualResetEventSlim();
-			m_snmpd = Process.Start(psi);
-			m_snmpd.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("NET-SNMP version")) ready.Set(); };
-			m_snmpd.BeginOutputReadLine();
-			Assert.True(ready.Wait(15000), "snmpd did not start");
+			m_snmpd = AgentFixture.Start(m_dir, "snmpd", $"-f -Lo -C -c {m_dir}/snmpd.conf udp:127.0.0.1:{port}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", m_dir));
 			Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT = port;
 
 			Routing.Instance.AddController("DeviceAPI", m_manager);

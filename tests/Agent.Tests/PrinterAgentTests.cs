@@ -109,16 +109,7 @@ namespace Agent.Tests
 
 		Process StartPrinter()
 		{
-			var ready = new ManualResetEventSlim();
-			var psi = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {m_dir}/printer.conf udp:127.0.0.1:{m_port}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			psi.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = m_dir;
-			var snmpd = Process.Start(psi);
-			snmpd.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("NET-SNMP version")) ready.Set(); };
-			snmpd.ErrorDataReceived += (s, e) => { };
-			snmpd.BeginOutputReadLine();
-			snmpd.BeginErrorReadLine();
-			Assert.True(ready.Wait(15000), "snmpd did not start");
-			return snmpd;
+			return AgentFixture.Start(m_dir, "snmpd", $"-f -Lo -C -c {m_dir}/printer.conf udp:127.0.0.1:{m_port}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", m_dir));
 		}
 
 		/// <summary>The stand-in printer going down and up again, as a restart does.</summary>

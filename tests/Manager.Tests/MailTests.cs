@@ -14,47 +14,12 @@ namespace Manager.Tests
 {
 	public class MailTests
 	{
-		/// <summary>
-		/// The test's SMTP peer on loopback: answers one session and returns what the client sent.
-		/// </summary>
-		internal static Task<string> SmtpSink(TcpListener listener)
-		{
-			return Task.Run(() =>
-			{
-				var log = new StringBuilder();
-				using (var client = listener.AcceptTcpClient())
-				using (var stream = client.GetStream())
-				using (var reader = new StreamReader(stream, Encoding.ASCII))
-				using (var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
-				{
-					writer.WriteLine("220 localhost SMTP sink");
-					string line;
-					var data = false;
-					while ((line = reader.ReadLine()) != null)
-					{
-						log.AppendLine(line);
-						if (data)
-						{
-							if (line == ".") { data = false; writer.WriteLine("250 queued"); }
-							continue;
-						}
-						var verb = line.Split(' ')[0].ToUpperInvariant();
-						if (verb == "DATA") { data = true; writer.WriteLine("354 go ahead"); }
-						else if (verb == "QUIT") { writer.WriteLine("221 bye"); break; }
-						else writer.WriteLine("250 OK");
-					}
-				}
-				listener.Stop();
-				return log.ToString();
-			});
-		}
-
 		[Fact]
 		public void QueuedMailIsSentThroughSmtp()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
-			var sink = SmtpSink(listener);
+			var sink = global::Tests.Shared.SmtpSink.Answer(listener);
 			using (var config = new LocalConfigProvider())
 			{
 				config.SetConfigJ(MailSender.DefaultOwner, MailSender.DefaultKey, new MailSettings

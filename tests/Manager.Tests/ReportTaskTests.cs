@@ -48,7 +48,7 @@ namespace Manager.Tests
 				node.AddAudit("127.0.0.1", Guid.NewGuid(), "auditor", "Device", "Delete", "removed printer 7", new List<string>());
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
-			var sink = MailTests.SmtpSink(listener);
+			var sink = global::Tests.Shared.SmtpSink.Answer(listener);
 			using (var config = new LocalConfigProvider())
 				config.SetConfigJ(MailSender.DefaultOwner, MailSender.DefaultKey, new MailSettings {
 					Server = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, FromAddress = "mc@example.com" });

@@ -20,40 +20,12 @@ namespace ManagerService.Tests
 			m_manager = i_manager;
 		}
 
-		/// <summary>The test's SMTP peer on loopback: answers one session and returns what the client sent.</summary>
-		static Task<string> SmtpSink(TcpListener i_listener)
-		{
-			return Task.Run(() =>
-			{
-				var log = new StringBuilder();
-				using (var client = i_listener.AcceptTcpClient())
-				using (var reader = new StreamReader(client.GetStream(), Encoding.ASCII))
-				using (var writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
-				{
-					writer.WriteLine("220 localhost SMTP sink");
-					string line;
-					var data = false;
-					while ((line = reader.ReadLine()) != null)
-					{
-						log.AppendLine(line);
-						if (data) { if (line == ".") { data = false; writer.WriteLine("250 queued"); } continue; }
-						var verb = line.Split(' ')[0].ToUpperInvariant();
-						if (verb == "DATA") { data = true; writer.WriteLine("354 go ahead"); }
-						else if (verb == "QUIT") { writer.WriteLine("221 bye"); break; }
-						else writer.WriteLine("250 OK");
-					}
-				}
-				i_listener.Stop();
-				return log.ToString();
-			});
-		}
-
 		[Fact]
 		public void MailSettingsAreSavedAndTheTestMailGoesThroughThem()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
-			var sink = SmtpSink(listener);
+			var sink = global::Tests.Shared.SmtpSink.Answer(listener);
 			var admin = m_manager.Json(HttpMethod.Get, "api/v1/accounts").First(u => (string)u["username"] == "Administrator");
 			var settings = new { Server = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, FromAddress = "mc@example.com" };
 
