@@ -12,6 +12,10 @@ using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Xunit;
 
+// Each test class starts its own Manager (and ManagerAgentTests an Agent and snmpd too); started side by side on a
+// loaded machine, a Manager could miss the fixture's start wait, so the classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ManagerService.Tests
 {
 	/// <summary>
