@@ -2,6 +2,7 @@ using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DBModel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor;
+using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
@@ -78,6 +79,18 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
         public Links GetDscLinks(Guid dcmId)
         {
             return db.GetDscLinks(dcmId);
+        }
+
+        /// <summary>A new DCM data record (not stored yet) for an uploaded file; AddOrUpdateDcmData stores it.</summary>
+        public DcmData AddDcmData(string name, string password, long commandIds)
+        {
+            return new DcmData { Name = name, Password = password, CommandCategory = commandIds };
+        }
+
+        /// <summary>A new DSC data record (not stored yet) for an uploaded file (dsc: made by DSC) or one made from monitor items; AddOrUpdateDscData stores it.</summary>
+        public DscData AddDscData(string name, string password, long commandIds, string deviceSpecId, string platform, bool dsc = true)
+        {
+            return new DscData { Name = name, Password = password, CommandCategory = commandIds, DeviceSpecId = deviceSpecId, Platform = platform, Dsc = dsc };
         }
 
         public DcmData AddOrUpdateDcmData(DcmData data)
@@ -222,6 +235,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
         public bool DevicesHasCertExist(string certId)
         {
             return db.DevicesHasCertExist(certId);
+        }
+
+        /// <summary>The devices (within the query's filter) holding the certificate or key.</summary>
+        public IEnumerable<DeviceBaseEntity> GetDevicesHaveCert(string certId, Query query)
+        {
+            return db.GetDeviceHasCert(certId, query);
         }
 
         public Links GetKeyLinks(string keyId)

@@ -52,6 +52,17 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
         }
 
         /// <summary>
+        /// Saves the file at filePath as Save(logicalPath, fileName, stream) does.
+        /// </summary>
+        public StorageFile Save(string logicalPath, string fileName, string filePath)
+        {
+            using (var stream = File.OpenRead(filePath))
+            {
+                return Save(logicalPath, fileName, stream);
+            }
+        }
+
+        /// <summary>
         /// The content of the file at logicalPath; null when there is no such file.
         /// </summary>
         public Stream Load(string logicalPath)

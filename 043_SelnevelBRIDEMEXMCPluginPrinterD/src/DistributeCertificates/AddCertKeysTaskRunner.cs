@@ -82,14 +82,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
             }
 
             Regions = new RegionUtils.Regions(ScheduledTask.AnyRegion, regionIds);
-            var query = RegionUtils.MergeRegionFilter(null, Regions.RegionIds);
+            var query = RegionUtils.MergeRegionFilter((Query)null, Regions.RegionIds);
             GetDevicesAssociatedWithKeys(filled, query);
         }
 
         /// <inheritdoc />
         public override System.Collections.Generic.ICollection<global::Selnevel.BRIDEMEX.MC.Node.Model.DeviceBase> GetTargetDevices()
         {
-            var query = RegionUtils.MergeRegionFilter(null, Regions.RegionIds);
+            var query = RegionUtils.MergeRegionFilter((Query)null, Regions.RegionIds);
             HashSet<Guid> deviceIds = GetDevicesAssociatedWithKeys(TaskContents, query);
 
             // Unless linked devices are used as they are, the result is limited to the task's own
@@ -146,7 +146,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
         protected override SubtaskInstance CreateSubtaskInstance(DistributeCertificatesTaskDto taskContents, TaskInstance taskInstance, DeviceBase device)
         {
             // Ensures the key map is filled before keys are picked for this device.
-            var query = RegionUtils.MergeRegionFilter(null, Regions.RegionIds);
+            var query = RegionUtils.MergeRegionFilter((Query)null, Regions.RegionIds);
             GetDevicesAssociatedWithKeys(taskContents, query);
 
             SubtaskInstance subtaskInstance = new SubtaskInstance
@@ -159,10 +159,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
             subtaskInstance.Contents = JsonConvert.SerializeObject(requestDto);
             // Devices with an unsupported platform, or with none of the task's keys, get a subtask
             // that is already in ERROR with its end time set, so nothing is sent to them.
-            if(requestDto.DevicePlatform == global::Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DevicePlatform.Unsupported)
+            if(requestDto.DevicePlatform == global::Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DevicePlatform.UNKNOWN)
             {
                 SubtaskResultDTO subtaskResult = new SubtaskResultDTO();
-                subtaskResult.AddCommonError(global::Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA.SubtaskErrorStatus.Error, SubtaskErrorStr.PlatformNotSupportErrorStr);
+                subtaskResult.AddCommonError(global::Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA.SubtaskErrorStatus.NormalError, SubtaskErrorStr.PlatformNotSupportErrorStr);
                 subtaskInstance.Result = JsonConvert.SerializeObject(subtaskResult);
                 subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 subtaskInstance.EndedDate = DateTime.UtcNow;
@@ -170,7 +170,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
             else if(!requestDto.AddKeyIds.Any())
             {
                 SubtaskResultDTO subtaskResult = new SubtaskResultDTO();
-                subtaskResult.AddCommonError(global::Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA.SubtaskErrorStatus.Error, NoKeysToAddError);
+                subtaskResult.AddCommonError(global::Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA.SubtaskErrorStatus.NormalError, NoKeysToAddError);
                 subtaskInstance.Result = JsonConvert.SerializeObject(subtaskResult);
                 subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 subtaskInstance.EndedDate = DateTime.UtcNow;

@@ -1,3 +1,4 @@
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
@@ -121,7 +122,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
         {
             // Stays Unknown when the device has no DcmAbility resource or its platform string does
             // not parse as a DevicePlatform name.
-            var content = new DistributeCertificatesSubtaskRequestDto { DevicePlatform = DevicePlatform.Unknown};
+            var content = new DistributeCertificatesSubtaskRequestDto { DevicePlatform = DevicePlatform.UNKNOWN};
             using (var dmProvider = new NodeProvider())
             {
                 var ability = dmProvider.GetResources<DcmAbility>(deviceId).FirstOrDefault();

@@ -1,3 +1,4 @@
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Node;
@@ -122,7 +123,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates
                 inst.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;
                 inst.EndedDate = DateTime.UtcNow;
             }
-            else if (subtaskDto.DevicePlatform == DevicePlatform.Unknown)
+            else if (subtaskDto.DevicePlatform == DevicePlatform.UNKNOWN)
             {
                 var result = new SubtaskResultDTO();
                 result.AddCommonError(SubtaskErrorStatus.NotSupport, SubtaskErrorStr.PlatformNotSupportErrorStr);

@@ -35,7 +35,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
         };
 
         /// <summary>
-        /// Accepts only archives whose XML reports a PrinterColor or PrinterPro platform. Any
+        /// Accepts only archives whose XML reports a NADA_XPT or NEXUS platform (the two device_configuration layouts). Any
         /// failure while reading or parsing is rethrown as InvalidDataException.
         /// </summary>
         public DcmFileCreator(string path, string password)
@@ -76,8 +76,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
             // Reached only on success. The exception path leaves the temporary folder in place.
             Directory.Delete(tmp, true);
 
-            if (DcmXmlDataAnalyzerBase.GetDeviceType(m_dcmxml) == DevicePlatform.PrinterColor ||
-                DcmXmlDataAnalyzerBase.GetDeviceType(m_dcmxml) == DevicePlatform.PrinterPro)
+            if (DcmXmlDataAnalyzerBase.GetDeviceType(m_dcmxml) == DevicePlatform.NADA_XPT ||
+                DcmXmlDataAnalyzerBase.GetDeviceType(m_dcmxml) == DevicePlatform.NEXUS)
             {
                 Password = password;
                 return;

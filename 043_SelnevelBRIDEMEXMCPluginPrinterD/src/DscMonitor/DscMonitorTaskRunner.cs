@@ -80,7 +80,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
             var reqDto = new DscMonitorSubtaskRequestDto
             {
                 Requests = requests,
-                DevicePlatform = DevicePlatform.Unknown, // default unknown
+                DevicePlatform = DevicePlatform.UNKNOWN, // default unknown
             };
 
             using (var node = new NodeProvider())
@@ -230,12 +230,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
                     new DscMonitorSubtaskRequestDto
                     {
                         Requests = Enumerable.Empty<DscMonitorRequest>(),
-                        DevicePlatform = DevicePlatform.Unknown
+                        DevicePlatform = DevicePlatform.UNKNOWN
                     });
 
                 SubtaskResultDTO result = new SubtaskResultDTO();
                 SubTaskErrorResultExtension.AddCommonError(result,
-                    SubtaskErrorStatus.SystemError,
+                    SubtaskErrorStatus.Unexpected,
                     SubtaskErrorStr.NoAssociationErrorStr);
                 subtaskInstance.Result = JsonConvert.SerializeObject(result);
                 subtaskInstance.Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED;

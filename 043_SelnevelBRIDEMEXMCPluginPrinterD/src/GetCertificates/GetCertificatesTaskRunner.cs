@@ -30,11 +30,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates
 
         private GetCertificatesSubtaskRequestDto MakeSubtaskContent(Guid deviceId)
         {
-            // Printer is the default when the device has no ability record or its platform text
+            // NADA_XPT (the generic DCM service) is the default when the device has no ability record or its platform text
             // does not parse.
             GetCertificatesSubtaskRequestDto dto = new GetCertificatesSubtaskRequestDto
             {
-                DevicePlatform = DevicePlatform.Printer
+                DevicePlatform = DevicePlatform.NADA_XPT
             };
             //set DevicePlatform for accurate request
             using (var nodeProvider = new NodeProvider())
@@ -105,7 +105,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates
             if (!DcmAbility.HasCertAbility(device.DeviceId))
             {
                 var result = new SubtaskResultDTO();
-                result.AddCommonError(SubtaskErrorStatus.ResourceMismatch, SubtaskErrorStr.DeviceNotSupportOrWebServiceNotStartErrorStr);
+                result.AddCommonError(SubtaskErrorStatus.NotSupport, SubtaskErrorStr.DeviceNotSupportOrWebServiceNotStartErrorStr);
                 subtask.Result = JsonConvert.SerializeObject(result);
                 subtask.Status = SubtaskInstanceDTO.TaskStatus.CANCELED;
                 subtask.EndedDate = DateTime.UtcNow;
