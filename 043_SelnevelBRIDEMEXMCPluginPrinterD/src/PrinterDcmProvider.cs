@@ -49,6 +49,29 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             return db.GetSecurityPolicyLogs(deviceId).Select(e => ModelConverter.EntityToModel(e)).ToList();
         }
 
+        public SecurityPolicyLog SetSecurityPolicyLog(SecurityPolicyLog log)
+        {
+            return ModelConverter.EntityToModel(db.AddOrUpdateSecurityPolicyLog(ModelConverter.ModelToEntity(log, db)));
+        }
+
+        public SecurityPolicyAuditLog AddSecurityPolicyAuditLog(SecurityPolicyAuditLog audit)
+        {
+            return ModelConverter.EntityToModel(db.AddSecurityPolicyAuditLog(ModelConverter.ModelToEntity(audit, db)));
+        }
+
+        public SecurityPolicyAuditLog GetSecurityPolicyAuditLog(Guid auditId)
+        {
+            var entity = db.GetSecurityPolicyAuditLog(auditId);
+            return entity == null ? null : ModelConverter.EntityToModel(entity);
+        }
+
+        /// <summary>The audit log of the security-policy log; null when none.</summary>
+        public SecurityPolicyAuditLog GetAuditLogByLogId(Guid logId)
+        {
+            var entity = db.GetAuditLogByLogId(logId);
+            return entity == null ? null : ModelConverter.EntityToModel(entity);
+        }
+
         public void PurgeSecurityPolicyLog(DateTime until)
         {
             db.PurgeSecurityPolicyLogs(until);

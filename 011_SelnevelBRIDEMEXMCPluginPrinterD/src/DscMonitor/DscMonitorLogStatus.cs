@@ -14,6 +14,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor
         Forbidden,
         NoResponse,
         SoapException,
-        UnknownError
+        UnknownError,
+        // The manager's DSC monitor hooker (043) logs and mails these too; the agent half sends none of them.
+        IpAddressMismatch,
+        DefaultPasswordMismatch
     }
 }

@@ -12,6 +12,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy
         DifferedAndRebootError,
         VersionMismatch,
         Forbidden,
-        NoResponse
+        NoResponse,
+        // The manager's security-policy monitor hooker (043) handles these too; the agent half sends none of them.
+        ChangedButIgnored,
+        Fail,
+        NoLogs
     };
 }

@@ -12,6 +12,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using Selnevel.BRIDEMEX.MC.Tasks;
+using Selnevel.BRIDEMEX.MC.Tasks.SubtaskResultExtension;
 using Newtonsoft.Json;
 using NLog;
 using System;
@@ -36,23 +37,23 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
         private static readonly DscMonitorLogStatus[] StatusesToLog = new[]
         {
             DscMonitorLogStatus.NotFound,
-            DscMonitorLogStatus.Unauthorized,
+            DscMonitorLogStatus.Forbidden,
             DscMonitorLogStatus.IpAddressMismatch,
             DscMonitorLogStatus.DefaultPasswordMismatch,
         };
 
         /// <summary>
-        /// Unlike StatusesToLog, NoDiff and Updated also trigger a mail, so unchanged or updated
+        /// Unlike StatusesToLog, NoDifference and DifferedAndRevised also trigger a mail, so unchanged or updated
         /// results are still reported.
         /// </summary>
         private static readonly DscMonitorLogStatus[] StatusesToNotify = new DscMonitorLogStatus[]
         {
             DscMonitorLogStatus.NotFound,
-            DscMonitorLogStatus.Unauthorized,
+            DscMonitorLogStatus.Forbidden,
             DscMonitorLogStatus.IpAddressMismatch,
             DscMonitorLogStatus.DefaultPasswordMismatch,
-            DscMonitorLogStatus.NoDiff,
-            DscMonitorLogStatus.Updated,
+            DscMonitorLogStatus.NoDifference,
+            DscMonitorLogStatus.DifferedAndRevised,
         };
 
         public override SubtaskInstanceDTO Hook(SubtaskInstanceDTO i_in)
@@ -119,25 +120,25 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
             {
                 foreach (var r in result.Results)
                 {
-                    // Consecutive NoDiff results update the existing log's timestamp instead of
+                    // Consecutive NoDifference results update the existing log's timestamp instead of
                     // adding a new row, so a stable device keeps a single log entry.
                     var lastLog = dcmProvider.GetLastDscMonitorLog(i_in.DeviceId, r.DcmId);
                     var logId = lastLog?.LogId ?? Guid.Empty;
 
                     if (lastLog != null
-                        && lastLog.Status == DscMonitorLogStatus.NoDiff
-                        && r.Status == DscMonitorLogStatus.NoDiff)
+                        && lastLog.Status == DscMonitorLogStatus.NoDifference
+                        && r.Status == DscMonitorLogStatus.NoDifference)
                     {
                         dcmProvider.UpdateDscMonitorLogLastModified(lastLog.LogId, i_in?.EndedDate ?? DateTime.UtcNow);
                     }
 
-                    // A new log row is added for a logged status, or for the first NoDiff after a
-                    // different status. Updated is not logged here, so its digest keeps the
+                    // A new log row is added for a logged status, or for the first NoDifference after a
+                    // different status. DifferedAndRevised is not logged here, so its digest keeps the
                     // previous LogId, or Guid.Empty if there is none.
-                    if(StatusesToLog.Contains(r.Status) || r.Status == DscMonitorLogStatus.NoDiff){
+                    if(StatusesToLog.Contains(r.Status) || r.Status == DscMonitorLogStatus.NoDifference){
                         if (lastLog == null
-                        || lastLog.Status != DscMonitorLogStatus.NoDiff
-                        || r.Status != DscMonitorLogStatus.NoDiff)
+                        || lastLog.Status != DscMonitorLogStatus.NoDifference
+                        || r.Status != DscMonitorLogStatus.NoDifference)
                         {
                             logId = dcmProvider.AddDscMonitorLog(
                                 i_in.DeviceId,
@@ -211,7 +212,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
                     AttachmentFolders = new List<string>(),
                 };
 
-                SendMailService.SendEmailService.Instance.Enqueue(message);
+                TaskControl.SendMailService.SendEmailService.Instance.Enqueue(message);
             }
         }
 

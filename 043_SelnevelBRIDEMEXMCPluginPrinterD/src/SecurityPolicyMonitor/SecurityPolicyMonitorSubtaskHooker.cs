@@ -110,15 +110,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
             // Succeed, Fail and the rest stay silent.
             switch (securityPolicyAuditResultDto.Status)
             {
-                case SecurityPolicyAuditLogStatus.Changed:
+                case SecurityPolicyAuditLogStatus.Differed:
                 case SecurityPolicyAuditLogStatus.ChangedButIgnored:
-                case SecurityPolicyAuditLogStatus.RewriteFail:
-                case SecurityPolicyAuditLogStatus.RewriteSucceed:
-                case SecurityPolicyAuditLogStatus.RewriteSucceedPart:
+                case SecurityPolicyAuditLogStatus.DifferedAndReviseError:
+                case SecurityPolicyAuditLogStatus.DifferedAndRevised:
+                case SecurityPolicyAuditLogStatus.DifferedAndRebootError:
                     return GenerateMailNotifiaction(securityPolicyAuditResultDto, device, taskInstance, subtaskInstanceDTO);
 
                 case SecurityPolicyAuditLogStatus.Fail:
-                case SecurityPolicyAuditLogStatus.Succeed:
+                case SecurityPolicyAuditLogStatus.NoDifference:
                 default:
                     return null;
             }
@@ -317,18 +317,20 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
             // leaves Result untouched.
             switch (securityPolicyAuditResultDto.Status)
             {
-                case SecurityPolicyAuditLogStatus.Succeed:
+                case SecurityPolicyAuditLogStatus.NoDifference:
                     HandleSecurityPolicyDataNoDifference(securityPolicyAuditResultDto, subtaskInstanceDTO);
                     break;
 
-                case SecurityPolicyAuditLogStatus.Changed:
+                // The agent sends a revise error without the settings after it (To), and a revise
+                // (with or without a confirmed reboot) with them.
+                case SecurityPolicyAuditLogStatus.Differed:
                 case SecurityPolicyAuditLogStatus.ChangedButIgnored:
-                case SecurityPolicyAuditLogStatus.RewriteSucceed:
+                case SecurityPolicyAuditLogStatus.DifferedAndReviseError:
                     HandleSecurityPolicyDataDifferedWithoutRevise(securityPolicyAuditResultDto, subtaskInstanceDTO);
                     break;
 
-                case SecurityPolicyAuditLogStatus.RewriteSucceedPart:
-                case SecurityPolicyAuditLogStatus.RewriteFail:
+                case SecurityPolicyAuditLogStatus.DifferedAndRebootError:
+                case SecurityPolicyAuditLogStatus.DifferedAndRevised:
                     HandleSecurityPolicyDataDifferedAndRevised(securityPolicyAuditResultDto, subtaskInstanceDTO);
                     break;
 
@@ -412,8 +414,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
                 // together with the audit id.
                 to = provider.SetSecurityPolicyLog(GenerateSecurityPolicyLog(auditResult.To, subtaskInstanceDTO.DeviceId));
             }
-            // For example, after a partial rewrite the detail holds To's LogId, the new AuditLogId
-            // and the status text "RewriteSucceedPart".
+            // For example, after a rewrite whose reboot failed the detail holds To's LogId, the new AuditLogId
+            // and the status text "DifferedAndRebootError".
             subtaskInstanceDTO.Result = GenerateSubtaskResult(to.LogId, audit.AuditLogId, auditResult.Status);
         }
         
