@@ -6,6 +6,14 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.StorageActions;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData.Decrypt.Cipher;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
+using Selnevel.BRIDEMEX.MC.Node.Storage;
+using System.Security.Cryptography;
 using System;
 using System.IO;
 using System.Linq;
@@ -97,6 +105,84 @@ namespace Manager.Tests
 			new GetCertificatesSubtaskHooker().Hook(read(new byte[0][]));
 			using (var provider = new PrinterDcmProvider())
 				Assert.Empty(provider.GetCertsInDevice(device, null));
+		}
+
+		/// <summary>A device's encrypted .dcm: a zip of MANIFEST.MF (03.00) and the tgz of dcm.xml encrypted with AES-GCM.</summary>
+		private static byte[] EncryptedDcm(string password, string targetGroups)
+		{
+			var pw = new DcmCryptableStringElement { XmlValue = password };
+			pw.Encrypt(Crypt.GetKey(password), false);
+			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(Path.Combine(dir, "src", "dcm"));
+			File.WriteAllText(Path.Combine(dir, "src", "dcm", "dcm.xml"), "<device_configuration><dcm_settings><password type=\"crypt_string\">" + pw.Text +
+				"</password><target_groups>" + targetGroups + "</target_groups></dcm_settings></device_configuration>");
+			byte[] tgz = File.ReadAllBytes(TgzFile.Compress(Path.Combine(dir, "src"), "data.tgz"));
+			byte[] salt = new byte[16];
+			RandomNumberGenerator.Create().GetBytes(salt);
+			byte[] enc = DcmEncryption.EncryptByte_AESGCM(PBKDF2.GetBytes(password, salt, 1000, 32), tgz, out var iv, out var tag);
+			Directory.CreateDirectory(Path.Combine(dir, "zip"));
+			File.WriteAllBytes(Path.Combine(dir, "zip", "data.enc"), enc);
+			new DcmManifestInfo { Version = "03.00", FileType = "dcm", Digest = DcmElement.ToHexString(SHA256.Create().ComputeHash(tgz)),
+				Salt = DcmElement.ToHexString(salt), Iv = DcmElement.ToHexString(iv), Tag = DcmElement.ToHexString(tag) }.CreateManifestFile(Path.Combine(dir, "zip", "MANIFEST.MF"));
+			new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(dir, "data.dcm"), Path.Combine(dir, "zip"), false, null);
+			return File.ReadAllBytes(Path.Combine(dir, "data.dcm"));
+		}
+
+		[Fact]
+		public void UploadedEncryptedDcmDataIsDecryptedAnalysedAndStored()
+		{
+			byte[] dcm = EncryptedDcm("s3cret", "address_book_settings");
+			Func<string, string, Stream, Selnevel.BRIDEMEX.MC.Node.Storage.Model.StorageFile> save = (l, f, st) => new StorageManager().Save(l, f, st);
+
+			Assert.Throws<ArgumentException>(() => new DcmDataStorageAction().Process(save, "backup/wrong", "b.dcm", new MemoryStream(dcm), null, "127.0.0.1"));
+
+			var data = (DcmData)new DcmDataStorageAction().Process(save, "backup/s3cret", "b.dcm", new MemoryStream(dcm), null, "127.0.0.1");
+			Assert.Equal(0x40, data.CommandCategory);
+			using (var provider = new PrinterDcmProvider())
+				Assert.Equal("s3cret", provider.GetDcmData(data.DcmId).Password);
+			using (var stored = new StorageManager().Load(data.LogicalPath))
+			using (var ms = new MemoryStream())
+			{
+				stored.CopyTo(ms);
+				Assert.Equal(dcm, ms.ToArray());
+			}
+		}
+
+		[Fact]
+		public void SecurityPolicyReviseErrorIsLoggedWithItsAudit()
+		{
+			var device = NodeTests.SeedDevice("dcm-audited", "127.0.0.43");
+			var audit = new SecurityPolicyAuditResultDto { Status = SecurityPolicyAuditLogStatus.DifferedAndReviseError, Master = new SecurityPolicyBase { Version = "1.0" },
+				Log = new SecurityPolicyLogDto { ChangedCount = 7, LoggedAt = DateTime.UtcNow, Version = "1.0" } };
+			var sub = new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
+				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(audit) }) };
+
+			new SecurityPolicyMonitorSubtaskHooker().Hook(sub);
+
+			var detail = JsonConvert.DeserializeObject<SecurityPolicyAuditSubtaskResultDto>(JsonConvert.DeserializeObject<SubtaskResultDTO>(sub.Result).Detail);
+			using (var provider = new PrinterDcmProvider())
+			{
+				var log = Assert.Single(provider.GetSecuritPolicyLogs(device));
+				Assert.Equal(7, log.ChangedCount);
+				var auditLog = provider.GetAuditLogByLogId(log.LogId);
+				Assert.Equal(SecurityPolicyAuditLogStatus.DifferedAndReviseError, auditLog.Status);
+				Assert.Equal(auditLog.AuditLogId, detail.AuditLogId);
+			}
+		}
+
+		[Fact]
+		public void RepeatedUnchangedDscMonitorResultKeepsOneLog()
+		{
+			var device = NodeTests.SeedDevice("dcm-dsc-same", "127.0.0.44");
+			var dcmId = Guid.NewGuid();
+			Func<SubtaskInstanceDTO> run = () => new DscMonitorSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
+				EndedDate = DateTime.UtcNow, Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(new DscMonitorSubtaskResultDto {
+					Results = new[] { new DscMonitorResult { DcmId = dcmId, Filename = "m.dcm", DeviceSpecId = "spec-1", Status = DscMonitorLogStatus.NoDifference, Diffs = new DscMonitorDiff[0] } } }) }) });
+
+			run();
+			run();
+			using (var provider = new PrinterDcmProvider())
+				Assert.Equal(DscMonitorLogStatus.NoDifference, Assert.Single(provider.GetDscMonitorLogs(device, null)).Status);
 		}
 	}
 }

@@ -43,9 +43,16 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
         public static ProcessResult Process(Stream i_stream, string i_password)
         {
             byte[] tgz;
-            using (var ms = (MemoryStream)DecryptIfCrypted(i_stream, i_password))
+            try
             {
-                tgz = ms.ToArray();
+                using (var ms = (MemoryStream)DecryptIfCrypted(i_stream, i_password))
+                {
+                    tgz = ms.ToArray();
+                }
+            }
+            catch (Exception ex) when (ex is System.Security.Cryptography.CryptographicException || ex is InvalidDataException)
+            {
+                throw new ArgumentException(INVALID_DATA, ex);
             }
             i_stream.Position = 0;
 
