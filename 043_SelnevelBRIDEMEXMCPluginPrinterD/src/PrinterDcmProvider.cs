@@ -3,6 +3,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DBModel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
+using Selnevel.BRIDEMEX.MC.Node.Model;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
@@ -70,6 +71,28 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
         {
             var entity = db.GetAuditLogByLogId(logId);
             return entity == null ? null : ModelConverter.EntityToModel(entity);
+        }
+
+        /// <summary>
+        /// The security-policy log (actual) beside its audit log (desired: the master and count it was audited against,
+        /// as the monitor hooker stores them); desired parts stay null when the log was never audited; null when no log.
+        /// </summary>
+        public SecurityPolicyLogActualAndDesired GetLogActualAndDesiredLog(Guid logId)
+        {
+            var log = db.GetSecurityPolicyLog(logId);
+            if (log == null)
+            {
+                return null;
+            }
+            var audit = GetAuditLogByLogId(logId);
+            return new SecurityPolicyLogActualAndDesired
+            {
+                Date = log.LoggedFrom,
+                Count = log.ChangedCount,
+                DesiredCount = audit?.ChangedCount,
+                ActualLog = ModelConverter.EntityToModel(log),
+                DesiredLog = audit,
+            };
         }
 
         public void PurgeSecurityPolicyLog(DateTime until)
@@ -264,6 +287,70 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
         public IEnumerable<DeviceBaseEntity> GetDevicesHaveCert(string certId, Query query)
         {
             return db.GetDeviceHasCert(certId, query);
+        }
+
+        /// <summary>The certificates; removable: only those some device holds (the ones a remove task can take off).</summary>
+        public IEnumerable<Certificate> GetCerts(bool removable, Query query)
+        {
+            return (removable ? db.GetCertsWithDevices() : db.GetCerts()).ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToCert(e)).ToList();
+        }
+
+        /// <summary>The key pairs; removable: only those some device holds.</summary>
+        public IEnumerable<Pkcs12Key> GetKeys(bool removable, Query query)
+        {
+            return (removable ? db.GetKeysWithDevices() : db.GetKeys()).ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToKey(e)).ToList();
+        }
+
+        public IEnumerable<Pkcs12Key> GetKeysInDevice(Guid deviceId, Query query)
+        {
+            return db.GetKeysInDevice(deviceId, query).Select(e => ModelConverter.EntityToKey(e)).ToList();
+        }
+
+        /// <summary>The managed devices holding the certificate or key, with their agents' names.</summary>
+        public IEnumerable<DeviceBaseWithAgentName> GetDevicesWithAgentNameHaveCert(string certId, Query query)
+        {
+            return GetDevicesWithAgentName(db.GetDeviceHasCert(certId, null).Select(d => d.DeviceId), query);
+        }
+
+        /// <summary>The managed devices (of the device group unless groupId is empty) holding any certificate or key, with their alerts.</summary>
+        public IEnumerable<DeviceBaseWithAgentName> GetDevicesWithAgentNameHaveCerts(Guid groupId, Query query, string lang)
+        {
+            var ids = db.GetDeviceHasCerts(null).Select(d => d.DeviceId).ToList();
+            if (groupId != Guid.Empty)
+            {
+                using (var np = new Selnevel.BRIDEMEX.MC.Node.NodeProvider())
+                {
+                    var inGroup = new HashSet<Guid>(np.GetDeviceEntities(groupId).Select(d => d.DeviceId));
+                    ids = ids.Where(inGroup.Contains).ToList();
+                }
+            }
+            return GetDevicesWithAgentName(ids, query).Select(d => SetAlerts(d, lang)).ToList();
+        }
+
+        /// <summary>Sets the device's alerts from its alert codes in the language, as the device tables do; returns the device.</summary>
+        public static DeviceBaseWithAgentName SetAlerts(DeviceBaseWithAgentName device, string lang)
+        {
+            device.Alerts = Selnevel.BRIDEMEX.MC.ManagerCore.Device.AlertCodeFilterFactory.AlertCodesToAlerts(device.DeviceType, device.AlertCodes, lang);
+            return device;
+        }
+
+        private static IEnumerable<DeviceBaseWithAgentName> GetDevicesWithAgentName(IEnumerable<Guid> deviceIds, Query query)
+        {
+            var ids = deviceIds.Select(id => id.ToString()).ToArray();
+            if (!ids.Any())
+            {
+                return Array.Empty<DeviceBaseWithAgentName>();
+            }
+            // NodeProvider takes the DeviceId filter off the query again before running it.
+            if (query?.Filters == null)
+            {
+                query = new Query(new List<Filter>(), query?.Sort, query?.Skip, query?.Take);
+            }
+            query.Filters.Add(new Filter { Name = "DeviceId", Operation = Filter.Op.In, Values = ids });
+            using (var np = new Selnevel.BRIDEMEX.MC.Node.NodeProvider())
+            {
+                return np.GetDevicesWithAgentName(query).ToList();
+            }
         }
 
         public Links GetKeyLinks(string keyId)

@@ -130,7 +130,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
             {
                 if (agentId == Guid.Empty)
                 {
-                    return G10NUtils.L10N.X("dcm", "certificate.component.mycert.manager", userLang);
+                    return Commons.G10NUtils.L10N.X("dcm", "certificate.component.mycert.manager", userLang);
                 }
                 using (var node = new NodeProvider())
                 {
@@ -138,7 +138,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
                     if (agent != null)
                     {
                         return string.Format(
-                            G10NUtils.L10N.X("dcm", "certificate.component.mycert.agent", userLang),
+                            Commons.G10NUtils.L10N.X("dcm", "certificate.component.mycert.agent", userLang),
                             agent.Name);
                     }
                 }
