@@ -120,4 +120,18 @@ namespace Agent.Tests
 			}
 		}
 	}
+
+	public class DcmMasterTests
+	{
+		/// <summary>The DSC monitor's master: the device's encrypted export, read with its password.</summary>
+		[Fact]
+		public void DscMonitorMasterIsReadFromAnEncryptedExport()
+		{
+			byte[] data = DcmTestData.EncryptedDcm("s3cret", "device_settings", "<device_settings><name type=\"string\" size=\"8\">lobby</name></device_settings>");
+
+			var master = Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor.DscMaster.Create(Guid.NewGuid(), "s3cret", 0, data);
+			Assert.Contains(master.XmlElements, e => e.Path == "device_settings.name" && e.Value == "lobby");
+			Assert.Null(Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor.DscMaster.Create(Guid.NewGuid(), "wrong", 0, data));
+		}
+	}
 }
