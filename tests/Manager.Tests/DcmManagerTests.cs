@@ -7,6 +7,13 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.StorageActions;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.AbilityAcquire;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DistributeCertificates;
+using Selnevel.BRIDEMEX.MC.TaskControl;
+using Selnevel.BRIDEMEX.MC.TaskControl.Model;
+using System.Threading;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
 using System;
@@ -136,6 +143,40 @@ namespace Manager.Tests
 			run();
 			using (var provider = new PrinterDcmProvider())
 				Assert.Equal(DscMonitorLogStatus.NoDifference, Assert.Single(provider.GetDscMonitorLogs(device, null)).Status);
+		}
+
+		/// <summary>A removal of a certificate goes to the certificate-capable devices holding it, with their platform.</summary>
+		[Fact]
+		public void CertificateRemovalTaskGoesToTheDevicesHoldingIt()
+		{
+			var device = NodeTests.SeedDevice("dcm-cert-holder", "127.0.0.45");
+			var other = NodeTests.SeedDevice("dcm-cert-none", "127.0.0.46");
+			NodeTests.SeedActiveAgent(device);
+			foreach (var id in new[] { device, other })
+				new DcmAbilityAcquireSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = id, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED, Result = JsonConvert.SerializeObject(new SubtaskResultDTO {
+					Detail = JsonConvert.SerializeObject(new DcmAbilityAcquireResultDto { Support = true, CertificateSupport = true, Type = DevicePlatform.NADA_XPT }) }) });
+			new GetCertificatesSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED, Result = JsonConvert.SerializeObject(new SubtaskResultDTO {
+				Detail = JsonConvert.SerializeObject(new GetCertificatesSubtaskResultDto { Certs = new[] { DcmTestData.Der }, Keys = new byte[0][] }) }) });
+			string certId;
+			using (var provider = new PrinterDcmProvider())
+				certId = provider.GetCertsInDevice(device, null).Single().CertId;
+			var task = new ScheduledTask { OwnerClass = "RemoveCertificates", Name = "remove", AnyRegion = true,
+				Contents = JsonConvert.SerializeObject(new DistributeCertificatesTaskDto { UseLinkedDevices = true, DelIds = new[] { certId }, DelKeyIds = new string[0] }) };
+
+			new RemoveCertificatesTaskRunner().GoAsync(task);
+
+			SubtaskInstance[] subtasks = null;
+			for (var i = 0; i < 100 && !(subtasks?.Length > 0); i++, Thread.Sleep(100))
+				using (var provider = new TaskControlProvider())
+				{
+					var instance = provider.GetTaskInstances("RemoveCertificates").SingleOrDefault(t => t.TaskId == task.TaskId);
+					subtasks = instance == null ? null : provider.GetSubtaskInstances(instance.InstanceId).ToArray();
+				}
+			var subtask = Assert.Single(subtasks);
+			Assert.Equal(device, subtask.DeviceId);
+			Assert.Equal(DevicePlatform.NADA_XPT, JsonConvert.DeserializeObject<DistributeCertificatesSubtaskRequestDto>(subtask.Contents).DevicePlatform);
+			using (var provider = new PrinterDcmProvider())
+				provider.DeleteCert(certId);
 		}
 	}
 }

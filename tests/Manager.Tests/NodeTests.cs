@@ -38,6 +38,33 @@ namespace Manager.Tests
 			return id;
 		}
 
+		/// <summary>An active agent that the device is assigned to (tasks go only to devices with one).</summary>
+		internal static void SeedActiveAgent(Guid deviceId)
+		{
+			var agent = new Agent { AgentId = Guid.NewGuid(), Name = "agent-" + deviceId, State = Selnevel.BRIDEMEX.MC.DTO.MA.AgentDTO.AgentState.ACTIVE, IPAddress = IPAddress.Loopback,
+				HttpPort = 1, HttpsPort = 1, Timezone = TimeZoneInfo.Utc, CreationDate = DateTime.UtcNow };
+			using (var node = new NodeProvider())
+			{
+				agent = node.AddAgent(agent);
+				agent.State = Selnevel.BRIDEMEX.MC.DTO.MA.AgentDTO.AgentState.ACTIVE;
+				node.UpdateAgent(agent);
+			}
+			using (var conn = SqlHelper.Instance.OpenConnection())
+			using (var cmd = conn.CreateCommand())
+			{
+				conn.Open();
+				cmd.CommandText = "UPDATE [SYS_Devices] SET [AgentId] = @agent WHERE [DeviceId] = @id";
+				foreach (var p in new Dictionary<string, object> { { "@agent", agent.AgentId }, { "@id", deviceId } })
+				{
+					var param = cmd.CreateParameter();
+					param.ParameterName = p.Key;
+					param.Value = p.Value;
+					cmd.Parameters.Add(param);
+				}
+				cmd.ExecuteNonQuery();
+			}
+		}
+
 		[Fact]
 		public void DevicesAreListedUpdatedRemovedRestoredAndDeleted()
 		{
