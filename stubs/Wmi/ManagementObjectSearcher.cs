@@ -1,7 +1,8 @@
 // Stand-in for WMI (System.Management), which Mono leaves unimplemented: answers the
 // "SELECT * FROM Win32_..." queries of 017 InformationCollection from what this machine shows
 // (/proc, DriveInfo, Environment). There are no Windows services or hotfixes here, so those
-// classes answer no objects.
+// classes answer no objects, and a method on a Win32_Service object (029's ChangeStartMode of the
+// agent service) answers WMI's "not supported" (ReturnValue 1).
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -9,16 +10,52 @@ using System.Linq;
 
 namespace System.Management
 {
-	public class ManagementObject
+	public class ManagementBaseObject
 	{
 		private readonly IDictionary<string, object> m_properties;
 
-		public ManagementObject(IDictionary<string, object> i_properties)
+		public ManagementBaseObject(IDictionary<string, object> i_properties)
 		{
 			m_properties = i_properties;
 		}
 
-		public object this[string i_name] => m_properties.TryGetValue(i_name, out object value) ? value : null;
+		public object this[string i_name]
+		{
+			get => m_properties.TryGetValue(i_name, out object value) ? value : null;
+			set => m_properties[i_name] = value;
+		}
+	}
+
+	public class ManagementObject : ManagementBaseObject
+	{
+		public ManagementObject(IDictionary<string, object> i_properties) : base(i_properties)
+		{
+		}
+
+		public ManagementObject(ManagementPath i_path) : base(new Dictionary<string, object>())
+		{
+		}
+
+		public ManagementBaseObject GetMethodParameters(string i_method) => new ManagementBaseObject(new Dictionary<string, object>());
+
+		public ManagementBaseObject InvokeMethod(string i_method, ManagementBaseObject i_parameters, InvokeMethodOptions i_options)
+		{
+			return new ManagementBaseObject(new Dictionary<string, object> { { "ReturnValue", 1u } });
+		}
+	}
+
+	public class ManagementPath
+	{
+		public ManagementPath(string i_path)
+		{
+			Path = i_path;
+		}
+
+		public string Path { get; }
+	}
+
+	public class InvokeMethodOptions
+	{
 	}
 
 	public class ManagementObjectCollection : IEnumerable

@@ -134,7 +134,7 @@ namespace ManagerService.Tests
 		}
 	}
 
-	public class ManagerAgentTests : IClassFixture<ManagerAgentFixture>
+	public partial class ManagerAgentTests : IClassFixture<ManagerAgentFixture>
 	{
 		readonly ManagerAgentFixture m_e2e;
 		ManagerFixture Manager => m_e2e.Manager;

@@ -33,8 +33,8 @@ namespace ManagerService.Tests
 
 		public ManagerFixture() : this(c => c) { }
 
-		/// <summary>i_config edits the copied exe config (ports, intervals) before the start.</summary>
-		internal ManagerFixture(Func<string, string> i_config)
+		/// <summary>i_config edits the copied exe config (ports, intervals) before the start; i_files adds files to the copy.</summary>
+		internal ManagerFixture(Func<string, string> i_config, Action<string> i_files = null)
 		{
 			var output = OutputDir();
 			foreach (var dir in Directory.GetDirectories(output, "*", SearchOption.AllDirectories))
@@ -48,6 +48,7 @@ namespace ManagerService.Tests
 				.Replace("key=\"HttpPort\" value=\"10080\"", $"key=\"HttpPort\" value=\"{port}\"")
 				.Replace("key=\"WcfHttpPort\" value=\"10081\"", "key=\"WcfHttpPort\" value=\"0\"")));
 			Url = $"http://127.0.0.2:{port}/";
+			i_files?.Invoke(Dir);
 
 			m_manager = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:manager.lock ManagementConsoleService.exe")
 				{ WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
@@ -71,9 +72,9 @@ namespace ManagerService.Tests
 			}
 		}
 
-		public string SignIn(string i_password)
+		public string SignIn(string i_password, string i_username = "Administrator")
 		{
-			var response = Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = i_password, returnUrl = "/" });
+			var response = Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = i_username, password = i_password, returnUrl = "/" });
 			return response.Headers.TryGetValues("Set-Cookie", out var cookies) ? cookies.First().Split(';')[0] : null;
 		}
 

@@ -102,5 +102,14 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
         {
             return AgentAuth.MakeAuthHeaderValue(K, i_method, i_headers);
         }
+
+        /// <summary>
+        /// HMAC-SHA256 of the data with the agent's key, the hash the agent checks a downloaded package against.
+        /// </summary>
+        public byte[] ComputeHash(byte[] i_data)
+        {
+            using (var hmac = new System.Security.Cryptography.HMACSHA256(K))
+                return hmac.ComputeHash(i_data);
+        }
     }
 }

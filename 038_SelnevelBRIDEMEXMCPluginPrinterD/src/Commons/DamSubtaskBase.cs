@@ -139,7 +139,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
         protected string GetStorageUrl(string i_managerStorageUrl, string i_agentUrl)
         {
             return MCAgent.Program.IsCachePublicFilesEnabled() && !string.IsNullOrEmpty(i_agentUrl)
-                ? i_agentUrl + "api/v1/storages/" : i_managerStorageUrl;
+                ? i_agentUrl + "cache/" : i_managerStorageUrl;
         }
 
         /// <summary>
