@@ -50,9 +50,9 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent
         }
 
         /// <summary>
-        /// The Manager reaches this agent on the local machine (its URL is a loopback address).
+        /// The agent runs on the Manager's machine: it reaches the Manager's URL from the Manager's own address.
         /// </summary>
-        public static bool IsLocalAgent => new Uri(ConfigProvider.GetConfig("HostUrl")).IsLoopback;
+        public static bool IsLocalAgent => GetMyAddress().Equals(NetUtils.GetHostAddress(new Uri(ConfigProvider.GetConfig("HostUrl")).Host));
 
         public static bool IsLCdsProxyEnabled()
         {
@@ -116,7 +116,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent
 
             if (!IsLocalAgent && IsLCdsProxyEnabled())
             {
-                m_lcdsProxy = new LCdsProxy(GetPort("LCdsHttpsPort"), GetPort("LCdsHttpPort")) { LCdsUrlGetter = () => ConfigProvider.GetConfig("HostUrl") };
+                m_lcdsProxy = new LCdsProxy(GetPort("LCdsHttpsPort"), GetPort("LCdsHttpPort")) { LCdsUrlGetter = () => Newtonsoft.Json.JsonConvert.DeserializeObject<string>(RouterAPIFacade.GetTaskConfig(Guid.Empty, "FirmwareUpdate", "lcdsurl")) };
                 m_lcdsProxy.Start();
             }
             new AgentPkgUpdater().Update();

@@ -47,5 +47,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         Warn,
 
         Failed,
+
+        /// <summary>
+        /// ValidError (045: a firmware update the device or the L-CDS refused)
+        /// </summary>
+        ValidError,
     }
 }
