@@ -32,7 +32,11 @@ namespace ManagerService.Tests
 		public readonly byte[] AgentKey;
 		readonly Process m_agent, m_snmpd;
 
-		public ManagerAgentFixture()
+		public ManagerAgentFixture() : this((fixture, file, text) => text) { }
+
+		/// <summary>i_edit(fixture, file, text) edits the Manager's exe config ("manager"), the Agent's ("agent"), the printer's
+		/// snmpd.conf ("snmpd") and the activated Agent's app_data/configs.json ("configs") before they are used.</summary>
+		internal ManagerAgentFixture(Func<ManagerAgentFixture, string, string, string> i_edit)
 		{
 			int managerHttps = ManagerFixture.FreePort(), agentHttps = ManagerFixture.FreePort();
 			Directory.CreateDirectory(Path.Combine(Config, ".mono/httplistener"));
@@ -40,8 +44,8 @@ namespace ManagerService.Tests
 			Certificate("127.0.0.2", managerHttps);
 			Certificate("127.0.0.1", agentHttps);
 			AgentUrl = $"https://127.0.0.1:{agentHttps}/";
-			Manager = new ManagerFixture(c => c.Replace("key=\"HttpsPort\" value=\"0\"", $"key=\"HttpsPort\" value=\"{managerHttps}\"")
-				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"5\""));
+			Manager = new ManagerFixture(c => i_edit(this, "manager", c.Replace("key=\"HttpsPort\" value=\"0\"", $"key=\"HttpsPort\" value=\"{managerHttps}\"")
+				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"5\"")));
 			try
 			{
 				AgentId = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1", ipv4Addresses = new[] { 2130706433L } })["agentId"];
@@ -54,8 +58,8 @@ namespace ManagerService.Tests
 				File.WriteAllText(Path.Combine(AgentDir, "key.txt"), (string)Manager.Json(HttpMethod.Get, $"api/v1/agents/{AgentId}/activation"));
 				int snmpPort = ManagerFixture.FreePort();
 				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
-				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\""));
-				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
+				File.WriteAllText(agentConfig, i_edit(this, "agent", File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\"")));
+				File.WriteAllText(Path.Combine(Config, "snmpd.conf"), i_edit(this, "snmpd", File.ReadAllText(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"))));
 				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{snmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
 				m_snmpd = Process.Start(snmpd);
@@ -63,6 +67,7 @@ namespace ManagerService.Tests
 				m_snmpd.BeginErrorReadLine();
 
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
+				File.WriteAllText(Path.Combine(AgentDir, "app_data/configs.json"), i_edit(this, "configs", File.ReadAllText(Path.Combine(AgentDir, "app_data/configs.json"))));
 				JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
 				AgentKey = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });

@@ -122,6 +122,8 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.LCds
                 SetResponseHeaders(context, response);
                 response.GetResponseStream().CopyTo(context.Response.OutputStream);
                 context.Response.OutputStream.Close();
+                // An open response holds its connection to the Manager; past the connection limit the next request times out.
+                response.Close();
             }
             catch (Exception ex)
             {
