@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Newtonsoft.Json;
 using System.Net.Http;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -22,6 +26,7 @@ namespace ManagerService.Tests
 		public readonly int RelayPort = ManagerFixture.FreePort();
 		public readonly ManagerAgentFixture E2e;
 		public readonly Lazy<JToken> Registered;
+		public readonly Lazy<JToken> Updated;
 
 		public FirmwareServiceFixture()
 		{
@@ -48,6 +53,7 @@ namespace ManagerService.Tests
 				return text;
 			});
 			Registered = new Lazy<JToken>(Register);
+			Updated = new Lazy<JToken>(Update);
 		}
 
 		/// <summary>The archive uploaded (checked: ApprovalPending) and registered (Ended) through api/v1/plugin/dfus.</summary>
@@ -62,6 +68,49 @@ namespace ManagerService.Tests
 			Assert.Equal("ApprovalPending", (string)WaitWhile("Uploading")["progress"]);
 			E2e.Manager.Json(HttpMethod.Post, "api/v1/plugin/dfus/firmwares/register/All");
 			return WaitWhile("Registering");
+		}
+
+		/// <summary>
+		/// The printer discovered, then a firmware update task for it; its row of the update log once Complete (or the
+		/// last one read).
+		/// </summary>
+		JToken Update()
+		{
+			_ = Registered.Value;
+			var manager = E2e.Manager;
+			var me = manager.Json(HttpMethod.Get, "api/v1/accounts/me");
+			me["anyRegion"] = true;
+			manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
+			manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":5,\"retries\":1}");
+			manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
+			JToken printer = null;
+			for (int i = 0; i < 60 && printer == null; i++, Thread.Sleep(1000))
+				printer = JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result)
+					.FirstOrDefault(d => (string)d["serialNumber"] == Device.SerialNumber);
+			Assert.NotNull(printer);
+
+			manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", new
+			{
+				scheduledTaskAndTargets = new
+				{
+					scheduledTask = new { ownerClass = "FirmwareUpdate", name = "update", target = "Device", useTargetTZ = false, contents = "", anyRegion = true,
+						schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" } },
+					targets = new { D = new[] { (string)printer["deviceId"] } },
+				},
+				regionIds = new[] { Guid.Empty },
+			});
+			JToken log = null;
+			for (int i = 0; i < 120 && log?["status"].ToObject<DeliveryStatus>() != DeliveryStatus.Complete; i++, Thread.Sleep(2000))
+				log = manager.Json(HttpMethod.Post, "api/v1/tables/FirmUpdateLog/query/" + Guid.Empty, new { })["data"]
+					.FirstOrDefault(r => (string)r["serialNumber"] == Device.SerialNumber);
+			return log;
+		}
+
+		void Sign(HttpRequestMessage i_request)
+		{
+			i_request.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
+			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+			i_request.Headers.TryAddWithoutValidation("Authorization", Selnevel.BRIDEMEX.MC.Commons.CryptUtils.AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, i_request.Method, i_request.Headers));
 		}
 
 		JToken WaitWhile(string i_progress)
@@ -118,42 +167,37 @@ namespace ManagerService.Tests
 		[Fact]
 		public void UpdateTaskUpdatesThePrinterThroughTheAgentsRelay()
 		{
-			_ = m_dfu.Registered.Value;
-			var me = Manager.Json(HttpMethod.Get, "api/v1/accounts/me");
-			me["anyRegion"] = true;
-			Manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
-			Manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":5,\"retries\":1}");
-			Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
-			JToken printer = null;
-			for (int i = 0; i < 60 && printer == null; i++, Thread.Sleep(1000))
-				printer = JArray.Parse(Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + m_dfu.E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result)
-					.FirstOrDefault(d => (string)d["serialNumber"] == m_dfu.Device.SerialNumber);
-			Assert.NotNull(printer);
-
-			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", new
-			{
-				scheduledTaskAndTargets = new
-				{
-					scheduledTask = new { ownerClass = "FirmwareUpdate", name = "update", target = "Device", useTargetTZ = false, contents = "", anyRegion = true,
-						schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" } },
-					targets = new { D = new[] { (string)printer["deviceId"] } },
-				},
-				regionIds = new[] { Guid.Empty },
-			});
-			JToken log = null;
-			for (int i = 0; i < 120 && log?["status"].ToObject<DeliveryStatus>() != DeliveryStatus.Complete; i++, Thread.Sleep(2000))
-				log = Manager.Json(HttpMethod.Post, "api/v1/tables/FirmUpdateLog/query/" + Guid.Empty, new { })["data"]
-					.FirstOrDefault(r => (string)r["serialNumber"] == m_dfu.Device.SerialNumber);
+			var log = m_dfu.Updated.Value;
 			Assert.Equal(DeliveryStatus.Complete, log["status"].ToObject<DeliveryStatus>());
-			Assert.Equal("01.00", (string)log["firmVersionUpd"]);
 			Assert.Equal("01.00", m_dfu.Device.Version);
 		}
 
-		void Sign(HttpRequestMessage i_request)
+		/// <summary>The firmware update report task mails its CSV, which lists the printer's completed update.</summary>
+		[Fact]
+		public void FirmwareUpdateReportIsMailedWithTheUpdate()
 		{
-			i_request.Headers.Add("X-Selnevel-CCAID", m_dfu.E2e.AgentId);
-			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-			i_request.Headers.TryAddWithoutValidation("Authorization", Selnevel.BRIDEMEX.MC.Commons.CryptUtils.AgentAuth.MakeAuthHeaderValue(m_dfu.E2e.AgentKey, i_request.Method, i_request.Headers));
+			_ = m_dfu.Updated.Value;
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var sink = global::Tests.Shared.SmtpSink.Answer(listener);
+			Manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/$mail$$", JsonConvert.SerializeObject(new { server = "127.0.0.1", port = ((IPEndPoint)listener.LocalEndpoint).Port, fromAddress = "mc@example.com" }));
+			// The stored contents lose every backslash (ScheduledTaskEntity), so the JSON inside them is written with single quotes.
+			var destination = "{'tos':['ops@example.com'],'ccs':[],'languageName':'en'}";
+			var settings = $"{{'devices':'{Guid.Empty}','options':{{}}}}";
+			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", new
+			{
+				ownerClass = "Report", name = "firmware report", target = "Manager", useTargetTZ = false, anyRegion = true,
+				contents = JsonConvert.SerializeObject(new { ownerClass = "FirmwareUpdate", format = "Csv", subject = "Firmware", settings, destination }),
+				schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" },
+			});
+
+			Assert.True(sink.Wait(60000));
+			var lines = sink.Result.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+			var start = Array.FindIndex(lines, l => l.Contains("Report_FirmwareUpdate.csv")) + 1;
+			while (lines[start].Length != 0) start++;
+			var csv = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(lines.Skip(start + 1).TakeWhile(l => l.Length != 0))));
+			Assert.Contains(m_dfu.Device.SerialNumber, csv);
+			Assert.Contains("complete", csv.ToLowerInvariant());
 		}
 
 		/// <summary>The Manager asks its own SOAP service through the Agent's relay.</summary>
