@@ -68,6 +68,8 @@ namespace ManagerService.Tests
 
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
 				File.WriteAllText(Path.Combine(AgentDir, "app_data/configs.json"), i_edit(this, "configs", File.ReadAllText(Path.Combine(AgentDir, "app_data/configs.json"))));
+				// A second fixture in this process reads its own Agent's configs (the provider keeps the first file it loaded).
+				typeof(JsonConfigProvider).GetField("s_configs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 				JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
 				AgentKey = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
