@@ -895,22 +895,26 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds {
         [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/getDeviceVersionInfo/Fault/TransactionExcepti" +
             "on", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="deviceVersionInfoResponseType")]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deviceVersionInfoResponseType getDeviceVersionInfo(string[] serialNumberList);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/getDeviceVersionInfo", ReplyAction="*")]
         System.IAsyncResult BegingetDeviceVersionInfo(string[] serialNumberList, System.AsyncCallback callback, object asyncState);
         
+        [return: System.ServiceModel.MessageParameterAttribute(Name="deviceVersionInfoResponseType")]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deviceVersionInfoResponseType EndgetDeviceVersionInfo(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://www.selnevel.com/ns/active/cds/getDeliveryStatusInfo", ReplyAction="*")]
         [System.ServiceModel.FaultContractAttribute(typeof(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.TransactionException), Action="http://www.selnevel.com/ns/active/cds/getDeliveryStatusInfo/Fault/TransactionExcept" +
             "ion", Name="TransactionException", Namespace="http://www.selnevel.com/Service/CDS/Exceptions/")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Document, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="deliveryStatusInfoResponseType")]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoResponseType getDeliveryStatusInfo(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoRequestType deliveryStatusInfoRequest);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://www.selnevel.com/ns/active/cds/getDeliveryStatusInfo", ReplyAction="*")]
         System.IAsyncResult BegingetDeliveryStatusInfo(Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoRequestType deliveryStatusInfoRequest, System.AsyncCallback callback, object asyncState);
         
+        [return: System.ServiceModel.MessageParameterAttribute(Name="deliveryStatusInfoResponseType")]
         Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds.deliveryStatusInfoResponseType EndgetDeliveryStatusInfo(System.IAsyncResult result);
     }
     

@@ -4,6 +4,7 @@ using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds;
 using System;
+using System.Linq;
 using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
@@ -61,6 +62,10 @@ namespace Manager.Tests
 				}
 				var result = new LCdsClient(url + "basic/").TestCommunication("AAA00001", false);
 				Assert.Equal("01010000", result.result.resultCode.ToString("x8"));
+				// An operation without a message contract: 046 names its returned part as the service does.
+				using (var provider = new CdsServiceProvider())
+					provider.SetCurrentFirmComponents(new[] { new CurrentFirmComponent { SerialNumber = "SVI00001", FirmType = CurrentFirmComponent.FirmTypeFirmGroup, FirmName = "GROUP-S", FirmVersion = "03.04" } });
+				Assert.Equal("03.04", new LCdsClient(url + "basic/").GetDeviceVersionInfo(new[] { "SVI00001" }).devices.Single().deviceFirmVersion);
 			}
 			finally
 			{
@@ -72,8 +77,8 @@ namespace Manager.Tests
 	public class CdsServiceOperationTests
 	{
 		/// <summary>
-		/// Called as WCF dispatches it: 046's generated client can't read this reply under Mono, which drops the
-		/// MessageParameter name of a returned part (only message-contract operations such as testCommunication come back).
+		/// Called as WCF dispatches it: 046's client reads the devices of the reply but not its result code (its
+		/// deviceVersionInfoResponseType has status and errorCode in place of result).
 		/// </summary>
 		[Fact]
 		public void DeviceVersionInfoAnswersReportedGroupsOnly()
