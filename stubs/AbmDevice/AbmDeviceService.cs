@@ -3,7 +3,7 @@
 // 127.0.0.1 reads each request, plain text/xml or SOAP with Attachments (multipart/related), and
 // answers it from the address books it holds: an import stores the file under its target database
 // and code page and opens a job whose state getState reports; an export sends the stored file back
-// (as an attachment when the client speaks SwA).
+// as an attachment (SwA).
 namespace Stubs.AbmDevice
 {
     using System;
@@ -122,14 +122,7 @@ namespace Stubs.AbmDevice
                 string cid = "addressBookAttachment=" + Guid.NewGuid() + "@127.0.0.1";
                 string file = string.Format("<addressBookFile href=\"cid:{0}\" targetDatabase=\"{1}\" WCP=\"{2}\" />", cid, db, book.Item1);
                 string reply = Reply(NS_EXPORT, "exportAddressOnlyResponse", file);
-                if (swa)
-                {
-                    SendSwa(ctx, reply, Tuple.Create(cid, book.Item2));
-                }
-                else
-                {
-                    SendXml(ctx, reply);
-                }
+                SendSwa(ctx, reply, Tuple.Create(cid, book.Item2));
             }
             else
             {

@@ -4,16 +4,16 @@ using System.Text;
 using Selnevel.BRIDEMEX.Protocol.Config.Abm.Data;
 using Selnevel.BRIDEMEX.Protocol.Config.Abm.Proxy.Export;
 using Selnevel.BRIDEMEX.Protocol.Config.Abm.Proxy.Import;
+using Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF;
 using Stubs.AbmDevice;
 using Xunit;
 
 // Address-book import and export through 052's SOAP clients against the stand-in device service.
-// The binding is the SwA binding's SOAP 1.1 + WS-Addressing message version with a text encoder
-// (057's SwA encoder is not in this build yet), so the exported file itself cannot come back here.
+// The binding is 057's SwA encoder over HTTP, as 052's AbmClient builds it.
 public class AbmSoapTests
 {
     private static readonly Binding s_binding = new CustomBinding(
-        new TextMessageEncodingBindingElement(MessageVersion.Soap11WSAddressingAugust2004, Encoding.UTF8),
+        new SwaEncodingBindingElement(),
         new HttpTransportBindingElement());
 
     private static ushort Overwrite(AbmDeviceService device, TargetDatabaseType db, WinCodePage wcp, byte[] data)
@@ -45,7 +45,7 @@ public class AbmSoapTests
     }
 
     [Fact]
-    public void ExportAddressBook_ReturnsTheImportedBooksDatabaseAndCodePage()
+    public void ExportAddressBook_ReturnsTheImportedFileWithItsDatabaseAndCodePage()
     {
         using (var device = new AbmDeviceService())
         {
@@ -58,6 +58,7 @@ public class AbmSoapTests
                 Assert.True(ret.addressBookFile.targetDatabaseSpecified);
                 Assert.Equal(TargetDatabaseType.OneTouch, ret.addressBookFile.targetDatabase);
                 Assert.Equal(WinCodePage.KS_C_5601, ret.addressBookFile.WCP);
+                Assert.Equal(new byte[] { 9 }, ret.addressBookFileData);
             }
         }
     }

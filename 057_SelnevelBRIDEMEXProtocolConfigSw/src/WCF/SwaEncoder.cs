@@ -31,6 +31,12 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF
         private readonly string m_Mime_Boundary_Data;
 
         /// <summary>
+        /// The operation context the request was written under. Mono reads the reply on another
+        /// thread than the call's, where OperationContext.Current is null.
+        /// </summary>
+        private OperationContext m_requestContext;
+
+        /// <summary>
         /// mime part count
         /// </summary>
         private const int m_MIMEPart_Count = 2;
@@ -412,6 +418,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF
         public override void WriteMessage(Message i_message, Stream i_stream)
         {
             this.VerifyOperationContext();
+            this.m_requestContext = OperationContext.Current;
 
             // set inner encoder to message
             i_message.Properties.Encoder = this.inner_encoder_;
@@ -476,6 +483,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF
             try
             {
                 this.VerifyOperationContext();
+                this.m_requestContext = OperationContext.Current;
 
                 // set inner encoder to message
                 i_message.Properties.Encoder = this.inner_encoder_;
@@ -709,18 +717,19 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF
         private void VerifyOperationContext()
         {
             // Every read and write needs an OperationContext, so clients must make calls inside an
-            // operation context scope.
-            if (OperationContext.Current == null)
+            // operation context scope. A reply read on another thread goes by the request's context.
+            OperationContext context = OperationContext.Current ?? this.m_requestContext;
+            if (context == null)
             {
                 throw new ApplicationException(m_MSG_No_OperationContext);
             }
 
             // A null attachment value is allowed and means no attachment. Any other value must be
             // a byte[].
-            if (OperationContext.Current.OutgoingMessageProperties.ContainsKey(SwaEncoderConstants.ATTACHMENT_PROPERTY))
+            if (context.OutgoingMessageProperties.ContainsKey(SwaEncoderConstants.ATTACHMENT_PROPERTY))
             {
-                if (OperationContext.Current.OutgoingMessageProperties[SwaEncoderConstants.ATTACHMENT_PROPERTY] != null
-                    && (!(OperationContext.Current.OutgoingMessageProperties[SwaEncoderConstants.ATTACHMENT_PROPERTY] is byte[])))
+                if (context.OutgoingMessageProperties[SwaEncoderConstants.ATTACHMENT_PROPERTY] != null
+                    && (!(context.OutgoingMessageProperties[SwaEncoderConstants.ATTACHMENT_PROPERTY] is byte[])))
                 {
                     throw new ArgumentException(string.Format(m_MSG_Invalid_attachment, SwaEncoderConstants.ATTACHMENT_PROPERTY));
                 }
