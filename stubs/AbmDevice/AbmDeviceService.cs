@@ -33,6 +33,16 @@ namespace Stubs.AbmDevice
         /// </summary>
         private readonly List<string> m_jobs = new List<string>();
 
+        /// <param name="i_port">The port the device serves on (80, where 057's SwaClientFactory sends plain HTTP), or 0 for a free one.</param>
+        public AbmDeviceService(int i_port = 0) : base(i_port)
+        {
+        }
+
+        /// <summary>
+        /// The address books held, by target database (e.g. AddressBook01): code page and file.
+        /// </summary>
+        public IDictionary<string, Tuple<string, byte[]>> Books => m_books;
+
         protected override void Handle(HttpListenerContext ctx)
         {
             byte[] body;
