@@ -32,7 +32,10 @@ namespace ManagerService.Tests
 		public readonly byte[] AgentKey;
 		readonly Process m_agent, m_snmpd;
 
-		public ManagerAgentFixture()
+		public ManagerAgentFixture() : this("") { }
+
+		/// <summary>i_snmpd: lines added to the stand-in printer's snmpd.conf.</summary>
+		internal ManagerAgentFixture(string i_snmpd)
 		{
 			int managerHttps = ManagerFixture.FreePort(), agentHttps = ManagerFixture.FreePort();
 			Directory.CreateDirectory(Path.Combine(Config, ".mono/httplistener"));
@@ -55,7 +58,7 @@ namespace ManagerService.Tests
 				int snmpPort = ManagerFixture.FreePort();
 				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
 				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\""));
-				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
+				File.WriteAllText(Path.Combine(Config, "snmpd.conf"), File.ReadAllText(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf")) + i_snmpd);
 				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{snmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
 				m_snmpd = Process.Start(snmpd);

@@ -29,6 +29,8 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.DeviceAPI
         private CommSettingsDTO m_commSettings;
         private ServicePeriodDTO m_servicePeriod;
         private readonly ConcurrentDictionary<Guid, DevStatus> m_powerStates = new ConcurrentDictionary<Guid, DevStatus>();
+        // Tasks started together (e.g. the ability checks after a discovery) fill the credential cache at once; one at a time, a row is added once.
+        private static readonly object s_credentialLock = new object();
 
         [Routable]
         public void OnUpdateDevices() { m_devices = null; }
@@ -82,6 +84,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.DeviceAPI
         [Routable]
         public DeviceAuthInfoDto GetDeviceCredential(Guid i_deviceId, string i_protocol, DeviceAuthInfoDto.AccessPrivilege i_privilege)
         {
+            lock (s_credentialLock)
             using (var provider = new CredentialProvider())
             {
                 var credential = provider.GetDeviceCredential(i_deviceId, i_protocol, i_privilege);
@@ -94,6 +97,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.DeviceAPI
         [Routable]
         public void SetDeviceCredential(DeviceAuthInfoDto i_credential)
         {
+            lock (s_credentialLock)
             using (var provider = new CredentialProvider())
                 provider.SetDeviceCredential(i_credential);
             m_source.SetDeviceCredential(i_credential);
