@@ -4,6 +4,7 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.Node.Storage;
@@ -20,11 +21,16 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
 using AddressBase = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddressBase;
 using EmailAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.EmailAddress;
+using AddressGroup = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddressGroup;
+using Filter = Selnevel.BRIDEMEX.MC.Commons.DbUtils.Filter;
+using Query = Selnevel.BRIDEMEX.MC.Commons.DbUtils.Query;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Security.Principal;
 using System.Threading;
 using System.Text;
 using Xunit;
@@ -160,6 +166,41 @@ namespace Manager.Tests
 			Assert.NotNull(file);
 			using (var reader = new StreamReader(file))
 				Assert.Contains("bob@example.com", reader.ReadToEnd());
+		}
+
+		/// <summary>
+		/// The address tables as api/v1/tables serves them: the e-mail, fax and file tables list only their type's addresses,
+		/// filtered on the name column's key; a book's groups table (extras: book, type, numbers used) filtered on the group name.
+		/// </summary>
+		[Fact]
+		public void AddressTablesListEachTypeAndFilterOnTheNameColumn()
+		{
+			var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			AddressBook book;
+			using (var provider = new PrinterAbmProvider())
+			{
+				var ids = provider.AddOrUpdateAbkAddresses(new List<AddressBase> { new EmailAddress { Name = tag + "mail", MailAddress = "carol@example.com" },
+					new Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.FaxAddress { Name = tag + "fax", DialData = "0123" },
+					new Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.FileAddress { Name = tag + "file", HostName = "127.0.0.1", Path = "/scans", Protocol = "smb" },
+					new EmailAddress { Name = "other", MailAddress = "dave@example.com" } }, r => { });
+				book = provider.SaveAddressBook(new AddressBook { BookId = Guid.NewGuid(), Name = "tables", Type = AddrBookType.Normal,
+					Addresses = ids.Select(id => new AddressBookAddress { AddressId = id }).ToList() });
+				provider.AddOrUpdateGroup(new AddressGroup { BookId = book.BookId, Name = tag + "group", AddressIds = ids });
+				provider.AddOrUpdateGroup(new AddressGroup { BookId = book.BookId, Name = "other group", AddressIds = ids });
+			}
+			var controller = new TablesController { Request = new HttpRequestMessage(), User = new GenericPrincipal(new GenericIdentity("admin"), new[] { "Admin" }) };
+			Func<string, string, string, IEnumerable<object>> rows = (table, column, extras) =>
+			{
+				var key = controller.GetTableSettings(table, TablesController.Preference.Default, extras).ColumnSettings.Single(c => c.Id == column).QuerySettings.Key;
+				return controller.GetTableQueryResult(table, new Query(new[] { new Filter { Name = key, Operation = Filter.Op.like, Values = new[] { tag } } }), extras).Data.Cast<object>();
+			};
+
+			Assert.Equal(tag + "mail", ((EmailAddress)rows("EmailAddress", "addressName", null).Single()).Name);
+			Assert.Equal(tag + "fax", ((AddressBase)rows("FaxAddress", "addressName", null).Single()).Name);
+			Assert.Equal(tag + "file", ((AddressBase)rows("FileAddress", "addressName", null).Single()).Name);
+			var group = (AddressGroup)rows("AddressGroups", "groupName", $"{book.BookId}/Normal/false").Single();
+			Assert.Equal(tag + "group", group.Name);
+			Assert.Equal(4, group.AddressCounts);
 		}
 
 		/// <summary>
