@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -10,7 +12,14 @@ using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
+using AddressBase = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddressBase;
+using EmailAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.EmailAddress;
+using SetType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA.SetType;
 using Stubs.AbmDevice;
 using Xunit;
 
@@ -51,6 +60,11 @@ namespace ManagerService.Tests
 				var id = Regex.Match(ManagerAgentFixture.Read(log), "Try to start task: taskId=([-0-9a-f]+), name=AbmAbilityAcquire").Groups[1].Value;
 				for (int i = 0; i < 60 && !(Ability?.IsTerminated() ?? false); i++, Thread.Sleep(1000))
 					Ability = manager.Json(HttpMethod.Get, "api/v1/tasks/directsubtask/" + id).ToObject<SubtaskInstanceDTO>();
+
+				// The printer's department-ID credential, stored as the agent stores one it found working.
+				var credential = new DeviceAuthInfoDto { DeviceId = Guid.Parse(DeviceId), Protocol = "deptid", Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
+					AuthData = JsonConvert.SerializeObject(new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.DeptID, Username = "7654321", Password = "7654321" }) };
+				manager.Send(HttpMethod.Post, "api/v1/devices/credentials", credential, i_sign: Sign).EnsureSuccessStatusCode();
 			}
 			catch
 			{
@@ -94,23 +108,52 @@ namespace ManagerService.Tests
 			Assert.Equal(DevicePlatform.NADA_XPT, ability.DevicePlatform);
 		}
 
+		object NowTask(string i_ownerClass, string i_contents) => new
+		{
+			ownerClass = i_ownerClass, name = i_ownerClass + " now", target = "Device", useTargetTZ = false, anyRegion = true, contents = i_contents,
+			schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" }
+		};
+
 		/// <summary>
-		/// A backup task started from the Manager for the printer (its department-ID credential stored as the agent stores one):
-		/// the Agent exports the book from the stand-in and the Manager keeps it among the printer's backups.
+		/// A set built in the Manager's database (PrinterAbmProvider, its addresses from the CSV importer) for the printer and
+		/// delivered by a task from the Manager: the Agent sends the book to the stand-in's address-book service (SwA), which holds its addresses.
+		/// </summary>
+		[Fact]
+		public void DeliveryTaskFromTheManagerSendsTheSetsBookToThePrinter()
+		{
+			// The running Manager's database (its DefaultConnection is |DataDirectory|app_data/manager.db).
+			AppDomain.CurrentDomain.SetData("DataDirectory", Manager.Dir + "/");
+			var set = new AddressBookSet { Name = "delivered" };
+			using (var provider = new PrinterAbmProvider())
+			{
+				var csv = "AddressId,AddressType,Name,Furigana,AccessCode,Protocol,MailAddress,EnablePartial\n,Email,Erin,,,smtp,erin@example.com,false\n";
+				var imported = new EmailCsvImporter<EmailAddress, CsvEmailAddressMap>().Import(new MemoryStream(Encoding.UTF8.GetBytes(csv)), new List<string> { "," });
+				var ids = provider.AddOrUpdateAbkAddresses(imported.Cast<AddressBase>().ToList(), r => Assert.Equal(0, r.ErrorCount));
+				var book = provider.SaveAddressBook(new AddressBook { BookId = Guid.NewGuid(), Name = "book", Type = AddrBookType.Normal,
+					Addresses = ids.Select(id => new AddressBookAddress { AddressId = id, ButtonName = "erin" }).ToList() });
+				set.AddressBookSetBooks.Add(new AddressBookSetBook { AddressBookId = book.BookId, Type = AddressBookSetBook.SetType.AddressBook01 });
+				set.DeviceAddressBookSets.Add(new DeviceAddressBookSet { DeviceId = Guid.Parse(m_abm.DeviceId) });
+				provider.AddOrUpdateAddressBookSet(set);
+			}
+			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", NowTask("AbmAddressBookDelivery",
+				JsonConvert.SerializeObject(new AddressBookDeliverySettingsDto { TargetSelection = false, AddressBookSetIds = new[] { set.AddressBookSetId } })));
+
+			Tuple<string, byte[]> book01 = null;
+			for (int i = 0; i < 90 && book01 == null; i++, Thread.Sleep(1000))
+				m_abm.Device.Books.TryGetValue("AddressBook01", out book01);
+			Assert.NotNull(book01);
+			Assert.Contains("erin@example.com", Encoding.UTF8.GetString(book01.Item2));
+		}
+
+		/// <summary>
+		/// A backup task started from the Manager for the printer: the Agent exports the book from the stand-in and the Manager
+		/// keeps it among the printer's backups.
 		/// </summary>
 		[Fact]
 		public void BackupTaskFromTheManagerKeepsThePrintersAddressBookAmongItsBackups()
 		{
-			m_abm.Device.Books["AddressBook01"] = Tuple.Create("ASCII", System.Text.Encoding.ASCII.GetBytes("alice@example.com"));
-			var credential = new DeviceAuthInfoDto { DeviceId = Guid.Parse(m_abm.DeviceId), Protocol = "deptid", Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
-				AuthData = JsonConvert.SerializeObject(new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.DeptID, Username = "7654321", Password = "7654321" }) };
-			Manager.Send(HttpMethod.Post, "api/v1/devices/credentials", credential, i_sign: m_abm.Sign).EnsureSuccessStatusCode();
-			var task = new
-			{
-				ownerClass = "AbmAddressBookBackup", name = "backup now", target = "Device", useTargetTZ = false,
-				contents = JsonConvert.SerializeObject(new AddressBookBackupDto { AddressBookNames = new[] { SetType.AddressBook01 } }),
-				schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" }
-			};
+			m_abm.Device.Books["AddressBook02"] = Tuple.Create("ASCII", Encoding.ASCII.GetBytes("alice@example.com"));
+			var task = NowTask("AbmAddressBookBackup", JsonConvert.SerializeObject(new AddressBookBackupDto { AddressBookNames = new[] { SetType.AddressBook02 } }));
 			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets",
 				new { scheduledTaskAndTargets = new { scheduledTask = task, targets = new { D = new[] { m_abm.DeviceId } } }, regionIds = new[] { Guid.Empty } });
 
