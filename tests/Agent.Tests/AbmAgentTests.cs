@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -11,10 +9,7 @@ using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Agent.Router;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
-using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
-using Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AbilityAcquire;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookBackup;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.PelneNex.Protocol.Cpca.Packet;
@@ -83,41 +78,6 @@ namespace Agent.Tests
 				var ability = JsonConvert.DeserializeObject<AbilityAcquireResultDto>(((SubtaskResultDTO)result.Result).Detail);
 				Assert.True(ability.IsSupport);
 				Assert.Equal(DevicePlatform.NADA_XPT, ability.DevicePlatform);
-			}
-		}
-
-		SubtaskResult Run(TaskBase i_task, Type i_subtask, object i_contents)
-		{
-			var subtask = new Subtask(Guid.NewGuid().ToString(), m_manager.Device.DeviceId.ToString(), i_subtask.FullName,
-				m_manager.Device.DeviceId.ToString(), i_contents, SubtaskResult.StatusCode.None);
-			var runner = SubtaskFactory.Create(subtask.Name);
-			runner.TaskBase = i_task;
-			return runner.Go(subtask);
-		}
-
-		void GiveTheDeviceADeptIdCredential()
-		{
-			m_manager.DeptId = new DeviceAuthInfoDto { DeviceId = m_manager.Device.DeviceId, Protocol = "deptid", Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
-				AuthData = JsonConvert.SerializeObject(new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.DeptID, Username = "7654321", Password = "7654321" }) };
-		}
-
-		// An NADA_XPT device's address book exported through its address-book service (SOAP with
-		// attachments, 057's encoder) with the Manager's department-ID credential: the backup holds it.
-		[Fact]
-		public void BackupExportsTheDevicesAddressBookThroughTheAddressBookService()
-		{
-			using (var device = new AbmDeviceService(80))
-			{
-				device.Books["AddressBook02"] = Tuple.Create("ASCII", System.Text.Encoding.UTF8.GetBytes("bob@example.com"));
-				GiveTheDeviceADeptIdCredential();
-				var result = Run(new AbmAddressBookBackupTask { CommSettings = new CommSettingsDTO { Timeout = 2000, Retries = 1 } }, typeof(AbmAddressBookBackupSubTask),
-					new AddressBookBackupDto { AddressBookNames = new[] { SetType.AddressBook02 }, DevicePlatform = DevicePlatform.NADA_XPT });
-
-				Assert.Equal(SubtaskResult.StatusCode.Success, result.Status);
-				var backup = JsonConvert.DeserializeObject<AddressBookBackupResultDto>(((SubtaskResultDTO)result.Result).Detail);
-				using (var zip = new ZipArchive(new MemoryStream(backup.Content)))
-				using (var entry = new StreamReader(zip.GetEntry("AddressBook02").Open()))
-					Assert.Equal("bob@example.com", entry.ReadToEnd());
 			}
 		}
 	}

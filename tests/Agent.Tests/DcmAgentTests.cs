@@ -33,8 +33,6 @@ namespace Agent.Tests
 		public class DeviceApiOfTheManager : AgentController
 		{
 			public readonly DeviceDTO Device = new DeviceDTO { DeviceId = Guid.NewGuid(), IPv4Address = IPAddress.Loopback };
-			/// <summary>The device's department-ID credential the Manager holds, if any.</summary>
-			public DeviceAuthInfoDto DeptId;
 
 			[Routable]
 			public DeviceDTO GetDevice(Guid i_deviceId) => i_deviceId == Device.DeviceId ? Device : null;
@@ -42,8 +40,6 @@ namespace Agent.Tests
 			[Routable]
 			public DeviceAuthInfoDto GetDeviceCredential(Guid i_deviceId, string i_protocol, DeviceAuthInfoDto.AccessPrivilege i_privilege)
 			{
-				if (i_protocol == "deptid")
-					return DeptId;
 				return i_protocol != "snmpv1" ? null : new DeviceAuthInfoDto { DeviceId = i_deviceId, Protocol = i_protocol, Privilege = i_privilege,
 					AuthData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "public" }) };
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -11,6 +12,8 @@ using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
+using Selnevel.BRIDEMEX.MC.Node.Storage;
+using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
@@ -46,6 +49,8 @@ namespace ManagerService.Tests
 				E2e = new ManagerAgentFixture($"\noverride {Table}.2.1.1 integer 1\noverride {Table}.3.1.1 octet_str \"ImportAddressBook\"\noverride {Table}.4.1.1 octet_str \"{Device.Url}active/ImportAddressBook\"\n"
 					+ $"override {Table}.2.1.2 integer 1\noverride {Table}.3.1.2 octet_str \"ExportAddressBook\"\noverride {Table}.4.1.2 octet_str \"{Device.Url}active/ExportAddressBook\"\n");
 				var manager = E2e.Manager;
+				// The running Manager's database (its DefaultConnection is |DataDirectory|app_data/manager.db), for the Manager's providers in this process.
+				AppDomain.CurrentDomain.SetData("DataDirectory", manager.Dir + "/");
 				var me = manager.Json(HttpMethod.Get, "api/v1/accounts/me");
 				me["anyRegion"] = true;
 				manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
@@ -121,8 +126,6 @@ namespace ManagerService.Tests
 		[Fact]
 		public void DeliveryTaskFromTheManagerSendsTheSetsBookToThePrinter()
 		{
-			// The running Manager's database (its DefaultConnection is |DataDirectory|app_data/manager.db).
-			AppDomain.CurrentDomain.SetData("DataDirectory", Manager.Dir + "/");
 			var set = new AddressBookSet { Name = "delivered" };
 			using (var provider = new PrinterAbmProvider())
 			{
@@ -146,8 +149,8 @@ namespace ManagerService.Tests
 		}
 
 		/// <summary>
-		/// A backup task started from the Manager for the printer: the Agent exports the book from the stand-in and the Manager
-		/// keeps it among the printer's backups.
+		/// A backup task started from the Manager for the printer: the Agent exports the book from the stand-in (SwA) and the
+		/// Manager keeps it among the printer's backups, where its export gives the book back.
 		/// </summary>
 		[Fact]
 		public void BackupTaskFromTheManagerKeepsThePrintersAddressBookAmongItsBackups()
@@ -157,10 +160,15 @@ namespace ManagerService.Tests
 			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets",
 				new { scheduledTaskAndTargets = new { scheduledTask = task, targets = new { D = new[] { m_abm.DeviceId } } }, regionIds = new[] { Guid.Empty } });
 
-			JToken backups = null;
-			for (int i = 0; i < 90 && !(backups?.Count() > 0); i++, Thread.Sleep(1000))
-				backups = Manager.Json(HttpMethod.Post, $"api/v1/backups/abm/{m_abm.DeviceId}", new { });
-			Assert.Single(backups);
+			BackupStorageFile backup = null;
+			for (int i = 0; i < 90 && backup == null; i++, Thread.Sleep(1000))
+				using (var storage = new BackupStorageProvider())
+					backup = storage.GetLatestBackupFile(Guid.Parse(m_abm.DeviceId), "abm");
+			Assert.NotNull(backup);
+			var export = Manager.Send(HttpMethod.Get, "api/v1/backups/export/abm/" + backup.LogicalPath, i_cookie: Manager.Cookie).Content.ReadAsByteArrayAsync().Result;
+			using (var zip = new ZipArchive(new MemoryStream(export)))
+			using (var book = new StreamReader(zip.GetEntry("AddressBook02").Open()))
+				Assert.Equal("alice@example.com", book.ReadToEnd());
 		}
 	}
 }
