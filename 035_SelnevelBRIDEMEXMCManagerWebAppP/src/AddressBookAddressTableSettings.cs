@@ -68,25 +68,25 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
             // Whether the destination number and button name columns are used depends on the book
             // type and on useDstNumber.
             this.Table(
-                Column(a => a.DstNumber, X("addressbook.common.dstNumber"), false, AddrBookType.FAXList == bookType ||
-                                                                    (AddrBookType.Email == bookType && useDstNumber),
+                Column(a => a.DstNumber, X("addressbook.common.dstNumber"), false, AddrBookType.OneTouch == bookType ||
+                                                                    (AddrBookType.Normal == bookType && useDstNumber),
                     null, "dstNumber",
-                    Query(w => w.DstNumber, filter: Filter(FilterSettings.FilterType.Text))),
-                Column(a => a.ButtonName, X("address.commom.buttonName"), true, AddrBookType.FAXList == bookType,
+                    Query(w => w.DstNumber, Filter: Filter(FilterSettings.FilterType.String))),
+                Column(a => a.ButtonName, X("address.commom.buttonName"), true, AddrBookType.OneTouch == bookType,
                     null, "buttonName",
                     Query(w => w.ButtonName,
-                        filter: bookType == AddrBookType.FAXList ? Filter(FilterSettings.FilterType.Number) : null)),
-                Column(a => a.Address.Name, X("address.common.addressName"), AddrBookType.Email == bookType && useDstNumber, true,
+                        Filter: bookType == AddrBookType.OneTouch ? Filter(FilterSettings.FilterType.Number) : null)),
+                Column(a => a.Address.Name, X("address.common.addressName"), AddrBookType.Normal == bookType && useDstNumber, true,
                     null, "addressName",
-                    Query(w => w.Address.Name, filter: Filter(FilterSettings.FilterType.Number))),
+                    Query(w => w.Address.Name, Filter: Filter(FilterSettings.FilterType.Number))),
                 Column(a => a.Address.AddressType, X("address.common.addressType"), false, true,
                     null, "addressType",
                     Query(
                         w => w.Address.AddressType,
-                        filter: Filter(FilterSettings.FilterType.AutoComplete,
+                        Filter: Filter(FilterSettings.FilterType.Selection,
                             Param(X("address.common.addressType.email"), AddrType.Email.ToString()),
                             Param(X("address.common.addressType.fax"), AddrType.Fax.ToString()),
-                            Param(X("address.common.addressType.file"), AddrType.Folder.ToString()),
+                            Param(X("address.common.addressType.file"), AddrType.File.ToString()),
                             Param(X("address.common.addressType.ifax"), AddrType.IFax.ToString())
                         ))));
         }

@@ -170,7 +170,8 @@ namespace Manager.Tests
 
 		/// <summary>
 		/// The address tables as api/v1/tables serves them: the e-mail, fax and file tables list only their type's addresses,
-		/// filtered on the name column's key; a book's groups table (extras: book, type, numbers used) filtered on the group name.
+		/// filtered on the name column's key; a book's groups table (extras: book, type, numbers used) filtered on the group name,
+		/// and the book's addresses table (extras: type, book) on the address name.
 		/// </summary>
 		[Fact]
 		public void AddressTablesListEachTypeAndFilterOnTheNameColumn()
@@ -201,6 +202,8 @@ namespace Manager.Tests
 			var group = (AddressGroup)rows("AddressGroups", "groupName", $"{book.BookId}/Normal/false").Single();
 			Assert.Equal(tag + "group", group.Name);
 			Assert.Equal(4, group.AddressCounts);
+			Assert.Equal(new[] { tag + "fax", tag + "file", tag + "mail" },
+				rows("AddressGroup", "addressName", $"Normal/{book.BookId}").Cast<AddressInAddressBook>().Select(a => a.Address.Name).OrderBy(n => n));
 		}
 
 		/// <summary>
