@@ -3,7 +3,7 @@
 // 127.0.0.1 reads each request, plain text/xml or SOAP with Attachments (multipart/related), and
 // answers it from the address books it holds: an import stores the file under its target database
 // and code page and opens a job whose state getState reports; an export sends the stored file back
-// (as an attachment when the client speaks SwA).
+// as an attachment (SwA).
 namespace Stubs.AbmDevice
 {
     using System;
@@ -32,6 +32,16 @@ namespace Stubs.AbmDevice
         /// Import job states; job number n is entry n - 1.
         /// </summary>
         private readonly List<string> m_jobs = new List<string>();
+
+        /// <param name="i_port">The port the device serves on (80, where 057's SwaClientFactory sends plain HTTP), or 0 for a free one.</param>
+        public AbmDeviceService(int i_port = 0) : base(i_port)
+        {
+        }
+
+        /// <summary>
+        /// The address books held, by target database (e.g. AddressBook01): code page and file.
+        /// </summary>
+        public IDictionary<string, Tuple<string, byte[]>> Books => m_books;
 
         protected override void Handle(HttpListenerContext ctx)
         {
@@ -122,14 +132,7 @@ namespace Stubs.AbmDevice
                 string cid = "addressBookAttachment=" + Guid.NewGuid() + "@127.0.0.1";
                 string file = string.Format("<addressBookFile href=\"cid:{0}\" targetDatabase=\"{1}\" WCP=\"{2}\" />", cid, db, book.Item1);
                 string reply = Reply(NS_EXPORT, "exportAddressOnlyResponse", file);
-                if (swa)
-                {
-                    SendSwa(ctx, reply, Tuple.Create(cid, book.Item2));
-                }
-                else
-                {
-                    SendXml(ctx, reply);
-                }
+                SendSwa(ctx, reply, Tuple.Create(cid, book.Item2));
             }
             else
             {
