@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl;
+using Stubs.CpcaPrinter;
+using Stubs.DisDevice;
+using Xunit;
+
+namespace ManagerService.Tests
+{
+	/// <summary>
+	/// The running Manager and Agent (ManagerAgentFixture) with the stand-in printer answering SNMP (snmpd), CPCA
+	/// (its firmware) and DIS (its applications) on loopback, the Agent's CpcaUdpPort and DisDeviceUrl pointed at them.
+	/// The printer at 127.0.0.1 is discovered from the Manager once; the Manager then starts the inventory scan on it.
+	/// </summary>
+	public sealed class PrinterInventoryFixture : IDisposable
+	{
+		public readonly CpcaPrinter Cpca = new CpcaPrinter();
+		public readonly DisDeviceService Dis = new DisDeviceService(i_port: 0);
+		public readonly ManagerAgentFixture E2e;
+		public readonly Guid DeviceId;
+
+		public PrinterInventoryFixture()
+		{
+			// Attribute 1050 of the device object: one firmware (type Main, name "MAIN" in US-ASCII, localize 0, version 0x0102, revision 3).
+			Cpca.SetValue(101u, 1050, new byte[] { 0, 1, 4, 0, 3, 4, (byte)'M', (byte)'A', (byte)'I', (byte)'N', 0, 0, 1, 2, 0, 3 });
+			Dis.Add("0f1e2d3c-0000-1000-8000-00e000c4ae6f", "1.5.0", "Scan App", ApplicationStatusType.Started).licenseInfo =
+				new LicenseAppDeviceInfoType { licenseReqd = true, licenseStatus = LicenseStatusType.Installed };
+			var disPort = new Uri(Dis.Url).Port;
+			try
+			{
+				E2e = new ManagerAgentFixture(c => c.Replace("key=\"CpcaUdpPort\" value=\"47545\"", $"key=\"CpcaUdpPort\" value=\"{Cpca.UdpPort}\"")
+					.Replace("<appSettings>", $"<appSettings><add key=\"DisDeviceUrl\" value=\"http://{{0}}:{disPort}/dsl/device?version={{1}}\" />"));
+				var me = E2e.Manager.Json(HttpMethod.Get, "api/v1/accounts/me");
+				me["anyRegion"] = true;
+				E2e.Manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
+				E2e.Manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
+				E2e.Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
+				for (int i = 0; i < 60 && DeviceId == Guid.Empty; i++, Thread.Sleep(1000))
+					DeviceId = Devices().Select(d => (Guid)d["deviceId"]).FirstOrDefault();
+				Assert.NotEqual(Guid.Empty, DeviceId);
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		/// <summary>The Manager's devices of the agent, asked as the agent asks (signed with its key).</summary>
+		public JArray Devices() => JArray.Parse(E2e.Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: r =>
+		{
+			r.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
+			r.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+			r.Headers.TryAddWithoutValidation("Authorization", Selnevel.BRIDEMEX.MC.Commons.CryptUtils.AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, r.Method, r.Headers));
+		}).Content.ReadAsStringAsync().Result);
+
+		/// <summary>Asks the Manager until the answer passes the check (the Agent's posts come in their time).</summary>
+		public JToken WaitFor(string i_path, Func<JToken, bool> i_check, int i_seconds = 60)
+		{
+			JToken result = null;
+			for (int i = 0; i < i_seconds && !(result != null && i_check(result)); i++, Thread.Sleep(1000))
+				result = E2e.Manager.Json(HttpMethod.Get, i_path);
+			return result;
+		}
+
+		public void Dispose()
+		{
+			E2e?.Dispose();
+			Dis.Dispose();
+			Cpca.Dispose();
+		}
+	}
+
+	public class PrinterInventoryServiceTests : IClassFixture<PrinterInventoryFixture>
+	{
+		readonly PrinterInventoryFixture m_printer;
+		ManagerFixture Manager => m_printer.E2e.Manager;
+
+		public PrinterInventoryServiceTests(PrinterInventoryFixture i_printer)
+		{
+			m_printer = i_printer;
+		}
+
+		[Fact]
+		public void InventoryScanAfterDiscoveryBringsOptionsFirmwareAndApplicationsToTheManager()
+		{
+			var id = m_printer.DeviceId;
+			var options = m_printer.WaitFor("api/v1/plugin/printers/resources/OptionUnitDTO/" + id, r => r.Any());
+			Assert.Contains(options, o => (string)o["optionUnitDescription"] == "Stand-in Finisher");
+			var firmware = Assert.Single(Manager.Json(HttpMethod.Get, "api/v1/plugin/printers/resources/FirmwareDTO/" + id));
+			Assert.Equal(new[] { "MAIN", "01.02", "00.03" }, new[] { (string)firmware["name"], (string)firmware["version"], (string)firmware["revision"] });
+			var app = Assert.Single(Manager.Json(HttpMethod.Get, "api/v1/plugin/printers/resources/InstalledApplication/" + id));
+			Assert.Equal("Scan App", (string)app["application"]["name"]);
+		}
+	}
+}
