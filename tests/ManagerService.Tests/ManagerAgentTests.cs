@@ -30,6 +30,7 @@ namespace ManagerService.Tests
 		public readonly string AgentId;
 		public readonly string AgentUrl;
 		public readonly byte[] AgentKey;
+		public readonly int SnmpPort;
 		readonly Process m_agent, m_snmpd;
 
 		public ManagerAgentFixture() : this(c => c) { }
@@ -55,7 +56,7 @@ namespace ManagerService.Tests
 				AgentDir = Path.Combine(Config, "agent");
 				Copy(output, AgentDir);
 				File.WriteAllText(Path.Combine(AgentDir, "key.txt"), (string)Manager.Json(HttpMethod.Get, $"api/v1/agents/{AgentId}/activation"));
-				int snmpPort = ManagerFixture.FreePort();
+				int snmpPort = SnmpPort = ManagerFixture.FreePort();
 				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
 				File.WriteAllText(agentConfig, i_agentConfig(File.ReadAllText(agentConfig)).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\""));
 				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));

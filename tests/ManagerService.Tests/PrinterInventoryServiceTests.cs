@@ -1,9 +1,13 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl;
+using Selnevel.PelneNex.Protocol.Snmp.Smop;
 using Stubs.CpcaPrinter;
 using Stubs.DisDevice;
 using Xunit;
@@ -41,6 +45,10 @@ namespace ManagerService.Tests
 				for (int i = 0; i < 60 && DeviceId == Guid.Empty; i++, Thread.Sleep(1000))
 					DeviceId = Devices().Select(d => (Guid)d["deviceId"]).FirstOrDefault();
 				Assert.NotEqual(Guid.Empty, DeviceId);
+				// Discovery stores the read credential it found; the write one (the "private" community) is stored
+				// through the Manager's credentials route as an agent stores one (no part holds the user's page for it).
+				Assert.True(E2e.Manager.Send(HttpMethod.Post, "api/v1/devices/credentials", new { deviceId = DeviceId, protocol = "snmpv1", privilege = 1,
+					authData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "private" }) }, i_sign: Sign).IsSuccessStatusCode);
 			}
 			catch
 			{
@@ -49,13 +57,27 @@ namespace ManagerService.Tests
 			}
 		}
 
-		/// <summary>The Manager's devices of the agent, asked as the agent asks (signed with its key).</summary>
-		public JArray Devices() => JArray.Parse(E2e.Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: r =>
+		/// <summary>Signs a request with the agent's key, as the agent signs its own.</summary>
+		void Sign(HttpRequestMessage i_request)
 		{
-			r.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
-			r.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-			r.Headers.TryAddWithoutValidation("Authorization", Selnevel.BRIDEMEX.MC.Commons.CryptUtils.AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, r.Method, r.Headers));
-		}).Content.ReadAsStringAsync().Result);
+			i_request.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
+			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+			i_request.Headers.TryAddWithoutValidation("Authorization", Selnevel.BRIDEMEX.MC.Commons.CryptUtils.AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, i_request.Method, i_request.Headers));
+		}
+
+		/// <summary>The Manager's devices of the agent, asked as the agent asks.</summary>
+		public JArray Devices() => JArray.Parse(E2e.Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result);
+
+		/// <summary>A value of the stand-in printer, read over SNMP as the Agent reads it.</summary>
+		public string Snmp(string i_oid)
+		{
+			Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT = E2e.SnmpPort;
+			var parameters = new SnmpV1Parameters { Timeout = 1000, Retries = 1 };
+			parameters.AddCommunityNames("public");
+			var request = new SmopRequest();
+			request.Gets.Add(new RequestOid("value", i_oid));
+			return request.GetResponse(IPAddress.Loopback, parameters).GetOid("value").GetValueAsString();
+		}
 
 		/// <summary>Asks the Manager until the answer passes the check (the Agent's posts come in their time).</summary>
 		public JToken WaitFor(string i_path, Func<JToken, bool> i_check, int i_seconds = 60)
@@ -94,6 +116,39 @@ namespace ManagerService.Tests
 			Assert.Equal(new[] { "MAIN", "01.02", "00.03" }, new[] { (string)firmware["name"], (string)firmware["version"], (string)firmware["revision"] });
 			var app = Assert.Single(Manager.Json(HttpMethod.Get, "api/v1/plugin/printers/resources/InstalledApplication/" + id));
 			Assert.Equal("Scan App", (string)app["application"]["name"]);
+		}
+
+		[Fact]
+		public void RestartStartedOnTheManagerResetsThePrinterOverSnmp()
+		{
+			// A one-time PrinterPower task for the printer, starting now: the Manager runs it at once on the printer's agent.
+			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", new
+			{
+				scheduledTaskAndTargets = new
+				{
+					scheduledTask = new { ownerClass = "PrinterPower", name = "restart", target = "Device", useTargetTZ = false, contents = "{\"action\":\"Restart\"}",
+						schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" } },
+					targets = new { D = new[] { m_printer.DeviceId } }
+				},
+				regionIds = new[] { Guid.Empty }
+			});
+			string reset = null;
+			for (int i = 0; i < 60 && reset != "4"; i++, Thread.Sleep(1000))
+				reset = m_printer.Snmp("1.3.6.1.2.1.43.5.1.1.3.1");
+			// prtGeneralReset: powerCycleReset(4).
+			Assert.Equal("4", reset);
+		}
+
+		[Fact]
+		public void PrintCounterPanelAnswersThroughTheDashboardRoute()
+		{
+			var response = Manager.Send(HttpMethod.Post, "api/v1/dashboards/dashboard/data", new { dataClassNamePrefix = "PrintCounterPanel",
+				settings = "{\"deviceGroupId\":\"" + Guid.Empty + "\",\"printCounterType\":\"ColorVsWhiteBlack\",\"frequency\":\"Daily\"}" },
+				Manager.Cookie, r => r.Headers.Add("Accept-Language", "en"));
+			// The panel's data is a JSON text: one entry a day up to today, each with its color and black-and-white pages.
+			var days = JArray.Parse(JToken.Parse(response.Content.ReadAsStringAsync().Result).ToString());
+			Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), (string)days.Last["name"]);
+			Assert.Equal(new[] { "Color", "Black & white" }, days.Last["series"].Select(v => (string)v["name"]));
 		}
 	}
 }
