@@ -88,7 +88,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Cpca
             return (GetAttribute(i_addr, i_retries, CpcaAtt01071_DeviceNumber.ID) as CpcaAtt01071_DeviceNumber)?.Value;
         }
 
-        /// <summary>The firmware of the device (attribute 1050); empty when the device does not answer.</summary>
+        /// <summary>The firmware of the device (attribute 1050); null when the device does not answer (the scan then reads the product version).</summary>
         public static List<FirmwareDto> GetVersionInfo(IPAddress i_addr, int i_timeout, int i_retries)
         {
             var list = new List<FirmwareDto>();
@@ -100,7 +100,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Cpca
                 firmware.Revision = firmware.FormatVersion(versions[i].Revision);
                 list.Add(firmware);
             }
-            return list;
+            return versions == null ? null : list;
         }
 
         /// <summary>True when the device's supported operations (attribute 1001) hold the operation as ready.</summary>
