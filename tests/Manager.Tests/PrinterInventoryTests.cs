@@ -4,10 +4,8 @@ using System.Net;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
-using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Controllers;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Xunit;
 
@@ -42,20 +40,6 @@ namespace Manager.Tests
 				var start = provider.GetAgentNotifications().Single(n => n.AgentId == agent.AgentId && n.Operation == "Start");
 				Assert.Equal(new[] { "\"DeviceAttributeUpdate\"", JsonConvert.SerializeObject(instance.InstanceId.ToString()) }, start.Arguments);
 			}
-		}
-
-		[Fact]
-		public void SuppliesOfTheStatusReportAreListedByThePrintersApi()
-		{
-			var id = PrinterPluginTests.AddPrinter("SN0062", "127.0.0.62");
-			var status = new PrinterStatusDto { Status = DevStatus.Up, PrtMarkerLifeCount = 12345,
-				Supplies = { new MarkerSuppliesDto { PrtMarkerSuppliesMarkerIndex = 1, PrtMarkerSuppliesColorantIndex = 1, PrtMarkerSuppliesClass = 3, PrtMarkerSuppliesType = 3,
-					PrtMarkerSuppliesMaxCapacity = 100, PrtMarkerSuppliesLevel = 45, PrtMarkerSuppliesDescription = "Cyan Toner" } } };
-			TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Status", Result = JsonConvert.SerializeObject(
-				new DeviceStatusDTO { Mixer = PrinterStatusDto.MixerName, ReceivedDate = DateTime.UtcNow, StatusJson = JsonConvert.SerializeObject(status) }) });
-
-			var supply = new PrintersController().GetSupplyInfos(id).Single();
-			Assert.Equal(new object[] { "Cyan Toner", "toner", 450 }, new object[] { supply.Name, supply.Type, supply.PerMille });
 		}
 	}
 }

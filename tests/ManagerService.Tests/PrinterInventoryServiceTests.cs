@@ -49,6 +49,8 @@ namespace ManagerService.Tests
 				// through the Manager's credentials route as an agent stores one (no part holds the user's page for it).
 				Assert.True(E2e.Manager.Send(HttpMethod.Post, "api/v1/devices/credentials", new { deviceId = DeviceId, protocol = "snmpv1", privilege = 1,
 					authData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "private" }) }, i_sign: Sign).IsSuccessStatusCode);
+				// The status monitor's cycle in minutes (10 by default): its posts bring the supplies.
+				E2e.Manager.Json(HttpMethod.Post, "api/v1/localconfigs/PrinterStatus/interval", "1");
 			}
 			catch
 			{
@@ -137,6 +139,13 @@ namespace ManagerService.Tests
 				reset = m_printer.Snmp("1.3.6.1.2.1.43.5.1.1.3.1");
 			// prtGeneralReset: powerCycleReset(4).
 			Assert.Equal("4", reset);
+		}
+
+		[Fact]
+		public void SuppliesOfTheStatusMonitorAreListedByThePrintersApi()
+		{
+			var supplies = m_printer.WaitFor("api/v1/plugin/printers/suppliesinfo/" + m_printer.DeviceId, r => r.Any(), 150);
+			Assert.Equal(new[] { "Black Toner:800", "Cyan Toner:450" }, supplies.Select(y => y["name"] + ":" + y["permille"]).OrderBy(n => n));
 		}
 
 		[Fact]

@@ -119,7 +119,8 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.DeviceAPI
         [Routable]
         public DevStatus GetDevicePowerState(Guid i_deviceId)
         {
-            return m_powerStates.TryGetValue(i_deviceId, out DevStatus state) ? state : default(DevStatus);
+            // A device no power message has told of is Unknown (default(DevStatus) is Down, which the status monitor skips).
+            return m_powerStates.TryGetValue(i_deviceId, out DevStatus state) ? state : DevStatus.Unknown;
         }
 
         [Routable]
