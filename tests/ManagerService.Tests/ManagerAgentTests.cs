@@ -30,6 +30,7 @@ namespace ManagerService.Tests
 		public readonly string AgentId;
 		public readonly string AgentUrl;
 		public readonly byte[] AgentKey;
+		public readonly int SnmpPort;
 		readonly Process m_agent, m_snmpd;
 
 		public ManagerAgentFixture() : this((fixture, file, text) => text) { }
@@ -56,7 +57,7 @@ namespace ManagerService.Tests
 				AgentDir = Path.Combine(Config, "agent");
 				Copy(output, AgentDir);
 				File.WriteAllText(Path.Combine(AgentDir, "key.txt"), (string)Manager.Json(HttpMethod.Get, $"api/v1/agents/{AgentId}/activation"));
-				int snmpPort = ManagerFixture.FreePort();
+				int snmpPort = SnmpPort = ManagerFixture.FreePort();
 				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
 				File.WriteAllText(agentConfig, i_edit(this, "agent", File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\"")));
 				File.WriteAllText(Path.Combine(Config, "snmpd.conf"), i_edit(this, "snmpd", File.ReadAllText(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"))));
