@@ -18,14 +18,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
             DataFrom<PrinterDamProvider>(GetDatFun);
             // Caution is first here so licence problems stand out when choosing what to install;
             // its query uses a name because it has no entity column to filter on.
-            Table(Column(appWithCaution => appWithCaution.Caution, X("application.status"), name: "caution",
-                                                                  query: Query(nameof(ApplicationWithCaution.Caution))),
-                    Column(appWithCaution => appWithCaution.Application.Name, X("application.name"), name: "applicationName", query: Query<string>(ApplicationEntity => ApplicationEntity.Name)),
-                    Column(appWithCaution => appWithCaution.Application.Type, X("application.type"), name: "applicationType",
-                               query: Query<string>(ApplicationEntity => ApplicationEntity.Type) as QuerySettings),
-                    Column(appWithCaution => appWithCaution.Application.Vendor, X("application.vendor"), query: Query<string>(ApplicationEntity => ApplicationEntity.Vendor)),
+            Table(Column(appWithCaution => appWithCaution.Caution, X("application.status"), Id: "caution",
+                                                                  Query: Query(nameof(ApplicationWithCaution.Caution))),
+                    Column(appWithCaution => appWithCaution.Application.Name, X("application.name"), Id: "applicationName", Query: Query<string>(ApplicationEntity => ApplicationEntity.Name)),
+                    Column(appWithCaution => appWithCaution.Application.Type, X("application.type"), Id: "applicationType",
+                               Query: Query<string>(ApplicationEntity => ApplicationEntity.Type) as QuerySettings),
+                    Column(appWithCaution => appWithCaution.Application.Vendor, X("application.vendor"), Query: Query<string>(ApplicationEntity => ApplicationEntity.Vendor)),
                     Column(appWithCaution => appWithCaution.Application.Version, X("application.version")),
-                    Column(appWithCaution => appWithCaution.Application.FileName, X("application.filename"), query: Query<string>(ApplicationEntity => ApplicationEntity.FileName))
+                    Column(appWithCaution => appWithCaution.Application.FileName, X("application.filename"), Query: Query<string>(ApplicationEntity => ApplicationEntity.FileName))
                     );
         }
 

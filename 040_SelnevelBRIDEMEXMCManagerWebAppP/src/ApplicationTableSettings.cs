@@ -40,14 +40,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
                         var matchLicenses = licensesForApp.Where(l => l.ApplicationId == app.Id);
                         var releaseLicenses = matchLicenses.Where(l => l.Active);
 
-                        // No licence for the application gives NoApplicable, licences that are all
-                        // inactive give NoLicense, and any active one gives NoCaution.
+                        // No licence for the application gives RelatedLicenseNotFound, licences that are all
+                        // inactive give ActiveLicenseNotFound, and any active one gives None.
                         return new ApplicationWithCaution()
                         {
                             Application = app,
-                            Caution = (!matchLicenses.Any()) ? ApplicationWithCaution.CautionType.NoApplicable
-                                      : (!releaseLicenses.Any()) ? ApplicationWithCaution.CautionType.NoLicense
-                                      : ApplicationWithCaution.CautionType.NoCaution,
+                            Caution = (!matchLicenses.Any()) ? ApplicationWithCaution.CautionType.RelatedLicenseNotFound
+                                      : (!releaseLicenses.Any()) ? ApplicationWithCaution.CautionType.ActiveLicenseNotFound
+                                      : ApplicationWithCaution.CautionType.None,
                             LogicalPath = app.GetLogicalPath()
                         };
                     });
@@ -64,18 +64,18 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
                 }
             };
             DataFrom<PrinterDamProvider>(GetDatFun);
-            // The download and delete columns set removeText so the client can show a button in
+            // The download and delete columns are Clickable so the client can show a button in
             // place of the file name or id.
-            Table(Column(appWithCaution => appWithCaution.Application.Name, X("application.name"), name: "applicationName", query: Query<string>(ApplicationEntity => ApplicationEntity.Name)),
-                    Column(appWithCaution => appWithCaution.Application.Id, X("application.id"), query: Query<Guid>(ApplicationEntity => ApplicationEntity.ApplicationId)),
-                    Column(appWithCaution => appWithCaution.Caution, X("application.status"), name: "caution",
-                                                                   query: Query(nameof(ApplicationWithCaution.Caution))),
-                    Column(appWithCaution => appWithCaution.Application.Type, X("application.type"), name: "applicationType",
-                               query: Query<string>(ApplicationEntity => ApplicationEntity.Type) as QuerySettings),
-                    Column(appWithCaution => appWithCaution.Application.Vendor, X("application.vendor"), query: Query<string>(ApplicationEntity => ApplicationEntity.Vendor)),
+            Table(Column(appWithCaution => appWithCaution.Application.Name, X("application.name"), Id: "applicationName", Query: Query<string>(ApplicationEntity => ApplicationEntity.Name)),
+                    Column(appWithCaution => appWithCaution.Application.Id, X("application.id"), Query: Query<Guid>(ApplicationEntity => ApplicationEntity.ApplicationId)),
+                    Column(appWithCaution => appWithCaution.Caution, X("application.status"), Id: "caution",
+                                                                   Query: Query(nameof(ApplicationWithCaution.Caution))),
+                    Column(appWithCaution => appWithCaution.Application.Type, X("application.type"), Id: "applicationType",
+                               Query: Query<string>(ApplicationEntity => ApplicationEntity.Type) as QuerySettings),
+                    Column(appWithCaution => appWithCaution.Application.Vendor, X("application.vendor"), Query: Query<string>(ApplicationEntity => ApplicationEntity.Vendor)),
                     Column(appWithCaution => appWithCaution.Application.Version, X("application.version")),
-                    Column(appWithCaution => appWithCaution.Application.FileName, X("application.filename"), removeText: true, query: Query<string>(ApplicationEntity => ApplicationEntity.FileName), name: "downloadApplication"),
-                    Column(appWithCaution => appWithCaution.Application.Id, X("application.delete"), removeText: true, name: "deleteBtn")
+                    Column(appWithCaution => appWithCaution.Application.FileName, X("application.filename"), Clickable: true, Query: Query<string>(ApplicationEntity => ApplicationEntity.FileName), Id: "downloadApplication"),
+                    Column(appWithCaution => appWithCaution.Application.Id, X("application.delete"), Clickable: true, Id: "deleteBtn")
                     );
         }
     }

@@ -32,7 +32,10 @@ namespace ManagerService.Tests
 		public readonly byte[] AgentKey;
 		readonly Process m_agent, m_snmpd;
 
-		public ManagerAgentFixture()
+		public ManagerAgentFixture() : this(c => c) { }
+
+		/// <summary>i_agentConfig edits the Agent's copied exe config (device ports) before its start.</summary>
+		internal ManagerAgentFixture(Func<string, string> i_agentConfig)
 		{
 			int managerHttps = ManagerFixture.FreePort(), agentHttps = ManagerFixture.FreePort();
 			Directory.CreateDirectory(Path.Combine(Config, ".mono/httplistener"));
@@ -54,7 +57,7 @@ namespace ManagerService.Tests
 				File.WriteAllText(Path.Combine(AgentDir, "key.txt"), (string)Manager.Json(HttpMethod.Get, $"api/v1/agents/{AgentId}/activation"));
 				int snmpPort = ManagerFixture.FreePort();
 				var agentConfig = Path.Combine(AgentDir, "mcagent.exe.config");
-				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\""));
+				File.WriteAllText(agentConfig, i_agentConfig(File.ReadAllText(agentConfig)).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\""));
 				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
 				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{snmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
