@@ -39,7 +39,8 @@ namespace Stubs.DisDevice
 
         public InstalledApplicationType Add(string i_id, string i_version, string i_name, DslStatus i_status)
         {
-            var app = new InstalledApplicationType { appDevInfo = new ApplicationDeviceInfoType { id = i_id, version = i_version, name = i_name, status = i_status, appType = Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl.MEAPApplicationCategoryType.Normal } };
+            var app = new InstalledApplicationType { appDevInfo = new ApplicationDeviceInfoType { id = i_id, version = i_version, name = i_name, status = i_status, appType = Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl.MEAPApplicationCategoryType.Normal },
+                licenseInfo = new LicenseAppDeviceInfoType { licenseReqd = true, licenseStatus = LicenseStatusType.Installed } };
             lock (Installed) Installed.Add(app);
             return app;
         }

@@ -10,7 +10,9 @@ using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.DTO.MA;
 using Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl;
+using DslStatus = Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl.ApplicationStatusType;
 using Stubs.DisDevice;
 using Xunit;
 
@@ -35,7 +37,7 @@ namespace ManagerService.Tests
 		{
 			int snmpPort = ManagerFixture.FreePort(), disPort = ManagerFixture.FreePort(), cpcaPort = ManagerFixture.FreePort();
 			Printer = new DisDeviceService("7654321", disPort);
-			Printer.Add("e7654b49-3e65-4cd5-9d29-c4a5a436061a", "1.0", "Sign-in", ApplicationStatusType.Started);
+			Printer.Add("e7654b49-3e65-4cd5-9d29-c4a5a436061a", "1.0", "Sign-in", DslStatus.Started);
 			Directory.CreateDirectory(m_dir);
 			var root = AppDomain.CurrentDomain.BaseDirectory;
 			while (!Directory.Exists(Path.Combine(root, "stubs/snmpd")))
@@ -57,6 +59,8 @@ namespace ManagerService.Tests
 				me["anyRegion"] = true;
 				manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
 				manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
+				// The scheme the printer downloads packages and licences by, as the application settings store it (a JSON value).
+				manager.Json(HttpMethod.Post, "api/v1/localconfigs/ApplicationManagement/dam-schema", "\"http\"");
 				manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 				// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).
 				Action<HttpRequestMessage> sign = r =>
@@ -112,7 +116,8 @@ namespace ManagerService.Tests
 
 		JToken Upload(string i_action, string i_fileName, byte[] i_content)
 		{
-			var upload = new MultipartFormDataContent { { new ByteArrayContent(i_content), "file", i_fileName } };
+			// The form field named as the file: FileReceiver takes the field's name before its file name.
+			var upload = new MultipartFormDataContent { { new ByteArrayContent(i_content), i_fileName, i_fileName } };
 			var response = Manager.Send(HttpMethod.Post, $"api/v1/storages/dam/{i_fileName}?action={i_action}", null, Manager.Cookie, r => r.Content = upload);
 			return JToken.Parse(response.Content.ReadAsStringAsync().Result);
 		}
@@ -139,6 +144,34 @@ namespace ManagerService.Tests
 			return subtask;
 		}
 
+		/// <summary>
+		/// An uploaded licence set active, as the licence table's activation switch does: its controller is not in the code,
+		/// so the switch is done on the Manager's database.
+		/// </summary>
+		void Activate(Guid i_fileId)
+		{
+			using (var db = new System.Data.SQLite.SQLiteConnection($"Data Source={Manager.Dir}/app_data/manager.db;BinaryGUID=False"))
+			using (var command = db.CreateCommand())
+			{
+				db.Open();
+				command.CommandText = "UPDATE [PRN_DAM_Licenses] SET [Active] = 1 WHERE [FileId] = @id";
+				command.Parameters.AddWithValue("@id", i_fileId.ToString());
+				Assert.Equal(1, command.ExecuteNonQuery());
+			}
+		}
+
+		Guid UploadLicence(string i_appId)
+		{
+			var fileId = Guid.NewGuid();
+			var licence = $"LicenseFile-Id: {fileId}\nLicenseFile-Version: 1\nSerial-No: SN123\nApplication-Id: {i_appId}\nLicense-Category: Product\n";
+			Assert.Contains(fileId.ToString(), Upload("License", "app.lic", Encoding.UTF8.GetBytes(licence)).ToString());
+			return fileId;
+		}
+
+		JToken Table(string i_name) => Manager.Json(HttpMethod.Post, $"api/v1/tables/{i_name}/query", new { });
+
+		DslStatus Status(string i_appId) => m_dam.Printer.Installed.Single(a => a.appDevInfo.id == i_appId).appDevInfo.status;
+
 		[Fact]
 		public void ApplicationIsInstalledStartedStoppedAndUninstalledFromTheManager()
 		{
@@ -147,12 +180,53 @@ namespace ManagerService.Tests
 			using (var manifest = new StreamWriter(zip.CreateEntry("META-INF/MANIFEST.MF").Open()))
 				manifest.Write($"Application-Id: {AppId}\r\nBundle-Name: Scan App\r\nBundle-Version: 1.2.0\r\nBundle-Vendor: Stand-in\r\n");
 			Assert.Contains(AppId, Upload("Application", "scan.jar", package.ToArray()).ToString());
-			var licence = $"LicenseFile-Id: {Guid.NewGuid()}\nLicenseFile-Version: 1\nSerial-No: SN123\nApplication-Id: {AppId}\nLicense-Category: Product\n";
-			var uploaded = Upload("License", "scan.lic", Encoding.UTF8.GetBytes(licence));
-			Assert.Contains(AppId, uploaded.ToString());
+			var licence = UploadLicence(AppId);
+			// The application table shows it waiting for an active licence; the licence table lists the licence with its application.
+			Assert.Equal(2, (int)Table("Application")["data"].Single(a => (string)a["application"]["id"] == AppId)["caution"]); // ActiveLicenseNotFound
+			Assert.Equal("Scan App", (string)Table("License")["data"].Single(l => (string)l["fileId"] == licence.ToString())["applicationName"]);
+			Activate(licence);
 
 			var install = RunTask("DamApplicationInstall", new { targetSelection = true, applicationSettings = new[] { new { id = AppId, version = "1.2.0", needStart = true } } });
 			Assert.Equal("COMPLETED", (string)install["status"]);
+			Assert.Equal(DslStatus.Started, Status(AppId));
+			Assert.Contains("Scan App", JToken.Parse((string)JToken.Parse((string)install["result"])["detail"]).ToString());
+			// The Agent's rescan after the change: the Manager's inventory lists the application.
+			Assert.True(DamServiceFixture.WaitFor(() => m_dam.Applications().Any(a => (string)a["application"]["id"] == AppId)));
+
+			var app = new[] { new StartStopApplicationDto { Id = Guid.Parse(AppId), Versions = new[] { "all" }, Type = ApplicationDto.ApplicationType.Application } };
+			Assert.Equal("COMPLETED", (string)RunTask("DamApplicationStop", new { targetSelection = true, startStopApplications = app })["status"]);
+			Assert.Equal(DslStatus.Installed, Status(AppId));
+			Assert.Equal("COMPLETED", (string)RunTask("DamApplicationStart", new { targetSelection = true, startStopApplications = app })["status"]);
+			Assert.Equal(DslStatus.Started, Status(AppId));
+
+			var uninstall = RunTask("DamApplicationUninstall", new { targetSelection = true,
+				applicationSettings = new[] { new InstalledApplicationDto { Id = AppId, Version = "1.2.0", Type = ApplicationDto.ApplicationType.Application } } });
+			Assert.Equal("COMPLETED", (string)uninstall["status"]);
+			Assert.DoesNotContain(m_dam.Printer.Installed, a => a.appDevInfo.id == AppId);
+		}
+
+		[Fact]
+		public void LicenceIsDistributedToTheApplicationOnThePrinter()
+		{
+			const string printApp = "5d0c7a31-2b8e-4f6a-a1c4-7e9b0d2f6a13";
+			m_dam.Printer.Add(printApp, "2.0", "Print App", DslStatus.Started);
+			var licence = UploadLicence(printApp);
+			Activate(licence);
+
+			var distribute = RunTask("DamLicenseDistribute", new { targetSelection = true, licenseIds = new[] { licence.ToString() } });
+
+			Assert.Equal("COMPLETED", (string)distribute["status"]);
+			Assert.Contains(licence.ToString(), m_dam.Printer.Licenses[printApp]);
+			Assert.Equal("app.lic", (string)JArray.Parse((string)JToken.Parse((string)distribute["result"])["detail"]).Single()["licenseFileName"]);
+		}
+
+		[Fact]
+		public void SmsPasswordIsChangedOnThePrinter()
+		{
+			var change = RunTask("DamChangeSmsPassword", new ChangeSmsPasswordDto { _CurrentPassword = "7654321", _NewPassword = "Sms-Pass-2" });
+
+			Assert.Equal("COMPLETED", (string)change["status"]);
+			Assert.Equal("Sms-Pass-2", m_dam.Printer.SmsPassword);
 		}
 	}
 }
