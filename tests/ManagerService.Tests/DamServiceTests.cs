@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.DTO.MA;
-using Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl;
 using DslStatus = Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl.ApplicationStatusType;
 using Stubs.DisDevice;
 using Xunit;
@@ -203,6 +202,8 @@ namespace ManagerService.Tests
 				applicationSettings = new[] { new InstalledApplicationDto { Id = AppId, Version = "1.2.0", Type = ApplicationDto.ApplicationType.Application } } });
 			Assert.Equal("COMPLETED", (string)uninstall["status"]);
 			Assert.DoesNotContain(m_dam.Printer.Installed, a => a.appDevInfo.id == AppId);
+			// The licence the printer gave back is kept for a transfer.
+			Assert.Contains(Table("UninstalledLicense")["data"], l => (string)l["applicationId"] == AppId);
 		}
 
 		[Fact]

@@ -66,6 +66,8 @@ namespace ManagerService.Tests
 				m_snmpd.BeginErrorReadLine();
 
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
+				// The provider keeps the file it read first; a second fixture in this process reads its own agent's file.
+				typeof(JsonConfigProvider).GetField("s_configs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 				JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
 				AgentKey = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
