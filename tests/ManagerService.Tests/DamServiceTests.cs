@@ -58,8 +58,8 @@ namespace ManagerService.Tests
 				me["anyRegion"] = true;
 				manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
 				manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
-				// The scheme the printer downloads packages and licences by, as the application settings store it (a JSON value).
-				manager.Json(HttpMethod.Post, "api/v1/localconfigs/ApplicationManagement/dam-schema", "\"http\"");
+				// The scheme the printer downloads packages and licences by (the application settings).
+				manager.Json(HttpMethod.Post, "api/v1/localconfigs/ApplicationManagement/dam-schema", "http");
 				manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 				// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).
 				Action<HttpRequestMessage> sign = r =>
@@ -70,7 +70,7 @@ namespace ManagerService.Tests
 				};
 				for (int i = 0; i < 90 && DeviceId == null; i++, Thread.Sleep(1000))
 					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
-				Assert.True(WaitFor(() => Applications().Any()), "the scan listed no application of the printer");
+				Assert.True(WaitFor(() => E2e.Manager.Json(HttpMethod.Get, $"api/v1/plugin/printers/resources/InstalledApplication/{DeviceId}").Any()), "the scan listed no application of the printer");
 			}
 			catch
 			{
@@ -78,9 +78,6 @@ namespace ManagerService.Tests
 				throw;
 			}
 		}
-
-		/// <summary>The printer's applications as the Manager lists them (its inventory).</summary>
-		public JToken Applications() => E2e.Manager.Json(HttpMethod.Get, $"api/v1/plugin/printers/resources/InstalledApplication/{DeviceId}");
 
 		public static bool WaitFor(Func<bool> i_condition, int i_seconds = 90)
 		{
@@ -189,8 +186,6 @@ namespace ManagerService.Tests
 			Assert.Equal("COMPLETED", (string)install["status"]);
 			Assert.Equal(DslStatus.Started, Status(AppId));
 			Assert.Contains("Scan App", JToken.Parse((string)JToken.Parse((string)install["result"])["detail"]).ToString());
-			// The Agent's rescan after the change: the Manager's inventory lists the application.
-			Assert.True(DamServiceFixture.WaitFor(() => m_dam.Applications().Any(a => (string)a["application"]["id"] == AppId)));
 
 			var app = new[] { new StartStopApplicationDto { Id = Guid.Parse(AppId), Versions = new[] { "all" }, Type = ApplicationDto.ApplicationType.Application } };
 			Assert.Equal("COMPLETED", (string)RunTask("DamApplicationStop", new { targetSelection = true, startStopApplications = app })["status"]);

@@ -92,7 +92,13 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI
             // Each arg becomes its own path segment, so two args "a","b" give ".../{name}/a/b". An
             // empty array leaves a trailing slash.
             var path = string.Format(PathGetTaskConfig, klass, instanceId, name, string.Join("/", args));
-            return this.GetObjectOf<string>(path);
+            // The callers decode the answer themselves: it goes to them as the JSON the Manager sent.
+            var client = s_clientPool.Acquire();
+            using (var response = client.GetAsync(path).Result)
+            {
+                s_clientPool.Release(client);
+                return response.IsSuccessStatusCode ? response.Content.ReadAsStringAsync().Result : null;
+            }
         }
 
         private const string PathGetTaskConfig = "v1/tasks/config/{0}/{1}/{2}/{3}";
