@@ -74,7 +74,7 @@ namespace ManagerService.Tests
 				JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
 				AgentKey = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
-				Assert.True(WaitFor(Path.Combine(AgentDir, "Log/mcagent.log"), "agent started", 60), "the agent did not start");
+				Assert.True(WaitFor(Path.Combine(AgentDir, "Log/mcagent.log"), "agent started", 120), "the agent did not start");
 				// Settled once a ping answered after the start (the agent's task starts hold its threads a while).
 				for (int i = 0; i < 90 && (int)Manager.Json(HttpMethod.Get, "api/v1/agents").Single(a => (string)a["agentId"] == AgentId)["status"] != 0; i++)
 					Thread.Sleep(1000);

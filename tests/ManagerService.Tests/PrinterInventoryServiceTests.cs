@@ -144,7 +144,7 @@ namespace ManagerService.Tests
 		[Fact]
 		public void SuppliesOfTheStatusMonitorAreListedByThePrintersApi()
 		{
-			var supplies = m_printer.WaitFor("api/v1/plugin/printers/suppliesinfo/" + m_printer.DeviceId, r => r.Any(), 150);
+			var supplies = m_printer.WaitFor("api/v1/plugin/printers/suppliesinfo/" + m_printer.DeviceId, r => r.Count() >= 2, 150);
 			Assert.Equal(new[] { "Black Toner:800", "Cyan Toner:450" }, supplies.Select(y => y["name"] + ":" + y["permille"]).OrderBy(n => n));
 		}
 
