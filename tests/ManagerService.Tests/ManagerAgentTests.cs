@@ -30,7 +30,9 @@ namespace ManagerService.Tests
 		public readonly string AgentId;
 		public readonly string AgentUrl;
 		public readonly byte[] AgentKey;
-		readonly Process m_agent, m_snmpd;
+		readonly Process m_agent;
+		Process m_snmpd;
+		ProcessStartInfo m_snmpdStart;
 
 		public ManagerAgentFixture()
 		{
@@ -58,9 +60,8 @@ namespace ManagerService.Tests
 				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
 				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{snmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
-				m_snmpd = Process.Start(snmpd);
-				m_snmpd.BeginOutputReadLine();
-				m_snmpd.BeginErrorReadLine();
+				m_snmpdStart = snmpd;
+				StartPrinter();
 
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
 				JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
@@ -76,6 +77,23 @@ namespace ManagerService.Tests
 				Dispose();
 				throw;
 			}
+		}
+
+		void StartPrinter()
+		{
+			m_snmpd = Process.Start(m_snmpdStart);
+			m_snmpd.BeginOutputReadLine();
+			m_snmpd.BeginErrorReadLine();
+		}
+
+		/// <summary>The stand-in printer restarted on its port with its conf edited by i_change (a changed device value).</summary>
+		public void ChangePrinter(Func<string, string> i_change)
+		{
+			var conf = Path.Combine(Config, "snmpd.conf");
+			File.WriteAllText(conf, i_change(File.ReadAllText(conf)));
+			m_snmpd.Kill();
+			m_snmpd.WaitForExit(5000);
+			StartPrinter();
 		}
 
 		void Certificate(string i_address, int i_port)

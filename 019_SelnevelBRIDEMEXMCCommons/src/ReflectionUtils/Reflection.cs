@@ -27,13 +27,17 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 		}
 
 		/// <summary>
-		/// The path as the JSON of the model names it ([JsonProperty] names where given); null when
-		/// the lambda is not a member access.
+		/// The path as the JSON of the model names it ([JsonProperty] names where given); an item of a
+		/// list (x.List.ElementAt(i), the tables' per-index columns) is "list.i"; null when the lambda
+		/// is not a member access.
 		/// </summary>
 		public static string GenerateJsonSelector<T, TKEY>(Expression<Func<T, TKEY>> i_selector)
 		{
 			try
 			{
+				if (i_selector.Body is MethodCallExpression call && call.Method.Name == nameof(Enumerable.ElementAt))
+					return string.Join(".", Members(Expression.Lambda(call.Arguments[0], i_selector.Parameters)).Select(JsonName))
+						+ "." + Expression.Lambda(call.Arguments[1]).Compile().DynamicInvoke();
 				return string.Join(".", Members(i_selector).Select(JsonName));
 			}
 			catch (ArgumentException)

@@ -119,7 +119,8 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.DeviceAPI
         [Routable]
         public DevStatus GetDevicePowerState(Guid i_deviceId)
         {
-            return m_powerStates.TryGetValue(i_deviceId, out DevStatus state) ? state : default(DevStatus);
+            // A device no power notice has named yet is Unknown, not Down (the enum default, which the status monitor skips).
+            return m_powerStates.TryGetValue(i_deviceId, out DevStatus state) ? state : DevStatus.Unknown;
         }
 
         [Routable]

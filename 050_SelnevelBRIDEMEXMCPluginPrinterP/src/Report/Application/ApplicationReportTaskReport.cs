@@ -19,7 +19,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Application
             // Settings are read only to choose which table definition to use.
             var s = JsonConvert.DeserializeObject<SettingsDto>(settingsJson);
 
-            var regions = commons.AnyRegion ? commons.RegionIds : new[] { Guid.Empty };
+            var regions = commons.AnyRegion ? new[] { Guid.Empty } : commons.RegionIds;
 
             TableSettings def;
             Sort sort;

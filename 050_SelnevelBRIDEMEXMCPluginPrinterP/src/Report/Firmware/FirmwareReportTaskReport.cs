@@ -35,8 +35,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Firmware
                 };
             }
 
-            // Without a region selection, one empty Guid stands in for the region list.
-            var regions = commons.AnyRegion ? commons.RegionIds : new[] { Guid.Empty };
+            // Any region: one empty Guid stands in for the region list (no region filter).
+            var regions = commons.AnyRegion ? new[] { Guid.Empty } : commons.RegionIds;
 
             var def = TableSettingsFactory.CreateTableSettings(
                 "PrinterFirmwareReportTask",

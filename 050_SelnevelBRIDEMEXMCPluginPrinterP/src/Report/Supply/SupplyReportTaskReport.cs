@@ -19,9 +19,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Supply
 
         public override System.IO.MemoryStream CreateReport(string settingsJson, CommonSettings commons)
         {
-            // When no region is chosen, a single empty Guid is passed as the region list in place
-            // of an empty array.
-            var regions = commons.AnyRegion ? commons.RegionIds : new[] {Guid.Empty};
+            // For any region, a single empty Guid is passed as the region list (no region filter).
+            var regions = commons.AnyRegion ? new[] {Guid.Empty} : commons.RegionIds;
 
             var def = TableSettingsFactory.CreateTableSettings(
                 "PrinterSupplyReportTask",

@@ -717,13 +717,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
             if (target.AddressFamily == AddressFamily.InterNetworkV6)
             {
                 s_logger.Trace("send ipv6 message to {0} using sender[{1}]", target.ToString(), index);
-                // 161 is the standard SNMP agent port.
-                m_ipV6Senders[index].SendMessage(161, target, message);
+                // The SNMP agent port (161 unless the SnmpPort setting names another).
+                m_ipV6Senders[index].SendMessage(Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT, target, message);
             }
             else
             {
                 s_logger.Trace("send ipv4 message to {0} using sender[{1}]", target.ToString(), index);
-                m_ipV4Senders[index].SendMessage(161, target, message);
+                m_ipV4Senders[index].SendMessage(Selnevel.PelneNex.Protocol.Snmp.Constants.SNMP_PORT, target, message);
             }
         }
 

@@ -1,0 +1,48 @@
+using Newtonsoft.Json;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Application;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Firmware;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Report.Supply;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner.Model;
+using Selnevel.BRIDEMEX.MC.TaskControl;
+using Selnevel.BRIDEMEX.MC.Tasks.Report;
+using System;
+using System.Text;
+using Xunit;
+
+namespace Manager.Tests
+{
+	/// <summary>The report task's supply, firmware and application reports, built as CSV files.</summary>
+	public class PrinterReportTests
+	{
+		[Fact]
+		public void SupplyFirmwareAndApplicationReportsListThePrintersStoredValues()
+		{
+			var id = PrinterPluginTests.AddPrinter("SN0005", "127.0.0.35");
+			// The status monitor's report (its supplies become the printer's yields) and the inventory scan's firmware and application.
+			var status = new PrinterStatusDto { Status = DevStatus.Up, PrtMarkerLifeCount = 500, Supplies = { new MarkerSuppliesDto { PrtMarkerSuppliesIndex = 1, PrtMarkerSuppliesMarkerIndex = 1,
+				PrtMarkerSuppliesClass = 3, PrtMarkerSuppliesType = 3, PrtMarkerSuppliesMaxCapacity = 100, PrtMarkerSuppliesLevel = 42, PrtMarkerSuppliesDescription = "Black Toner" } } };
+			TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Status", Result = JsonConvert.SerializeObject(
+				new DeviceStatusDTO { Mixer = PrinterStatusDto.MixerName, ReceivedDate = DateTime.UtcNow, StatusJson = JsonConvert.SerializeObject(status) }) });
+			using (var node = new NodeProvider())
+			{
+				node.SetResources(new[] { new Firmware(id, new FirmwareDto { Type = FirmwareType.Main, Name = "Main", Version = "12.34" }) });
+				node.SetResources(new[] { new Application(id, new InstalledApplication { Application = new ApplicationDto { Id = "app-1", Name = "Scan Helper", Version = "2.0",
+					Status = ApplicationDto.AppStatus.Started, Platform = ApplicationDto.ApplicationPlatform.Aladdin } }) });
+			}
+			var commons = new CommonSettings { Format = "Csv", Language = "en", AnyRegion = true, RegionIds = new Guid[0] };
+			string Csv(ReportTaskReportBase report, object settings)
+			{
+				using (var file = report.CreateReport(JsonConvert.SerializeObject(settings), commons))
+					return Encoding.UTF8.GetString(file.ToArray());
+			}
+
+			Assert.Contains("Black Toner", Csv(new SupplyReportTaskReport(), new { devices = Guid.Empty, supply = "all" }));
+			Assert.Contains("12.34", Csv(new FirmwareReportTaskReport(), new { devices = Guid.Empty }));
+			Assert.Contains("Scan Helper", Csv(new ApplicationReportTaskReport(), new { devices = Guid.Empty, reportType = "application" }));
+			Assert.Contains("printer SN0005", Csv(new ApplicationReportTaskReport(), new { devices = Guid.Empty, reportType = "device" }));
+		}
+	}
+}
