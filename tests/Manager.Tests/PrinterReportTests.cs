@@ -17,6 +17,25 @@ namespace Manager.Tests
 	/// <summary>The report task's supply, firmware and application reports, built as CSV files.</summary>
 	public class PrinterReportTests
 	{
+		static void Report(Guid i_id, PrinterStatusDto i_status) => TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = i_id, Hooker = "Status",
+			Result = JsonConvert.SerializeObject(new DeviceStatusDTO { Mixer = PrinterStatusDto.MixerName, ReceivedDate = DateTime.UtcNow, StatusJson = JsonConvert.SerializeObject(i_status) }) });
+
+		[Fact]
+		public void NoResponseAfterAStatusIsStoredAsTheLastStatusAgain()
+		{
+			var id = PrinterPluginTests.AddPrinter("SN0006", "127.0.0.36");
+			Report(id, new PrinterStatusDto { Status = DevStatus.Up, Alerts = { new AlertDto { PrtAlertCode = 8, PrtAlertSeverityLevel = 3, PrtAlertTrainingLevel = 3, PrtAlertGroup = 13 } } });
+			Report(id, new PrinterStatusDto { Status = DevStatus.Noresponse });
+
+			using (var node = new NodeProvider())
+			{
+				var last = node.GetLastDeviceStatus(id);
+				Assert.Equal(DevStatus.Up, last.Status);
+				Assert.True(last.SameAsPrev);
+				Assert.Equal(new[] { 8 }, node.GetDeviceAlerts(id));
+			}
+		}
+
 		[Fact]
 		public void SupplyFirmwareAndApplicationReportsListThePrintersStoredValues()
 		{
@@ -24,8 +43,7 @@ namespace Manager.Tests
 			// The status monitor's report (its supplies become the printer's yields) and the inventory scan's firmware and application.
 			var status = new PrinterStatusDto { Status = DevStatus.Up, PrtMarkerLifeCount = 500, Supplies = { new MarkerSuppliesDto { PrtMarkerSuppliesIndex = 1, PrtMarkerSuppliesMarkerIndex = 1,
 				PrtMarkerSuppliesClass = 3, PrtMarkerSuppliesType = 3, PrtMarkerSuppliesMaxCapacity = 100, PrtMarkerSuppliesLevel = 42, PrtMarkerSuppliesDescription = "Black Toner" } } };
-			TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Status", Result = JsonConvert.SerializeObject(
-				new DeviceStatusDTO { Mixer = PrinterStatusDto.MixerName, ReceivedDate = DateTime.UtcNow, StatusJson = JsonConvert.SerializeObject(status) }) });
+			Report(id, status);
 			using (var node = new NodeProvider())
 			{
 				node.SetResources(new[] { new Firmware(id, new FirmwareDto { Type = FirmwareType.Main, Name = "Main", Version = "12.34" }) });

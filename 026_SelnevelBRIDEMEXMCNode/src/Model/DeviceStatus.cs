@@ -25,12 +25,14 @@ namespace Selnevel.BRIDEMEX.MC.Node.Model
         }
 
         /// <summary>
-        /// Deep copy by JSON round trip; it keeps StatusId, so the copy has the same id.
+        /// Deep copy by JSON round trip, stored as a new status row, so it gets its own StatusId.
         /// </summary>
         public DeviceStatus Copy()
         {
             // Only JSON properties survive the copy.
-            return JsonConvert.DeserializeObject<DeviceStatus>(JsonConvert.SerializeObject(this));
+            var copy = JsonConvert.DeserializeObject<DeviceStatus>(JsonConvert.SerializeObject(this));
+            copy.StatusId = Guid.NewGuid();
+            return copy;
         }
 
         [JsonProperty("deviceId")]
