@@ -59,7 +59,8 @@ namespace ManagerService.Tests
 				File.WriteAllText(agentConfig, File.ReadAllText(agentConfig).Replace("key=\"SnmpPort\" value=\"161\"", $"key=\"SnmpPort\" value=\"{snmpPort}\""));
 				File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(Config, "snmpd.conf"));
 				var snmpd = new ProcessStartInfo("snmpd", $"-f -Lo -C -c {Config}/snmpd.conf udp:127.0.0.1:{snmpPort}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Config;
+				// Its persistent file (snmpd.conf in that folder) must not overwrite the conf.
+				snmpd.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = Path.Combine(Config, "snmp");
 				m_snmpdStart = snmpd;
 				StartPrinter();
 

@@ -122,9 +122,9 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.DBModel
             {
                 return i_strEncContent;
             }
-            // Every backslash is stripped before parsing, including any that belong to the data
-            // itself.
-            var decodedContent = JObject.Parse(i_strEncContent.Replace("\\", ""));
+            // Parsed as stored: its backslashes are JSON escapes (e.g. of a nested JSON string such
+            // as a mail destination), which stripping would break.
+            var decodedContent = JObject.Parse(i_strEncContent);
             // Collects, for each top-level child, its nested properties whose names begin with
             // "_".
             var jsonSChild = decodedContent.Children()
