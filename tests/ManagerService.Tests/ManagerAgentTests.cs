@@ -29,7 +29,20 @@ namespace ManagerService.Tests
 		public readonly ManagerFixture Manager;
 		public readonly string AgentId;
 		public readonly string AgentUrl;
-		public readonly byte[] AgentKey;
+		/// <summary>The agent's key from its configs.json, read on first use (the provider's file can be set once in a process, and other classes start this fixture too).</summary>
+		public byte[] AgentKey
+		{
+			get
+			{
+				if (m_agentKey == null)
+				{
+					JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
+					m_agentKey = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
+				}
+				return m_agentKey;
+			}
+		}
+		byte[] m_agentKey;
 		readonly Process m_agent;
 		Process m_snmpd;
 		ProcessStartInfo m_snmpdStart;
@@ -65,8 +78,6 @@ namespace ManagerService.Tests
 				StartPrinter();
 
 				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
-				JsonConfigProvider.SetConfigFile(Path.Combine(AgentDir, "app_data/configs.json"));
-				AgentKey = Convert.FromBase64String(new JsonConfigProvider().GetConfig("$SharedKey"));
 				m_agent = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:mcagent.lock mcagent.exe") { WorkingDirectory = AgentDir, UseShellExecute = false });
 				Assert.True(WaitFor(Path.Combine(AgentDir, "Log/mcagent.log"), "agent started", 60), "the agent did not start");
 				// Settled once a ping answered after the start (the agent's task starts hold its threads a while).
