@@ -119,28 +119,7 @@ namespace Manager.Tests
 			Guid setId;
 			using (var provider = new PrinterAbmProvider())
 				setId = provider.GetAddressBookSets().Single(s => s.Name == "delivered").AddressBookSetId;
-			var agent = new Agent { AgentId = Guid.NewGuid(), Name = "abm", State = AgentDTO.AgentState.ACTIVE, IPAddress = IPAddress.Loopback,
-				HttpPort = 1, HttpsPort = 1, Timezone = TimeZoneInfo.Utc, CreationDate = DateTime.UtcNow };
-			using (var node = new NodeProvider())
-			{
-				agent = node.AddAgent(agent);
-				agent.State = AgentDTO.AgentState.ACTIVE;
-				node.UpdateAgent(agent);
-			}
-			using (var conn = SqlHelper.Instance.OpenConnection())
-			using (var cmd = conn.CreateCommand())
-			{
-				conn.Open();
-				cmd.CommandText = "UPDATE [SYS_Devices] SET [AgentId] = @agent WHERE [DeviceId] = @id";
-				foreach (var p in new Dictionary<string, object> { { "@agent", agent.AgentId }, { "@id", deviceId } })
-				{
-					var param = cmd.CreateParameter();
-					param.ParameterName = p.Key;
-					param.Value = p.Value;
-					cmd.Parameters.Add(param);
-				}
-				cmd.ExecuteNonQuery();
-			}
+			NodeTests.SeedActiveAgent(deviceId);
 			var ability = new AbilityAcquireResultDto { IsSupport = true, DevicePlatform = DevicePlatform.NADA_XPT };
 			new AbmAbilityAcquireSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = deviceId, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
 				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(ability) }) });
