@@ -7,6 +7,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.DBModel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
+using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -169,14 +170,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                     Query<string>(
                         AddressBookEntity => AddressBookEntity.Name,
                         searchable: true,
-                        filter: Filter()
+                        Filter: Filter()
                     )),
                 Column(AddressBook => AddressBook.Type, X("addressbook.common.addressBookType"), false,
                     true, null, "addressBookType",
                     Query<int>(
                         AddressBookEntity => AddressBookEntity.Type,
                         searchable: true,
-                        filter: Filter(FilterSettings.FilterType.Dropdown,
+                        Filter: Filter(FilterSettings.FilterType.Selection,
                             Param(X("select.addressbook.type.Normal"), AddrBookType.Normal),
                             Param(X("select.addressbook.type.OneTouch"), AddrBookType.OneTouch)
                         )

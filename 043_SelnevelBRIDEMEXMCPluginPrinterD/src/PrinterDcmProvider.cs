@@ -50,6 +50,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             return db.GetSecurityPolicyLogs(deviceId).Select(e => ModelConverter.EntityToModel(e)).ToList();
         }
 
+        /// <summary>The device's security-policy logs with the status of their audit (a log never audited: status 0).</summary>
+        public IEnumerable<SecurityPolicyLogWithStatus> GetSecurityPolicyLogWithStatus(Guid deviceId, Query query)
+        {
+            return db.GetSpLogsAuditLogsJoinedEntity(deviceId).ExecuteQuery(query).AsEnumerable()
+                .Select(e => new SecurityPolicyLogWithStatus(e.SpLog) { SecurityPolicyStatus = DeviceWithSecurityPolicyStatus.ToResourceKey(e.Status) }).ToList();
+        }
+
         public SecurityPolicyLog SetSecurityPolicyLog(SecurityPolicyLog log)
         {
             return ModelConverter.EntityToModel(db.AddOrUpdateSecurityPolicyLog(ModelConverter.ModelToEntity(log, db)));

@@ -1,8 +1,21 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor;
+using Selnevel.BRIDEMEX.MC.TaskControl;
+using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +56,83 @@ namespace Manager.Tests
 			Assert.Contains(user, csv);
 			Assert.DoesNotContain("someone else", csv);
 			Assert.True(csv.IndexOf("second") < csv.IndexOf("first"));
+		}
+
+		static TablesController Controller(string user)
+		{
+			return new TablesController { Request = new HttpRequestMessage(), User = new GenericPrincipal(new GenericIdentity(user), new[] { "Admin" }) };
+		}
+
+		/// <summary>
+		/// api/v1/tables/CounterByDeviceAndFrequency/Printer/Daily/C00/{all}: the user's printer (in his region) with the day's pages.
+		/// </summary>
+		[Fact]
+		public void CounterByDeviceTableListsThePrintersDailyCounterInTheUsersRegion()
+		{
+			var user = "counters-" + Guid.NewGuid().ToString("N");
+			var id = PrinterPluginTests.AddPrinter("SNT046", "127.0.46.10");
+			Seed.RegionAndUser("counter floor", "127.0.46", user);
+			var today = DateTime.Now.Date;
+			foreach (var (at, total) in new[] { (today.AddMinutes(1), 500L), (today.AddMinutes(2), 560L) })
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(
+					new DeviceCounterDto { Reducer = "Printer", AtUtc = at.ToUniversalTime(), AtLocal = at, Counts = new Dictionary<string, long> { { "C00", total } } }) });
+
+			var rows = Controller(user).GetTableQueryResult("CounterByDeviceAndFrequency", new Query(), "Printer/Daily/C00/" + Guid.Empty).Data.Cast<CounterByDeviceAndFrequency>();
+			Assert.Equal(60L, Assert.Single(rows).Counters.First());
+		}
+
+		/// <summary>
+		/// api/v1/tables/SecurityPolicyDeviceLogs/{deviceId}: the device's stored security-policy log with its audit's status.
+		/// </summary>
+		[Fact]
+		public void SecurityPolicyDeviceLogsTableListsTheStoredAuditLog()
+		{
+			var device = NodeTests.SeedDevice("sp-table", "127.0.0.47");
+			var audit = new SecurityPolicyAuditResultDto { Status = SecurityPolicyAuditLogStatus.DifferedAndReviseError, Master = new SecurityPolicyBase { Version = "1.0" },
+				Log = new SecurityPolicyLogDto { ChangedCount = 7, LoggedAt = DateTime.UtcNow, Version = "1.0" } };
+			new SecurityPolicyMonitorSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
+				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(audit) }) });
+
+			var rows = Controller("admin").GetTableQueryResult("SecurityPolicyDeviceLogs", new Query(), device.ToString()).Data.Cast<SecurityPolicyLogWithStatus>();
+			var log = Assert.Single(rows);
+			Assert.Equal(7, log.ChangedCount);
+			Assert.Equal("dcm-sp.component.status.differedandreviseerror", log.SecurityPolicyStatus);
+		}
+
+		/// <summary>
+		/// The plugin table's columns (api/v1/tables/Plugin/settings) read the rows api/v1/plugins returns.
+		/// </summary>
+		[Fact]
+		public void PluginTableColumnsReadThePluginsList()
+		{
+			var columns = Controller("admin").GetTableSettings("Plugin", TablesController.Preference.Default, null).ColumnSettings;
+			var plugins = new PluginsController { Request = new HttpRequestMessage() }.GetPlugins();
+			var row = JArray.FromObject(plugins).Cast<JObject>().Single(p => (string)p["name"] == "TestPkg");
+			Assert.Equal("1.2", (string)row[columns[1].Key]);
+			Assert.All(columns, c => Assert.NotNull(row[c.Key]));
+			Assert.True(columns[0].QuerySettings.Filterable);
+		}
+
+		/// <summary>
+		/// api/v1/tables/AddressBook: address books listed and searched by name (the column's text filter).
+		/// </summary>
+		[Fact]
+		public void AddressBookTableIsSearchedByName()
+		{
+			var name = "tbl-" + Guid.NewGuid().ToString("N");
+			using (var provider = new PrinterAbmProvider())
+			{
+				provider.SaveAddressBook(new AddressBook { BookId = Guid.NewGuid(), Name = name, Type = AddrBookType.OneTouch, Addresses = new List<AddressBookAddress>() });
+				provider.SaveAddressBook(new AddressBook { BookId = Guid.NewGuid(), Name = "other-" + name.Substring(4, 8), Type = AddrBookType.Normal, Addresses = new List<AddressBookAddress>() });
+			}
+			var controller = Controller("admin");
+			var nameColumn = controller.GetTableSettings("AddressBook", TablesController.Preference.Default, null).ColumnSettings.Single(c => c.Id == "addressBookName");
+			Assert.Equal("String", nameColumn.QuerySettings.FilterSettings.Type);
+
+			var query = new Query(new[] { new Filter { Name = nameColumn.QuerySettings.Key, Operation = Filter.Op.like, Values = new[] { name.Substring(0, 12) } } });
+			var book = Assert.Single(controller.GetTableQueryResult("AddressBook", query, null).Data.Cast<AddressBookForTable>());
+			Assert.Equal(name, book.Name);
+			Assert.Equal(AddrBookType.OneTouch, book.Type);
 		}
 	}
 }

@@ -34,6 +34,15 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 		{
 			try
 			{
+				// An element of a member (model.Counts.ElementAt(i), model.Percents[key]) is the member's
+				// path followed by the element's index or key, e.g. "counts.3".
+				var call = i_selector.Body as MethodCallExpression;
+				if (call != null && (call.Method.Name == "ElementAt" || call.Method.Name == "get_Item") && call.Arguments.Count == (call.Object == null ? 2 : 1))
+				{
+					var index = Expression.Lambda(call.Arguments.Last()).Compile().DynamicInvoke();
+					var source = Expression.Lambda(call.Object ?? call.Arguments[0], i_selector.Parameters);
+					return string.Join(".", Members(source).Select(JsonName)) + "." + index;
+				}
 				return string.Join(".", Members(i_selector).Select(JsonName));
 			}
 			catch (ArgumentException)

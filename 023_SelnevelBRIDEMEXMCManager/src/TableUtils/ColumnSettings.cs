@@ -50,6 +50,36 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
         public QuerySettings QuerySettings { get; set; }
 
         /// <summary>
+        /// A required column stays shown whatever the user's saved preference says.
+        /// </summary>
+        [JsonProperty(PropertyName = "required")]
+        public bool Required { get; set; }
+
+        /// <summary>
+        /// The table is sorted by this column when the query names no sort.
+        /// </summary>
+        [JsonProperty(PropertyName = "sortDefault")]
+        public bool SortDefault { get; set; }
+
+        /// <summary>
+        /// How the table view formats the value, e.g. "formatAsPercent".
+        /// </summary>
+        [JsonProperty(PropertyName = "dataType")]
+        public string DataType { get; set; }
+
+        /// <summary>
+        /// Width class of the column, e.g. "size_short".
+        /// </summary>
+        [JsonProperty(PropertyName = "size")]
+        public string Size { get; set; }
+
+        /// <summary>
+        /// A locked column keeps its place when the user moves columns.
+        /// </summary>
+        [JsonProperty(PropertyName = "locked")]
+        public bool Locked { get; set; }
+
+        /// <summary>
         /// Overrides default export settings.
         /// </summary>
         [JsonIgnore]

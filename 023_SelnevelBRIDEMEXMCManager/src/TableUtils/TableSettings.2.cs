@@ -128,8 +128,23 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
         /// <param name="Query">Query settings.</param>
         /// <param name="Export">Export settings.</param>
         /// <returns>We can do more customize in later.</returns>
-        public ColumnSettings Column(string Key, string Title, bool Clickable = false, bool Show = true, int? Order = null, string Id = null, QuerySettings Query = null, ExportSettings Export = null)
+        public ColumnSettings Column(string Key, string Title, bool Clickable = false, bool Show = true, int? Order = null, string Id = null, QuerySettings Query = null, ExportSettings Export = null,
+            bool sortable = false, bool filterable = false, bool searchable = false,
+            bool isRequired = false, bool isSortDefault = false, string dataType = null, string size = null, bool isLocked = false)
         {
+            // sortable marks the column's query sortable; a column without a query sorts by its own key.
+            if (sortable)
+            {
+                Query = Query ?? new QuerySettings();
+                Query.Sortable = true;
+            }
+            // filterable/searchable mark the column's query filterable, by text unless its query names a filter.
+            if (filterable || searchable)
+            {
+                Query = Query ?? new QuerySettings();
+                Query.Filterable = true;
+                Query.FilterSettings = Query.FilterSettings ?? new FilterSettings(FilterSettings.FilterType.String);
+            }
             // Resource is checked even though Title is not translated here, so a table without a
             // default resource cannot create columns. An empty Title is allowed; only null is
             // refused.
@@ -163,7 +178,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
                 Order = DefaultOrderCounter++,
                 Id = Id,
                 QuerySettings = Query,
-                ExportSettings = Export
+                ExportSettings = Export,
+                Required = isRequired,
+                SortDefault = isSortDefault,
+                DataType = dataType,
+                Size = size,
+                Locked = isLocked
             };
         }
 
@@ -207,6 +227,14 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
         public FilterSettings Filter(FilterSettings.FilterType FilterType, params FilterParam[] Params)
         {
             return new FilterSettings(FilterType, Params);
+        }
+
+        /// <summary>
+        /// Create a text (String) filter, the filter of a column that names no type.
+        /// </summary>
+        public FilterSettings Filter()
+        {
+            return new FilterSettings(FilterSettings.FilterType.String);
         }
 
         /// <summary>
@@ -267,8 +295,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
         /// <param name="Sortable">>If this query's result sortable.</param>
         /// <param name="Filter">Filter to be used in this query.</param>
         /// <returns>Query settings.</returns>
-        public QuerySettings Query<TKEY>(Expression<Func<TENTITY, TKEY>> Key, bool Sortable = false, FilterSettings Filter = null)
+        public QuerySettings Query<TKEY>(Expression<Func<TENTITY, TKEY>> Key, bool Sortable = false, FilterSettings Filter = null, bool searchable = false)
         {
+            // A searchable query without a filter of its own is searched by text.
+            Filter = Filter ?? (searchable ? this.Filter() : null);
             // realKey stays null when no DB selector can be generated, and Column then falls back
             // to the column key.
             string realKey = null;

@@ -56,11 +56,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
                 {
                     // Query selectors are set before every call, for both display and export. A
                     // null query is passed on as is.
+                    dr = this.WithDefaultSort(dr);
                     if (dr != null) dr.Selectors = this.QuerySelectors;
                     return Source(dr);
                 },
                 (dr, exportAs) =>
                 {
+                    dr = this.WithDefaultSort(dr);
                     if (dr != null) dr.Selectors = this.QuerySelectors;
                     // If the source result or its Data is null, stream is null. An empty fileName
                     // falls back to the model type name.
@@ -68,6 +70,15 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
                     return new TableExportResult(string.IsNullOrEmpty(fileName) ? typeof(TMODEL).Name : fileName, stream, exportAs);
                 });
             return this;
+        }
+
+        /// <summary>
+        /// A query that names no sort is sorted ascending by the column marked isSortDefault.
+        /// </summary>
+        private Query WithDefaultSort(Query dr)
+        {
+            var column = dr == null || dr.Sort != null ? null : this.ColumnSettings.FirstOrDefault(cs => cs.SortDefault);
+            return column == null ? dr : new Query(dr.Filters, new Sort(column.QuerySettings?.Key ?? column.Key), dr.Skip, dr.Take);
         }
 
         public TableSettings<TMODEL> DataFrom<TPROVIDER>(System.Func<Query, TPROVIDER, IEnumerable<TMODEL>> Source, string fileName = "")
@@ -104,19 +115,15 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
 
         public ColumnSettings Column<TKEY>(
             Expression<Func<TMODEL, TKEY>> Key, string Title, bool Clickable = false, bool Show = true, int? Order = default, string Id = null, QuerySettings Query = null,
-            System.Func<TKEY, string> ExportFormatter = null, bool Exportable = true, bool sortable = false
+            System.Func<TKEY, string> ExportFormatter = null, bool Exportable = true, bool sortable = false, bool filterable = false, bool searchable = false,
+            bool isRequired = false, bool isSortDefault = false, string dataType = null, string size = null, bool isLocked = false
         )        {
             string selector = Reflection.GenerateJsonSelector(Key);
             // Throws when no JSON selector can be built from Key, for example when it is not a
             // member access.
             if (string.IsNullOrEmpty(selector)) throw new ArgumentException("Required arguments are not provided.");
-            // sortable marks the column's query sortable; a column without a query sorts by its own key.
-            if (sortable)
-            {
-                Query = Query ?? new QuerySettings();
-                Query.Sortable = true;
-            }
-            return this.Column(selector, Title, Clickable, Show, Order, Id, Query, this.Export(Key, ExportFormatter, Show));
+            return this.Column(selector, Title, Clickable, Show, Order, Id, Query, this.Export(Key, ExportFormatter, Show), sortable, filterable, searchable,
+                isRequired, isSortDefault, dataType, size, isLocked);
         }
     }
 }

@@ -139,6 +139,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
                 c.Id = iColumnSettingsFields.Id;
                 c.QuerySettings = iColumnSettingsFields.QuerySettings;
                 c.Clickable = iColumnSettingsFields.Clickable;
+                c.Show = c.Show || iColumnSettingsFields.Required;
             });
 
             // Entries are matched by Key here, so a current column sharing a Key with a kept saved

@@ -12,7 +12,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models
             : base(Language, "dcm")
         {
             Table(
-                Column("deviceConfigurationName", X("deviceconfiguration.backup.tasktitle"), searchable: true, sortable: true, fieldName: "deviceConfigurationName")
+                Column("deviceConfigurationName", X("deviceconfiguration.backup.tasktitle"), searchable: true, sortable: true, Id: "deviceConfigurationName")
             );
         }
     }

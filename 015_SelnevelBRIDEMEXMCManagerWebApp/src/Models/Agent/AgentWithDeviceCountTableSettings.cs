@@ -62,31 +62,31 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Agent
             // visible by default.
             Table(
             // 0
-            Column(Agent => Agent.Agent.Name, X("agent.name"), displayProperty: "name", filter: Query(Agent => Agent.Agent.Name, filterSettings: null)),
+            Column(Agent => Agent.Agent.Name, X("agent.name"), Id: "name", Query: Query(Agent => Agent.Agent.Name, Filter: null)),
 
             // 1
-            Column(Agent => Agent.Agent.AgentId, X("agent.agentId"), visible: false),
+            Column(Agent => Agent.Agent.AgentId, X("agent.agentId"), Show: false),
 
             // 2
-            Column(Agent => Agent.Agent.State, X("agent.state"), visible: false, displayProperty: "state", filter: Query(Agent => Agent.Agent.State, filterSettings: null)),
+            Column(Agent => Agent.Agent.State, X("agent.state"), Show: false, Id: "state", Query: Query(Agent => Agent.Agent.State, Filter: null)),
 
             // 3
-            Column(Agent => Agent.Agent.Versions, X("agent.version"), visible: false, displayProperty: "versions", filter: Query(Agent => Agent.Version, filterSettings: null)),
+            Column(Agent => Agent.Agent.Versions, X("agent.version"), Show: false, Id: "versions", Query: Query(Agent => Agent.Version, Filter: null)),
 
             // 4
-            Column(Agent => Agent.Agent.Status, X("agent.status"), visible: false, displayProperty: "status", filter: Query(Agent => Agent.Agent.Status, filterSettings: null)),
+            Column(Agent => Agent.Agent.Status, X("agent.status"), Show: false, Id: "status", Query: Query(Agent => Agent.Agent.Status, Filter: null)),
 
             // 5
-            Column(Agent => Agent.Agent.IPAddress, X("agent.ipAddress"), visible: false, displayProperty: "ipAddress"),
+            Column(Agent => Agent.Agent.IPAddress, X("agent.ipAddress"), Show: false, Id: "ipAddress"),
 
             // 6
-            Column(Agent => Agent.Agent.Timezone, X("agent.timezone"), visible: false, filter: Query(Agent => Agent.Agent.Timezone, filterSettings: null)),
+            Column(Agent => Agent.Agent.Timezone, X("agent.timezone"), Show: false, Query: Query(Agent => Agent.Agent.Timezone, Filter: null)),
 
             // 7
-            Column(Agent => Agent.Agent.LastModified, X("common.label.lastModified"), visible: false, displayProperty: "lastModified", filter: Query(Agent => Agent.Agent.LastModified, filterSettings: null)),
+            Column(Agent => Agent.Agent.LastModified, X("common.label.lastModified"), Show: false, Id: "lastModified", Query: Query(Agent => Agent.Agent.LastModified, Filter: null)),
           
             // 8
-            Column(Agent => Agent.Count, X("common.label.numOfDevices"), visible: false, displayProperty: "counts", filter: Query(Agent => Agent.Count, filterSettings: null))
+            Column(Agent => Agent.Count, X("common.label.numOfDevices"), Show: false, Id: "counts", Query: Query(Agent => Agent.Count, Filter: null))
             );
         }
     }

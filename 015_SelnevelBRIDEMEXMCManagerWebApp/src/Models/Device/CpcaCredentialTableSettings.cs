@@ -16,7 +16,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
     public class CpcaCredentialTableSettings : TableSettings<CpcaCredentialDto>
     {
     
-        public CpcaCredentialTableSettings(string Language) : base(Language, Columns.All)
+        public CpcaCredentialTableSettings(string Language) : base(Language, "base")
         {
             Table(
                 Column<string>(CpcaCredentialDto => CpcaCredentialDto.Username, X("device.cpcaCredentials.username"),  sortable: false, filterable: true),

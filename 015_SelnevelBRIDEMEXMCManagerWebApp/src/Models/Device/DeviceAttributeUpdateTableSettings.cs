@@ -14,7 +14,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
     /// </summary>
     public class DeviceAttributeUpdateTableSettings : TableSettings<DeviceAttributeUpdateResult>
     {
-        public DeviceAttributeUpdateTableSettings( string Language) : base(Language, Columns.All )
+        public DeviceAttributeUpdateTableSettings( string Language) : base(Language, "base" )
         {
             Table(
 

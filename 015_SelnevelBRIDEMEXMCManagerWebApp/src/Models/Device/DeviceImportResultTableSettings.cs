@@ -14,8 +14,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
       {
          Table(
             Column(DeviceImportResult => DeviceImportResult.Row, X("device.import.result.row")),
-            Column(DeviceImportResult => DeviceImportResult.Succeeded, X("device.import.result.succeeded"),onlyUnknownOptions: true,orderKey:"isSuccessed"),
-            Column(DeviceImportResult => DeviceImportResult.ErrorMessage, X("device.import.result.message"),onlyUnknownOptions:true, orderKey:"errorMessage")
+            Column(DeviceImportResult => DeviceImportResult.Succeeded, X("device.import.result.succeeded"),onlyUnknownOptions: true,Id:"isSuccessed"),
+            Column(DeviceImportResult => DeviceImportResult.ErrorMessage, X("device.import.result.message"),onlyUnknownOptions:true, Id:"errorMessage")
          );
       }
    }

@@ -34,7 +34,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Map
     public class MapsTableSettings : TableSettings<MapWithRegionName, MapWithRegionName>
     {
 
-        public MapsTableSettings(string Language) : base(Language, Columns.All)
+        public MapsTableSettings(string Language) : base(Language, "base")
         {
             // Region filtering is offered only when at least one region exists.
             bool regionExist = false;
@@ -46,13 +46,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Map
             // Rows come from GetMaps, which runs once the query is known.
             DataFrom<ManagerProvider>(GetMaps);
             Table(
-                Column<string>(MapWithR => MapWithR.Map.Name, X("map.name"), sortable: true, filterable: true, key: "name",
-                    filter: Query<string>(MapWithR => MapWithR.Map.Name, renderOptions: true)),
-                Column<string>(MapWithR => MapWithR.Map.StorageFile.FileName, X("map.filename"), filterable: true, searchable:false,key: "filename",filter: Query<string>(MapWithR=>MapWithR.Map.StorageFile.FileName,renderOptions:true)),
-                Column(MapWithR => MapWithR.NumOfDevices, X("map.count"), filterable: true,filter: Query(MapWithR=>MapWithR.NumOfDevices,renderOptions:true), key: "numOfDevices"),
-                Column(MapWithR => MapWithR.RegionName, X("map.region"), filterable: regionExist, sortable: false, key: "region",filter: Query(MapWithR=>MapWithR.RegionName,renderOptions:true)),
-                Column(MapWithR => MapWithR.Map.LastModified, X("common.label.lastModified"), filterable: false,filter: Query(MapWithR=>MapWithR.Map.LastModified,renderOptions:true), key: "lastModified"),
-                Column(MapWithR => MapWithR.Map.MapId, "", false, true, key:"deleteButton")
+                Column<string>(MapWithR => MapWithR.Map.Name, X("map.name"), sortable: true, filterable: true, Id: "name",
+                    Query: Query<string>(MapWithR => MapWithR.Map.Name, renderOptions: true)),
+                Column<string>(MapWithR => MapWithR.Map.StorageFile.FileName, X("map.filename"), filterable: true, searchable:false,Id: "filename",Query: Query<string>(MapWithR=>MapWithR.Map.StorageFile.FileName,renderOptions:true)),
+                Column(MapWithR => MapWithR.NumOfDevices, X("map.count"), filterable: true,Query: Query(MapWithR=>MapWithR.NumOfDevices,renderOptions:true), Id: "numOfDevices"),
+                Column(MapWithR => MapWithR.RegionName, X("map.region"), filterable: regionExist, sortable: false, Id: "region",Query: Query(MapWithR=>MapWithR.RegionName,renderOptions:true)),
+                Column(MapWithR => MapWithR.Map.LastModified, X("common.label.lastModified"), filterable: false,Query: Query(MapWithR=>MapWithR.Map.LastModified,renderOptions:true), Id: "lastModified"),
+                Column(MapWithR => MapWithR.Map.MapId, "", false, true, Id:"deleteButton")
                 );
         }
 

@@ -13,16 +13,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Plugin
     public class PluginTableSettings : TableSettings<PluginUI>
     {
         /// <summary>
-        /// Columns.All is passed to the base, so every declared column is offered by default.
+        /// "base" is passed to the base, so every declared column is offered by default.
         /// </summary>
-        public PluginTableSettings(string Language) : base(Language, Columns.All )
+        public PluginTableSettings(string Language) : base(Language, "base" )
         {
             // The last column has an empty title and is only a row flag; its key matches the
             // "uninstallable" JSON name.
             Table(
-                Column<string>(PluginUI => PluginUI.DisplayName, X("plugin.displayName"), sortable: true, filterable: true, key: "displayName"),
+                Column<string>(PluginUI => PluginUI.DisplayName, X("plugin.displayName"), sortable: true, filterable: true, Id: "displayName"),
                 Column<string>(PluginUI => PluginUI.Version, X("plugin.version"),searchable:false, filterable: true),
-                Column<bool>(PluginUI => PluginUI.UnInstallable,"", false, true, key:"uninstallable" )
+                Column<bool>(PluginUI => PluginUI.UnInstallable,"", false, true, Id:"uninstallable" )
             );
         }
 

@@ -209,7 +209,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
             }
         }
 
-        public static Query SetRegionFilter(Query query, UserRegionDto userRegionDto)
+        public static Query SetRegionFilter(this Query query, UserRegionDto userRegionDto)
         {
             return SetRegionFilter(query, userRegionDto, DefaultRegionIdColumn);
         }
@@ -325,7 +325,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
         /// A null filter is not empty: it means no restriction, while an empty filter means nothing
         /// matches.
         /// </summary>
-        public static bool IsFilterEmpty(Filter filter)
+        public static bool IsFilterEmpty(this Filter filter)
         {
             return filter != null && (filter.Values == null || filter.Values.Length == 0);
         }
@@ -475,7 +475,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
             }
         }
 
-        public static bool RegionInUserRegions(Guid id, UserRegionDto userRegion, NodeProvider provider)
+        public static bool RegionInUserRegions(this Guid id, UserRegionDto userRegion, NodeProvider provider)
         {
             // The provider argument is not used here.
             return !userRegion.IsRegionEnable || userRegion.RegionInfo.IsAnyRegion ||

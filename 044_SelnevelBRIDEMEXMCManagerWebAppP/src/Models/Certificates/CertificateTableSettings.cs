@@ -21,17 +21,17 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certifica
 			// with no filter, while Name, Subject and Issuer use a containing-text filter and
 			// NotAfter a date filter.
 			Table(
-				Column(cert => cert.Name, X("certificate.name"), sortable:true, visible:true, id:"name", query:Query(cert => cert.Name, true, Filter(FilterType.Containing))),
-				Column(cert => cert.Usage, X("certificate.usage"), sortable: false, visible: true, id: "usage", query:Query(cert => cert.Usage,true)),
-				Column(cert => cert.Subject, X("certificate.subject"),sortable: true, visible: true, id:"subject", query: Query(cert => cert.Subject, true, Filter(FilterType.Containing))),
-				Column(cert => cert.Issuer, X("certificate.issuer"), sortable: false, visible: true, id:"issuer", query: Query(cert => cert.Issuer, true, Filter(FilterType.Containing))),
-				Column(cert => cert.NotAfter, X("certificate.notAfter"), sortable: false, visible: true, id: "notAfter", query: Query(cert => cert.NotAfter, true, Filter(FilterType.Date))),
-				Column(cert => cert.Algorithm, X("certificate.algorithm"), sortable: false, visible: true, id:"algorithm", query: Query(cert => cert.Algorithm,true)),
-				Column(cert => cert.Valid, X("certificate.key.valid"), sortable: false, visible: true,id:"valid",query: Query(cert => cert.Valid, true, Filter(FilterType.Dropdown,
+				Column(cert => cert.Name, X("certificate.name"), sortable:true, Show:true, Id:"name", Query:Query(cert => cert.Name, true, Filter(FilterType.String))),
+				Column(cert => cert.Usage, X("certificate.usage"), sortable: false, Show: true, Id: "usage", Query:Query(cert => cert.Usage,true)),
+				Column(cert => cert.Subject, X("certificate.subject"),sortable: true, Show: true, Id:"subject", Query: Query(cert => cert.Subject, true, Filter(FilterType.String))),
+				Column(cert => cert.Issuer, X("certificate.issuer"), sortable: false, Show: true, Id:"issuer", Query: Query(cert => cert.Issuer, true, Filter(FilterType.String))),
+				Column(cert => cert.NotAfter, X("certificate.notAfter"), sortable: false, Show: true, Id: "notAfter", Query: Query(cert => cert.NotAfter, true, Filter(FilterType.Date))),
+				Column(cert => cert.Algorithm, X("certificate.algorithm"), sortable: false, Show: true, Id:"algorithm", Query: Query(cert => cert.Algorithm,true)),
+				Column(cert => cert.Valid, X("certificate.key.valid"), sortable: false, Show: true,Id:"valid",Query: Query(cert => cert.Valid, true, Filter(FilterType.Selection,
 										Param(X("certificate.valid.1"), Certificate.VerifyStatus.Valid),
-										Param(X("certificate.valid.2"), Certificate.VerifyStatus.Expired),
-										Param(X("certificate.valid.0"), Certificate.VerifyStatus.TrustAnchor)))),
-				Column(cert => cert.VerifiedAt, X("certificate.verifiedAt"), sortable: false, visible: true, id: "verifiedAt",query: Query(cert => cert.VerifiedAt,true))
+										Param(X("certificate.valid.2"), Certificate.VerifyStatus.Invalid),
+										Param(X("certificate.valid.0"), Certificate.VerifyStatus.NotVerified)))),
+				Column(cert => cert.VerifiedAt, X("certificate.verifiedAt"), sortable: false, Show: true, Id: "verifiedAt",Query: Query(cert => cert.VerifiedAt,true))
 			);
 		}
 	}
@@ -53,16 +53,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certifica
 			// ending in ".0" is paired with TrustAnchor, ".1" with Valid and ".2" with Expired, so
 			// the same label keys mean the same status in all three tables.
 			Table(
-				Column(cert => cert.Subject, X("certificate.subject"), sortable: true, visible: true, id: "subject", query: Query(cert => cert.Subject, true, Filter(FilterType.Containing))),
-				Column(cert => cert.Issuer, X("certificate.issuer"), sortable: false, visible: true, id: "issuer", query: Query(cert => cert.Issuer, true, Filter(FilterType.Containing))),
-				Column(cert => cert.SerialNumber, X("certificate.serialNumber"), sortable: false, visible: true, id: "serialNumber", query: Query(cert => cert.SerialNumber, true, Filter(FilterType.Containing))),
-				Column(cert => cert.NotAfter, X("certificate.notAfter"), sortable: false, visible: true, id: "notAfter", query: Query(cert => cert.NotAfter, true, Filter(FilterType.Date))),
-				Column(cert => cert.Algorithm, X("certificate.algorithm"), sortable: false, visible: true, id: "algorithm", query: Query(cert => cert.Algorithm, true)),
-				Column(cert => cert.Valid, X("certificate.valid"), sortable: false, visible: true, id: "valid", query: Query(cert => cert.Valid, true, Filter(FilterType.Dropdown,
+				Column(cert => cert.Subject, X("certificate.subject"), sortable: true, Show: true, Id: "subject", Query: Query(cert => cert.Subject, true, Filter(FilterType.String))),
+				Column(cert => cert.Issuer, X("certificate.issuer"), sortable: false, Show: true, Id: "issuer", Query: Query(cert => cert.Issuer, true, Filter(FilterType.String))),
+				Column(cert => cert.SerialNumber, X("certificate.serialNumber"), sortable: false, Show: true, Id: "serialNumber", Query: Query(cert => cert.SerialNumber, true, Filter(FilterType.String))),
+				Column(cert => cert.NotAfter, X("certificate.notAfter"), sortable: false, Show: true, Id: "notAfter", Query: Query(cert => cert.NotAfter, true, Filter(FilterType.Date))),
+				Column(cert => cert.Algorithm, X("certificate.algorithm"), sortable: false, Show: true, Id: "algorithm", Query: Query(cert => cert.Algorithm, true)),
+				Column(cert => cert.Valid, X("certificate.valid"), sortable: false, Show: true, Id: "valid", Query: Query(cert => cert.Valid, true, Filter(FilterType.Selection,
 										Param(X("certificate.valid.1"), Certificate.VerifyStatus.Valid),
-										Param(X("certificate.valid.2"), Certificate.VerifyStatus.Expired),
-										Param(X("certificate.valid.0"), Certificate.VerifyStatus.TrustAnchor)))),
-				Column(cert => cert.VerifiedAt, X("certificate.verifiedAt"), sortable: false, visible: true, id: "verifiedAt", query: Query(cert => cert.VerifiedAt, true))
+										Param(X("certificate.valid.2"), Certificate.VerifyStatus.Invalid),
+										Param(X("certificate.valid.0"), Certificate.VerifyStatus.NotVerified)))),
+				Column(cert => cert.VerifiedAt, X("certificate.verifiedAt"), sortable: false, Show: true, Id: "verifiedAt", Query: Query(cert => cert.VerifiedAt, true))
 			);
 		}
 	}
@@ -82,17 +82,17 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certifica
 			// The Links column is sortable but has no query, so it offers no filter. Subject is
 			// not sortable here, unlike in CertKeysTableSettings.
 			Table(
-				Column(key => key.Name, X("certificate.name"), sortable: true, visible: true, id: "name", query: Query(key => key.Name, true, Filter(FilterType.Containing))),
-				Column(key => key.Usage, X("certificate.usage"), sortable: false, visible: true, id: "usage", query: Query(key => key.Usage, true)),
-				Column(key => key.Subject, X("certificate.subject"), sortable: false, visible: true, id: "subject", query: Query(key => key.Subject, true, Filter(FilterType.Containing))),
-				Column(key => key.Issuer, X("certificate.issuer"), sortable: false, visible: true, id: "issuer", query: Query(key => key.Issuer, true, Filter(FilterType.Containing))),
-				Column(key => key.NotAfter, X("certificate.notAfter"), sortable: false, visible: true, id: "notAfter", query: Query(cert => cert.NotAfter, true, Filter(FilterType.Date))),
-				Column(key => key.Algorithm, X("certificate.algorithm"), sortable: false, visible: true, id: "algorithm", query: Query(cert => cert.Algorithm, true)),
-				Column(key => key.Valid, X("certificate.key.valid"), sortable: false, visible: true, id: "valid", query: Query(cert => cert.Valid, true, Filter(FilterType.Dropdown,
+				Column(key => key.Name, X("certificate.name"), sortable: true, Show: true, Id: "name", Query: Query(key => key.Name, true, Filter(FilterType.String))),
+				Column(key => key.Usage, X("certificate.usage"), sortable: false, Show: true, Id: "usage", Query: Query(key => key.Usage, true)),
+				Column(key => key.Subject, X("certificate.subject"), sortable: false, Show: true, Id: "subject", Query: Query(key => key.Subject, true, Filter(FilterType.String))),
+				Column(key => key.Issuer, X("certificate.issuer"), sortable: false, Show: true, Id: "issuer", Query: Query(key => key.Issuer, true, Filter(FilterType.String))),
+				Column(key => key.NotAfter, X("certificate.notAfter"), sortable: false, Show: true, Id: "notAfter", Query: Query(cert => cert.NotAfter, true, Filter(FilterType.Date))),
+				Column(key => key.Algorithm, X("certificate.algorithm"), sortable: false, Show: true, Id: "algorithm", Query: Query(cert => cert.Algorithm, true)),
+				Column(key => key.Valid, X("certificate.key.valid"), sortable: false, Show: true, Id: "valid", Query: Query(cert => cert.Valid, true, Filter(FilterType.Selection,
 										Param(X("certificate.valid.1"), Certificate.VerifyStatus.Valid),
-										Param(X("certificate.valid.2"), Certificate.VerifyStatus.Expired),
-										Param(X("certificate.valid.0"), Certificate.VerifyStatus.TrustAnchor)))),
-				Column(key => key.Links, X("certificate.links"), sortable: true, visible: true, id: "links")
+										Param(X("certificate.valid.2"), Certificate.VerifyStatus.Invalid),
+										Param(X("certificate.valid.0"), Certificate.VerifyStatus.NotVerified)))),
+				Column(key => key.Links, X("certificate.links"), sortable: true, Show: true, Id: "links")
 			);
 		}
 	}

@@ -49,18 +49,18 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certifica
             // The last column has no title and the key "delete", and it carries CertId for the
             // delete action.
             Table(
-                Column(f => f.Certificate.Subject, X("certificate.subject"), query: Query(f => f.Certificate.Subject, filter: Filter(FilterSettings.FilterType.Text))),
-                Column(f => f.Certificate.Issuer, X("certificate.issuer"), sort: false, query: Query(f => f.Certificate.Issuer, filter: Filter(FilterSettings.FilterType.Text))),
-                Column(f => f.Certificate.NotAfter, X("certificate.notAfter"), sort: false, query: Query(f => f.Certificate.NotAfter, filter: Filter(FilterSettings.FilterType.Date))),
-                Column(f => f.Certificate.Algorithm, X("certificate.algorithm"), sort: false, query: Query(f => f.Certificate.Algorithm)),
-                Column(f => f.Valid, X("certificate.valid"), sort: false,
-                    query: Query(f => f.Valid, true, Filter(FilterSettings.FilterType.Combo,
-                        Param(X("certificate.valid.1"), VerifyStatus.SUCCESS),
-                        Param(X("certificate.valid.2"), VerifyStatus.FAILED),
-                        Param(X("certificate.valid.0"), VerifyStatus.UNVERIFIED)))),
-                Column(f => f.Certificate.VerifiedAt, X("certificate.verifiedAt"), sort: false, query: Query(f => f.Certificate.VerifiedAt)),
-                Column(f => f.Count, X("certificate.count"), query: Query(f => f.Count)),
-                Column(f => f.Certificate.CertId, "", key: "delete"));
+                Column(f => f.Certificate.Subject, X("certificate.subject"), Query: Query(f => f.Certificate.Subject, Filter: Filter(FilterSettings.FilterType.String))),
+                Column(f => f.Certificate.Issuer, X("certificate.issuer"), sortable: false, Query: Query(f => f.Certificate.Issuer, Filter: Filter(FilterSettings.FilterType.String))),
+                Column(f => f.Certificate.NotAfter, X("certificate.notAfter"), sortable: false, Query: Query(f => f.Certificate.NotAfter, Filter: Filter(FilterSettings.FilterType.Date))),
+                Column(f => f.Certificate.Algorithm, X("certificate.algorithm"), sortable: false, Query: Query(f => f.Certificate.Algorithm)),
+                Column(f => f.Valid, X("certificate.valid"), sortable: false,
+                    Query: Query(f => f.Valid, true, Filter(FilterSettings.FilterType.Selection,
+                        Param(X("certificate.valid.1"), VerifyStatus.Valid),
+                        Param(X("certificate.valid.2"), VerifyStatus.Invalid),
+                        Param(X("certificate.valid.0"), VerifyStatus.NotVerified)))),
+                Column(f => f.Certificate.VerifiedAt, X("certificate.verifiedAt"), sortable: false, Query: Query(f => f.Certificate.VerifiedAt)),
+                Column(f => f.Count, X("certificate.count"), Query: Query(f => f.Count)),
+                Column(f => f.Certificate.CertId, "", Id: "delete"));
         }
     }
 }

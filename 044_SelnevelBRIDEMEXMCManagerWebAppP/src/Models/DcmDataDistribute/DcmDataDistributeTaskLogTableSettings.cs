@@ -16,9 +16,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataDi
             // Neither column has queryProcessing, so neither maps to an entity query.
             Table(
                 this.Column((DcmDataDistributeTaskLog item)=>item.CommandId, this.X("data.distribute.tasklog.commandid"), false, true
-                    , writingField: "commandId"),
+                    , Id: "commandId"),
                 this.Column((DcmDataDistributeTaskLog item)=>item.Result, this.X("data.distribute.tasklog.result"), false, true
-                    , writingField: "result")
+                    , Id: "result")
             );
         }
     }

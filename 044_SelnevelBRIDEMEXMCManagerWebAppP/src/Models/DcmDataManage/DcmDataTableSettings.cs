@@ -26,10 +26,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataMa
             // "StorageFileTime" queries, not entity expressions, because they come from the stored
             // file and not from the data entity.
             this.Table(
-                this.Column<Guid>(DcmData => DcmData.DcmId, "ID", false, false, columnName: "dcmDataId"),
-                this.Column<string>(DcmData => DcmData.Name, X("dcm.data.name"), filter: Query<string>(DcmDataEntity => DcmDataEntity.Name), columnName: "name"),
-                this.Column<string>(DcmData => DcmData.StorageFile.FileName, X("dcm.data.filename"), isSortDefault: true, filter: Query("StorageFileName", true), columnName: "downloadDcmData"),
-                this.Column<DateTime>(DcmData => DcmData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), filter: Query("StorageFileTime", true), columnName: "uploadedDate")
+                this.Column<Guid>(DcmData => DcmData.DcmId, "ID", false, false, Id: "dcmDataId"),
+                this.Column<string>(DcmData => DcmData.Name, X("dcm.data.name"), Query: Query<string>(DcmDataEntity => DcmDataEntity.Name), Id: "name"),
+                this.Column<string>(DcmData => DcmData.StorageFile.FileName, X("dcm.data.filename"), isSortDefault: true, Query: Query("StorageFileName", true), Id: "downloadDcmData"),
+                this.Column<DateTime>(DcmData => DcmData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), Query: Query("StorageFileTime", true), Id: "uploadedDate")
             );
         }
     }

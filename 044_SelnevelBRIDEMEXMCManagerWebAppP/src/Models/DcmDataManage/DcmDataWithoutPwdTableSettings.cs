@@ -48,11 +48,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataMa
             );
             // DcmId is bound twice, as the hidden ID column and as the delete button value.
             Table(
-                Column<System.Guid>(DcmData => DcmData.DcmId, "ID", false, false, writingField: "dcmDataId"),
-                Column<string>(DcmData => DcmData.Name, X("dcm.data.name"), false, true, writingField: "name", queryProcessing: Query<string>(DcmDataEntity => DcmDataEntity.Name)),
-                Column<string>(DcmData => DcmData.StorageFile.FileName, X("dcm.data.filename"), true, true, writingField: "downloadDcmData", queryProcessing: Query(nameof(DcmDataWithoutPwd.StorageFileName))),
-                Column<System.DateTime>(DcmData => DcmData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), false, true, writingField: "uploadedDate", queryProcessing: Query(nameof(DcmDataWithoutPwd.StorageFileTime))),
-                Column<System.Guid>(DcmData => DcmData.DcmId, "", true, true, writingField: "deleteButton")
+                Column<System.Guid>(DcmData => DcmData.DcmId, "ID", false, false, Id: "dcmDataId"),
+                Column<string>(DcmData => DcmData.Name, X("dcm.data.name"), false, true, Id: "name", Query: Query<string>(DcmDataEntity => DcmDataEntity.Name)),
+                Column<string>(DcmData => DcmData.StorageFile.FileName, X("dcm.data.filename"), true, true, Id: "downloadDcmData", Query: Query(nameof(DcmDataWithoutPwd.StorageFileName))),
+                Column<System.DateTime>(DcmData => DcmData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), false, true, Id: "uploadedDate", Query: Query(nameof(DcmDataWithoutPwd.StorageFileTime))),
+                Column<System.Guid>(DcmData => DcmData.DcmId, "", true, true, Id: "deleteButton")
             );
         }
     }

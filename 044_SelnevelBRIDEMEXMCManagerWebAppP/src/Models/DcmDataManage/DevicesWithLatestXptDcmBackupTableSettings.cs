@@ -67,8 +67,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataMa
                 // supported devices only.
                 var filters = new List<Filter>
                 {
-                    new Filter { Name = "IsSupport", Operation = Filter.Op.Equal, Values = new string[] { "1" } },
-                    new Filter { Name = "DevicePlatform", Operation = Filter.Op.Equal, Values = new string[] { "NADA_XPT" } }
+                    new Filter { Name = "IsSupport", Operation = Selnevel.BRIDEMEX.MC.Commons.DbUtils.Filter.Op.Equal, Values = new string[] { "1" } },
+                    new Filter { Name = "DevicePlatform", Operation = Selnevel.BRIDEMEX.MC.Commons.DbUtils.Filter.Op.Equal, Values = new string[] { "NADA_XPT" } }
                 };
                 // Only a non-null region filter is added, so a null entry never reaches the
                 // provider.

@@ -25,12 +25,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataMa
         {
             // The link column is not sortable and has no filter, so it cannot be searched.
             this.Table(
-                this.Column<Guid>(DscData => DscData.DcmId, "ID", false, false, columnName: "dcmDataId"),
-                this.Column<string>(DscData => DscData.Name, X("dcm.data.name"), filter: Query<string>(DscDataEntity => DscDataEntity.Name), columnName: "name"),
-                this.Column<string>(DscData => DscData.DeviceSpecId, X("dsc.data.devSpecId"), filter: Query<string>(DscDataEntity => DscDataEntity.DeviceSpecId), columnName: "devSpecId"),
-                this.Column<string>(DscData => DscData.Link, X("dsc.data.link"), false, columnName : "link"),
-                this.Column<string>(DscData => DscData.StorageFile.FileName, X("dcm.data.filename"), filter: Query("StorageFileName", true), columnName: "downloadDcmData"),
-                this.Column<DateTime>(DscData => DscData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), filter: Query("StorageFileTime", true), columnName: "uploadedDate")
+                this.Column<Guid>(DscData => DscData.DcmId, "ID", false, false, Id: "dcmDataId"),
+                this.Column<string>(DscData => DscData.Name, X("dcm.data.name"), Query: Query<string>(DscDataEntity => DscDataEntity.Name), Id: "name"),
+                this.Column<string>(DscData => DscData.DeviceSpecId, X("dsc.data.devSpecId"), Query: Query<string>(DscDataEntity => DscDataEntity.DeviceSpecId), Id: "devSpecId"),
+                this.Column<string>(DscData => DscData.Link, X("dsc.data.link"), false, Id: "link"),
+                this.Column<string>(DscData => DscData.StorageFile.FileName, X("dcm.data.filename"), Query: Query("StorageFileName", true), Id: "downloadDcmData"),
+                this.Column<DateTime>(DscData => DscData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), Query: Query("StorageFileTime", true), Id: "uploadedDate")
             );
         }
     }

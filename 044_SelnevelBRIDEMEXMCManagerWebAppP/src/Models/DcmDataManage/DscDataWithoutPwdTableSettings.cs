@@ -68,13 +68,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataMa
             // DcmId appears twice: once as the hidden ID and once as the value behind the delete
             // button.
             Table(
-                Column<System.Guid>(DscData => DscData.DcmId, "ID", false, false, writingField: "dcmDataId"),
-                Column<string>(DscData => DscData.Name, X("dcm.data.name"), true, true, writingField: "name", queryProcessing: Query<string>(DscDataEntity => DscDataEntity.Name)),
-                Column<string>(DscData => DscData.DeviceSpecId, X("dsc.data.devSpecId"), false, true, writingField: "devSpecId", queryProcessing: Query<string>(DscDataEntity => DscDataEntity.DeviceSpecId)),
-                Column<string>(DscData => DscData.Link, X("dsc.data.link"), true, true, writingField: "link"),
-                Column<string>(DscData => DscData.StorageFile.FileName, X("dcm.data.filename"), true, true, writingField: "downloadDcmData", queryProcessing: Query(nameof(DscDataWithoutPwd.StorageFileName))),
-                Column<System.DateTime>(DscData => DscData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), false, true, writingField: "uploadedDate", queryProcessing: Query(nameof(DscDataWithoutPwd.StorageFileTime))),
-                Column<System.Guid>(DscData => DscData.DcmId, "", true, true, writingField: "deleteButton")
+                Column<System.Guid>(DscData => DscData.DcmId, "ID", false, false, Id: "dcmDataId"),
+                Column<string>(DscData => DscData.Name, X("dcm.data.name"), true, true, Id: "name", Query: Query<string>(DscDataEntity => DscDataEntity.Name)),
+                Column<string>(DscData => DscData.DeviceSpecId, X("dsc.data.devSpecId"), false, true, Id: "devSpecId", Query: Query<string>(DscDataEntity => DscDataEntity.DeviceSpecId)),
+                Column<string>(DscData => DscData.Link, X("dsc.data.link"), true, true, Id: "link"),
+                Column<string>(DscData => DscData.StorageFile.FileName, X("dcm.data.filename"), true, true, Id: "downloadDcmData", Query: Query(nameof(DscDataWithoutPwd.StorageFileName))),
+                Column<System.DateTime>(DscData => DscData.StorageFile.TimeStamp, X("dcm.data.uploadedDate"), false, true, Id: "uploadedDate", Query: Query(nameof(DscDataWithoutPwd.StorageFileTime))),
+                Column<System.Guid>(DscData => DscData.DcmId, "", true, true, Id: "deleteButton")
             );
         }
     }

@@ -18,9 +18,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataMa
             DataFrom<PrinterDcmProvider>(
                     (query, provider) => provider.GetDscMonitorItems(query).ToList());
             Table(
-                Column<string>(mi => mi.Name, X("dsc.monitoritems.name"), true, true, writingField: "name", queryProcessing: this.Query<string>(mi => mi.Name)),
-                Column<System.Guid>(mi => mi.MonitorItemsId, "", true, true, writingField: "duplicateBtn"),
-                Column<int>(mi => mi.Count, X("dsc.monitoritems.count"), false, true, writingField: "count", queryProcessing: this.Query<int>(mi => mi.Count))
+                Column<string>(mi => mi.Name, X("dsc.monitoritems.name"), true, true, Id: "name", Query: this.Query<string>(mi => mi.Name)),
+                Column<System.Guid>(mi => mi.MonitorItemsId, "", true, true, Id: "duplicateBtn"),
+                Column<int>(mi => mi.Count, X("dsc.monitoritems.count"), false, true, Id: "count", Query: this.Query<int>(mi => mi.Count))
             );
         }
     }

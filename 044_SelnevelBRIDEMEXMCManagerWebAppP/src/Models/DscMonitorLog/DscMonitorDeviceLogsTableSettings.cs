@@ -26,33 +26,33 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DscMonito
 
             Table(
                 Column(
-                    (Digest) => Digest.Filename,X("dsc-monitor-log.filename"), isRequired: true, isSortable : true,
-                    query: Query(( DscLogEntity) => DscLogEntity.Filename), jsonProperty: "fileName"
+                    (Digest) => Digest.Filename,X("dsc-monitor-log.filename"), isRequired: true, sortable: true,
+                    Query: Query(( DscLogEntity) => DscLogEntity.Filename), Id: "fileName"
                 ),
                 Column(
-                    (Digest) => Digest.LoggedAt, X("dsc-monitor-log.loggedAt"), isRequired: true, isSortable: true,
-                    query: Query(( DscLogEntity) => DscLogEntity.LoggedAt), jsonProperty: "loggedAt"
+                    (Digest) => Digest.LoggedAt, X("dsc-monitor-log.loggedAt"), isRequired: true, sortable: true,
+                    Query: Query(( DscLogEntity) => DscLogEntity.LoggedAt), Id: "loggedAt"
                 ),
                 Column(
-                    (Digest) => Digest.LastModified, X("dsc-monitor-log.lastModified"), isRequired: true, isSortable: true, 
-                    query: Query(( DscLogEntity) => DscLogEntity.LastModified ), jsonProperty: "lastModified"
+                    (Digest) => Digest.LastModified, X("dsc-monitor-log.lastModified"), isRequired: true, sortable: true, 
+                    Query: Query(( DscLogEntity) => DscLogEntity.LastModified ), Id: "lastModified"
                 ),
                 Column(
-                    (Digest) => Digest.Status, X("dsc-monitor-log.status"),isRequired: true, isSortable: true, 
-                    query: Query(( DscLogEntity) => DscLogEntity.Status ), jsonProperty: "status",
-                    formatter: ( DscMonitorLogStatus stt) => {
+                    (Digest) => Digest.Status, X("dsc-monitor-log.status"),isRequired: true, sortable: true, 
+                    Query: Query(( DscLogEntity) => DscLogEntity.Status ), Id: "status",
+                    ExportFormatter: ( DscMonitorLogStatus stt) => {
                         // Looks up the text for each status under the "dcm" scope, using the enum
                         // name as the key suffix and the language passed to the constructor, so
                         // every status value needs a matching resource key.
-                        return G10NUtils.L10N.X("dcm","dsc.monitor.tasklog.detail.component.status." + stt.ToString(), language);
+                        return Commons.G10NUtils.L10N.X("dcm","dsc.monitor.tasklog.detail.component.status." + stt.ToString(), language);
                     }),
                 Column(
-                    (Digest) => Digest.NumOfDiffs, X("dsc-monitor-log.numOfDiffs"), isRequired: true, isSortable: true, 
-                    query: Query(( DscLogEntity) => DscLogEntity.NumOfDiffs ), jsonProperty: "numOfDiffs"
+                    (Digest) => Digest.NumOfDiffs, X("dsc-monitor-log.numOfDiffs"), isRequired: true, sortable: true, 
+                    Query: Query(( DscLogEntity) => DscLogEntity.NumOfDiffs ), Id: "numOfDiffs"
                 ),
                 Column(
-                    (Digest) => Digest.LogId, "Log Id", isHidden: true,
-                    jsonProperty: "logId"
+                    (Digest) => Digest.LogId, "Log Id", Show: false,
+                    Id: "logId"
                 )
             );
         }

@@ -81,16 +81,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DscMonito
             // filterable and serve as row keys; the status value is shown through a localized
             // label built from its number.
             this.Table(
-                Column(Digest => Digest.Device.DeviceName, X("dsc-monitor-log.deviceName", null), isSortDefault: true, filter: Query<string>(DscLogEntity => DscLogEntity.Device.DeviceName), columnName: "deviceName"),
-                Column(Digest => Digest.Device.SerialNumber, X("dsc-monitor-log.serialNumber", null), false, filter: Query<string>(DscLogEntity => DscLogEntity.Device.SerialNumber), columnName: "serialNumber"),
-                Column(Digest => Digest.Device.ProductName, X("dsc-monitor-log.productName", null), filter: Query<string>(DscLogEntity => DscLogEntity.Device.ProductName), columnName: "productName"),
-                Column(Digest => Digest.Device.IPv4Address, X("dsc-monitor-log.ipAddress", null), filter: Query<long>(DscLogEntity => DscLogEntity.Device.IPv4Address), columnName: "ipAddress"),
-                Column(Digest => Digest.Filename, X("dsc-monitor-log.filename", null), filter:Query<string>(DscLogEntity => DscLogEntity.Filename), columnName: "fileName"),
-                Column(Digest => Digest.LastModified, X("dsc-monitor-log.lastModified", null), filter: Query<DateTime>(DscLogEntity => DscLogEntity.LastModified), columnName: "lastModified"),
+                Column(Digest => Digest.Device.DeviceName, X("dsc-monitor-log.deviceName", null), isSortDefault: true, Query: Query<string>(DscLogEntity => DscLogEntity.Device.DeviceName), Id: "deviceName"),
+                Column(Digest => Digest.Device.SerialNumber, X("dsc-monitor-log.serialNumber", null), false, Query: Query<string>(DscLogEntity => DscLogEntity.Device.SerialNumber), Id: "serialNumber"),
+                Column(Digest => Digest.Device.ProductName, X("dsc-monitor-log.productName", null), Query: Query<string>(DscLogEntity => DscLogEntity.Device.ProductName), Id: "productName"),
+                Column(Digest => Digest.Device.IPv4Address, X("dsc-monitor-log.ipAddress", null), Query: Query<long>(DscLogEntity => DscLogEntity.Device.IPv4Address), Id: "ipAddress"),
+                Column(Digest => Digest.Filename, X("dsc-monitor-log.filename", null), Query:Query<string>(DscLogEntity => DscLogEntity.Filename), Id: "fileName"),
+                Column(Digest => Digest.LastModified, X("dsc-monitor-log.lastModified", null), Query: Query<DateTime>(DscLogEntity => DscLogEntity.LastModified), Id: "lastModified"),
                 Column(Digest => Digest.Status, X("dsc-monitor-log.status", null), false, true, null, "status", Query<int>(DscLogEntity => DscLogEntity.Status), stt => L10N.X("dcm", "dsc.monitor.tasklog.detail.component.status." + stt.ToString(), language)),
-                Column(Digest => Digest.NumOfDiffs, X("dsc-monitor-log.numOfDiffs", null), filter: Query<int>(DscLogEntity => DscLogEntity.NumOfDiffs), columnName: "numOfDiffs"),
-                Column(Digest => Digest.Device.DeviceId, "Device Id", false, false, columnName: "deviceId"),
-                Column(Digest => Digest.LogId, "Log Id", false, false, columnName: "logId")
+                Column(Digest => Digest.NumOfDiffs, X("dsc-monitor-log.numOfDiffs", null), Query: Query<int>(DscLogEntity => DscLogEntity.NumOfDiffs), Id: "numOfDiffs"),
+                Column(Digest => Digest.Device.DeviceId, "Device Id", false, false, Id: "deviceId"),
+                Column(Digest => Digest.LogId, "Log Id", false, false, Id: "logId")
                 );
         }
     }

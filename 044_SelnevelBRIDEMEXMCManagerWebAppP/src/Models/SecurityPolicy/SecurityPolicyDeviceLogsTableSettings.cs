@@ -15,16 +15,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.SecurityP
             // constructor, so each device needs its own settings instance.
             DataFrom<PrinterDcmProvider>((query, provider) => provider.GetSecurityPolicyLogWithStatus(deviceId, query));
             Table(
-                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.LogId, X("dcm-sp.component.device.logId"), searchable: false, sortable: false, fieldName: "logId"),
-                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.LoggedFrom, X("dcm-sp.component.device.loggedFrom"), searchable: true, sortable: true, fieldName: "firstDate",
-                    query: Query<DateTime>(logEntity => logEntity.SpLog.LoggedFrom, fieldIsSortable: true)),
-                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.LoggedUntil, X("dcm-sp.component.update.date"), searchable: true, sortable: true, fieldName: "lastUpdate",
-                    query: Query<DateTime>(logEntity => logEntity.SpLog.LoggedUntil, fieldIsSortable: true)),
-                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.ChangedCount, X("dcm-sp.component.device.changedCount"), searchable: true, sortable: true, fieldName: "changedCount",
-                    query: Query<long>(logEntity => logEntity.SpLog.ChangedCount, fieldIsSortable: true)),
-                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.SecurityPolicyStatus, X("dcm-sp.component.status"), searchable: true, sortable: true, fieldName: "status",
-                    query: Query<int>(logEntity => logEntity.Status, fieldIsSortable: true),
-                    formatter: status => X(status))
+                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.LogId, X("dcm-sp.component.device.logId"), searchable: false, sortable: false, Id: "logId"),
+                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.LoggedFrom, X("dcm-sp.component.device.loggedFrom"), searchable: true, sortable: true, Id: "firstDate",
+                    Query: Query<DateTime>(logEntity => logEntity.SpLog.LoggedFrom, Sortable: true)),
+                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.LoggedUntil, X("dcm-sp.component.update.date"), searchable: true, sortable: true, Id: "lastUpdate",
+                    Query: Query<DateTime>(logEntity => logEntity.SpLog.LoggedUntil, Sortable: true)),
+                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.ChangedCount, X("dcm-sp.component.device.changedCount"), searchable: true, sortable: true, Id: "changedCount",
+                    Query: Query<long>(logEntity => logEntity.SpLog.ChangedCount, Sortable: true)),
+                Column(SecurityPolicyLogWithStatus => SecurityPolicyLogWithStatus.SecurityPolicyStatus, X("dcm-sp.component.status"), searchable: true, sortable: true, Id: "status",
+                    Query: Query<int>(logEntity => logEntity.Status, Sortable: true),
+                    ExportFormatter: status => X(status))
             );
         }
     }

@@ -14,10 +14,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.SecurityP
             : base(Language, "dcm")
         {
             Table(
-                Column(path: SecurityPolicyLogDetails => SecurityPolicyLogDetails.ItemTitle, title: X("dcm-sp.component.details.itemTitle"), searchable: false, sortable: true),
-                Column(path: SecurityPolicyLogDetails => SecurityPolicyLogDetails.Actual, title: X("dcm-sp.component.details.status"), searchable: false, sortable: true, fieldName: "status"),
-                Column(path: SecurityPolicyLogDetails => SecurityPolicyLogDetails.Desired, title: X("dcm-sp.component.details.desired"), searchable: false, sortable: true),
-                Column(path: SecurityPolicyLogDetails => SecurityPolicyLogDetails.Actual, title: X("dcm-sp.component.details.actual"), searchable: false, sortable: true)
+                Column(Key: SecurityPolicyLogDetails => SecurityPolicyLogDetails.ItemTitle, Title: X("dcm-sp.component.details.itemTitle"), searchable: false, sortable: true),
+                Column(Key: SecurityPolicyLogDetails => SecurityPolicyLogDetails.Actual, Title: X("dcm-sp.component.details.status"), searchable: false, sortable: true, Id: "status"),
+                Column(Key: SecurityPolicyLogDetails => SecurityPolicyLogDetails.Desired, Title: X("dcm-sp.component.details.desired"), searchable: false, sortable: true),
+                Column(Key: SecurityPolicyLogDetails => SecurityPolicyLogDetails.Actual, Title: X("dcm-sp.component.details.actual"), searchable: false, sortable: true)
             );
         }
     }

@@ -16,13 +16,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.SecurityP
         {
             DataFrom<PrinterDcmProvider>((query, provider) => provider.GetSecurityPolicyMasters(query));
             Table(
-                Column(SecurityPolicyMaster => SecurityPolicyMaster.Name, X("spm.masters.component.table.column.name"), searchable: true, sortable: true, fieldName: "displayName",
-                    query: Query<string>(SecurityPolicyMasterEntity => SecurityPolicyMasterEntity.Name, fieldIsSortable: true)),
-                Column(SecurityPolicyMaster => SecurityPolicyMaster.MasterId, "", searchable: true, sortable: true, fieldName: "duplicate"),
+                Column(SecurityPolicyMaster => SecurityPolicyMaster.Name, X("spm.masters.component.table.column.name"), searchable: true, sortable: true, Id: "displayName",
+                    Query: Query<string>(SecurityPolicyMasterEntity => SecurityPolicyMasterEntity.Name, Sortable: true)),
+                Column(SecurityPolicyMaster => SecurityPolicyMaster.MasterId, "", searchable: true, sortable: true, Id: "duplicate"),
                 Column(SecurityPolicyMaster => SecurityPolicyMaster.MasterId, "", searchable: false, sortable: false),
                 Column(SecurityPolicyMaster => SecurityPolicyMaster.Version, "", searchable: false, sortable: false),
-                Column(SecurityPolicyMaster => SecurityPolicyMaster.LastModified, X("common.label.lastModified", "base"), searchable: false, sortable: true, fieldName: "lastModified",
-                    query: Query<DateTime>(SecurityPolicyMasterEntity => SecurityPolicyMasterEntity.LastModified, fieldIsSortable: true))
+                Column(SecurityPolicyMaster => SecurityPolicyMaster.LastModified, X("common.label.lastModified", "base"), searchable: false, sortable: true, Id: "lastModified",
+                    Query: Query<DateTime>(SecurityPolicyMasterEntity => SecurityPolicyMasterEntity.LastModified, Sortable: true))
             );
         }
     }

@@ -45,7 +45,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.SecurityP
                       // restriction.
                       regionFilterQuery = regionFilter != null ? new Commons.DbUtils.Query(new List<Commons.DbUtils.Filter> { regionFilter}) : null;
 
-                      if (deviceType == NodeProvider.TypeOfId.Regions)
+                      if (deviceType == NodeProvider.TypeOfId.Region)
                       {
                           // A region outside the user's own regions yields nothing, even when the
                           // region id itself is valid.
@@ -71,36 +71,36 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.SecurityP
             // maps to Device fields, SpLog.LoggedUntil or Status.
             Table(
                 Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.DeviceId, X("dcm-sp.component.device.deviceId"), jsonProperty: "deviceId", isHidden: true
+                        (SecurityPolicyLog) => SecurityPolicyLog.DeviceId, X("dcm-sp.component.device.deviceId"), Id: "deviceId", Show: false
                     ),
                     Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.DeviceName, X("dcm-sp.component.device.deviceName"), isRequired: true, isSortable: true, jsonProperty: "deviceName",
-                        query: Query((logEntity) => logEntity.Device.DeviceName)
+                        (SecurityPolicyLog) => SecurityPolicyLog.DeviceName, X("dcm-sp.component.device.deviceName"), isRequired: true, sortable: true, Id: "deviceName",
+                        Query: Query((logEntity) => logEntity.Device.DeviceName)
                     ),
                     Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.SerialNumber, X("dcm-sp.component.device.serialNumber"), isSortable: true,
-                        query: Query((logEntity) => logEntity.Device.SerialNumber)
+                        (SecurityPolicyLog) => SecurityPolicyLog.SerialNumber, X("dcm-sp.component.device.serialNumber"), sortable: true,
+                        Query: Query((logEntity) => logEntity.Device.SerialNumber)
                     ),
                     Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.ProductName, X("dcm-sp.component.device.productName"), isSortable: true,
-                        query: Query((logEntity) => logEntity.Device.ProductName)
+                        (SecurityPolicyLog) => SecurityPolicyLog.ProductName, X("dcm-sp.component.device.productName"), sortable: true,
+                        Query: Query((logEntity) => logEntity.Device.ProductName)
                     ),
                     Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.IPv4Address, X("dcm-sp.component.device.ipv4Address"), isSortable: true,
-                        query: Query((logEntity) => logEntity.Device.IPv4Address)
+                        (SecurityPolicyLog) => SecurityPolicyLog.IPv4Address, X("dcm-sp.component.device.ipv4Address"), sortable: true,
+                        Query: Query((logEntity) => logEntity.Device.IPv4Address)
                     ),
                     Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.IPv6Address, X("dcm-sp.component.device.ipv6Address"), isSortable: true,
-                        query: Query((logEntity) => logEntity.Device.IPv6Address)
+                        (SecurityPolicyLog) => SecurityPolicyLog.IPv6Address, X("dcm-sp.component.device.ipv6Address"), sortable: true,
+                        Query: Query((logEntity) => logEntity.Device.IPv6Address)
                     ),
                     Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.LastUpdate, X("dcm-sp.component.update.date"), isSortable: true, jsonProperty: "lastUpdate",
-                        query: Query((logEntity) => logEntity.SpLog.LoggedUntil)
+                        (SecurityPolicyLog) => SecurityPolicyLog.LastUpdate, X("dcm-sp.component.update.date"), sortable: true, Id: "lastUpdate",
+                        Query: Query((logEntity) => logEntity.SpLog.LoggedUntil)
                     ),
                     Column(
-                        (SecurityPolicyLog) => SecurityPolicyLog.SecurityPolicyStatus, X("dcm-sp.component.status"), isSortable: true,
-                        query: Query((logEntity) => logEntity.Status), jsonProperty: "status",
-                        formatter: (status) => X(status)
+                        (SecurityPolicyLog) => SecurityPolicyLog.SecurityPolicyStatus, X("dcm-sp.component.status"), sortable: true,
+                        Query: Query((logEntity) => logEntity.Status), Id: "status",
+                        ExportFormatter: (status) => X(status)
                     )
                 );
         }

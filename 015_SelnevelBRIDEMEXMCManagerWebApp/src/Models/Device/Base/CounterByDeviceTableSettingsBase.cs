@@ -68,26 +68,26 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
 
             var columns = new List<ColumnSettings>()
             {
-                 Column<string>(x => x.DeviceName, X("device.deviceName"), true, true, null, "deviceName", query: Query<string>(counterEntity => counterEntity.Device.DeviceName))
+                 Column<string>(x => x.DeviceName, X("device.deviceName"), true, true, null, "deviceName", Query: Query<string>(counterEntity => counterEntity.Device.DeviceName))
             };
 
             // Serial and IP columns are shown by default, and they are left out only when the
             // option is present and false.
             if (options == null || !options.TryGetValue("includeSerial", out endorseResult) || endorseResult)
             {
-                columns.Add(Column<string>(x => x.SerialNumber, X("device.serialNumber"), query: Query<string>(counterEntity => counterEntity.Device.SerialNumber)));
+                columns.Add(Column<string>(x => x.SerialNumber, X("device.serialNumber"), Query: Query<string>(counterEntity => counterEntity.Device.SerialNumber)));
             }
 
             columns.AddRange(new[]
             {
-                Column<string>(x => x.ProductName, X("device.productName"), query: Query<string>(counterEntity => counterEntity.Device.ProductName)),
-                Column<string>(x => x.Manufacturer, X("device.manufacturer"), query: Query<string>(counterEntity => counterEntity.Device.Manufacturer)),
+                Column<string>(x => x.ProductName, X("device.productName"), Query: Query<string>(counterEntity => counterEntity.Device.ProductName)),
+                Column<string>(x => x.Manufacturer, X("device.manufacturer"), Query: Query<string>(counterEntity => counterEntity.Device.Manufacturer)),
             });
 
             if (options == null || !options.TryGetValue("includeIp", out endorseResult) || endorseResult)
             {
-                columns.Add(Column<IPAddress>(x => x.IPv4Address, X("device.ipv4Address"), query: Query<long>(counterEntity => counterEntity.Device.IPv4Address)));                              
-                columns.Add(Column<IPAddress>(x => x.IPv6Address, X("device.ipv6Address"), query: Query<string>(counterEntity => counterEntity.Device.IPv6Address)));                
+                columns.Add(Column<IPAddress>(x => x.IPv4Address, X("device.ipv4Address"), Query: Query<long>(counterEntity => counterEntity.Device.IPv4Address)));                              
+                columns.Add(Column<IPAddress>(x => x.IPv6Address, X("device.ipv6Address"), Query: Query<string>(counterEntity => counterEntity.Device.IPv6Address)));                
             }
 
             // Host and hardware-address columns are opt-in, so they are added only when the option
@@ -106,7 +106,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
             {
                 // Each counter column reads its value by position in Counts, and it sorts or
                 // filters on a field named from that index, e.g. index 3 gives "C03".
-                list.Add(Column<long?>(model => model.Counts.ElementAt(x.Index), x.Value, query: Query(string.Format("C{0:D2}", x.Index))));
+                list.Add(Column<long?>(model => model.Counts.ElementAt(x.Index), x.Value, Query: Query(string.Format("C{0:D2}", x.Index))));
                 return list;
             });
 

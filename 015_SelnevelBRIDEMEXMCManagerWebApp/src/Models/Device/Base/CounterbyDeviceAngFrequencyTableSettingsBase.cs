@@ -42,7 +42,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
                     return Enumerable.Empty<CounterByDeviceAndFrequency>();
                 }
 
-                if (type == NodeProvider.TypeOfId.Sales)
+                if (type == NodeProvider.TypeOfId.Region)
                 {
                     // A sales region outside the user's own regions yields an empty table rather
                     // than widening access.
@@ -102,29 +102,29 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
             // Host and MAC columns are included only when explicitly set to true.
             if (options == null || !options.TryGetValue("includeSerial", out includeSerial) || includeSerial == true)
             {
-                columns.Add(Column(model => model.SerialNumber, X("device.serialNumber"), isVisible: false, isSortable: true, filter: Query(Device => Device.SerialNumber)));
+                columns.Add(Column(model => model.SerialNumber, X("device.serialNumber"), Show: false, sortable: true, Query: Query(Device => Device.SerialNumber)));
             }
 
             columns.AddRange(new[]
             {
-                Column(model => model.ProductName, X("device.productName"),     isVisible: false,   isSortable: true, filter: Query(Device => Device.ProductName)),
-                Column(model => model.Manufacturer, X("device.manufacturer"),   isVisible: false,   isSortable: true, filter: Query(Device => Device.Manufacturer)),
+                Column(model => model.ProductName, X("device.productName"),     Show: false,   sortable: true, Query: Query(Device => Device.ProductName)),
+                Column(model => model.Manufacturer, X("device.manufacturer"),   Show: false,   sortable: true, Query: Query(Device => Device.Manufacturer)),
             });
 
             if (options == null || !options.TryGetValue("includeIp", out includeIp) || includeIp == true)
             {
-                columns.Add(Column(model => model.IPv4Address, X("device.ipv4Address"),     isVisible: false,   isSortable: true, filter: Query(Device => Device.IPv4Address)));
-                columns.Add(Column(model => model.IPv6Address, X("device.ipv6Address"),     isVisible: false,   isSortable: true, filter: Query(Device => Device.IPv6Address)));
+                columns.Add(Column(model => model.IPv4Address, X("device.ipv4Address"),     Show: false,   sortable: true, Query: Query(Device => Device.IPv4Address)));
+                columns.Add(Column(model => model.IPv6Address, X("device.ipv6Address"),     Show: false,   sortable: true, Query: Query(Device => Device.IPv6Address)));
             }
 
             if (options != null && options.TryGetValue("includeHost", out includeHost) && includeHost == true)
             {
-                columns.Add(Column(model => model.Hostname, X("device.hostname"), isVisible: false, isSortable: true));
+                columns.Add(Column(model => model.Hostname, X("device.hostname"), Show: false, sortable: true));
             }
 
             if (options != null && options.TryGetValue("includeMac", out includeMac) && includeMac == true)
             {
-                columns.Add(Column(model => model.MacAddress, X("device.macAddress"), isVisible: false, isSortable: true));
+                columns.Add(Column(model => model.MacAddress, X("device.macAddress"), Show: false, sortable: true));
             }
 
             var timeFrequency = TimeFrequency.CreateBy(frequency, startTime);
@@ -149,7 +149,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
                 Expression<Func<DeviceBaseEntity, long?>> queryKeyCalculator = CreateQueryKeyCalculator(countSelectorExpression, beginPeriod, endPeriod);
 
                 counterColumns.Add(Column<long?>(model => model.Counters.ElementAt(columnsIndex), counterColumnTitle,
-                    isVisible: false, isSortable: true, filter: Query(queryKeyCalculator)));
+                    Show: false, sortable: true, Query: Query(queryKeyCalculator)));
             }
             // Identity columns come first, and the counter columns follow in period order.
             Table(columns.Concat(counterColumns).ToArray());

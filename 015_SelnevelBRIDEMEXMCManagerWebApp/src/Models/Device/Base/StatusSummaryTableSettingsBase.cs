@@ -49,9 +49,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
                 {
                     return new StatusSummary[] { };
                 }
-                // A single device id is narrowed into the region filter and then cleared, so the
+                // A region id is narrowed into the region filter and then cleared, so the
                 // summary query below receives no group id for it.
-                if (idType == NodeProvider.TypeOfId.MFD)
+                if (idType == NodeProvider.TypeOfId.Region)
                 {
                     // A device outside the user's regions returns an empty table instead of being
                     // added to the filter.
