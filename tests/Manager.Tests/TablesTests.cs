@@ -6,12 +6,16 @@ using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Agent;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certificates;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.GetCerfiticates;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor;
 using Selnevel.BRIDEMEX.MC.TaskControl;
@@ -133,6 +137,39 @@ namespace Manager.Tests
 			var book = Assert.Single(controller.GetTableQueryResult("AddressBook", query, null).Data.Cast<AddressBookForTable>());
 			Assert.Equal(name, book.Name);
 			Assert.Equal(AddrBookType.OneTouch, book.Type);
+		}
+
+		/// <summary>
+		/// api/v1/tables/AgentWithDeviceCount: an agent found by its name column's filter, with the number of its devices.
+		/// </summary>
+		[Fact]
+		public void AgentTableListsTheAgentWithItsDeviceCount()
+		{
+			var device = NodeTests.SeedDevice("agent-table", "127.0.0.48");
+			NodeTests.SeedActiveAgent(device);
+			var controller = Controller("admin");
+			var nameKey = controller.GetTableSettings("AgentWithDeviceCount", TablesController.Preference.Default, null).ColumnSettings.Single(c => c.Id == "name").QuerySettings.Key;
+
+			var query = new Query(new[] { new Filter { Name = nameKey, Operation = Filter.Op.Equal, Values = new[] { "agent-" + device } } });
+			var row = Assert.Single(controller.GetTableQueryResult("AgentWithDeviceCount", query, null).Data.Cast<AgentWithDeviceCount>());
+			Assert.Equal(1, row.Count);
+		}
+
+		/// <summary>
+		/// api/v1/tables/CertificatesWithCount: a certificate read from a device, found by its subject, with the devices holding it.
+		/// </summary>
+		[Fact]
+		public void CertificateTableListsTheDevicesCertificateBySubject()
+		{
+			var device = NodeTests.SeedDevice("cert-table", "127.0.0.49");
+			new GetCertificatesSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED, Result = JsonConvert.SerializeObject(new SubtaskResultDTO {
+				Detail = JsonConvert.SerializeObject(new GetCertificatesSubtaskResultDto { Certs = new[] { DcmTestData.Der }, Keys = new byte[0][] }) }) });
+			var controller = Controller("admin");
+			var subject = controller.GetTableSettings("CertificatesWithCount", TablesController.Preference.Default, null).ColumnSettings[0].QuerySettings.Key;
+
+			var query = new Query(new List<Filter> { new Filter { Name = subject, Operation = Filter.Op.Equal, Values = new[] { "CN=dcm-test" } } });
+			var row = Assert.Single(controller.GetTableQueryResult("CertificatesWithCount", query, null).Data.Cast<CertificateWithDeviceCount>());
+			Assert.True(row.Count >= 1);
 		}
 	}
 }

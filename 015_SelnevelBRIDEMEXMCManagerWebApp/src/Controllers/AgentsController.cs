@@ -6,6 +6,7 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
+using Selnevel.BRIDEMEX.MC.ManagerCore.Plugin;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 
@@ -97,6 +98,26 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 provider.DeleteAgent(id);
             }
+        }
+
+        /// <summary>
+        /// Names of the plugins whose function is masked ("mask-functions"), the ones api/v1/plugins leaves out.
+        /// </summary>
+        public static string[] DisabledPluginNames()
+        {
+            var maskFunctions = Helper.DisabledFunctions();
+            using (var pMgr = new PluginManager())
+            {
+                return pMgr.GetPlugins().Where(p => p.Function != null && maskFunctions.Contains(p.Function)).Select(p => p.Name).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The agent's versions without those of the disabled plugins.
+        /// </summary>
+        public static IDictionary<string, string> MaskDisabledPlugins(IDictionary<string, string> versions, string[] disabledPluginNames)
+        {
+            return versions?.Where(v => !disabledPluginNames.Contains(v.Key)).ToDictionary(v => v.Key, v => v.Value);
         }
     }
 }

@@ -149,6 +149,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
         public FilterSettings FilterSettings { get; set; }
 
         /// <summary>
+        /// The table view renders the filter's options from the column's values
+        /// </summary>
+        [JsonProperty(PropertyName = "renderOptions")]
+        public bool RenderOptions { get; set; }
+
+        /// <summary>
         /// Query column selector
         /// </summary>
         [JsonIgnore]

@@ -295,7 +295,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
         /// <param name="Sortable">>If this query's result sortable.</param>
         /// <param name="Filter">Filter to be used in this query.</param>
         /// <returns>Query settings.</returns>
-        public QuerySettings Query<TKEY>(Expression<Func<TENTITY, TKEY>> Key, bool Sortable = false, FilterSettings Filter = null, bool searchable = false)
+        public QuerySettings Query<TKEY>(Expression<Func<TENTITY, TKEY>> Key, bool Sortable = false, FilterSettings Filter = null, bool searchable = false, bool renderOptions = false)
         {
             // A searchable query without a filter of its own is searched by text.
             Filter = Filter ?? (searchable ? this.Filter() : null);
@@ -320,7 +320,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
                 Selector = Key,
                 Sortable = Sortable,
                 Filterable = Filter != null && Filter.Type != FilterSettings.FilterType.None.ToString(),
-                FilterSettings = Filter
+                FilterSettings = Filter,
+                RenderOptions = renderOptions
             };
         }
     }

@@ -65,19 +65,19 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certifica
 
             // The Valid filter compares against the integer value of VerifyStatus, so its options
             // must stay the same enum members cast into Valid.
-            Table(Column<string>("certificate.name", Id: "name", Query: Query<string>(cert => cert.Certificate.Name, Filter: Filter(FilterSettings.FilterType.String))),
-                Column<Pkcs12Key.KeyUsage>("certificate.usage",Id: "usage", Query: Query<Pkcs12Key.KeyUsage>(cert => cert.Certificate.Usage)),
-                Column<string>("certificate.subject", Id: "subject", Query: Query<string>(cert => cert.Certificate.Subject, Filter: Filter(FilterSettings.FilterType.String))),
-                Column<string>("certificate.issuer", Id: "issuer", Query: Query<string>(cert => cert.Certificate.Issuer, Filter: Filter(FilterSettings.FilterType.String))),
-                Column<DateTime>("certificate.notAfter", Id: "notAfter", Query: Query<DateTime>(cert => cert.Certificate.NotAfter, Filter: Filter(FilterSettings.FilterType.Date))),
-                Column<string>("certificate.links", "", Id: "links", sortable: false),
-                Column<int>("certificate.count", Id: "count", Query: Query<int>(cert => cert.Count)),
-                Column<int>("certificate.key.valid", Id: "valid", Query: Query<int>(cert => cert.Valid, Filter: Filter(FilterSettings.FilterType.Selection,
+            Table(Column<string>(cert => cert.Certificate.Name, X("certificate.name"), Id: "name", Query: Query<string>(cert => cert.Certificate.Name, Filter: Filter(FilterSettings.FilterType.String))),
+                Column<Pkcs12Key.KeyUsage>(cert => cert.Certificate.Usage, X("certificate.usage"), Id: "usage", Query: Query<Pkcs12Key.KeyUsage>(cert => cert.Certificate.Usage)),
+                Column<string>(cert => cert.Certificate.Subject, X("certificate.subject"), Id: "subject", Query: Query<string>(cert => cert.Certificate.Subject, Filter: Filter(FilterSettings.FilterType.String))),
+                Column<string>(cert => cert.Certificate.Issuer, X("certificate.issuer"), Id: "issuer", Query: Query<string>(cert => cert.Certificate.Issuer, Filter: Filter(FilterSettings.FilterType.String))),
+                Column<DateTime>(cert => cert.Certificate.NotAfter, X("certificate.notAfter"), Id: "notAfter", Query: Query<DateTime>(cert => cert.Certificate.NotAfter, Filter: Filter(FilterSettings.FilterType.Date))),
+                Column<string>(cert => cert.Links, X("certificate.links"), Id: "links", sortable: false),
+                Column<int>(cert => cert.Count, X("certificate.count"), Id: "count", Query: Query<int>(cert => cert.Count)),
+                Column<int>(cert => cert.Valid, X("certificate.key.valid"), Id: "valid", Query: Query<int>(cert => cert.Valid, Filter: Filter(FilterSettings.FilterType.Selection,
                                                                                                                     Param("certificate.valid.1", Certificate.VerifyStatus.Valid),
                                                                                                                     Param("certificate.valid.2", Certificate.VerifyStatus.Invalid),
                                                                                                                     Param("certificate.valid.0", Certificate.VerifyStatus.NotVerified))
                                                                                                  )),
-                Column<string>("certificate.id", "", sortable: false, Id: "delete")
+                Column<string>(cert => cert.Certificate.CertId, "", sortable: false, Id: "delete")
              );
         }
 
