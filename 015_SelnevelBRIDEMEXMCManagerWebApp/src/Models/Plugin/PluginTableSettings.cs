@@ -13,7 +13,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Plugin
     public class PluginTableSettings : TableSettings<PluginUI>
     {
         /// <summary>
-        /// "base" is passed to the base, so every declared column is offered by default.
+        /// The titles come from the "base" resource, as the other 015 tables'.
         /// </summary>
         public PluginTableSettings(string Language) : base(Language, "base" )
         {
@@ -27,5 +27,5 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Plugin
         }
 
     }
-    // PluginUI (the row type) is in PluginUI.cs, built with PluginsController while this table stays out.
+    // PluginUI (the row type) is in PluginUI.cs, with PluginsController.
 }
