@@ -88,7 +88,7 @@ namespace ManagerService.Tests
 					uiConditions = new[] { new { @event = new { type = "Occured" }, filters = new[] { new { name = "AlertCode", operation = "Equal", values = new[] { "8" } } } } }
 				});
 				// The monitor's first report: the printer is up with the stand-in's toner alert.
-				var first = PrinterStatusFixture.WaitFor(Printer, p => (string)p["popup"] == "Black Toner Low");
+				var first = PrinterStatusFixture.WaitFor(Printer, p => (string)p["status"] == "Up" && (string)p["popup"] == "Black Toner Low");
 				Assert.Equal("Up", (string)first["status"]);
 				Assert.Equal("Black Toner Low", (string)first["popup"]);
 
