@@ -1,7 +1,6 @@
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Text;
 using Selnevel.BRIDEMEX.Protocol.Config.Dcm.Proxy;
 using Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF;
 using Stubs.DcmDevice;
@@ -9,13 +8,10 @@ using Xunit;
 
 public class DcmSoapTests
 {
-    // The SwA encoder (057) needs OperationContext.Current inside the encoder, which Mono's HTTP
-    // channel does not carry to its worker threads; so the messages go through the text encoder
-    // SwaEncoder hands plain SOAP to (same SOAP version), with 053's generated client.
+    // 053's generated client over 057's SwA encoder, as DcmClient builds it (calls inside an OperationContextScope).
     private static DCMPortClient Client(string i_url)
     {
-        var binding = new CustomBinding(new TextMessageEncodingBindingElement(SwaEncoderConstants.SoapMessageVersion, Encoding.UTF8), new HttpTransportBindingElement());
-        return new DCMPortClient(binding, new EndpointAddress(i_url));
+        return new DCMPortClient(new CustomBinding(new SwaEncodingBindingElement(), new HttpTransportBindingElement()), new EndpointAddress(i_url));
     }
 
     [Fact]
@@ -24,11 +20,14 @@ public class DcmSoapTests
         using (var device = new DcmDeviceService(18090))
         {
             var client = Client(device.Url);
+            using (new OperationContextScope(client.InnerChannel))
+            {
             ushort job = client.exportDataA(new[] { "0001", "0009" }, "pw", new[] { "COMPRESSION_CRYPT_TYPE_PBE2" }, null);
             status state = client.getState(job);
             Assert.Equal("normalEnd", state.jobStatus);
             Assert.Equal(new[] { "0001:complete", "0009:notSupported" }, state.eachSettingsStatus.Select(s => s.CmdID + ":" + s.Value));
             Assert.True(state.settingsReflectionStatusSpecified);
+            }
         }
     }
 }
