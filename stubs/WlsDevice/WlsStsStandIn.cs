@@ -1,6 +1,7 @@
 // Stand-in for a printer's WLS security token service (STS, /wls/STSServer.actv): answers WS-Trust
 // RST/RSTR over SOAP 1.2 on 127.0.0.1 for SDL authentication (challenge, then MD5 response check)
-// and issues a SAML 1.1 assertion for the user. Used by the tests only.
+// and issues a SAML 1.1 assertion for the user; its policy service (/wls/WLSPolicyService.actv, SOAP 1.1)
+// names SDL as the login's authentication type. Used by the tests only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,13 +27,13 @@ namespace Stubs.WlsDevice
         private readonly string m_user, m_password;
         private readonly Dictionary<string, Tuple<string, string>> m_challenges = new Dictionary<string, Tuple<string, string>>();
 
-        public WlsStsStandIn(string user, string password)
+        public WlsStsStandIn(string user, string password, int port = 0)
         {
             m_user = user;
             m_password = password;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            Port = port != 0 ? port : ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             m_listener.Prefixes.Add("http://127.0.0.1:" + Port + "/wls/");
             m_listener.Start();
@@ -49,8 +50,18 @@ namespace Stubs.WlsDevice
             {
                 HttpListenerContext ctx;
                 try { ctx = m_listener.GetContext(); } catch { return; }
-                XElement body = XDocument.Load(ctx.Request.InputStream).Root.Element(Soap + "Body").Elements().First();
-                XElement answer = body.Name == Wst + "RequestSecurityToken" ? Challenge(body) : Issue(body);
+                if (ctx.Request.Url.AbsolutePath.EndsWith("WLSPolicyService.actv"))
+                {
+                    Policy(ctx.Response);
+                    continue;
+                }
+                XElement answer;
+                try
+                {
+                    XElement body = XDocument.Load(ctx.Request.InputStream).Root.Element(Soap + "Body").Elements().First();
+                    answer = body.Name == Wst + "RequestSecurityToken" ? Challenge(body) : Issue(body);
+                }
+                catch (Exception ex) { answer = Fault(ex.Message); } // e.g. a token cancel, which this STS does not keep
                 byte[] bytes = Encoding.UTF8.GetBytes(new XDocument(new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "s", Soap),
                     new XElement(Soap + "Header", new XElement(Wsa + "Action", Wst.NamespaceName + "/RSTR/Issue")),
                     new XElement(Soap + "Body", answer))).ToString(SaveOptions.DisableFormatting));
@@ -96,6 +107,18 @@ namespace Stubs.WlsDevice
                             new XAttribute("AuthenticationMethod", "urn:oasis:names:tc:SAML:1.0:am:password"),
                             new XAttribute("AuthenticationInstant", now.ToString("yyyy-MM-ddTHH:mm:ssZ")),
                             new XElement(Saml + "Subject", new XElement(Saml + "NameIdentifier", pending.Item1))))));
+        }
+
+        private static void Policy(HttpListenerResponse response)
+        {
+            XNamespace soap11 = "http://schemas.xmlsoap.org/soap/envelope/";
+            XElement policy = new XElement("Policy", new XElement("All", new XElement("AuthInfo", new XElement("AuthType", "SDL"))));
+            byte[] bytes = Encoding.UTF8.GetBytes(new XElement(soap11 + "Envelope", new XElement(soap11 + "Body",
+                new XElement(Wls + "GetPolicyResponse", new XElement(Wls + "Policy",
+                    new XElement(Wls + "LoginAppCustomPolicy", policy), new XElement(Wls + "WsSecurity11LoginAppPolicy", new XElement(policy)))))).ToString(SaveOptions.DisableFormatting));
+            response.ContentType = "text/xml; charset=utf-8";
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
         }
 
         private static XElement Fault(string reason)

@@ -1,9 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
+using Selnevel.BRIDEMEX.MC.DTO.MA;
+using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using Stubs.AbmDevice;
+using Stubs.DcmDevice;
+using Stubs.WlsDevice;
 using Xunit;
 
 namespace ManagerService.Tests
@@ -51,6 +64,93 @@ namespace ManagerService.Tests
 
 			Assert.Equal(id, (string)m_manager.Json(HttpMethod.Delete, "api/v1/plugin/dcm/certificates/" + id)["certId"]);
 			Assert.Equal(HttpStatusCode.NotFound, m_manager.Send(HttpMethod.Get, "api/v1/plugin/dcm/certificates/" + id, null, m_manager.Cookie).StatusCode);
+		}
+	}
+
+	/// <summary>
+	/// The Manager and the Agent of ManagerAgentFixture; the stand-in printer's service directory (SDS, port 80) lists the DCM service,
+	/// which stubs/DcmDevice answers on 127.0.0.1:80 with the WLS token service beside it (the generic DCM platform signs in on port 80).
+	/// Discovery from the Manager finds the printer; the Manager has the Agent check its DCM ability with the SDL credential it holds.
+	/// </summary>
+	public sealed class DcmServiceFixture : IDisposable
+	{
+		// The SDS stand-in probes port 80 free before it listens, so it starts first.
+		readonly SdsDeviceService m_sds = new SdsDeviceService(new Dictionary<string, string> { { "DCM", "http://127.0.0.1:80/active/DCM" } }, 80);
+		public readonly DcmDeviceService Device = new DcmDeviceService(80);
+		public readonly WlsStsStandIn Wls = new WlsStsStandIn("7654321", "7654321", 80);
+		public readonly ManagerAgentFixture E2e;
+		public readonly string DeviceId;
+		/// <summary>The ability check the Manager started on the Agent after the discovery (a direct subtask).</summary>
+		public readonly SubtaskInstanceDTO Ability;
+
+		public DcmServiceFixture()
+		{
+			try
+			{
+				E2e = new ManagerAgentFixture((e2e, file, text) => text);
+				var manager = E2e.Manager;
+				AppDomain.CurrentDomain.SetData("DataDirectory", manager.Dir + "/");
+				var me = manager.Json(HttpMethod.Get, "api/v1/accounts/me");
+				me["anyRegion"] = true;
+				manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
+				manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
+				// The printer's SDL sign-in as a default WLS credential, which the Agent tries for a device it holds none for.
+				using (var node = new NodeProvider())
+					node.SetDeviceDefaultCredential(new DeviceDefaultAuthInfo("wls", DeviceAuthInfoDto.AccessPrivilege.ReadWrite)
+						{ AuthData = JsonConvert.SerializeObject(new[] { new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.SDL, Username = "7654321", Password = "7654321" } }) });
+				manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
+				for (int i = 0; i < 60 && DeviceId == null; i++, Thread.Sleep(1000))
+					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
+				Assert.NotNull(DeviceId);
+
+				var log = Path.Combine(E2e.AgentDir, "Log/mcagent.log");
+				Assert.True(ManagerAgentFixture.WaitFor(log, "name=DcmAbilityAcquire", 60), "no ability check on the agent");
+				var id = Regex.Match(ManagerAgentFixture.Read(log), "Try to start task: taskId=([-0-9a-f]+), name=DcmAbilityAcquire").Groups[1].Value;
+				for (int i = 0; i < 90 && !(Ability?.IsTerminated() ?? false); i++, Thread.Sleep(1000))
+					Ability = manager.Json(HttpMethod.Get, "api/v1/tasks/directsubtask/" + id).ToObject<SubtaskInstanceDTO>();
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		/// <summary>Signs a request as the agent does its own to the Manager.</summary>
+		public void Sign(HttpRequestMessage i_request)
+		{
+			i_request.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
+			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+			i_request.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, i_request.Method, i_request.Headers));
+		}
+
+		public void Dispose()
+		{
+			E2e?.Dispose();
+			Wls.Dispose();
+			m_sds?.Dispose();
+			Device.Dispose();
+		}
+	}
+
+	public class DcmDeviceServiceTests : IClassFixture<DcmServiceFixture>
+	{
+		readonly DcmServiceFixture m_dcm;
+		ManagerFixture Manager => m_dcm.E2e.Manager;
+
+		public DcmDeviceServiceTests(DcmServiceFixture i_dcm)
+		{
+			m_dcm = i_dcm;
+		}
+
+		[Fact]
+		public void AbilityCheckAfterDiscoveryReadsTheDevicesDcmVersionAndCommands()
+		{
+			Assert.True(m_dcm.Ability.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED, m_dcm.Ability.Result);
+			var ability = JsonConvert.DeserializeObject<DcmAbilityAcquireResultDto>(JsonConvert.DeserializeObject<SubtaskResultDTO>(m_dcm.Ability.Result).Detail);
+			Assert.True(ability.Support);
+			Assert.Equal(DevicePlatform.NADA_XPT, ability.Type);
+			Assert.Equal("1.0", ability.Version);
 		}
 	}
 }

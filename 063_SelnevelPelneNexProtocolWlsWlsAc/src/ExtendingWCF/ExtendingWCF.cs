@@ -28,9 +28,7 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.ExtendingWCF
         }
 
         /// <summary>
-        /// The prefix is part of the name and Namespace is empty, so the element is written
-        /// literally as o:Security. The o prefix is bound by the xmlns attribute written in
-        /// OnWriteHeaderContents.
+        /// The element is written as o:Security (OnWriteStartHeader); Namespace stays empty.
         /// </summary>
         public override string Name{
             get { return "o:Security"; }
@@ -48,6 +46,11 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.ExtendingWCF
             get { return ""; }
         }
 
+        // Prefixes are given apart from the local names: a checking XML writer (Mono's) refuses a ':' in a name.
+        protected override void OnWriteStartHeader(XmlDictionaryWriter writer, MessageVersion messageVersion){
+            writer.WriteStartElement("o", "Security", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+        }
+
         protected override void OnWriteHeaderContents(XmlDictionaryWriter writer, MessageVersion messageVersion){
             if (writer == null)
             {
@@ -56,7 +59,6 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.ExtendingWCF
 
             // Declares o on the header element itself. Because the outer namespace is empty, u and
             // samlv11 are likewise declared on their own elements.
-            writer.WriteXmlnsAttribute("o", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
 
             // One clock read feeds Created, IssueInstant and AuthenticationInstant, so all three
             // agree. Expires is five minutes later, e.g. Created 10:00:00.000Z gives Expires
@@ -65,20 +67,20 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.ExtendingWCF
             DateTime expireDateTime = curDateTime.AddMinutes(5);
             Guid TimestampId = Guid.NewGuid();
 
-            writer.WriteStartElement("u:Timestamp");
+            writer.WriteStartElement("u", "Timestamp", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
             // The Id is the fixed value _0 in every message.
-            writer.WriteAttributeString("u:Id", "_0");
+            writer.WriteAttributeString("u", "Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", "_0");
             writer.WriteXmlnsAttribute("u", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
 
             // Created
-            writer.WriteStartElement("u:Created");
+            writer.WriteStartElement("u", "Created", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
             // Converted to UTC with milliseconds and a Z suffix. The assertion instants below drop
             // the milliseconds.
             writer.WriteValue(curDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
             writer.WriteEndElement();
 
             // Expires
-            writer.WriteStartElement("u:Expires");
+            writer.WriteStartElement("u", "Expires", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
             writer.WriteValue(expireDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
             writer.WriteEndElement();
 
@@ -86,7 +88,7 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.ExtendingWCF
             writer.WriteEndElement();
 
             // Assertion
-            writer.WriteStartElement("samlv11:Assertion");
+            writer.WriteStartElement("samlv11", "Assertion", "urn:oasis:names:tc:SAML:1.0:assertion");
             // Starts as an empty string; the inspector overwrites it with its own AssertionID
             // before the header is added.
             writer.WriteAttributeString("AssertionID", assertionID);
@@ -94,19 +96,18 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.ExtendingWCF
             writer.WriteAttributeString("MinorVersion", "1");
             writer.WriteAttributeString("IssueInstant", curDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
             writer.WriteAttributeString("Issuer", "");
-            // The samlv11 prefix is declared by writing xmlns:samlv11 as an ordinary attribute of
-            // the Assertion element.
-            writer.WriteAttributeString("xmlns:samlv11", "urn:oasis:names:tc:SAML:1.0:assertion");
+            // The samlv11 prefix is declared on the Assertion element.
+            writer.WriteXmlnsAttribute("samlv11", "urn:oasis:names:tc:SAML:1.0:assertion");
 
             // AuthenticationStatement
-            writer.WriteStartElement("samlv11:AuthenticationStatement");
+            writer.WriteStartElement("samlv11", "AuthenticationStatement", "urn:oasis:names:tc:SAML:1.0:assertion");
                     writer.WriteAttributeString("AuthenticationMethod", "urn:oasis:names:tc:SAML:1.0:am:password");
                     writer.WriteAttributeString("AuthenticationInstant", curDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
 
                 // Subject
-                writer.WriteStartElement("samlv11:Subject");
+                writer.WriteStartElement("samlv11", "Subject", "urn:oasis:names:tc:SAML:1.0:assertion");
                     // NameIdentifier
-                    writer.WriteStartElement("samlv11:NameIdentifier");
+                    writer.WriteStartElement("samlv11", "NameIdentifier", "urn:oasis:names:tc:SAML:1.0:assertion");
                     writer.WriteAttributeString("Format", "urn:oasis:names:tc:SAML:1.1:nameid-format:unspecified");
                     // The subject name is the fixed text "GSS CLIENT"; no user identity is written
                     // into the assertion.
