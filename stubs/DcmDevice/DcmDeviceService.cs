@@ -24,7 +24,7 @@ namespace Stubs.DcmDevice
         private readonly List<string[]> m_jobs = new List<string[]>();
 
         /// <summary>Commands the device supports.</summary>
-        public string[] SupportedCommands { get; } = { "0001", "0002", "0003" };
+        public string[] SupportedCommands { get; set; } = { "address_book_settings", "security_policy_settings", "key_management_settings", "cert_crl_management_settings" };
 
         /// <summary>Base URL of the DCM service, e.g. http://127.0.0.1:80/active/DCM</summary>
         public string Url { get; }

@@ -22,10 +22,10 @@ public class DcmSoapTests
             var client = Client(device.Url);
             using (new OperationContextScope(client.InnerChannel))
             {
-            ushort job = client.exportDataA(new[] { "0001", "0009" }, "pw", new[] { "COMPRESSION_CRYPT_TYPE_PBE2" }, null);
+            ushort job = client.exportDataA(new[] { "address_book_settings", "fax_settings" }, "pw", new[] { "COMPRESSION_CRYPT_TYPE_PBE2" }, null);
             status state = client.getState(job);
             Assert.Equal("normalEnd", state.jobStatus);
-            Assert.Equal(new[] { "0001:complete", "0009:notSupported" }, state.eachSettingsStatus.Select(s => s.CmdID + ":" + s.Value));
+            Assert.Equal(new[] { "address_book_settings:complete", "fax_settings:notSupported" }, state.eachSettingsStatus.Select(s => s.CmdID + ":" + s.Value));
             Assert.True(state.settingsReflectionStatusSpecified);
             }
         }

@@ -13,7 +13,10 @@ using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Node.Storage;
+using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DcmDeviceConfigurationBackup;
 using Stubs.AbmDevice;
 using Stubs.DcmDevice;
 using Stubs.WlsDevice;
@@ -151,6 +154,40 @@ namespace ManagerService.Tests
 			Assert.True(ability.Support);
 			Assert.Equal(DevicePlatform.NADA_XPT, ability.Type);
 			Assert.Equal("1.0", ability.Version);
+			Assert.True(ability.CertificateSupport);
+			Assert.Equal(SpSupport.Support, ability.SecurityPolicySupport);
+		}
+
+		object NowTask(string i_ownerClass, object i_contents) => new
+		{
+			scheduledTaskAndTargets = new
+			{
+				scheduledTask = new { ownerClass = i_ownerClass, name = i_ownerClass + " now", target = "Device", useTargetTZ = false, anyRegion = true,
+					contents = JsonConvert.SerializeObject(i_contents), schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" } },
+				targets = new { D = new[] { m_dcm.DeviceId } }
+			},
+			regionIds = new[] { Guid.Empty }
+		};
+
+		/// <summary>
+		/// A configuration backup task from the Manager: the Agent exports the chosen settings from the stand-in (SwA attachment) and the
+		/// Manager keeps the export among the printer's backups, where it is viewed and exported.
+		/// </summary>
+		[Fact]
+		public void ConfigurationBackupTaskKeepsTheDevicesExportAmongItsBackups()
+		{
+			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", NowTask("DcmDeviceConfigurationBackup",
+				new DcmBackupSetting { DcmCommands = { "address_book_settings" }, _Password = "s3cret" }));
+
+			BackupStorageFile backup = null;
+			for (int i = 0; i < 90 && backup == null; i++, Thread.Sleep(1000))
+				using (var storage = new BackupStorageProvider())
+					backup = storage.GetLatestBackupFile(Guid.Parse(m_dcm.DeviceId), "dcm");
+			Assert.NotNull(backup);
+			var view = Manager.Json(HttpMethod.Get, $"api/v1/backups/{m_dcm.DeviceId}/{backup.LogicalPath}");
+			Assert.Contains("address_book_settings", (string)view.ToString());
+			var export = Manager.Send(HttpMethod.Get, "api/v1/backups/export/dcm/" + backup.LogicalPath, i_cookie: Manager.Cookie).Content.ReadAsStringAsync().Result;
+			Assert.Contains("<Command ID=\"address_book_settings\" />", export);
 		}
 	}
 }
