@@ -3,7 +3,8 @@
 // Attachments as multipart/related) and answers from what the client sent: exportDataA opens a
 // job over the requested DCM command IDs, getState reports the job with one result per command,
 // getExportData sends the exported DCM file back as a SwA attachment (multipart/related),
-// getDCMVersion and getSupportDCMCommandIDList report the device's version and commands.
+// getDCMVersion and getSupportDCMCommandIDList report the device's version and commands;
+// importDataA keeps the DCM file of its SwA attachment with its password (Imports) and opens a job.
 namespace Stubs.DcmDevice
 {
     using System;
@@ -25,6 +26,9 @@ namespace Stubs.DcmDevice
 
         /// <summary>Commands the device supports.</summary>
         public string[] SupportedCommands { get; set; } = { "address_book_settings", "security_policy_settings", "key_management_settings", "cert_crl_management_settings" };
+
+        /// <summary>Each imported DCM file with the password it came with.</summary>
+        public List<Tuple<string, byte[]>> Imports { get; } = new List<Tuple<string, byte[]>>();
 
         /// <summary>Base URL of the DCM service, e.g. http://127.0.0.1:80/active/DCM</summary>
         public string Url { get; }
@@ -75,6 +79,14 @@ namespace Stubs.DcmDevice
                     }
                     lock (m_jobs) { m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray()); reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count)); }
                     break;
+                case "importDataA":
+                    lock (m_jobs)
+                    {
+                        Imports.Add(Tuple.Create((string)op.Element(NS_DCM + "password"), Attachment(i_ctx.Request.ContentType, body)));
+                        m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray());
+                        reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count));
+                    }
+                    break;
                 case "getState":
                     string[] commands = Job(op);
                     reply.Add(new XElement(NS_DCM + "status",
@@ -107,6 +119,16 @@ namespace Stubs.DcmDevice
                 put($"\r\n--{BOUNDARY}--\r\n");
                 Write(i_ctx.Response, 200, $"Multipart/Related; boundary=\"{BOUNDARY}\"; start=\"<root@127.0.0.1>\"; type=\"text/xml\"", ms.ToArray());
             }
+        }
+
+        /// <summary>The second MIME part of a multipart/related body (the first is the envelope).</summary>
+        private static byte[] Attachment(string i_contentType, byte[] i_body)
+        {
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            string boundary = "--" + i_contentType.Split(';').Select(p => p.Trim()).First(p => p.StartsWith("boundary=", StringComparison.OrdinalIgnoreCase)).Substring(9).Trim('"');
+            string part = latin1.GetString(i_body).Split(new[] { boundary }, StringSplitOptions.None)[2];
+            part = part.Substring(part.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4);
+            return latin1.GetBytes(part.EndsWith("\r\n") ? part.Substring(0, part.Length - 2) : part);
         }
 
         private string[] Job(XElement i_op)

@@ -189,5 +189,21 @@ namespace ManagerService.Tests
 			var export = Manager.Send(HttpMethod.Get, "api/v1/backups/export/dcm/" + backup.LogicalPath, i_cookie: Manager.Cookie).Content.ReadAsStringAsync().Result;
 			Assert.Contains("<Command ID=\"address_book_settings\" />", export);
 		}
+
+		/// <summary>An encrypted configuration uploaded to the Manager is distributed by a task: the device imports the file with its password.</summary>
+		[Fact]
+		public void DistributionTaskSendsTheUploadedConfigurationToTheDevice()
+		{
+			byte[] dcm = DcmTestData.EncryptedDcm("s3cret", "address_book_settings");
+			var upload = new MultipartFormDataContent { { new ByteArrayContent(dcm), "file", "office.dcm" } };
+			var stored = JToken.Parse(Manager.Send(HttpMethod.Post, "api/v1/storages/office/s3cret?action=DcmData", null, Manager.Cookie, r => r.Content = upload).Content.ReadAsStringAsync().Result);
+			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", NowTask("DcmDataDistribute", new { dcmId = (string)stored["dcmId"] }));
+
+			for (int i = 0; i < 90 && m_dcm.Device.Imports.Count == 0; i++)
+				Thread.Sleep(1000);
+			var import = Assert.Single(m_dcm.Device.Imports);
+			Assert.Equal("s3cret", import.Item1);
+			Assert.Equal(dcm, import.Item2);
+		}
 	}
 }
