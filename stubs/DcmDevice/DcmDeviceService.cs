@@ -5,6 +5,9 @@
 // getExportData sends the exported DCM file back as a SwA attachment (multipart/related),
 // getDCMVersion and getSupportDCMCommandIDList report the device's version and commands;
 // importDataA keeps the DCM file of its SwA attachment with its password (Imports) and opens a job.
+// Once the device holds settings (Settings, Files), an export is its dcm.xml and files as the device
+// archive (tgz encrypted with AES-GCM under a PBKDF2 key of the export password, MANIFEST.MF, zip;
+// written with 042's DCM classes), and an import that opens with its password replaces them.
 namespace Stubs.DcmDevice
 {
     using System;
@@ -13,7 +16,11 @@ namespace Stubs.DcmDevice
     using System.Linq;
     using System.Net;
     using System.Text;
+    using System.Security.Cryptography;
     using System.Xml.Linq;
+    using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData;
+    using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData.Decrypt.Cipher;
+    using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
 
     public sealed class DcmDeviceService : IDisposable
     {
@@ -23,6 +30,13 @@ namespace Stubs.DcmDevice
 
         private readonly HttpListener m_listener = new HttpListener();
         private readonly List<string[]> m_jobs = new List<string[]>();
+        private readonly Dictionary<int, string> m_exportPasswords = new Dictionary<int, string>();
+
+        /// <summary>The settings elements of the device's dcm.xml (besides dcm_settings); null: exports list the commands only.</summary>
+        public string Settings { get; set; }
+
+        /// <summary>Files beside dcm.xml (e.g. CA_CERT_REGIST_FILE.ZIP) by name.</summary>
+        public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>();
 
         /// <summary>Commands the device supports.</summary>
         public string[] SupportedCommands { get; set; } = { "address_book_settings", "security_policy_settings", "key_management_settings", "cert_crl_management_settings" };
@@ -77,12 +91,13 @@ namespace Stubs.DcmDevice
                         Fault(i_ctx.Response, "password is required");
                         return;
                     }
-                    lock (m_jobs) { m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray()); reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count)); }
+                    lock (m_jobs) { m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray()); reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count)); m_exportPasswords[m_jobs.Count] = (string)op.Element(NS_DCM + "password"); }
                     break;
                 case "importDataA":
                     lock (m_jobs)
                     {
                         Imports.Add(Tuple.Create((string)op.Element(NS_DCM + "password"), Attachment(i_ctx.Request.ContentType, body)));
+                        Import(Imports.Last().Item1, Imports.Last().Item2);
                         m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray());
                         reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count));
                     }
@@ -96,7 +111,8 @@ namespace Stubs.DcmDevice
                     break;
                 case "getExportData":
                     string cid = "dcmexport@127.0.0.1";
-                    attachment = Encoding.UTF8.GetBytes(new XElement("DCMData", Job(op).Select(c => new XElement("Command", new XAttribute("ID", c)))).ToString());
+                    attachment = Settings != null ? Archive(m_exportPasswords[(int)op.Element(NS_DCM + "jobNumber")])
+                        : Encoding.UTF8.GetBytes(new XElement("DCMData", Job(op).Select(c => new XElement("Command", new XAttribute("ID", c)))).ToString());
                     reply.Add(new XElement(NS_DCM + "DCMFile", new XAttribute("href", "cid:" + cid)));
                     break;
                 default:
@@ -118,6 +134,51 @@ namespace Stubs.DcmDevice
                 ms.Write(attachment, 0, attachment.Length);
                 put($"\r\n--{BOUNDARY}--\r\n");
                 Write(i_ctx.Response, 200, $"Multipart/Related; boundary=\"{BOUNDARY}\"; start=\"<root@127.0.0.1>\"; type=\"text/xml\"", ms.ToArray());
+            }
+        }
+
+        /// <summary>The device's settings as its archive, encrypted with the export password.</summary>
+        private byte[] Archive(string i_password)
+        {
+            var pw = new DcmCryptableStringElement { XmlValue = i_password };
+            pw.Encrypt(Crypt.GetKey(i_password), false);
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(dir, "src", "dcm"));
+            File.WriteAllText(Path.Combine(dir, "src", "dcm", "dcm.xml"), "<device_configuration><dcm_settings><password type=\"crypt_string\">" + pw.Text + "</password></dcm_settings>" + Settings + "</device_configuration>");
+            foreach (var file in Files)
+                File.WriteAllBytes(Path.Combine(dir, "src", "dcm", file.Key), file.Value);
+            byte[] tgz = File.ReadAllBytes(TgzFile.Compress(Path.Combine(dir, "src"), "data.tgz"));
+            byte[] salt = new byte[16];
+            RandomNumberGenerator.Create().GetBytes(salt);
+            byte[] enc = DcmEncryption.EncryptByte_AESGCM(PBKDF2.GetBytes(i_password, salt, 1000, 32), tgz, out var iv, out var tag);
+            Directory.CreateDirectory(Path.Combine(dir, "zip"));
+            File.WriteAllBytes(Path.Combine(dir, "zip", "data.enc"), enc);
+            new DcmManifestInfo { Version = "03.00", FileType = "dcm", Digest = DcmElement.ToHexString(SHA256.Create().ComputeHash(tgz)),
+                Salt = DcmElement.ToHexString(salt), Iv = DcmElement.ToHexString(iv), Tag = DcmElement.ToHexString(tag) }.CreateManifestFile(Path.Combine(dir, "zip", "MANIFEST.MF"));
+            new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(dir, "data.dcm"), Path.Combine(dir, "zip"), false, null);
+            byte[] archive = File.ReadAllBytes(Path.Combine(dir, "data.dcm"));
+            Directory.Delete(dir, true);
+            return archive;
+        }
+
+        /// <summary>An imported archive that opens with its password replaces the device's settings and files.</summary>
+        private void Import(string i_password, byte[] i_data)
+        {
+            if (Settings == null)
+                return;
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                string xml = Path.Combine(dir, TgzFile.Decompress(DcmDataProcessor.DecryptIfCrypted(new MemoryStream(i_data), i_password), dir, false));
+                Settings = string.Concat(XElement.Load(xml).Elements().Where(e => e.Name != "dcm_settings"));
+                Files.Clear();
+                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(xml)).Where(f => f != xml))
+                    Files[Path.GetFileName(file)] = File.ReadAllBytes(file);
+            }
+            finally
+            {
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
             }
         }
 

@@ -190,6 +190,53 @@ namespace ManagerService.Tests
 			Assert.Contains("<Command ID=\"address_book_settings\" />", export);
 		}
 
+		/// <summary>
+		/// A certificate uploaded to the Manager is added to the device by a task (the Agent reads the device's certificates from its
+		/// export, adds the new one and imports the archive); a certificate read from the device lists it among the device's CA
+		/// certificates in the Manager, and a removal task takes it off the device again.
+		/// </summary>
+		[Fact]
+		public void CertificateAddedToTheDeviceIsReadFromItAndRemoved()
+		{
+			m_dcm.Device.Settings = "";
+			try
+			{
+				var upload = new MultipartFormDataContent { { new ByteArrayContent(DcmTestData.Der), "file", "test.cer" } };
+				Manager.Send(HttpMethod.Post, "api/v1/storages/dcm/certificates?action=Certificate", null, Manager.Cookie, r => r.Content = upload).EnsureSuccessStatusCode();
+				var id = (string)Manager.Json(HttpMethod.Post, "api/v1/plugin/dcm/certificates?removable=false&cert=cert", new { })["data"].Single(c => (string)c["subject"] == "CN=dcm-test")["certId"];
+
+				Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", NowTask("AddCertificates", new { addIds = new[] { id } }));
+				for (int i = 0; i < 90 && !DeviceCertificates().Contains("CN=dcm-test"); i++)
+					Thread.Sleep(1000);
+				Assert.Contains("CN=dcm-test", DeviceCertificates());
+
+				Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", NowTask("GetCertificates", new { }));
+				JToken listed = null;
+				for (int i = 0; i < 90 && listed == null; i++, Thread.Sleep(1000))
+					listed = Manager.Json(HttpMethod.Post, $"api/v1/plugin/dcm/certificates/device/{m_dcm.DeviceId}/cacerts", new { })["data"].FirstOrDefault(c => (string)c["subject"] == "CN=dcm-test");
+				Assert.NotNull(listed);
+
+				Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", NowTask("RemoveCertificates", new { delIds = new[] { id }, delKeyIds = new string[0] }));
+				for (int i = 0; i < 90 && DeviceCertificates().Contains("CN=dcm-test"); i++)
+					Thread.Sleep(1000);
+				Assert.DoesNotContain("CN=dcm-test", DeviceCertificates());
+			}
+			finally
+			{
+				m_dcm.Device.Settings = null;
+			}
+		}
+
+		/// <summary>Subjects of the CA certificates in the device's zip files.</summary>
+		string[] DeviceCertificates()
+		{
+			return m_dcm.Device.Files.Values.ToArray().Where(f => f.Length > 1 && f[0] == 'P' && f[1] == 'K')
+				.SelectMany(f => new System.IO.Compression.ZipArchive(new MemoryStream(f)).Entries.Select(e =>
+				{
+					using (var data = new MemoryStream()) { e.Open().CopyTo(data); return new System.Security.Cryptography.X509Certificates.X509Certificate2(data.ToArray()).Subject; }
+				})).ToArray();
+		}
+
 		/// <summary>An encrypted configuration uploaded to the Manager is distributed by a task: the device imports the file with its password.</summary>
 		[Fact]
 		public void DistributionTaskSendsTheUploadedConfigurationToTheDevice()

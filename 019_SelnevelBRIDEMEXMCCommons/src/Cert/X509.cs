@@ -64,7 +64,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Cert
                 var cert = new X509Certificate2();
                 try
                 {
-                    cert.Import(File.ReadAllBytes(file));
+                    cert = new X509Certificate2(File.ReadAllBytes(file)); // the constructor: Mono refuses Import
                     certs.Add(cert);
                 }
                 catch

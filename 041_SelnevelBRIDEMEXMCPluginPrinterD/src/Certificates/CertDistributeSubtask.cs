@@ -151,7 +151,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
                     var currKey = keys.ElementAt(i);
                     var fileName = DcmKeyManagementSettings.AddKey(decrypt.Xml, i + 1, currKey.Name, password, currKey.Usage);
                     var x509 = new X509Certificate2();
-                    x509.Import(currKey.X509, currKey.Export, X509KeyStorageFlags.Exportable);
+                    x509 = new X509Certificate2(currKey.X509, currKey.Export, X509KeyStorageFlags.Exportable); // the constructor: Mono refuses Import
                     File.WriteAllBytes(Path.Combine(dcmpath, fileName), x509.Export(X509ContentType.Pfx, password));
                 }
 
@@ -224,7 +224,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
         private X509Certificate2 MakeX509(byte[] rawData)
         {
             var x509 = new X509Certificate2();
-            x509.Import(rawData);
+            x509 = new X509Certificate2(rawData);
             return x509;
         }
 

@@ -115,7 +115,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
                     var x509 = new X509Certificate2();
                     try
                     {
-                        x509.Import(File.ReadAllBytes(f));
+                        x509 = new X509Certificate2(File.ReadAllBytes(f)); // the constructor: Mono refuses Import
                         return $"{x509.SerialNumber}:{x509.Thumbprint}" == id;
                     }
                     catch
