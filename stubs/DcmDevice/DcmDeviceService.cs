@@ -7,7 +7,9 @@
 // importDataA keeps the DCM file of its SwA attachment with its password (Imports) and opens a job.
 // Once the device holds settings (Settings, Files), an export is its dcm.xml and files as the device
 // archive (tgz encrypted with AES-GCM under a PBKDF2 key of the export password, MANIFEST.MF, zip;
-// written with 042's DCM classes), and an import that opens with its password replaces them.
+// written with 042's DCM classes; the bare tgz when the request names no COMPRESSION_CRYPT option),
+// and an import that opens with its password replaces them. DcmXml, when set, writes the whole
+// dcm.xml for the export password (settings whose values are encrypted with it).
 namespace Stubs.DcmDevice
 {
     using System;
@@ -30,7 +32,10 @@ namespace Stubs.DcmDevice
 
         private readonly HttpListener m_listener = new HttpListener();
         private readonly List<string[]> m_jobs = new List<string[]>();
-        private readonly Dictionary<int, string> m_exportPasswords = new Dictionary<int, string>();
+        private readonly Dictionary<int, Tuple<string, bool>> m_exports = new Dictionary<int, Tuple<string, bool>>();
+
+        /// <summary>The device's dcm.xml written for an export password.</summary>
+        public Func<string, string> DcmXml { get; set; }
 
         /// <summary>The settings elements of the device's dcm.xml (besides dcm_settings); null: exports list the commands only.</summary>
         public string Settings { get; set; }
@@ -91,7 +96,7 @@ namespace Stubs.DcmDevice
                         Fault(i_ctx.Response, "password is required");
                         return;
                     }
-                    lock (m_jobs) { m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray()); reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count)); m_exportPasswords[m_jobs.Count] = (string)op.Element(NS_DCM + "password"); }
+                    lock (m_jobs) { m_jobs.Add(op.Element(NS_DCM + "DCMCommandIDList").Elements(NS_DCM + "DCMCommandID").Select(e => e.Value).ToArray()); reply.Add(new XElement(NS_DCM + "jobNumber", m_jobs.Count)); m_exports[m_jobs.Count] = Tuple.Create((string)op.Element(NS_DCM + "password"), op.Descendants(NS_DCM + "option").Any(o => o.Value.StartsWith("COMPRESSION_CRYPT"))); }
                     break;
                 case "importDataA":
                     lock (m_jobs)
@@ -111,7 +116,7 @@ namespace Stubs.DcmDevice
                     break;
                 case "getExportData":
                     string cid = "dcmexport@127.0.0.1";
-                    attachment = Settings != null ? Archive(m_exportPasswords[(int)op.Element(NS_DCM + "jobNumber")])
+                    attachment = Settings != null || DcmXml != null ? Archive(m_exports[(int)op.Element(NS_DCM + "jobNumber")])
                         : Encoding.UTF8.GetBytes(new XElement("DCMData", Job(op).Select(c => new XElement("Command", new XAttribute("ID", c)))).ToString());
                     reply.Add(new XElement(NS_DCM + "DCMFile", new XAttribute("href", "cid:" + cid)));
                     break;
@@ -138,16 +143,22 @@ namespace Stubs.DcmDevice
         }
 
         /// <summary>The device's settings as its archive, encrypted with the export password.</summary>
-        private byte[] Archive(string i_password)
+        private byte[] Archive(Tuple<string, bool> i_export)
         {
+            string i_password = i_export.Item1;
             var pw = new DcmCryptableStringElement { XmlValue = i_password };
             pw.Encrypt(Crypt.GetKey(i_password), false);
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(dir, "src", "dcm"));
-            File.WriteAllText(Path.Combine(dir, "src", "dcm", "dcm.xml"), "<device_configuration><dcm_settings><password type=\"crypt_string\">" + pw.Text + "</password></dcm_settings>" + Settings + "</device_configuration>");
+            File.WriteAllText(Path.Combine(dir, "src", "dcm", "dcm.xml"), DcmXml?.Invoke(i_password) ?? "<device_configuration><dcm_settings><password type=\"crypt_string\">" + pw.Text + "</password></dcm_settings>" + Settings + "</device_configuration>");
             foreach (var file in Files)
                 File.WriteAllBytes(Path.Combine(dir, "src", "dcm", file.Key), file.Value);
             byte[] tgz = File.ReadAllBytes(TgzFile.Compress(Path.Combine(dir, "src"), "data.tgz"));
+            if (!i_export.Item2)
+            {
+                Directory.Delete(dir, true);
+                return tgz;
+            }
             byte[] salt = new byte[16];
             RandomNumberGenerator.Create().GetBytes(salt);
             byte[] enc = DcmEncryption.EncryptByte_AESGCM(PBKDF2.GetBytes(i_password, salt, 1000, 32), tgz, out var iv, out var tag);

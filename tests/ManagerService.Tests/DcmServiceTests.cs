@@ -15,7 +15,11 @@ using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.Node.Storage;
 using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DcmDeviceConfigurationBackup;
 using Stubs.AbmDevice;
 using Stubs.DcmDevice;
@@ -224,6 +228,33 @@ namespace ManagerService.Tests
 			finally
 			{
 				m_dcm.Device.Settings = null;
+			}
+		}
+
+		/// <summary>
+		/// A security-policy master made in the Manager and an audit task against it: the Agent reads the device's security policy
+		/// (its export), compares it with the master and the Manager keeps the log, viewed with the device's actual policy.
+		/// </summary>
+		[Fact]
+		public void SecurityPolicyAuditAgainstAMasterIsLoggedWithTheDevicesPolicy()
+		{
+			m_dcm.Device.DcmXml = pw => new DcmSettingsV1XPT().Serialize(pw);
+			try
+			{
+				var master = Manager.Json(HttpMethod.Post, "api/v1/plugin/dcm/securitypolicies/masters", new { name = "strict" });
+				Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduledwithtargets", NowTask("SecurityPolicyMonitor", new MasterSetting { MasterId = (string)master["masterId"] }));
+
+				SecurityPolicyLog log = null;
+				for (int i = 0; i < 90 && log == null; i++, Thread.Sleep(1000))
+					using (var provider = new PrinterDcmProvider())
+						log = provider.GetSecuritPolicyLogs(Guid.Parse(m_dcm.DeviceId))?.FirstOrDefault();
+				Assert.NotNull(log);
+				var view = Manager.Json(HttpMethod.Get, "api/v1/plugin/dcm/securitypolicylog/" + log.LogId);
+				Assert.NotNull(view["actualLog"]);
+			}
+			finally
+			{
+				m_dcm.Device.DcmXml = null;
 			}
 		}
 
