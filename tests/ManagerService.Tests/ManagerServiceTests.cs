@@ -55,7 +55,7 @@ namespace ManagerService.Tests
 			m_manager.BeginOutputReadLine();
 			m_manager.BeginErrorReadLine();
 			var log = Path.Combine(Dir, "Log/manager.log");
-			for (int i = 0; i < 120 && !(File.Exists(log) && File.ReadAllText(log).Contains("manager started")); i++)
+			for (int i = 0; i < 240 && !(File.Exists(log) && File.ReadAllText(log).Contains("manager started")); i++)
 				Thread.Sleep(500);
 
 			try
