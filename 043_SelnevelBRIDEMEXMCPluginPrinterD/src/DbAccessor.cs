@@ -644,5 +644,18 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
         {
             return this.db.SYS_DeviceResources;
         }
+
+        /// <summary>
+        /// Each of the devices' latest security-policy log (by LoggedUntil) with its device and the status of its audit
+        /// (a log never audited: status 0).
+        /// </summary>
+        public IQueryable<DeviceSpLogAuditLogJoinedEntity> GetDevicesSpLogsAuditLogsJoinedEntity(IQueryable<DeviceBaseEntity> devices)
+        {
+            var logs = this.db.DCM_SecurityPolicyLogs;
+            return logs.Where(log => !logs.Any(o => o.DeviceId == log.DeviceId && o.LoggedUntil > log.LoggedUntil))
+                .Join(devices, log => log.DeviceId, d => d.DeviceId, (log, d) => new { log, d })
+                .GroupJoin(this.db.DCM_SecurityPolicyAuditLogs, h => h.log.LogId, a => a.LogId, (h, grp) => new { h.log, h.d, grp })
+                .SelectMany(h => h.grp.DefaultIfEmpty(), (h, s) => new DeviceSpLogAuditLogJoinedEntity { SpLog = h.log, Device = h.d, Status = (s != null ? s.Status : 0) });
+        }
     }
 }

@@ -423,5 +423,57 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager
             var names = specIds.ToList();
             return db.GetDeviceResources().Where(r => r.ResType == nameof(DcmAbility) && ids.Contains(r.DeviceId) && names.Contains(r.Str2)).Select(r => r.DeviceId).ToList();
         }
+
+        #region Tables and dashboard panels
+        /// <summary>The DCM data without their passwords, each with its stored file.</summary>
+        public IEnumerable<DcmDataWithoutPwd> GetDcmDataWithoutPwd(Query query)
+        {
+            var storage = new Selnevel.BRIDEMEX.MC.Node.Storage.StorageManager();
+            return db.GetDcmData().ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToModelNoPwd(e))
+                .Select(d => { d.StorageFile = storage.Get(d.LogicalPath); return d; }).ToList();
+        }
+
+        /// <summary>The DSC data without their passwords, each with its stored file.</summary>
+        public IEnumerable<DscDataWithoutPwd> GetDscDataWithoutPwd(Query query)
+        {
+            var storage = new Selnevel.BRIDEMEX.MC.Node.Storage.StorageManager();
+            return db.GetDscData().ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToModelNoPwd(e))
+                .Select(d => { d.StorageFile = storage.Get(d.LogicalPath); return d; }).ToList();
+        }
+
+        /// <summary>Each device's latest DSC monitor log (by LastModified) with its device, of the device group unless groupId is empty.</summary>
+        public IEnumerable<DscMonitorLogDigestWithDevice> GetDscMonitorLogsWithDevice(Guid groupId, Query query)
+        {
+            var all = db.GetDscMonitorLogs();
+            var logs = db.GetDscMonitorLogsWithDeivce().Where(l => !all.Any(o => o.DeviceId == l.DeviceId && o.LastModified > l.LastModified));
+            if (groupId != Guid.Empty)
+            {
+                var ids = DeviceIdsInGroup(groupId);
+                logs = logs.Where(l => ids.Contains(l.DeviceId));
+            }
+            return logs.ExecuteQuery(query).AsEnumerable().Select(e => ModelConverter.EntityToDigestWithDevice(e)).ToList();
+        }
+
+        /// <summary>The devices (in the regions of regionQuery, of the device group unless groupId is empty) with their latest security-policy log and its audit status.</summary>
+        public IEnumerable<DeviceWithSecurityPolicyStatus> GetDeviceWithSecuritPolicyLogs(Guid groupId, Query query, Query regionQuery)
+        {
+            var devices = db.GetDevices().ExecuteQuery(regionQuery);
+            if (groupId != Guid.Empty)
+            {
+                var ids = DeviceIdsInGroup(groupId);
+                devices = devices.Where(d => ids.Contains(d.DeviceId));
+            }
+            return db.GetDevicesSpLogsAuditLogsJoinedEntity(devices).ExecuteQuery(query).AsEnumerable()
+                .Select(e => new DeviceWithSecurityPolicyStatus(e.SpLog, e.Device) { SecurityPolicyStatus = DeviceWithSecurityPolicyStatus.ToResourceKey(e.Status) }).ToList();
+        }
+
+        private static List<Guid> DeviceIdsInGroup(Guid groupId)
+        {
+            using (var np = new Selnevel.BRIDEMEX.MC.Node.NodeProvider())
+            {
+                return np.GetDeviceEntities(groupId).Select(d => d.DeviceId).ToList();
+            }
+        }
+        #endregion
     }
 }

@@ -27,6 +27,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model
         [JsonProperty(PropertyName = "storageFile")]
         public StorageFile StorageFile { get; set; }
 
+        /// <summary>The stored file's name (tables sort on it).</summary>
+        [JsonIgnore]
+        public string StorageFileName => StorageFile?.FileName;
+
+        /// <summary>The stored file's time (tables sort on it).</summary>
+        [JsonIgnore]
+        public DateTime? StorageFileTime => StorageFile?.TimeStamp;
+
         /// <summary>
         /// Identity is DcmId alone. Equals also requires the same runtime type, so a DcmData and a
         /// DcmDataWithoutPwd with one id hash alike but are not equal.
