@@ -178,5 +178,28 @@ namespace Manager.Tests
 			using (var provider = new PrinterDcmProvider())
 				provider.DeleteCert(certId);
 		}
+
+		/// <summary>
+		/// The DSC monitor panel (dashboard data DscMonitorPanel): the devices of the user's region whose latest monitor log is a failure.
+		/// </summary>
+		[Fact]
+		public void DscMonitorPanelListsTheDevicesWhoseLatestLogFailed()
+		{
+			var region = Seed.RegionAndUser("DSC floor", "127.0.49", "dsc-viewer");
+			var failing = Seed.Device(region.RegionId, "127.0.49.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
+			var mended = Seed.Device(region.RegionId, "127.0.49.2", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
+			var at = DateTime.UtcNow.AddHours(-1);
+			using (var provider = new PrinterDcmProvider())
+			{
+				provider.AddDscMonitorLog(failing, at, DscMonitorLogStatus.NoResponse, Guid.NewGuid(), "a.dcm", "spec-1", new DscMonitorDiff[0]);
+				provider.AddDscMonitorLog(mended, at.AddMinutes(-5), DscMonitorLogStatus.NoResponse, Guid.NewGuid(), "b.dcm", "spec-1", new DscMonitorDiff[0]);
+				provider.AddDscMonitorLog(mended, at, DscMonitorLogStatus.NoDifference, Guid.NewGuid(), "b.dcm", "spec-1", new DscMonitorDiff[0]);
+			}
+
+			var data = JsonConvert.DeserializeObject<Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.DscMonitorPanel.DscMonitorPanelData>(Seed.PanelData("DscMonitorPanel", "dsc-viewer",
+				JsonConvert.SerializeObject(new { deviceGroupId = Guid.Empty, utc = at.AddDays(-1).ToString("o") })));
+			Assert.Equal(new[] { failing }, data.Logs.Select(l => l.DeviceId));
+			Assert.Equal(0, data.Days);
+		}
 	}
 }

@@ -104,6 +104,30 @@ namespace Manager.Tests
 		}
 
 		/// <summary>
+		/// api/v1/tables/SecurityPolicy/{all}: one row per device of the user's region, its latest security-policy log with its audit's status.
+		/// </summary>
+		[Fact]
+		public void SecurityPolicyTableListsEachDevicesLatestLog()
+		{
+			var region = Seed.RegionAndUser("SP floor", "127.0.48", "sp-viewer");
+			var device = Seed.Device(region.RegionId, "127.0.48.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
+			var at = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+			foreach (var (count, when) in new[] { (3, at.AddHours(-2)), (5, at) })
+			{
+				var audit = new SecurityPolicyAuditResultDto { Status = SecurityPolicyAuditLogStatus.DifferedAndReviseError, Master = new SecurityPolicyBase { Version = "1.0" },
+					Log = new SecurityPolicyLogDto { ChangedCount = count, LoggedAt = when, Version = "1.0" } };
+				new SecurityPolicyMonitorSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
+					Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(audit) }) });
+			}
+
+			var rows = Controller("sp-viewer").GetTableQueryResult("SecurityPolicy", new Query(), Guid.Empty.ToString()).Data.Cast<DeviceWithSecurityPolicyStatus>();
+			var row = Assert.Single(rows);
+			Assert.Equal(device, row.DeviceId);
+			Assert.Equal(at, row.LastUpdate);
+			Assert.Equal("dcm-sp.component.status.differedandreviseerror", row.SecurityPolicyStatus);
+		}
+
+		/// <summary>
 		/// The plugin table's columns (api/v1/tables/Plugin/settings) read the rows api/v1/plugins returns.
 		/// </summary>
 		[Fact]

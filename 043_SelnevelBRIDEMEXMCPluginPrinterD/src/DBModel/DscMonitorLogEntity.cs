@@ -45,6 +45,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DBModel
     /// Gets or sets the status.
     /// </summary>
     [Required]
+    [Selnevel.BRIDEMEX.MC.Commons.DbUtils.FilterConverter(typeof(Model.DeviceWithSecurityPolicyStatus.DeviceSecurityPolicyStatus), "ToDscMonitorLogStatus")]
     public int Status { get; set; }
 
     /// <summary>

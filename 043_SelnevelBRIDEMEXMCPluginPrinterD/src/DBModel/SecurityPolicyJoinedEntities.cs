@@ -20,6 +20,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DBModel
     /// <summary>
     /// Gets or sets the status.
     /// </summary>
+    [Selnevel.BRIDEMEX.MC.Commons.DbUtils.FilterConverter(typeof(Model.DeviceWithSecurityPolicyStatus.DeviceSecurityPolicyStatus), "ToAuditLogStatus")]
     public int Status { get; set; }
   }
 

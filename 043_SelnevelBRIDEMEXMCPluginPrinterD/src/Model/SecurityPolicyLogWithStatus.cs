@@ -5,6 +5,8 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DBModel;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.CustomJsonConverter;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model
 {
@@ -112,6 +114,56 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model
             }
 
             return "";
+        }
+
+        /// <summary>
+        /// The failures the dashboard panels list; their Status filters take these names, turned into the stored
+        /// log statuses they stand for by the converters below (as the logs' Status FilterConverter).
+        /// </summary>
+        public static class DeviceSecurityPolicyStatus
+        {
+            public enum Enum
+            {
+                NoTransmissionRecord,
+                TransmissionError,
+                ConnectionFailed,
+                NotSupport
+            }
+
+            /// <summary>A status name as its SecurityPolicyAuditLogStatus number; other values unchanged.</summary>
+            public static string ToAuditLogStatus(string value)
+            {
+                switch (value)
+                {
+                    case nameof(Enum.NoTransmissionRecord):
+                        return ((int)SecurityPolicyAuditLogStatus.NoLogs).ToString();
+                    case nameof(Enum.TransmissionError):
+                        return ((int)SecurityPolicyAuditLogStatus.Fail).ToString();
+                    case nameof(Enum.ConnectionFailed):
+                        return ((int)SecurityPolicyAuditLogStatus.NoResponse).ToString();
+                    case nameof(Enum.NotSupport):
+                        return ((int)SecurityPolicyAuditLogStatus.VersionMismatch).ToString();
+                }
+                return value;
+            }
+
+            /// <summary>A status name as its DscMonitorLogStatus number (a monitor log is a record of a transmission:
+            /// NoTransmissionRecord matches none); other values unchanged.</summary>
+            public static string ToDscMonitorLogStatus(string value)
+            {
+                switch (value)
+                {
+                    case nameof(Enum.NoTransmissionRecord):
+                        return "-1";
+                    case nameof(Enum.TransmissionError):
+                        return ((int)DscMonitorLogStatus.SoapException).ToString();
+                    case nameof(Enum.ConnectionFailed):
+                        return ((int)DscMonitorLogStatus.NoResponse).ToString();
+                    case nameof(Enum.NotSupport):
+                        return ((int)DscMonitorLogStatus.NotFound).ToString();
+                }
+                return value;
+            }
         }
     }
 

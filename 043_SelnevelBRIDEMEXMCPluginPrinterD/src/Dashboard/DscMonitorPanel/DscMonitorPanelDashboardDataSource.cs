@@ -31,7 +31,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.DscMonitorPan
 
             // Records modified at or after the requested time, newest first, unpaged.
             Query logsQuery = new Query(
-                filters: new List<Filter>
+                Filters: new List<Filter>
                 {
                     StatusFilter,
                     new Filter
@@ -42,17 +42,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.DscMonitorPan
                     }
 
                 },
-                sort: new Sort($"LastModified", false),
-                start: null,
-                count: null);
+                Sort: new Sort($"LastModified", false),
+                Skip: null,
+                Take: null);
 
             //find utc of latest oldest Log Dsc
             Query lastLogsQuery
                 = new Query(
-                        filters: new List<Filter>() { StatusFilter },
-                        sort: new Sort("LastModified", false),
-                        start: 0,
-                        count: 1);
+                        Filters: new List<Filter>() { StatusFilter },
+                        Sort: new Sort("LastModified", false),
+                        Skip: 0,
+                        Take: 1);
 
             using (NodeProvider np = new NodeProvider())
             {
@@ -78,7 +78,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.DscMonitorPan
 
                 // A region chosen as the group is narrowed into both queries instead of being
                 // passed as a group id.
-                if (nodeType == NodeProvider.TypeOfId.RegionId)
+                if (nodeType == NodeProvider.TypeOfId.Region)
                 {
                     //group id is in user regions ?
                     if (!RegionUtils.RegionInUserRegions(deviceGroupId, regions, np))
@@ -125,7 +125,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.DscMonitorPan
         private static Filter StatusFilter = new Filter()
         {
             Name = $"Status",
-            Operation = Filter.Op.Contains,
+            Operation = Filter.Op.In,
             Values = new string[]
             {
                 DeviceWithSecurityPolicyStatus.DeviceSecurityPolicyStatus.Enum.NoTransmissionRecord.ToString(),

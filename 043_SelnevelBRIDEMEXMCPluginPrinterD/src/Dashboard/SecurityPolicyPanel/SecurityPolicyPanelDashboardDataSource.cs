@@ -31,7 +31,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.SecurityPolic
 
             // Logs at or after the requested time, newest first, unpaged.
             Query logsQuery = new Query(
-                filters: new List<Filter>
+                Filters: new List<Filter>
                 {
                     StatusFilter,
                     new Filter
@@ -42,17 +42,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.SecurityPolic
                     }
 
                 },
-                sort: new Sort("SpLog.LoggedUntil", false),
-                start: null,
-                count: null);
+                Sort: new Sort("SpLog.LoggedUntil", false),
+                Skip: null,
+                Take: null);
 
             //find utc of latest oldest Logg Until
             Query lastLogsQuery
                 = new Query(
-                        filters: new Filter[] { StatusFilter },
-                        sort: new Sort("SpLog.LoggedUntil", false),
-                        start: 0,
-                        count: 1);
+                        Filters: new Filter[] { StatusFilter },
+                        Sort: new Sort("SpLog.LoggedUntil", false),
+                        Skip: 0,
+                        Take: 1);
 
             // The provider stays open across both reads; the node provider is disposed once the
             // region query is built.
@@ -81,7 +81,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.SecurityPolic
 
                     // A region chosen as the group is narrowed into the region query instead of
                     // being passed as a group id.
-                    if (nodeType == NodeProvider.TypeOfId.RegionId)
+                    if (nodeType == NodeProvider.TypeOfId.Region)
                     {
                         if (!RegionUtils.RegionInUserRegions(deviceGroupId, regions, np))
                         {
@@ -121,7 +121,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Dashboard.SecurityPolic
         private static Filter StatusFilter = new Filter()
         {
             Name = $"Status",
-            Operation = Filter.Op.Contains,
+            Operation = Filter.Op.In,
             Values = new string[]
             {
                 DeviceWithSecurityPolicyStatus.DeviceSecurityPolicyStatus.Enum.NoTransmissionRecord.ToString(),
