@@ -57,7 +57,7 @@ namespace ManagerService.Tests
 				manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
 				manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 				for (int i = 0; i < 60 && DeviceId == null; i++, Thread.Sleep(1000))
-					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
+					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: E2e.Sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
 				Assert.NotNull(DeviceId);
 
 				var log = Path.Combine(E2e.AgentDir, "Log/mcagent.log");
@@ -69,21 +69,13 @@ namespace ManagerService.Tests
 				// The printer's department-ID credential, stored as the agent stores one it found working.
 				var credential = new DeviceAuthInfoDto { DeviceId = Guid.Parse(DeviceId), Protocol = "deptid", Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
 					AuthData = JsonConvert.SerializeObject(new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.DeptID, Username = "7654321", Password = "7654321" }) };
-				manager.Send(HttpMethod.Post, "api/v1/devices/credentials", credential, i_sign: Sign).EnsureSuccessStatusCode();
+				manager.Send(HttpMethod.Post, "api/v1/devices/credentials", credential, i_sign: E2e.Sign).EnsureSuccessStatusCode();
 			}
 			catch
 			{
 				Dispose();
 				throw;
 			}
-		}
-
-		/// <summary>Signs a request as the agent does its own to the Manager.</summary>
-		public void Sign(HttpRequestMessage i_request)
-		{
-			i_request.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
-			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-			i_request.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, i_request.Method, i_request.Headers));
 		}
 
 		public void Dispose()

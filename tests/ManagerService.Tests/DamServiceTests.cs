@@ -49,14 +49,8 @@ namespace ManagerService.Tests
 				manager.Json(HttpMethod.Post, "api/v1/localconfigs/ApplicationManagement/dam-schema", "http");
 				manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 				// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).
-				Action<HttpRequestMessage> sign = r =>
-				{
-					r.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
-					r.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-					r.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, r.Method, r.Headers));
-				};
 				for (int i = 0; i < 90 && DeviceId == null; i++, Thread.Sleep(1000))
-					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
+					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: E2e.Sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
 				Assert.True(WaitFor(() => E2e.Manager.Json(HttpMethod.Get, $"api/v1/plugin/printers/resources/InstalledApplication/{DeviceId}").Any()), "the scan listed no application of the printer");
 			}
 			catch

@@ -107,7 +107,7 @@ namespace ManagerService.Tests
 						{ AuthData = JsonConvert.SerializeObject(new[] { new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.SDL, Username = "7654321", Password = "7654321" } }) });
 				manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 				for (int i = 0; i < 60 && DeviceId == null; i++, Thread.Sleep(1000))
-					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
+					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: E2e.Sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];
 				Assert.NotNull(DeviceId);
 
 				var log = Path.Combine(E2e.AgentDir, "Log/mcagent.log");
@@ -121,14 +121,6 @@ namespace ManagerService.Tests
 				Dispose();
 				throw;
 			}
-		}
-
-		/// <summary>Signs a request as the agent does its own to the Manager.</summary>
-		public void Sign(HttpRequestMessage i_request)
-		{
-			i_request.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
-			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-			i_request.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, i_request.Method, i_request.Headers));
 		}
 
 		public void Dispose()

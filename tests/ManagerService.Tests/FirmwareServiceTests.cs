@@ -85,7 +85,7 @@ namespace ManagerService.Tests
 			manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 			JToken printer = null;
 			for (int i = 0; i < 60 && printer == null; i++, Thread.Sleep(1000))
-				printer = JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result)
+				printer = JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: E2e.Sign).Content.ReadAsStringAsync().Result)
 					.FirstOrDefault(d => (string)d["serialNumber"] == Device.SerialNumber);
 			Assert.NotNull(printer);
 
@@ -104,13 +104,6 @@ namespace ManagerService.Tests
 				log = manager.Json(HttpMethod.Post, "api/v1/tables/FirmUpdateLog/query/" + Guid.Empty, new { })["data"]
 					.FirstOrDefault(r => (string)r["serialNumber"] == Device.SerialNumber);
 			return log;
-		}
-
-		void Sign(HttpRequestMessage i_request)
-		{
-			i_request.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
-			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-			i_request.Headers.TryAddWithoutValidation("Authorization", Selnevel.BRIDEMEX.MC.Commons.CryptUtils.AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, i_request.Method, i_request.Headers));
 		}
 
 		JToken WaitWhile(string i_progress)

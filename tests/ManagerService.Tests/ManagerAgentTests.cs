@@ -105,6 +105,14 @@ namespace ManagerService.Tests
 			StartPrinter();
 		}
 
+		/// <summary>Signs a request with the agent's key, as the agent and the Manager sign theirs to each other.</summary>
+		public void Sign(HttpRequestMessage i_request)
+		{
+			i_request.Headers.Add("X-Selnevel-CCAID", AgentId);
+			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
+			i_request.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(AgentKey, i_request.Method, i_request.Headers));
+		}
+
 		void Certificate(string i_address, int i_port)
 		{
 			var cer = Path.Combine(Config, $".mono/httplistener/{i_port}.cer");
@@ -173,14 +181,6 @@ namespace ManagerService.Tests
 
 		JToken Agent(string i_id) => Manager.Json(HttpMethod.Get, "api/v1/agents").Single(a => (string)a["agentId"] == i_id);
 
-		/// <summary>Signs a request with the agent's key, as the agent and the Manager sign theirs to each other.</summary>
-		void Sign(HttpRequestMessage i_request)
-		{
-			i_request.Headers.Add("X-Selnevel-CCAID", m_e2e.AgentId);
-			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-			i_request.Headers.TryAddWithoutValidation("Authorization", AgentAuth.MakeAuthHeaderValue(m_e2e.AgentKey, i_request.Method, i_request.Headers));
-		}
-
 		/// <summary>A request to the Agent's HTTPS server with the JSON body, the cookie and the signing given.</summary>
 		HttpResponseMessage AgentSend(HttpMethod i_method, string i_path, object i_body = null, string i_cookie = null, Action<HttpRequestMessage> i_sign = null)
 		{
@@ -215,7 +215,7 @@ namespace ManagerService.Tests
 			var dir = Path.Combine(m_e2e.AgentDir, "app_data\\public", "e2e");
 			Directory.CreateDirectory(dir);
 			File.WriteAllText(Path.Combine(dir, "hello.txt"), "hello");
-			var file = AgentSend(HttpMethod.Get, "public/e2e/hello.txt", i_sign: Sign);
+			var file = AgentSend(HttpMethod.Get, "public/e2e/hello.txt", i_sign: m_e2e.Sign);
 			Assert.Equal("hello", file.Content.ReadAsStringAsync().Result);
 			Assert.Equal(HttpStatusCode.Unauthorized, AgentSend(HttpMethod.Get, "public/e2e/hello.txt").StatusCode);
 		}
@@ -265,7 +265,7 @@ namespace ManagerService.Tests
 			// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).
 			JArray devices = null;
 			for (int i = 0; i < 60 && !(devices?.Count > 0); i++, Thread.Sleep(1000))
-				devices = JArray.Parse(Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + m_e2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result);
+				devices = JArray.Parse(Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + m_e2e.AgentId, i_sign: m_e2e.Sign).Content.ReadAsStringAsync().Result);
 			var printer = Assert.Single(devices);
 			Assert.Equal("127.0.0.1", (string)printer["ipv4Address"]);
 			Assert.Equal("Printer", (string)printer["deviceType"]);

@@ -48,7 +48,7 @@ namespace ManagerService.Tests
 				// Discovery stores the read credential it found; the write one (the "private" community) is stored
 				// through the Manager's credentials route as an agent stores one (no part holds the user's page for it).
 				Assert.True(E2e.Manager.Send(HttpMethod.Post, "api/v1/devices/credentials", new { deviceId = DeviceId, protocol = "snmpv1", privilege = 1,
-					authData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "private" }) }, i_sign: Sign).IsSuccessStatusCode);
+					authData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "private" }) }, i_sign: E2e.Sign).IsSuccessStatusCode);
 				// The status monitor's cycle in minutes (10 by default): its posts bring the supplies.
 				E2e.Manager.Json(HttpMethod.Post, "api/v1/localconfigs/PrinterStatus/interval", "1");
 			}
@@ -59,16 +59,8 @@ namespace ManagerService.Tests
 			}
 		}
 
-		/// <summary>Signs a request with the agent's key, as the agent signs its own.</summary>
-		void Sign(HttpRequestMessage i_request)
-		{
-			i_request.Headers.Add("X-Selnevel-CCAID", E2e.AgentId);
-			i_request.Headers.Add("X-Selnevel-Date", DateTime.UtcNow.ToString("R"));
-			i_request.Headers.TryAddWithoutValidation("Authorization", Selnevel.BRIDEMEX.MC.Commons.CryptUtils.AgentAuth.MakeAuthHeaderValue(E2e.AgentKey, i_request.Method, i_request.Headers));
-		}
-
 		/// <summary>The Manager's devices of the agent, asked as the agent asks.</summary>
-		public JArray Devices() => JArray.Parse(E2e.Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: Sign).Content.ReadAsStringAsync().Result);
+		public JArray Devices() => JArray.Parse(E2e.Manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: E2e.Sign).Content.ReadAsStringAsync().Result);
 
 		/// <summary>A value of the stand-in printer, read over SNMP as the Agent reads it.</summary>
 		public string Snmp(string i_oid)
