@@ -194,18 +194,35 @@ namespace ManagerService.Tests
 				return client.SendAsync(request).Result;
 		}
 
+		/// <summary>The forms cookie of the Agent's WebUI sign-in as the Manager's admin.</summary>
+		string WebUiSignIn()
+		{
+			var signin = AgentSend(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = ManagerFixture.Password, returnUrl = "/web/" });
+			Assert.Equal(HttpStatusCode.OK, signin.StatusCode);
+			return signin.Headers.GetValues("Set-Cookie").First().Split(';')[0];
+		}
+
 		[Fact]
 		public void WebUiSignInAsksTheManagerAndItsCookieOpensTheInfoRoutes()
 		{
 			// The Agent's validate asks the Manager's remotevalidate; the Manager's admin gets the forms cookie.
 			Assert.Equal(HttpStatusCode.BadRequest, AgentSend(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = "wrong" }).StatusCode);
-			var signin = AgentSend(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = ManagerFixture.Password, returnUrl = "/web/" });
-			Assert.Equal(HttpStatusCode.OK, signin.StatusCode);
-			var cookie = signin.Headers.GetValues("Set-Cookie").First().Split(';')[0];
+			var cookie = WebUiSignIn();
 
 			var agentId = AgentSend(HttpMethod.Get, "api/v1/webui/agentid", i_cookie: cookie);
 			Assert.Equal(m_e2e.AgentId, JToken.Parse(agentId.Content.ReadAsStringAsync().Result).ToString());
 			Assert.Equal(HttpStatusCode.Unauthorized, AgentSend(HttpMethod.Get, "api/v1/webui/agentid").StatusCode);
+		}
+
+		[Fact]
+		public void WebUiAgentInformationAndTheDiagnosisShowTheManager()
+		{
+			// Both ask the Manager for the agent's own record (AgentAPIController.GetAgentInformation).
+			var agent = JToken.Parse(AgentSend(HttpMethod.Get, "api/v1/webui/agent", i_cookie: WebUiSignIn()).Content.ReadAsStringAsync().Result);
+			Assert.Equal(m_e2e.AgentId, (string)agent["agentId"]);
+			Assert.Equal("agent1", (string)agent["name"]);
+			Assert.True((bool)Manager.Json(HttpMethod.Get, "api/v1/debug/diag/" + m_e2e.AgentId)["manager"]);
+			Assert.Equal(HttpStatusCode.NotFound, Manager.Send(HttpMethod.Get, "api/v1/agents/" + Guid.NewGuid(), i_sign: m_e2e.Sign).StatusCode);
 		}
 
 		[Fact]

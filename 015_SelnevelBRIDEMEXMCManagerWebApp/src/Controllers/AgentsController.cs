@@ -89,6 +89,20 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             }
         }
 
+        /// <summary>
+        /// The agent's record, as the agent asks for its own (AgentAPIController.GetAgentInformation).
+        /// </summary>
+        [HttpGet]
+        [Route("{id}")]
+        [Authorize(Roles = "CCA")]
+        public Agent GetAgent(Guid id)
+        {
+            using (var provider = new NodeProvider())
+            {
+                return provider.GetAgent(id) ?? throw new McWebApiException(HttpStatusCode.NotFound, "agent not found.");
+            }
+        }
+
         [HttpDelete]
         [Route("{id}")]
         [Authorize(Roles = "Admin, API")]
