@@ -53,6 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
             m_server = new System.Web.Http.SelfHost.HttpSelfHostServer(config);
             // Blocks until the listener is open, and an open failure surfaces from Wait.
             m_server.OpenAsync().Wait();
+            NoContentTypeMessageEncoder.Install(m_server);
         }
 
         public void Start(string i_addr, Func<System.Web.Http.SelfHost.HttpSelfHostConfiguration, System.Web.Http.SelfHost.HttpSelfHostConfiguration> i_register)

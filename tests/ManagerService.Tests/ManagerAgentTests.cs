@@ -226,6 +226,17 @@ namespace ManagerService.Tests
 		}
 
 		[Fact]
+		public void ManagerSetsTheAgentsLogLevelAndTheAgentStillAnswersPings()
+		{
+			// The Manager posts to the Agent with no body; more posts than the Agent's request slots (half the CPUs).
+			var route = "api/v1/debug/loglevel/" + m_e2e.AgentId;
+			for (int i = 0; i <= Environment.ProcessorCount / 2; i++)
+				Assert.Equal("Debug", (string)Manager.Json(HttpMethod.Post, route + "/Debug"));
+			Assert.Equal("Debug", (string)Manager.Json(HttpMethod.Get, route));
+			Assert.Equal(HttpStatusCode.OK, AgentSend(HttpMethod.Get, "api/v1/ping", i_sign: m_e2e.Sign).StatusCode);
+		}
+
+		[Fact]
 		public void PublicFileIsServedToTheManagersSignedRequestOnly()
 		{
 			// The folder PublicFilesController serves (its OpenForWrite writes there).
