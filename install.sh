@@ -4,8 +4,6 @@ set -e
 need=""
 command -v mono >/dev/null 2>&1 && command -v mono-service >/dev/null 2>&1 || need="$need mono-complete"
 command -v snmpd >/dev/null 2>&1 || need="$need snmpd snmp"
-# libsqlite3: the DCM plugin (043) reads its settings databases (SSDB) through native sqlite3 (DllImport, dllmap in the Manager's App.config).
-[ -e /usr/lib/x86_64-linux-gnu/libsqlite3.so.0 ] || [ -e /usr/lib/aarch64-linux-gnu/libsqlite3.so.0 ] || need="$need libsqlite3-0"
 if [ -n "$need" ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need
