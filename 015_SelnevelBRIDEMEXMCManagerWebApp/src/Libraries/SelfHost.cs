@@ -8,13 +8,11 @@ using System.ServiceModel.Description;
 using System.Web.Http;
 using System.Web.Http.Filters;
 using System.Web.Http.SelfHost;
-#if CDS_SERVICE
 using Selnevel.BRIDEMEX.MC.CdsService;
 using Selnevel.BRIDEMEX.MC.CdsService.ServiceModel;
-using LCdsService = Selnevel.BRIDEMEX.MC.CdsService.LCdsService;
-#endif
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.SelfHostHTTPServer;
+using LCdsService = Selnevel.BRIDEMEX.MC.CdsService.LCdsService;
 
 namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 {
@@ -247,7 +245,6 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 
         private ServiceHost StartWcfBasicServer(string url)
         {
-#if CDS_SERVICE
             s_logger.Info("starting wcf server: " + url);
             var serviceUri = new Uri(url);
             ServiceHost host = new ServiceHost(typeof (LCdsService), serviceUri);
@@ -288,14 +285,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
             host.Open();
             System.Transactions.Transaction.Current = ambient;
             return host;
-#else
-            // The SOAP service (006) is not in this build (symbol CDS_SERVICE): no host opens.
-            s_logger.Warn("wcf server not built: " + url);
-            return null;
-#endif
         }
 
-#if CDS_SERVICE
         /// <summary>
         /// Mono's MetadataExporter has no PolicyVersion setter (MissingMethodException when the setter's caller is
         /// compiled); there the exporter keeps its own policy version.
@@ -317,11 +308,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
         {
             i_behavior.MetadataExporter.PolicyVersion = i_version;
         }
-#endif
 
         private ServiceHost StartWcfSecureServer(string url)
         {
-#if CDS_SERVICE
             s_logger.Info("starting wcf server: " + url);
             var serviceUri = new Uri(url);
             ServiceHost host = new ServiceHost(typeof (LCdsService), serviceUri);
@@ -349,11 +338,6 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
             host.Open();
             System.Transactions.Transaction.Current = ambient;
             return host;
-#else
-            // The SOAP service (006) is not in this build (symbol CDS_SERVICE): no host opens.
-            s_logger.Warn("wcf server not built: " + url);
-            return null;
-#endif
         }
     }
 }
