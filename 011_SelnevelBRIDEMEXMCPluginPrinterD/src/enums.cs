@@ -11,13 +11,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA
         NEXUS,
         XPT_SFP,
         UNKNOWN,
-        // The agent's DCM tasks (041) name these platforms too.
+        // The agent's DCM tasks (DcmSubTaskBase) name these platforms too.
         LBP,
         Advance,
         TranslatedNexus,
-        // The address-book delivery (034) names devices without the ability V4.
+        // The address-book delivery (AbmAddressBookDeliveryTaskRunner) names devices without the ability V4.
         V4,
-        // The address-book agent half (032): Generic70 never supports address books; CoreOS serves them on port 8000.
+        // The address-book agent half (PrinterAbm.Agent): Generic70 never supports address books; CoreOS serves them on port 8000.
         Generic70,
         CoreOS
     }

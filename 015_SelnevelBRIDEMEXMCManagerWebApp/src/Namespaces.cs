@@ -1,4 +1,4 @@
-// Namespaces that files of 015 import (using) but whose types none of the built files use
+// Namespaces that files of Manager.WebApp import (using) but whose types none of the built files use
 // (or whose used types live in the files of this part).
 namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Machine { }
 namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Widget.Api { }

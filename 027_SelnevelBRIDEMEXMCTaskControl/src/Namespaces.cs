@@ -1,7 +1,7 @@
 // Namespaces that files of the Manager import (using) but whose types none of the built files use:
-// TaskControl.Tasks (015 L10NController), TaskControl.SIM.TaskAssigner and Commons.Extension
-// (DataCleanerTaskRunner), TaskControl.Model.Targets.ProvisioningQuery (015 NodeLoginMessage),
-// TaskControl.Model.RequestInfo (010 DeviceMapPanelDashboardDataSource).
+// TaskControl.Tasks (Manager.WebApp L10NController), TaskControl.SIM.TaskAssigner and Commons.Extension
+// (DataCleanerTaskRunner), TaskControl.Model.Targets.ProvisioningQuery (Manager.WebApp NodeLoginMessage),
+// TaskControl.Model.RequestInfo (Dashboard DeviceMapPanelDashboardDataSource).
 namespace Selnevel.BRIDEMEX.MC.TaskControl.Tasks { }
 namespace Selnevel.BRIDEMEX.MC.TaskControl.SIM.TaskAssigner { }
 namespace Selnevel.BRIDEMEX.MC.TaskControl.Model.Targets.ProvisioningQuery { }

@@ -1,2 +1,2 @@
-// Imported (using) by 047's FirmwareUpdateReportTask; none of its types is used by the built files.
+// Imported (using) by the DFU manager's FirmwareUpdateReportTask; none of its types is used by the built files.
 namespace Selnevel.BRIDEMEX.MC.Tasks.DataSource { }

@@ -1,4 +1,4 @@
-// Namespaces that files of 043 import (using) but whose types none of the built files use
+// Namespaces that files of PrinterDcm.Manager import (using) but whose types none of the built files use
 // (or whose used types live in the files of this part).
 namespace Selnevel.BRIDEMEX.MC.Core { }
 namespace Selnevel.BRIDEMEX.MC.PlatformManager { }

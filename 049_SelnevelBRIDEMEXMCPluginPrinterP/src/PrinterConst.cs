@@ -49,7 +49,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA
         Failed,
 
         /// <summary>
-        /// ValidError (045: a firmware update the device or the L-CDS refused)
+        /// ValidError (the DFU agent: a firmware update the device or the L-CDS refused)
         /// </summary>
         ValidError,
     }

@@ -11,7 +11,7 @@ namespace SQLite2SQLServerGui
     public static class SqlCopy
     {
         /// <summary>
-        /// Brings the target's schema to the Manager's definitions (dbdefs/, 019 Migration), which
+        /// Brings the target's schema to the Manager's definitions (dbdefs/, Commons' Migration), which
         /// also writes its SYS_Versions, then copies the rows of every other table from the source.
         /// i_progress gets the copier's state of every table after each change.
         /// </summary>

@@ -3,7 +3,7 @@ using Selnevel.BRIDEMEX.MC.CdsService.Common;
 namespace Selnevel.BRIDEMEX.MC.CdsService.Logic
 {
     /// <summary>
-    /// The result codes of the rule file checks (047 RuleFileManager), the rule-file messages of ConstMsg.
+    /// The result codes of the rule file checks (the DFU manager's RuleFileManager), the rule-file messages of ConstMsg.
     /// </summary>
     public static class CdsMessageFileManager
     {
@@ -59,7 +59,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.Logic
         EXCLUDE_COMPARE = 3
     }
 
-    /// <summary>Results of a data band duplication check (047 DeviceProductUtil.RESULT_*).</summary>
+    /// <summary>Results of a data band duplication check (DeviceProductUtil.RESULT_*).</summary>
     public enum DataBandDu
     {
         NOT_DU = 0,

@@ -5,7 +5,7 @@ using System.ServiceModel.Dispatcher;
 namespace Selnevel.BRIDEMEX.MC.CdsService.ServiceModel
 {
     /// <summary>
-    /// The behavior both CdsServiceSoap endpoints carry (015 SelfHost): every request and its reply
+    /// The behavior both CdsServiceSoap endpoints carry (the Manager's SelfHost): every request and its reply
     /// are written to the SoapLogger through SoapMessageRecordInspector.
     /// </summary>
     public class CdsSoapEndpointBehavior : IEndpointBehavior

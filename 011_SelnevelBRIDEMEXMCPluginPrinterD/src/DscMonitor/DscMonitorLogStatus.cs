@@ -15,7 +15,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DscMonitor
         NoResponse,
         SoapException,
         UnknownError,
-        // The manager's DSC monitor hooker (043) logs and mails these too; the agent half sends none of them.
+        // The manager's DscMonitorSubtaskHooker logs and mails these too; the agent half sends none of them.
         IpAddressMismatch,
         DefaultPasswordMismatch
     }

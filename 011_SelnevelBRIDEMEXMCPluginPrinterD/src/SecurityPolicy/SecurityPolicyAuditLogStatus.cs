@@ -13,7 +13,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy
         VersionMismatch,
         Forbidden,
         NoResponse,
-        // The manager's security-policy monitor hooker (043) handles these too; the agent half sends none of them.
+        // The manager's SecurityPolicyMonitorSubtaskHooker handles these too; the agent half sends none of them.
         ChangedButIgnored,
         Fail,
         NoLogs

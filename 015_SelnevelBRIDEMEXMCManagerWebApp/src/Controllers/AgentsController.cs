@@ -14,7 +14,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
 {
     /// <summary>
     /// Agents: created here with an activation message for activatorCui, which activates the
-    /// agent through "activate/{id}" (003's Activator) and gets the agent's shared key back.
+    /// agent through "activate/{id}" (the agent's Activator) and gets the agent's shared key back.
     /// </summary>
     [McWebApiHandleError]
     [RoutePrefix("api/v1/agents")]

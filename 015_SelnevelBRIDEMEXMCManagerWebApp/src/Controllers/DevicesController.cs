@@ -13,7 +13,7 @@ using Selnevel.BRIDEMEX.MC.Node.Model;
 namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
 {
     /// <summary>
-    /// The device source of the agents (030's DeviceSourceAPIController): concrete devices by
+    /// The device source of the agents (the Agent's DeviceSourceAPIController): concrete devices by
     /// type, the devices of an agent, device credentials and the device configs the agents read.
     /// </summary>
     [McWebApiHandleError]

@@ -4,7 +4,7 @@ using System.Net.Sockets;
 namespace Selnevel.BRIDEMEX.MC.Commons.Util
 {
     /// <summary>
-    /// Helpers of the firmware update (045).
+    /// Helpers of the firmware update (the DFU agent's FirmwareUpdater and FirmwareUpdateTask).
     /// </summary>
     public static class Util
     {

@@ -30,7 +30,7 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
         }
 
         /// <summary>
-        /// The records whose logical path matches the regular expression (006 CdsServiceProvider).
+        /// The records whose logical path matches the regular expression (CdsService's CdsServiceProvider).
         /// </summary>
         public IEnumerable<StorageFile> GetFiles(string i_pattern)
         {

@@ -27,10 +27,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookBackup
 {
     /// <summary>
     /// Backs up the address books of one device. A NADA_XPT device gives each book named in the task
-    /// through its address-book service (052), with the device's last user name and password or else a
+    /// through its address-book service (Protocol.Config.Abm), with the device's last user name and password or else a
     /// WLS credential; the books go into one zip, an entry per book (source ABM). NCA and NEXUS devices
     /// give their address_book_settings as a DCM export under the task's password (source DCM). The
-    /// manager's hooker (034) stores the result among the device's backups.
+    /// manager's AbmAddressBookBackupSubtaskHooker stores the result among the device's backups.
     /// </summary>
     public class AbmAddressBookBackupSubTask : SubtaskBase
     {

@@ -4,7 +4,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent
 {
     /// <summary>
-    /// Encrypts the values the address-book delivery writes into a NEXUS dcm.xml the way 042's encrypted
+    /// Encrypts the values the address-book delivery writes into a NEXUS dcm.xml the way DcmXmlData's encrypted
     /// elements hold them: AES-CBC under the SHA-256 key of the password, zero IV, zero padding, the
     /// cipher as X'hex' text.
     /// </summary>

@@ -59,7 +59,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model
             /// </summary>
             Abk2 = 2,
 
-            // The file formats the transforms (033) read and write: the device's ABK file, LDIF, the address list CSV.
+            // The file formats the transforms (Commons.AddressTransform) read and write: the device's ABK file, LDIF, the address list CSV.
             ABK = 3,
             LDIF = 4,
             Address = 5

@@ -15,7 +15,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
     {
         private const string INVALID_DATA = "dcmdata.storageaction.exception.invalid.data";
 
-        /// <summary>Iterations of the archive key's PBKDF2, as 043's SsdbProvider derives its keys.</summary>
+        /// <summary>Iterations of the archive key's PBKDF2, as the DCM manager's SsdbProvider derives its keys.</summary>
         private const int KEY_ITERATIONS = 1000;
 
         /// <summary>AES-256.</summary>

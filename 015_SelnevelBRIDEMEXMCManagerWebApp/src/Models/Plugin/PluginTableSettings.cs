@@ -13,7 +13,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Plugin
     public class PluginTableSettings : TableSettings<PluginUI>
     {
         /// <summary>
-        /// The titles come from the "base" resource, as the other 015 tables'.
+        /// The titles come from the "base" resource, as the other Manager.WebApp tables'.
         /// </summary>
         public PluginTableSettings(string Language) : base(Language, "base" )
         {

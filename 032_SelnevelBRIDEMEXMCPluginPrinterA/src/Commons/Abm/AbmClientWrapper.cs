@@ -9,7 +9,7 @@ using Timer = System.Timers.Timer;
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.Abm
 {
     /// <summary>
-    /// The address-book SOAP client (052) of one device for one delivery: WLS with the token when one is
+    /// The address-book SOAP client (Protocol.Config.Abm) of one device for one delivery: WLS with the token when one is
     /// given, else Basic with the user name and password. While it lives the token is renewed every five
     /// minutes, as DcmClientWrapper does.
     /// </summary>

@@ -17,7 +17,7 @@ using System.Net;
 namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Cpca
 {
     /// <summary>
-    /// CPCA requests to the printer's device object (handle 101) over 059's CPCA library: its
+    /// CPCA requests to the printer's device object (handle 101) over the CPCA library (Protocol.Cpca): its
     /// device number, firmware versions and supported operations, the user login and the reset.
     /// A request is sent again up to i_retries times when no answer comes.
     /// </summary>

@@ -13,7 +13,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp
 {
     /// <summary>
     /// SNMP reads and writes of one printer (MIB-II, Host Resources MIB and Printer-MIB), over
-    /// 061's Smop requests through a <see cref="Requester"/>. The static members pick the working
+    /// Protocol.Snmp.Smop requests through a <see cref="Requester"/>. The static members pick the working
     /// parameter set first (from a list, or from the device's stored credentials).
     /// </summary>
     public class Device

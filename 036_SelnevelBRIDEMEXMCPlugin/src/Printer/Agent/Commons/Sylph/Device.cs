@@ -10,7 +10,7 @@ using System.Linq;
 namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Sylph
 {
     /// <summary>
-    /// Sylph (062) requests that need the device's credentials.
+    /// Sylph requests that need the device's credentials.
     /// </summary>
     public static class Device
     {

@@ -10,7 +10,7 @@ using System.Linq;
 namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls
 {
     /// <summary>
-    /// WLS (063) credentials of a device: the stored and default ones of a protocol, as 063's
+    /// WLS credentials of a device: the stored and default ones of a protocol, as WlsAccess's
     /// credential classes, and back as the DTO the Manager stores.
     /// </summary>
     public static class Device

@@ -5,7 +5,7 @@ using Selnevel.PelneNex.Protocol.Wls.WlsAccess.Access;
 namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Wls
 {
     /// <summary>
-    /// WLS client (063's WLSClient) of a device address and port.
+    /// WLS client (WlsAccess's WLSClient) of a device address and port.
     /// </summary>
     public class WlsClientWrapper
     {
