@@ -60,11 +60,12 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent
         }
 
         /// <summary>
-        /// appSettings "CachePublicFiles": the agent caches the Manager's public files (route "cache").
+        /// appSettings "CachePublicFilesEnabled" = "On" (as AgentBasePkgUpdater writes it): the agent caches the Manager's
+        /// public files (route "cache").
         /// </summary>
         public static bool IsCachePublicFilesEnabled()
         {
-            return bool.TryParse(ConfigurationManager.AppSettings["CachePublicFiles"], out bool enabled) && enabled;
+            return "ON".Equals(ConfigurationManager.AppSettings["CachePublicFilesEnabled"]?.ToUpper());
         }
 
         /// <summary>

@@ -35,7 +35,9 @@ namespace ManagerService.Tests
 		Process m_snmpd;
 		ProcessStartInfo m_snmpdStart;
 
-		public ManagerAgentFixture() : this((fixture, file, text) => text) { }
+		/// <summary>The Agent's public-file cache switched on as AgentBasePkgUpdater writes it (the cache route's setting).</summary>
+		public ManagerAgentFixture() : this((fixture, file, text) => file != "agent" ? text
+			: text.Replace("key=\"CachePublicFilesEnabled\" value=\"OFF\"", "key=\"CachePublicFilesEnabled\" value=\"On\"")) { }
 
 		/// <summary>i_edit(fixture, file, text) edits the Manager's exe config ("manager"), the Agent's ("agent"), the printer's
 		/// snmpd.conf ("snmpd") and the activated Agent's app_data/configs.json ("configs") before they are used.</summary>
