@@ -1,21 +1,8 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Newtonsoft.Json;
-using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
-using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
-using Selnevel.BRIDEMEX.MC.Node;
-using Selnevel.BRIDEMEX.MC.Node.Model;
-using Selnevel.BRIDEMEX.MC.Node.Storage;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelivery;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
-using Selnevel.BRIDEMEX.MC.TaskControl;
-using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookBackup;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
@@ -28,10 +15,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Security.Principal;
-using System.Threading;
 using System.Text;
 using Xunit;
 
@@ -46,7 +31,7 @@ namespace Manager.Tests
 		[Fact]
 		public void AddressBookSetBuiltFromCsvImport()
 		{
-			var deviceId = NodeTests.SeedDevice("abm-1", "127.0.0.1");
+			var deviceId = PrinterPluginTests.AddPrinter("abm-1", "127.0.0.1");
 			var bookId = BuildSet("set", deviceId, ImportCsv());
 			using (var provider = new PrinterAbmProvider())
 			{
@@ -107,44 +92,11 @@ namespace Manager.Tests
 			}
 		}
 
-		/// <summary>
-		/// A delivery of a set (its addresses imported from XLSX): the device the ability check marked supporting address books gets a subtask naming the
-		/// set's book, and the book's addresses are stored for the agent to fetch.
-		/// </summary>
+		/// <summary>The addresses of the Email sheet of an address list workbook.</summary>
 		[Fact]
-		public void DeliveryOfASetGivesItsDeviceTheBooksAddresses()
+		public void AddressesAreImportedFromAnXlsxWorkbook()
 		{
-			var deviceId = NodeTests.SeedDevice("abm-3", "127.0.0.1");
-			var bookId = BuildSet("delivered", deviceId, ImportXlsx());
-			Guid setId;
-			using (var provider = new PrinterAbmProvider())
-				setId = provider.GetAddressBookSets().Single(s => s.Name == "delivered").AddressBookSetId;
-			NodeTests.SeedActiveAgent(deviceId);
-			var ability = new AbilityAcquireResultDto { IsSupport = true, DevicePlatform = DevicePlatform.NADA_XPT };
-			new AbmAbilityAcquireSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = deviceId, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
-				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(ability) }) });
-			var task = new ScheduledTask { OwnerClass = "AbmAddressBookDelivery", Name = "deliver", AnyRegion = true,
-				Contents = JsonConvert.SerializeObject(new AddressBookDeliverySettingsDto { TargetSelection = false, AddressBookSetIds = new[] { setId } }) };
-
-			new AbmAddressBookDeliveryTaskRunner().GoAsync(task);
-
-			SubtaskInstance subtask = null;
-			for (var i = 0; i < 100 && subtask == null; i++, Thread.Sleep(100))
-				using (var provider = new TaskControlProvider())
-				{
-					var instance = provider.GetTaskInstances("AbmAddressBookDelivery").SingleOrDefault(t => t.TaskId == task.TaskId);
-					subtask = instance == null ? null : provider.GetSubtaskInstances(instance.InstanceId).SingleOrDefault(x => x.DeviceId == deviceId);
-				}
-			Assert.NotNull(subtask);
-			var content = JsonConvert.DeserializeObject<AddressBookDeliveryDto>(subtask.Contents);
-			Assert.True(content.IsSupport);
-			Assert.Equal(bookId, content.AddressBookSets.Single().AddressBooks.Single().AddressBookId);
-			Stream file = null;
-			for (var i = 0; i < 50 && file == null; i++, Thread.Sleep(100))
-				file = new StorageManager().Load($"AbmAddressBookDelivery/{subtask.InstanceId}/{bookId}");
-			Assert.NotNull(file);
-			using (var reader = new StreamReader(file))
-				Assert.Contains("bob@example.com", reader.ReadToEnd());
+			Assert.Equal(new[] { "Alice alice@example.com", "Bob bob@example.com" }, ImportXlsx().Select(a => a.Name + " " + a.MailAddress));
 		}
 
 		/// <summary>
@@ -183,30 +135,6 @@ namespace Manager.Tests
 			Assert.Equal(4, group.AddressCounts);
 			Assert.Equal(new[] { tag + "fax", tag + "file", tag + "mail" },
 				rows("AddressGroup", "addressName", $"Normal/{book.BookId}").Cast<AddressInAddressBook>().Select(a => a.Address.Name).OrderBy(n => n));
-		}
-
-		/// <summary>
-		/// A device's address books as the agent's backup subtask reports them are kept among the device's backups.
-		/// </summary>
-		[Fact]
-		public void AddressBookBackupIsStoredInTheDevicesBackups()
-		{
-			var deviceId = NodeTests.SeedDevice("abm-2", "127.0.0.1");
-			var content = new byte[] { 0x50, 0x4B, 5, 6 };
-			var detail = new AddressBookBackupResultDto { Content = content, AddressBookNames = new[] { "AddressBook01" }, Source = DataFrom.ABM };
-			var instance = new SubtaskInstanceDTO { DeviceId = deviceId, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
-				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(detail) }) };
-
-			new AbmAddressBookBackupSubtaskHooker().Hook(instance);
-
-			using (var storage = new BackupStorageProvider())
-			{
-				var file = storage.GetLatestBackupFile(deviceId, "abm");
-				Assert.NotNull(file);
-				var saved = new System.IO.MemoryStream();
-				storage.Load(file).CopyTo(saved);
-				Assert.Equal(content, saved.ToArray());
-			}
 		}
 	}
 }

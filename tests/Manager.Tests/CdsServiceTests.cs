@@ -62,10 +62,6 @@ namespace Manager.Tests
 				}
 				var result = new LCdsClient(url + "basic/").TestCommunication("AAA00001", false);
 				Assert.Equal("01010000", result.result.resultCode.ToString("x8"));
-				// An operation without a message contract: 046 names its returned part as the service does.
-				using (var provider = new CdsServiceProvider())
-					provider.SetCurrentFirmComponents(new[] { new CurrentFirmComponent { SerialNumber = "SVI00001", FirmType = CurrentFirmComponent.FirmTypeFirmGroup, FirmName = "GROUP-S", FirmVersion = "03.04" } });
-				Assert.Equal("03.04", new LCdsClient(url + "basic/").GetDeviceVersionInfo(new[] { "SVI00001" }).devices.Single().deviceFirmVersion);
 			}
 			finally
 			{

@@ -1,7 +1,6 @@
 using Selnevel.BRIDEMEX.MC.Account;
 using Selnevel.BRIDEMEX.MC.Account.Model;
 using Selnevel.BRIDEMEX.MC.Commons;
-using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.Dashboard;
@@ -9,6 +8,8 @@ using Selnevel.BRIDEMEX.MC.Dashboard.Model;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
+using Selnevel.BRIDEMEX.MC.TaskControl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -19,30 +20,21 @@ using Xunit;
 
 namespace Manager.Tests
 {
-	/// <summary>Devices, regions and users as the dashboard and map tests need them.</summary>
+	/// <summary>Agents, regions and users as the tests need them.</summary>
 	internal static class Seed
 	{
-		/// <summary>A row of SYS_Devices as a plugin's device accessor leaves it.</summary>
-		public static Guid Device(Guid region, string ipv4, string maker, string product, DevStatus status, DeviceStatusDTO.SeverityLevel severity)
+		/// <summary>An active agent whose address scope holds the addresses: the devices there are assigned to it.</summary>
+		public static Agent ActiveAgent(string name, params string[] ipv4s)
 		{
-			var id = Guid.NewGuid();
-			using (var conn = SqlHelper.Instance.OpenConnection())
-			using (var cmd = conn.CreateCommand())
+			var agent = new Agent { AgentId = Guid.NewGuid(), Name = name, State = AgentDTO.AgentState.ACTIVE, IPAddress = IPAddress.Loopback, HttpPort = 1, HttpsPort = 1,
+				Timezone = TimeZoneInfo.Utc, CreationDate = DateTime.UtcNow, IPv4Addresses = ipv4s.Select(a => NetUtils.IPv4AddressToLong(IPAddress.Parse(a))).ToList() };
+			using (var node = new NodeProvider())
 			{
-				conn.Open();
-				cmd.CommandText = "INSERT INTO [SYS_Devices] ([RegionId],[AgentId],[CreationDate],[DeviceType],[DeviceId],[Latitude],[Longitude],[IPv4Address],[SubnetMask],[GatewayAddress],[Manufacturer],[ProductName],[State],[Timezone],[Severity],[ReceivedDate],[Status],[Training]) "
-					+ "VALUES (@region,@agent,@now,'Printer',@id,0,0,@ip,0,0,@maker,@product,0,'UTC',@severity,@now,@status,0)";
-				foreach (var p in new Dictionary<string, object> { { "@region", region }, { "@agent", Guid.Empty }, { "@now", DateTime.UtcNow }, { "@id", id }, { "@maker", maker }, { "@product", product },
-					{ "@ip", NetUtils.IPv4AddressToLong(IPAddress.Parse(ipv4)) }, { "@severity", (int)severity }, { "@status", (int)status } })
-				{
-					var param = cmd.CreateParameter();
-					param.ParameterName = p.Key;
-					param.Value = p.Value;
-					cmd.Parameters.Add(param);
-				}
-				cmd.ExecuteNonQuery();
+				agent = node.AddAgent(agent);
+				agent.State = AgentDTO.AgentState.ACTIVE;
+				node.UpdateAgent(agent);
 			}
-			return id;
+			return agent;
 		}
 
 		/// <summary>A region over a.b.c.0-255 and a user who sees only that region.</summary>
@@ -87,23 +79,29 @@ namespace Manager.Tests
 		[Fact]
 		public void DataSourcesCountOnlyTheDevicesOfTheUsersRegions()
 		{
-			var region = Seed.RegionAndUser("Dashboard floor", "127.0.9", "dash-viewer");
-			Seed.Device(region.RegionId, "127.0.9.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
-			Seed.Device(region.RegionId, "127.0.9.2", "Selnevel", "PR-1", DevStatus.Sleep, DeviceStatusDTO.SeverityLevel.Error);
-			Seed.Device(region.RegionId, "127.0.9.3", "Other", "X-9", DevStatus.Unknown, DeviceStatusDTO.SeverityLevel.Critical);
-			Seed.Device(Guid.Empty, "127.0.10.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
+			// Each printer's status as its status monitor reports it: up with no alert, up with an error (2) or a critical (3) alert, asleep.
+			foreach (var (ip, maker, status, severity) in new[] { ("127.0.9.1", "Selnevel", DevStatus.Up, -1), ("127.0.9.2", "Selnevel", DevStatus.Up, 2),
+				("127.0.9.3", "Other", DevStatus.Up, 3), ("127.0.9.4", "Other", DevStatus.Sleep, -1), ("127.0.10.1", "Selnevel", DevStatus.Up, 2) })
+			{
+				var report = new PrinterStatusDto { Status = status };
+				if (severity >= 0)
+					report.Alerts.Add(new AlertDto { PrtAlertCode = 8, PrtAlertSeverityLevel = severity, PrtAlertTrainingLevel = 3, PrtAlertGroup = 13 });
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = PrinterPluginTests.AddPrinter("dash-" + ip, ip, maker), Hooker = "Status",
+					Result = JsonConvert.SerializeObject(new DeviceStatusDTO { Mixer = PrinterStatusDto.MixerName, ReceivedDate = DateTime.UtcNow, StatusJson = JsonConvert.SerializeObject(report) }) });
+			}
+			Seed.RegionAndUser("Dashboard floor", "127.0.9", "dash-viewer");
 
 			var levels = JsonConvert.DeserializeObject<Dictionary<DeviceStatusDTO.ErrorLevel, int>>(Seed.PanelData("DeviceStatusCountPanel", "dash-viewer"));
-			Assert.Equal(new[] { 1, 1, 1 }, new[] { DeviceStatusDTO.ErrorLevel.None, DeviceStatusDTO.ErrorLevel.Error, DeviceStatusDTO.ErrorLevel.Critical }.Select(l => levels[l]));
-			Assert.Equal(new Dictionary<string, int> { { "Up", 1 }, { "Sleep", 1 } },
+			Assert.Equal(new[] { 2, 1, 1 }, new[] { DeviceStatusDTO.ErrorLevel.None, DeviceStatusDTO.ErrorLevel.Error, DeviceStatusDTO.ErrorLevel.Critical }.Select(l => levels[l]));
+			Assert.Equal(new Dictionary<string, int> { { "Up", 3 }, { "Sleep", 1 } },
 				JsonConvert.DeserializeObject<Dictionary<string, int>>(Seed.PanelData("DevicePowerStatusPanel", "dash-viewer")));
 
 			var tree = JArray.Parse(Seed.PanelData("DeviceInfoPanel", "dash-viewer"));
-			Assert.Equal("Printer:3", tree[0]["name"] + ":" + tree[0]["value"]);
-			Assert.Equal(new[] { "Selnevel:2", "Other:1" }, tree[0]["children"].Select(m => m["name"] + ":" + m["value"]));
+			Assert.Equal("Printer:4", tree[0]["name"] + ":" + tree[0]["value"]);
+			Assert.Equal(new[] { "Other:2", "Selnevel:2" }, tree[0]["children"].Select(m => m["name"] + ":" + m["value"]).OrderBy(m => m));
 
 			var byRegion = JArray.Parse(Seed.PanelData("DeviceCountByRegionPanel", "dash-viewer")).Single();
-			Assert.Equal("Dashboard floor:3", byRegion["name"] + ":" + byRegion["count"]);
+			Assert.Equal("Dashboard floor:4", byRegion["name"] + ":" + byRegion["count"]);
 
 			// A user given no region sees no counts at all.
 			using (var account = new AccountProvider())

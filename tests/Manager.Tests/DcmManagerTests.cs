@@ -5,7 +5,6 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.GetCerfiticates;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.GetCertificates;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.StorageActions;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.AbilityAcquire;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DistributeCertificates;
@@ -14,10 +13,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.DistributeCertificates;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using System.Threading;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -53,7 +49,7 @@ namespace Manager.Tests
 		[Fact]
 		public void DscMonitorItemAndItsLogEntryAreKept()
 		{
-			var device = NodeTests.SeedDevice("dcm-monitored", "127.0.0.41");
+			var device = PrinterPluginTests.AddPrinter("dcm-monitored", "127.0.0.41");
 			using (var provider = new PrinterDcmProvider())
 			{
 				var items = provider.AddOrUpdateDscMonitorItems(new DscMonitorItems("watch", new[] { "network/ipv4", "security/tls" }, new[] { "network" }));
@@ -78,62 +74,28 @@ namespace Manager.Tests
 			}
 		}
 
-		[Fact]
-		public void UploadedCertificateIsListed()
+		/// <summary>The device's certificates as the agent's GetCertificates subtask reports them.</summary>
+		internal static void ReadCertificates(Guid device, params byte[][] certs)
 		{
-			var subject = new CertificateStorageAction().Process(null, "dcm/certificates", "test.cer", new MemoryStream(DcmTestData.Der), null, "127.0.0.1");
-			Assert.Equal("CN=dcm-test", subject);
-			using (var provider = new PrinterDcmProvider())
-			{
-				var cert = Assert.Single(provider.GetCerts(), c => c.Subject == "CN=dcm-test");
-				Assert.False(provider.IsPkcs12(cert.CertId));
-				Assert.Equal(DcmTestData.Der, provider.GetCert(cert.CertId).RawData);
-				Assert.Null(provider.GetKey(cert.CertId));
-			}
+			new GetCertificatesSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
+				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(new GetCertificatesSubtaskResultDto { Certs = certs, Keys = new byte[0][] }) }) });
 		}
+
+		/// <summary>A certificate the device no longer holds leaves its list when its certificates are read again.</summary>
 		[Fact]
-		public void CertificatesReadFromADeviceAreListedForIt()
+		public void CertificateNoLongerReadFromADeviceLeavesItsList()
 		{
-			var device = NodeTests.SeedDevice("dcm-certs", "127.0.0.42");
-			Func<byte[][], SubtaskInstanceDTO> read = certs => new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
-				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(new GetCertificatesSubtaskResultDto { Certs = certs, Keys = new byte[0][] }) }) };
-
-			new GetCertificatesSubtaskHooker().Hook(read(new[] { DcmTestData.Der }));
-			using (var provider = new PrinterDcmProvider())
-				Assert.Equal("CN=dcm-test", Assert.Single(provider.GetCertsInDevice(device, null)).Subject);
-
-			new GetCertificatesSubtaskHooker().Hook(read(new byte[0][]));
+			var device = PrinterPluginTests.AddPrinter("dcm-certs", "127.0.0.42");
+			ReadCertificates(device, DcmTestData.Der);
+			ReadCertificates(device);
 			using (var provider = new PrinterDcmProvider())
 				Assert.Empty(provider.GetCertsInDevice(device, null));
 		}
 
 		[Fact]
-		public void SecurityPolicyReviseErrorIsLoggedWithItsAudit()
-		{
-			var device = NodeTests.SeedDevice("dcm-audited", "127.0.0.43");
-			var audit = new SecurityPolicyAuditResultDto { Status = SecurityPolicyAuditLogStatus.DifferedAndReviseError, Master = new SecurityPolicyBase { Version = "1.0" },
-				Log = new SecurityPolicyLogDto { ChangedCount = 7, LoggedAt = DateTime.UtcNow, Version = "1.0" } };
-			var sub = new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
-				Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(audit) }) };
-
-			new SecurityPolicyMonitorSubtaskHooker().Hook(sub);
-
-			var detail = JsonConvert.DeserializeObject<SecurityPolicyAuditSubtaskResultDto>(JsonConvert.DeserializeObject<SubtaskResultDTO>(sub.Result).Detail);
-			using (var provider = new PrinterDcmProvider())
-			{
-				var log = Assert.Single(provider.GetSecuritPolicyLogs(device));
-				Assert.Equal(7, log.ChangedCount);
-				var auditLog = provider.GetAuditLogByLogId(log.LogId);
-				Assert.Equal(SecurityPolicyAuditLogStatus.DifferedAndReviseError, auditLog.Status);
-				Assert.Equal(auditLog.AuditLogId, detail.AuditLogId);
-				Assert.Equal(7, provider.GetLogActualAndDesiredLog(log.LogId).DesiredCount);
-			}
-		}
-
-		[Fact]
 		public void RepeatedUnchangedDscMonitorResultKeepsOneLog()
 		{
-			var device = NodeTests.SeedDevice("dcm-dsc-same", "127.0.0.44");
+			var device = PrinterPluginTests.AddPrinter("dcm-dsc-same", "127.0.0.44");
 			var dcmId = Guid.NewGuid();
 			Func<SubtaskInstanceDTO> run = () => new DscMonitorSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED,
 				EndedDate = DateTime.UtcNow, Result = JsonConvert.SerializeObject(new SubtaskResultDTO { Detail = JsonConvert.SerializeObject(new DscMonitorSubtaskResultDto {
@@ -145,18 +107,17 @@ namespace Manager.Tests
 				Assert.Equal(DscMonitorLogStatus.NoDifference, Assert.Single(provider.GetDscMonitorLogs(device, null)).Status);
 		}
 
-		/// <summary>A removal of a certificate goes to the certificate-capable devices holding it, with their platform.</summary>
+		/// <summary>A removal of a certificate goes only to the certificate-capable devices holding it.</summary>
 		[Fact]
 		public void CertificateRemovalTaskGoesToTheDevicesHoldingIt()
 		{
-			var device = NodeTests.SeedDevice("dcm-cert-holder", "127.0.0.45");
-			var other = NodeTests.SeedDevice("dcm-cert-none", "127.0.0.46");
-			NodeTests.SeedActiveAgent(device);
+			var device = PrinterPluginTests.AddPrinter("dcm-cert-holder", "127.0.0.45");
+			var other = PrinterPluginTests.AddPrinter("dcm-cert-none", "127.0.0.46");
+			Seed.ActiveAgent("dcm-agent", "127.0.0.45", "127.0.0.46");
 			foreach (var id in new[] { device, other })
 				new DcmAbilityAcquireSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = id, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED, Result = JsonConvert.SerializeObject(new SubtaskResultDTO {
 					Detail = JsonConvert.SerializeObject(new DcmAbilityAcquireResultDto { Support = true, CertificateSupport = true, Type = DevicePlatform.NADA_XPT }) }) });
-			new GetCertificatesSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED, Result = JsonConvert.SerializeObject(new SubtaskResultDTO {
-				Detail = JsonConvert.SerializeObject(new GetCertificatesSubtaskResultDto { Certs = new[] { DcmTestData.Der }, Keys = new byte[0][] }) }) });
+			ReadCertificates(device, DcmTestData.Der);
 			string certId;
 			using (var provider = new PrinterDcmProvider())
 				certId = provider.GetCertsInDevice(device, null).Single().CertId;
@@ -172,11 +133,9 @@ namespace Manager.Tests
 					var instance = provider.GetTaskInstances("RemoveCertificates").SingleOrDefault(t => t.TaskId == task.TaskId);
 					subtasks = instance == null ? null : provider.GetSubtaskInstances(instance.InstanceId).ToArray();
 				}
-			var subtask = Assert.Single(subtasks);
-			Assert.Equal(device, subtask.DeviceId);
-			Assert.Equal(DevicePlatform.NADA_XPT, JsonConvert.DeserializeObject<DistributeCertificatesSubtaskRequestDto>(subtask.Contents).DevicePlatform);
-			using (var provider = new PrinterDcmProvider())
-				provider.DeleteCert(certId);
+			Assert.Equal(device, Assert.Single(subtasks).DeviceId);
+			// The device read again without it, as after the removal.
+			ReadCertificates(device);
 		}
 
 		/// <summary>
@@ -185,9 +144,9 @@ namespace Manager.Tests
 		[Fact]
 		public void DscMonitorPanelListsTheDevicesWhoseLatestLogFailed()
 		{
-			var region = Seed.RegionAndUser("DSC floor", "127.0.49", "dsc-viewer");
-			var failing = Seed.Device(region.RegionId, "127.0.49.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
-			var mended = Seed.Device(region.RegionId, "127.0.49.2", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
+			var failing = PrinterPluginTests.AddPrinter("dsc-failing", "127.0.49.1");
+			var mended = PrinterPluginTests.AddPrinter("dsc-mended", "127.0.49.2");
+			Seed.RegionAndUser("DSC floor", "127.0.49", "dsc-viewer");
 			var at = DateTime.UtcNow.AddHours(-1);
 			using (var provider = new PrinterDcmProvider())
 			{

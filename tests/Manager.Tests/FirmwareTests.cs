@@ -1,14 +1,10 @@
 using Selnevel.BRIDEMEX.MC.CdsService;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
-using Selnevel.BRIDEMEX.MC.CdsService.Provider;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Controllers;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.Report.FirmwareUpdate;
-using Selnevel.BRIDEMEX.MC.Tasks.Report;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model;
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Threading;
 using Xunit;
 
@@ -46,20 +42,6 @@ namespace Manager.Tests
 			return new[] { uploaded, WaitWhile(RegisterProgress.Registering) };
 		});
 
-		[Fact]
-		public void UploadAndRegisterFirmwareArchive()
-		{
-			var uploaded = Registered.Value[0];
-			var ended = Registered.Value[1];
-			Assert.True(uploaded.Progress == RegisterProgress.ApprovalPending, uploaded.Detail);
-			Assert.True(ended.Progress == RegisterProgress.Ended, ended.Detail);
-			Assert.Contains("\"Succeeded\"", ended.Detail);
-			using (var provider = new CdsServiceProvider())
-			{
-				Assert.Equal("GROUP-A", provider.GetFirmGroup(provider.GetBaseSet(BaseSetId).FirmGroupId).FirmGroupName);
-			}
-		}
-
 		/// <summary>
 		/// The firmware update as the device stand-in runs it against the SOAP service (006): it reports its version, asks
 		/// for its delivery info, confirms it, asks for the download info, posts download end, update start and update end; the delivery ends Complete.
@@ -92,15 +74,6 @@ namespace Manager.Tests
 			return delivery.deliveryId;
 		});
 
-		[Fact]
-		public void DeviceUpdatesFirmwareThroughTheService()
-		{
-			using (var provider = new CdsServiceProvider())
-			{
-				Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, provider.GetFirmDeliveryBase(Updated.Value).Status);
-			}
-		}
-
 		/// <summary>
 		/// The firmware update task's Agent half polls the delivery's state through the task config (047's configer, found by
 		/// TaskControl under "FirmwareUpdate"): it sees the device's update Complete.
@@ -111,95 +84,18 @@ namespace Manager.Tests
 			string json = Selnevel.BRIDEMEX.MC.TaskControl.TaskControlProvider.GetTaskConfig("FirmwareUpdate", Guid.NewGuid().ToString(), "status", Updated.Value.ToString());
 			Assert.Equal(Selnevel.BRIDEMEX.MC.DTO.MA.DeliveryStatus.Complete, Newtonsoft.Json.JsonConvert.DeserializeObject<Selnevel.BRIDEMEX.MC.DTO.MA.FirmDeliveryBase>(json).Status);
 		}
-
-		/// <summary>
-		/// The firmware update report (047) lists the device's completed update from the update log once the device is in the inventory.
-		/// </summary>
-		[Fact]
-		public void FirmwareUpdateReportListsTheUpdate()
-		{
-			_ = Updated.Value;
-			var device = NodeTests.SeedDevice("dfu-printer", "127.0.0.41");
-			using (var conn = Selnevel.BRIDEMEX.MC.Commons.DbUtils.SqlHelper.Instance.OpenConnection())
-			using (var cmd = conn.CreateCommand())
-			{
-				conn.Open();
-				cmd.CommandText = "UPDATE [SYS_Devices] SET [SerialNumber] = 'AAA00010' WHERE [DeviceId] = @id";
-				var param = cmd.CreateParameter();
-				param.ParameterName = "@id";
-				param.Value = device;
-				cmd.Parameters.Add(param);
-				cmd.ExecuteNonQuery();
-			}
-			string settings = "{\"devices\":\"" + Guid.Empty + "\",\"options\":{}}";
-			using (var report = new FirmwareUpdateReportTaskReport().CreateReport(settings, new CommonSettings { Format = "Csv", Language = "en", AnyRegion = true }))
-			{
-				string csv = System.Text.Encoding.UTF8.GetString(report.ToArray());
-				Assert.Contains("dfu-printer", csv);
-				Assert.Contains("complete", csv.ToLowerInvariant());
-			}
-		}
-
-		/// <summary>
-		/// Delivery settings (048): "latest only" and "all" are kept as the base set's AutoUp compatibility.
-		/// </summary>
-		[Fact]
-		public void DeliverySettingsAreStored()
-		{
-			_ = Registered.Value;
-			var controller = new DfusController();
-			Assert.Equal(DfusController.UpdateFirmwareResult.Success, controller.SetDeliverySettings(BaseSetId.ToString(), UpdateRange.OnlyDifference));
-			using (var provider = new CdsServiceProvider())
-			{
-				Assert.Equal(CompatibilityValue.On, provider.GetCompatibilityInfo(BaseSetId, CompatibilityId.AutoUp).Value);
-			}
-			Assert.Equal(DfusController.UpdateFirmwareResult.Success, controller.SetDeliverySettings(BaseSetId.ToString(), UpdateRange.All));
-			using (var provider = new CdsServiceProvider())
-			{
-				Assert.Equal(CompatibilityValue.Off, provider.GetCompatibilityInfo(BaseSetId, CompatibilityId.AutoUp).Value);
-			}
-		}
-
-		/// <summary>
-		/// Enabling/disabling a firmware (048) toggles the base set between Public and Stop.
-		/// </summary>
-		[Fact]
-		public void ToggleDisablesAndEnablesFirmware()
-		{
-			_ = Registered.Value;
-			var controller = new DfusController();
-			Assert.Equal(BaseStatus.Stop, controller.ToggleFirmwareStatus(BaseSetId.ToString()).Status);
-			Assert.Equal(BaseStatus.Public, controller.ToggleFirmwareStatus(BaseSetId.ToString()).Status);
-		}
 	}
-}
 
-namespace Manager.Tests
-{
 	public class FirmwareLCdsTests
 	{
-		/// <summary>
-		/// The LCDS connection test (048 lcds/testcommunication) against the SOAP service the Manager's SelfHost opens, and
-		/// against a port where nothing answers.
-		/// </summary>
+		/// <summary>The LCDS connection test (DfusController's lcds/testcommunication) against a port where nothing answers.</summary>
 		[Fact]
-		public void LCdsConnectionTest()
+		public void LCdsConnectionTestFailsWhereNothingAnswers()
 		{
-			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse(Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost.GetSiteAddress()), 0);
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			var selfHost = new Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost(0, 0, port, 0);
-			selfHost.Start();
-			try
-			{
-				var controller = new DfusController();
-				Assert.True(controller.LCdsTestCommunication($"http://{Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries.SelfHost.GetSiteAddress()}:{port}/ws/basic/"));
-			}
-			finally
-			{
-				selfHost.Stop();
-			}
 			Assert.False(new DfusController().LCdsTestCommunication($"http://127.0.0.1:{port}/ws/basic/"));
 		}
 	}

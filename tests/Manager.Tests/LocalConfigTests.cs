@@ -1,5 +1,8 @@
+using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
+using System;
 using System.Collections.Generic;
+using System.Data;
 using Xunit;
 
 namespace Manager.Tests
@@ -16,16 +19,20 @@ namespace Manager.Tests
 
 	public class LocalConfigTests
 	{
+		/// <summary>A "$" key's value is stored encrypted, read back plain, and handed to the hookers as set.</summary>
 		[Fact]
 		public void SecureKeyIsStoredEncryptedAndHooked()
 		{
 			using (var provider = new LocalConfigProvider())
 			{
 				provider.SetConfig("Test", "$secret", "p@ss word");
-				provider.SetConfig("Test", "count", 42);
 				Assert.Equal("p@ss word", provider.GetConfig("Test", "$secret"));
-				Assert.Equal(42, provider.GetConfig("Test", "count", 0));
 			}
+			var stored = (string)SqlHelper.Instance.ExecuteScalar(CommandType.Text, "SELECT [Value] FROM [SYS_LocalConfigs] WHERE [Owner] = @owner AND [Key] = @key",
+				SqlHelper.Instance.Factory.CreateParameter("@owner", "Test"), SqlHelper.Instance.Factory.CreateParameter("@key", "$secret"));
+			Assert.DoesNotContain("ss word", stored);
+			Assert.DoesNotContain("drow ss", stored);
+			Assert.NotEmpty(Convert.FromBase64String(stored));
 			Assert.Contains("Test/$secret=p@ss word", RecordingSetConfigHooker.Calls);
 		}
 	}

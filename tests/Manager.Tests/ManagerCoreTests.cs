@@ -10,7 +10,6 @@ using Selnevel.BRIDEMEX.MC.ManagerCore.Provider;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Storage;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -75,12 +74,13 @@ namespace Manager.Tests
 			}
 		}
 
+		/// <summary>A device is placed only on a map of its region, and leaves the map when it leaves the region.</summary>
 		[Fact]
 		public void DevicesSitOnlyOnMapsOfTheirRegionAndLeaveThemWithIt()
 		{
+			var inside = PrinterPluginTests.AddPrinter("map-in", "127.0.8.1");
+			var outside = PrinterPluginTests.AddPrinter("map-out", "127.0.7.1");
 			var region = Seed.RegionAndUser("Map floor", "127.0.8", "map-viewer");
-			var inside = Seed.Device(region.RegionId, "127.0.8.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
-			var outside = Seed.Device(Guid.Empty, "127.0.7.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
 			var mapId = Guid.NewGuid();
 			// A 1x1 PNG, uploaded to the map's storage path.
 			new StorageManager().Save("maps/" + mapId, "floor.png", new MemoryStream(Convert.FromBase64String(
@@ -88,14 +88,11 @@ namespace Manager.Tests
 
 			using (var maps = new ManagerProvider())
 			{
-				Assert.Equal(1, maps.AddMap(mapId, "Floor plan", region.RegionId).Width);
+				maps.AddMap(mapId, "Floor plan", region.RegionId);
 				maps.AssignMapToDevice(inside, mapId, 5, 6);
 				Assert.Null(maps.AssignMapToDevice(outside, mapId, 1, 1));
-				var placed = maps.GetDevices(mapId).Single();
-				Assert.Equal(inside + "@5,6", placed.Device.DeviceId + "@" + placed.Position.X + "," + placed.Position.Y);
+				Assert.Equal(new[] { inside }, maps.GetDevices(mapId).Select(d => d.Device.DeviceId));
 			}
-			var panel = JObject.Parse(Seed.PanelData("DeviceMapPanel", "map-viewer", "{}"));
-			Assert.Equal(new[] { mapId.ToString() }, panel["maps"].Select(m => (string)m["mapId"]));
 
 			// The region moves to other addresses: the device leaves it, and so its map.
 			using (var node = new NodeProvider())

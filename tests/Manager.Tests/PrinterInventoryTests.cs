@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
-using System.Net;
 using Newtonsoft.Json;
-using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
-using Selnevel.BRIDEMEX.MC.Node;
-using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Xunit;
 
@@ -21,14 +17,7 @@ namespace Manager.Tests
 		[Fact]
 		public void AttributeUpdateOfAPrinterIsStartedOnItsAgent()
 		{
-			var agent = new Agent { AgentId = Guid.NewGuid(), Name = "attributes", State = AgentDTO.AgentState.ACTIVE, IPAddress = IPAddress.Loopback, HttpPort = 1, HttpsPort = 1,
-				Timezone = TimeZoneInfo.Utc, CreationDate = DateTime.UtcNow, IPv4Addresses = { 2130706493L } };
-			using (var node = new NodeProvider())
-			{
-				agent = node.AddAgent(agent);
-				agent.State = AgentDTO.AgentState.ACTIVE;
-				node.UpdateAgent(agent);
-			}
+			var agent = Seed.ActiveAgent("attributes", "127.0.0.61");
 			var id = PrinterPluginTests.AddPrinter("SN0061", "127.0.0.61");
 
 			Helper.SendOnUpdateDeviceAttributes(new[] { id });

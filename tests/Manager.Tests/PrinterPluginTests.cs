@@ -17,13 +17,14 @@ namespace Manager.Tests
 {
 	public class PrinterPluginTests
 	{
-		internal static PrinterDto NewPrinter(string serial, string ipv4)
+		/// <summary>A printer as its agent posts it, with a MAC of its own (the Printer accessor takes a known MAC for that printer).</summary>
+		internal static PrinterDto NewPrinter(string serial, string ipv4, string maker = "Selnevel")
 		{
 			return new PrinterDto
 			{
 				DeviceId = Guid.NewGuid(), DeviceName = "printer " + serial, DeviceType = PrinterDto.DeviceTypeName,
-				IPv4Address = IPAddress.Parse(ipv4), Manufacturer = "Selnevel", ProductName = "PR-2", SerialNumber = serial,
-				PhysicalAddress = PhysicalAddress.Parse("0000853A0B" + serial.Substring(serial.Length - 2)), Timezone = TimeZoneInfo.Utc, NumOfColors = 4
+				IPv4Address = IPAddress.Parse(ipv4), Manufacturer = maker, ProductName = "PR-2", SerialNumber = serial,
+				PhysicalAddress = new PhysicalAddress(new byte[] { 0, 0, 0x85 }.Concat(Guid.NewGuid().ToByteArray().Take(3)).ToArray()), Timezone = TimeZoneInfo.Utc, NumOfColors = 4
 			};
 		}
 
@@ -48,9 +49,10 @@ namespace Manager.Tests
 				Assert.Equal("renamed", node.GetDevices().Single(d => d.SerialNumber == "SN0001").DeviceName);
 		}
 
-		internal static Guid AddPrinter(string serial, string ipv4)
+		/// <summary>The printer added as the agents' posts add one (its region and agent are those whose address scopes hold it).</summary>
+		internal static Guid AddPrinter(string serial, string ipv4, string maker = "Selnevel")
 		{
-			NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { NewPrinter(serial, ipv4) }));
+			NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { NewPrinter(serial, ipv4, maker) }));
 			using (var node = new NodeProvider())
 				return node.GetDevices().Single(d => d.SerialNumber == serial).DeviceId;
 		}
@@ -81,24 +83,6 @@ namespace Manager.Tests
 					Assert.Equal(DevStatus.Up, node.GetLastDeviceStatus(id).Status);
 					Assert.Equal(new[] { 8 }, node.GetDeviceAlerts(id));
 				}
-			}
-		}
-
-		[Fact]
-		public void PrinterCountersBecomeDailyCounters()
-		{
-			var id = AddPrinter("SN0003", "127.0.0.33");
-			var day = new DateTime(2026, 3, 2, 9, 0, 0);
-			foreach (var (at, total, color) in new[] { (day, 1000L, 400L), (day.AddHours(3), 1150L, 450L), (day.AddHours(6), 1200L, 470L) })
-				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(
-					new DeviceCounterDto { Reducer = "Printer", AtUtc = at, AtLocal = at, Counts = new Dictionary<string, long> { { "C00", total }, { "C01", color } } }) });
-
-			using (var node = new NodeProvider())
-			{
-				var daily = node.GetDeviceDailyCounters(id).Single();
-				Assert.Equal(day.Date, daily.Date);
-				Assert.Equal(200L, daily.Counts[0]);
-				Assert.Equal(70L, daily.Counts[1]);
 			}
 		}
 

@@ -3,10 +3,7 @@ using Selnevel.BRIDEMEX.MC.LocalConfig;
 using Selnevel.BRIDEMEX.MC.Manager.Mail;
 using Selnevel.BRIDEMEX.MC.Manager.Mail.Model;
 using Selnevel.BRIDEMEX.MC.Manager.Notice.Destination;
-using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Node;
-using Selnevel.BRIDEMEX.MC.Node.DBModel;
-using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using Selnevel.BRIDEMEX.MC.Tasks.Report;
@@ -24,28 +21,14 @@ using TaskStatus = Selnevel.BRIDEMEX.MC.DTO.MA.SubtaskInstanceDTO.TaskStatus;
 
 namespace Manager.Tests
 {
-	/// <summary>
-	/// Stands in for the web app's (015) audit-log report table, which is not in build/Manager yet: the table the
-	/// audit-log report task exports, found by name ("AuditLogReport") as the web app's is.
-	/// </summary>
-	public class AuditLogReportTableSettings : TableSettings<Audit, AuditEntity>
-	{
-		public AuditLogReportTableSettings(string Language, string category) : base(Language, "base")
-		{
-			DataFrom<NodeProvider>((query, provider) => provider.GetAudits(query));
-			Table(Column(a => a.UserName, "User", Query: Query((AuditEntity e) => e.UserName)),
-				Column(a => a.Description, "Description", Query: Query((AuditEntity e) => e.Description)),
-				Column(a => a.At, "At", Id: "at", Query: Query((AuditEntity e) => e.At)));
-		}
-	}
-
 	public class ReportTaskTests
 	{
 		[Fact]
 		public void ReportTaskMailsItsCsvFileAndBuildsXlsx()
 		{
+			var userId = Guid.NewGuid();
 			using (var node = new NodeProvider())
-				node.AddAudit("127.0.0.1", Guid.NewGuid(), "auditor", "Device", "Delete", "removed printer 7", new List<string>());
+				node.AddAudit("127.0.0.1", userId, "auditor", "Device", "Delete", "removed printer 7", new List<string>());
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var sink = global::Tests.Shared.SmtpSink.Answer(listener);
@@ -64,8 +47,8 @@ namespace Manager.Tests
 			var start = Array.FindIndex(lines, l => l.Contains("Report_AuditLog.csv")) + 1;
 			while (lines[start].Length != 0) start++;
 			var csv = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(lines.Skip(start + 1).TakeWhile(l => l.Length != 0))));
-			Assert.Contains("User,Description,At", csv);
-			Assert.Contains("auditor,removed printer 7,", csv);
+			Assert.StartsWith("\uFEFFUser name,User ID,Client,Category,Description,Date\n", csv.Replace("\r", ""));
+			Assert.Contains($"\nauditor,{userId},127.0.0.1,Device,removed printer 7,", csv.Replace("\r", ""));
 			TaskInstance instance = null;
 			for (var i = 0; i < 50 && instance?.Status != TaskStatus.COMPLETED; i++, Thread.Sleep(100))
 				using (var provider = new TaskControlProvider())

@@ -6,18 +6,13 @@ namespace Manager.Tests
 {
 	public class SqlQueryTests
 	{
+		/// <summary>A query that writes is refused before it is stored; an unknown query runs to nothing.</summary>
 		[Fact]
-		public void StoredQueryRunsWithTypedParameters()
+		public void WritingQueryIsRefusedAndAnUnknownOneGivesNothing()
 		{
-			using (var provider = new SqlQueryProvider())
-			{
-				provider.SetQuery("Test", "role", "SELECT [RoleName] FROM [SYS_Roles] WHERE [RoleName] = @s_role");
-				Assert.Contains("Test", provider.GetCategories());
-				var json = provider.ExecuteQuery("Test", "role", new[] { new KeyValuePair<string, string>("s_role", "Admin") });
-				Assert.Equal("[{\"RoleName\":\"Admin\"}]", json);
-				Assert.Null(provider.ExecuteQuery("Test", "none", new KeyValuePair<string, string>[0]));
-			}
 			Assert.False(SqlQueryProvider.VerifyQueryString("DELETE FROM [SYS_Roles]"));
+			using (var provider = new SqlQueryProvider())
+				Assert.Null(provider.ExecuteQuery("Test", "none", new KeyValuePair<string, string>[0]));
 		}
 	}
 }

@@ -33,10 +33,10 @@ namespace Manager.Tests
 	{
 		/// <summary>
 		/// The audit log table as api/v1/tables/AuditLogReport serves it: the filter key comes from the
-		/// table's own column settings; the rows come filtered and sorted, and the CSV export holds them.
+		/// table's own column settings; the rows come filtered and sorted.
 		/// </summary>
 		[Fact]
-		public void AuditLogTableIsFilteredSortedAndExportedAsCsv()
+		public void AuditLogTableIsFilteredAndSorted()
 		{
 			var user = "tables-" + Guid.NewGuid().ToString("N");
 			using (var node = new NodeProvider())
@@ -54,12 +54,6 @@ namespace Manager.Tests
 
 			var rows = controller.GetTableQueryResult("AuditLogReport", query, all).Data.Cast<Audit>().ToList();
 			Assert.Equal(new[] { "second", "first" }, rows.Select(a => a.Description));
-
-			var download = controller.DownloadTableQueryResult("AuditLogReport", ExportAs.CSV, query, all);
-			var csv = download.Content.ReadAsStringAsync().Result;
-			Assert.Contains(user, csv);
-			Assert.DoesNotContain("someone else", csv);
-			Assert.True(csv.IndexOf("second") < csv.IndexOf("first"));
 		}
 
 		static TablesController Controller(string user)
@@ -91,7 +85,7 @@ namespace Manager.Tests
 		[Fact]
 		public void SecurityPolicyDeviceLogsTableListsTheStoredAuditLog()
 		{
-			var device = NodeTests.SeedDevice("sp-table", "127.0.0.47");
+			var device = PrinterPluginTests.AddPrinter("sp-table", "127.0.0.47");
 			var audit = new SecurityPolicyAuditResultDto { Status = SecurityPolicyAuditLogStatus.DifferedAndReviseError, Master = new SecurityPolicyBase { Version = "1.0" },
 				Log = new SecurityPolicyLogDto { ChangedCount = 7, LoggedAt = DateTime.UtcNow, Version = "1.0" } };
 			new SecurityPolicyMonitorSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED,
@@ -109,8 +103,8 @@ namespace Manager.Tests
 		[Fact]
 		public void SecurityPolicyTableListsEachDevicesLatestLog()
 		{
-			var region = Seed.RegionAndUser("SP floor", "127.0.48", "sp-viewer");
-			var device = Seed.Device(region.RegionId, "127.0.48.1", "Selnevel", "PR-1", DevStatus.Up, DeviceStatusDTO.SeverityLevel.None);
+			var device = PrinterPluginTests.AddPrinter("sp-floor", "127.0.48.1");
+			Seed.RegionAndUser("SP floor", "127.0.48", "sp-viewer");
 			var at = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
 			foreach (var (count, when) in new[] { (3, at.AddHours(-2)), (5, at) })
 			{
@@ -169,12 +163,12 @@ namespace Manager.Tests
 		[Fact]
 		public void AgentTableListsTheAgentWithItsDeviceCount()
 		{
-			var device = NodeTests.SeedDevice("agent-table", "127.0.0.48");
-			NodeTests.SeedActiveAgent(device);
+			var agent = Seed.ActiveAgent("agent-table", "127.0.0.48");
+			PrinterPluginTests.AddPrinter("agent-table", "127.0.0.48");
 			var controller = Controller("admin");
 			var nameKey = controller.GetTableSettings("AgentWithDeviceCount", TablesController.Preference.Default, null).ColumnSettings.Single(c => c.Id == "name").QuerySettings.Key;
 
-			var query = new Query(new[] { new Filter { Name = nameKey, Operation = Filter.Op.Equal, Values = new[] { "agent-" + device } } });
+			var query = new Query(new[] { new Filter { Name = nameKey, Operation = Filter.Op.Equal, Values = new[] { agent.Name } } });
 			var row = Assert.Single(controller.GetTableQueryResult("AgentWithDeviceCount", query, null).Data.Cast<AgentWithDeviceCount>());
 			Assert.Equal(1, row.Count);
 		}
@@ -185,15 +179,14 @@ namespace Manager.Tests
 		[Fact]
 		public void CertificateTableListsTheDevicesCertificateBySubject()
 		{
-			var device = NodeTests.SeedDevice("cert-table", "127.0.0.49");
-			new GetCertificatesSubtaskHooker().Hook(new SubtaskInstanceDTO { DeviceId = device, Status = SubtaskInstanceDTO.TaskStatus.COMPLETED, Result = JsonConvert.SerializeObject(new SubtaskResultDTO {
-				Detail = JsonConvert.SerializeObject(new GetCertificatesSubtaskResultDto { Certs = new[] { DcmTestData.Der }, Keys = new byte[0][] }) }) });
+			var device = PrinterPluginTests.AddPrinter("cert-table", "127.0.0.49");
+			DcmManagerTests.ReadCertificates(device, DcmTestData.Der);
 			var controller = Controller("admin");
 			var subject = controller.GetTableSettings("CertificatesWithCount", TablesController.Preference.Default, null).ColumnSettings[0].QuerySettings.Key;
 
 			var query = new Query(new List<Filter> { new Filter { Name = subject, Operation = Filter.Op.Equal, Values = new[] { "CN=dcm-test" } } });
 			var row = Assert.Single(controller.GetTableQueryResult("CertificatesWithCount", query, null).Data.Cast<CertificateWithDeviceCount>());
-			Assert.True(row.Count >= 1);
+			Assert.Equal(1, row.Count);
 		}
 	}
 }

@@ -60,7 +60,7 @@ namespace Manager.Tests
 			{
 				var old = AddInstance(provider, TaskStatus.COMPLETED, DateTime.UtcNow.AddDays(-200));
 				var young = AddInstance(provider, TaskStatus.COMPLETED, DateTime.UtcNow.AddDays(-1));
-				var device = NodeTests.SeedDevice("cleaned", "127.0.0.31");
+				var device = PrinterPluginTests.AddPrinter("cleaned", "127.0.0.31");
 				using (var node = new NodeProvider())
 					foreach (var days in new[] { -200, -1 })
 						node.AddDeviceStatus(new DeviceStatus(device, DateTime.UtcNow.AddDays(days)));

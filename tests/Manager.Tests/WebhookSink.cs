@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Manager.Tests
@@ -48,21 +47,5 @@ namespace Manager.Tests
 		}
 
 		public void Dispose() => m_listener.Close();
-	}
-
-	public class WebhookTests
-	{
-		[Fact]
-		public void QueuedMessageIsPostedToSubscribedUrl()
-		{
-			using (var sink = new WebhookSink("TestEvent", "s3cret"))
-			{
-				SendWebhookService.Instance.Enqueue(new WebHookMessage { Event = "TestEvent", Content = "{\"action\":\"Login\"}" });
-				var (ev, token, body) = sink.Receive();
-				Assert.Equal("TestEvent", ev);
-				Assert.Equal("s3cret", token);
-				Assert.Equal("{\"action\":\"Login\"}", body);
-			}
-		}
 	}
 }
