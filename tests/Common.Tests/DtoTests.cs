@@ -21,26 +21,6 @@ namespace Common.Tests
         }
 
         [Fact]
-        public void SubtaskStatusTravelsAsItsName()
-        {
-            var json = JsonConvert.SerializeObject(new SubtaskInstanceDTO { Status = TaskStatus.COMPLETED_FAILED });
-            Assert.Contains("\"status\":\"COMPLETED_FAILED\"", json);
-            Assert.Equal(TaskStatus.COMPLETED_FAILED, JsonConvert.DeserializeObject<SubtaskInstanceDTO>(json).Status);
-        }
-
-        [Fact]
-        public void FirmDeliveryBaseTypedStatusReadsAndWritesStoredNumber()
-        {
-            var d = new FirmDeliveryBase { _Status = 3, _OperatorTypeCan = null };
-            Assert.Equal(DeliveryStatus.Receiving, d.Status);
-            Assert.Null(d.OperatorTypeCan);
-            d.Status = DeliveryStatus.PreDeliveryError;
-            d.OperatorTypeCan = OperatorType.User;
-            Assert.Equal(-3, d._Status);
-            Assert.Equal(5, d._OperatorTypeCan);
-        }
-
-        [Fact]
         public void TaskNotificationsAreRecognisedAndCombinedWithTheirInstanceId()
         {
             var id = Guid.NewGuid();

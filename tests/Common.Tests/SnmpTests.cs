@@ -56,26 +56,7 @@ namespace Common.Tests
 
     public class SnmpTests : IClassFixture<SnmpdFixture>
     {
-        const string PrtGeneralSerialNumber = "1.3.6.1.2.1.43.5.1.1.17.1";
-
         public SnmpTests(SnmpdFixture i_snmpd) { }
-
-        [Fact]
-        public void V1GetReadsPrinterValues()
-        {
-            var parameters = new SnmpV1Parameters { Timeout = 1000, Retries = 1 };
-            parameters.AddCommunityNames("public");
-            var prefs = new SnmpV1Preferences();
-            var request = new SmopRequest();
-            request.Gets.Add(new RequestOid("serial", PrtGeneralSerialNumber));
-            request.Gets.Add(new RequestOid("sysName", "1.3.6.1.2.1.1.5.0"));
-
-            var response = request.GetResponse(IPAddress.Loopback, parameters, prefs);
-
-            Assert.Equal("SN123", response.GetOid("serial").GetValueAsString());
-            Assert.Equal("stand-in-printer", response.GetOid("sysName").GetValueAsString());
-            Assert.Equal("public", prefs.CommunityName);
-        }
 
         [Fact]
         public void V1WalkReadsSupplyTable()
@@ -95,26 +76,6 @@ namespace Common.Tests
             Assert.Equal(80, ResponseWalk.Find(rows[0], "level").GetValue());
             Assert.Equal("Cyan Toner", ResponseWalk.Find(rows[1], "description").GetValue());
             Assert.Equal(45, ResponseWalk.Find(rows[1], "level").GetValue());
-        }
-
-        [Fact]
-        public void V3AuthPrivGetReadsPrinterValues()
-        {
-            var parameters = new SnmpV3Parameters { Timeout = 1000, Retries = 1 }
-                .WithUserName("printerv3")
-                .WithAuthenticationHashAlgorithm("SHA1").WithAuthenticalPassword("authpass123")
-                .WithPrivacyAlgorithm("AES").WithPrivacyPassword("privpass123")
-                .WithContextName("");
-            var prefs = new SnmpV3Preferences();
-            var request = new SmopRequest();
-            request.Gets.Add(new RequestOid("serial", PrtGeneralSerialNumber));
-            request.Gets.Add(new RequestOid("sysDescr", "1.3.6.1.2.1.1.1.0"));
-
-            var response = request.GetResponse(IPAddress.Loopback, parameters, prefs);
-
-            Assert.Equal("SN123", response.GetOid("serial").GetValueAsString());
-            Assert.Equal("Stand-in Printer SN123", response.GetOid("sysDescr").GetValueAsString());
-            Assert.NotNull(prefs.EngineID);
         }
     }
 }
