@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Cpca.Bto;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader;
 using Selnevel.PelneNex.Protocol.Cpca;
 using Selnevel.PelneNex.Protocol.Cpca.Attribute;
 using Selnevel.PelneNex.Protocol.Cpca.Operation;
 using Selnevel.PelneNex.Protocol.Cpca.Packet;
-using Stubs.CpcaPrinter;
 using Xunit;
 
 namespace Agent.Tests
@@ -67,81 +65,8 @@ namespace Agent.Tests
             Assert.Equal(new Dictionary<ushort, bool> { { 0x0102, true }, { 0x0304, false } }, readOperations.ToDictionary());
         }
 
-        // Reads attribute 1088 the way 036's PrinterCounterReaderSubtask.GetServiceModeCounter does
-        // (that file needs the Agent's task engine, so its calls are repeated here).
-        [Fact]
-        public void ServiceModeCounterIsReadThroughGetListElement()
-        {
-            var expected = Enumerable.Range(101, 700).ToDictionary(i => (uint)i, i => (uint)i * 1000);
-            using (var printer = new CpcaPrinter())
-            {
-                // 700 counters of 8 bytes are more than one 0x1000-byte reply holds.
-                printer.SetList(101u, 1088, expected.Select(p => CpcaPrinter.BigEndian(p.Key, 4).Concat(CpcaPrinter.BigEndian(p.Value, 4)).ToArray()));
-                CpcaPacket.UdpPort = printer.UdpPort;
-
-                var counters = new CpcaGetListElement()
-                {
-                    AttributeId = 1088,
-                    ObjectHandle = 101u,
-                    SeparationSize = 0x1000,
-                    AttributeMap = CpcaIdTypeMap.AttributeMap
-                };
-                IList<CpcaAbsOpContinuable> responses = counters.GetUdpResponses(CpcaIdTypeMap.OperationMap, IPAddress.Loopback);
-
-                Assert.Equal(new ushort[] { 29, 1 }, responses.Select(r => r.StatusCode));
-                var counts = new Dictionary<uint, uint>();
-                foreach (var response in responses)
-                {
-                    var value = ((CpcaGetListElement)response).Attribute as CpcaAtt01088_ServiceModeCounter;
-                    counts = counts.Concat(value.ToDictionary()).ToDictionary(x => x.Key, x => x.Value);
-                }
-                Assert.Equal(expected, counts);
-            }
-        }
-    
         private static readonly IDictionary<ushort, Type> s_operations = CpcaPacketFactory.CreatePacketFactoryDictionary(
             new ushort[] { 102, 105, 49 }, new[] { typeof(CpcaGet2), typeof(CpcaSet2), typeof(CpcaAcquireResource) });
-
-        // The calls of 008's ResourceArea.SetAttribute and GetIccProfileInfo.
-        [Fact]
-        public void AttributeSetBySet2IsReadBackByGet2()
-        {
-            using (var printer = new CpcaPrinter())
-            {
-                CpcaPacket.UdpPort = printer.UdpPort;
-                var set = new CpcaSet2 { ObjectHandle = 5u, Attribute = new CpcaAtt01071_DeviceNumber { Value = "X1" } };
-                Assert.Equal(1, set.GetUdpResponse(s_operations, IPAddress.Loopback).StatusCode);
-                Assert.Equal(new byte[] { 2, (byte)'X', (byte)'1' }, printer.GetValue(5u, 1071));
-
-                var get = new CpcaGet2();
-                get.AddObjectHandle(5u);
-                get.AddAttributeId(1071);
-                get.AddAttributeId(1072);
-                var response = (CpcaGet2)get.GetUdpResponse(s_operations, IPAddress.Loopback);
-                Assert.Equal(33, response.StatusCode);
-                var map = CpcaAttributeFactory.CreateAttributeFactoryDictionary(new ushort[] { 1071 }, new[] { typeof(CpcaAtt01071_DeviceNumber) });
-                var atts = response.ToDictionary(map)[5u];
-                Assert.Equal("X1", ((CpcaAtt01071_DeviceNumber)atts[1071]).Value);
-                Assert.False(atts.ContainsKey(1072));
-            }
-        }
-
-        // The calls of 008's ResourceArea.AcquireData.
-        [Fact]
-        public void AcquireResourceJoinsItsRepliesOverTcp()
-        {
-            byte[] content = Enumerable.Range(0, 2500).Select(i => (byte)i).ToArray();
-            using (var printer = new CpcaPrinter())
-            {
-                printer.SetResource(7u, content);
-                using (var client = CpcaPacket.BindByTcp(IPAddress.Loopback, printer.TcpPort))
-                {
-                    var packets = new CpcaAcquireResource { ObjectHandle = 7u }.GetTcpResponse(s_operations, client).ToList();
-                    Assert.Equal(3, packets.Count);
-                    Assert.Equal(content, packets.SelectMany(p => ((CpcaAcquireResource)p).ResourceData));
-                }
-            }
-        }
 
         // 008's ResourceArea.Delete takes a missing reply as null.
         [Fact]

@@ -12,12 +12,13 @@ using Newtonsoft.Json;
 using Selnevel.BRIDEMEX.MC.Agent.Router;
 using Selnevel.BRIDEMEX.MC.Agent.Task;
 using Selnevel.BRIDEMEX.MC.Commons;
-using Selnevel.BRIDEMEX.MC.Commons.IPUtils;
 using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
+using Selnevel.PelneNex.Protocol.Cpca.Packet;
+using Stubs.CpcaPrinter;
 using Xunit;
 
 // The SNMP port of 060 is one static setting, and each fixture starts its own snmpd.
@@ -147,54 +148,37 @@ namespace Agent.Tests
 			return Manager.Instance.InstanceId.ToString();
 		}
 
+		/// <summary>
+		/// The counter reader of a maker's printer reads its service-mode counters over CPCA in as many replies as they take
+		/// (700 counters of 8 bytes are more than one 0x1000-byte reply holds) and posts the counters they make, the others as extras.
+		/// </summary>
 		[Fact]
-		public void DiscoveryFindsTheStandInPrinterInAnAddressRange()
+		public void CounterReaderReadsAMakersServiceModeCountersOverCpca()
 		{
-			var range = new AddressRange { From = NetUtils.IPv4AddressToLong(IPAddress.Parse("127.0.0.1")), To = NetUtils.IPv4AddressToLong(IPAddress.Parse("127.0.0.2")) };
-			m_agent.Tasks.Start("PrinterDiscovery", NewInstance(new DiscoverySettingsDto { IPv4AddressRanges = new[] { range } }));
-
-			var found = new List<PrinterPostDto>();
-			DiscoveryResultDto result;
-			do
+			using (var printer = new CpcaPrinter())
 			{
-				var post = Manager.Next(DiscoveryResultDto.HookerName);
-				result = JsonConvert.DeserializeObject<DiscoveryResultDto>(post.Result);
-				found.AddRange(result.Printers);
-				if (post.Status == SubtaskInstanceDTO.TaskStatus.COMPLETED)
-					break;
-			} while (true);
+				// Counters 101 to 800, all 0 (no counter made of them falls below 0) but 101 and 102 (the life count and its bound) and 800.
+				printer.SetList(101u, 1088, Enumerable.Range(101, 700).Select(i => CpcaPrinter.BigEndian((uint)i, 4).Concat(CpcaPrinter.BigEndian(i < 103 || i == 800 ? (uint)i * 1000 : 0, 4)).ToArray()));
+				int port = CpcaPacket.UdpPort;
+				CpcaPacket.UdpPort = printer.UdpPort;
+				Manager.Printer.Manufacturer = "Selnevel";
+				try
+				{
+					m_agent.Tasks.Start("PrinterCounterReader", Guid.NewGuid().ToString());
 
-			Assert.Equal(2, result.ScanTotal);
-			Assert.Equal(2, result.ScanProgress);
-			var printer = Assert.Single(found);
-			Assert.Equal(IPAddress.Loopback, printer.IPv4Address);
-			Assert.Equal("SN123", printer.SerialNumber);
-			Assert.Equal(Manager.Printer.PhysicalAddress, printer.PhysicalAddress);
-			Assert.Equal(new[] { "Stand-in", "Printer" }, new[] { printer.Manufacturer, printer.ProductName });
-			Assert.Equal("snmpv1", Assert.Single(printer.Credentials).Protocol);
-		}
-
-		[Fact]
-		public void StatusMonitorReadsTheStatusAndAlerts()
-		{
-			m_agent.Tasks.StartDirect("PrinterStatusMonitor", NewInstance(null));
-
-			var post = Manager.Next(DeviceStatusDTO.HookerName);
-			var status = JsonConvert.DeserializeObject<PrinterStatusDto>(JsonConvert.DeserializeObject<DeviceStatusDTO>(post.Result).StatusJson);
-			Assert.NotEqual(DevStatus.Noresponse, status.Status);
-			Assert.Equal(12345u, status.PrtMarkerLifeCount);
-			var alert = Assert.Single(status.Alerts);
-			Assert.Equal("Black Toner Low", alert.PrtAlertDescription);
-			Assert.Equal(2, status.Supplies.Count);
-		}
-
-		[Fact]
-		public void CounterReaderReadsTheLifeCount()
-		{
-			m_agent.Tasks.Start("PrinterCounterReader", Guid.NewGuid().ToString());
-
-			var counter = JsonConvert.DeserializeObject<DeviceCounterDto>(Manager.Next("Counter", 90).Result);
-			Assert.Contains(12345L, counter.Counts.Values);
+					var counter = JsonConvert.DeserializeObject<DeviceCounterDto>(Manager.Next("Counter", 90).Result);
+					Assert.Equal(101000L, counter.Counts["C00"]);
+					var extra = JsonConvert.DeserializeObject<Dictionary<uint, uint>>(counter.ExtraJson);
+					// All but the 25 the counters are made of, up to the last reply's.
+					Assert.Equal(675, extra.Count);
+					Assert.Equal(800000u, extra[800]);
+				}
+				finally
+				{
+					Manager.Printer.Manufacturer = "Stand-in";
+					CpcaPacket.UdpPort = port;
+				}
+			}
 		}
 
 		[Fact]

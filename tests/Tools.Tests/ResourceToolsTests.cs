@@ -170,7 +170,8 @@ namespace Tools.Tests
 		{
 			using (var printer = ColorPrinter())
 			{
-				byte[] content = IccProfile("Office CMYK");
+				// Larger than two of the printer's replies, which the backup joins.
+				byte[] content = IccProfile("Office CMYK " + new string('x', 2500));
 				AddProfile(printer, "Office CMYK", "office.icc", content);
 				string dir = ToolRunner.NewTempDir();
 
