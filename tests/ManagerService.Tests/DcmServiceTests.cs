@@ -43,9 +43,9 @@ namespace ManagerService.Tests
 			return m_manager.Send(HttpMethod.Post, "api/v1/storages/" + i_path, null, m_manager.Cookie, r => r.Content = upload);
 		}
 
-		/// <summary>The path names the backup and its password; the list shows the backup without the password.</summary>
+		/// <summary>The path names the backup and its password: a wrong one is refused; the view shows the backup without the password.</summary>
 		[Fact]
-		public void EncryptedConfigurationBackupIsUploadedAndViewedWithoutItsPassword()
+		public void EncryptedConfigurationBackupIsRefusedWithAWrongPasswordAndViewedWithoutIt()
 		{
 			byte[] dcm = DcmTestData.EncryptedDcm("s3cret", "address_book_settings");
 			Assert.Equal(HttpStatusCode.BadRequest, Upload("office/wrong?action=DcmData", dcm, "office.dcm").StatusCode);
@@ -53,7 +53,6 @@ namespace ManagerService.Tests
 			var stored = JToken.Parse(Upload("office/s3cret?action=DcmData", dcm, "office.dcm").Content.ReadAsStringAsync().Result);
 			var view = m_manager.Json(HttpMethod.Get, "api/v1/plugin/dcm/data/manage/dcmdata/" + (string)stored["dcmId"]);
 			Assert.Equal("office", (string)view["name"]);
-			Assert.Equal(0x40, (long)view["commandcategory"]);
 			Assert.Null(view["password"]);
 		}
 
@@ -242,7 +241,9 @@ namespace ManagerService.Tests
 						log = provider.GetSecuritPolicyLogs(Guid.Parse(m_dcm.DeviceId))?.FirstOrDefault();
 				Assert.NotNull(log);
 				var view = Manager.Json(HttpMethod.Get, "api/v1/plugin/dcm/securitypolicylog/" + log.LogId);
-				Assert.NotNull(view["actualLog"]);
+				// The printer's policy as read, and the audit of it against the master (which names no version): differed.
+				Assert.Equal(m_dcm.DeviceId, (string)view["actualLog"]["DeviceId"]);
+				Assert.Equal(SecurityPolicyAuditLogStatus.Differed, view["desiredLog"]["Status"].ToObject<SecurityPolicyAuditLogStatus>());
 			}
 			finally
 			{

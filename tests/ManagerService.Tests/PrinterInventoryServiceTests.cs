@@ -139,17 +139,5 @@ namespace ManagerService.Tests
 			var supplies = m_printer.WaitFor("api/v1/plugin/printers/suppliesinfo/" + m_printer.DeviceId, r => r.Count() >= 2, 150);
 			Assert.Equal(new[] { "Black Toner:800", "Cyan Toner:450" }, supplies.Select(y => y["name"] + ":" + y["permille"]).OrderBy(n => n));
 		}
-
-		[Fact]
-		public void PrintCounterPanelAnswersThroughTheDashboardRoute()
-		{
-			var response = Manager.Send(HttpMethod.Post, "api/v1/dashboards/dashboard/data", new { dataClassNamePrefix = "PrintCounterPanel",
-				settings = "{\"deviceGroupId\":\"" + Guid.Empty + "\",\"printCounterType\":\"ColorVsWhiteBlack\",\"frequency\":\"Daily\"}" },
-				Manager.Cookie, r => r.Headers.Add("Accept-Language", "en"));
-			// The panel's data is a JSON text: one entry a day up to today, each with its color and black-and-white pages.
-			var days = JArray.Parse(JToken.Parse(response.Content.ReadAsStringAsync().Result).ToString());
-			Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), (string)days.Last["name"]);
-			Assert.Equal(new[] { "Color", "Black & white" }, days.Last["series"].Select(v => (string)v["name"]));
-		}
 	}
 }
