@@ -1,5 +1,7 @@
-// HTTP side shared by the printer SOAP stand-ins in this folder (AbmDeviceService, SdsDeviceService):
-// an HttpListener on 127.0.0.1 at a free port that hands each request to the service's Handle.
+// HTTP side shared by the printer SOAP stand-ins (AbmDeviceService, SdsDeviceService, DisDeviceService,
+// FirmwareDeviceService): an HttpListener on a loopback address (127.0.0.1 unless given) at a free port
+// or the one given, for the service's own paths, that hands each request to the service's Handle. On one
+// port the services of one printer share the listening socket, each answering under its paths.
 namespace Stubs.AbmDevice
 {
     using System;
@@ -17,14 +19,23 @@ namespace Stubs.AbmDevice
         public string Url { get; }
 
         /// <param name="i_port">The port a device serves on (e.g. 80 for SDS), or 0 for a free one.</param>
-        protected LoopbackSoapService(int i_port = 0)
+        /// <param name="i_host">The loopback address it serves on.</param>
+        /// <param name="i_paths">The paths under the base URL that the service answers (e.g. "dsl/").</param>
+        protected LoopbackSoapService(int i_port, string i_host, params string[] i_paths)
         {
-            var probe = new TcpListener(IPAddress.Loopback, i_port);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
-            m_listener.Prefixes.Add(Url);
+            int port = i_port;
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Parse(i_host), 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            Url = "http://" + i_host + ":" + port + "/";
+            foreach (string path in i_paths)
+            {
+                m_listener.Prefixes.Add(Url + path);
+            }
             m_listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }

@@ -24,7 +24,8 @@ namespace Stubs.AbmDevice
 
         /// <param name="i_services">Service name to access point URL of the services the device publishes.</param>
         /// <param name="i_port">Port to answer on; the agent's SDS client asks port 80.</param>
-        public SdsDeviceService(IDictionary<string, string> i_services, int i_port = 0) : base(i_port)
+        /// <param name="i_host">The loopback address to answer on.</param>
+        public SdsDeviceService(IDictionary<string, string> i_services, int i_port = 0, string i_host = "127.0.0.1") : base(i_port, i_host, "active/sds.actv/")
         {
             m_services = i_services.Select(s => Tuple.Create("uuid:" + Guid.NewGuid(), s.Key, s.Value)).ToList();
         }

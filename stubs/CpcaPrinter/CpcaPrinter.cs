@@ -1,5 +1,6 @@
-// Stands in for a printer's CPCA service: answers CPCA requests on 127.0.0.1 from attribute
-// values, resources and users that the test sets and the requests change. UDP: GetListElement
+// Stands in for a printer's CPCA service: answers CPCA requests on 127.0.0.1 (or the loopback
+// address given) from attribute values, resources and users that the test (or stubs/Printer) sets
+// and the requests change. UDP: GetListElement
 // (103), Get2 (102), Set2 (105), Delete (11), ListObjects2 (114), Enable/Disable (38/39),
 // ReserveService/UnReserveService (42/43), CheckUserPassword2 (90); TCP: AcquireResource (49),
 // ResourceStart (45), SendResourceData (47), ResourceEnd (46).
@@ -29,7 +30,7 @@ namespace Stubs.CpcaPrinter
         // Mono sets SO_REUSEADDR on UDP sockets; without ExclusiveAddressUse the stand-ins of test runs
         // at once (other worktrees) share the fixed port, and a request reaches any of them.
         private readonly UdpClient m_udp = new UdpClient { ExclusiveAddressUse = true };
-        private readonly TcpListener m_tcp = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener m_tcp;
         private readonly Dictionary<Tuple<uint, ushort>, byte[][]> m_lists = new Dictionary<Tuple<uint, ushort>, byte[][]>();
         private readonly Dictionary<Tuple<uint, ushort>, byte[]> m_values = new Dictionary<Tuple<uint, ushort>, byte[]>();
         private readonly Dictionary<uint, byte[]> m_resources = new Dictionary<uint, byte[]>();
@@ -48,16 +49,18 @@ namespace Stubs.CpcaPrinter
         public CpcaPrinter() : this(0) { }
 
         /// <summary>
-        /// Listens for UDP on the given port of 127.0.0.1 (0 for any free one); while another
-        /// stand-in holds the port, waits up to a minute for it.
+        /// Listens for UDP on the given port of 127.0.0.1 or the address given (0 for any free one);
+        /// while another stand-in holds the port, waits up to a minute for it.
         /// </summary>
-        public CpcaPrinter(int i_udpPort)
+        public CpcaPrinter(int i_udpPort, string i_host = "127.0.0.1")
         {
+            IPAddress address = IPAddress.Parse(i_host);
+            m_tcp = new TcpListener(address, 0);
             for (int waited = 0; ; waited += 50)
             {
                 try
                 {
-                    m_udp.Client.Bind(new IPEndPoint(IPAddress.Loopback, i_udpPort));
+                    m_udp.Client.Bind(new IPEndPoint(address, i_udpPort));
                     break;
                 }
                 catch (SocketException ex) when (ex.SocketErrorCode == SocketError.AddressAlreadyInUse && waited < 60000)

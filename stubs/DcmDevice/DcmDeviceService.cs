@@ -52,9 +52,9 @@ namespace Stubs.DcmDevice
         /// <summary>Base URL of the DCM service, e.g. http://127.0.0.1:80/active/DCM</summary>
         public string Url { get; }
 
-        public DcmDeviceService(int i_port)
+        public DcmDeviceService(int i_port, string i_host = "127.0.0.1")
         {
-            Url = $"http://127.0.0.1:{i_port}/active/DCM";
+            Url = $"http://{i_host}:{i_port}/active/DCM";
             m_listener.Prefixes.Add(Url + "/");
             m_listener.Start();
             m_listener.BeginGetContext(OnContext, null);

@@ -1,4 +1,4 @@
-// Stand-in for a printer's firmware update client (a real printer is not rebuilt): on 127.0.0.1 at a free port it
+// Stand-in for a printer's firmware update client (a real printer is not rebuilt): on 127.0.0.1 at a free port (or as given) it
 // answers the SOAP 1.1 updateRequest of 045's FirmwareUpdater (app setting CdsDeviceUrl = <Url>active/cds). With the
 // L-CDS URL it got (the Agent's relay) it posts its firmware (postVersionInfo), asks its delivery (getDeliveryInfo) and
 // answers the result code and delivery id; then it confirms the reservation, asks the download info, downloads the
@@ -25,7 +25,7 @@ namespace Stubs.FirmwareDevice
         /// <summary>The update after the answer to the update request (null before one).</summary>
         public Task Update { get; private set; }
 
-        public FirmwareDeviceService(string i_serialNumber, string i_version)
+        public FirmwareDeviceService(string i_serialNumber, string i_version, int i_port = 0, string i_host = "127.0.0.1") : base(i_port, i_host, "active/cds/")
         {
             SerialNumber = i_serialNumber;
             Version = i_version;

@@ -1,7 +1,7 @@
 // Stand-in for a printer's WLS security token service (STS, /wls/STSServer.actv): answers WS-Trust
 // RST/RSTR over SOAP 1.2 on 127.0.0.1 for SDL authentication (challenge, then MD5 response check)
 // and issues a SAML 1.1 assertion for the user; its policy service (/wls/WLSPolicyService.actv, SOAP 1.1)
-// names SDL as the login's authentication type. Used by the tests only.
+// names SDL as the login's authentication type. Used by the tests and stubs/Printer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,15 +27,15 @@ namespace Stubs.WlsDevice
         private readonly string m_user, m_password;
         private readonly Dictionary<string, Tuple<string, string>> m_challenges = new Dictionary<string, Tuple<string, string>>();
 
-        public WlsStsStandIn(string user, string password, int port = 0)
+        public WlsStsStandIn(string user, string password, int port = 0, string host = "127.0.0.1")
         {
             m_user = user;
             m_password = password;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Parse(host), 0);
             probe.Start();
             Port = port != 0 ? port : ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            m_listener.Prefixes.Add("http://127.0.0.1:" + Port + "/wls/");
+            m_listener.Prefixes.Add("http://" + host + ":" + Port + "/wls/");
             m_listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }

@@ -81,7 +81,6 @@ namespace ManagerService.Tests
 	/// </summary>
 	public sealed class DcmServiceFixture : IDisposable
 	{
-		// The SDS stand-in probes port 80 free before it listens, so it starts first.
 		readonly SdsDeviceService m_sds = new SdsDeviceService(new Dictionary<string, string> { { "DCM", "http://127.0.0.1:80/active/DCM" } }, 80);
 		public readonly DcmDeviceService Device = new DcmDeviceService(80);
 		public readonly WlsStsStandIn Wls = new WlsStsStandIn("7654321", "7654321", 80);
