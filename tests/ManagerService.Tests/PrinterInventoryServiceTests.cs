@@ -36,7 +36,7 @@ namespace ManagerService.Tests
 			try
 			{
 				E2e = new ManagerAgentFixture((e2e, file, c) => file != "agent" ? c : c.Replace("key=\"CpcaUdpPort\" value=\"47545\"", $"key=\"CpcaUdpPort\" value=\"{Cpca.UdpPort}\"")
-					.Replace("<appSettings>", $"<appSettings><add key=\"DisDeviceUrl\" value=\"http://{{0}}:{disPort}/dsl/device?version={{1}}\" />"));
+					.Replace("http://{0}/dsl/device", $"http://{{0}}:{disPort}/dsl/device"));
 				var me = E2e.Manager.Json(HttpMethod.Get, "api/v1/accounts/me");
 				me["anyRegion"] = true;
 				E2e.Manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
