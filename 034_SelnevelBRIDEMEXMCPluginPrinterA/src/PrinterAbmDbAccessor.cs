@@ -64,11 +64,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
                 }
                 catch (Exception ex)
                 {
-                    s_logger.Warn(ex, "address {0} not saved", address.Name);
+                    s_logger.Warn(ex, "address {0} not saved", address?.Name);
                     foreach (var entry in this.db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
                         entry.State = EntityState.Detached;
                     result.ErrorCount++;
-                    result.AddErrorMessage(new ImportError(address.Name, (ex.InnerException ?? ex).Message));
+                    result.AddErrorMessage(new ImportError(address?.Name, (ex.InnerException ?? ex).Message));
                 }
                 updateResult?.Invoke(result);
             }
