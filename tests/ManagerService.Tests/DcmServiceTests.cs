@@ -101,10 +101,9 @@ namespace ManagerService.Tests
 				me["anyRegion"] = true;
 				manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
 				manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
-				// The printer's SDL sign-in as a default WLS credential, which the Agent tries for a device it holds none for.
-				using (var node = new NodeProvider())
-					node.SetDeviceDefaultCredential(new DeviceDefaultAuthInfo("wls", DeviceAuthInfoDto.AccessPrivilege.ReadWrite)
-						{ AuthData = JsonConvert.SerializeObject(new[] { new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.SDL, Username = "7654321", Password = "7654321" } }) });
+				// The printer's SDL sign-in as a default WLS credential (the user's default credentials route), which the Agent tries for a device it holds none for.
+				manager.Json(HttpMethod.Post, "api/v1/devices/defaultcredentials", new { credentialId = Guid.NewGuid(), protocol = "wls", privilege = "ReadWrite", anyAgent = true,
+					authData = JsonConvert.SerializeObject(new[] { new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.SDL, Username = "7654321", Password = "7654321" } }) });
 				manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 				for (int i = 0; i < 60 && DeviceId == null; i++, Thread.Sleep(1000))
 					DeviceId = (string)JArray.Parse(manager.Send(HttpMethod.Get, "api/v1/devices/agents/" + E2e.AgentId, i_sign: E2e.Sign).Content.ReadAsStringAsync().Result).FirstOrDefault()?["deviceId"];

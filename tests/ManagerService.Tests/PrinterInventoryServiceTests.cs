@@ -45,10 +45,9 @@ namespace ManagerService.Tests
 				for (int i = 0; i < 60 && DeviceId == Guid.Empty; i++, Thread.Sleep(1000))
 					DeviceId = Devices().Select(d => (Guid)d["deviceId"]).FirstOrDefault();
 				Assert.NotEqual(Guid.Empty, DeviceId);
-				// Discovery stores the read credential it found; the write one (the "private" community) is stored
-				// through the Manager's credentials route as an agent stores one (no part holds the user's page for it).
-				Assert.True(E2e.Manager.Send(HttpMethod.Post, "api/v1/devices/credentials", new { deviceId = DeviceId, protocol = "snmpv1", privilege = 1,
-					authData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "private" }) }, i_sign: E2e.Sign).IsSuccessStatusCode);
+				// Discovery stores the read credential it found; the write one (the "private" community) is stored by the user's device credential route.
+				E2e.Manager.Json(HttpMethod.Post, $"api/v1/devices/{DeviceId}/credentials", new { protocol = "snmpv1", privilege = 1,
+					authData = JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "private" }) });
 				// The status monitor's cycle in minutes (10 by default): its posts bring the supplies.
 				E2e.Manager.Json(HttpMethod.Post, "api/v1/localconfigs/PrinterStatus/interval", "1");
 			}
@@ -131,6 +130,17 @@ namespace ManagerService.Tests
 				reset = m_printer.Snmp("1.3.6.1.2.1.43.5.1.1.3.1");
 			// prtGeneralReset: powerCycleReset(4).
 			Assert.Equal("4", reset);
+		}
+
+		[Fact]
+		public void DeviceRenamedOnTheManagerIsWrittenToThePrintersSysName()
+		{
+			Manager.Json(HttpMethod.Post, $"api/v1/devices/{m_printer.DeviceId}/attributes", new { deviceName = "front-desk", location = "Room 101" });
+			string name = null;
+			for (int i = 0; i < 60 && name != "front-desk"; i++, Thread.Sleep(1000))
+				name = m_printer.Snmp("1.3.6.1.2.1.1.5.0");
+			Assert.Equal("front-desk", name);
+			Assert.Equal("Room 101", m_printer.Snmp("1.3.6.1.2.1.1.6.0"));
 		}
 
 		[Fact]

@@ -7,6 +7,7 @@ using System.Web.Http;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.LocalConfig;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
+using Selnevel.BRIDEMEX.MC.ManagerCore.Region;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
 
@@ -14,7 +15,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
 {
     /// <summary>
     /// The device source of the agents (030's DeviceSourceAPIController): concrete devices by
-    /// type, the devices of an agent, device credentials and the device configs the agents read.
+    /// type, the devices of an agent, device credentials and the device configs the agents read;
+    /// and a user's changes of a device's name and location and of the credentials.
     /// </summary>
     [McWebApiHandleError]
     [RoutePrefix("api/v1/devices")]
@@ -94,6 +96,72 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 return provider.GetDevicesAsssignedToAgent(agentId).ToList();
             }
+        }
+
+        /// <summary>
+        /// Stores the device's new name and location and starts the device attribute update,
+        /// which writes them to the device.
+        /// </summary>
+        [HttpPost]
+        [Route("{deviceId:guid}/attributes")]
+        [Authorize(Roles = "Admin, Manager, API")]
+        public DeviceBase UpdateDeviceAttributes(Guid deviceId, [FromBody] DeviceDTO attributes)
+        {
+            DeviceBase device;
+            using (var provider = new NodeProvider())
+            {
+                device = GetAccessibleDevice(provider, deviceId);
+                device.DeviceName = attributes.DeviceName;
+                device.Location = attributes.Location;
+                device = provider.UpdateDevice(device);
+                Helper.AddAudit(Helper.GetClientAddress(Request), provider, User, Helper.AuditCategories.Device, "UpdateDevice", "base", "audit.device.update", new List<string> { deviceId.ToString() });
+            }
+            Helper.SendOnUpdateDeviceAttributes(deviceId, device.AgentId);
+            return device;
+        }
+
+        [HttpPost]
+        [Route("{deviceId:guid}/credentials")]
+        [Authorize(Roles = "Admin, Manager, API")]
+        public DeviceAuthInfo SetUserDeviceCredential(Guid deviceId, [FromBody] DeviceAuthInfo credential)
+        {
+            using (var provider = new NodeProvider())
+            {
+                GetAccessibleDevice(provider, deviceId);
+                credential.DeviceId = deviceId;
+                credential = provider.SetDeviceCredential(credential);
+                Helper.AddAudit(Helper.GetClientAddress(Request), provider, User, Helper.AuditCategories.DeviceSettings, "UpdateCredential", "base", "audit.device.credential.update", new List<string> { deviceId.ToString() });
+            }
+            Helper.SendOnUpdateCredentialsNotifications();
+            return credential;
+        }
+
+        [HttpPost]
+        [Route(DefaultCredentials)]
+        [Authorize(Roles = "Admin, Manager, API")]
+        public DeviceDefaultAuthInfo SetDeviceDefaultCredential([FromBody] DeviceDefaultAuthInfoDto credential)
+        {
+            DeviceDefaultAuthInfo stored;
+            using (var provider = new NodeProvider())
+            {
+                stored = provider.SetDeviceDefaultCredential(credential.ToAuthInfo());
+                Helper.AddAudit(Helper.GetClientAddress(Request), provider, User, Helper.AuditCategories.DeviceSettings, "UpdateDefaultCredential", "base", "audit.device.defaultcredential.update", new List<string> { stored.CredentialId.ToString() });
+            }
+            Helper.SendOnUpdateCredentialsNotifications();
+            return stored;
+        }
+
+        /// <summary>
+        /// The device, when it is in one of the user's regions.
+        /// </summary>
+        private DeviceBase GetAccessibleDevice(NodeProvider provider, Guid deviceId)
+        {
+            var device = provider.GetDevice(deviceId) ?? throw new McWebApiException(HttpStatusCode.NotFound, "specified device does not exist.");
+            if (!device.RegionId.RegionInUserRegions(provider.GetUserRegionInfo(User.Identity.Name), provider))
+            {
+                throw new McWebApiException(HttpStatusCode.Forbidden, "user cannot access the device's region.");
+            }
+            return device;
         }
 
         /// <summary>
