@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -117,20 +118,10 @@ namespace ManagerService.Tests
 			return subtask;
 		}
 
-		/// <summary>
-		/// An uploaded licence set active, as the licence table's activation switch does: its controller is not in the code,
-		/// so the switch is done on the Manager's database.
-		/// </summary>
+		/// <summary>An uploaded licence set active through the licence table's activation route.</summary>
 		void Activate(Guid i_fileId)
 		{
-			using (var db = new System.Data.SQLite.SQLiteConnection($"Data Source={Manager.Dir}/app_data/manager.db;BinaryGUID=False"))
-			using (var command = db.CreateCommand())
-			{
-				db.Open();
-				command.CommandText = "UPDATE [PRN_DAM_Licenses] SET [Active] = 1 WHERE [FileId] = @id";
-				command.Parameters.AddWithValue("@id", i_fileId.ToString());
-				Assert.Equal(1, command.ExecuteNonQuery());
-			}
+			Assert.True((bool)Manager.Json(HttpMethod.Post, $"api/v1/plugin/dam/licenses/{i_fileId}/active", true)["active"]);
 		}
 
 		Guid UploadLicence(string i_appId)
@@ -191,6 +182,15 @@ namespace ManagerService.Tests
 			Assert.Equal("COMPLETED", (string)distribute["status"]);
 			Assert.Contains(licence.ToString(), m_dam.Printer.Licenses[printApp]);
 			Assert.Equal("app.lic", (string)JArray.Parse((string)JToken.Parse((string)distribute["result"])["detail"]).Single()["licenseFileName"]);
+		}
+
+		[Fact]
+		public void LicenceConflictingWithAnActiveOneIsNotActivated()
+		{
+			const string appId = "3c2b1a09-8f7e-4d6c-b5a4-938271605f4e";
+			Activate(UploadLicence(appId));
+			var second = UploadLicence(appId);
+			Assert.Equal(HttpStatusCode.Conflict, Manager.Send(HttpMethod.Post, $"api/v1/plugin/dam/licenses/{second}/active", true, Manager.Cookie).StatusCode);
 		}
 
 		[Fact]
