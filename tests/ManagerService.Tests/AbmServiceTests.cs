@@ -15,13 +15,7 @@ using Selnevel.BRIDEMEX.MC.DTO.MA.DeviceCredential;
 using Selnevel.BRIDEMEX.MC.Node.Storage;
 using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
-using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
-using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
-using AddressBase = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddressBase;
-using EmailAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.EmailAddress;
 using SetType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA.SetType;
 using Stubs.AbmDevice;
 using Xunit;
@@ -66,10 +60,10 @@ namespace ManagerService.Tests
 				for (int i = 0; i < 60 && !(Ability?.IsTerminated() ?? false); i++, Thread.Sleep(1000))
 					Ability = manager.Json(HttpMethod.Get, "api/v1/tasks/directsubtask/" + id).ToObject<SubtaskInstanceDTO>();
 
-				// The printer's department-ID credential, stored as the agent stores one it found working.
-				var credential = new DeviceAuthInfoDto { DeviceId = Guid.Parse(DeviceId), Protocol = "deptid", Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
+				// The printer's department-ID credential, stored by the user's device credential route.
+				var credential = new DeviceAuthInfoDto { Protocol = "deptid", Privilege = DeviceAuthInfoDto.AccessPrivilege.ReadWrite,
 					AuthData = JsonConvert.SerializeObject(new WlsCredentialDto { AuthType = WlsCredentialDto.WlsAuthType.DeptID, Username = "7654321", Password = "7654321" }) };
-				manager.Send(HttpMethod.Post, "api/v1/devices/credentials", credential, i_sign: E2e.Sign).EnsureSuccessStatusCode();
+				manager.Json(HttpMethod.Post, $"api/v1/devices/{DeviceId}/credentials", credential);
 			}
 			catch
 			{
@@ -112,32 +106,36 @@ namespace ManagerService.Tests
 		};
 
 		/// <summary>
-		/// A set built in the Manager's database (PrinterAbmProvider, its addresses from the CSV importer) for the printer and
-		/// delivered by a task from the Manager: the Agent sends the book to the stand-in's address-book service (SwA), which holds its addresses.
+		/// Addresses imported from a CSV whose second row the importer can't read, put in a book and the book in a set for the printer,
+		/// all through the Manager's routes, and delivered by a task from the Manager: the Agent sends the book to the stand-in's
+		/// address-book service (SwA), which holds the addresses of the rows before and after the bad one.
 		/// </summary>
 		[Fact]
-		public void DeliveryTaskFromTheManagerSendsTheSetsBookToThePrinter()
+		public void ImportedAddressesAreDeliveredInTheirSetsBookToThePrinter()
 		{
-			var set = new AddressBookSet { Name = "delivered" };
-			using (var provider = new PrinterAbmProvider())
-			{
-				var csv = "AddressId,AddressType,Name,Furigana,AccessCode,Protocol,MailAddress,EnablePartial\n,Email,Erin,,,smtp,erin@example.com,false\n";
-				var imported = new EmailCsvImporter<EmailAddress, CsvEmailAddressMap>().Import(new MemoryStream(Encoding.UTF8.GetBytes(csv)), new List<string> { "," });
-				var ids = provider.AddOrUpdateAbkAddresses(imported.Cast<AddressBase>().ToList(), r => Assert.Equal(0, r.ErrorCount));
-				var book = provider.SaveAddressBook(new AddressBook { BookId = Guid.NewGuid(), Name = "book", Type = AddrBookType.Normal,
-					Addresses = ids.Select(id => new AddressBookAddress { AddressId = id, ButtonName = "erin" }).ToList() });
-				set.AddressBookSetBooks.Add(new AddressBookSetBook { AddressBookId = book.BookId, Type = AddressBookSetBook.SetType.AddressBook01 });
-				set.DeviceAddressBookSets.Add(new DeviceAddressBookSet { DeviceId = Guid.Parse(m_abm.DeviceId) });
-				provider.AddOrUpdateAddressBookSet(set);
-			}
+			Guid erin = Guid.NewGuid(), finn = Guid.NewGuid();
+			var csv = $"AddressId,AddressType,Name,Furigana,AccessCode,Protocol,MailAddress,EnablePartial\n{erin},Email,Erin,,,smtp,erin@example.com,false\n"
+				+ $",Bogus,Bad,,,smtp,bad@example.com,false\n{finn},Email,Finn,,,smtp,finn@example.com,false\n";
+			var upload = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(csv)), "addresses.csv", "addresses.csv" } };
+			var imported = JToken.Parse(Manager.Send(HttpMethod.Post, "api/v1/plugin/abm/addresses/import/Email", null, Manager.Cookie, r => r.Content = upload).Content.ReadAsStringAsync().Result);
+			Assert.Equal(new[] { 3, 1 }, new[] { (int)imported["total"], (int)imported["errorCount"] });
+			Assert.Single(imported["importErrors"]);
+
+			var book = Manager.Json(HttpMethod.Post, "api/v1/plugin/abm/addressbooks", new { name = "book", type = "Normal",
+				addresses = new[] { new { addressId = erin, btnName = "erin", dstNumber = 1 } } });
+			Manager.Json(HttpMethod.Post, $"api/v1/plugin/abm/addressbooks/{book["bookId"]}/addresses", new { addressId = finn, btnName = "finn", dstNumber = 2 });
+			var set = Manager.Json(HttpMethod.Post, "api/v1/plugin/abm/addressbooksets", new { name = "delivered",
+				addressBookSetBooks = new[] { new { addressBookId = book["bookId"], type = "AddressBook01" } }, deviceIds = new[] { m_abm.DeviceId } });
 			Manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", NowTask("AbmAddressBookDelivery",
-				JsonConvert.SerializeObject(new AddressBookDeliverySettingsDto { TargetSelection = false, AddressBookSetIds = new[] { set.AddressBookSetId } })));
+				JsonConvert.SerializeObject(new AddressBookDeliverySettingsDto { TargetSelection = false, AddressBookSetIds = new[] { (Guid)set["addressBookSetId"] } })));
 
 			Tuple<string, byte[]> book01 = null;
 			for (int i = 0; i < 90 && book01 == null; i++, Thread.Sleep(1000))
 				m_abm.Device.Books.TryGetValue("AddressBook01", out book01);
 			Assert.NotNull(book01);
-			Assert.Contains("erin@example.com", Encoding.UTF8.GetString(book01.Item2));
+			var delivered = Encoding.UTF8.GetString(book01.Item2);
+			Assert.Contains("erin@example.com", delivered);
+			Assert.Contains("finn@example.com", delivered);
 		}
 
 		/// <summary>
