@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
@@ -36,18 +38,44 @@ namespace Tools.Tests
 		}
 
 		[Fact]
-		public void ChangeHttpsCertificate_CancelledSelection_LeavesAgentConfigAlone()
+		public void ChangeHttpsCertificate_SelectedCertificate_WrittenToAgentConfigBeforeFailedRestart()
 		{
 			string dir = ToolRunner.NewTempDir();
 			File.WriteAllText(Path.Combine(dir, "mcagent.exe"), "");
 			string config = "<?xml version=\"1.0\"?><configuration><appSettings><add key=\"CertThumbPrint\" value=\"OLD\"/></appSettings></configuration>";
 			File.WriteAllText(Path.Combine(dir, "mcagent.exe.config"), config);
+			// Mono lists a LocalMachine certificate with its key when the key is in the machine's key container named by the certificate's hash.
+			using (var rsa = new RSACryptoServiceProvider(2048))
+			{
+				var builder = new Mono.Security.X509.X509CertificateBuilder(3) { SerialNumber = Guid.NewGuid().ToByteArray(), IssuerName = "CN=ChangeHttpsCertificate test", SubjectName = "CN=ChangeHttpsCertificate test", NotBefore = DateTime.UtcNow, NotAfter = DateTime.UtcNow.AddDays(1), SubjectPublicKey = rsa, Hash = "SHA256" };
+				var cert = new X509Certificate2(builder.Sign(rsa));
+				var key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = BitConverter.ToString(new Mono.Security.X509.X509Certificate(cert.RawData).Hash).Replace("-", ""), Flags = CspProviderFlags.UseMachineKeyStore });
+				key.ImportParameters(rsa.ExportParameters(true));
+				key.PersistKeyInCsp = true;
+				var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+				store.Open(OpenFlags.ReadWrite);
+				store.Add(cert);
+				try
+				{
+					var cancelled = ToolRunner.Run("ChangeHttpsCertificate.exe", "", dir, "\n");
+					Assert.Equal(0, cancelled.ExitCode);
+					Assert.Equal(config, File.ReadAllText(Path.Combine(dir, "mcagent.exe.config")));
 
-			var result = ToolRunner.Run("ChangeHttpsCertificate.exe", "", dir, "\n");
+					var result = ToolRunner.Run("ChangeHttpsCertificate.exe", "", dir, "1\n1\ny\n");
 
-			Assert.Equal(0, result.ExitCode);
-			Assert.StartsWith("Certificate stores:", result.Out);
-			Assert.Equal(config, File.ReadAllText(Path.Combine(dir, "mcagent.exe.config")));
+					Assert.Contains("Subject: CN=ChangeHttpsCertificate test", result.Out);
+					Assert.Contains($"key=\"CertThumbPrint\" value=\"{cert.Thumbprint}\"", File.ReadAllText(Path.Combine(dir, "mcagent.exe.config")));
+					Assert.Equal("Error: The service could not be restarted.", result.Err.Trim());
+					Assert.Equal(1, result.ExitCode);
+				}
+				finally
+				{
+					store.Remove(cert);
+					store.Close();
+					key.PersistKeyInCsp = false;
+					key.Clear();
+				}
+			}
 		}
 
 		[Fact]
