@@ -83,6 +83,7 @@ namespace Stubs.Printer
                 Directory.CreateDirectory(temp);
                 string[] services = { "ImportAddressBook", "ExportAddressBook" };
                 File.WriteAllText(Path.Combine(temp, "printer-snmpd.conf"), File.ReadAllText(Path.Combine(dir, "printer-snmpd.conf"))
+                    .Replace("octet_str \"Stand-in Printer\"", $"octet_str \"{settings["hrDeviceDescr"]}\"")
                     + string.Concat(services.Select((name, i) => $"\noverride {WEB_SERVICE_TABLE}.2.1.{i + 1} integer 1\noverride {WEB_SERVICE_TABLE}.3.1.{i + 1} octet_str \"{name}\""
                         + $"\noverride {WEB_SERVICE_TABLE}.4.1.{i + 1} octet_str \"{abm.Url}active/{name}\"")) + "\n");
                 // No SMUX listener (it would take port 199 of every address) and no MIB files (the conf names OIDs by number).
