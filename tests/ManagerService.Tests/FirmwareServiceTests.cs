@@ -7,6 +7,7 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Threading;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Stubs.FirmwareDevice;
@@ -193,11 +194,27 @@ namespace ManagerService.Tests
 			Assert.Contains("complete", csv.ToLowerInvariant());
 		}
 
-		/// <summary>The Manager asks its own SOAP service through the Agent's relay.</summary>
+		/// <summary>
+		/// The Manager asks its own SOAP service through the Agent's relay; the test file its testCommunication names
+		/// downloads with the size and hash it gives.
+		/// </summary>
 		[Fact]
 		public void LCdsConnectionTestGoesThroughTheAgentsRelay()
 		{
-			Assert.True((bool)Manager.Json(HttpMethod.Post, "api/v1/plugin/dfus/lcds/testcommunication", $"http://127.0.0.1:{m_dfu.RelayPort}/ws/basic/"));
+			var relay = $"http://127.0.0.1:{m_dfu.RelayPort}/ws/basic/";
+			Assert.True((bool)Manager.Json(HttpMethod.Post, "api/v1/plugin/dfus/lcds/testcommunication", relay));
+			XNamespace cds = "http://www.selnevel.com/ns/active/cds/";
+			using (var web = new WebClient())
+			using (var sha1 = System.Security.Cryptography.SHA1.Create())
+			{
+				web.Headers["Content-Type"] = "text/xml; charset=utf-8";
+				web.Headers["SOAPAction"] = "\"" + cds.NamespaceName + "testCommunication\"";
+				var reply = XDocument.Parse(web.UploadString(relay, "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" +
+					"<testCommunication xmlns=\"http://www.selnevel.com/ns/active/cds/\"><serialNumber>AAA00001</serialNumber></testCommunication></s:Body></s:Envelope>"));
+				var content = web.DownloadData((string)reply.Descendants(cds + "fileUrl").Single());
+				Assert.Equal((long)reply.Descendants(cds + "fileSize").Single(), content.Length);
+				Assert.Equal(Convert.FromBase64String((string)reply.Descendants(cds + "fileHashcode").Single()), sha1.ComputeHash(content));
+			}
 		}
 	}
 }

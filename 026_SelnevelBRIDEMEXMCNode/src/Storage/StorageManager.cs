@@ -28,7 +28,8 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
         }
 
         /// <summary>
-        /// Writes the stream to a new file and records it under logicalPath (replacing the record).
+        /// Writes the whole stream (a seekable one from its start, wherever the caller left it) to a
+        /// new file and records it under logicalPath (replacing the record).
         /// </summary>
         public StorageFile Save(string logicalPath, string fileName, Stream stream)
         {
@@ -37,6 +38,8 @@ namespace Selnevel.BRIDEMEX.MC.Node.Storage
             Directory.CreateDirectory(Path.GetDirectoryName(physical));
             using (var output = File.Create(physical))
             {
+                if (stream.CanSeek)
+                    stream.Position = 0;
                 stream.CopyTo(output);
             }
             using (var provider = new StorageProvider())
