@@ -77,7 +77,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             // Anonymous callers can reach only paths under "public/", because the prefix is always
             // prepended.
-            return Download("public/" + logicalPath);
+            try
+            {
+                return Download("public/" + logicalPath);
+            }
+            catch (McWebApiException e) when (e.Status == HttpStatusCode.NotFound)
+            {
+                // A missing public file is named as .NET's FileNotFoundException names it in the public
+                // storage (DebugController.Diagnose checks this text).
+                throw new McWebApiException(HttpStatusCode.NotFound, $"Could not find file 'Public\\{logicalPath?.Replace('/', '\\')}'.");
+            }
         }
 
         /// <summary>
