@@ -104,20 +104,26 @@ namespace ManagerService.Tests
 			}
 		}
 
-		/// <summary>Today's C00 on the printer's daily counter panel (color + black/white pages).</summary>
-		long TodaysCount()
+		/// <summary>A dashboard panel's data, asked as the dashboard asks it.</summary>
+		JArray PanelData(string i_panel, object i_settings)
 		{
-			var settings = JsonConvert.SerializeObject(new { deviceId = m_printer.PrinterId, printCounterType = "ColorVsWhiteBlack", frequency = "Daily" });
-			var data = Manager.Send(HttpMethod.Post, "api/v1/dashboards/dashboard/data", new { dataClassNamePrefix = "PrintCounterPanel", settings }, Manager.Cookie,
-				r => r.Headers.Add("Accept-Language", "en")).Content.ReadAsStringAsync().Result;
-			return (long)JArray.Parse(JsonConvert.DeserializeObject<string>(data)).Last()["series"].Sum(v => (double)v["value"]);
+			var response = Manager.Send(HttpMethod.Post, "api/v1/dashboards/dashboard/data", new { dataClassNamePrefix = i_panel, settings = JsonConvert.SerializeObject(i_settings) },
+				Manager.Cookie, r => r.Headers.Add("Accept-Language", "en"));
+			var data = response.Content.ReadAsStringAsync().Result;
+			Assert.True(response.IsSuccessStatusCode, i_panel + ": " + data);
+			return JArray.Parse(JsonConvert.DeserializeObject<string>(data));
 		}
+
+		/// <summary>Today's C00 on the printer's daily counter panel (color + black/white pages).</summary>
+		long TodaysCount() => (long)PanelData("PrintCounterPanel", new { deviceId = m_printer.PrinterId, printCounterType = "ColorVsWhiteBlack", frequency = "Daily" })
+			.Last()["series"].Sum(v => (double)v["value"]);
 
 		/// <summary>True once a counter reading of the printer is on the Manager (the meter capture's device list has it).</summary>
 		bool HasCounters() => Manager.Json(HttpMethod.Post, "api/v1/tables/CounterDeviceID/query/Printer/%5B%5D/false/false", new { }).ToString().Contains(m_printer.PrinterId);
 
+		/// <summary>The daily counter, and the Top10 panels that rank the printers by their daily counters and statuses.</summary>
 		[Fact]
-		public void CounterReadingsOfThePrinterBecomeItsDailyCounter()
+		public void CounterReadingsOfThePrinterBecomeItsDailyCounterThatTheTop10PanelsRank()
 		{
 			Assert.True(PrinterStatusFixture.WaitFor(HasCounters, c => c), "no counter reading");
 			var before = TodaysCount();
@@ -125,6 +131,10 @@ namespace ManagerService.Tests
 			// The printer prints 100 pages: the next reading adds them to today's counter.
 			m_printer.E2E.ChangePrinter(c => Regex.Replace(c, @"(\.1\.3\.6\.1\.2\.1\.43\.10\.2\.1\.4\.1\.1 counter )(\d+)", m => m.Groups[1].Value + (long.Parse(m.Groups[2].Value) + 100)));
 			Assert.Equal(before + 100, PrinterStatusFixture.WaitFor(TodaysCount, c => c == before + 100));
+
+			var top10 = PanelData("PrintCounterTop10Panel", new { deviceGroupId = Guid.Empty, printCounterType = "ColorVsWhiteBlack", frequency = "Daily", localTime = DateTime.Now });
+			Assert.StartsWith(m_printer.PrinterId, (string)Assert.Single(top10)["name"]);
+			PanelData("PrintServiceLevelWorst10Panel", new { deviceGroupId = Guid.Empty, errorType = "ServiceCallOrErrorOrWarning", frequency = "Daily", localTime = DateTime.Now });
 		}
 
 		[Fact]

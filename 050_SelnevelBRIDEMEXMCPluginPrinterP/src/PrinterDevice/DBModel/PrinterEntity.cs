@@ -5,9 +5,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice.DBMode
 {
 	/// <summary>
 	/// A printer: its row of SYS_Devices and the printer's own columns in PRT_Printers (one table per type, joined by DeviceId).
+	/// Public, as EF makes the lazy-loading proxy (DailyCounters, DailyStatuses, ...) only of a public type.
 	/// </summary>
 	[Table("PRT_Printers")]
-	internal class PrinterEntity : DeviceBaseEntity
+	public class PrinterEntity : DeviceBaseEntity
 	{
 		public int MediaPathMaxSpeed { get; set; }
 		public int MediaPathMaxSpeedPrintUnit { get; set; }
