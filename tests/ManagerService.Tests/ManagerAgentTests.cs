@@ -51,7 +51,8 @@ namespace ManagerService.Tests
 				.Replace("key=\"SchedulerInterval\" value=\"-1\"", "key=\"SchedulerInterval\" value=\"5\"")));
 			try
 			{
-				AgentId = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1", ipv4Addresses = new[] { 2130706433L } })["agentId"];
+				// Its scope: 127.0.0.1 (the stand-in printer) and 127.0.0.9, where no printer answers.
+				AgentId = (string)Manager.Json(HttpMethod.Post, "api/v1/agents", new { name = "agent1", ipv4Addresses = new[] { 2130706433L, 2130706441L } })["agentId"];
 				var root = AppDomain.CurrentDomain.BaseDirectory;
 				while (!Directory.Exists(Path.Combine(root, "build/Agent")))
 					root = Path.GetDirectoryName(root.TrimEnd('/'));
@@ -251,7 +252,7 @@ namespace ManagerService.Tests
 		}
 
 		[Fact]
-		public void DiscoveryStartedFromTheManagerFindsThePrinterAndTheManagerListsIt()
+		public void DiscoveryFromTheManagerEndsWhereNoPrinterIsAndListsThePrinterItFinds()
 		{
 			// The first admin starts with no region; given any region, as on the accounts page.
 			var me = Manager.Json(HttpMethod.Get, "api/v1/accounts/me");
@@ -259,7 +260,13 @@ namespace ManagerService.Tests
 			Manager.Json(HttpMethod.Post, "api/v1/accounts/" + me["userId"], me);
 			// The SNMP timeout and retries the agent's tasks read (the settings page's comm settings).
 			Manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/commSettings", "{\"timeout\":2,\"retries\":1}");
-			// "Discover" on the Manager starts a direct PrinterDiscovery on the agent whose scope holds 127.0.0.1.
+			// "Discover" on the Manager starts a direct PrinterDiscovery on the agent whose scope holds the address:
+			// at 127.0.0.9 nothing answers, and that discovery ends failed.
+			var empty = (string)Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.9");
+			string status = null;
+			for (int i = 0; i < 60 && status != "COMPLETED_FAILED"; i++, Thread.Sleep(1000))
+				status = (string)Manager.Json(HttpMethod.Get, "api/v1/tasks/directsubtask/" + empty)["status"];
+			Assert.Equal("COMPLETED_FAILED", status);
 			Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 
 			// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).

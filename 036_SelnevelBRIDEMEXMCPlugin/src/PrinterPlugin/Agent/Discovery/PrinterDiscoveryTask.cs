@@ -118,9 +118,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.Discovery
                 bool last = m_endMarkerEnded && m_scanProgress == m_scanTotal;
                 if (IsDirect)
                 {
+                    // The found printer completes it; with none found, the last end fails it.
                     if (printer != null)
                         RouterAPIFacade.PostSubtaskResult(DiscoveryResultDto.HookerName, Guid.Parse(TaskId), m_deviceId, null,
                             SubtaskInstanceDTO.TaskStatus.COMPLETED, JsonConvert.SerializeObject(printer), true);
+                    else if (last && m_discovered == 0)
+                        RouterAPIFacade.PostSubtaskResult(DiscoveryResultDto.HookerName, Guid.Parse(TaskId), m_deviceId, null,
+                            SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED, null, true);
                 }
                 else if (printer != null || last)
                 {
