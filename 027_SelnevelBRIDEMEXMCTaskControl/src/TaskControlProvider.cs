@@ -204,8 +204,13 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             return ModelConverter.EntityToScheduledTask(db.GetTask(i_id));
         }
 
+        /// <summary>
+        /// The task is booked (its NextDate worked out from now) before it is saved, as UpdateTask
+        /// books it, so the Scheduler starts it when due.
+        /// </summary>
         public ScheduledTask AddTask(ScheduledTask i_task)
         {
+            Reschedule(i_task, null);
             var entity = ModelConverter.ScheduledTaskToEntity(i_task, db);
             return ModelConverter.EntityToScheduledTask(db.AddTask(entity));
         }

@@ -211,5 +211,22 @@ namespace ManagerService.Tests
 			m_manager.Json(HttpMethod.Delete, "api/v1/tasks/scheduled/" + id);
 			Assert.DoesNotContain(m_manager.Json(HttpMethod.Get, "api/v1/tasks/scheduled"), t => (string)t["taskId"] == id);
 		}
+
+		[Fact]
+		public void ScheduledTaskCreatedAMinuteAheadIsStartedByTheScheduler()
+		{
+			// The next whole minute at least a minute ahead (an earlier start is run at once, not by the Scheduler).
+			var start = DateTime.UtcNow.AddMinutes(1);
+			start = start.AddTicks(TimeSpan.TicksPerMinute - start.Ticks % TimeSpan.TicksPerMinute);
+			var id = (string)m_manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", new
+			{
+				ownerClass = "DataCleaner", name = "clean soon", target = "Manager", useTargetTZ = false, contents = "{}",
+				schedule = new { startDate = start.ToString("s"), timezone = "UTC" }
+			})["taskId"];
+			Func<string> log = () => (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{Guid.Empty}/manager.log");
+			for (int i = 0; i < 60 && !log().Contains("Start scheduled task id=" + id); i++)
+				Thread.Sleep(5000);
+			Assert.Contains("Start scheduled task id=" + id, log());
+		}
 	}
 }
