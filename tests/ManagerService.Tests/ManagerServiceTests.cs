@@ -229,4 +229,56 @@ namespace ManagerService.Tests
 			Assert.Contains("Start scheduled task id=" + id, log());
 		}
 	}
+
+	/// <summary>The Manager's own diagnosis, restart and stop (the debug routes with Guid.Empty), done by the updater stand-in beside it.</summary>
+	public class ManagerControlTests : IClassFixture<ManagerFixture>
+	{
+		readonly ManagerFixture m_manager;
+
+		public ManagerControlTests(ManagerFixture i_manager)
+		{
+			m_manager = i_manager;
+		}
+
+		/// <summary>The process id in mono-service's lock file (0 while there is none: mono-service deletes it when it ends).</summary>
+		int LockedPid()
+		{
+			var file = Path.Combine(m_manager.Dir, "manager.lock");
+			return File.Exists(file) && int.TryParse(File.ReadAllText(file).Trim(), out int pid) ? pid : 0;
+		}
+
+		bool WebServerHealthy(string i_cookie) =>
+			(bool)JToken.Parse(m_manager.Send(HttpMethod.Get, $"api/v1/debug/diag/{Guid.Empty}", i_cookie: i_cookie).Content.ReadAsStringAsync().Result)["diag.manager.web-http"];
+
+		[Fact]
+		public void DiagnosisFindsTheWebServerAndRestartBringsTheManagerBackOnItsPortAndStopEndsIt()
+		{
+			Assert.True(WebServerHealthy(m_manager.Cookie));
+			var first = LockedPid();
+			Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Post, $"api/v1/debug/control/{Guid.Empty}", "restart", m_manager.Cookie).StatusCode);
+			try
+			{
+				// The restarted Manager signs in on the same URL (its cookies are new ones).
+				string cookie = null;
+				for (int i = 0; i < 120 && cookie == null; i++, Thread.Sleep(1000))
+					try { cookie = LockedPid() != first && LockedPid() != 0 ? m_manager.SignIn(ManagerFixture.Password) : null; } catch (AggregateException) { }
+				Assert.NotNull(cookie);
+				Assert.True(WebServerHealthy(cookie));
+
+				var second = LockedPid();
+				Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Post, $"api/v1/debug/control/{Guid.Empty}", "stop", cookie).StatusCode);
+				for (int i = 0; i < 60 && Directory.Exists("/proc/" + second); i++)
+					Thread.Sleep(1000);
+				Assert.False(Directory.Exists("/proc/" + second));
+				Assert.Throws<AggregateException>(() => m_manager.Send(HttpMethod.Get, "account/signincomponent"));
+			}
+			finally
+			{
+				// A Manager the restart started is no child of this process: it is ended by its id.
+				var pid = LockedPid();
+				if (pid != first && pid != 0 && Directory.Exists("/proc/" + pid))
+					Process.GetProcessById(pid).Kill();
+			}
+		}
+	}
 }
