@@ -211,5 +211,74 @@ namespace ManagerService.Tests
 			m_manager.Json(HttpMethod.Delete, "api/v1/tasks/scheduled/" + id);
 			Assert.DoesNotContain(m_manager.Json(HttpMethod.Get, "api/v1/tasks/scheduled"), t => (string)t["taskId"] == id);
 		}
+
+		[Fact]
+		public void ScheduledTaskCreatedAMinuteAheadIsStartedByTheScheduler()
+		{
+			// The next whole minute at least a minute ahead (an earlier start is run at once, not by the Scheduler).
+			var start = DateTime.UtcNow.AddMinutes(1);
+			start = start.AddTicks(TimeSpan.TicksPerMinute - start.Ticks % TimeSpan.TicksPerMinute);
+			var id = (string)m_manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", new
+			{
+				ownerClass = "DataCleaner", name = "clean soon", target = "Manager", useTargetTZ = false, contents = "{}",
+				schedule = new { startDate = start.ToString("s"), timezone = "UTC" }
+			})["taskId"];
+			Func<string> log = () => (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{Guid.Empty}/manager.log");
+			for (int i = 0; i < 60 && !log().Contains("Start scheduled task id=" + id); i++)
+				Thread.Sleep(5000);
+			Assert.Contains("Start scheduled task id=" + id, log());
+		}
+	}
+
+	/// <summary>The Manager's own diagnosis, restart and stop (the debug routes with Guid.Empty), done by the updater stand-in beside it.</summary>
+	public class ManagerControlTests : IClassFixture<ManagerFixture>
+	{
+		readonly ManagerFixture m_manager;
+
+		public ManagerControlTests(ManagerFixture i_manager)
+		{
+			m_manager = i_manager;
+		}
+
+		/// <summary>The process id in mono-service's lock file (0 while there is none: mono-service deletes it when it ends).</summary>
+		int LockedPid()
+		{
+			var file = Path.Combine(m_manager.Dir, "manager.lock");
+			return File.Exists(file) && int.TryParse(File.ReadAllText(file).Trim(), out int pid) ? pid : 0;
+		}
+
+		bool WebServerHealthy(string i_cookie) =>
+			(bool)JToken.Parse(m_manager.Send(HttpMethod.Get, $"api/v1/debug/diag/{Guid.Empty}", i_cookie: i_cookie).Content.ReadAsStringAsync().Result)["diag.manager.web-http"];
+
+		[Fact]
+		public void DiagnosisFindsTheWebServerAndRestartBringsTheManagerBackOnItsPortAndStopEndsIt()
+		{
+			Assert.True(WebServerHealthy(m_manager.Cookie));
+			var first = LockedPid();
+			Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Post, $"api/v1/debug/control/{Guid.Empty}", "restart", m_manager.Cookie).StatusCode);
+			try
+			{
+				// The restarted Manager signs in on the same URL (its cookies are new ones).
+				string cookie = null;
+				for (int i = 0; i < 120 && cookie == null; i++, Thread.Sleep(1000))
+					try { cookie = LockedPid() != first && LockedPid() != 0 ? m_manager.SignIn(ManagerFixture.Password) : null; } catch (AggregateException) { }
+				Assert.NotNull(cookie);
+				Assert.True(WebServerHealthy(cookie));
+
+				var second = LockedPid();
+				Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Post, $"api/v1/debug/control/{Guid.Empty}", "stop", cookie).StatusCode);
+				for (int i = 0; i < 60 && Directory.Exists("/proc/" + second); i++)
+					Thread.Sleep(1000);
+				Assert.False(Directory.Exists("/proc/" + second));
+				Assert.Throws<AggregateException>(() => m_manager.Send(HttpMethod.Get, "account/signincomponent"));
+			}
+			finally
+			{
+				// A Manager the restart started is no child of this process: it is ended by its id.
+				var pid = LockedPid();
+				if (pid != first && pid != 0 && Directory.Exists("/proc/" + pid))
+					Process.GetProcessById(pid).Kill();
+			}
+		}
 	}
 }
