@@ -53,7 +53,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             try
             {
-                return JsonHelper.FromFilesMultiple<DashBoard>("resource\\dashboards", "*.json");
+                return JsonHelper.FromFilesMultiple<DashBoard>(Path.Combine("resource", "dashboards"), "*.json");
             }
             catch
             {
@@ -77,7 +77,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 {
                     return null;
                 }
-                return JsonHelper.FromFilesSingle<object>("resource\\dashboards\\settings\\" + name, "*.json").First();
+                return JsonHelper.FromFilesSingle<object>(Path.Combine("resource", "dashboards", "settings", name), "*.json").First();
             }
             catch
             {
@@ -107,7 +107,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             try
             {
-                return JsonHelper.FromFilesMultiple<PanelMenu>("resource\\dashboards\\menu", "*.json");
+                return JsonHelper.FromFilesMultiple<PanelMenu>(Path.Combine("resource", "dashboards", "menu"), "*.json");
             }
             catch
             {
