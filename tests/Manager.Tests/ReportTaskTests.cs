@@ -60,10 +60,7 @@ namespace Manager.Tests
 			new ReportTaskRunner().GoAsync(task);
 
 			Assert.True(sink.Wait(20000));
-			var lines = sink.Result.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
-			var start = Array.FindIndex(lines, l => l.Contains("Report_AuditLog.csv")) + 1;
-			while (lines[start].Length != 0) start++;
-			var csv = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(lines.Skip(start + 1).TakeWhile(l => l.Length != 0))));
+			var csv = global::Tests.Shared.SmtpSink.Attachment(sink.Result, "Report_AuditLog.csv");
 			Assert.Contains("User,Description,At", csv);
 			Assert.Contains("auditor,removed printer 7,", csv);
 			TaskInstance instance = null;

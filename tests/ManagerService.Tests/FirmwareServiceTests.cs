@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Threading;
@@ -185,10 +184,7 @@ namespace ManagerService.Tests
 			});
 
 			Assert.True(sink.Wait(60000));
-			var lines = sink.Result.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
-			var start = Array.FindIndex(lines, l => l.Contains("Report_FirmwareUpdate.csv")) + 1;
-			while (lines[start].Length != 0) start++;
-			var csv = Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(lines.Skip(start + 1).TakeWhile(l => l.Length != 0))));
+			var csv = global::Tests.Shared.SmtpSink.Attachment(sink.Result, "Report_FirmwareUpdate.csv");
 			Assert.Contains(m_dfu.Device.SerialNumber, csv);
 			Assert.Contains("complete", csv.ToLowerInvariant());
 		}

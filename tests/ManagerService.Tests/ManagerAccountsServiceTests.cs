@@ -124,7 +124,7 @@ namespace ManagerService.Tests
 		public void PluginsListNamesTheInstalledPluginInTheUsersLanguage()
 		{
 			var plugins = m_manager.Send(HttpMethod.Get, "api/v1/plugins", null, m_manager.Cookie, r => r.Headers.Add("Accept-Language", "en"));
-			var plugin = JArray.Parse(plugins.Content.ReadAsStringAsync().Result).Single();
+			var plugin = JArray.Parse(plugins.Content.ReadAsStringAsync().Result).Single(p => (string)p["name"] == "Svc");
 			Assert.Equal("Service plugin", (string)plugin["displayName"]);
 			Assert.Equal("1.0", (string)plugin["version"]);
 		}

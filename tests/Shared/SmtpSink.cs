@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -41,6 +43,15 @@ namespace Tests.Shared
 				listener.Stop();
 				return log.ToString();
 			});
+		}
+
+		/// <summary>The text of the attachment i_fileName in the session Answer returned (its base64 lines after the part's headers).</summary>
+		public static string Attachment(string i_session, string i_fileName)
+		{
+			var lines = i_session.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+			var start = Array.FindIndex(lines, l => l.Contains(i_fileName)) + 1;
+			while (lines[start].Length != 0) start++;
+			return Encoding.UTF8.GetString(Convert.FromBase64String(string.Concat(lines.Skip(start + 1).TakeWhile(l => l.Length != 0))));
 		}
 	}
 }
