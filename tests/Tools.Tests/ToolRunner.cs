@@ -17,7 +17,6 @@ namespace Tools.Tests
 				RedirectStandardOutput = true,
 				RedirectStandardError = true
 			};
-			info.EnvironmentVariables["MONO_IOMAP"] = "all";
 			foreach (var pair in i_env ?? new Dictionary<string, string>())
 			{
 				info.EnvironmentVariables[pair.Key] = pair.Value;
