@@ -2,6 +2,7 @@
 # Builds every project and runs every test assembly under Mono; the last line is "N passed, N failed".
 set -u
 cd "$(dirname "$0")"
+export MONO_IOMAP=all
 dotnet build All.slnx -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 passed=0; failed=0; rc=0

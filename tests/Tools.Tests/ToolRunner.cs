@@ -17,6 +17,7 @@ namespace Tools.Tests
 				RedirectStandardOutput = true,
 				RedirectStandardError = true
 			};
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
 			foreach (var pair in i_env ?? new Dictionary<string, string>())
 			{
 				info.EnvironmentVariables[pair.Key] = pair.Value;
