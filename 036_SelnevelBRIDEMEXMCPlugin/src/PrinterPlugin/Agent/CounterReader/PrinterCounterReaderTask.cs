@@ -297,8 +297,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
         {
             try
             {
-                // The Manager's configer answers the dictionary's JSON itself (not a JSON string of it).
-                var str = RouterAPIFacade.GetTaskConfig(Guid.Empty, TaskName, "StrategiesDictionary", new string[] { });
+                var str = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(RouterAPIFacade.GetTaskConfig(Guid.Empty, TaskName, "StrategiesDictionary", new string[] { }));
                 var dic = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(str);
                 foreach (var kv in dic)
                 {
