@@ -52,7 +52,7 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
             s_logger.Info("selfhost https server started at {0}", i_addr);
             m_server = new System.Web.Http.SelfHost.HttpSelfHostServer(config);
             // Blocks until the listener is open, and an open failure surfaces from Wait.
-            m_server.OpenAsync().Wait();
+            Open();
             NoContentTypeMessageEncoder.Install(m_server);
         }
 
@@ -65,7 +65,24 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
 
             s_logger.Info("selfhost https server started at {0}", i_addr);
             m_server = new System.Web.Http.SelfHost.HttpSelfHostServer(config);
-            m_server.OpenAsync().Wait();
+            Open();
+        }
+
+        /// <summary>
+        /// Mono's channel listener can return no accept result when its first accept has already
+        /// completed (the accepted channel is opened and served all the same); the open task then
+        /// faults with a NullReferenceException, which is no failure to open.
+        /// </summary>
+        private void Open()
+        {
+            try
+            {
+                m_server.OpenAsync().Wait();
+            }
+            catch (AggregateException ex) when (ex.InnerException is NullReferenceException)
+            {
+                s_logger.Debug(ex, "the listener's first accept completed at once.");
+            }
         }
 
         /// <summary>
