@@ -181,6 +181,23 @@ namespace Agent.Tests
 			}
 		}
 
+		/// <summary>An interval change that reaches the counter reader before its first round (5 to 15 s after its start) leaves that round to come.</summary>
+		[Fact]
+		public void CounterReaderIntervalChangedBeforeItsFirstRoundStillReads()
+		{
+			var taskId = Guid.NewGuid().ToString();
+			m_agent.Tasks.Start("PrinterCounterReader", taskId);
+			try
+			{
+				m_agent.Tasks.Update(taskId, "interval");
+				Assert.Equal(SubtaskInstanceDTO.TaskStatus.COMPLETED, Manager.Next("Counter").Status);
+			}
+			finally
+			{
+				m_agent.Tasks.Cancel(taskId);
+			}
+		}
+
 		[Fact]
 		public void PowerRestartResetsThePrinterOverSnmpAndSeesItComeBack()
 		{

@@ -334,6 +334,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
             {
                 case "interval":
                     s_logger.Info("change interval.");
+                    // Before the first round there is no list to reschedule: that round reads the new interval.
+                    if (m_printers == null)
+                    {
+                        break;
+                    }
                     m_timer?.Stop();
                     GetInterval();
                     var nextSchedule = m_timerStart.AddMilliseconds(m_interval);
