@@ -76,7 +76,7 @@ namespace ManagerService.Tests
 		}
 	}
 
-	/// <summary>Issue 11's device-application jobs, from the Manager with the Agent running against the DIS stand-in printer.</summary>
+	/// <summary>The device-application jobs (licences, install, start and stop, uninstall, the SMS password), from the Manager with the Agent running against the DIS stand-in printer.</summary>
 	public class DamServiceTests : IClassFixture<DamServiceFixture>
 	{
 		const string AppId = "0b9a6f2e-4c11-4b7e-9d55-3f0e2a1c7d01";

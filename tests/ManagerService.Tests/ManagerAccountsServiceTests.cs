@@ -22,7 +22,7 @@ namespace ManagerService.Tests
 		public void Dispose() => Manager.Dispose();
 	}
 
-	/// <summary>Issue 7's users, device groups, maps, dashboards and plugins through the running Manager.</summary>
+	/// <summary>Users, device groups, maps, dashboards and plugins through the running Manager.</summary>
 	public class ManagerAccountsServiceTests : IClassFixture<PluginManagerFixture>
 	{
 		readonly ManagerFixture m_manager;

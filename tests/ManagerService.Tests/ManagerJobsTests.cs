@@ -10,7 +10,7 @@ using Xunit;
 
 namespace ManagerService.Tests
 {
-	/// <summary>Issue 7's jobs, tried as a new user would against the running Manager.</summary>
+	/// <summary>Mail settings and the test mail, the audit log table and its CSV, stored SQL queries, webhooks and storage uploads, tried as a new user would against the running Manager.</summary>
 	public class ManagerJobsTests : IClassFixture<ManagerFixture>
 	{
 		readonly ManagerFixture m_manager;

@@ -19,7 +19,7 @@ namespace ManagerService.Tests
 		public void Dispose() => Manager.Dispose();
 	}
 
-	/// <summary>Issue 20's resources the Manager ships (dashboards, tasks, webhooks, plugins, the usage log, the texts), through the running Manager.</summary>
+	/// <summary>The resources the Manager ships (dashboards, tasks, webhooks, plugins, the usage log, the texts), through the running Manager.</summary>
 	public class ManagerResourcesTests : IClassFixture<SchedulingManagerFixture>
 	{
 		readonly ManagerFixture m_manager;
