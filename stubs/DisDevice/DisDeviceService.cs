@@ -32,7 +32,7 @@ namespace Stubs.DisDevice
 
         public string SmsPassword { get; private set; }
 
-        public DisDeviceService(string i_smsPassword = "7654321", int i_port = 80, string i_host = "127.0.0.1") : base(i_port, i_host, "dsl/")
+        public DisDeviceService(string i_smsPassword, int i_port = 80, string i_host = "127.0.0.1") : base(i_port, i_host, "dsl/")
         {
             SmsPassword = i_smsPassword;
         }

@@ -61,8 +61,12 @@ namespace Stubs.Printer
                 cpca.SetUser(user, password);
                 SeedColor(cpca, settings["colorProfile"]);
                 SeedFont(cpca, (string)settings["font"]);
+                // The device object's firmware (attribute 1050) as the Agent's printer scan reads it: MAIN (type 4),
+                // localize 0, the version "HH.LL" as its two bytes, revision 0.
+                cpca.SetValue(SUPERVISOR, 1050, Be(1, 2).Concat(new byte[] { 4 }).Concat(CodeSet("MAIN")).Concat(Be(0, 2))
+                    .Concat(Be(Convert.ToUInt32(((string)settings["firmwareVersion"]).Replace(".", ""), 16), 2)).Concat(Be(0, 2)).ToArray());
 
-                var dis = new DisDeviceService(i_port: DEVICE_PORT, i_host: host);
+                var dis = new DisDeviceService((string)settings["smsPassword"], DEVICE_PORT, host);
                 started.Add(dis);
                 foreach (JToken app in settings["applications"])
                 {
@@ -132,6 +136,8 @@ namespace Stubs.Printer
         /// <summary>
         /// The colour service as ColorManager reads it (uses Destination 3 and Source 5 settable), holding the profile:
         /// name, manufacturer, class (e.g. 3 output device), colour space (e.g. 4 CMYK), use (3 or 5) and file name.
+        /// Its file is a minimal ICC profile: the header (size, version 2.1, class, colour space, a date, "acsp") and
+        /// the two tags a profile must have that ColorManager reads, its name (desc) and an empty copyright (cprt).
         /// </summary>
         private static void SeedColor(Cpca i_cpca, JToken i_profile)
         {
@@ -143,7 +149,18 @@ namespace Stubs.Printer
                 { 178, new byte[] { 3 } }, { 287, CodeSet("") }, { 12502, CodeSet("") }, { 12503, CodeSet("") }, { 12504, Be(0, 4) },
                 { 12505, new byte[] { 0 } }, { 12506, new byte[] { 0 } }, { 12507, new byte[] { 0 } }, { 12508, CodeSet("") }, { 12511, CodeSet("") },
             });
-            uint handle = i_cpca.AddResource(COLOR_SERVICE, ICC_CLASS, new byte[0]);
+            var icc = new byte[128 + 4 + 2 * 12];
+            Encoding.ASCII.GetBytes(new[] { "", "scnr", "mntr", "prtr", "link", "spac", "abst", "nmcl" }[(int)i_profile["class"]]).CopyTo(icc, 12);
+            Encoding.ASCII.GetBytes(new[] { "", "XYZ ", "Lab ", "RGB ", "CMYK" }[(int)i_profile["colorSpace"]]).CopyTo(icc, 16);
+            new byte[] { 2, 0x10 }.CopyTo(icc, 8);
+            Be(2000, 2).Concat(Be(1, 2)).Concat(Be(1, 2)).ToArray().CopyTo(icc, 24);
+            Encoding.ASCII.GetBytes("acsp").CopyTo(icc, 36);
+            byte[] desc = Encoding.ASCII.GetBytes("text\0\0\0\0" + i_profile["name"] + "\0"), cprt = Encoding.ASCII.GetBytes("text\0\0\0\0\0");
+            Be(2, 4).Concat(Encoding.ASCII.GetBytes("desc")).Concat(Be((uint)icc.Length, 4)).Concat(Be((uint)desc.Length, 4)).Concat(Encoding.ASCII.GetBytes("cprt"))
+                .Concat(Be((uint)(icc.Length + desc.Length), 4)).Concat(Be((uint)cprt.Length, 4)).ToArray().CopyTo(icc, 128);
+            icc = icc.Concat(desc).Concat(cprt).ToArray();
+            Be((uint)icc.Length, 4).CopyTo(icc, 0);
+            uint handle = i_cpca.AddResource(COLOR_SERVICE, ICC_CLASS, icc);
             i_cpca.SetValue(handle, 12502, CodeSet((string)i_profile["name"]));
             i_cpca.SetValue(handle, 12503, CodeSet((string)i_profile["manufacturer"]));
             i_cpca.SetValue(handle, 12505, new[] { (byte)i_profile["class"] });

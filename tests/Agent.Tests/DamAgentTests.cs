@@ -38,7 +38,7 @@ namespace Agent.Tests
 
 		const string AppId = "0b9a6f2e-4c11-4b7e-9d55-3f0e2a1c7d01";
 		readonly ManagerOfDam m_manager = new ManagerOfDam();
-		readonly DisDeviceService m_printer = new DisDeviceService();
+		readonly DisDeviceService m_printer = new DisDeviceService("7654321");
 
 		public DamAgentTests()
 		{

@@ -22,7 +22,7 @@ namespace ManagerService.Tests
 	public sealed class PrinterInventoryFixture : IDisposable
 	{
 		public readonly CpcaPrinter Cpca = new CpcaPrinter();
-		public readonly DisDeviceService Dis = new DisDeviceService(i_port: 0);
+		public readonly DisDeviceService Dis = new DisDeviceService("7654321", 0);
 		public readonly ManagerAgentFixture E2e;
 		public readonly Guid DeviceId;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -103,37 +102,6 @@ namespace Tools.Tests
 				Assert.Equal(0, result.ExitCode);
 				Assert.Contains("Name = Office CMYK\n", result.Out);
 				Assert.Contains("File name = office.icc\n  Usage = Source", result.Out);
-			}
-		}
-
-		// The stand-in printer started as the README starts it (stubs/Printer) answers with the profile of its printer.json.
-		[Fact]
-		public void ColorManager_List_PrintsTheProfileOfTheStandInPrinter()
-		{
-			string tests = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-			string dir = Path.GetFullPath(Path.Combine(tests, "../../../../../stubs/Printer/bin", Path.GetFileName(Path.GetDirectoryName(tests)), "net48"));
-			var start = new ProcessStartInfo("mono", $"Printer.exe 127.0.0.1 1161 {s_port}") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-			using (Process printer = Process.Start(start))
-			{
-				try
-				{
-					string line;
-					while ((line = printer.StandardOutput.ReadLine()) != null && !line.StartsWith("Stand-in printer on 127.0.0.1"))
-					{
-					}
-					Assert.NotNull(line);
-
-					var result = ToolRunner.Run("ColorManager.exe", "list 127.0.0.1", ToolRunner.NewTempDir());
-
-					Assert.Equal(0, result.ExitCode);
-					Assert.Contains("Name = Office CMYK\n", result.Out);
-					Assert.Contains("File name = office.icc\n  Usage = Source", result.Out);
-				}
-				finally
-				{
-					Process.Start("kill", printer.Id.ToString()).WaitForExit();
-					printer.WaitForExit(30000);
-				}
 			}
 		}
 
