@@ -87,6 +87,11 @@ namespace ManagerService.Tests
 			var id = (string)group["groupId"];
 			m_manager.Json(HttpMethod.Post, $"api/v1/devicegroups/static/{id}/devices/", new[] { device });
 			Assert.Equal(device, (Guid)m_manager.Json(HttpMethod.Get, $"api/v1/devicegroups/static/{id}/devices/").Single()["deviceId"]);
+			// The group tables list it (the tree one once the tree view's separator is set); the tree groups table names its columns.
+			m_manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/device-group-separator$", "{\"separator\":\"/\"}");
+			foreach (var table in new[] { "DeviceGroup", "DeviceTreeGroup" })
+				Assert.Contains(id, m_manager.Json(HttpMethod.Post, $"api/v1/tables/{table}/query", new { })["data"].ToString());
+			Assert.Equal("Group name", (string)m_manager.Json(HttpMethod.Get, "api/v1/tables/DeviceTreeGroups/settings/Default")["columns"][0]["title"]);
 
 			group["name"] = "floor 2";
 			m_manager.Json(HttpMethod.Post, $"api/v1/devicegroups/update/Static/{id}/", new { deviceGroup = group, regionIds = new Guid[0] });

@@ -51,6 +51,22 @@ namespace ManagerService.Tests
 		}
 
 		[Fact]
+		public void AuditTableShowsTheTextsOfTheDeviceAddressBookAndLicenceRoutes()
+		{
+			m_manager.Json(HttpMethod.Post, "api/v1/devices/defaultcredentials", new { credentialId = Guid.NewGuid(), protocol = "snmpv1", privilege = "ReadWrite", authData = "[{\"_community\":\"private\"}]", anyAgent = true });
+			m_manager.Json(HttpMethod.Post, "api/v1/plugin/abm/addressbooks", new { name = "audited", type = "Normal" });
+			var id = Guid.NewGuid();
+			var licence = Encoding.UTF8.GetBytes($"LicenseFile-Id: {id}\nLicenseFile-Version: 1\nSerial-No: SN1\nApplication-Id: {Guid.NewGuid()}\nLicense-Category: Product\n");
+			m_manager.Send(HttpMethod.Post, "api/v1/storages/dam/a.lic?action=License", null, m_manager.Cookie, r => r.Content = new MultipartFormDataContent { { new ByteArrayContent(licence), "a.lic", "a.lic" } });
+			m_manager.Json(HttpMethod.Post, $"api/v1/plugin/dam/licenses/{id}/active", true);
+
+			var audits = m_manager.Json(HttpMethod.Post, "api/v1/tables/AuditLogReport/query/" + Guid.Empty, new { }).ToString();
+			Assert.Contains("Default device credentials updated", audits);
+			Assert.Contains("Address book saved", audits);
+			Assert.Contains("License activated", audits);
+		}
+
+		[Fact]
 		public void StoredSqlQueryIsSavedAndRun()
 		{
 			m_manager.Json(HttpMethod.Post, "api/v1/sqlqueries/Svc/role", "SELECT [RoleName] FROM [SYS_Roles] WHERE [RoleName] = @s_role");

@@ -58,6 +58,8 @@ namespace ManagerService.Tests
 			var editables = English(HttpMethod.Get, "api/v1/tasks/editables/Instantiable");
 			Assert.Equal("Printer discovery", (string)editables.Single(t => (string)t["ownerClass"] == "PrinterDiscovery")["title"]);
 			Assert.True((bool)editables.Single(t => (string)t["ownerClass"] == "FirmwareUpdate")["batchable"]);
+			Assert.Equal(new[] { "Application", "AuditLog", "Counter", "Device", "Firmware", "FirmwareUpdate", "Status", "Supply" },
+				m_manager.Json(HttpMethod.Get, "api/v1/tasks/reports").Select(r => (string)r["ownerClass"]).OrderBy(n => n));
 			var triggers = English(HttpMethod.Get, "api/v1/webhook/triggers");
 			Assert.Equal("Audit log", (string)triggers.Single(t => (string)t["name"] == "AuditLog")["title"]);
 			Assert.Contains(triggers, t => (string)t["name"] == "PrinterAlerts");

@@ -70,7 +70,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.DeviceGroup
 
     public class DeviceGroupTableSettings : TableSettings<DeviceGroupBase>
     {
-        public DeviceGroupTableSettings(string Language) : base(Language)
+        public DeviceGroupTableSettings(string Language) : base(Language, "base")
         {
             // The empty-filter check runs before any provider query, so an empty region selection
             // costs no database read.
@@ -174,7 +174,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.DeviceGroup
 
     public class DeviceTreeGroupTableSettings : TableSettings<DeviceGroupNodeTree, DeviceGroupEntity>
     {
-        public DeviceTreeGroupTableSettings(string Language) : base(Language)
+        public DeviceTreeGroupTableSettings(string Language) : base(Language, "base")
         {
             DataFrom((Query query, NodeProvider provider) =>
             {

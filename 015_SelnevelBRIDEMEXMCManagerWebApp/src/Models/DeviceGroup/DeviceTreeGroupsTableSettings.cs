@@ -14,7 +14,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.DeviceGroup
         /// Columns only, with no data source here. This matches DeviceTreeGroupTableSettings minus
         /// the "treeBtn" and lastModified columns, and the name column's third argument is false.
         /// </summary>
-        public DeviceTreeGroupsTableSettings(string Language) : base(Language)
+        public DeviceTreeGroupsTableSettings(string Language) : base(Language, "base")
         {
             Table(
                 Column(DeviceGroupNodeTree => DeviceGroupNodeTree.Name, X("device.group.name"), false, true, null, "name", Query(DeviceGroupEntity => DeviceGroupEntity.Name)),
