@@ -8,8 +8,12 @@
 // Once the device holds settings (Settings, Files), an export is its dcm.xml and files as the device
 // archive (tgz encrypted with AES-GCM under a PBKDF2 key of the export password, MANIFEST.MF, zip;
 // written with 042's DCM classes; the bare tgz when the request names no COMPRESSION_CRYPT option),
-// and an import that opens with its password replaces them. DcmXml, when set, writes the whole
-// dcm.xml for the export password (settings whose values are encrypted with it).
+// and an import that opens with its password replaces them. dcm.xml is an XPT device's: the root in
+// the DCM namespace, dcm_settings with the encrypted export password and the job's supported commands
+// as target_groups, the settings, and, when the job names security_policy_settings, the security
+// policy (SecurityPolicy) encrypted with the export password as DcmSettingsV1XPT serializes it; an
+// import's security_policy_settings becomes the SecurityPolicy. DcmXml, when set, writes the whole
+// dcm.xml for the export password.
 namespace Stubs.DcmDevice
 {
     using System;
@@ -23,10 +27,12 @@ namespace Stubs.DcmDevice
     using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData;
     using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmData.Decrypt.Cipher;
     using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
+    using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
 
     public sealed class DcmDeviceService : IDisposable
     {
         private static readonly XNamespace NS_DCM = "http://www.selnevel.com/ns/active/DCM";
+        private static readonly XNamespace NS_XML = DcmRoot.ns;
         private const string NS_SOAP = "http://schemas.xmlsoap.org/soap/envelope/";
         private const string BOUNDARY = "dcm_stub_boundary";
 
@@ -39,6 +45,9 @@ namespace Stubs.DcmDevice
 
         /// <summary>The settings elements of the device's dcm.xml (besides dcm_settings); null: exports list the commands only.</summary>
         public string Settings { get; set; }
+
+        /// <summary>The device's security policy (security_policy_settings of its dcm.xml); null: none.</summary>
+        public SecurityPolicyBase SecurityPolicy { get; set; }
 
         /// <summary>Files beside dcm.xml (e.g. CA_CERT_REGIST_FILE.ZIP) by name.</summary>
         public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>();
@@ -116,7 +125,7 @@ namespace Stubs.DcmDevice
                     break;
                 case "getExportData":
                     string cid = "dcmexport@127.0.0.1";
-                    attachment = Settings != null || DcmXml != null ? Archive(m_exports[(int)op.Element(NS_DCM + "jobNumber")])
+                    attachment = Settings != null || DcmXml != null ? Archive(m_exports[(int)op.Element(NS_DCM + "jobNumber")], Job(op))
                         : Encoding.UTF8.GetBytes(new XElement("DCMData", Job(op).Select(c => new XElement("Command", new XAttribute("ID", c)))).ToString());
                     reply.Add(new XElement(NS_DCM + "DCMFile", new XAttribute("href", "cid:" + cid)));
                     break;
@@ -143,14 +152,22 @@ namespace Stubs.DcmDevice
         }
 
         /// <summary>The device's settings as its archive, encrypted with the export password.</summary>
-        private byte[] Archive(Tuple<string, bool> i_export)
+        private byte[] Archive(Tuple<string, bool> i_export, string[] i_commands)
         {
             string i_password = i_export.Item1;
             var pw = new DcmCryptableStringElement { XmlValue = i_password };
             pw.Encrypt(Crypt.GetKey(i_password), false);
+            string policy = "";
+            if (SecurityPolicy != null && i_commands.Contains("security_policy_settings"))
+            {
+                var xpt = new DcmSettingsV1XPT();
+                xpt.FromSecurityPolicy(SecurityPolicy);
+                policy = XElement.Parse(xpt.Serialize(i_password)).Element(NS_XML + "security_policy_settings").ToString();
+            }
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(dir, "src", "dcm"));
-            File.WriteAllText(Path.Combine(dir, "src", "dcm", "dcm.xml"), DcmXml?.Invoke(i_password) ?? "<device_configuration><dcm_settings><password type=\"crypt_string\">" + pw.Text + "</password></dcm_settings>" + Settings + "</device_configuration>");
+            File.WriteAllText(Path.Combine(dir, "src", "dcm", "dcm.xml"), DcmXml?.Invoke(i_password) ?? $"<device_configuration xmlns=\"{NS_XML}\"><dcm_settings><password type=\"crypt_string\">{pw.Text}</password>"
+                + $"<target_groups>{string.Join(",", i_commands.Where(SupportedCommands.Contains))}</target_groups></dcm_settings>{Settings}{policy}</device_configuration>");
             foreach (var file in Files)
                 File.WriteAllBytes(Path.Combine(dir, "src", "dcm", file.Key), file.Value);
             byte[] tgz = File.ReadAllBytes(TgzFile.Compress(Path.Combine(dir, "src"), "data.tgz"));
@@ -181,7 +198,10 @@ namespace Stubs.DcmDevice
             try
             {
                 string xml = Path.Combine(dir, TgzFile.Decompress(DcmDataProcessor.DecryptIfCrypted(new MemoryStream(i_data), i_password), dir, false));
-                Settings = string.Concat(XElement.Load(xml).Elements().Where(e => e.Name != "dcm_settings"));
+                XElement root = XElement.Load(xml);
+                if (root.Element(NS_XML + "security_policy_settings") != null)
+                    SecurityPolicy = DcmRoot.Deserialize<DcmSettingsV1XPT>(File.ReadAllText(xml), i_password).ToSecurityPolicy();
+                Settings = string.Concat(root.Elements().Where(e => e.Name.LocalName != "dcm_settings" && e.Name != NS_XML + "security_policy_settings"));
                 Files.Clear();
                 foreach (string file in Directory.GetFiles(Path.GetDirectoryName(xml)).Where(f => f != xml))
                     Files[Path.GetFileName(file)] = File.ReadAllBytes(file);

@@ -20,6 +20,8 @@ namespace Stubs.Printer
     using Mono.Unix;
     using Mono.Unix.Native;
     using Newtonsoft.Json.Linq;
+    using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData;
+    using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA.SecurityPolicy;
     using Selnevel.PelneNex.Protocol.Dis.Definitions.DslMl;
     using Stubs.AbmDevice;
     using Stubs.DcmDevice;
@@ -74,7 +76,8 @@ namespace Stubs.Printer
                 {
                     abm.Books[book.Name] = Tuple.Create((string)book.Value["codePage"], Encoding.UTF8.GetBytes((string)book.Value["file"]));
                 }
-                var dcm = new DcmDeviceService(DEVICE_PORT, host) { Settings = (string)settings["dcmSettings"] };
+                var dcm = new DcmDeviceService(DEVICE_PORT, host) { Settings = (string)settings["dcmSettings"],
+                    SecurityPolicy = SecurityPolicySettingsFactory.CreateSecurityPolicyInstance(settings["securityPolicy"].ToObject<SecurityPolicyDictionaries>()) };
                 started.Add(dcm);
                 started.Add(new SdsDeviceService(new Dictionary<string, string> { { "DCM", dcm.Url } }, DEVICE_PORT, host));
                 started.Add(new WlsStsStandIn(user, password, DEVICE_PORT, host));
