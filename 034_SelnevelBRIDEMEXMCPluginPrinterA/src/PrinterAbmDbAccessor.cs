@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
+using Selnevel.BRIDEMEX.MC.Commons.G10NUtils;
 using Selnevel.BRIDEMEX.MC.Node.DBModel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.DBModel;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
@@ -68,7 +69,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
                     foreach (var entry in this.db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
                         entry.State = EntityState.Detached;
                     result.ErrorCount++;
-                    result.AddErrorMessage(new ImportError(address?.Name, (ex.InnerException ?? ex).Message));
+                    // A row the importer could not read comes as null: it is named by its row number.
+                    result.AddErrorMessage(address == null ? new ImportError(result.Row.ToString(), L10N.X("abm", "address.import.result.unreadable", lang))
+                        : new ImportError(address.Name, (ex.InnerException ?? ex).Message));
                 }
                 updateResult?.Invoke(result);
             }

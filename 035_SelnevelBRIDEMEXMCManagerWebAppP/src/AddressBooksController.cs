@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -53,9 +54,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Controllers
         private static List<AddressBase> Import<T, TCsvMap, TXlsxMap>(FileReceiver file, AddrType type) where T : AddressBase
             where TCsvMap : ClassMap<T>, new() where TXlsxMap : XlsxClassMap<T>, new()
         {
+            // Mono's packaging refuses the upload's read-only part stream: the file is read from a copy in memory.
+            var upload = new MemoryStream();
+            file.FileStream.CopyTo(upload);
+            upload.Position = 0;
             var rows = file.FileName.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase)
-                ? new AbmXlsxImporter<T, TXlsxMap>().Import(file.FileStream, type.ToString())
-                : new EmailCsvImporter<T, TCsvMap>().Import(file.FileStream, CsvDelimiters);
+                ? new AbmXlsxImporter<T, TXlsxMap>().Import(upload, type.ToString())
+                : new EmailCsvImporter<T, TCsvMap>().Import(upload, CsvDelimiters);
             return rows.Cast<AddressBase>().ToList();
         }
 

@@ -7,6 +7,9 @@ using System.Text;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using DocumentFormat.OpenXml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.Commons.CryptUtils;
@@ -16,6 +19,7 @@ using Selnevel.BRIDEMEX.MC.Node.Storage;
 using Selnevel.BRIDEMEX.MC.Node.Storage.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
+using Tuple = System.Tuple;
 using SetType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA.SetType;
 using Stubs.AbmDevice;
 using Xunit;
@@ -136,6 +140,28 @@ namespace ManagerService.Tests
 			var delivered = Encoding.UTF8.GetString(book01.Item2);
 			Assert.Contains("erin@example.com", delivered);
 			Assert.Contains("finn@example.com", delivered);
+		}
+
+		/// <summary>
+		/// An XLSX upload whose Email sheet's second row the importer can't read: the first is stored, the second named by its row number.
+		/// </summary>
+		[Fact]
+		public void XlsxImportStoresTheReadableRowAndNamesTheUnreadableOneByItsNumber()
+		{
+			var xlsx = new MemoryStream();
+			using (var doc = SpreadsheetDocument.Create(xlsx, SpreadsheetDocumentType.Workbook))
+			{
+				var rows = new[] { "AddressType,Name,Furigana,AccessCode,Protocol,MailAddress,EnablePartial", "Email,Gus,,,smtp,gus@example.com,false", "Bogus,Bad,,,smtp,bad@example.com,false" };
+				var workbook = doc.AddWorkbookPart();
+				workbook.Workbook = new Workbook();
+				var sheet = workbook.AddNewPart<WorksheetPart>();
+				sheet.Worksheet = new Worksheet(new SheetData(rows.Select(r => new Row(r.Split(',').Select(v => new Cell { DataType = CellValues.InlineString, InlineString = new InlineString(new Text(v)) })))));
+				workbook.Workbook.AppendChild(new Sheets(new Sheet { Id = workbook.GetIdOfPart(sheet), SheetId = 1, Name = "Email" }));
+			}
+			var upload = new MultipartFormDataContent { { new ByteArrayContent(xlsx.ToArray()), "addresses.xlsx", "addresses.xlsx" } };
+			var imported = JToken.Parse(Manager.Send(HttpMethod.Post, "api/v1/plugin/abm/addresses/import/Email", null, Manager.Cookie, r => r.Content = upload).Content.ReadAsStringAsync().Result);
+			Assert.Equal(new[] { 2, 1 }, new[] { (int)imported["total"], (int)imported["errorCount"] });
+			Assert.Equal("2 The row could not be read.", imported["importErrors"].Select(e => e["name"] + " " + e["errorMessage"]).Single());
 		}
 
 		/// <summary>

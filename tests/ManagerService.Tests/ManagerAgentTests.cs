@@ -297,6 +297,10 @@ namespace ManagerService.Tests
 			for (int i = 0; i < 60 && status != "COMPLETED_FAILED"; i++, Thread.Sleep(1000))
 				status = (string)Manager.Json(HttpMethod.Get, "api/v1/tasks/directsubtask/" + empty)["status"];
 			Assert.Equal("COMPLETED_FAILED", status);
+			// A region made before the discovery takes the printer it finds: a user limited to the regions sees it.
+			Manager.Json(HttpMethod.Post, "api/v1/region", new { name = "discovered", iPv4Addresses = new[] { 2130706433L } });
+			Manager.Json(HttpMethod.Post, "api/v1/accounts", new { username = "regional", password = ManagerFixture.Password, roles = new[] { "Manager" },
+				regionIds = Manager.Json(HttpMethod.Get, "api/v1/region").Select(r => r["regionId"]) });
 			Manager.Json(HttpMethod.Post, "api/v1/plugin/printers/discover", "127.0.0.1");
 
 			// The Manager's list of the agent's devices, asked as the agent asks it (signed with its key).
@@ -306,6 +310,8 @@ namespace ManagerService.Tests
 			var printer = Assert.Single(devices);
 			Assert.Equal("127.0.0.1", (string)printer["ipv4Address"]);
 			Assert.Equal("Printer", (string)printer["deviceType"]);
+			var seen = Manager.Send(HttpMethod.Post, "api/v1/tables/DeviceWithAlertDescription/query", new { take = 10 }, Manager.SignIn(ManagerFixture.Password, "regional"));
+			Assert.Contains("\"ipv4Address\":\"127.0.0.1\"", seen.Content.ReadAsStringAsync().Result);
 		}
 	}
 }

@@ -194,6 +194,11 @@ namespace ManagerService.Tests
 			Assert.Equal("Debug", (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/loglevel/{manager}"));
 			Assert.Contains("manager.log", m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}").ToString());
 			Assert.Contains("manager started", (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}/manager.log"));
+			// NLog rereads the rewritten NLog.config: a table's settings (TableSettingsFactory logs them at Debug) leave a DEBUG line.
+			Func<string> log = () => (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}/manager.log");
+			for (int i = 0; i < 30 && !log().Contains(" DEBUG "); i++, Thread.Sleep(1000))
+				m_manager.Json(HttpMethod.Get, "api/v1/tables/DeviceWithAlertDescription/settings/Default");
+			Assert.Contains(" DEBUG ", log());
 		}
 
 		[Fact]

@@ -39,13 +39,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.PrinterDevice.Model
 		}
 
 		/// <summary>
-		/// Takes the region stored for this device when none is given.
+		/// Takes the region stored for this device when none is given, else the region its address or name falls in.
 		/// </summary>
 		internal void AssignRegion()
 		{
 			if (RegionId != Guid.Empty) return;
-			var stored = Stored();
-			if (stored != null) RegionId = stored.RegionId;
+			using (var provider = new NodeProvider())
+			{
+				RegionId = Stored()?.RegionId ?? provider.GetRegionIdForDevice(this);
+			}
 		}
 
 		/// <summary>
