@@ -277,7 +277,8 @@ namespace ManagerService.Tests
 		public void NotificationFromTheManagerReachesTheAgent()
 		{
 			// A new region changes the agents' device scopes: the Manager notifies DeviceAPI.OnUpdateDevices.
-			Manager.Json(HttpMethod.Post, "api/v1/region", new { name = "e2e", iPv4Addresses = new[] { 2130706433L } });
+			// (127.0.0.9: regions may not overlap, and the discovery test's region holds 127.0.0.1.)
+			Manager.Json(HttpMethod.Post, "api/v1/region", new { name = "e2e", iPv4Addresses = new[] { 2130706441L } });
 			Assert.True(ManagerAgentFixture.WaitFor(Path.Combine(m_e2e.AgentDir, "Log/mcagent.log"), "DeviceAPI OnUpdateDevices", 60));
 		}
 
