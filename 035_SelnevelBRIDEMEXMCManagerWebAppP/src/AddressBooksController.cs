@@ -25,8 +25,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Controllers
         private static readonly IList<string> CsvDelimiters = new[] { ",", "\t" };
 
         /// <summary>
-        /// Imports the addresses of the uploaded CSV, or of the XLSX sheet named as the type; a
-        /// row the importer can't read is an error of the answer, a file of another kind is refused.
+        /// Imports the addresses of the XLSX sheet named as the type (a file named .xlsx), else of the
+        /// file read as CSV, refused when its header is not the type's columns; a row the importer
+        /// can't read is an error of the answer.
         /// </summary>
         [HttpPost]
         [Route("addresses/import/{type}")]
