@@ -81,30 +81,43 @@ namespace ManagerService.Tests
 			Assert.Equal("Waiting", (string)planned.Single(t => (string)t["ownerClass"] == "UsageLogger")["status"]);
 		}
 
-		/// <summary>The audit log report, mailed by its task, holds the audits' texts (a refused sign-in, the task's creation).</summary>
-		[Fact]
-		public void MailedAuditLogReportShowsTextsNotKeys()
+		/// <summary>The CSV a report task of the kind i_kind mails with i_settings (its settings as a user gives them).</summary>
+		string MailedReport(string i_kind, string i_settings)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var sink = global::Tests.Shared.SmtpSink.Answer(listener);
-			m_manager.Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = "nobody", password = "x", returnUrl = "/" });
 			m_manager.Json(HttpMethod.Post, "api/v1/localconfigs/base/$mail$$", JsonConvert.SerializeObject(new { server = "127.0.0.1", port = ((IPEndPoint)listener.LocalEndpoint).Port, fromAddress = "mc@example.com" }));
 			// The stored contents lose every backslash (ScheduledTaskEntity), so the JSON inside them is written with single quotes.
 			var destination = "{'tos':['ops@example.com'],'ccs':[],'languageName':'en'}";
 			m_manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", new
 			{
-				ownerClass = "Report", name = "audit report", target = "Manager", useTargetTZ = false, anyRegion = true,
-				contents = JsonConvert.SerializeObject(new { ownerClass = "AuditLog", format = "Csv", subject = "Audit", settings = $"{{'category':'{Guid.Empty}'}}", destination }),
+				ownerClass = "Report", name = i_kind + " report", target = "Manager", useTargetTZ = false, anyRegion = true,
+				contents = JsonConvert.SerializeObject(new { ownerClass = i_kind, format = "Csv", subject = i_kind, settings = i_settings, destination }),
 				schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" },
 			});
 
 			Assert.True(sink.Wait(60000));
-			var csv = global::Tests.Shared.SmtpSink.Attachment(sink.Result, "Report_AuditLog.csv");
+			return global::Tests.Shared.SmtpSink.Attachment(sink.Result, $"Report_{i_kind}.csv");
+		}
+
+		/// <summary>The audit log report, mailed by its task, holds the audits' texts (a refused sign-in, the task's creation).</summary>
+		[Fact]
+		public void MailedAuditLogReportShowsTextsNotKeys()
+		{
+			m_manager.Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = "nobody", password = "x", returnUrl = "/" });
+			var csv = MailedReport("AuditLog", $"{{'category':'{Guid.Empty}'}}");
 			Assert.Contains("Sign-in failed", csv);
 			Assert.Contains("Task created", csv);
 			Assert.DoesNotContain("signin.component.error.signin", csv);
 			Assert.DoesNotContain("audit.task.create", csv);
+		}
+
+		/// <summary>The counter report of the printers' life counts is mailed with a column for each printer counter.</summary>
+		[Fact]
+		public void MailedCounterReportHasThePrintersCounterColumns()
+		{
+			Assert.Contains(",C00,C01,", MailedReport("Counter", $"{{'devices':'{Guid.Empty}','category':'Printer','type':'LifeCount','options':{{}}}}"));
 		}
 	}
 }
