@@ -233,6 +233,26 @@ namespace ManagerService.Tests
 				Thread.Sleep(5000);
 			Assert.Contains("Start scheduled task id=" + id, log());
 		}
+
+		/// <summary>A data cleaner run removes a certificate in the shipped App_Data/certificates named for no agent and keeps the Manager's own.</summary>
+		[Fact]
+		public void DataCleanerRemovesTheCertificateOfNoAgentAndKeepsTheManagers()
+		{
+			var folder = Path.Combine(m_manager.Dir, "App_Data", "certificates");
+			var managers = Path.Combine(folder, Guid.Empty + ".cer");
+			var strays = Path.Combine(folder, Guid.NewGuid() + ".cer");
+			File.WriteAllBytes(managers, new byte[] { 0x30 });
+			File.WriteAllBytes(strays, new byte[] { 0x30 });
+			m_manager.Json(HttpMethod.Post, "api/v1/tasks/scheduled", new
+			{
+				ownerClass = "DataCleaner", name = "clean now", target = "Manager", useTargetTZ = false, contents = "{}",
+				schedule = new { startDate = DateTime.UtcNow.ToString("s"), timezone = "UTC" }
+			});
+			for (int i = 0; i < 60 && File.Exists(strays); i++)
+				Thread.Sleep(1000);
+			Assert.False(File.Exists(strays));
+			Assert.True(File.Exists(managers));
+		}
 	}
 
 	/// <summary>The Manager's own diagnosis, restart and stop (the debug routes with Guid.Empty), done by the updater stand-in beside it.</summary>
