@@ -193,13 +193,15 @@ namespace ManagerService.Tests
 			Assert.Equal("Debug", (string)m_manager.Json(HttpMethod.Post, $"api/v1/debug/loglevel/{manager}/Debug"));
 			Assert.Equal("Debug", (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/loglevel/{manager}"));
 			Assert.Contains("manager.log", m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}").ToString());
-			Assert.Contains("manager started", (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}/manager.log"));
+			Assert.Contains("manager started", ManagerLog());
 			// NLog rereads the rewritten NLog.config: a table's settings (TableSettingsFactory logs them at Debug) leave a DEBUG line.
-			Func<string> log = () => (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{manager}/manager.log");
-			for (int i = 0; i < 30 && !log().Contains(" DEBUG "); i++, Thread.Sleep(1000))
+			for (int i = 0; i < 30 && !ManagerLog().Contains(" DEBUG "); i++, Thread.Sleep(1000))
 				m_manager.Json(HttpMethod.Get, "api/v1/tables/DeviceWithAlertDescription/settings/Default");
-			Assert.Contains(" DEBUG ", log());
+			Assert.Contains(" DEBUG ", ManagerLog());
 		}
+
+		/// <summary>The Manager's manager.log, as the debug route reads it.</summary>
+		string ManagerLog() => (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{Guid.Empty}/manager.log");
 
 		[Fact]
 		public void ScheduledTaskIsCreatedReadUpdatedAndDeleted()
@@ -228,10 +230,9 @@ namespace ManagerService.Tests
 				ownerClass = "DataCleaner", name = "clean soon", target = "Manager", useTargetTZ = false, contents = "{}",
 				schedule = new { startDate = start.ToString("s"), timezone = "UTC" }
 			})["taskId"];
-			Func<string> log = () => (string)m_manager.Json(HttpMethod.Get, $"api/v1/debug/logfiles/{Guid.Empty}/manager.log");
-			for (int i = 0; i < 60 && !log().Contains("Start scheduled task id=" + id); i++)
+			for (int i = 0; i < 60 && !ManagerLog().Contains("Start scheduled task id=" + id); i++)
 				Thread.Sleep(5000);
-			Assert.Contains("Start scheduled task id=" + id, log());
+			Assert.Contains("Start scheduled task id=" + id, ManagerLog());
 		}
 
 		/// <summary>A data cleaner run removes a certificate in the shipped App_Data/certificates named for no agent and keeps the Manager's own.</summary>
