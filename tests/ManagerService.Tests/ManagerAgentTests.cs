@@ -72,7 +72,8 @@ namespace ManagerService.Tests
 				m_snmpdStart = snmpd;
 				StartPrinter();
 
-				Assert.Equal(0, Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}").Exit);
+				var activation = Run(AgentDir, "mono", $"activatorCui.exe -k key.txt -l -p {agentHttps}");
+				Assert.True(activation.Exit == 0, activation.Output);
 				File.WriteAllText(Path.Combine(AgentDir, "app_data/configs.json"), i_edit(this, "configs", File.ReadAllText(Path.Combine(AgentDir, "app_data/configs.json"))));
 				// A second fixture in this process reads its own Agent's configs (the provider keeps the first file it loaded).
 				typeof(JsonConfigProvider).GetField("s_configs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
