@@ -26,6 +26,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.DTO.MA
         {
             // The whole object is loaded first so that Create can inspect its fields before the
             // instance exists.
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
             JObject jObject = JObject.Load(reader);
             T target = Create(objectType, jObject);
             // Populate fills the instance created above and avoids calling the converter on T
