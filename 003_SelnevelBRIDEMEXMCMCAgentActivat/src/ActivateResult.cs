@@ -61,7 +61,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.Activate
             {
                 // The loopback text is used as a regex pattern, so each dot matches any character.
                 m_uri = uri.HostNameType == System.UriHostNameType.IPv6
-                    ? System.Text.RegularExpressions.Regex.Replace(m_uri, IPAddress.IPv6Loopback.ToString(), LOCAL_HOST)
+                    ? System.Text.RegularExpressions.Regex.Replace(m_uri, System.Text.RegularExpressions.Regex.Escape("[" + IPAddress.IPv6Loopback.ToString() + "]"), LOCAL_HOST)
                     : System.Text.RegularExpressions.Regex.Replace(m_uri, IPAddress.Loopback.ToString(), LOCAL_HOST);
             }
             return this;
