@@ -93,10 +93,10 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.Activate
                     while (lhttpsPort == m_agent.HttpPort)
                         lhttpsPort++;
 
-                    // Only one step is taken, so with HttpsPort 8080 and HttpPort 8079, 8080 is
-                    // bumped to 8081, which equals lhttpsPort 8081.
+                    // Picks the next port above HttpPort, skipping HttpsPort and lhttpsPort. With
+                    // HttpsPort 8080 and HttpPort 8079 this gives 8082.
                     int lhttpPort = m_agent.HttpPort + 1;
-                    if (lhttpPort == m_agent.HttpsPort || lhttpPort == lhttpsPort)
+                    while (lhttpPort == m_agent.HttpsPort || lhttpPort == lhttpsPort)
                         lhttpPort++;
 
                     ConfigProvider.SetConfig(CONFIG_KEY_AGENT_HTTP_PORT, m_agent.HttpPort.ToString());
