@@ -86,16 +86,19 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
         /// </summary>
         public void SetTimer()
         {
-            // Due entries are released first, so an empty map means nothing is left to wait for.
-            StartPastSubtasks();
-            if (m_lazyQueues.Count <= 0) return;
-            var nextsc = GetNextSchedule();
-            var span = (nextsc - DateTime.UtcNow);
-            var intval = span.TotalMilliseconds;
-            // A target already passed gets a 100 ms interval, since the timer cannot take zero or
-            // a negative value.
-            m_timer.Interval = intval <= 0 ? 100 : intval;
-            m_timer.Enabled = true;
+            lock (m_locker)
+            {
+                // Due entries are released first, so an empty map means nothing is left to wait for.
+                StartPastSubtasks();
+                if (m_lazyQueues.Count <= 0) return;
+                var nextsc = GetNextSchedule();
+                var span = (nextsc - DateTime.UtcNow);
+                var intval = span.TotalMilliseconds;
+                // A target already passed gets a 100 ms interval, since the timer cannot take zero or
+                // a negative value.
+                m_timer.Interval = intval <= 0 ? 100 : Math.Min(intval, int.MaxValue);
+                m_timer.Enabled = true;
+            }
         }
 
         /// <summary>
@@ -104,21 +107,24 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
         /// </summary>
         private void OnTimedEvent(object source, ElapsedEventArgs e)
         {
-            //start subtasks only when it meets the condition
-            StartPastSubtasks();
+            lock (m_locker)
+            {
+                //start subtasks only when it meets the condition
+                StartPastSubtasks();
 
-            //exit condition
-            if (m_lazyQueues.Count > 0)
-            {
-                var nextsc = GetNextSchedule();
-                var span = (nextsc - DateTime.UtcNow);
-                var intval = span.TotalMilliseconds;
-                m_timer.Interval = intval <= 0 ? 100 : intval;
-                m_timer.Enabled = true;
-            }
-            else
-            {
-                m_timer.Stop();
+                //exit condition
+                if (m_lazyQueues.Count > 0)
+                {
+                    var nextsc = GetNextSchedule();
+                    var span = (nextsc - DateTime.UtcNow);
+                    var intval = span.TotalMilliseconds;
+                    m_timer.Interval = intval <= 0 ? 100 : Math.Min(intval, int.MaxValue);
+                    m_timer.Enabled = true;
+                }
+                else
+                {
+                    m_timer.Stop();
+                }
             }
         }
 
@@ -132,24 +138,29 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
             // cancelled.
             m_timer.Stop();
             //cancel subtask in the lazy queue
-            foreach (var sc in m_lazyQueues.Keys.ToList())
+            // The held subtasks are taken out under the lock and reported after it is released,
+            // since the task's end callback takes the task's own lock (held by its enqueue loop
+            // while it calls Enqueue here).
+            List<Tuple<Subtask, SubtaskQueues.QueueName>> held;
+            lock (m_locker)
             {
-                m_lazyQueues[sc].ForEach(t =>
-                {
-                    Interlocked.Decrement(ref m_subtaskCounter);
-                    // Each held subtask is reported as cancelled without being enqueued, and the
-                    // count drops with each one.
-                    m_task.OnSubtaskEndNoEnqueue(new SubtaskResult
-                    {
-                        TaskId = m_task.TaskId,
-                        SubtaskId = t.Item1.SubtaskId,
-                        Target = t.Item1.Target,
-                        Result = null,
-                        Status = SubtaskResult.StatusCode.Cancel,
-                    });
-                });
-                m_lazyQueues.Remove(sc);
+                held = m_lazyQueues.Values.SelectMany(l => l).ToList();
+                m_lazyQueues.Clear();
             }
+            held.ForEach(t =>
+            {
+                Interlocked.Decrement(ref m_subtaskCounter);
+                // Each held subtask is reported as cancelled without being enqueued, and the
+                // count drops with each one.
+                m_task.OnSubtaskEndNoEnqueue(new SubtaskResult
+                {
+                    TaskId = m_task.TaskId,
+                    SubtaskId = t.Item1.SubtaskId,
+                    Target = t.Item1.Target,
+                    Result = null,
+                    Status = SubtaskResult.StatusCode.Cancel,
+                });
+            });
         }
 
 
@@ -161,7 +172,10 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
             m_timer.Stop();
             // Entries are dropped with no end callback and the counter is left as it is, so
             // HasSubtask can still report true afterwards.
-            m_lazyQueues.Clear();
+            lock (m_locker)
+            {
+                m_lazyQueues.Clear();
+            }
         }
 
         private void StartPastSubtasks()
