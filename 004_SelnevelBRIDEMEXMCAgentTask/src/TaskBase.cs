@@ -146,11 +146,12 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
         /// </summary>
         public bool Enqueue(Subtask i_subtask, SubtaskQueues.QueueName i_queueName)
         {
+            Interlocked.Increment(ref m_subtaskCounter);
             if (m_controller.Enqueue(i_subtask, i_queueName))
             {
-                Interlocked.Increment(ref m_subtaskCounter);
                 return true;
             }
+            Interlocked.Decrement(ref m_subtaskCounter);
             return false;
         }
 
