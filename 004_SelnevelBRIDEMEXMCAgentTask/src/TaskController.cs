@@ -229,9 +229,9 @@ namespace Selnevel.BRIDEMEX.MC.Agent.Task
             {
                 try
                 {
-                    // The check is repeated under the start lock because two callers can pass the
+                    // The check is repeated under the lock because two callers can pass the
                     // first check at the same time.
-                    lock (m_startLocker)
+                    lock (m_locker)
                     {
                         if (m_taskList.ContainsKey(i_taskId))
                         {
