@@ -89,6 +89,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
 
         private void SetAllResultWaiting(ICollection<BatchTaskUnitDto> plan)
         {
+            if (plan == null)
+                return;
+
             foreach (var unit in plan)
             {
                 m_results.Add(unit.TaskId.ToString(), SubtaskInstanceDTO.TaskStatus.WAITING.ToString());
