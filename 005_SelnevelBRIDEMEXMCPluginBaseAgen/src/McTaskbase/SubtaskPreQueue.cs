@@ -55,15 +55,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.McTaskbase
 
         public bool HasExecutable()
         {
-            return IntervalToNextTime() == 0;
+            return this.m_subtasks.Count != 0 && IntervalToNextTime() == 0;
         }
 
         /// <summary>
         /// Gives the milliseconds until the earliest subtask is due, clamped at 0. For example, due
-        /// at 10:00:05 with now at 10:00:02 gives 3000. Peek throws when the queue is empty.
+        /// at 10:00:05 with now at 10:00:02 gives 3000. An empty queue gives 0.
         /// </summary>
         public double IntervalToNextTime()
         {
+            if (m_subtasks.Count == 0)
+                return 0;
             var timeout = (m_subtasks.Peek().Item2 - GetUtcNow()).TotalMilliseconds;
             return 0 < timeout ? timeout : 0;
         }
