@@ -47,6 +47,11 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.Common
             StreamingContext context) :
                 base(info, context)
         {
+            m_ErrMessage = info.GetString("ErrMessage");
+            ErrDetail = info.GetString("ErrDetail");
+            ErrCode = info.GetInt64("ErrCode");
+            ErrLevel = info.GetString("ErrLevel");
+            MessageItem = (String[])info.GetValue("MessageItem", typeof(String[]));
         }
 
         public CdsException(string i_errLevel, long i_errCode, String i_errDetail)
@@ -117,6 +122,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.Common
             info.AddValue("ErrCode", ErrCode);
             info.AddValue("ErrLevel", ErrLevel);
             info.AddValue("MessageItem", MessageItem);
+            info.AddValue("ErrMessage", m_ErrMessage);
         }
     }
 }
