@@ -124,8 +124,8 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS.Common
             {
                 // get BaseSetInfo
                 baseSetInfos = i_provider.GetBaseSetInfos(i_deviceProductCode).
-                                    OrderByDescending(b => b.FirmGroupVersion).
-                                    OrderBy(b => b.FirmLabel).
+                                    OrderByDescending(b => b.FirmGroupVersion, Comparer<string>.Create((x, y) => FirmUtil.CompareGroupVer(x, y))).
+                                    ThenBy(b => b.FirmLabel).
                                     ToList();
 
                 // With no base sets there is nothing to match, so this returns the success
