@@ -678,7 +678,20 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
             }
 
             //Descending group version.
-            foreach (var baseSetInfo in baseSetInfos.OrderByDescending(b => b.FirmGroupVersion).ToList())
+            List<BaseSetInfo> sortedBaseSetInfos;
+            try
+            {
+                sortedBaseSetInfos = baseSetInfos.OrderByDescending(b => b.FirmGroupVersion, Comparer<string>.Create((x, y) => FirmUtil.CompareGroupVer(x, y))).ToList();
+            }
+            catch (Exception e)
+            {
+                response = new responseType().ToSystemError(s_soapMethodType, e.Message);
+                m_logger.Warn("compareGroupVer interrupted. " + "ResultCode:{0:X}", response.resultCode);
+                m_logger.Warn(e);
+                return response;
+            }
+
+            foreach (var baseSetInfo in sortedBaseSetInfos)
             {
                 // A row left UNIDENTIFIED is either not applicable or blocked by a rule, and the
                 // loop moves on to the next older row.
