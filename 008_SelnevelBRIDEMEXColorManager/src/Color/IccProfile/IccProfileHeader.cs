@@ -349,7 +349,7 @@ namespace Selnevel.BRIDEMEX.ColorManager.Color.IccProfile
             // Bit 0 marks an embedded profile and bit 1 marks one that cannot be used on its own;
             // the higher bits are ignored.
             header.ProfileFlagEmbedded = ((flag & 0x00000001) != 0);
-            header.ProfileFlagIndepandent = ((flag & 0x00000002) != 0);
+            header.ProfileFlagIndepandent = ((flag & 0x00000002) == 0);
 
 
             // デバイスメーカー
