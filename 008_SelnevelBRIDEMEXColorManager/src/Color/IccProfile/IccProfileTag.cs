@@ -84,8 +84,11 @@ namespace Selnevel.BRIDEMEX.ColorManager.Color.IccProfile
             for (int i = 0; i < tagCount; ++i)
             {
                 var tag = GetTag(data, i);
-                // Add throws ArgumentException when a signature appears twice in the table, and
-                // that escapes TryParse.
+                // A signature that appears twice in the table makes the profile malformed.
+                if (tags.ContainsKey(tag.Signature))
+                {
+                    return false;
+                }
                 tags.Add(tag.Signature, tag);
             }
 
