@@ -29,8 +29,8 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 			// context.
 			using (var myjob = new DashboardProvider())
 			{
-				common = myjob.GetPanels().GroupBy(p => p.PanelName).ToDictionary(g => g.Key, g => g.Count());
-				user = myjob.GetUserPanels().GroupBy(p => p.PanelName).ToDictionary(g => g.Key, g => g.Count());
+				common = myjob.GetPanels().GroupBy(p => p.PanelName ?? string.Empty).ToDictionary(g => g.Key, g => g.Count());
+				user = myjob.GetUserPanels().GroupBy(p => p.PanelName ?? string.Empty).ToDictionary(g => g.Key, g => g.Count());
 			}
 			var value = new Dictionary<string, Dictionary<string, int>>
 			{
