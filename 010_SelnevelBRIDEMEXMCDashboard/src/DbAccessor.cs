@@ -110,9 +110,10 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 		/// </summary>
 		internal PanelEntity UpdatePanel(PanelEntity i_entity)
 		{
+			PanelEntity existingEntity = null;
 			try
 			{
-				var existingEntity = db.SYS_Dashboards.Find(i_entity.PanelId);
+				existingEntity = db.SYS_Dashboards.Find(i_entity.PanelId);
 				existingEntity.PanelName = i_entity.PanelName;
 				existingEntity.Title = i_entity.Title;
 				existingEntity.Settings = i_entity.Settings;
@@ -125,9 +126,10 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 			}
 			catch (Exception e)
 			{
-				// Detaches the passed-in entity so a failed save leaves no stray copy tracked by
+				// Detaches the tracked entity so a failed save leaves no pending changes in
 				// the context.
-				db.Entry(i_entity).State = EntityState.Detached;
+				if (existingEntity != null)
+					db.Entry(existingEntity).State = EntityState.Detached;
 				s_logger.Warn(e.ToString());
 				throw;
 			}
@@ -135,9 +137,10 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 
 		internal UserPanelEntity UpdateUserPanel(UserPanelEntity i_entity)
 		{
+			UserPanelEntity existingEntity = null;
 			try
 			{
-				var existingEntity = db.SYS_UserDashboards.Find(i_entity.PanelId);
+				existingEntity = db.SYS_UserDashboards.Find(i_entity.PanelId);
 				existingEntity.UserId = i_entity.UserId;
 				existingEntity.PanelName = i_entity.PanelName;
 				existingEntity.Title = i_entity.Title;
@@ -151,7 +154,8 @@ namespace Selnevel.BRIDEMEX.MC.Dashboard
 			}
 			catch (Exception e)
 			{
-				db.Entry(i_entity).State = EntityState.Detached;
+				if (existingEntity != null)
+					db.Entry(existingEntity).State = EntityState.Detached;
 				s_logger.Warn(e.ToString());
 				throw;
 			}
