@@ -80,13 +80,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
 
             using (AccountProvider account = new AccountProvider())
             {
-                account.AddUser(new NewUser() 
+                if (account.AddUser(new NewUser() 
                     {
                         UserName = UsernameAdmin,
                         Password = admin.Password,
                         Roles = new string[] { "Admin" },
                         SProfiles = new Dictionary<string, string> { { "email", admin.EMail } }
-                    });
+                    }) == null)
+                {
+                    throw new McWebApiException(System.Net.HttpStatusCode.Forbidden, "");
+                }
             }
 
             // The new admin is signed in at once, with a session cookie.
@@ -147,17 +150,22 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 {
                     // The entry is consumed by GetLoginMessages, so plugin login messages are
                     // returned once per sign-in.
-                    s_usersLoggedIn.Add(signin.Username);
+                    lock (s_usersLoggedIn)
+                        s_usersLoggedIn.Add(signin.Username);
                     // LDAP users are never added to or removed from the weak set, so
                     // HasStrongPassword reports true for them.
                     if (!AccountProvider.IsLdapUser(signin.Username))
                     {
                         // Strength is re-evaluated at every sign-in against the current rules.
                         // Tightening the rules flags users at their next sign-in.
-                        if (ValidatePassword(signin.Username, signin.Password))
-                            s_usersWithWeakPassword.Remove(signin.Username);
-                        else
-                            s_usersWithWeakPassword.Add(signin.Username);
+                        bool strong = ValidatePassword(signin.Username, signin.Password);
+                        lock (s_usersWithWeakPassword)
+                        {
+                            if (strong)
+                                s_usersWithWeakPassword.Remove(signin.Username);
+                            else
+                                s_usersWithWeakPassword.Add(signin.Username);
+                        }
                     }
 
                     // Create authorize response.
@@ -206,7 +214,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             // The input is URL-decoded once above and again inside TryCreate. Only a relative URI
             // whose once-decoded text starts with "/" is returned. For example, "%252Fhome"
             // decodes first to "%2Fhome", which fails the "/" test and yields null.
-            if (decodedSrc.StartsWith("/") && Uri.TryCreate(HttpUtility.UrlDecode(decodedSrc), UriKind.Relative, out Uri uri))
+            string finalSrc = HttpUtility.UrlDecode(decodedSrc);
+            if (decodedSrc.StartsWith("/") && !finalSrc.StartsWith("//") && !finalSrc.StartsWith("/\\")
+                && Uri.TryCreate(finalSrc, UriKind.Relative, out Uri uri))
                 return uri;
             
             return null;
@@ -382,7 +392,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         public bool HasStrongPassword()
         {
             // A user never flagged since process start counts as strong.
-            return !s_usersWithWeakPassword.Contains(this.User.Identity.Name);
+            lock (s_usersWithWeakPassword)
+                return !s_usersWithWeakPassword.Contains(this.User.Identity.Name);
         }
 
         [Authorize(Roles = "Admin, Manager, User")]
@@ -392,7 +403,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             // This route changes a password only for users flagged weak at their last sign-in.
             // Everyone else gets false and nothing changes. No current password is asked for.
-            if (s_usersWithWeakPassword.Contains(this.User.Identity.Name))
+            bool weak;
+            lock (s_usersWithWeakPassword)
+                weak = s_usersWithWeakPassword.Contains(this.User.Identity.Name);
+            if (weak)
             {
                 using (AccountProvider account = new AccountProvider())
                 {
@@ -410,7 +424,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                                 "base", "audit.user.passwd", new List<string> { user.UserId.ToString() });
                         bool done = account.ResetPassword(user.UserId, passwd, dummyTicket);
                         if (done)
-                            s_usersWithWeakPassword.Remove(user.Username);
+                            lock (s_usersWithWeakPassword)
+                                s_usersWithWeakPassword.Remove(user.Username);
                         return done;
                     }
                     else
@@ -431,7 +446,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             string lang = NetUtils.GetUserLang(Request);
             // Remove returns true only on the first call after a sign-in. Later calls return an
             // empty array.
-            if (s_usersLoggedIn.Remove(this.User.Identity.Name))
+            bool firstCall;
+            lock (s_usersLoggedIn)
+                firstCall = s_usersLoggedIn.Remove(this.User.Identity.Name);
+            if (firstCall)
             {
                 List<string> log = new List<string>();
                 foreach (var name in messangers.Names)
