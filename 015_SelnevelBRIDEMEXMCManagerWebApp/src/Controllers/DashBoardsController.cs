@@ -423,7 +423,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         [Route("dashboard/data")]
         public string GetDashBoardData(DataSourceRequest dataRequest)
         {
-            var language = Request.Headers.AcceptLanguage.First().Value;
+            var language = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value;
             DashboardDataSource dataSource;
             try
             {
