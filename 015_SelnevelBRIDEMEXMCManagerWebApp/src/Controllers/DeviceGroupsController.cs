@@ -187,8 +187,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 {
                     deviceGroupTreeNode = deviceGroups?.ToList();
                 }
-
-                deviceGroupTreeNode = deviceGroups.Select(d => DeviceGroupUtils.RemoveNoAccessDeviceGroup(userRegionDto, d, nodeProvider)).Where(d => d != null)?.ToList();
+                else
+                {
+                    deviceGroupTreeNode = deviceGroups.Select(d => DeviceGroupUtils.RemoveNoAccessDeviceGroup(userRegionDto, d, nodeProvider)).Where(d => d != null)?.ToList();
+                }
             }
 
             return deviceGroupTreeNode;
@@ -232,8 +234,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 {
                     deviceGroupTreeNode = deviceGroups?.ToList();
                 }
-
-                deviceGroupTreeNode = deviceGroups.Select(d => DeviceGroupUtils.RemoveNoAccessDeviceGroup(userRegionDto, d, nodeProvider)).Where(d => d != null)?.ToList();
+                else
+                {
+                    deviceGroupTreeNode = deviceGroups.Select(d => DeviceGroupUtils.RemoveNoAccessDeviceGroup(userRegionDto, d, nodeProvider)).Where(d => d != null)?.ToList();
+                }
             }
 
             return deviceGroupTreeNode;
@@ -432,6 +436,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 {
                     ValidateUserRegions(deviceGroup.AnyRegion, deviceGroupAndRegions.RegionsIds, nodeProvider);
 
+                    var storedGroup = nodeProvider.GetDeviceGroup(deviceGroupId);
+
+                    if (storedGroup != null)
+                    {
+                        ValidateUserRegions(storedGroup.AnyRegion, nodeProvider.GetDeviceGroupRegions(deviceGroupId)?.Select(r => r.RegionId).ToArray(), nodeProvider);
+                    }
+
                     var groups = nodeProvider.GetDeviceGroups();
 
                     var existedGroup = groups?.FirstOrDefault(g => g.Name == deviceGroup.Name && g.GroupId != deviceGroup.GroupId);
@@ -507,6 +518,13 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 using (var nodeProvider = new NodeProvider())
                 {
                     ValidateUserRegions(deviceGroup.AnyRegion, deviceGroupAndRegions.RegionsIds, nodeProvider);
+
+                    var storedGroup = nodeProvider.GetDeviceGroup(deviceGroupId);
+
+                    if (storedGroup != null)
+                    {
+                        ValidateUserRegions(storedGroup.AnyRegion, nodeProvider.GetDeviceGroupRegions(deviceGroupId)?.Select(r => r.RegionId).ToArray(), nodeProvider);
+                    }
 
                     DeviceGroupBase updatedGroup = UpdateDeviceGroupAndChild(deviceGroup, nodeProvider, deviceGroupAndRegions?.RegionsIds);
 
