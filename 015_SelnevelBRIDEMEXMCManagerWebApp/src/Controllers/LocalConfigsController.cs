@@ -71,8 +71,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
 
             if (IsUseJsonConfigProvider(owner))
             {
-                return new JsonConfigProvider().GetConfig(key) ??
+                var jsonContent = new JsonConfigProvider().GetConfig(key) ??
                        throw new McWebApiException(HttpStatusCode.NotFound, "");
+
+                JsonEncrypt jsonEncrypt = new(jsonContent);
+                if (jsonEncrypt.CanParse() && jsonEncrypt.NeedEncrypt())
+                {
+                    return jsonEncrypt.Encrypt();
+                }
+
+                return jsonContent;
             }
 
             using LocalConfigProvider configProvider = new();
