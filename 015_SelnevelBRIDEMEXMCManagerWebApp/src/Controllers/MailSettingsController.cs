@@ -48,7 +48,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             using MailSender ms = new();
 
             // Send Mail
-            var lang = Request.Headers.AcceptLanguage.First().Value;
+            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value;
             var subject = string.Format(L10N.X("base", "setting.send-test-mail.subject", lang), ProductName);
             var body = string.Format(L10N.X("base", "setting.send-test-mail.body", lang), ProductName);
 
