@@ -262,7 +262,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                     {
                         var state = nodeProvider.GetDeviceStatusForPopup(d.Device.DeviceId)?.ToString();
                         return new DeviceNPositionNAlertDesc(d, state);
-                    });
+                    }).ToList();
                 }
             }
         }
