@@ -319,6 +319,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             ScheduledTask updated;
             using (var taskControlProvider = new TaskControlProvider())
             {
+                var storedTask = taskControlProvider.GetTask(taskId);
+                if (storedTask != null) ValidateAccessRights(storedTask);
                 updated = UpdateScheduledTask(task, taskControlProvider);
                 Helper.AddAudit(Helper.GetClientAddress(Request), User, "Task", "UpdateTask", "base", "audit.task.update", new List<string> { updated.TaskId.ToString() });
 
@@ -360,6 +362,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 || taskWithTargets.ScheduledTaskAndTargets.ScheduledTask.TaskId != taskId)
                 throw new McWebApiException(HttpStatusCode.BadRequest);
             ValidateAccessRights(taskWithTargets.ScheduledTaskAndTargets.ScheduledTask, taskWithTargets.RegionIds?.ToList());
+            using (var taskControlProvider = new TaskControlProvider())
+            {
+                var storedTask = taskControlProvider.GetTask(taskId);
+                if (storedTask != null) ValidateAccessRights(storedTask);
+            }
             ValidateContents(taskWithTargets.ScheduledTaskAndTargets.ScheduledTask.OwnerClass, taskWithTargets.ScheduledTaskAndTargets.ScheduledTask.Contents);
             using (var taskControlProvider = new TaskControlProvider())
             {
@@ -716,7 +723,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 anyRegion = true;
             }
-            else
+            else if (!string.IsNullOrEmpty(taskInstance.Regions))
             {
                 taskRegionIds = taskInstance.Regions.Split(',').Select(s => new Guid(s))?.ToList();
             }
