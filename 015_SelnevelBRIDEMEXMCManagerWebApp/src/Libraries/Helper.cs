@@ -140,7 +140,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries
 			var file = new FileInfo(path);
 			// The resolved full path must begin with the root, so a path that climbs out of the
 			// root with ".." is answered as not found, the same as a missing file.
-			if (!file.FullName.StartsWith(root) || !file.Exists)
+			var rootPath = root.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			if (!file.FullName.StartsWith(rootPath) || !file.Exists)
 			{
 				throw new HttpResponseException(HttpStatusCode.NotFound);
 			}
