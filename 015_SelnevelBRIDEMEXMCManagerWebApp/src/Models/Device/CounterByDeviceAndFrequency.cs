@@ -37,9 +37,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
             IPv4Address = byDevice?.Device?.IPv4Address;
             IPv6Address = byDevice?.Device?.IPv6Address;
             Hostname = byDevice?.Device?.Hostname;
-            // There is no null check after PhysicalAddress, so a device with no physical address
-            // throws here.
-            MacAddress = byDevice?.Device?.PhysicalAddress.ToString();
+            // A device with no physical address leaves MacAddress null
+            // instead of throwing.
+            MacAddress = byDevice?.Device?.PhysicalAddress?.ToString();
             // One entry per column title, matched by exact date. A date with no counter gives
             // null, so the list length always equals the number of titles. The sequence is lazy
             // and is evaluated when enumerated.
