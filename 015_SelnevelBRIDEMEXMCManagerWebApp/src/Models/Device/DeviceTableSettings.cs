@@ -53,8 +53,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
             // with Guid.Empty the unfiltered device list from that constructor stays in effect.
             if (!Guid.Empty.Equals(groupId))
             {
-                // This source does not run SetAlerts, so rows come back without their Alerts array
-                // filled in, unlike the source it replaces.
+                // This source runs SetAlerts like the source it replaces, so rows come back with
+                // their Alerts array filled in.
                 DataFrom<NodeProvider>((query, provider) =>
                 {
                     UserRegionDto userRegion = provider.GetUserRegionInfo(Username);
@@ -68,11 +68,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device
                     }
                     else if (!Guid.Empty.Equals(groupId))
                     {
-                        return provider.GetGroupMembersWithAgentName(groupId, query);
+                        return provider.GetGroupMembersWithAgentName(groupId, query).Select(d => SetAlerts(d, Language));
                     }
                     else
                     {
-                        return provider.GetDevicesWithAgentName(query);
+                        return provider.GetDevicesWithAgentName(query).Select(d => SetAlerts(d, Language));
                     }
                 });
             }
