@@ -223,8 +223,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.DeviceGroup
         }
 
         /// <summary>
-        /// Tree filter: the picked regions are wrapped as a UserRegionDto and replace the user's
-        /// own region info in the access check.
+        /// Tree filter: the picked regions are wrapped as a UserRegionDto to prune the tree, then
+        /// the user's own region info applies on top.
         /// </summary>
         private IEnumerable<DeviceGroupNodeTree> GetDeviceGroupsByFilterAndUserInfo(NodeProvider provider, IEnumerable<DeviceGroupNodeTree> deviceGroupNodeTrees, Filter regionIdFilter)
         {
@@ -233,7 +233,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.DeviceGroup
                 return GetDeviceGroupsByUserInfo(provider, deviceGroupNodeTrees);
             }
             UserRegionDto userRegionDto = GenerateUserRegionDto(regionIdFilter);
-            return deviceGroupNodeTrees.Select(d => DeviceGroupUtils.RemoveNoAccessDeviceGroup(userRegionDto, d, provider)).Where(d => d != null);
+            return GetDeviceGroupsByUserInfo(provider, deviceGroupNodeTrees.Select(d => DeviceGroupUtils.RemoveNoAccessDeviceGroup(userRegionDto, d, provider)).Where(d => d != null));
         }
 
         private IEnumerable<DeviceGroupNodeTree> GetDeviceGroupsByUserInfo(NodeProvider provider, IEnumerable<DeviceGroupNodeTree> deviceGroupNodeTrees)
