@@ -97,8 +97,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.TaskLog
             {
                 // Regions is a comma-separated list of GUIDs, and empty entries are dropped. A
                 // malformed id makes the Guid constructor throw, which fails the whole listing.
-                // When region limits are off, a null Regions also throws here.
-                regionIds = task.Regions.Split(SplitChars, StringSplitOptions.RemoveEmptyEntries).Select(s => new Guid(s)).ToList();
+                // A null Regions is treated as an empty list.
+                regionIds = (task.Regions ?? string.Empty).Split(SplitChars, StringSplitOptions.RemoveEmptyEntries).Select(s => new Guid(s)).ToList();
             }
 
             if (!canEdit)
