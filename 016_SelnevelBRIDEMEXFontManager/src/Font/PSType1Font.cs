@@ -79,10 +79,9 @@ namespace Selnevel.BRIDEMEX.FontManager.Font
         }
 
         /// <summary>
-        /// Captures everything after "/FontName /" up to a carriage return, so with LF-only line
-        /// endings the capture can run into following lines.
+        /// Captures everything after "/FontName /" up to a carriage return or line feed.
         /// </summary>
-        private readonly Regex RegexFontName = new Regex(@"\/FontName \/([^\r]+)", RegexOptions.Compiled);
+        private readonly Regex RegexFontName = new Regex(@"\/FontName \/([^\r\n]+)", RegexOptions.Compiled);
 
         public class FontHeader
         {
