@@ -45,10 +45,25 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Calc.RPNOperations
                 try
                 {
                     // An undefined variable name throws KeyNotFoundException here and is handled
-                    // like any other failure. A variable referring to itself recurses without
-                    // limit.
-                    var answer = m_calcurator.VariableExpressions[m_index].Aggregate(new RpnStack(), (acc, elem) => elem.Eval(acc, i_inputs, i_variables));
-                    i_variables[m_index] = answer.Pop();
+                    // like any other failure. A variable referring to itself throws
+                    // InvalidOperationException.
+                    if (s_evaluating == null)
+                    {
+                        s_evaluating = new HashSet<RpnVariable>();
+                    }
+                    if (!s_evaluating.Add(this))
+                    {
+                        throw new InvalidOperationException("circular variable reference.");
+                    }
+                    try
+                    {
+                        var answer = m_calcurator.VariableExpressions[m_index].Aggregate(new RpnStack(), (acc, elem) => elem.Eval(acc, i_inputs, i_variables));
+                        i_variables[m_index] = answer.Pop();
+                    }
+                    finally
+                    {
+                        s_evaluating.Remove(this);
+                    }
                 }
                 catch (Exception)
                 {
@@ -78,6 +93,8 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Calc.RPNOperations
         private readonly RpnCalculator m_calcurator;
         private readonly string m_index;
         private readonly RpnReference.Nullable m_nullable;
+        [ThreadStatic]
+        private static HashSet<RpnVariable> s_evaluating;
         private static Regex m_regexVariable = new Regex("^\\[(_\\w*)\\]$", RegexOptions.Compiled);
         private static Regex m_regexNullableVariable0 = new Regex("^\\[\\[(_\\w*)\\]\\]$", RegexOptions.Compiled);
         private static Regex m_regexNullableVariable_1 = new Regex("^\\[<(_\\w*)>\\]$", RegexOptions.Compiled);
