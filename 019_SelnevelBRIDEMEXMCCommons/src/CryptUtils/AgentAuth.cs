@@ -43,7 +43,21 @@ namespace Selnevel.BRIDEMEX.MC.Commons.CryptUtils
         {
             return i_headers.Authorization != null
                 && i_headers.Authorization.Scheme == AuthScheme
-                && Convert.FromBase64String(i_headers.Authorization.Parameter).SequenceEqual(CryptHelper.ComputeHmacSha256(i_key, MakeStringToSign(i_method, i_headers)));
+                && BytesEqual(Convert.FromBase64String(i_headers.Authorization.Parameter), CryptHelper.ComputeHmacSha256(i_key, MakeStringToSign(i_method, i_headers)));
+        }
+
+        private static bool BytesEqual(byte[] i_a, byte[] i_b)
+        {
+            if (i_a.Length != i_b.Length)
+            {
+                return false;
+            }
+            int diff = 0;
+            for (int i = 0; i < i_a.Length; i++)
+            {
+                diff |= i_a[i] ^ i_b[i];
+            }
+            return diff == 0;
         }
 
         public static string MakeAuthHeaderValue(byte[] i_key, HttpMethod i_method, HttpRequestHeaders i_headers)
