@@ -61,6 +61,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
             // from refs are skipped.
             if (!m_copied.ContainsKey(table) || m_copied[table] != State.Ready || !refs.ContainsKey(table)) return;
 
+            UpdateState(table, State.Coping);
             foreach (var reference in refs[table])
             {
                 Copy(reference, refs);
