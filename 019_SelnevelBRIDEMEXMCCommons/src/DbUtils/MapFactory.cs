@@ -34,8 +34,14 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils {
 
 		public static void CreateMap(Type type, IDictionary<string, DbColumn> o_map,
 			IDictionary<string, Func<string, string>> o_converters = null) {
+			CreateMap(type, o_map, o_converters, new HashSet<Type>());
+		}
+
+		private static void CreateMap(Type type, IDictionary<string, DbColumn> o_map,
+			IDictionary<string, Func<string, string>> o_converters, HashSet<Type> visiting) {
 			if (o_map == null || type == null)
 				return;
+			visiting.Add(type);
 			// The first entry for a key wins; later properties or nested maps with the same key
 			// are skipped, not overwritten.
 			foreach (var prop in type.GetProperties()) {
@@ -44,13 +50,13 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils {
 				var key = GetFilterKey(prop);
 				var col = GetFilterDbColumn(prop);
 				// Only unmappable foreign-key properties are recursed into, so a foreign key of a
-				// mapped scalar type stays a plain column. Self-referencing entity types recurse
-				// without limit.
-				if (col == null && prop.GetCustomAttributes<ForeignKeyAttribute>(true).Any()) {
+				// mapped scalar type stays a plain column. A type already on the current path is
+				// not entered again.
+				if (col == null && prop.GetCustomAttributes<ForeignKeyAttribute>(true).Any() && !visiting.Contains(prop.PropertyType)) {
 					var map = new Dictionary<string, DbColumn>();
 					// Nested converters are collected only when the caller asked for them.
 					var converters = o_converters == null ? null : new Dictionary<string, Func<string, string>>();
-					CreateMap(prop.PropertyType, map, converters);
+					CreateMap(prop.PropertyType, map, converters, visiting);
 					MergeMap(prop, key, o_map, o_converters, map, converters);
 				} else {
 					if (col != null && !o_map.ContainsKey(key))
@@ -62,6 +68,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils {
 					}
 				}
 			}
+			visiting.Remove(type);
 		}
 
 		public static DbColumn GetFilterDbColumn(PropertyInfo pi) {
