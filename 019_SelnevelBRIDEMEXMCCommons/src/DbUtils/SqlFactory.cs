@@ -88,18 +88,21 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils {
 
     /// <summary>
     /// Clears tables that no remaining table references first, so foreign keys are never violated.
-    /// A reference cycle, including a table referencing itself, leaves no candidate and this loop
-    /// never ends.
+    /// A table's reference to itself is ignored; a cycle of tables leaves no candidate and an
+    /// InvalidOperationException is thrown.
     /// </summary>
     public void ClearTables() {
       var tableRefs = ListTableRefs();
       while (tableRefs.Any()) {
         var tables = tableRefs.Keys;
         // Flattens all referenced table names into one distinct list.
-        var referencedTables = tableRefs.Values
-          .Aggregate(new List<string>(), (list, r) => { list.AddRange(r); return list; })
+        var referencedTables = tableRefs
+          .Aggregate(new List<string>(), (list, r) => { list.AddRange(r.Value.Where(t => t != r.Key)); return list; })
           .Distinct();
-        foreach (var nonReferencingTable in tables.Except(referencedTables).ToList()) {
+        var candidates = tables.Except(referencedTables).ToList();
+        if (candidates.Count == 0)
+          throw new InvalidOperationException("Remaining tables reference each other in a cycle and cannot be cleared in order.");
+        foreach (var nonReferencingTable in candidates) {
           ClearTable(nonReferencingTable);
           tableRefs.Remove(nonReferencingTable);
         }
