@@ -164,7 +164,8 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
         /// Drops tables in dependency order. A table is dropped only once no remaining table lists
         /// it as referenced. Example: if A references B, the first pass drops only A and the next
         /// pass drops B. Each key removed from tableRefs no longer contributes its references to
-        /// later passes.
+        /// later passes. A table's reference to itself is ignored; tables that reference each other
+        /// in a cycle throw InvalidOperationException.
         /// </summary>
         public void DropTables()
         {
@@ -174,11 +175,11 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
                 // The table names and the set of referenced names are rebuilt on every pass,
                 // because the previous pass removed entries.
                 HashSet<string> tables     = new HashSet<string>(tableRefs.Keys);
-                HashSet<string> referenced = tableRefs.Values.Aggregate(
+                HashSet<string> referenced = tableRefs.Aggregate(
                     new HashSet<string>(), 
                     (h, rs) =>
                     {
-                        foreach (string r in rs)
+                        foreach (string r in rs.Value.Where(n => n != rs.Key))
                         {
                             h.Add(r);
                         }
@@ -186,10 +187,16 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
                     });
                 // Except is evaluated lazily over "tables", which is a copy of the keys. Removing
                 // from tableRefs inside the loop therefore does not disturb the enumeration.
+                bool dropped = false;
                 foreach (string t in tables.Except(referenced))
                 {
                     this.DropTable(t);
                     tableRefs.Remove(t);
+                    dropped = true;
+                }
+                if (!dropped)
+                {
+                    throw new InvalidOperationException("remaining tables reference each other and cannot be dropped in order.");
                 }
             }
         }
@@ -619,7 +626,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
                 this.m_parmCache.TryGetValue(i_cacheKey, out cachedParms);
             }
 
-            return (DbParameter[])cachedParms?.Clone();
+            return cachedParms?.Select(p => p is ICloneable c ? (DbParameter)c.Clone() : p).ToArray();
         }
 
         // Execution functions
