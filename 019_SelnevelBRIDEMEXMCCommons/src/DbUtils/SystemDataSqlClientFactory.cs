@@ -148,7 +148,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
                         retVal.Add((string)row[2]);
                     }
                 }
-                catch (System.Exception) {}
+                catch (System.Exception) { throw; }
 
                 return retVal;
             }
