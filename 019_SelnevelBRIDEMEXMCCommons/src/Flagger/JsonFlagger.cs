@@ -48,7 +48,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Flagger
         /// </summary>
         /// <param name="name"></param>
         /// <returns></returns>
-        public bool IsEnabled(string name)
+        public virtual bool IsEnabled(string name)
         {
             // A name flag has no value. Being listed under NameFlags is what enables it.
             return m_flags != null && m_flags.NameFlags.Any(f => f.Name == name);
@@ -60,7 +60,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Flagger
         /// <param name="name"></param>
         /// <param name="arg"></param>
         /// <returns></returns>
-        public bool IsEnabled(string name, string arg)
+        public virtual bool IsEnabled(string name, string arg)
         {
             // Only the first string flag with this name is used. Later entries with the same name
             // are ignored.
@@ -96,7 +96,7 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Flagger
         /// <param name="name"></param>
         /// <param name="arg"></param>
         /// <returns></returns>
-        public bool IsEnabled(string name, int arg)
+        public virtual bool IsEnabled(string name, int arg)
         {
             var nameflag = m_flags?.NumberFlags.FirstOrDefault(f => f.Name == name);
             if (nameflag == null) return false;
@@ -145,23 +145,22 @@ namespace Selnevel.BRIDEMEX.MC.Commons.Flagger
         }
 
         /// <summary>
-        /// These methods hide the base methods rather than override them. The inversion applies
-        /// only when called through a JsonDisableFlagger reference. Calls through JsonFlagger or
-        /// IFlagger get the base result.
+        /// These methods override the base methods, so the inversion applies whether called
+        /// through a JsonDisableFlagger, JsonFlagger or IFlagger reference.
         /// </summary>
-        public new bool IsEnabled(string name)
+        public override bool IsEnabled(string name)
         {
             // A listed name is disabled here. If the file is missing or cannot be read, every name
             // counts as enabled.
             return !base.IsEnabled(name);
         }
 
-        public new bool IsEnabled(string name, string arg)
+        public override bool IsEnabled(string name, string arg)
         {
             return !base.IsEnabled(name, arg);
         }
 
-        public new bool IsEnabled(string name, int arg)
+        public override bool IsEnabled(string name, int arg)
         {
             return !base.IsEnabled(name, arg);
         }
