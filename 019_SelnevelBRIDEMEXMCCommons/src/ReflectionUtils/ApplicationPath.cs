@@ -54,15 +54,21 @@ namespace Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils
 		private static string GetProbingPath()
 		{
 			// load the application's configuration which must contain a structure as designed to load local assembly path.
+			var configurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+			if (!System.IO.File.Exists(configurationFile))
+			{
+				return null;
+			}
+
 			var xml = XElement.Load(
-			/* System Initialization Exceptions */AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+			/* System Initialization Exceptions */configurationFile);
 
 			return (from runtime in xml.Descendants("runtime")
 					from assemblyBinding in runtime.Elements(
 						XName.Get("assemblyBinding", "urn:schemas-microsoft-com:asm.v1"))
 					from probing in assemblyBinding.Elements(
 						XName.Get("probing", "urn:schemas-microsoft-com:asm.v1"))
-					select probing).FirstOrDefault()?.Attribute("privatePath").Value;
+					select probing).FirstOrDefault()?.Attribute("privatePath")?.Value;
 		}
 	}
 }
