@@ -47,9 +47,17 @@ namespace Selnevel.BRIDEMEX.MC.Manager.Notice
         /// </summary>
         public static void Update(string category)
         {
-            if (category != null && s_observers.ContainsKey(category))
+            Action[] observers = null;
+            lock (s_locker)
             {
-                foreach (var observer in s_observers[category]) { observer(); }
+                if (category != null && s_observers.ContainsKey(category))
+                {
+                    observers = s_observers[category].ToArray();
+                }
+            }
+            if (observers != null)
+            {
+                foreach (var observer in observers) { observer(); }
             }
         }
 
