@@ -80,7 +80,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.SqlQuery
         }
 
 
-        static Regex RegexQueryKey = new Regex(@"^(\w+)_.+$", RegexOptions.Compiled);
+        static Regex RegexQueryKey = new Regex(@"^(\w+?)_.+$", RegexOptions.Compiled);
 
         static DbParameter KvToSqlParam(string key, string value)
         {
