@@ -145,10 +145,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.TableUtils
                 Query.Filterable = true;
                 Query.FilterSettings = Query.FilterSettings ?? new FilterSettings(FilterSettings.FilterType.String);
             }
-            // Resource is checked even though Title is not translated here, so a table without a
-            // default resource cannot create columns. An empty Title is allowed; only null is
-            // refused.
-            if (string.IsNullOrEmpty(Key) || Title == null || string.IsNullOrEmpty(Resource))
+            // Title is not translated here, so no default resource is needed. An empty Title is
+            // allowed; only null is refused.
+            if (string.IsNullOrEmpty(Key) || Title == null)
             {
                 throw new ArgumentException("Required arguments cannot be null or empty string.");
             }
