@@ -25,10 +25,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebHook
 		private const Int32 MaxThreads = 10;
 
 		/// <summary>
-		/// Message bodies are keyed by a fresh id per Enqueue. The queue item marked IsLast removes
-		/// its body.
+		/// Message bodies are keyed by a fresh id per Enqueue. The last queue item handled for a
+		/// message removes its body.
 		/// </summary>
 		private ConcurrentDictionary<Guid, WebHookMessage> m_messages;
+		private ConcurrentDictionary<Guid, int> m_remaining;
 
 		/// <summary>
 		/// Event-to-URLs and URL-to-token caches are filled from the database on first use and
@@ -54,6 +55,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebHook
 		{
 			s_logger.Info("Event sender service start");
 			m_messages = new ConcurrentDictionary<Guid, WebHookMessage>();
+			m_remaining = new ConcurrentDictionary<Guid, int>();
 			targets = new ConcurrentDictionary<string, ICollection<string>>();
 			urlTokens = new ConcurrentDictionary<string, string>();
 
@@ -90,11 +92,20 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebHook
 			// Works on a snapshot list of the cached targets for this event.
 			var list = targets.GetOrAdd(message.Event, GetTargets).ToList();
 
+			if (list.Count == 0)
+			{
+				m_messages.TryRemove(id, out _);
+			}
+			else
+			{
+				m_remaining[id] = list.Count;
+			}
+
 			for (int i = 0; i < list.Count; i++)
 			{
 				string url = list.ElementAt(i);
-				// One item per target URL. Only the final one has IsLast set, so the body outlives
-				// every earlier send.
+				// One item per target URL. A per-message count keeps the body until every send
+				// has taken it.
 				m_sendermessages.Enqueue(new SenderMessageInfo()
 				{
 					Id = id,
@@ -188,12 +199,17 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebHook
 			// The pool size equals MaxThreads, giving one sender per worker.
 			WebhookHttpSender sender = s_clientPool.Acquire();
 
-			while (!m_isStopped && Dequeue(out var info))
+			try
 			{
-				await SendAsync(sender, info);
+				while (!m_isStopped && Dequeue(out var info))
+				{
+					await SendAsync(sender, info);
+				}
 			}
-
-			s_clientPool.Release(sender);
+			finally
+			{
+				s_clientPool.Release(sender);
+			}
 
 			return true;
 		}
@@ -202,17 +218,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebHook
 		private async Task<bool> SendAsync(WebhookHttpSender sender, SenderMessageInfo info)
 		{
 			// Items whose body has already been removed are skipped.
-			if (m_messages.ContainsKey(info.Id))
+			if (m_messages.TryGetValue(info.Id, out WebHookMessage message))
 			{
-				WebHookMessage message;
-
-				if (info.IsLast)
+				if (m_remaining.AddOrUpdate(info.Id, 0, (k, v) => v - 1) <= 0)
 				{
-					m_messages.TryRemove(info.Id, out message);
-				}
-				else
-				{
-					message = m_messages[info.Id];
+					m_messages.TryRemove(info.Id, out _);
+					m_remaining.TryRemove(info.Id, out _);
 				}
 
 				// The token is looked up once per URL and cached. It is null when no config has
