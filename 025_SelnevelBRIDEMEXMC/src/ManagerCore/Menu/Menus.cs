@@ -140,13 +140,13 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Menu
             foreach (var mMenu in s_mainMenus)
             {
                 // A main menu needs a matching role and a submenu folder. Otherwise it is skipped.
-                if (roles.Intersect(mMenu.Roles).Count() != 0 && s_subMenus.ContainsKey(mMenu.Name))
+                if (roles.Intersect(mMenu.Roles ?? Array.Empty<string>()).Count() != 0 && s_subMenus.ContainsKey(mMenu.Name))
                 {
                     try
                     {
                         // First throws when no submenu matches the roles. That exception is caught
                         // below, and the main menu is then left out.
-                        var firstUrlMenu = s_subMenus[mMenu.Name].First(s => s.Roles.Intersect(roles).Count() != 0);
+                        var firstUrlMenu = s_subMenus[mMenu.Name].First(s => (s.Roles ?? Array.Empty<string>()).Intersect(roles).Count() != 0);
                         menus.Add(new Menu
                         {
                             Name = mMenu.Name,
@@ -171,7 +171,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Menu
             var menus = new List<Menu>();
             foreach (var sMenu in submenus)
             {
-                if (roles.Intersect(sMenu.Roles).Count() != 0 && !disabledFunctions.Contains(sMenu.Function))
+                if (roles.Intersect(sMenu.Roles ?? Array.Empty<string>()).Count() != 0 && !disabledFunctions.Contains(sMenu.Function))
                 {
                     // Menus flagged NeedAnyRegion are hidden from users who have no region.
                     if (!isAnyRegion && sMenu.NeedAnyRegion)
