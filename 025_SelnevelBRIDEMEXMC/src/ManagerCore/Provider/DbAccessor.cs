@@ -107,7 +107,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider
             bool flag = deviceNMapEntity == null;
             if (flag)
             {
-                base.AddEntity<DBModel.DeviceNMapEntity>(new DBModel.DeviceNMapEntity
+                deviceNMapEntity = base.AddEntity<DBModel.DeviceNMapEntity>(new DBModel.DeviceNMapEntity
                 {
                     DeviceId = deviceId,
                     MapId = mapId,
@@ -125,8 +125,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider
                 deviceNMapEntity.Y = y;
                 base.UpdateEntity<DBModel.DeviceNMapEntity>(deviceNMapEntity);
             }
-            // After an insert this local is still null, so a fresh assignment returns null even
-            // though the link was saved.
+            // After an insert this local holds the saved link as read back by device id.
             bool flag2 = deviceNMapEntity != null;
             MapOfDevice result;
             if (flag2)
