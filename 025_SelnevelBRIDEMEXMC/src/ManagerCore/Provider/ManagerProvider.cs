@@ -130,6 +130,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider
                 }
                 else
                 {
+                    Guid oldRegionId = map2.RegionId;
                     StorageManager storageManager = new StorageManager();
                     // The image is looked up by the incoming StorageFile's path, so StorageFile
                     // must be non-null on the input.
@@ -144,8 +145,8 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider
                     }
                     map.LastModified = DateTime.UtcNow;
                     // ModelToEntity finds and modifies the row loaded above, so map2 and the saved
-                    // row are the same tracked object; map2.RegionId already holds the new value
-                    // when compared below.
+                    // row are the same tracked object; map2.RegionId holds the new value
+                    // afterwards, so the old region is read beforehand.
                     Map map3 = ModelConverter.EntityToModel(this.db.UpdateMap(ModelConverter.ModelToEntity(map, this.db)));
                     bool flag3 = map3 != null;
                     if (flag3)
@@ -153,7 +154,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Provider
                         map.StorageFile = storageManager.Get(map.LogicalPath, true);
                         // A region change can leave devices linked to a map in another region, so
                         // those links are cleaned up.
-                        bool flag4 = map2.RegionId != map3.RegionId;
+                        bool flag4 = oldRegionId != map3.RegionId;
                         if (flag4)
                         {
                             this.RemoveRegionMismatchLinks();
