@@ -394,7 +394,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
                 // and null otherwise.
                 if (userRegion.IsRegionEnable && !userRegion.RegionInfo.IsAnyRegion)
                 {
-                    regions = userRegion.RegionInfo.Regions.Select(r => r.RegionId).ToArray();
+                    regions = userRegion.RegionInfo.Regions?.Select(r => r.RegionId).ToArray() ?? Array.Empty<Guid>();
                     return true;
                 }
                 else
@@ -479,7 +479,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Region
         {
             // The provider argument is not used here.
             return !userRegion.IsRegionEnable || userRegion.RegionInfo.IsAnyRegion ||
-                   userRegion.RegionInfo.Regions.Any(r => r.RegionId == id);
+                   (userRegion.RegionInfo.Regions?.Any(r => r.RegionId == id) ?? false);
         }
     }
 }
