@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,7 +18,7 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Resource
     public static class CounterColumnL10N
     {
         private const string RESOURCE_POSTFIX = ".counter.json";
-        static private IDictionary<string, ICollection<Column>> s_columns = new Dictionary<string, ICollection<Column>>();
+        static private IDictionary<string, ICollection<Column>> s_columns = new ConcurrentDictionary<string, ICollection<Column>>();
 
         static private string s_columnPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "resource", "columns");
 
@@ -37,8 +38,8 @@ namespace Selnevel.BRIDEMEX.MC.ManagerCore.Resource
 
         private static void CacheColumnResource(string deviceType)
         {
-            // Double-checked lookup; the first read is done without the lock while another thread
-            // may be writing to the Dictionary.
+            // Double-checked lookup; the first read is done without the lock, which the
+            // ConcurrentDictionary allows while another thread writes.
             if (s_columns.TryGetValue(deviceType, out var columns)) return;
             lock (lockObj)
             {
