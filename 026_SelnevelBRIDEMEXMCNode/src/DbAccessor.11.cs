@@ -45,7 +45,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 // EndsWith, so "ab.example" also matches the suffix "b.example".
                 if (region.Item1.Any(i => i == dev.IPv4Address) ||
                     addressRangeList.Any(r => r.FromAddr <= dev.IPv4Address && dev.IPv4Address <= r.ToAddr) ||
-                    hostname && ModelConverter.ConvertAgentFqdns(regionEntity.FQDNs).Any(n => dev.Hostname.EndsWith(n, StringComparison.InvariantCultureIgnoreCase)))
+                    hostname && dev.Hostname != null && ModelConverter.ConvertAgentFqdns(regionEntity.FQDNs).Any(n => dev.Hostname.EndsWith(n, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     regionList.Add(regionEntity.Id);
                 }
