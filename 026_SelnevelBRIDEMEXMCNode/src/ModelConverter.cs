@@ -107,9 +107,9 @@ namespace Selnevel.BRIDEMEX.MC.Node
             i_to.DeviceName = i_from.DeviceName;
             i_to.Note = i_from.Note;
             i_to.Organization = i_from.Organization;
-            // PhysicalAddress must not be null here. PhysicalAddress.ToString writes plain hex
+            // A null PhysicalAddress is stored as null. PhysicalAddress.ToString writes plain hex
             // digits without separators, which PhysicalAddress.Parse reads back.
-            i_to.PhysicalAddress = i_from.PhysicalAddress.ToString();
+            i_to.PhysicalAddress = i_from.PhysicalAddress?.ToString();
             i_to.ProductName = i_from.ProductName;
             i_to.SerialNumber = i_from.SerialNumber;
             i_to.CreationDate = i_from.CreationDate;
