@@ -292,14 +292,13 @@ namespace Selnevel.BRIDEMEX.MC.Node
             using (var provider = new Selnevel.BRIDEMEX.MC.Account.AccountProvider())
             {
                 var user = provider.GetUser(userName);
-                // This reads user.AnyRegion without a null check, so it needs GetUser to return a
-                // user for this name.
+                // An unknown user name is treated as a user without AnyRegion.
                 if (!IsRegionEnable())
                 {//Region not in use
                     // When no regions exist, IsRegionEnable is still reported as true for a user
                     // without AnyRegion, with an empty region list. Only AnyRegion users get
                     // IsRegionEnable false and a null RegionInfo.
-                    return !user.AnyRegion ? 
+                    return !(user?.AnyRegion ?? false) ? 
                         new UserRegionDto(){IsRegionEnable = true, RegionInfo = new RegionInfo()
                         {
                             IsAnyRegion = false, Regions = Array.Empty<Region>()
@@ -568,13 +567,12 @@ namespace Selnevel.BRIDEMEX.MC.Node
         /// <returns>Regions of the group</returns>
         public IEnumerable<Region> GetDeviceGroupRegions(Guid groupId)
         {
-            // The ids are copied to a list first. The regions themselves are fetched lazily while
-            // the caller enumerates, so they must be read before the returned sequence is left
-            // alone past disposal.
+            // The ids are copied to a list first. The regions themselves are then fetched into a
+            // list before the provider is disposed.
             var regionIds = GetDeviceGroupRegionIds(groupId)?.ToList();
             using (var provider = new NodeProvider())
             {
-                return regionIds?.Select(id => provider.GetRegion(id));
+                return regionIds?.Select(id => provider.GetRegion(id)).ToList();
             }
         }
 
