@@ -270,11 +270,10 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 Operation = f.Operation,
                 Values = f.Values
             }).ToList();
-            // The join gives one row per matching resource, so a device with three matching
-            // resources appears three times. GroupBy then keeps one per DeviceId. Paging and
-            // sorting from i_query are applied before that reduction.
-            return db.GetDevices().Join(db.GetResources(deviceResource.GetType().Name, resourceFilters), d => d.DeviceId,
-                r => r.DeviceId, (device, resources) => device)
+            // Each device with at least one matching resource is selected once, so paging and
+            // sorting from i_query see one row per device. GroupBy keeps one per DeviceId.
+            var matchingResources = db.GetResources(deviceResource.GetType().Name, resourceFilters);
+            return db.GetDevices().Where(d => matchingResources.Any(r => r.DeviceId == d.DeviceId))
                 .ExecuteQuery(i_query).AsEnumerable().GroupBy(d => d.DeviceId)
                 .Select(d => d.FirstOrDefault())?.Select(e => e.ToDeviceBase()) ??
                 new DeviceBase[0];
