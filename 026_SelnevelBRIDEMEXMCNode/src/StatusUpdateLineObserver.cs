@@ -161,9 +161,9 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 Date = localDate,
                 MinutesPerErrorLevel = alertDigestions == null ? null : alertDigestions.ToLookup(
                     a => DeviceStatus.ToErrorLevel(a.Severity, a.Training),
-                    a => (int)a.Seconds / 60)
+                    a => a.Seconds)
                     .ToDictionary(l => l.Key,
-                                  l => l.Sum()),
+                                  l => (int)l.Sum() / 60),
                 MinutesPerStatus = statusDigestions == null ? null : statusDigestions.ToDictionary(
                    s => s.DeviceStatus, s => (int)s.Seconds / 60)
             };
