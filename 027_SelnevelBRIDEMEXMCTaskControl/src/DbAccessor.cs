@@ -510,6 +510,11 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 }
                 catch
                 {
+                    foreach (var entry in this.db.ChangeTracker.Entries<DirectSubtaskInstanceEntity>()
+                        .Where(e => e.State == EntityState.Deleted).ToList())
+                    {
+                        entry.State = EntityState.Unchanged;
+                    }
                     // エラー時は、スルーして次の machineId の処理に進む。
                     // クリアに成功するまで定期的に実行される。
                 }
@@ -624,12 +629,13 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 try
                 {
                     // Each notification is saved on its own so that a failed insert, such as a
-                    // duplicate, is only logged and the loop moves on; the failed entity stays
-                    // attached to the context and may be sent again by the next SaveChanges.
+                    // duplicate, is only logged and the loop moves on; the failed entity is
+                    // detached from the context so the next SaveChanges does not send it again.
                     this.db.SaveChanges();
                 }
                 catch (Exception ex)
                 {
+                    this.db.Entry(entity).State = EntityState.Detached;
                     s_logger.Debug(ex);
                 }
             }
