@@ -34,6 +34,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
 		/// </summary>
 		public static readonly DateTime ExpiredUTC = Recurrence.DefaultEndDate;
 		private readonly DateTime m_expired;
+		private bool m_daysOfMonthDefaulted;
 
 
 		/// <summary>
@@ -395,9 +396,9 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
 			}
 			catch (InvalidOperationException)
 			{
-				if (IsCollectionNullOrEmpty(m_recur.DaysOfWeek))
+				if (m_daysOfMonthDefaulted && IsCollectionNullOrEmpty(m_recur.DaysOfWeek))
 				{
-					// When the month has no weekday rule, the day list is reset to the last day of
+					// When the day list was filled by SetDefaults, it is reset to the last day of
 					// the target month. This writes into the copied recurrence, so it affects
 					// later calls too.
 					m_recur.DaysOfMonth = new List<int> { GetLastDayOfMonth(i_point.AddMonths(i_interval)) };
@@ -621,6 +622,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
 						// A month schedule with no day rule defaults to the last day of the start
 						// month.
 						m_recur.DaysOfMonth = new List<int> { GetLastDayOfMonth(m_start) };
+						m_daysOfMonthDefaulted = true;
 					}
 					goto case Recurrence.RecurrenceFrequency.Week;
 				case Recurrence.RecurrenceFrequency.Week:
