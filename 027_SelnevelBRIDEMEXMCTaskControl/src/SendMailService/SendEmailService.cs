@@ -151,40 +151,66 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl.SendMailService
             {
                 m_threads.Remove(_thread);
             }
+            // A mail enqueued while this worker was exiting found no free slot, so it is picked
+            // up here. This runs outside the try above, so a failing query must not end the
+            // process.
+            int remaining = 0;
+            if (!m_stopped)
+            {
+                try
+                {
+                    lock (m_queryLocker)
+                    {
+                        using (MailNotificationProvider provider = new MailNotificationProvider())
+                        {
+                            remaining = provider.GetMailNotifications().Count();
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    s_logger.Warn(e, "failed to count queued mails");
+                }
+            }
+            if (remaining > 0) StartSend();
         }
 
         private async Task<bool> SendMailsInQueue()
         {
             bool isSucceed = false;
-            // One client is held for the whole loop and released at the end. An exception leaves
-            // it unreleased.
+            // One client is held for the whole loop and released at the end, also when an
+            // exception is thrown.
             MailSender sender = m_clientPool.Acquire();
-
-            MailNotification mail;
-            while ((mail = Dequeue()) != null)
+            try
             {
-                // The result is only kept for the last mail. A mail that fails is not queued
-                // again.
-                isSucceed = await SendAsync(sender, mail);
-
-                try
+                MailNotification mail;
+                while ((mail = Dequeue()) != null)
                 {
-                    // Attachment folders are deleted after each send, whether it succeeded or not.
-                    foreach (string folder in mail.AttachmentFolders)
+                    // The result is only kept for the last mail. A mail that fails is not queued
+                    // again.
+                    isSucceed = await SendAsync(sender, mail);
+
+                    try
                     {
-                        if (Directory.Exists(folder))
+                        // Attachment folders are deleted after each send, whether it succeeded or not.
+                        foreach (string folder in mail.AttachmentFolders)
                         {
-                            Directory.Delete(folder, true);
+                            if (Directory.Exists(folder))
+                            {
+                                Directory.Delete(folder, true);
+                            }
                         }
                     }
-                }
-                catch (Exception)
-                {
-                    s_logger.Warn("failed to delete temporary folder for mail attachment");
+                    catch (Exception)
+                    {
+                        s_logger.Warn("failed to delete temporary folder for mail attachment");
+                    }
                 }
             }
-
-            m_clientPool.Release(sender);
+            finally
+            {
+                m_clientPool.Release(sender);
+            }
 
             return isSucceed;
         }
