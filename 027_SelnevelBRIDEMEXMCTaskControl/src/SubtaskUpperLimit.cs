@@ -158,11 +158,17 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
 		}
 
 		/// <summary>
-		/// Clears all entries without taking the mutex.
+		/// Clears all entries while holding the mutex.
 		/// </summary>
 		public void ClearAll()
 		{
-			countPerInst.Clear();
+			Atomically<bool>(
+			() =>
+			{
+				countPerInst.Clear();
+				return true;
+			}
+			);
 		}
 	}
 }
