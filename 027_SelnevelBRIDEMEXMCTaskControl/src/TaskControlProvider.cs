@@ -641,10 +641,10 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
                 var dict = GetTaskTargets(i_taskid);
                 if (dict.ContainsKey(TaskTargetNode.TargetType.A))
                 {
-                    return from id in dict[TaskTargetNode.TargetType.A]
+                    return (from id in dict[TaskTargetNode.TargetType.A]
                            let agent = provider.GetAgent(id)
                            where agent != null
-                           select agent;
+                           select agent).ToList();
                 }
                 return Enumerable.Empty<Agent>();
             }
@@ -712,7 +712,7 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
             {
                 using (var provider = new NodeProvider())
                 {
-                    return regionIds.Select(id => provider.GetRegion(id));
+                    return regionIds.Select(id => provider.GetRegion(id)).ToList();
                 }
             }
 
