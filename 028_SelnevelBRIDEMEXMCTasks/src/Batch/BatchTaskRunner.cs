@@ -76,6 +76,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
             // state. If none are left, the batch ends as FAIL.
             if (targetDeviceIds == null || !targetDeviceIds.Any()) {
                 s_logger.Info("can not start task since no target devices : batchTask={0}", i_task.TaskId);
+                this.CancelChildren(instance.InstanceId);
                 CancelTask(instance, ScheduleTaskErrMsg.NoTargetDevice);
                 return;
             }
@@ -121,6 +122,9 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
                     provider.AddAgentNotifications(activedAgents, "Task", "Start", JsonConvert.SerializeObject(instance.OwnerClass), JsonConvert.SerializeObject(instance.InstanceId.ToString()));
                 } else {
                     s_logger.Info("can not start task since no agents actived : batchTask={0}", i_task.TaskId);
+                    this.CancelChildren(instance.InstanceId);
+                    IEnumerable<SubtaskInstanceEntity> entities = provider.GetSubtaskInstancesEntities(instance.InstanceId);
+                    provider.BulkUpdateSubtaskInstancesByStatus(entities, SubtaskInstanceDTO.TaskStatus.COMPLETED_FAILED);
                     CancelTask(instance, ScheduleTaskErrMsg.NoTargetAgent);
                 }
             }
@@ -282,7 +286,7 @@ namespace Selnevel.BRIDEMEX.MC.Tasks.Batch {
                 unit.ScheduledTask = new ScheduledTask() {
                     OwnerClass = subtaskInstance.OwnerClass,
                     Name = subtaskInstance.Name,
-                    Contents = subtaskInstance.Contents,
+                    Contents = s_runnerFactory.Create(subtaskInstance.OwnerClass).CopyContentsForRecover(subtaskInstance.Contents),
                 };
             }
 
