@@ -48,10 +48,11 @@ namespace Selnevel.BRIDEMEX.MC.Installer
                     }
                 }
 
-                // Stdout is read to the end before stderr; a tool that fills the stderr pipe first
-                // could block while stdout is still open.
+                // Stderr is read in the background while stdout is read to the end, so neither
+                // pipe can fill up and block the tool.
+                var standardErrorTask = proc.StandardError.ReadToEndAsync();
                 string standardOutput = proc.StandardOutput.ReadToEnd();
-                string standardError = proc.StandardError.ReadToEnd();
+                string standardError = standardErrorTask.Result;
                 // Both streams are already drained here, so waiting cannot block on a full pipe.
                 proc.WaitForExit();
 
