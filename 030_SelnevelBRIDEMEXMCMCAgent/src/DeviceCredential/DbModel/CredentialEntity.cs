@@ -8,7 +8,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.DeviceCredential.DbModel
     /// <summary>
     /// One row per device, protocol and privilege; the three form the composite primary key.
     /// </summary>
-    [Table("[SYS_DeviceCredentials]")]
+    [Table("SYS_DeviceCredentials")]
     public class CredentialEntity
     {
         [Key, Column(Order = 0)]
