@@ -35,9 +35,14 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.DeviceSourceAPI
         public T GetObjectOf<T>(string path) where T : class
         {
             var client = s_clientPool.Acquire();
-            var obj = client.GetObjectOf<T>(path);
-            s_clientPool.Release(client);
-            return obj;
+            try
+            {
+                return client.GetObjectOf<T>(path);
+            }
+            finally
+            {
+                s_clientPool.Release(client);
+            }
         }
         public void AddOrUpdateDevices(string deviceType, string devices)
         {
