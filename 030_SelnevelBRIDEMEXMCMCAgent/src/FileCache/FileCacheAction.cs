@@ -46,26 +46,31 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.FileCache
 
         public byte[] GetFile(string key, Func<byte[]> fileMaker)
         {
-            // Must come first: the key's lock is looked up by index and would throw if it were
-            // missing.
+            // Registers the request and the key's lock before the lock is taken.
             AddLocks(key);
 
             s_logger.Info("try to get file from cache. key: " + key);
-            lock (m_fileLocks[key])
+            lock (GetFileLock(key))
             {
                 // if the file has been created earlier, just return and do nothing.
-                if (m_cachedfiles.ContainsKey(key))
+                lock (m_locker)
                 {
-                    s_logger.Info("get file from cache. key: " + key);
-                    return m_cachedfiles[key];
+                    if (m_cachedfiles.ContainsKey(key))
+                    {
+                        s_logger.Info("get file from cache. key: " + key);
+                        return m_cachedfiles[key];
+                    }
                 }
 
                 // If fileMaker throws, nothing is stored and the next call for the key tries
                 // again.
                 var arr = fileMaker.Invoke();
                 s_logger.Info("create file with fileMaker. key: " + key);
-                m_cachedfiles.Add(key, arr);
-                return m_cachedfiles[key];
+                lock (m_locker)
+                {
+                    m_cachedfiles[key] = arr;
+                }
+                return arr;
             }
         }
 
@@ -97,10 +102,27 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.FileCache
         private void CleanUp()
         {
             DeleteUnCachedFiles();
-            m_downloadedfilepaths.Clear();
-            m_cachedfiles.Clear();
-            m_requests.Clear();
-            m_fileLocks.Clear();
+            lock (m_locker)
+            {
+                m_downloadedfilepaths.Clear();
+                m_cachedfiles.Clear();
+                m_requests.Clear();
+                m_fileLocks.Clear();
+            }
+        }
+
+        private object GetFileLock(string key)
+        {
+            lock (m_locker)
+            {
+                if (!m_fileLocks.TryGetValue(key, out var fileLock))
+                {
+                    fileLock = new object();
+                    m_fileLocks.Add(key, fileLock);
+                }
+
+                return fileLock;
+            }
         }
 
         private void DeleteUnCachedFiles()
@@ -142,44 +164,57 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.FileCache
         private byte[] GetResourceFromRemote(string url)
         {
             s_logger.Info("try to get resource from manager. url: " + url);
-            lock (m_fileLocks[url])
+            lock (GetFileLock(url))
             {
                 // if the file has been created earlier, just return and do nothing.
-                if (m_cachedfiles.ContainsKey(url))
+                lock (m_locker)
                 {
-                    s_logger.Info("get resource from cache. url: " + url);
-                    return m_cachedfiles[url];
+                    if (m_cachedfiles.ContainsKey(url))
+                    {
+                        s_logger.Info("get resource from cache. url: " + url);
+                        return m_cachedfiles[url];
+                    }
                 }
 
                 var fi = GetDownloadedFile(url);
                 CacheFile(url, fi);
 
                 s_logger.Info("get resource from manager. url: " + url);
-                return m_cachedfiles[url];
+                lock (m_locker)
+                {
+                    return m_cachedfiles[url];
+                }
             }
         }
 
         private FileInfo GetDownloadedFile(string url)
         {
             FileInfo fileInfo;
+            bool known;
+            lock (m_locker)
+            {
+                known = m_downloadedfilepaths.TryGetValue(url, out fileInfo);
+            }
             // A path remembered from an earlier call is downloaded again if its file has gone from
             // disk.
-            if (m_downloadedfilepaths.ContainsKey(url))
+            if (known)
             {
-                if (!File.Exists(m_downloadedfilepaths[url].FullName))
+                if (!File.Exists(fileInfo.FullName))
                 {
                     fileInfo = GetFileFromManage(url);
-                    m_downloadedfilepaths[url] = fileInfo;
-                }
-                else
-                {
-                    fileInfo = m_downloadedfilepaths[url];
+                    lock (m_locker)
+                    {
+                        m_downloadedfilepaths[url] = fileInfo;
+                    }
                 }
             }
             else
             {
                 fileInfo = GetFileFromManage(url);
-                m_downloadedfilepaths.Add(url, fileInfo);
+                lock (m_locker)
+                {
+                    m_downloadedfilepaths[url] = fileInfo;
+                }
             }
 
             return fileInfo;
@@ -190,7 +225,10 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.FileCache
             // The whole file is read into memory and kept as a byte array for the life of the
             // task.
             var fileData = File.ReadAllBytes(fileInfo.FullName);
-            m_cachedfiles.Add(url, fileData);
+            lock (m_locker)
+            {
+                m_cachedfiles[url] = fileData;
+            }
         }
 
         private FileInfo GetFileFromManage(string url)
