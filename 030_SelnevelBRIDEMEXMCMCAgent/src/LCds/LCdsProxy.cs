@@ -118,9 +118,21 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.LCds
                     requestStream.Close();
                 }
 
-                var response = request.GetResponse() as HttpWebResponse;
-                SetResponseHeaders(context, response);
-                response.GetResponseStream().CopyTo(context.Response.OutputStream);
+                HttpWebResponse response;
+                try
+                {
+                    response = request.GetResponse() as HttpWebResponse;
+                }
+                catch (WebException wex) when (wex.Response is HttpWebResponse)
+                {
+                    // The manager's error status and reply are passed through to the caller.
+                    response = (HttpWebResponse)wex.Response;
+                }
+                using (response)
+                {
+                    SetResponseHeaders(context, response);
+                    response.GetResponseStream().CopyTo(context.Response.OutputStream);
+                }
                 context.Response.OutputStream.Close();
                 // An open response holds its connection to the Manager; past the connection limit the next request times out.
                 response.Close();
@@ -128,7 +140,14 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.LCds
             catch (Exception ex)
             {
                 s_logger.Warn(ex, "exception while processing request: ");
-                context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                try
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                }
+                catch (InvalidOperationException)
+                {
+                    // Headers were already sent; the status can no longer be changed.
+                }
             }
             context.Response.Close();
         }
