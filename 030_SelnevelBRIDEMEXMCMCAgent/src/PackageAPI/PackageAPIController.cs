@@ -107,13 +107,19 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.PackageAPI
         public ICollection<Package> GetAgentPackages()
         {
             // The pool holds one client, so package calls are serialised across all controllers.
-            // The client is not returned to the pool if the request throws.
+            // The client is returned to the pool even if the request throws.
             var client = s_clientPool.Acquire();
 
-            string relativeUrl = APIPath + "/agent/packages";
-            var packages = client.GetObjectOf<ICollection<Package>>(relativeUrl);
-            s_clientPool.Release(client);
-            return packages;
+            try
+            {
+                string relativeUrl = APIPath + "/agent/packages";
+                var packages = client.GetObjectOf<ICollection<Package>>(relativeUrl);
+                return packages;
+            }
+            finally
+            {
+                s_clientPool.Release(client);
+            }
         }
 
         private async Task<string>DownloadAgentUpdatePackage(string name, string version)
@@ -172,7 +178,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.PackageAPI
 
         private static string GetPackageFileName(string headerFileName)
         {
-            var fileName = headerFileName == null ? null : Path.GetFileName(headerFileName);
+            var fileName = headerFileName == null ? null : Path.GetFileName(headerFileName.Trim('"'));
             // Empty, "." and ".." are replaced with a random GUID name so the path always names a
             // file inside the packages folder.
             if (string.IsNullOrWhiteSpace(fileName) || fileName == "." || fileName == "..")
