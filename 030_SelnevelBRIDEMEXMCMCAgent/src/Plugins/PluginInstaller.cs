@@ -49,8 +49,8 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.Plugins
         }
 
         /// <summary>
-        /// Blocks until the updater exits. Its output streams are redirected but never read, so a
-        /// chatty updater can fill the pipe and stall.
+        /// Blocks until the updater exits. Its output streams are redirected and drained
+        /// asynchronously, so a chatty updater cannot fill the pipe.
         /// </summary>
         public static void CallUpdater(string workingDir, string args)
         {
@@ -67,6 +67,8 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.Plugins
                 }
             };
             process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.WaitForExit();
         }
     }
