@@ -167,9 +167,11 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs
             {
                 // CR and LF are stripped so the value cannot split response headers.
                 var sanitizedUri = HttpUtility.UrlDecode(src).Replace("\r", "").Replace("\n", "");
-                // Only paths that start with "/" and parse as relative URIs are kept, so redirects
-                // cannot leave the site. Everything else falls back to "/web/".
-                if (sanitizedUri.StartsWith("/") && Uri.TryCreate(HttpUtility.UrlDecode(sanitizedUri), UriKind.Relative, out Uri ret))
+                // Only paths that start with a single "/" (not "//" or "/\") and parse as relative
+                // URIs are kept, so redirects cannot leave the site. Everything else falls back to "/web/".
+                var decodedUri = HttpUtility.UrlDecode(sanitizedUri);
+                if (sanitizedUri.StartsWith("/") && !decodedUri.StartsWith("//") && !decodedUri.StartsWith("/\\")
+                    && Uri.TryCreate(decodedUri, UriKind.Relative, out Uri ret))
                     return ret;
             }
             string defaultUri = "/web/";
