@@ -28,15 +28,19 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI
         private const int ClientPoolSize = 10;
 
         /// <summary>
-        /// The client goes back to the pool only when the GET returns; if it throws, the client is
-        /// never released.
+        /// The client goes back to the pool whether the GET returns or throws.
         /// </summary>
         public T GetObjectOf<T>(string path) where T : class
         {
             var client = s_clientPool.Acquire();
-            var obj = client.GetObjectOf<T>(path);
-            s_clientPool.Release(client);
-            return obj;
+            try
+            {
+                return client.GetObjectOf<T>(path);
+            }
+            finally
+            {
+                s_clientPool.Release(client);
+            }
         }
 
         [Routable]
