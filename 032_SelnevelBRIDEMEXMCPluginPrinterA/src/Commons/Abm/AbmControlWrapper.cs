@@ -116,9 +116,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.Abm
         }
 
         /// <summary>
-        /// Only a null endpoint list counts toward the 30 retries of 10 s each. A non-null list
-        /// lacking the two required services loops again with no sleep and no count, so it can spin
-        /// until the device reports both.
+        /// Any endpoint list lacking the two required services, including a null one, counts
+        /// toward the 30 retries of 10 s each.
         /// </summary>
         private bool WaitUntilABMServiceStart()
         {
@@ -128,7 +127,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.Abm
             do
             {
                 AbmControl.GetEndPoint(out endPointInfos, out preferenceInfo);
-                if (endPointInfos == null)
+                if (!this.CheckEndPointInfos(endPointInfos))
                 {
                     retryCount++;
                     System.Threading.Thread.Sleep(10 * 1000);
