@@ -42,7 +42,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
             // values, e.g. "a:b" gives two values "a" and "b"; with no such tag no objectclass
             // attr is written.
             var objectclass = Attribute.GetCustomAttributes(addressOrgroup.GetType(), typeof(AbmTagAttribute))
-                .Select(attr => (attr as AbmTagAttribute)).Select(selector).FirstOrDefault(attr => attr.IndexOf(":") != -1);
+                .Select(attr => (attr as AbmTagAttribute)).Select(selector).FirstOrDefault(attr => attr != null && attr.IndexOf(":") != -1);
             if (!string.IsNullOrEmpty(objectclass))
             {
                 yield return new KeyValuePair<string, IEnumerable<string>>("objectclass",
