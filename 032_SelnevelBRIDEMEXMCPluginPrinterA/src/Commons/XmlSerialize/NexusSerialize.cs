@@ -84,6 +84,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
                 case "ru":
                 case "bg":
                     return Encoding.GetEncoding("windows-1251");
+                case "el":
+                    return Encoding.GetEncoding("windows-1253");
+                case "tr":
+                    return Encoding.GetEncoding("windows-1254");
                 case "et":
                 case "lv":
                 case "lt":
@@ -110,8 +114,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
         }
 
         /// <summary>
-        /// Korean and Chinese have no case here and decode as windows-1252, while Greek and Turkish
-        /// appear only on this side.
+        /// Korean and Chinese have no case here and map to windows-1252.
         /// </summary>
         private Encoding GetExportEncoding(string lang)
         {
@@ -152,9 +155,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.XmlSerialize
                 return srcStr;
             }
 
-            // The text is encoded with one code page and the bytes are decoded with the other.
-            // When the two differ, the characters change rather than round-trip, and characters
-            // that cannot be encoded are replaced by the encoder's fallback.
+            // The text is encoded with the import code page and the bytes are decoded with the
+            // export one; for Korean and Chinese they pass on as windows-1252 characters.
             Byte[] importBytes = importEncoding.GetBytes(srcStr);
             Byte[] unicodeBytes = Encoding.Convert(exportEncoding, Encoding.Unicode, importBytes);
             Byte[] utf8Bytes = Encoding.Convert(Encoding.Unicode, Encoding.UTF8, unicodeBytes);
