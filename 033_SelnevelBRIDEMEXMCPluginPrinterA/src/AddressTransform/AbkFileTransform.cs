@@ -788,11 +788,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
                 while (sr.Peek() >= 0)
                 {
                     var lineStr = sr.ReadLine().Trim();
-                    // "pwd::" lines also match here. Substring then leaves ":" and the value, so
-                    // the leading colon becomes part of the plaintext that gets encrypted.
+                    // "pwd::" lines also match here, and their value is taken after the double
+                    // colon.
                     if (lineStr.StartsWith(PWD_LINE_START))
                     {
-                        var passwordStart = lineStr.Substring(PWD_LINE_START.Length).Trim();
+                        var passwordStart = lineStr.Substring(lineStr.StartsWith(PWD_LINE_START2) ? PWD_LINE_START2.Length : PWD_LINE_START.Length).Trim();
                         var encryptPwd = EncryptPWD(level, passwordStart, key);
                         // LDIF writes the ciphertext with a single colon, while other formats use
                         // "pwd::".
