@@ -117,6 +117,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
             // set group info
             addressBook.Groups = addressInfoList.Where(addr => addr.Objectclass == AbkAddrType.groupofids.ToString())
                 ?.Select(addr => SetAddressIds(addr, importedInfo))
+                ?.Where(g => g != null)
                 ?.Select(
                  g =>
                  new AddressGroup
@@ -511,6 +512,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
             // runs.
             var numbers = addressInfoList.Select(addr => int.Parse(addr.Indxid));
             var groupInfo = GenerateGroupInfo(addressCsvInfo);
+            if (groupInfo == null)
+            {
+                return null;
+            }
             // Members are kept only when their number matches an imported address's Indxid, so a
             // group loses members outside the selection. Order follows the group's member list,
             // and a repeated member number yields a repeated id.
