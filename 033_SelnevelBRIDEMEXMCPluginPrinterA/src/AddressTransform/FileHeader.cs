@@ -67,11 +67,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.AddressTransform
         {
             if (string.IsNullOrEmpty(charset))
                 return charset;
-            // Only the leading "WCP" prefix is meant to be rewritten, but Replace swaps every
-            // occurrence, so "WCP-1252" becomes "Windows-1252" before the encoding lookup.
+            // Only the leading "WCP" prefix and its dash are rewritten,
+            // so "WCP-1252" becomes "Windows-1252" before the encoding lookup.
             if (charset.StartsWith(ADDRESSBOOK_CHARSET_WINDOWS))
                 // WCP-XXX to Windows-XXX
-                return charset.Replace(ADDRESSBOOK_CHARSET_WINDOWS, WINDOWS_CHARSET);
+                return WINDOWS_CHARSET + charset.Substring(ADDRESSBOOK_CHARSET_WINDOWS.Length).TrimStart('-');
             return charset;
         }
     }
