@@ -36,13 +36,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import
             using (StreamReader reader = new StreamReader(memStream))
             {
                 header = reader.ReadLine();
-
-                this.CheckCsvFileFormat(header);
             }
 
-            // The header is checked before the delimiter is known, because CheckCsvFileFormat
-            // strips only commas.
+            // The delimiter is found first, and the header is checked with it replaced by commas,
+            // because CheckCsvFileFormat strips only commas.
             string delimiter = GetDelimiter(header, delimiters);
+            this.CheckCsvFileFormat(string.IsNullOrEmpty(delimiter) ? header : header.Replace(delimiter[0], ','));
             stream.Position = 0;
 
             return this.Import(stream, delimiter);
