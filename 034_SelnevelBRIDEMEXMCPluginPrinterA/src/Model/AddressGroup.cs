@@ -82,7 +82,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model
                 AccessCode = addrGroup.AccessCode,
                 BookId = addrGroup.BookId,
                 DstNumber = addrGroup.DstNumber,
-                Addresses = addrGroup.AddressIds.Select(addrId => new AddressGroupAddressEntity() { AddressId = addrId, GroupId = addrGroup.GroupId }).ToList()
+                Addresses = addrGroup.AddressIds?.Select(addrId => new AddressGroupAddressEntity() { AddressId = addrId, GroupId = addrGroup.GroupId }).ToList()
             };
 
             return addrGroupEntity;
