@@ -229,7 +229,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
             // The keys come from nameof, so renaming Reason or InnerException also changes the key
             // names written here.
             info.AddValue(nameof(Reason), Reason);
-            info.AddValue(nameof(InnerException), InnerException);
+            info.AddValue(nameof(DeviceCommunicationException) + "." + nameof(InnerException), InnerException);
         }
     }
 }
