@@ -58,6 +58,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
             if (this.FirstCheckUpTime < 0) { throw new InvalidOperationException("can't get sysUptime before start rebooting"); }
 
             this.CallBack = callback;
+            this.Finished = false;
             this.TimeoutChecker = new System.Timers.Timer(timeout);
             this.TimeoutChecker.Elapsed += this.TimeoutCheckerHandler;
             this.TimeoutChecker.AutoReset = false;
@@ -113,16 +114,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         private void RestartedCheckerHandler(object sender, ElapsedEventArgs e)
         {
             bool isRebooted = this.IsRebooted();
-            if (isRebooted)
+            lock (this.SyncRoot)
             {
-                // Stopping the timeout keeps it from reporting false after success has been
-                // reported.
-                this.TimeoutChecker.Stop();
-                this.CallBack?.Invoke(true);
-            }
-            else
-            {
-                this.RebootedChecker.Start();
+                if (this.Finished) { return; }
+                if (isRebooted)
+                {
+                    // Stopping the timeout keeps it from reporting false after success has been
+                    // reported.
+                    this.Finished = true;
+                    this.TimeoutChecker.Stop();
+                    this.CallBack?.Invoke(true);
+                }
+                else
+                {
+                    this.RebootedChecker.Start();
+                }
             }
         }
 
@@ -133,8 +139,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         /// <param name="e">Eventinstance</param>
         private void TimeoutCheckerHandler(object sender, ElapsedEventArgs e)
         {
-            this.RebootedChecker.Stop();
-            this.CallBack?.Invoke(false);
+            lock (this.SyncRoot)
+            {
+                if (this.Finished) { return; }
+                this.Finished = true;
+                this.RebootedChecker.Stop();
+                this.CallBack?.Invoke(false);
+            }
         }
 
         /// <summary>
@@ -258,5 +269,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         private System.Timers.Timer RebootedChecker;
         private System.Timers.Timer TimeoutChecker;
         private bool disposedValue = false;
+        private readonly object SyncRoot = new object();
+        private bool Finished;
     }
 }
