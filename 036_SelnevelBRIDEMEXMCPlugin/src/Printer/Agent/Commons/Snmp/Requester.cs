@@ -159,7 +159,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp
             // Uses a fixed walk name. Any pending gets or sets added before this call are sent in
             // the same request.
             AddWalks(TableName, oids);
-            return GetResponse().GetWalk(TableName);
+            return GetResponse()?.GetWalk(TableName);
         }
 
         public SmopResponse GetResponse(IDictionary<string, string> map)
@@ -224,7 +224,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp
         public SmopResponse SetOneIfExist(string oid, string type, Object val)
         {
             var responseExist = Gets(new RequestOid("nkz", oid));
-            if (responseExist != null && responseExist.Status == SmopResponse.ErrorStatus.NoSuchName && responseExist.Gets.Count == 1)
+            if (responseExist != null && responseExist.Status != SmopResponse.ErrorStatus.NoSuchName && responseExist.Gets.Count == 1)
             {
                 return Sets(new RequestOid("nkz", oid, type, val));
             }
@@ -373,7 +373,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp
             if (!string.IsNullOrWhiteSpace(v3cred))
             {
                 var credential = JsonConvert.DeserializeObject<SnmpV3CredentialDto>(v3cred);
-                var param = new SnmpV3Parameters();
+                var param = new SnmpV3Parameters() { Timeout = i_timeout * 1000, Retries = i_retries };
                 param.SetUserName(credential.Username);
                 param.SetContextName(credential.Context);
                 param.SetAuthenticationHashAlgorithm(credential.AuthProtocol);
@@ -385,7 +385,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp
             if (!string.IsNullOrWhiteSpace(v1cred))
             {
                 var credential = JsonConvert.DeserializeObject<SnmpV1CredentialDto>(v1cred);
-                var param = new SnmpV1Parameters();
+                var param = new SnmpV1Parameters() { Timeout = i_timeout * 1000, Retries = i_retries };
                 param.AddCommunityNames(credential.Community);
                 parameters.Add(param);
             }
