@@ -224,9 +224,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.StatusMonitor
                         supply.PrtMarkerSuppliesType = (int)PrtMarkerSuppliesTypeId.PrtMarkerSuppliesTypeId_WasteInk;
                         supply.PrtMarkerSuppliesColorantIndex = 0;
                     }
-                    // Runs for every supply, also unmatched ones; a null description here makes
-                    // Regex.Replace throw.
-                    supply.MarkerSuppliesDescription = CharSetExtension.Utf8ToIana(charset, CamelCaseToString(description));
+                    // Runs for every supply, also unmatched ones; a null description is left as reported.
+                    if (description != null)
+                    {
+                        supply.MarkerSuppliesDescription = CharSetExtension.Utf8ToIana(charset, CamelCaseToString(description));
+                    }
                 }
 
                 return printerStatusDto;
