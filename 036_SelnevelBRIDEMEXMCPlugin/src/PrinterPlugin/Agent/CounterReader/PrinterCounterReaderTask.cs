@@ -304,9 +304,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.CounterReader
                     var key = uint.Parse(kv.Key);
                     var value = Newtonsoft.Json.JsonConvert.DeserializeObject<Strategy[]>(kv.Value);
 
-                    // Keys are parsed as uint. Any parse, deserialize or Add failure ends the loop
+                    // Keys are parsed as uint. Any parse or deserialize failure ends the loop
                     // and is logged, and entries added before it are kept.
-                    m_straDic.Add(key, value);
+                    m_straDic[key] = value;
                 }
             }
             catch (Exception ex)
