@@ -38,6 +38,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
 
         private string m_subTaskId;
 
+        private string m_target;
+
         #region SubtaskBase
 
         /// <summary>
@@ -57,6 +59,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 // here on carries the task and subtask ids.
                 m_taskId = i_subtask.TaskId;
                 m_subTaskId = i_subtask.SubtaskId;
+                m_target = i_subtask.Target;
                 // Guid.Parse throws FormatException on a malformed Target, and the general catch
                 // below reports that as an unknown error.
                 m_device = RouterAPIFacade.GetDevice(Guid.Parse(i_subtask.Target));
@@ -156,7 +159,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
             {
                 TaskId = m_taskId,
                 SubtaskId = m_subTaskId,
-                Target = m_device?.DeviceId.ToString(),
+                Target = m_device?.DeviceId.ToString() ?? m_target,
                 Status = statusCode,
                 Result = result,
             };
