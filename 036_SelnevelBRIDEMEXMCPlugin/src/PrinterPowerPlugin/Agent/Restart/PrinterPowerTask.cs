@@ -75,11 +75,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
             // loop check.
             m_isCancel = true;
 
-            m_scanTimer.Stop();
+            m_scanTimer?.Stop();
             // The loop ends only through the catch, because Dequeue throws once the queue is
             // empty. Each pending job is handed to the task manager so that it gets ended rather
             // than left waiting.
-            while (m_subtaskQueue.Count >= 0)
+            while (m_subtaskQueue != null && m_subtaskQueue.Count >= 0)
             {
                 try
                 {
@@ -164,6 +164,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPowerPlugin.Agent.Restart
                 CommSettings = DefaultSettings.GetDefaultCommSettings();
 
                 System.Threading.Thread.Sleep(1000); // wait
+
+                if (m_isCancel)
+                {
+                    Cancel();
+                    return;
+                }
 
                 m_scanTimer = new System.Timers.Timer(SCAN_INTERVAL);
                 m_scanTimer.Elapsed += RestartPrintersFractionally;
