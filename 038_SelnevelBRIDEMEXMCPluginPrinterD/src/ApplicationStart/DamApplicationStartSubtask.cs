@@ -156,6 +156,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStart
             {
                 try
                 {
+                    results.Clear();
                     foreach (var app in loginApps)
                     {
                         var type = DisDevice.GetInstalledApp(app.Id.ToString(), app.InstalledAppVersion);
