@@ -167,7 +167,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
             // thread-pool thread.
             var task = Task.Run(() =>
             {
-                StartDistribution();
+                try
+                {
+                    StartDistribution();
+                }
+                catch (Exception ex)
+                {
+                    s_logger.Error("start distribution failed: {0}({1}): {2}", this.TaskId, HookerName, ex);
+                    EndTask();
+                }
             });
         }
 
@@ -336,6 +344,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
             this.m_unprocessedSubtasks = task.UseTargetTZ
                 ? (ISubtaskPreQueue)new SubtaskPreQueueInOrderTime(CreateSubtasksWithExecUtcTime(subtasks, task.LocalDate))
                 : new SubtaskPreQueue(subtasks);
+            if (this.m_unprocessedSubtasks.Count == 0)
+            {
+                s_logger.Info("no subtasks for known devices in task: {0}({1})", this.TaskId, HookerName);
+                EndTask();
+                return;
+            }
 
             // set counter of unprocessed subtasks (devices)
             this.m_totalprocessedDevicesCount = this.m_unprocessedSubtasks.Count;
