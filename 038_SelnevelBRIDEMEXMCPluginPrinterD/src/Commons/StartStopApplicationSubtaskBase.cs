@@ -159,7 +159,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.Commons
             catch (SoapException se)
             {
                 s_logger.Error(se.Message);
-                s_logger.Error(se.Detail.InnerText);
+                s_logger.Error(se.Detail?.InnerText);
                 // The SOAP fault code name becomes the message, and the fault text is kept as the
                 // error code.
                 item.Message = se.Code.Name;
