@@ -119,9 +119,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
                 return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }
 
-            // An XML file that fails to decrypt gives empty lists here, and the result is still
-            // reported as Success.
+            // An XML file that fails to decrypt gives null here, and the result is reported as
+            // Failed.
             var certKeys = GetCerts(dcmfileInfo.Item1, out var dcmxmlfile);
+            if (certKeys == null)
+            {
+                s_logger.Warn("Could not decrypt DCM XML file.");
+                subtaskResult.AddCommonError(SubtaskErrorStatus.Unexpected, DcmSubtaskResultError.DcmBackUpFailErrorStr);
+                return CreateResult(SubtaskResult.StatusCode.Failed, subtaskResult);
+            }
             var ret = new CertBackupResult()
             {
                 Certs = certKeys.Item1.Select(x509 => x509.Export(X509ContentType.Cert)).ToArray(),
@@ -177,7 +183,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Certificates
                 // directory the XML was extracted to.
                 return Tuple.Create(GetCaCerts(data, dcmxmldir), GetKeys(data, dcmxmldir));
             }
-            return Tuple.Create(Array.Empty<X509Certificate2>() as IEnumerable<X509Certificate2>, Array.Empty<DcmPkcs12Key>() as IEnumerable<DcmPkcs12Key>);
+            return null;
         }
         private IEnumerable<X509Certificate2> GetCaCerts(DcmData.Decrypt.DcmXml dcm, string dcmxmldir)
         {
