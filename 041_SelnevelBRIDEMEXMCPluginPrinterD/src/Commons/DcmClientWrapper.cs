@@ -103,10 +103,19 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
                 // Only Nexus devices have a second client. For other devices this yields null, and
                 // the first address's exception is rethrown below. This fallback call has no
                 // retry, and any exception it throws escapes in place of the first one.
-                this.SupportDcmCommands = this.m_clientForNexus?.GetSupportDcmCommandIdList();
+                try
+                {
+                    this.SupportDcmCommands = this.m_clientForNexus?.GetSupportDcmCommandIdList();
+                }
+                catch
+                {
+                    this.Dispose();
+                    throw;
+                }
 
                 if (this.SupportDcmCommands == null)
                 {
+                    this.Dispose();
                     throw;
                 }
 
