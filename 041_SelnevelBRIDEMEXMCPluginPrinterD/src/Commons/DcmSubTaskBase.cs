@@ -143,18 +143,18 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
 			}
 			catch (SoapException e)
 			{
-				s_logger.Warn(e.Detail.InnerText);
+				s_logger.Warn(e.Detail?.InnerText ?? e.Message);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				var message = SoapExceptionHandler.GetErrorMessage(e.Detail.InnerText, "dcm");
+				var message = SoapExceptionHandler.GetErrorMessage(e.Detail?.InnerText ?? e.Message, "dcm");
 				ret.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
 			catch (AggregateException e) when (e.InnerException.GetType() == typeof(SoapException))
 			{
 				s_logger.Warn(e.InnerException);
-				s_logger.Warn((e.InnerException as SoapException).Detail.InnerText);
+				s_logger.Warn((e.InnerException as SoapException).Detail?.InnerText ?? e.InnerException.Message);
 				SubtaskResultDTO ret = new SubtaskResultDTO();
-				var message = SoapExceptionHandler.GetErrorMessage((e.InnerException as SoapException).Detail.InnerText, "dcm");
+				var message = SoapExceptionHandler.GetErrorMessage((e.InnerException as SoapException).Detail?.InnerText ?? e.InnerException.Message, "dcm");
 				ret.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, message);
 				return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, ret);
 			}
