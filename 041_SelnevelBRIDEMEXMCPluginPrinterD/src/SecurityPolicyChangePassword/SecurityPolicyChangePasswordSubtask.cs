@@ -146,11 +146,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             }
             catch (SoapException sex)
             {
-                // Detail is read without a null check, so a SoapException with no detail ends up
-                // in the finally block with a new exception instead of a result.
-                logger.Error(sex.Detail.InnerText);
+                // A SoapException with no detail is reported with the generic unknown error.
+                logger.Error(sex.Detail?.InnerText ?? sex.Message);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                var error = SoapExceptionHandler.GetErrorMessage(sex.Detail.InnerText, "dcm");
+                var error = sex.Detail != null ? SoapExceptionHandler.GetErrorMessage(sex.Detail.InnerText, "dcm") : SubtaskErrorStr.UnknownErrorStr;
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, error);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
@@ -165,9 +164,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             {
                 logger.Error(aex.InnerException);
                 SoapException soapException = aex.InnerException as SoapException;
-                logger.Error(soapException.Detail.InnerText);
+                logger.Error(soapException.Detail?.InnerText ?? soapException.Message);
                 SubtaskResultDTO subtaskResultDTO = new SubtaskResultDTO();
-                var error = SoapExceptionHandler.GetErrorMessage(soapException.Detail.InnerText, "dcm");
+                var error = soapException.Detail != null ? SoapExceptionHandler.GetErrorMessage(soapException.Detail.InnerText, "dcm") : SubtaskErrorStr.UnknownErrorStr;
                 subtaskResultDTO.AddCommonError(SubtaskErrorStatus.Unexpected, error);
                 return CreateResult(i_subtask, SubtaskResult.StatusCode.Failed, subtaskResultDTO);
             }
