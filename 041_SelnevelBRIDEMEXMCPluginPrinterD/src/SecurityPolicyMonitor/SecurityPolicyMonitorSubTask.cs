@@ -87,6 +87,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             // Starts empty so the finally block can run even when the download throws before a
             // path is known.
             string path = string.Empty;
+            string decompressDir = null;
             try
             {
                 // Exports the device's current settings to a local file. Item1 is the file path.
@@ -100,6 +101,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 // that the inner Execute deletes, and Item2 is handed to the validator and the
                 // parser.
                 var data = SecurityPolicyService.Decompress(path, this.TargetDevice.PhysicalAddress);
+                decompressDir = data.Item1;
                 bool isCompateble = SecurityPolicyService.ValidateSecurityPolicyFile(data.Item2, DeviceModel);
                 if (!isCompateble)
                 {
@@ -125,6 +127,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
                 if (System.IO.File.Exists(path))
                 {
                     System.IO.File.Delete(path);
+                }
+                if (!string.IsNullOrEmpty(decompressDir) && Directory.Exists(decompressDir))
+                {
+                    Directory.Delete(decompressDir, true);
                 }
             }
         }
