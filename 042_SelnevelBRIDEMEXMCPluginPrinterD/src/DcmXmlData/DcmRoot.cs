@@ -147,7 +147,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
                 {
                     // Array items are walked one by one, and the array itself is then passed on
                     // too.
-                    if (field.FieldType.IsArray)
+                    if (field.FieldType.IsArray && value is object[])
                     {
                         foreach (var obj1 in value as object[])
                         {
