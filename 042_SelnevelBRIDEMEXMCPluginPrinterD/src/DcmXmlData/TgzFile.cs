@@ -205,7 +205,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
         /// <returns>tgz file path</returns>
         public static string Compress(string sourceDirectory, string tgzFileName)
         {
-            var tgzFilePath = Path.Combine(Path.GetDirectoryName(sourceDirectory), tgzFileName);
+            var tgzFilePath = Path.Combine(Path.GetDirectoryName(sourceDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)), tgzFileName);
 
             using (var outStream = File.Create(tgzFilePath))
             using (var gzStream = new GZipOutputStream(outStream))
