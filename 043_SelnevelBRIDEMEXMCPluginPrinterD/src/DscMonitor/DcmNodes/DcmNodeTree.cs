@@ -144,9 +144,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor.DcmNodes
         {
             HashSet<string> hash = new HashSet<string>(pathes);
 
-            // Unlike the constructor, a missing item file is not handled here, so nodeList is used
-            // even when Load returns null.
+            // As in the constructor, a missing or unreadable item file gives an empty result.
             DcmNodeList nodeList = Load();
+            if (nodeList == null)
+            {
+                return new string[] {};
+            }
 
             SsdbProvider ssdb = new SsdbProvider(ReferenceDeviceSpecId);
 
@@ -174,7 +177,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor.DcmNodes
             // in an earlier one.
             HashSet<string> hashed = new HashSet<string>(nodes);
 
-            string[][] relations = Load().Relations;
+            string[][] relations = Load()?.Relations ?? new string[][] {};
             foreach (string[] relation in relations)
             {
                 foreach (string r in relation)
