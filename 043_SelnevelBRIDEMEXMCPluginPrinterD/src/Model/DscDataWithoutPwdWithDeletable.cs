@@ -21,6 +21,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model
             DeviceSpecId = data.DeviceSpecId;
             StorageFile = data.StorageFile;
             Dsc = data.Dsc;
+            Platform = data.Platform;
+            LinkLevel = data.LinkLevel;
         }
 
         [JsonProperty(PropertyName = "deletable")]
