@@ -167,7 +167,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
             // The IP always wins over the hostname when isIp is set, even if a hostname exists.
             if (isIp)
             {
-                return device.IPv4Address.ToString();
+                return (device.IPv4Address ?? device.IPv6Address)?.ToString();
             }
 
             if (isHost && !string.IsNullOrEmpty(device.Hostname))
@@ -193,7 +193,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor
             }
             else
             {
-                return device.IPv4Address.ToString();
+                return (device.IPv4Address ?? device.IPv6Address)?.ToString();
             }
         }
 
