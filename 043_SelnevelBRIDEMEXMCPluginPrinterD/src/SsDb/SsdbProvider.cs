@@ -326,7 +326,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SsDb
 
         private IList<string> GetLanguages()
         {
-            var files = new HashSet<string>(Directory.GetFiles(m_commonResDirectory, "lang_*.db"));
+            var files = new HashSet<string>(Directory.Exists(m_commonResDirectory) ? Directory.GetFiles(m_commonResDirectory, "lang_*.db") : new string[0]);
             if (Directory.Exists(m_specificResDirectory))
             {
                 foreach (var file in Directory.GetFiles(m_specificResDirectory, "lang_*.db"))
