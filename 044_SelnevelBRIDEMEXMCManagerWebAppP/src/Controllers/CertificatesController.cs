@@ -173,18 +173,24 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
 
         private void VerifyCerts(Guid id, bool isCert)
         {
-            using (var provider = new PrinterDcmProvider())
+            try
             {
-                var certs = !isCert ? provider.GetKeys(null) : provider.GetCerts(null);
-                foreach (var cert in certs.ToList())
+                using (var provider = new PrinterDcmProvider())
                 {
-                    cert.Verify();
-                    provider.UpdateVerifyResult(cert);
+                    var certs = !isCert ? provider.GetKeys(null) : provider.GetCerts(null);
+                    foreach (var cert in certs.ToList())
+                    {
+                        cert.Verify();
+                        provider.UpdateVerifyResult(cert);
+                    }
                 }
             }
-            lock (s_verifyMonitor)
+            finally
             {
-                s_verifyMonitor.Remove(id);
+                lock (s_verifyMonitor)
+                {
+                    s_verifyMonitor.Remove(id);
+                }
             }
         }
 
