@@ -19,11 +19,17 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [Route("dcmdata")]
         [HttpGet]
         [Authorize(Roles = "Admin,API")]
-        public ICollection<DcmData> GetDcmData()
+        public ICollection<DcmDataWithoutPwd> GetDcmData()
         {
             using (PrinterDcmProvider provider = new PrinterDcmProvider())
             {
-                return provider.GetDcmData().ToList();
+                return provider.GetDcmData().Select(t => new DcmDataWithoutPwd()
+                {
+                    CommandCategory = t.CommandCategory,
+                    DcmId = t.DcmId,
+                    Name = t.Name,
+                    StorageFile = t.StorageFile,
+                }).ToList();
             }
         }
 
