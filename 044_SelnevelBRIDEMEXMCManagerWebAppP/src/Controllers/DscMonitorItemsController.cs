@@ -41,9 +41,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [HttpGet]
         public DcmNodeTree GetDscMonitorItems(Guid id)
         {
-            // Only the first Accept-Language entry is used, and First() throws when the header is
-            // absent.
-            var lang = Request.Headers.AcceptLanguage.First().Value;
+            // Only the first Accept-Language entry is used; the current UI culture is used when the
+            // header is absent.
+            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
             // Guid.Empty is treated as the built-in default list rather than a stored record, so
             // no lookup is done for it.
             if (id != Guid.Empty)
@@ -167,7 +167,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
             // every candidate name.
             string postfix, postfixNum;
             {
-                var lang = Request.Headers.AcceptLanguage.First().Value;
+                var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
                 postfix = L10N.X("base", "common.copy.postfix", lang);
                 postfixNum = L10N.X("base", "common.copy.postfix.number", lang);
             }
@@ -261,7 +261,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [HttpPost]
         public DscDataCreateResult CreateDcmData([FromBody] DscDataCreate create)
         {
-            var lang = Request.Headers.AcceptLanguage.First().Value;
+            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
             return CreateDcmXml(create, true, lang);
         }
 
@@ -275,7 +275,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [HttpPost]
         public DscDataCreateResult VerifyDcmData([FromBody] DscDataCreate create)
         {
-            var lang = Request.Headers.AcceptLanguage.First().Value;
+            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
             return CreateDcmXml(create, false, lang);
         }
 
