@@ -134,7 +134,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
                         if (values.Any() && diff.IsRawData && ssdb.IsValid && diff.Expected != "*****" && diff.Actual != "*****")
                         {
                             diff.Expected = ssdbWrapper.GetValueString(diff.Path, diff.Expected, lang) ?? string.Empty;
-                            string actual = ssdbDeviceWrapper.GetValueString(diff.Path, diff.Actual, lang) ?? string.Empty;
+                            string actual = (ssdbDeviceWrapper ?? ssdbWrapper).GetValueString(diff.Path, diff.Actual, lang) ?? string.Empty;
                             // If translation returns the raw hex text (X'...) unchanged, it is
                             // shown as unavailable rather than as raw bytes.
                             if (diff.Actual == actual && diff.Actual.StartsWith("X'"))
