@@ -154,9 +154,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [HttpPost]
         public Guid DuplicateMaster(Guid id)
         {                                    
-            // Throws if no Accept-Language header is sent, because First() needs at least one
+            // Null if no Accept-Language header is sent, because FirstOrDefault() finds no
             // entry.
-            var lang = Request.Headers.AcceptLanguage.First().Value;
+            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value;
             SecurityPolicyMaster sp;
             using (var pdp = new PrinterDcmProvider())
             {
