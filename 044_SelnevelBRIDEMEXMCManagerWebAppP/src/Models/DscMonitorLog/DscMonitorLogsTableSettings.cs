@@ -32,6 +32,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DscMonito
                 (query, provider) =>
                 {
                     Query filter;
+                    var targetGroupId = groupId;
                     using (var nodeProviderRef = new NodeProvider())
                     {
                         // An id that is neither a valid device group nor a region yields an empty
@@ -70,11 +71,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DscMonito
                             filter = RegionUtils.MergeRegionFilter(filter, new Guid[] { groupId }, "Device.RegionId"); // get specific region as key
                             // Once the region is carried by the filter, the group id is cleared so
                             // the provider does not also treat the region id as a group id.
-                            groupId = Guid.Empty;
+                            targetGroupId = Guid.Empty;
                         }
                     }
 
-                    return provider.GetDscMonitorLogsWithDevice(groupId, filter);
+                    return provider.GetDscMonitorLogsWithDevice(targetGroupId, filter);
                 });
 
             // Column order sets display order. Device Id and Log Id are neither sortable nor
