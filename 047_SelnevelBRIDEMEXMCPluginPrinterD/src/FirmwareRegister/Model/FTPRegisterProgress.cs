@@ -93,22 +93,22 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Model
             firmwareDetail.RuleFormatVersion = from.RuleFileInfo.FormatVersion;
 
             // Expects FirmInfoList to be non-null and each entry to have BaseSetInfo and
-            // FirmVersionFileInfo. If no entry is flagged, baseSetFirm is null: BaseSetInfo
-            // becomes null, but the RuleFile line below then throws NullReferenceException.
+            // FirmVersionFileInfo. If no entry is flagged, baseSetFirm is null: BaseSetInfo,
+            // RuleFile and AdditionalSets become null.
             var baseSetFirm = from.FirmInfoList.FirstOrDefault(f => f.BaseSetInfo.FirmVersionFileInfo.TargetFirmFlag);
             firmwareDetail.BaseSetInfo = Convert(baseSetFirm);
             firmwareDetail.FirmwareFamilyTypeInfo = ConvertToFamilyType(from);
             // Expects DeviceProductForRegistInfoList to be present; null list items become null
             // array entries.
             firmwareDetail.DeviceProducts = from.DeviceProductForRegistInfoList.Select(Convert).ToArray();
-            firmwareDetail.RuleFile = Convert(baseSetFirm.BaseSetInfo.BaseSetId, from.RuleFileInfo);
+            firmwareDetail.RuleFile = baseSetFirm == null ? null : Convert(baseSetFirm.BaseSetInfo.BaseSetId, from.RuleFileInfo);
             firmwareDetail.UpdateRule = from.RuleFileInfo.UpdateRuleInfoList
                 .Where(r => r.UpdateFlag.HasValue && r.UpdateFlag.Value)
                 .Select(r => r.FirmGroupVersion)
                 .ToArray();
             // A missing add-set list gives a null array rather than an empty one. Every additional
             // set takes the base set's id.
-            firmwareDetail.AdditionalSets = baseSetFirm.AddSetInfoList
+            firmwareDetail.AdditionalSets = baseSetFirm?.AddSetInfoList
                 ?.Select(a => Convert(baseSetFirm.BaseSetInfo.BaseSetId, a))
                 .ToArray();
             firmwareDetail.ForwardCompatible = from.DisplayCompatibleFlag;
