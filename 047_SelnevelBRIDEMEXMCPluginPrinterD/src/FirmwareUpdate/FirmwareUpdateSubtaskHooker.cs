@@ -31,7 +31,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareUpdate
             {
                 opResult = JsonConvert.DeserializeObject<FirmwareUpdateResultDto>(i_in.Result);
             }
-            catch (JsonSerializationException ex)
+            catch (JsonException ex)
             {
                 s_logger.Error(ex, "could not deserialize result to FirmwareUpdateResultDto: {0}", i_in.Result);
                 return i_in;
