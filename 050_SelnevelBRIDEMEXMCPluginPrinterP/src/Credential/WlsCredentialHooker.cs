@@ -66,8 +66,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Credential
         public bool TryGetDefaultCredential(AccessPrivilege privilege, Guid ccaId, out string authData)
         {
             IEnumerable<WlsCredentialDto> dtos;
-            // The query is deferred but first enumerated after this block by Any(), so the
-            // provider has been disposed by then; each read runs later, outside the using.
+            // The query is materialised inside this block, so every read runs while the
+            // provider is still open.
             using (NodeProvider nodeProvider = new NodeProvider())
             {
                 // Each stored credential for a key is expanded into one DTO per auth type listed
@@ -80,7 +80,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Credential
                         : JsonConvert
                             .DeserializeObject<WlsCredentialDto[]>(deviceCredentials)
                             .SelectMany(credDto => AddWlsAuthType(credDto, protocol));
-                });
+                }).ToList();
             }
 
             // Emptiness is checked before FIPS filtering, so credentials that all fail the filter
