@@ -100,10 +100,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                     {
                         printer = provider.AddOrUpdateDiscoveredPrinter(ModelConverter.DtoToPrinter(postDto), out isSaved);
                         // With the flag on, a new printer whose manufacturer is not "selnevel" is
-                        // removed as a device. Manufacturer must not be null here.
+                        // removed as a device. A missing manufacturer counts as not "selnevel".
                         if (Flagger.IsEnabled(FlagRenmevik) &&
                             printer != null &&
-                            printer.Manufacturer.ToLowerInvariant() != "selnevel" &&
+                            printer.Manufacturer?.ToLowerInvariant() != "selnevel" &&
                             printer.CreationDate>= threshold)
                         {
                             using (var nodeProvider = new NodeProvider())
@@ -246,7 +246,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                                 }
                             } else if (Flagger.IsEnabled(FlagRenmevik))
                             {
-                                if (savedPrinter.Manufacturer.ToLowerInvariant() != "selnevel")
+                                if (savedPrinter.Manufacturer?.ToLowerInvariant() != "selnevel")
                                 {
                                     nodeProvider.RemoveDevice(savedPrinter.DeviceId);
                                     savedPrinter.State = DeviceBase.DeviceState.Removed;
