@@ -92,6 +92,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
                 // InstanceId are added.
                 taskControl.AddTaskInstance(taskInstance);
 
+                try
+                {
+
                 // add subtasks and notifications of active agents
                 foreach (var agent in activeAgents)
                 {
@@ -145,6 +148,12 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Discovery
 
                     s_logger.Info("add printer discovery agent notification: agent={0}, taskInstance={1}", notification.AgentId, notification.Arguments[1]);
                     taskControl.AddAgentNotification(notification);
+                }
+                }
+                catch (Exception ex)
+                {
+                    s_logger.Error(ex, "printer discovery task failed: scheduledTask={0}, taskInstance={1}", i_task.TaskId, taskInstance.InstanceId);
+                    taskControl.TaskEnded(taskInstance.InstanceId, SubtaskInstanceDTO.TaskStatus.CANCELED, taskInstance.Result);
                 }
             }
         }
