@@ -131,10 +131,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
                         // The task contents hold nested JSON strings: the mail destination and the
                         // file format are each serialized again inside the settings object.
                         meterCaptureSettings = JsonConvert.DeserializeObject<MeterCaptureSettings>(taskInstance.Contents);
-                        mailSettings = JsonConvert.DeserializeObject<MailDestination>(meterCaptureSettings.MailDestination);
-                        format = JsonConvert.DeserializeObject<DownloadOption>(meterCaptureSettings.FileFormat);
+                        if (meterCaptureSettings != null)
+                        {
+                            mailSettings = JsonConvert.DeserializeObject<MailDestination>(meterCaptureSettings.MailDestination);
+                            format = JsonConvert.DeserializeObject<DownloadOption>(meterCaptureSettings.FileFormat);
+                        }
                     }
-                    catch (JsonSerializationException)
+                    catch (JsonException)
                     {
                         EndTaskInstance(
                             taskProvider,
