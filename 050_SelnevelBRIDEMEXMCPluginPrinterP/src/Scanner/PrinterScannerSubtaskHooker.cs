@@ -40,7 +40,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner
                 result = JsonConvert.DeserializeObject<ScanResultDto>(i_in.Result);
 
             }
-            catch (JsonSerializationException ex)
+            catch (JsonException ex)
             {                                  
 				s_logger.Error(ex, "could not deserialize to ScanResultDTO: {0}", i_in.Result);
 
