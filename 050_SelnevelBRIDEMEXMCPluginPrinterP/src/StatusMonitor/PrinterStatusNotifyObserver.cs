@@ -42,11 +42,21 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor
             {
                 using (var provider = new NotificationRuleProvider())
                 {
-                    // One bad rule's JSON throws here and leaves the whole cache unbuilt, since
-                    // Dictionary.Add also throws on a duplicate rule key.
+                    // A rule whose condition JSON cannot be read is logged and skipped; a duplicate
+                    // rule key still throws in Dictionary.Add and leaves the whole cache unbuilt.
                     m_rulesCache = provider.GetNotifications("PrinterStatusMonitor").Aggregate(new Dictionary<NotificationRule, PrinterStatusNotifyCondition>(), (cache, rule) =>
                     {
-                        cache.Add(rule, JsonConvert.DeserializeObject<PrinterStatusUiNotifyCondition>(rule.Conditions).ToObserve().ToNotifyCondition());
+                        PrinterStatusNotifyCondition condition;
+                        try
+                        {
+                            condition = JsonConvert.DeserializeObject<PrinterStatusUiNotifyCondition>(rule.Conditions).ToObserve().ToNotifyCondition();
+                        }
+                        catch (JsonException e)
+                        {
+                            s_logger.Warn("rule:{0} has unreadable conditions: {1}", rule.Name, e.Message);
+                            return cache;
+                        }
+                        cache.Add(rule, condition);
                         return cache;
                     });
                 }
