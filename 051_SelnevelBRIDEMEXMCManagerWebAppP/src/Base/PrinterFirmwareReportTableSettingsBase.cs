@@ -47,6 +47,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models.Base
             DataFrom<PrinterFirmwareProvider>((query, provider) =>
             {
                 Filter regionFilter = null;
+                var queryGroupId = groupId;
 
                 using (var np = new NodeProvider())
                 {
@@ -84,11 +85,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Models.Base
 
                         regionFilter = RegionUtils.MergeRegionFilter(regionFilter, new[] { groupId });
                         // Must follow the merge, which still needs the printer id.
-                        groupId = Guid.Empty;
+                        queryGroupId = Guid.Empty;
                     }
                 }
 
-                return provider.GetPrintersFirmwares(query, groupId, regionFilter == null ? null : new[] { regionFilter });
+                return provider.GetPrintersFirmwares(query, queryGroupId, regionFilter == null ? null : new[] { regionFilter });
             }, "");
 
             // Serial and IP columns stay unless explicitly set to false; hostname and MAC columns
