@@ -322,13 +322,27 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Abm
             // ChangeToken do not close it again.
             if (disposing && ImportService != null)
             {
-                ImportService.Close();
+                try
+                {
+                    ImportService.Close();
+                }
+                catch (Exception)
+                {
+                    ImportService.Abort();
+                }
                 ImportService = null;
             }
 
             if (disposing && ExportService != null)
             {
-                ExportService.Close();
+                try
+                {
+                    ExportService.Close();
+                }
+                catch (Exception)
+                {
+                    ExportService.Abort();
+                }
                 ExportService = null;
             }
         }
