@@ -52,7 +52,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Dcm.Proxy {
 					XmlNode faultcode = fault.SelectSingleNode(NODE_FAULTCODE, nsManager);
 					// Only the local name of the fault code is kept and it is requalified with the
 					// SOAP namespace.
-					XmlQualifiedName faultcodeName = (faultcode != null) ? new XmlQualifiedName(faultcode.LocalName, NAMESPACE_SOAP) : null;
+					XmlQualifiedName faultcodeName = (faultcode != null) ? new XmlQualifiedName(faultcode.InnerText.Trim().Substring(faultcode.InnerText.Trim().IndexOf(':') + 1), NAMESPACE_SOAP) : null;
 
 					// The detail is cloned so it stays usable after the document and reader are
 					// released.
