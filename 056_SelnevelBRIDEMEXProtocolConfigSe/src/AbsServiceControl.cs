@@ -57,8 +57,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig
             // never print a null; TargetIp and AccessInfo are stored as given, and CheckProperties
             // is the place that rejects null for them.
             DeviceId = (i_deviceId != null) ? i_deviceId : "";
-            // Logger may be null here, but GetEndPointFromMib calls Logger.Debug without a null
-            // check, so a null logger fails at the first service name.
+            // Logger may be null here; GetEndPointFromMib then writes no debug output.
             Logger = i_logger;
         }
 
@@ -76,7 +75,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig
             // Create query a list of MIB names.
             foreach (KeyValuePair<string, ServiceType> keyValue in i_serviceTypeDic)
             {
-                Logger.Debug($"[{this.DeviceId}] ServiceType=[{keyValue.Value}] ServiceName=[{keyValue.Key}]");
+                Logger?.Debug($"[{this.DeviceId}] ServiceType=[{keyValue.Value}] ServiceName=[{keyValue.Key}]");
                 nameList.Add(keyValue.Key);
             }
             // Get a list of services.
@@ -94,7 +93,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig
             {
                 // Null rather than an empty list signals that the MIB gave nothing; callers must
                 // check for null before iterating.
-                Logger.Debug("[" + this.DeviceId + "] URL is null.");
+                Logger?.Debug("[" + this.DeviceId + "] URL is null.");
                 return null;
             }
 
@@ -116,11 +115,11 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig
                         IsValid = mibServiceInfo.IsValid,
                         Url = mibServiceInfo.Url,
                     });
-                    Logger.Debug($"[{this.DeviceId}] ServiceType=[{keyValue.Value}] ServiceName=[{keyValue.Key}] Url=[{mibServiceInfo.Url}]");
+                    Logger?.Debug($"[{this.DeviceId}] ServiceType=[{keyValue.Value}] ServiceName=[{keyValue.Key}] Url=[{mibServiceInfo.Url}]");
                 }
                 else
                 {
-                    Logger.Debug($"[{this.DeviceId}] ServiceType=[{keyValue.Value}] ServiceName=[{keyValue.Key}] Url is null.");
+                    Logger?.Debug($"[{this.DeviceId}] ServiceType=[{keyValue.Value}] ServiceName=[{keyValue.Key}] Url is null.");
                 }
             }
             return endPointList;
