@@ -506,7 +506,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.MIME
             // バイトサイズ
             long boundaryLength = 0;
             byte[] readBinary = null;
-            while (this.GetLineBinary(bfs, out readBinary))
+            for (long lineStart = bfs.Position; this.GetLineBinary(bfs, out readBinary); lineStart = bfs.Position)
             {
                 // lastboundary判定
                 if (readBinary.Length == this.hyphenBoundary.Length ||
@@ -516,9 +516,9 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.MIME
                     if (this.hyphenBoundaryLast.SequenceEqual(readBinary))
                     {
                         // The CRLF before the closing boundary belongs to the delimiter, not the
-                        // body. With boundary "b" that is 2 + 5 = 7 bytes taken off, and nothing
-                        // after the final boundary is counted.
-                        boundaryLength = Encoding.ASCII.GetByteCount("\r\n" + this.hyphenBoundaryLast_str);
+                        // body. With boundary "b" that is 2 + 5 = 7 bytes taken off, plus the CRLF
+                        // after the final boundary when one was read.
+                        boundaryLength = Encoding.ASCII.GetByteCount("\r\n" + this.hyphenBoundaryLast_str) + (bfs.Position - lineStart - readBinary.Length);
                         boundaryState = MimeBoundaryState.LAST;
                         break;
                     }
@@ -829,9 +829,11 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.MIME
             // 呼び出し元でboolチェックされるが初期化必要
             readBinary = null;
 
-            // Returns false only when the stream is already at its end, or when a final chunk
-            // without CRLF was not the last data in the stream.
+            // Returns false only when the stream is already at its end.
             bool success = false;
+
+            // 行がバッファを跨ぐ場合の途中までのバイト列
+            MemoryStream partial = new MemoryStream();
 
             // バッファーエンドに当たるまでループ
             while (bfs.Length != bfs.Position)
@@ -843,6 +845,14 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.MIME
                 {
                     break;
                 }
+
+                partial.Write(readBinary, 0, readBinary.Length);
+            }
+
+            if (success && partial.Length > 0)
+            {
+                partial.Write(readBinary, 0, readBinary.Length);
+                readBinary = partial.ToArray();
             }
 
             return success;
@@ -882,14 +892,21 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.MIME
                 if (crIndex == -1 || crIndex == bytes.Length - 1)
                 {
                     // Without a CRLF, the rest of the stream is returned as the last line only
-                    // when this read reached the end. Otherwise the chunk is dropped and the next
-                    // one is searched.
+                    // when this read reached the end. Otherwise the bytes so far are returned as
+                    // part of a longer line, and a trailing CR is left for the next read.
                     if (bfs.Length == bfs.Position)
                     {
                         // 最後の行の場合
                         // byte配列の値をそのままセットする
                         readBinary = bytes;
                         success = true;
+                    }
+                    else
+                    {
+                        int keep = crIndex == -1 ? bytes.Length : crIndex;
+                        readBinary = new byte[keep];
+                        Array.Copy(bytes, 0, readBinary, 0, keep);
+                        bfs.Seek(keep - bytes.Length, SeekOrigin.Current);
                     }
                     break;
                 }
