@@ -107,12 +107,13 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF
         {
             get
             {
-                // The key being present in the outgoing properties is enough to choose multipart,
-                // whatever its value.
+                // Multipart is chosen only when the attachment property is present with a non-null
+                // value, matching WriteMessage.
                 this.VerifyOperationContext();
 
                 string s = null;
-                if (OperationContext.Current.OutgoingMessageProperties.ContainsKey(SwaEncoderConstants.ATTACHMENT_PROPERTY))
+                if (OperationContext.Current.OutgoingMessageProperties.ContainsKey(SwaEncoderConstants.ATTACHMENT_PROPERTY)
+                    && OperationContext.Current.OutgoingMessageProperties[SwaEncoderConstants.ATTACHMENT_PROPERTY] != null)
                 {
                     // This serializer is built only to read its content type string.
                     using(var ms = new MimeSerializer("text/xml", this.m_SoapData_ContentID, this.m_Mime_Boundary_Data))
@@ -140,7 +141,8 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF
 
                 // Uses the same key test as ContentType, so the media type and the content type
                 // agree.
-                if (OperationContext.Current.OutgoingMessageProperties.ContainsKey(SwaEncoderConstants.ATTACHMENT_PROPERTY))
+                if (OperationContext.Current.OutgoingMessageProperties.ContainsKey(SwaEncoderConstants.ATTACHMENT_PROPERTY)
+                    && OperationContext.Current.OutgoingMessageProperties[SwaEncoderConstants.ATTACHMENT_PROPERTY] != null)
                 {
                     return SwaEncoderConstants.MULTIPART_RELATED_TAG_CAPITAL;
                 }
