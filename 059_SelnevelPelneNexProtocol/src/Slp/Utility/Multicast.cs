@@ -46,9 +46,9 @@ namespace Selnevel.PelneNex.Protocol.Slp.Utility
         {
             lock (m_receiveBytes)
             {
-                // Add throws on a second reply from the same address, so each sender must answer
-                // only once per call.
-                m_receiveBytes.Add(i_from, i_receiveBytes);
+                // A second reply from the same address replaces the earlier one, so each sender
+                // keeps one byte array per call.
+                m_receiveBytes[i_from] = i_receiveBytes;
             }
         }
 
@@ -103,7 +103,12 @@ namespace Selnevel.PelneNex.Protocol.Slp.Utility
                 {
                     // The callback runs in parallel, so it must be thread-safe; adder takes a lock
                     // for this reason.
-                    Parallel.ForEach(m_receiveData, x =>
+                    List<Tuple<IPAddress, byte[]>> received;
+                    lock (m_receiveData)
+                    {
+                        received = new List<Tuple<IPAddress, byte[]>>(m_receiveData);
+                    }
+                    Parallel.ForEach(received, x =>
                     {
                         i_callback.Invoke(x.Item1, x.Item2);
                     });
@@ -141,8 +146,11 @@ namespace Selnevel.PelneNex.Protocol.Slp.Utility
 
                 if (receiveData != null)
                 {
-                    // This list is written from the receive callback thread without a lock.
-                    m_receiveData.Add(new Tuple<IPAddress, byte[]>(remoteEP.Address, receiveData));
+                    // This list is written from the receive callback thread under its lock.
+                    lock (m_receiveData)
+                    {
+                        m_receiveData.Add(new Tuple<IPAddress, byte[]>(remoteEP.Address, receiveData));
+                    }
                     
                 }
             }
