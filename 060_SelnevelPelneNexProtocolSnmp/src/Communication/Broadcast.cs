@@ -128,11 +128,17 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Communication
             {
                 using (ManualResetEvent resetEvent = new ManualResetEvent(false))
                 {
+                    List<KeyValuePair<IPAddress, byte[]>> receivedSnapshot;
+                    lock (sync)
+                    {
+                        receivedSnapshot = new List<KeyValuePair<IPAddress, byte[]>>(m_receiveData);
+                    }
+
                     // 出力する応答数
-                    int proc = m_receiveData.Count;
+                    int proc = receivedSnapshot.Count;
 
                     // 各応答の処理
-                    foreach (KeyValuePair<IPAddress, byte[]> receive in m_receiveData)
+                    foreach (KeyValuePair<IPAddress, byte[]> receive in receivedSnapshot)
                     {
                         // Each lambda captures its own receive, because the foreach variable is
                         // fresh per iteration since C# 5.
