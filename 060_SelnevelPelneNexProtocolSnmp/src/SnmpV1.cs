@@ -279,7 +279,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
                         nowOidUint = (uint[])receiveResult.VarBindList[0].OidUIntArray.Clone();
 
                         //コンティニュー
-                        if (!(receivedOidString.Contains(rootOidStr)))
+                        if (!(receivedOidString.StartsWith(rootOidStr + ".", StringComparison.Ordinal)))
                             break;
 
                         // Only the first varbind of each reply is used, matching the single OID
