@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 
 
 namespace Selnevel.PelneNex.Protocol.Snmp
@@ -16,6 +17,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
         private int m_engineBoots;
         private int m_engineTime;
         private DateTime m_instanceCreated;
+        private Stopwatch m_sinceCreated;
 
         /// <summary>
         /// SnmpV3UsmCommonParametersのデフォルトコンストラクタ
@@ -51,6 +53,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             // The creation time is the reference point for EngineTime. The engine time passed in
             // is taken as the value at this moment.
             m_instanceCreated = DateTime.Now;
+            m_sinceCreated = Stopwatch.StartNew();
         }
 
 
@@ -78,9 +81,9 @@ namespace Selnevel.PelneNex.Protocol.Snmp
         /// </summary>
         public int EngineTime
         {
-            // Engine time advances with the local clock. For example, a start value of 100 read
+            // Engine time advances with a monotonic timer. For example, a start value of 100 read
             // 30.4 seconds after construction gives 130, because the cast drops the fraction.
-            get { return m_engineTime + (int)(DateTime.Now.Subtract(m_instanceCreated).TotalSeconds); }
+            get { return m_engineTime + (int)(m_sinceCreated.Elapsed.TotalSeconds); }
         }
     }
 }
