@@ -115,7 +115,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv.Factory
                 {
                     throw new IndexOutOfRangeException();
                 }
-                if (i_messageLength < l_decodedLength + l_valueLength)
+                if (i_messageLength - l_decodedLength < l_valueLength)
                 {
                     throw new IndexOutOfRangeException();
                 }
