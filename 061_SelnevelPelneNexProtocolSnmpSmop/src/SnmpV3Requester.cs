@@ -148,7 +148,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                     SecurityModel.UserbaseSecurityModel, 
                     sec.SecurityParameters,
                     param.EngineId, 
-                    Encoding.UTF8.GetBytes(i_param.ContextName));
+                    Encoding.UTF8.GetBytes(i_param.ContextName ?? string.Empty));
             requestMsg.RegisterPdu(i_request);
             return sec.ConvertFormat(requestMsg) as SnmpV3CommunicationFormatMessage;
         }
@@ -175,7 +175,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 Encoding.UTF8.GetBytes(i_param.AuthenticationPassword),
                 i_param.ToPrivacyAlgorithm(),
                 Encoding.UTF8.GetBytes(i_param.PrivacyPassword),
-                Encoding.UTF8.GetBytes(i_param.ContextName));
+                Encoding.UTF8.GetBytes(i_param.ContextName ?? string.Empty));
             if (!snmp.Synchronization_SetParam(i_target, m_snmpPreferences.EngineID,
                 i_param.Timeout, 0, out param))
             {
