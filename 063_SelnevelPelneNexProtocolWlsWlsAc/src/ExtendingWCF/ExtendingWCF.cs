@@ -211,7 +211,8 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.ExtendingWCF
         {
             if (returnValue == null)
             {
-                throw new ArgumentNullException("returnValue");
+                System.Console.WriteLine("IParameterInspector.AfterCall called for {0} with no return value.", operationName);
+                return;
             }
 
             System.Console.WriteLine("IParameterInspector.AfterCall called for {0} with return value {1}.",
