@@ -1,3 +1,4 @@
+using System.Security;
 using System.Text;
 
 namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.MSCtx
@@ -51,9 +52,9 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.MSCtx
             StringBuilder sb = new StringBuilder();
             // The order is ID, PASSWORD, Domain. A null value formats as an empty element, e.g.
             // <wls:Domain></wls:Domain>.
-            sb.Append(string.Format(WLS_ID, Credential.User));
-            sb.Append(string.Format(WLS_PASSWORD, Credential.Password));
-            sb.Append(string.Format(WLS_DOMAIN, Credential.Domain));
+            sb.Append(string.Format(WLS_ID, SecurityElement.Escape(Credential.User)));
+            sb.Append(string.Format(WLS_PASSWORD, SecurityElement.Escape(Credential.Password)));
+            sb.Append(string.Format(WLS_DOMAIN, SecurityElement.Escape(Credential.Domain)));
 
             retdata.AuthDataXml = createAuthDataElement(Encoding.UTF8.GetBytes(sb.ToString()));
 
