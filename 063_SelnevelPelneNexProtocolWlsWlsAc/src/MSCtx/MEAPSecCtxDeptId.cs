@@ -1,3 +1,4 @@
+using System.Security;
 using System.Text;
 
 namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.MSCtx
@@ -53,16 +54,16 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.MSCtx
 
             // The user ID comes first, then the password, and the job owner, when present, comes
             // last.
-            sb.Append(string.Format(WLS_CPCAUserID, Credential.User));
-            sb.Append(string.Format(WLS_CPCAPassword, Credential.Password));
+            sb.Append(string.Format(WLS_CPCAUserID, SecurityElement.Escape(Credential.User)));
+            sb.Append(string.Format(WLS_CPCAPassword, SecurityElement.Escape(Credential.Password)));
 
             // Special requirement and only for MEAP StdeviceService
             DeptIdCredential deptIdCredential = Credential as DeptIdCredential;
             // The job owner element is written only when set. With the two-argument constructor it
             // stays null and the payload holds just the user ID and password.
-            if (null != deptIdCredential.CPCAJobOwner)
+            if (null != deptIdCredential && null != deptIdCredential.CPCAJobOwner)
             {
-                sb.Append(string.Format(WLS_CPCAJobOwnew, deptIdCredential.CPCAJobOwner));
+                sb.Append(string.Format(WLS_CPCAJobOwnew, SecurityElement.Escape(deptIdCredential.CPCAJobOwner)));
             }
 
             meapScDat.AuthDataXml = createAuthDataElement(Encoding.UTF8.GetBytes(sb.ToString()));
