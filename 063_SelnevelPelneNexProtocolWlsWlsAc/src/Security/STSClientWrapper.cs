@@ -128,8 +128,8 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Security
                         // Send Rst
                         System.Net.ServicePointManager.Expect100Continue = false;
                         // The handler is added to the process-wide ServicePointManager on every
-                        // call and is never removed, so it applies to all HTTPS traffic in the
-                        // process.
+                        // call and removed when the call ends. While it is present it applies to
+                        // all HTTPS traffic in the process.
                         System.Net.ServicePointManager.ServerCertificateValidationCallback += RemoteCertValidate;
                         using (OperationContextScope opcts = new OperationContextScope(stsClient.InnerChannel)) {
                             try {
@@ -240,6 +240,7 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Security
             }
             finally
             {
+                System.Net.ServicePointManager.ServerCertificateValidationCallback -= RemoteCertValidate;
                 // The context is closed before the messages and the client, whatever the outcome.
                 i_mpSecCtx.Close();
                 if (rstMsg != null) {
@@ -259,7 +260,8 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Security
                     resMsg = null;
                 }
                 if (stsClient != null) {
-                    stsClient.Close();
+                    if (stsClient.State == CommunicationState.Faulted) stsClient.Abort();
+                    else stsClient.Close();
                     stsClient = null;
                 }
             }
@@ -327,6 +329,7 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Security
             }
             finally
             {
+                System.Net.ServicePointManager.ServerCertificateValidationCallback -= RemoteCertValidate;
                 if (reqMsg != null)
                 {
                     reqMsg.Close();
@@ -401,6 +404,7 @@ namespace Selnevel.PelneNex.Protocol.Wls.WlsAccess.Security
             }
             finally
             {
+                System.Net.ServicePointManager.ServerCertificateValidationCallback -= RemoteCertValidate;
                 if (reqMsg != null)
                 {
                     reqMsg.Close();
