@@ -804,14 +804,14 @@ namespace Selnevel.PelneNex.Protocol.Wls.SspiInterface
                             ref obd, ref useBefore, ref ntlmData.m_useBefore);
                 }
 
-                // A status outside this list, such as a continue-needed code, is treated as having
-                // produced a token. After each call m_haveContext is true exactly when the result
-                // is not listed, so a listed error makes the next call start a fresh context.
-                if (!SEC_E_TABLE.Contains(result))
+                // A status that is not a failure code, such as a continue-needed code, is treated as
+                // having produced a token. After each call m_haveContext is true exactly when the result
+                // is not a failure, so a failure makes the next call start a fresh context.
+                if (!SEC_E_TABLE.Contains(result) && (result & 0x80000000) == 0)
                 {
                     ntlmData.m_haveContext = true;
                     // Reading the SecBuffer back from obd.pBuffers gives the actual token length
-                    // and address written by the call. A listed error leaves outBuffSize at its
+                    // and address written by the call. A failure leaves outBuffSize at its
                     // caller value, which is 0 from Authenticate.
                     SecBuffer outSecBuffer = (SecBuffer)Marshal.PtrToStructure(obd.pBuffers, typeof(SecBuffer));
 
