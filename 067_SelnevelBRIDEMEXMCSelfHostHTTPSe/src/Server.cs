@@ -48,6 +48,8 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
             }
             // add handle error attribute to filters
             config.Filters.Add(new AgentWebApiHandleErrorAttribute());
+            // store ServerConfiguration so that controllers can retrieve it from the request
+            config.Properties[KeyConfig] = m_config;
 
             s_logger.Info("selfhost https server started at {0}", i_addr);
             m_server = new System.Web.Http.SelfHost.HttpSelfHostServer(config);
