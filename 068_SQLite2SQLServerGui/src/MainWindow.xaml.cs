@@ -371,9 +371,9 @@ EXEC sp_addrolemember N'db_owner', N'localSystem';
                 // The default instance MSSQLSERVER is addressed as plain localhost, with no
                 // instance suffix.
                 if (instance.Equals("MSSQLSERVER", StringComparison.InvariantCultureIgnoreCase))
-                    ec = ExecuteProcess("sqlcmd", $"-S localhost -E -Q \"{sql}\"");
+                    ec = ExecuteProcess("sqlcmd", $"-S localhost -E -b -Q \"{sql}\"");
                 else
-                    ec = ExecuteProcess("sqlcmd", $"-S localhost\\{instance} -E -Q \"{sql}\"");
+                    ec = ExecuteProcess("sqlcmd", $"-S localhost\\{instance} -E -b -Q \"{sql}\"");
                 // Any nonzero sqlcmd exit code counts as failure.
                 if (ec != 0)
                     return false;
