@@ -185,6 +185,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Base.Agent.Batch
     {
       // Only Task units create children; the If and Else branches of each task are walked
       // recursively, so nested tasks also join m_children.
+      if (units == null)
+        return;
+
       foreach (var unit in units.Where(u => u.UnitType == BatchTaskUnitDto.BatchUnitType.Task).ToList())
       {
         var instance = RouterAPIFacade.GetTaskInstance(unit.TaskId);
