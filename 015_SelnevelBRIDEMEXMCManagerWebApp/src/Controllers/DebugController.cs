@@ -423,10 +423,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             Thread.Sleep(1000);
             var updater = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updater\\", "updater.exe");
             // The updater gets "--restart" or "--stop", taken from the dictionary key the caller
-            // validated. Output is redirected but never read, and the task waits for the updater
-            // to exit.
+            // validated. Output is redirected and drained asynchronously, and the task waits for
+            // the updater to exit.
             var process = new Process { StartInfo = new ProcessStartInfo(updater, " --" + action) { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, StandardOutputEncoding = System.Text.Encoding.UTF8, StandardErrorEncoding = System.Text.Encoding.UTF8, RedirectStandardOutput = true, RedirectStandardError = true } };
             process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.WaitForExit();
         }
 
