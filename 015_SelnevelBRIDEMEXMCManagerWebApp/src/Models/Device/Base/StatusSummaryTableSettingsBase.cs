@@ -147,7 +147,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
                 IPv4Address = x.Device.IPv4Address,
                 IPv6Address = x.Device.IPv6Address,
                 Hostname = x.Device.Hostname,
-                MacAddress = x.Device.PhysicalAddress.ToString(),
+                MacAddress = x.Device.PhysicalAddress?.ToString(),
 
                 PercentByFrequency = counterColumnTitles.Select(title =>
                 {
@@ -183,7 +183,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device.Base
                 IPv4Address = x.Device.IPv4Address,
                 IPv6Address = x.Device.IPv6Address,
                 Hostname = x.Device.Hostname,
-                MacAddress = x.Device.PhysicalAddress.ToString(),
+                MacAddress = x.Device.PhysicalAddress?.ToString(),
 
                 PercentByFrequency = counterColumnTitles.Select(title =>
                 {
