@@ -125,10 +125,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
             }
             catch (SoapException ex)
             {
-                // This assumes ex.Detail is not null. It is dereferenced here and again on the
-                // next line.
-                s_logger.Warn(ex.Detail.InnerText);
-                err.AddCommonError(SubtaskErrorStatus.Warn, SoapExceptionHandler.GetErrorMessage(ex.Detail.InnerText, "abm"));
+                s_logger.Warn(ex.Detail?.InnerText ?? ex.Message);
+                err.AddCommonError(SubtaskErrorStatus.Warn, SoapExceptionHandler.GetErrorMessage(ex.Detail?.InnerText, "abm"));
                 result = SubtaskResult.StatusCode.Failed;
             }
             catch (Exception ex)

@@ -208,7 +208,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationDistribute
             catch (SoapException ex)
             {
                 s_logger.Error(ex.Message);
-                s_logger.Error(ex.Detail.InnerText);
+                s_logger.Error(ex.Detail?.InnerText);
                 // The SOAP fault code name becomes the message and the SOAP message the error
                 // code.
                 ret.Message = ex.Code.Name;
@@ -333,7 +333,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationDistribute
             catch (SoapException ex)
             {
                 s_logger.Error(ex.Message);
-                s_logger.Error(ex.Detail.InnerText);
+                s_logger.Error(ex.Detail?.InnerText);
                 ret.Message = ex.Code.Name;
                 ret.ErrorCode = ex.Message;
                 return ret;

@@ -173,7 +173,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute
             catch (System.Web.Services.Protocols.SoapException se)
             {
                 s_logger.Error(se.Message);
-                s_logger.Error(se.Detail.InnerText);
+                s_logger.Error(se.Detail?.InnerText);
                 // A failed package install yields a single result carrying the licence's functions
                 // joined by commas, e.g. "A,B", as its name.
                 ret.Add(new UpdateLicenseResultDto() { IsSuccess = false, ApplicationId = string.Empty, ApplicationName = string.Join(",", lic.Functions.ToArray()), ErrorCode = se.Message, Message = se.Code.Name, LicenseFileId = lic.FileId });
@@ -221,7 +221,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.LicenseDistribute
             catch (System.Web.Services.Protocols.SoapException se)
             {
                 s_logger.Error(se.Message);
-                s_logger.Error(se.Detail.InnerText);
+                s_logger.Error(se.Detail?.InnerText);
                 ret = GenerateResultDto(Tuple.Create(false, lic.ApplicationId.ToString(), se.Code.Name, se.Message), lic);
             }
 

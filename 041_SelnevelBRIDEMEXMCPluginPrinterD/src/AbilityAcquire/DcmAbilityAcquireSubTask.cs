@@ -180,7 +180,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.AbilityAcquire
                 // as the message.
                 var subtaskResult = new SubtaskResultDTO();
 
-                subtaskResult.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, exc.Detail.InnerText);
+                subtaskResult.AddCommonError(SubtaskErrorStatus.DeviceCommunicationError, exc.Detail?.InnerText ?? exc.Message);
 
                 return MakeSubTaskResult(SubtaskResult.StatusCode.Failed, subtaskResult);
             }

@@ -215,13 +215,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.DscMonitor
             {
                 var soapEx = e as SoapException;
                 result.Status = DscMonitorLogStatus.SoapException;
-                result.SoapMessage = SoapExceptionHandler.GetErrorMessage(soapEx.Detail.InnerText, "dcm");
+                result.SoapMessage = SoapExceptionHandler.GetErrorMessage(soapEx.Detail?.InnerText, "dcm");
             }
             else if (e is AggregateException && e.InnerException is SoapException)
             {
                 var soapEx = e.InnerException as SoapException;
                 result.Status = DscMonitorLogStatus.SoapException;
-                result.SoapMessage = SoapExceptionHandler.GetErrorMessage(soapEx.Detail.InnerText, "dcm");
+                result.SoapMessage = SoapExceptionHandler.GetErrorMessage(soapEx.Detail?.InnerText, "dcm");
             }
             else if (e is MessageSecurityException && e.InnerException is WebException)
             {
