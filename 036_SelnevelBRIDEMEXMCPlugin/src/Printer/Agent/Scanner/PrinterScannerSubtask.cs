@@ -33,7 +33,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
         /// <returns>SubtaskResult.</returns>
         public override SubtaskResult Go(Subtask i_subtask)
         {
-
+            // Task and subtask ids are set before the device lookup, so the failure results
+            // below carry them too.
+            m_taskId = i_subtask.TaskId;
+            m_subTaskId = i_subtask.SubtaskId;
             try
             {
                 // Target must be a GUID string; a malformed one throws here and ends the subtask
@@ -54,10 +57,6 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
                 return MakeResult(SubtaskResult.StatusCode.Failed, SubtaskErrorStr.GetDeviceErrorStr);
             }
 
-            // Task and subtask ids are set only after the device lookup, so the failure results
-            // above carry null ids.
-            m_taskId = i_subtask.TaskId;
-            m_subTaskId = i_subtask.SubtaskId;
             s_logger.Info("start subtask: {0}", m_subTaskId);
             var settings = ((PrinterScannerTask)TaskBase).CommSettings;
             var ipAddress = m_device.GetAddress();
