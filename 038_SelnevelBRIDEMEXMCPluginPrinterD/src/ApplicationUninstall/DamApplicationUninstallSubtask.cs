@@ -269,12 +269,11 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationUninstall
         {
             Exception ex;
             var appTypes = new List<InstalledApplicationType>();
-            // appTypes is not cleared between attempts, so apps found before a failure stay in the
-            // list and can be added again on the next attempt.
             do
             {
                 try
                 {
+                    appTypes.Clear();
                     foreach (var installedApplicationDto in loginApps)
                     {
                         var temp = DisDevice.GetInstalledApp(installedApplicationDto.Id.ToString(), installedApplicationDto.Version);
