@@ -236,7 +236,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor
         {
             if (isIp)
             {
-                return device.IPv4Address.ToString();
+                return (device.IPv4Address ?? device.IPv6Address)?.ToString();
             }
             if (isHost && !String.IsNullOrEmpty(device.Hostname))
             {
