@@ -86,42 +86,50 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent.FirmwareUpdate
         {
             Task.Run(() =>
             {
-                var task = RouterAPIFacade.GetTaskInstance(Guid.Parse(TaskId));
-                var subtasks = RouterAPIFacade.GetSubtaskInstances(Guid.Parse(TaskId));
-
-                // Validate subtasks.
-                if (subtasks == null || subtasks.Count == 0)
+                try
                 {
-                    s_logger.Info("[" + TaskId + "] No subtasks for task.");
+                    var task = RouterAPIFacade.GetTaskInstance(Guid.Parse(TaskId));
+                    var subtasks = RouterAPIFacade.GetSubtaskInstances(Guid.Parse(TaskId));
+
+                    // Validate subtasks.
+                    if (subtasks == null || subtasks.Count == 0)
+                    {
+                        s_logger.Info("[" + TaskId + "] No subtasks for task.");
+                        EndTask();
+                        return;
+                    }
+
+                    // With target time zones, each subtask gets a UTC start time from its device's
+                    // zone. Subtasks whose device is unknown are dropped, so the queue can hold fewer
+                    // items than subtasks.
+                    m_unprocessedSubtasks = task.UseTargetTZ ? 
+                        new SubtaskPreQueueInOrderTime(CreateSubtasksWithExecUtcTime(subtasks, task.LocalDate)) :
+                        new SubtaskPreQueue(subtasks);
+                    // The counter starts from the queue, not the subtask list. Every path that
+                    // finishes a device decrements it: the stop drain, the update callback, cancel and
+                    // OnSubtaskEnd.
+                    m_unprocessedDevicesCount = m_unprocessedSubtasks.Count;
+
+                    SetSchema();
+                    SetLCdsAddresses();
+                    if (IsHttps)
+                    {
+                        DeviceCertificate = (new AgentAPIController()).GetCetificateForDevice();
+                    }
+                    CommSettings = DefaultSettings.GetDefaultCommSettings();
+
+                    m_updater = new FirmwareUpdater(LcdsAddrs, LcdsProxyAddrs, IsHttps, DistributeCert, DowngradeToHttp, DeviceCertificate, CommSettings);
+
+                    SetUpdateTimer();
+
+                    // start the end monitor.
+                    m_endMonitor.Start();
+                }
+                catch (Exception ex)
+                {
+                    s_logger.Error(ex, "[" + TaskId + "] Start failed.");
                     EndTask();
-                    return;
                 }
-
-                // With target time zones, each subtask gets a UTC start time from its device's
-                // zone. Subtasks whose device is unknown are dropped, so the queue can hold fewer
-                // items than subtasks.
-                m_unprocessedSubtasks = task.UseTargetTZ ? 
-                    new SubtaskPreQueueInOrderTime(CreateSubtasksWithExecUtcTime(subtasks, task.LocalDate)) :
-                    new SubtaskPreQueue(subtasks);
-                // The counter starts from the queue, not the subtask list. Every path that
-                // finishes a device decrements it: the stop drain, the update callback, cancel and
-                // OnSubtaskEnd.
-                m_unprocessedDevicesCount = m_unprocessedSubtasks.Count;
-
-                SetSchema();
-                SetLCdsAddresses();
-                if (IsHttps)
-                {
-                    DeviceCertificate = (new AgentAPIController()).GetCetificateForDevice();
-                }
-                CommSettings = DefaultSettings.GetDefaultCommSettings();
-
-                m_updater = new FirmwareUpdater(LcdsAddrs, LcdsProxyAddrs, IsHttps, DistributeCert, DowngradeToHttp, DeviceCertificate, CommSettings);
-
-                SetUpdateTimer();
-
-                // start the end monitor.
-                m_endMonitor.Start();
             });
         }
 
