@@ -106,7 +106,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard.PrinterCou
             List<IEnumerable<DeviceCounterSummaryByFreqency>> counters,
             int year)
         {
-            var ci = new CultureInfo(Language);
+            var ci = new CultureInfo(Language ?? "");
             var months = Enumerable.Range(1, 12)
                 .Select(m => (new DateTime(2000, m, 1)).ToString("MMMM", ci))
                 .ToArray();

@@ -432,7 +432,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Controllers
         public PrinterUiNotificationRule DuplicateNotificationRule(Guid id)
         {
             GetNotificationRule(id);
-            var lang = Request.Headers.AcceptLanguage.First().Value;
+            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value;
             using (var manager = new NotificationRuleProvider())
             {
                 return PrinterUiNotificationRule.CreateFrom(manager.DuplicateNotification(id
@@ -461,7 +461,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Controllers
         {
             if (category == "PrinterStatusMonitor")
             {
-                var lang = Request.Headers.AcceptLanguage.First().Value;
+                var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value;
                 return PrinterNotifyRulesConditionSettings.Get(key => L10N.X("printer", key, lang), lang);
             }
             throw new McWebApiException(HttpStatusCode.NotFound, "Failed to get condition settings.");
