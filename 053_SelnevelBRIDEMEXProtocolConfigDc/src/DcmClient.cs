@@ -273,7 +273,11 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Dcm {
 		protected virtual void Dispose(bool disposing) {
 			// Setting Service to null makes a second Dispose a no-op.
 			if(disposing && this.Service != null) {
-				this.Service.Close();
+				try {
+					this.Service.Close();
+				} catch(Exception) {
+					this.Service.Abort();
+				}
 				this.Service = null;
 			}
 		}

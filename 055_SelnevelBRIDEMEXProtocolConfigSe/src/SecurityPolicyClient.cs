@@ -82,7 +82,14 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.SecurityPolicy
     {
       if (this.Service != null)
       {
-        this.Service.Close();
+        try
+        {
+          this.Service.Close();
+        }
+        catch (Exception)
+        {
+          this.Service.Abort();
+        }
         this.Service = null;
       }
     }
