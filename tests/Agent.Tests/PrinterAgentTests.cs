@@ -157,8 +157,10 @@ namespace Agent.Tests
 		{
 			using (var printer = new CpcaPrinter())
 			{
-				// Counters 101 to 800, all 0 (no counter made of them falls below 0) but 101 and 102 (the life count and its bound) and 800.
-				printer.SetList(101u, 1088, Enumerable.Range(101, 700).Select(i => CpcaPrinter.BigEndian((uint)i, 4).Concat(CpcaPrinter.BigEndian(i < 103 || i == 800 ? (uint)i * 1000 : 0, 4)).ToArray()));
+				// Counters 101 to 800, all 0 but 101 and 102 (the life count and its bound), 800, and 201, 203, 229 and 232
+				// (none of the counters made of them falls below 0; with 230 at 0, C26 falls back to 232 minus 229).
+				var values = new Dictionary<int, uint> { [101] = 101000, [102] = 102000, [201] = 10000, [203] = 4000, [229] = 2000, [232] = 5000, [800] = 800000 };
+				printer.SetList(101u, 1088, Enumerable.Range(101, 700).Select(i => CpcaPrinter.BigEndian((uint)i, 4).Concat(CpcaPrinter.BigEndian(values.TryGetValue(i, out var value) ? value : 0, 4)).ToArray()));
 				int port = CpcaPacket.UdpPort;
 				CpcaPacket.UdpPort = printer.UdpPort;
 				Manager.Printer.Manufacturer = "Selnevel";
@@ -168,6 +170,7 @@ namespace Agent.Tests
 
 					var counter = JsonConvert.DeserializeObject<DeviceCounterDto>(Manager.Next("Counter", 90).Result);
 					Assert.Equal(101000L, counter.Counts["C00"]);
+					Assert.Equal(3000L, counter.Counts["C26"]);
 					var extra = JsonConvert.DeserializeObject<Dictionary<uint, uint>>(counter.ExtraJson);
 					// All but the 25 the counters are made of, up to the last reply's.
 					Assert.Equal(675, extra.Count);
