@@ -43,9 +43,9 @@ namespace ManagerService.Tests
 			return m_manager.Send(HttpMethod.Post, "api/v1/storages/" + i_path, null, m_manager.Cookie, r => r.Content = upload);
 		}
 
-		/// <summary>The path names the backup and its password: a wrong one is refused; the view shows the backup without the password.</summary>
+		/// <summary>The path names the backup and its password: a wrong one is refused; the view and the list show the backup without the password.</summary>
 		[Fact]
-		public void EncryptedConfigurationBackupIsRefusedWithAWrongPasswordAndViewedWithoutIt()
+		public void EncryptedConfigurationBackupIsRefusedWithAWrongPasswordAndViewedAndListedWithoutIt()
 		{
 			byte[] dcm = DcmTestData.EncryptedDcm("s3cret", "address_book_settings");
 			Assert.Equal(HttpStatusCode.BadRequest, Upload("office/wrong?action=DcmData", dcm, "office.dcm").StatusCode);
@@ -54,6 +54,9 @@ namespace ManagerService.Tests
 			var view = m_manager.Json(HttpMethod.Get, "api/v1/plugin/dcm/data/manage/dcmdata/" + (string)stored["dcmId"]);
 			Assert.Equal("office", (string)view["name"]);
 			Assert.Null(view["password"]);
+			var listed = m_manager.Json(HttpMethod.Get, "api/v1/plugin/dcm/data/manage/dcmdata").Single(d => (string)d["dcmId"] == (string)stored["dcmId"]);
+			Assert.Equal("office", (string)listed["name"]);
+			Assert.Null(listed["password"]);
 		}
 
 		[Fact]
