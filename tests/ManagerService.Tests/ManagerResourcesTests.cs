@@ -68,7 +68,8 @@ namespace ManagerService.Tests
 			Assert.Equal("Firmware", (string)plugins.Last()["displayName"]);
 		}
 
-		/// <summary>The built-in UsageLogger task (due since its shipped date) runs at the scheduler's first tick and is booked for its next day.</summary>
+		/// <summary>The built-in UsageLogger task (due since its shipped date) runs at the scheduler's first tick and is booked for its next day;
+		/// the tasks panel shows it also to a client that sends no Accept-Language.</summary>
 		[Fact]
 		public void BuiltInUsageTaskWritesItsLogFileAndStandsPlannedInTheTasksPanel()
 		{
@@ -79,6 +80,8 @@ namespace ManagerService.Tests
 
 			var planned = JArray.Parse((string)English(HttpMethod.Post, "api/v1/dashboards/dashboard/data", new { dataClassNamePrefix = "TasksPanel", settings = "{}" }));
 			Assert.Equal("Waiting", (string)planned.Single(t => (string)t["ownerClass"] == "UsageLogger")["status"]);
+			var noLanguage = JArray.Parse((string)m_manager.Json(HttpMethod.Post, "api/v1/dashboards/dashboard/data", new { dataClassNamePrefix = "TasksPanel", settings = "{}" }));
+			Assert.Contains(noLanguage, t => (string)t["ownerClass"] == "UsageLogger");
 		}
 
 		/// <summary>The CSV a report task of the kind i_kind mails with i_settings (its settings as a user gives them).</summary>
