@@ -137,10 +137,14 @@ namespace ManagerService.Tests
 			m_manager = i_manager;
 		}
 
+		/// <summary>A sign-in is refused with a wrong password, and with the right one when the returnUrl leads to another host; sign-out ends the session.</summary>
 		[Fact]
-		public void SignInRefusesAWrongPasswordAndSignOutEndsTheSession()
+		public void SignInRefusesAWrongPasswordOrAForeignReturnUrlAndSignOutEndsTheSession()
 		{
 			Assert.Null(m_manager.SignIn("wrong"));
+			var foreign = m_manager.Send(HttpMethod.Post, "api/v1/accounts/validate", new { username = "Administrator", password = ManagerFixture.Password, returnUrl = "//other.example/" });
+			Assert.Equal(HttpStatusCode.BadRequest, foreign.StatusCode);
+			Assert.DoesNotContain("other.example", foreign.Content.ReadAsStringAsync().Result);
 			Assert.Equal(HttpStatusCode.Unauthorized, m_manager.Send(HttpMethod.Get, "api/v1/accounts").StatusCode);
 			Assert.Equal(HttpStatusCode.Found, m_manager.Send(HttpMethod.Get, "", i_cookie: null).StatusCode);
 
