@@ -92,6 +92,16 @@ namespace Manager.Tests
 			}
 		}
 
+		/// <summary>A tab-delimited CSV file (the delimiter found from its header) imports its addresses.</summary>
+		[Fact]
+		public void AddressesAreImportedFromATabDelimitedCsv()
+		{
+			var csv = "AddressId\tAddressType\tName\tFurigana\tAccessCode\tProtocol\tMailAddress\tEnablePartial\n"
+				+ "\tEmail\tAlice\t\t\tsmtp\talice@example.com\tfalse\n\tEmail\tBob\t\t\tsmtp\tbob@example.com\tfalse\n";
+			var imported = new EmailCsvImporter<EmailAddress, CsvEmailAddressMap>().Import(new MemoryStream(Encoding.UTF8.GetBytes(csv)), new List<string> { ",", "\t" });
+			Assert.Equal(new[] { "Alice alice@example.com", "Bob bob@example.com" }, imported.Select(a => a.Name + " " + a.MailAddress));
+		}
+
 		/// <summary>The addresses of the Email sheet of an address list workbook.</summary>
 		[Fact]
 		public void AddressesAreImportedFromAnXlsxWorkbook()
