@@ -62,21 +62,31 @@ namespace Manager.Tests
 		}
 
 		/// <summary>
-		/// api/v1/tables/CounterByDeviceAndFrequency/Printer/Daily/C00/{all}: the user's printer (in his region) with the day's pages.
+		/// api/v1/tables/CounterByDeviceAndFrequency/Printer/Daily/C00/{all}: the user's printers (in his region) with the day's pages,
+		/// one of them with no MAC address.
 		/// </summary>
 		[Fact]
 		public void CounterByDeviceTableListsThePrintersDailyCounterInTheUsersRegion()
 		{
 			var user = "counters-" + Guid.NewGuid().ToString("N");
 			var id = PrinterPluginTests.AddPrinter("SNT046", "127.0.46.10");
+			var noMac = PrinterPluginTests.NewPrinter("SNT046-2", "127.0.46.11");
+			noMac.PhysicalAddress = null;
+			NodeProvider.AddOrUpdateConcreteDevices("Printer", JsonConvert.SerializeObject(new[] { noMac }));
+			Guid noMacId;
+			using (var node = new NodeProvider())
+				noMacId = node.GetDevices().Single(d => d.SerialNumber == noMac.SerialNumber).DeviceId;
 			Seed.RegionAndUser("counter floor", "127.0.46", user);
 			var today = DateTime.Now.Date;
-			foreach (var (at, total) in new[] { (today.AddMinutes(1), 500L), (today.AddMinutes(2), 560L) })
-				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(
+			foreach (var (device, at, total) in new[] { (id, today.AddMinutes(1), 500L), (id, today.AddMinutes(2), 560L),
+				(noMacId, today.AddMinutes(1), 100L), (noMacId, today.AddMinutes(2), 110L) })
+				TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = device, Hooker = "Counter", Result = JsonConvert.SerializeObject(
 					new DeviceCounterDto { Reducer = "Printer", AtUtc = at.ToUniversalTime(), AtLocal = at, Counts = new Dictionary<string, long> { { "C00", total } } }) });
 
-			var rows = Controller(user).GetTableQueryResult("CounterByDeviceAndFrequency", new Query(), "Printer/Daily/C00/" + Guid.Empty).Data.Cast<CounterByDeviceAndFrequency>();
-			Assert.Equal(60L, Assert.Single(rows).Counters.First());
+			var rows = Controller(user).GetTableQueryResult("CounterByDeviceAndFrequency", new Query(), "Printer/Daily/C00/" + Guid.Empty).Data.Cast<CounterByDeviceAndFrequency>().ToList();
+			Assert.Equal(2, rows.Count);
+			Assert.Equal(60L, rows.Single(r => r.MacAddress != null).Counters.First());
+			Assert.Equal(10L, rows.Single(r => r.MacAddress == null).Counters.First());
 		}
 
 		/// <summary>
