@@ -33,7 +33,7 @@ namespace Stubs.AbmDevice
         /// </summary>
         private readonly List<string> m_jobs = new List<string>();
 
-        /// <param name="i_port">The port the device serves on (80, where 057's SwaClientFactory sends plain HTTP), or 0 for a free one.</param>
+        /// <param name="i_port">The port the device serves on (80, where Selnevel.BRIDEMEX.Protocol.Config.Swa's SwaClientFactory sends plain HTTP), or 0 for a free one.</param>
         /// <param name="i_host">The loopback address the device serves on.</param>
         public AbmDeviceService(int i_port = 0, string i_host = "127.0.0.1") : base(i_port, i_host, "active/ImportAddressBook/", "active/ExportAddressBook/")
         {

@@ -7,7 +7,7 @@
 // importDataA keeps the DCM file of its SwA attachment with its password (Imports) and opens a job.
 // Once the device holds settings (Settings, Files), an export is its dcm.xml and files as the device
 // archive (tgz encrypted with AES-GCM under a PBKDF2 key of the export password, MANIFEST.MF, zip;
-// written with 042's DCM classes; the bare tgz when the request names no COMPRESSION_CRYPT option),
+// written with Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons's DCM classes; the bare tgz when the request names no COMPRESSION_CRYPT option),
 // and an import that opens with its password replaces them. dcm.xml is an XPT device's: the root in
 // the DCM namespace, dcm_settings with the encrypted export password and the job's supported commands
 // as target_groups, the settings, and, when the job names security_policy_settings, the security

@@ -1,5 +1,5 @@
 // Stand-in for a printer's firmware update client (a real printer is not rebuilt): on 127.0.0.1 at a free port (or as given) it
-// answers the SOAP 1.1 updateRequest of 045's FirmwareUpdater (app setting CdsDeviceUrl = <Url>active/cds). With the
+// answers the SOAP 1.1 updateRequest of Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Agent's FirmwareUpdater (app setting CdsDeviceUrl = <Url>active/cds). With the
 // L-CDS URL it got (the Agent's relay) it posts its firmware (postVersionInfo), asks its delivery (getDeliveryInfo) and
 // answers the result code and delivery id; then it confirms the reservation, asks the download info, downloads the
 // files and posts download end, update start and update end with the versions it downloaded.

@@ -1,4 +1,4 @@
-// Stand-in for the NSspi library (a .NET wrapper of Windows SSPI, which no registry serves): the members that 015's
+// Stand-in for the NSspi library (a .NET wrapper of Windows SSPI, which no registry serves): the members that Selnevel.BRIDEMEX.MC.Manager.WebApp's
 // Iwa (integrated Windows sign-in) calls. There is no SSPI security package here, so a server credential can't be had
 // and the Negotiate handshake answers Unsupported, as Iwa's Negotiator reports a credential it can't create.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the Windows firewall's COM type library (NetFwTypeLib), which no registry serves:
-// the interfaces and enums that 067's Registerer uses. There is no Windows firewall here.
+// the interfaces and enums that Selnevel.BRIDEMEX.MC.SelfHostHTTPServer's Registerer uses. There is no Windows firewall here.
 using System.Collections;
 
 namespace NetFwTypeLib

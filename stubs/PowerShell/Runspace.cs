@@ -1,5 +1,5 @@
 // Stand-in for PowerShell's hosting API (System.Management.Automation), which no registry serves
-// for .NET Framework under Mono. The runspace understands the one cmdlet that 031 mkcert runs,
+// for .NET Framework under Mono. The runspace understands the one cmdlet that mkcert runs,
 // New-SelfSignedCertificate: it makes the self-signed certificate with Mono.Security and adds it
 // to the store named by -CertStoreLocation. Mono's certificates can't carry a friendly name, so
 // -FriendlyName is not kept.

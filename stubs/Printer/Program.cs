@@ -33,9 +33,9 @@ namespace Stubs.Printer
     public static class Program
     {
         private const int DEVICE_PORT = 80;
-        // canWebServiceInfo (056 WebServiceInfo): state, name and location of each web service.
+        // canWebServiceInfo (Selnevel.BRIDEMEX.Protocol.Config.ServiceConfig WebServiceInfo): state, name and location of each web service.
         private const string WEB_SERVICE_TABLE = ".1.3.6.1.4.1.1602.1.3.3.1.20.3.1";
-        // CPCA: the colour service and its ICC profile class (008); the supervisor, its file boxes and PDL files (016).
+        // CPCA: the colour service and its ICC profile class (Selnevel.BRIDEMEX.ColorManager); the supervisor, its file boxes and PDL files (Selnevel.BRIDEMEX.FontManager).
         private const uint COLOR_SERVICE = 2023;
         private const ushort ICC_CLASS = 1019;
         private const uint SUPERVISOR = 101;

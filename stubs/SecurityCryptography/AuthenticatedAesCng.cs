@@ -1,6 +1,6 @@
 // Stand-in for AuthenticatedAesCng, CngChainingMode and IAuthenticatedCryptoTransform of the
 // third-party CNG library "Security.Cryptography" (no registry serves it). Only the members that
-// 042's DcmEncryption calls; AES-GCM itself is done by BouncyCastle's GcmBlockCipher.
+// Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons's DcmEncryption calls; AES-GCM itself is done by BouncyCastle's GcmBlockCipher.
 using System;
 using System.IO;
 using System.Security.Cryptography;

@@ -1,4 +1,4 @@
-// Stand-in for the members of System.ServiceProcess.ServiceController that 007 ChangeHttpsCertificate
+// Stand-in for the members of System.ServiceProcess.ServiceController that ChangeHttpsCertificate
 // calls (Mono's GetServices throws NotImplementedException). This machine has no Windows services:
 // GetServices lists none, so no controller is ever made and the tool reports its failed restart.
 namespace System.ServiceProcess

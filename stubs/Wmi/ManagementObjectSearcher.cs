@@ -1,7 +1,7 @@
 // Stand-in for WMI (System.Management), which Mono leaves unimplemented: answers the
-// "SELECT * FROM Win32_..." queries of 017 InformationCollection from what this machine shows
+// "SELECT * FROM Win32_..." queries of InformationCollection from what this machine shows
 // (/proc, DriveInfo, Environment). There are no Windows services or hotfixes here, so those
-// classes answer no objects, and a method on a Win32_Service object (029's ChangeStartMode of the
+// classes answer no objects, and a method on a Win32_Service object (Selnevel.BRIDEMEX.MC.Installer's ChangeStartMode of the
 // agent service) answers WMI's "not supported" (ReturnValue 1).
 using System.Collections;
 using System.Collections.Generic;

@@ -68,7 +68,7 @@ namespace Agent.Tests
         private static readonly IDictionary<ushort, Type> s_operations = CpcaPacketFactory.CreatePacketFactoryDictionary(
             new ushort[] { 102, 105, 49 }, new[] { typeof(CpcaGet2), typeof(CpcaSet2), typeof(CpcaAcquireResource) });
 
-        // 008's ResourceArea.Delete takes a missing reply as null.
+        // Selnevel.BRIDEMEX.ColorManager's ResourceArea.Delete takes a missing reply as null.
         [Fact]
         public void SilentPrinterGivesNoResponse()
         {

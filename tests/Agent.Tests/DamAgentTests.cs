@@ -17,7 +17,7 @@ using Xunit;
 namespace Agent.Tests
 {
 	/// <summary>
-	/// 038's device-application subtasks run as the task engine runs them (SubtaskFactory by name, the owning
+	/// Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent's device-application subtasks run as the task engine runs them (SubtaskFactory by name, the owning
 	/// task as TaskBase, the router answering the Manager's device and task API) against the DIS stand-in printer.
 	/// </summary>
 	public sealed class DamAgentTests : IDisposable

@@ -24,7 +24,7 @@ using Xunit;
 namespace Agent.Tests
 {
 	/// <summary>
-	/// 041's DCM subtasks run as the task engine runs them (SubtaskFactory by name, the owning task as
+	/// Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent's DCM subtasks run as the task engine runs them (SubtaskFactory by name, the owning task as
 	/// TaskBase, the router answering the Manager's device API) against snmpd and the SDS stand-in.
 	/// </summary>
 	public sealed class DcmAgentTests : IDisposable

@@ -21,7 +21,7 @@ using Selnevel.PelneNex.Protocol.Cpca.Packet;
 using Stubs.CpcaPrinter;
 using Xunit;
 
-// The SNMP port of 060 is one static setting, and each fixture starts its own snmpd.
+// The SNMP port of Selnevel.PelneNex.Protocol.Snmp is one static setting, and each fixture starts its own snmpd.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Agent.Tests

@@ -8,8 +8,8 @@ using Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF;
 using Stubs.AbmDevice;
 using Xunit;
 
-// Address-book import and export through 052's SOAP clients against the stand-in device service.
-// The binding is 057's SwA encoder over HTTP, as 052's AbmClient builds it.
+// Address-book import and export through Selnevel.BRIDEMEX.Protocol.Config.Abm's SOAP clients against the stand-in device service.
+// The binding is Selnevel.BRIDEMEX.Protocol.Config.Swa's SwA encoder over HTTP, as Selnevel.BRIDEMEX.Protocol.Config.Abm's AbmClient builds it.
 public class AbmSoapTests
 {
     private static readonly Binding s_binding = new CustomBinding(

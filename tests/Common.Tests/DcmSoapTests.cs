@@ -8,7 +8,7 @@ using Xunit;
 
 public class DcmSoapTests
 {
-    // 053's generated client over 057's SwA encoder, as DcmClient builds it (calls inside an OperationContextScope).
+    // Selnevel.BRIDEMEX.Protocol.Config.Dcm's generated client over Selnevel.BRIDEMEX.Protocol.Config.Swa's SwA encoder, as DcmClient builds it (calls inside an OperationContextScope).
     private static DCMPortClient Client(string i_url)
     {
         return new DCMPortClient(new CustomBinding(new SwaEncodingBindingElement(), new HttpTransportBindingElement()), new EndpointAddress(i_url));

@@ -3,7 +3,7 @@ using Selnevel.BRIDEMEX.Protocol.Config.Sds.Proxy;
 using Stubs.AbmDevice;
 using Xunit;
 
-// Service lookup through 054's SDS inquiry client against the stand-in service directory: the two
+// Service lookup through Selnevel.BRIDEMEX.Protocol.Config.Sds's SDS inquiry client against the stand-in service directory: the two
 // calls SdsClient makes (find_service by name, then get_serviceDetail by key).
 public class SdsSoapTests
 {

@@ -33,7 +33,7 @@ namespace Common.Tests
         }
 
         // SLP: an attribute request of SlpUa, sent unicast to a responder on 127.0.0.1:427 that answers
-        // with an AttrRply built from 059's own header and helper classes.
+        // with an AttrRply built from Selnevel.PelneNex.Protocol's own header and helper classes.
         [Fact]
         public async Task SlpUaAttrRqstReadsAttributeReply()
         {

@@ -35,8 +35,8 @@ namespace Manager.Tests
 	public class CdsServiceTests
 	{
 		/// <summary>
-		/// 006's SOAP service hosted by the Manager's own SelfHost (015) on a free port of the SiteAddress (127.0.0.2):
-		/// the WSDL, testCommunication through 046's LCdsClient on /ws/basic/, and a SOAP 1.2 request without an action
+		/// Selnevel.BRIDEMEX.MC.CdsService's SOAP service hosted by the Manager's own SelfHost (Selnevel.BRIDEMEX.MC.Manager.WebApp) on a free port of the SiteAddress (127.0.0.2):
+		/// the WSDL, testCommunication through Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds's LCdsClient on /ws/basic/, and a SOAP 1.2 request without an action
 		/// on /ws/secure/, which is dispatched by its body element.
 		/// </summary>
 		[Fact]
@@ -73,7 +73,7 @@ namespace Manager.Tests
 	public class CdsServiceOperationTests
 	{
 		/// <summary>
-		/// Called as WCF dispatches it: 046's client reads the devices of the reply but not its result code (its
+		/// Called as WCF dispatches it: Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.LCds's client reads the devices of the reply but not its result code (its
 		/// deviceVersionInfoResponseType has status and errorCode in place of result).
 		/// </summary>
 		[Fact]

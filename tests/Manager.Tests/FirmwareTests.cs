@@ -43,7 +43,7 @@ namespace Manager.Tests
 		});
 
 		/// <summary>
-		/// The firmware update as the device stand-in runs it against the SOAP service (006): it reports its version, asks
+		/// The firmware update as the device stand-in runs it against the SOAP service (Selnevel.BRIDEMEX.MC.CdsService): it reports its version, asks
 		/// for its delivery info, confirms it, asks for the download info, posts download end, update start and update end; the delivery ends Complete.
 		/// </summary>
 		private static readonly Lazy<long> Updated = new Lazy<long>(() =>
@@ -75,7 +75,7 @@ namespace Manager.Tests
 		});
 
 		/// <summary>
-		/// The firmware update task's Agent half polls the delivery's state through the task config (047's configer, found by
+		/// The firmware update task's Agent half polls the delivery's state through the task config (Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager's configer, found by
 		/// TaskControl under "FirmwareUpdate"): it sees the device's update Complete.
 		/// </summary>
 		[Fact]

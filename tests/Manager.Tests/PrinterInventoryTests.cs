@@ -11,7 +11,7 @@ namespace Manager.Tests
 	public class PrinterInventoryTests
 	{
 		/// <summary>
-		/// The attribute update the Manager sends when a device's name or location changed on it (015's Helper; no route of
+		/// The attribute update the Manager sends when a device's name or location changed on it (Selnevel.BRIDEMEX.MC.Manager.WebApp's Helper; no route of
 		/// the parts calls it): a one-time DeviceAttributeUpdate task with a subtask for the printer and "Task Start" for its agent.
 		/// </summary>
 		[Fact]

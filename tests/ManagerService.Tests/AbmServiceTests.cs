@@ -28,7 +28,7 @@ namespace ManagerService.Tests
 {
 	/// <summary>
 	/// The Manager and the Agent of ManagerAgentFixture; the stand-in printer's snmpd lists the address-book services
-	/// (canWebServiceInfo rows), which stubs/AbmDevice answers on 127.0.0.1:80 (057's client sends plain HTTP to port 80).
+	/// (canWebServiceInfo rows), which stubs/AbmDevice answers on 127.0.0.1:80 (Selnevel.BRIDEMEX.Protocol.Config.Swa's client sends plain HTTP to port 80).
 	/// Discovery from the Manager finds the printer, and the Manager has the Agent check its address-book ability.
 	/// </summary>
 	public sealed class AbmServiceFixture : IDisposable

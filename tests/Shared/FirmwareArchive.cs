@@ -6,7 +6,7 @@ namespace Tests.Shared
 	public static class FirmwareArchive
 	{
 		/// <summary>
-		/// A firmware archive as 047 reads it: a rule file (format 1.0) naming the base set folders of the target and a past
+		/// A firmware archive as Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager reads it: a rule file (format 1.0) naming the base set folders of the target and a past
 		/// version, each with its version file and firmware file.
 		/// </summary>
 		public static string Make(string folder, string SetId, string PastSetId)

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tools.Tests
 {
 	/// <summary>
-	/// SQLite2SQLServerGui's copy (what its ProgressBar window runs), from a SQLite database made by 019's
+	/// SQLite2SQLServerGui's copy (what its ProgressBar window runs), from a SQLite database made by Selnevel.BRIDEMEX.MC.Commons's
 	/// Migration into a second SQLite database: SQL Server doesn't run here. Dbdefs come from "DbDefPath".
 	/// </summary>
 	public class SqlCopyTests
