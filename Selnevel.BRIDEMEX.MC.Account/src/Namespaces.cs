@@ -1,3 +1,3 @@
 // Namespace that a file of the Manager imports (using) but whose types none of the built files use:
-// Account.BRIDEMEXData (Node's DbAccessor.2.cs).
+// Account.BRIDEMEXData (Node's DbAccessor.GroupMembers.cs).
 namespace Selnevel.BRIDEMEX.MC.Account.BRIDEMEXData { }
