@@ -59,7 +59,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService
         }
 
         /// <summary>
-        /// 情報（ファームウェア配送情報）のエラーかの確認(Bug 20643での変更を反映)
+        /// 情報（ファームウェア配送情報）のエラーかの確認
         /// </summary>
         /// <param name="i_response"></param>
         public static bool IsNoFirmInfoError(this responseType i_response)
@@ -140,7 +140,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService
         }
 
         /// <summary>
-        /// ファーム情報不正時のエラー応答作成 (Bug 20643での変更を反映)
+        /// ファーム情報不正時のエラー応答作成
         /// </summary>
         /// <param name="i_response"></param>
         /// <param name="i_soapMethodType"></param>
@@ -204,7 +204,7 @@ namespace Selnevel.BRIDEMEX.MC.CdsService
         }
 
         /// <summary>
-        /// 情報（ファームウェア配送情報）のエラー応答作成 (Bug 20643での変更を反映)
+        /// 情報（ファームウェア配送情報）のエラー応答作成
         /// </summary>
         /// <param name="i_response"></param>
         /// <param name="i_soapMethodType"></param>

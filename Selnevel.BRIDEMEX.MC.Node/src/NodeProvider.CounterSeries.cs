@@ -28,7 +28,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // memory on the loaded rows. Reverse flips the order the store returns, and the window
             // start and end are handed on to each converted line.
             return (from entity in db.GetDeviceStatusLines(deviceId, start, end)
-                    /* Bug #2432: In some case, network error, etc, DB see EndDate is NULL.
+                    /* In some case, network error, etc, DB see EndDate is NULL.
                      * We decided that repair DateEnd = NOW.
                     */
                     .ToList()

@@ -44,14 +44,14 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.WS
         {
             LogParameter();
 
-            //zPRT-BRIDEMEX-00000009 機番のチェック Start
+            //機番のチェック Start
             responseType response = WsCommonUtil.CheckSerialNumber(s_soapMethodType, m_serialNumber);
             if (!response.IsSucceed())
             {
                 m_logger.Error("{0:X}:stop:InvalidSerialNumber", response.resultCode);
                 return CreateResponse(response);
             }
-            //zPRT-BRIDEMEX-00000009 機番のチェック End
+            //機番のチェック End
 
             return CreateResponse(WsCommonUtil.RunMainProcess(MainProcess, s_soapMethodType, "GetFirmDownloadInfo").PressTimeStamp());
         }

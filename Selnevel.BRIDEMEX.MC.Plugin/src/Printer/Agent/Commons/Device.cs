@@ -229,8 +229,6 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
             return GetPrinter(target, new List<SnmpParameters> { i_snmpParam }, i_privateMibSettings);
         }
 
-        // UR SC: MC_INT-FRM-MA-130
-        // UR SC: MC_INT-FRM-MA-140
         public static ICollection<DeviceAuthInfo> ConfirmCredentials(IPAddress ipAddress, ICollection<SnmpParameters> snmpParams)
         {
             // Returns null when no supplied SNMP parameters work. That differs from an empty
