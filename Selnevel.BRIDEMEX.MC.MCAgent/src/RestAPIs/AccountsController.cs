@@ -37,7 +37,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs
         /// <summary>
         /// One pooled client, so concurrent sign-ins wait on each other.
         /// </summary>
-        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(1, () => new MaHttpClient());
+        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(ClientPoolSize, () => new MaHttpClient());
         private const int ClientPoolSize = 1;
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.RestAPIs
         private const string APIPath = RestAPIVersion + "agentnotifications/";
 
         private static Guid s_agentId;
-        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(1, () => new MaHttpClient());
+        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(ClientPoolSize, () => new MaHttpClient());
         private const int ClientPoolSize = 1;
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.StorageAPI
         /// <summary>
         /// Three pooled clients limit how many downloads run at once.
         /// </summary>
-        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(3, () => new MaHttpClient());
+        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(ClientPoolSize, () => new MaHttpClient());
         private const int ClientPoolSize = 3;
 
         private const string DownloadFolderPath = @"app_data\downloads\";

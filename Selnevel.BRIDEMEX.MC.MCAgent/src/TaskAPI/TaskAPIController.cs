@@ -21,10 +21,9 @@ namespace Selnevel.BRIDEMEX.MC.MCAgent.TaskAPI
         private const string APIPath = RestAPIVersion + "tasks/";
 
         /// <summary>
-        /// Pool of ten shared clients. ClientPoolSize repeats the count but is not read by the
-        /// pool.
+        /// Pool of ten shared clients.
         /// </summary>
-        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(10, () => new MaHttpClient());
+        private static readonly Pool<MaHttpClient> s_clientPool = new Pool<MaHttpClient>(ClientPoolSize, () => new MaHttpClient());
         private const int ClientPoolSize = 10;
 
         /// <summary>
