@@ -340,7 +340,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
     public class TimeFrequencyPerWeek : TimeFrequency
     {
         /// <summary>
-        /// The same 25-week span appears as a literal in LowerDate, so change both together.
+        /// Weeks that LowerDate goes back.
         /// </summary>
         private const int NumberOfWeeks = 25;
 
@@ -383,7 +383,7 @@ namespace Selnevel.BRIDEMEX.MC.Node
             // The week boundary follows the current thread's culture, so the same data can be
             // grouped differently under other cultures.
             var firstDayOfWeek = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
-            return RequestedTime.NextDayOf(firstDayOfWeek).AddDays(-25 * 7);
+            return RequestedTime.NextDayOf(firstDayOfWeek).AddDays(-NumberOfWeeks * 7);
         }
 
         /// <summary>
