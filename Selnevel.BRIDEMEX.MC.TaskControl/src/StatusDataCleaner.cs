@@ -40,8 +40,8 @@ namespace Selnevel.BRIDEMEX.MC.TaskControl
 			catch (Exception e)
 			{
 				s_logger.Warn(e, "failed to get status conservation period");
-				// The same 100 days as the default is used when the config cannot be read.
-				before = DateTime.UtcNow.AddDays(-100);
+				// The default period is used when the config cannot be read.
+				before = DateTime.UtcNow.AddDays(-s_defaultConservationPeriod);
 			}
 
 			try
