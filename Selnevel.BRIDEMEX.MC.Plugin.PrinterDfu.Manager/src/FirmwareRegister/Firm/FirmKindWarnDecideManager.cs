@@ -337,7 +337,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDfu.Manager.FirmwareRegister.Firm
         {
             // Takes the first four characters and puts a dot after the second, so "0312" becomes
             // "03.12". Anything after the fourth character is dropped.
-            if (i_strVersion.Length >= 4)
+            if (i_strVersion.Length >= FW_VERSION_SIZE)
             {
                 return i_strVersion.Substring(FW_VERSION_START_INDEX, FW_VERSION_SIZE)
                     .Insert(FW_VERSION_SPLIT, STR_FW_VERSION_SPLITTER);
