@@ -62,7 +62,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
         private System.Timers.Timer m_timer;
         private readonly object m_timerLocker = new object();
         private DateTime m_timerStart;
-        private double m_interval = 10 * 60 * 1000;
+        private double m_interval = DefaultInterval * 60 * 1000;
         private bool m_stopped;
 
         private int m_groupCounter;
