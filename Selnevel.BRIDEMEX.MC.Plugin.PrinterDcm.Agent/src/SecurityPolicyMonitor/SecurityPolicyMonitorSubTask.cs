@@ -242,7 +242,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 
             // When DesiredCount is not set, only the content of the settings decides consistency.
             // When it is set, the device's changed count must also match it exactly.
-            bool isSpecifiedAndEqual = !Content.DesiredCount.HasValue || (long)log.ChangedCount == Content.DesiredCount;
+            bool isSpecifiedAndEqual = !Content.DesiredCount.HasValue || log.ChangedCount == Content.DesiredCount;
 
             return CreateResultDto(log, isEqual && isSpecifiedAndEqual ? SecurityPolicyAuditLogStatus.NoDifference : SecurityPolicyAuditLogStatus.Differed);
         }
