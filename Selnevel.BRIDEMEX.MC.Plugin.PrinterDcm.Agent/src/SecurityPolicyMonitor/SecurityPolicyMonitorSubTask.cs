@@ -242,9 +242,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
 
             // When DesiredCount is not set, only the content of the settings decides consistency.
             // When it is set, the device's changed count must also match it exactly.
-            bool isSpecifiedAndEqual = !Content.DesiredCount.HasValue || log.ChangedCount == Content.DesiredCount;
+            bool isCountConsistent = !Content.DesiredCount.HasValue || log.ChangedCount == Content.DesiredCount;
 
-            return CreateResultDto(log, isEqual && isSpecifiedAndEqual ? SecurityPolicyAuditLogStatus.NoDifference : SecurityPolicyAuditLogStatus.Differed);
+            return CreateResultDto(log, isEqual && isCountConsistent ? SecurityPolicyAuditLogStatus.NoDifference : SecurityPolicyAuditLogStatus.Differed);
         }
 
         private SubtaskResult ExecuteMonitorAndRevise(
@@ -259,14 +259,14 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyMonitor
             //check is same current and master
             bool isEqual = currentSecurityPolicies.IsEqual(Content.Master);
 
-            bool isSpecifiedAndEqual = !Content.DesiredCount.HasValue || changedCount == Content.DesiredCount;
+            bool isCountConsistent = !Content.DesiredCount.HasValue || changedCount == Content.DesiredCount;
             //if is equal both changed then return success
-            if (isEqual && isSpecifiedAndEqual)
+            if (isEqual && isCountConsistent)
             {
                 return CreateResultDto(log, SecurityPolicyAuditLogStatus.NoDifference);
             }
             //if changed count is not equal , return inconsistent ,prevent infinite reboot
-            if (!isSpecifiedAndEqual && isEqual)
+            if (!isCountConsistent && isEqual)
             {
                 return CreateResultDto(log, SecurityPolicyAuditLogStatus.Differed);
             }
