@@ -24,8 +24,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationStop
         /// </summary>
         protected override object DeserializeContents(string contents)
         {
-            var contents1 = JsonConvert.DeserializeObject<ICollection<StartStopApplicationDto>>(contents);
-            return contents1;
+            return JsonConvert.DeserializeObject<ICollection<StartStopApplicationDto>>(contents);
         }
 
         protected override string GetHookerName()
