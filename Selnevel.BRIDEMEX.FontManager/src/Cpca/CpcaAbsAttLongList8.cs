@@ -19,7 +19,7 @@ namespace Selnevel.BRIDEMEX.FontManager.Cpca
         public int this[int i_index]
         {
             get { return ((Selnevel.PelneNex.Protocol.Cpca.Data.CpcaLong)(base[i_index])).Value; }
-            set { ((Selnevel.PelneNex.Protocol.Cpca.Data.CpcaLong)(base[i_index])).Value = (int)value; }
+            set { ((Selnevel.PelneNex.Protocol.Cpca.Data.CpcaLong)(base[i_index])).Value = value; }
         }
     }
 }
