@@ -218,11 +218,11 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
             if (null == extra)
             {
-                extra = new DeviceCounterExtraEntity() { DeviceId = deviceId, ExtraJson = (string)i_extra };
+                extra = new DeviceCounterExtraEntity() { DeviceId = deviceId, ExtraJson = i_extra };
             }
             else
             {
-                extra.ExtraJson = (string)i_extra;
+                extra.ExtraJson = i_extra;
             }
             base.AddOrUpdateEntity(extra, () => db.SYS_DeviceCounterExtras.Find(extra.DeviceId));
         }
