@@ -177,7 +177,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor
             flag(PrtSubUnitStatusTC.NonCriticalAlerts);
             // The low three bits select the state; flag bits are masked out so they cannot change
             // it.
-            var status = (int)(i_status & 7);
+            var status = i_status & 7;
             statusList.Add((PrtSubUnitStatusTC)status);
             return statusList;
         }
