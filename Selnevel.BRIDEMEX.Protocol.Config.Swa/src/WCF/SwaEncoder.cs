@@ -354,7 +354,7 @@ namespace Selnevel.BRIDEMEX.Protocol.Config.Swa.WCF
                 // ignored. It is stored under the same property key used for outgoing attachments.
                 foreach (MimePart mimePart in mimeParts.Values)
                 {
-                    if (!((String)mimePart.ContentId == md.RootContentId))
+                    if (!(mimePart.ContentId == md.RootContentId))
                     {
                         MemoryStream stream = (MemoryStream)mimePart.Data;
                         o_msg.Properties.Add(SwaEncoderConstants.ATTACHMENT_PROPERTY, stream.ToArray());
