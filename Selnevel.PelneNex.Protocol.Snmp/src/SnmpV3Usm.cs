@@ -921,7 +921,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
                 // result never reaches the sign bit; for example boots 3 and counter 5 give
                 // 0x00030005 = 196613, and boots 0x8003 is treated as 3.
                 Int32 engineBoots = (i_engineBoots & 0x00007FFF) << 16;
-                Int32 lowerBytes = (Int32)m_msgIdLowerCounter & 0x0000FFFF;
+                Int32 lowerBytes = m_msgIdLowerCounter & 0x0000FFFF;
                 result = engineBoots | lowerBytes;
                 //0-2147483647(int.Max値)のため
                 result = result & int.MaxValue;

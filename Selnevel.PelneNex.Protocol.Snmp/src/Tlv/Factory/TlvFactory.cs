@@ -83,7 +83,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv.Factory
                 Byte[] l_tmpBytes = new Byte[1];
                 l_tmpBytes[0] = (byte)(i_target[i_offset] & 0b01111111);
                 UInt32 l_lengthBinaryLength = tlvBitConverter.ToUInt32(l_tmpBytes, 0, 1);
-                o_lengthFieldTotalLength = (UInt32)(l_lengthBinaryLength + 1);
+                o_lengthFieldTotalLength = l_lengthBinaryLength + 1;
                 return tlvBitConverter.ToUInt32(i_target, i_offset + 1, l_lengthBinaryLength);
             }
         }
