@@ -181,7 +181,7 @@ namespace ManagerService.Tests
 					backup = storage.GetLatestBackupFile(Guid.Parse(m_dcm.DeviceId), "dcm");
 			Assert.NotNull(backup);
 			var view = Manager.Json(HttpMethod.Get, $"api/v1/backups/{m_dcm.DeviceId}/{backup.LogicalPath}");
-			Assert.Contains("address_book_settings", (string)view.ToString());
+			Assert.Contains("address_book_settings", view.ToString());
 			var export = Manager.Send(HttpMethod.Get, "api/v1/backups/export/dcm/" + backup.LogicalPath, i_cookie: Manager.Cookie).Content.ReadAsStringAsync().Result;
 			Assert.Contains("<Command ID=\"address_book_settings\" />", export);
 		}
