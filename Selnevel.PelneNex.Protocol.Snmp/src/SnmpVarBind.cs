@@ -385,9 +385,9 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             {
                 // The decoded text is followed by a hex dump of the same bytes. For example, bytes
                 // 0x41 0x42 in ASCII give "AB(41-42)".
-                var temp = i_encoding.GetString(tempOctetString.ValueArray);
-                var temp2 = BitConverter.ToString(tempOctetString.ValueArray);
-                return temp + "(" + temp2 + ")";
+                var text = i_encoding.GetString(tempOctetString.ValueArray);
+                var hex = BitConverter.ToString(tempOctetString.ValueArray);
+                return text + "(" + hex + ")";
             }
             // -----
             // ObjectIdentifier
