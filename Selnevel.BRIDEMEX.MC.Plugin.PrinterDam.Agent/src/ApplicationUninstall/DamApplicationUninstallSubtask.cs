@@ -250,10 +250,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationUninstall
             var appTypes = new List<InstalledApplicationType>();
             foreach (var installedApplicationDto in loginApps)
             {
-                var temp = DisDevice.GetInstalledApp(installedApplicationDto.Id.ToString(), installedApplicationDto.Version);
-                if (temp != null)
+                var appType = DisDevice.GetInstalledApp(installedApplicationDto.Id.ToString(), installedApplicationDto.Version);
+                if (appType != null)
                 {
-                    appTypes.Add(temp);
+                    appTypes.Add(appType);
                 }
             }
 
@@ -276,10 +276,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDam.Agent.ApplicationUninstall
                     appTypes.Clear();
                     foreach (var installedApplicationDto in loginApps)
                     {
-                        var temp = DisDevice.GetInstalledApp(installedApplicationDto.Id.ToString(), installedApplicationDto.Version);
-                        if (temp != null)
+                        var appType = DisDevice.GetInstalledApp(installedApplicationDto.Id.ToString(), installedApplicationDto.Version);
+                        if (appType != null)
                         {
-                            appTypes.Add(temp);
+                            appTypes.Add(appType);
                         }
                     }
 
