@@ -157,8 +157,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor {
         /// </summary>
         private void SetupLanguage(string lang) {
             this.X = key => {
-                var temp = L10N.X("printer", key, lang);
-                return (temp == key) ? L10N.X("base", key, lang) : temp;
+                var text = L10N.X("printer", key, lang);
+                return (text == key) ? L10N.X("base", key, lang) : text;
             };
             // The separator always gets one trailing space. For example, ":" becomes ": ".
             this.SEPARATER = this.X("notify.separater") + " ";
