@@ -53,7 +53,7 @@ namespace Stubs.Printer
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(dir, "printer.json")));
             string user = (string)settings["user"], password = (string)settings["password"];
-            string temp = Path.Combine(Path.GetTempPath(), "printer-" + Guid.NewGuid().ToString("N"));
+            string snmpdDir = Path.Combine(Path.GetTempPath(), "printer-" + Guid.NewGuid().ToString("N"));
             var started = new List<IDisposable>();
             Process snmpd = null;
             try
@@ -87,16 +87,16 @@ namespace Stubs.Printer
                 started.Add(new WlsStsStandIn(user, password, DEVICE_PORT, host));
                 started.Add(new FirmwareDeviceService((string)settings["serialNumber"], (string)settings["firmwareVersion"], DEVICE_PORT, host));
 
-                Directory.CreateDirectory(temp);
+                Directory.CreateDirectory(snmpdDir);
                 string[] services = { "ImportAddressBook", "ExportAddressBook" };
-                File.WriteAllText(Path.Combine(temp, "printer-snmpd.conf"), File.ReadAllText(Path.Combine(dir, "printer-snmpd.conf"))
+                File.WriteAllText(Path.Combine(snmpdDir, "printer-snmpd.conf"), File.ReadAllText(Path.Combine(dir, "printer-snmpd.conf"))
                     .Replace("octet_str \"Stand-in Printer\"", $"octet_str \"{settings["hrDeviceDescr"]}\"")
                     + string.Concat(services.Select((name, i) => $"\noverride {WEB_SERVICE_TABLE}.2.1.{i + 1} integer 1\noverride {WEB_SERVICE_TABLE}.3.1.{i + 1} octet_str \"{name}\""
                         + $"\noverride {WEB_SERVICE_TABLE}.4.1.{i + 1} octet_str \"{abm.Url}active/{name}\"")) + "\n");
                 // No SMUX listener (it would take port 199 of every address) and no MIB files (the conf names OIDs by number).
-                var start = new ProcessStartInfo("snmpd", $"-f -Lo -C -I -smux -m \"\" -c {temp}/printer-snmpd.conf udp:{host}:{i_args[1]}") { UseShellExecute = false };
+                var start = new ProcessStartInfo("snmpd", $"-f -Lo -C -I -smux -m \"\" -c {snmpdDir}/printer-snmpd.conf udp:{host}:{i_args[1]}") { UseShellExecute = false };
                 // Its persistent files (the v3 user, engine boots) stay in the temporary folder.
-                start.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = temp;
+                start.EnvironmentVariables["SNMP_PERSISTENT_DIR"] = snmpdDir;
                 var signals = new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) };
                 snmpd = Process.Start(start);
 
@@ -121,9 +121,9 @@ namespace Stubs.Printer
                     snmpd.WaitForExit();
                 }
                 started.ForEach(s => s.Dispose());
-                if (Directory.Exists(temp))
+                if (Directory.Exists(snmpdDir))
                 {
-                    Directory.Delete(temp, true);
+                    Directory.Delete(snmpdDir, true);
                 }
             }
         }
