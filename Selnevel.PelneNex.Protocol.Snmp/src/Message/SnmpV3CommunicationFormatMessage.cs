@@ -123,7 +123,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message
             // SnmpV3PlainFormatMessage.GetLentghInByteArray, which predicts this size before the
             // security model is applied.
             Tlv.Sequence sequence = new Tlv.Sequence();
-            Tlv.Integer version = new Tlv.Integer(3);
+            Tlv.Integer version = new Tlv.Integer(m_snmpVersion);
             Tlv.Sequence headerData = new Tlv.Sequence();
             Tlv.Integer msgID = new Tlv.Integer(this.m_msgId);
             Tlv.Integer msgMaxSize = new Tlv.Integer(this.m_msgMaxSize);

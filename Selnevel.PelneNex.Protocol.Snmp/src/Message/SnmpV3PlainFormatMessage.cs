@@ -187,8 +187,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message
             // with a plain ScopedPdu, because this message cannot itself be turned into a Tlv. The
             // two layouts must stay in step or the size measured here will not match what is sent.
             Tlv.Sequence sequence = new Tlv.Sequence();
-            // Hard-coded to 3, matching m_snmpVersion.
-            Tlv.Integer version = new Tlv.Integer(3);
+            Tlv.Integer version = new Tlv.Integer(m_snmpVersion);
             Tlv.Sequence headerData = new Tlv.Sequence();
             Tlv.Integer msgID = new Tlv.Integer(this.m_msgId);
             Tlv.Integer msgMaxSize = new Tlv.Integer(this.m_msgMaxSize);
