@@ -319,8 +319,6 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             ScheduledTask updated;
             using (var taskControlProvider = new TaskControlProvider())
             {
-                var storedTask = taskControlProvider.GetTask(taskId);
-                if (storedTask != null) ValidateAccessRights(storedTask);
                 updated = UpdateScheduledTask(task, taskControlProvider);
                 Helper.AddAudit(Helper.GetClientAddress(Request), User, "Task", "UpdateTask", "base", "audit.task.update", new List<string> { updated.TaskId.ToString() });
 
@@ -362,11 +360,6 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 || taskWithTargets.ScheduledTaskAndTargets.ScheduledTask.TaskId != taskId)
                 throw new McWebApiException(HttpStatusCode.BadRequest);
             ValidateAccessRights(taskWithTargets.ScheduledTaskAndTargets.ScheduledTask, taskWithTargets.RegionIds?.ToList());
-            using (var taskControlProvider = new TaskControlProvider())
-            {
-                var storedTask = taskControlProvider.GetTask(taskId);
-                if (storedTask != null) ValidateAccessRights(storedTask);
-            }
             ValidateContents(taskWithTargets.ScheduledTaskAndTargets.ScheduledTask.OwnerClass, taskWithTargets.ScheduledTaskAndTargets.ScheduledTask.Contents);
             using (var taskControlProvider = new TaskControlProvider())
             {
@@ -402,6 +395,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         {
             var org = provider.GetTask(task.TaskId);
             if (org == null) throw new McWebApiException(HttpStatusCode.NotFound);
+            ValidateAccessRights(org);
             if (org.OwnerClass != task.OwnerClass) throw new McWebApiException(HttpStatusCode.BadRequest, "cannot change OwnerClass.");
 
             var encrypt = new JsonEncrypt(task.Contents);
