@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 
+using Selnevel.BRIDEMEX.MC.Commons;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.Commons.G10NUtils;
 using Selnevel.BRIDEMEX.MC.ManagerCore;
@@ -41,9 +42,8 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [HttpGet]
         public DcmNodeTree GetDscMonitorItems(Guid id)
         {
-            // Only the first Accept-Language entry is used; the current UI culture is used when the
-            // header is absent.
-            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
+            // The request's preferred Accept-Language entry, or English when the header is absent.
+            var lang = NetUtils.GetUserLang(Request);
             // Guid.Empty is treated as the built-in default list rather than a stored record, so
             // no lookup is done for it.
             if (id != Guid.Empty)
@@ -167,7 +167,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
             // every candidate name.
             string postfix, postfixNum;
             {
-                var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
+                var lang = NetUtils.GetUserLang(Request);
                 postfix = L10N.X("base", "common.copy.postfix", lang);
                 postfixNum = L10N.X("base", "common.copy.postfix.number", lang);
             }
@@ -261,7 +261,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [HttpPost]
         public DscDataCreateResult CreateDcmData([FromBody] DscDataCreate create)
         {
-            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
+            var lang = NetUtils.GetUserLang(Request);
             return CreateDcmXml(create, true, lang);
         }
 
@@ -275,7 +275,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Controllers
         [HttpPost]
         public DscDataCreateResult VerifyDcmData([FromBody] DscDataCreate create)
         {
-            var lang = Request.Headers.AcceptLanguage.FirstOrDefault()?.Value ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
+            var lang = NetUtils.GetUserLang(Request);
             return CreateDcmXml(create, false, lang);
         }
 
