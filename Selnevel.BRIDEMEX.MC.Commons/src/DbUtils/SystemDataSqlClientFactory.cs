@@ -140,15 +140,11 @@ namespace Selnevel.BRIDEMEX.MC.Commons.DbUtils
             using (DbConnection conn = Helper.OpenConnection())
             {
                 List<string> retVal = new List<string>();
-                try
+                conn.Open();
+                foreach (DataRow row in conn.GetSchema(name).Rows)
                 {
-                    conn.Open();
-                    foreach (DataRow row in conn.GetSchema(name).Rows)
-                    {
-                        retVal.Add((string)row[2]);
-                    }
+                    retVal.Add((string)row[2]);
                 }
-                catch (System.Exception) { throw; }
 
                 return retVal;
             }
