@@ -41,5 +41,12 @@ namespace Manager.Tests
 				Assert.Equal("Name,Level\r\nA,L1\r\n\t=cmd,L2\r\n", new StreamReader(stream).ReadToEnd());
 			}
 		}
+
+		[Fact]
+		public void XlsxSanitizeQuotesAFormulaAfterALeadingLineBreak()
+		{
+			Assert.Equal("'=SUM(A1)", XlsxExporterSettings.Sanitize("\r\n=SUM(A1)"));
+		}
+
 	}
 }

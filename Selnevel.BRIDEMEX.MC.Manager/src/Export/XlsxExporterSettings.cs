@@ -45,6 +45,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.Export
             if (data == null)
                 return data;
 
+            // Line breaks are stripped before the prefix check, so a value starting with a newline
+            // and then '=' is quoted too.
+            foreach (string ign in IgnoreChars)
+                data = data.Replace(ign, "");
+
             //Ignore negative and positive numbers
             if (data.Any() && FormulaChars.Contains(data[0]))
             {
@@ -59,11 +64,6 @@ namespace Selnevel.BRIDEMEX.MC.Manager.Export
                 //foramat error：add ' in front of te string
                 data = "'" + data;
             }
-
-            // Line breaks are stripped after the prefix check, so a value starting with a newline
-            // and then '=' is not quoted.
-            foreach (string ign in IgnoreChars)
-                data = data.Replace(ign, "");
 
             return data;
         }
