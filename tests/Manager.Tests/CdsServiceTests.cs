@@ -94,5 +94,25 @@ namespace Manager.Tests
 			Assert.Equal("01.02", device.deviceFirmVersion);
 			Assert.Equal("GROUP-A", device.deviceFirmVersionBelongTo);
 		}
+
+		/// <summary>
+		/// An update rule saved again under its RuleId takes the new base set and firm group version.
+		/// </summary>
+		[Fact]
+		public void UpdateRuleSavedAgainTakesTheNewValues()
+		{
+			var ruleId = Guid.NewGuid();
+			using (var provider = new CdsServiceProvider())
+			{
+				provider.SetUpdateRule(new UpdateRule { RuleId = ruleId, BaseSetId = 7001, FirmGroupVersion = "01.00" });
+				provider.SetUpdateRule(new UpdateRule { RuleId = ruleId, BaseSetId = 7002, FirmGroupVersion = "02.00" });
+			}
+			using (var provider = new CdsServiceProvider())
+			{
+				var rule = provider.GetUpdateRule(ruleId);
+				Assert.Equal(7002, rule.BaseSetId);
+				Assert.Equal("02.00", rule.FirmGroupVersion);
+			}
+		}
 	}
 }

@@ -643,16 +643,17 @@ namespace Selnevel.BRIDEMEX.MC.CdsService.Provider
 				return null;
 			}
 
-			// The lookup uses RuleId only. BaseSetId and FirmGroupVersion are set only on a new
-			// entity, so an existing rule comes back with its stored values, not the model's.
+			// The lookup uses RuleId only. BaseSetId and FirmGroupVersion are overwritten, even on
+			// an existing rule.
 			var entity = db.GetUpdateRule(model.RuleId);
 			if (entity == null)
 			{
 				entity = new UpdateRuleEntity();
 				entity.RuleId = model.RuleId;
-				entity.BaseSetId = model.BaseSetId;
-				entity.FirmGroupVersion = model.FirmGroupVersion;
 			}
+
+			entity.BaseSetId = model.BaseSetId;
+			entity.FirmGroupVersion = model.FirmGroupVersion;
 
 			return entity;
 
