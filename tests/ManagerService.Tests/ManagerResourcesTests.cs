@@ -54,6 +54,11 @@ namespace ManagerService.Tests
 
 			var panel = m_manager.Json(HttpMethod.Post, "api/v1/dashboards/user/create", new { userId = m_userId, panelName = "devices", title = "Devices", settings = "{}", dataClassNamePrefix = "DeviceInfoPanel" });
 			Assert.Contains(m_manager.Json(HttpMethod.Get, "api/v1/dashboards/user/" + m_userId), p => (string)p["panelId"] == (string)panel["panelId"]);
+			// An ordinary user lists their own panels, not another user's.
+			var user = (string)m_manager.Json(HttpMethod.Post, "api/v1/accounts", new { username = "viewer", password = ManagerFixture.Password, roles = new[] { "User" } })["userId"];
+			var cookie = m_manager.SignIn(ManagerFixture.Password, "viewer");
+			Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Get, "api/v1/dashboards/user/" + user, null, cookie).StatusCode);
+			Assert.Equal(HttpStatusCode.Forbidden, m_manager.Send(HttpMethod.Get, "api/v1/dashboards/user/" + m_userId, null, cookie).StatusCode);
 
 			var editables = English(HttpMethod.Get, "api/v1/tasks/editables/Instantiable");
 			Assert.Equal("Printer discovery", (string)editables.Single(t => (string)t["ownerClass"] == "PrinterDiscovery")["title"]);

@@ -134,6 +134,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         [Route("user/{userId}")]
         public ICollection<UserPanel> GetUserDashBoards(Guid userId)
         {
+            if (!IsAdminOrApiOrMyself(userId))
+            {
+                throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
+            }
             var dashboardClasses = GetDashBoardkinds().Select(k => k.DataClassNamePrefix).ToList();
             ICollection<UserPanel> panels;
             using (var dashBoardProvider = new DashboardProvider())
@@ -202,6 +206,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
         [Route("user/create")]
         public UserPanel AddUserDashBoard(UserPanel panel)
         {
+            if (panel != null && !IsAdminOrApiOrMyself(panel.UserId))
+            {
+                throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
+            }
             lock (locker)
             {
                 UserPanel newPanel;
@@ -412,6 +420,21 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                         throw new McWebApiException(HttpStatusCode.InternalServerError, ex.Message);
                     }
                 }
+            }
+        }
+
+        private bool IsAdminOrApiOrMyself(Guid userId)
+        {
+            // User and Manager callers may act only on their own panels; Admin and API callers on
+            // any user's.
+            if (User.IsInRole("Admin") || User.IsInRole("API"))
+            {
+                return true;
+            }
+            using (var accountProvider = new AccountProvider())
+            {
+                var user = accountProvider.GetUser(User.Identity.Name);
+                return user != null && user.UserId == userId;
             }
         }
 
