@@ -59,6 +59,11 @@ namespace ManagerService.Tests
 			var cookie = m_manager.SignIn(ManagerFixture.Password, "viewer");
 			Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Get, "api/v1/dashboards/user/" + user, null, cookie).StatusCode);
 			Assert.Equal(HttpStatusCode.Forbidden, m_manager.Send(HttpMethod.Get, "api/v1/dashboards/user/" + m_userId, null, cookie).StatusCode);
+			// and deletes their own panel, not another user's.
+			var own = JToken.Parse(m_manager.Send(HttpMethod.Post, "api/v1/dashboards/user/create", new { userId = user, panelName = "devices", title = "Mine", settings = "{}", dataClassNamePrefix = "DeviceInfoPanel" }, cookie).Content.ReadAsStringAsync().Result);
+			Assert.Equal(HttpStatusCode.OK, m_manager.Send(HttpMethod.Delete, "api/v1/dashboards/user/delete/" + own["panelId"], null, cookie).StatusCode);
+			Assert.Equal(HttpStatusCode.Forbidden, m_manager.Send(HttpMethod.Delete, "api/v1/dashboards/user/delete/" + panel["panelId"], null, cookie).StatusCode);
+			Assert.Contains(m_manager.Json(HttpMethod.Get, "api/v1/dashboards/user/" + m_userId), p => (string)p["panelId"] == (string)panel["panelId"]);
 
 			var editables = English(HttpMethod.Get, "api/v1/tasks/editables/Instantiable");
 			Assert.Equal("Printer discovery", (string)editables.Single(t => (string)t["ownerClass"] == "PrinterDiscovery")["title"]);

@@ -178,6 +178,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 throw new McWebApiException(HttpStatusCode.NotFound);
             }
+            if (!IsAdminOrApiOrMyself(panel.UserId))
+            {
+                throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
+            }
             return panel;
         }
 
@@ -215,6 +219,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 UserPanel newPanel;
                 using (var dashBoardProvider = new DashboardProvider())
                 {
+                    var storedPanel = panel == null ? null : dashBoardProvider.GetUserPanel(panel.PanelId);
+                    if (storedPanel != null && !IsAdminOrApiOrMyself(storedPanel.UserId))
+                    {
+                        throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
+                    }
                     newPanel = dashBoardProvider.AddUserPanel(panel);
                 }
                 if (newPanel != null)
@@ -275,6 +284,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                     if (dashBoardProvider.GetUserPanel(panel.PanelId) == null)
                     {
                         throw new McWebApiException(HttpStatusCode.NotFound);
+                    }
+                    if (!IsAdminOrApiOrMyself(dashBoardProvider.GetUserPanel(panel.PanelId).UserId) || !IsAdminOrApiOrMyself(panel.UserId))
+                    {
+                        throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
                     }
 
                     try
@@ -406,6 +419,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                     if (dashBoardProvider.GetUserPanel(panelId) == null)
                     {
                         throw new McWebApiException(HttpStatusCode.NotFound);
+                    }
+                    if (!IsAdminOrApiOrMyself(dashBoardProvider.GetUserPanel(panelId).UserId))
+                    {
+                        throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
                     }
                     if (currentOrder > 0 && dashBoardProvider.GetUserPanel(panelId).DisplayOrder != currentOrder)
                     {
