@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
@@ -10,6 +11,7 @@ using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Agent;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certificates;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Models.ReportTask.FirmwareUpdate;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
@@ -23,6 +25,7 @@ using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Security.Principal;
 using Xunit;
@@ -197,6 +200,19 @@ namespace Manager.Tests
 			var query = new Query(new List<Filter> { new Filter { Name = subject, Operation = Filter.Op.Equal, Values = new[] { "CN=dcm-test" } } });
 			var row = Assert.Single(controller.GetTableQueryResult("CertificatesWithCount", query, null).Data.Cast<CertificateWithDeviceCount>());
 			Assert.Equal(1, row.Count);
+		}
+
+		/// <summary>
+		/// The firmware update report with its MAC option: the MAC column reads and exports the log's MAC address.
+		/// </summary>
+		[Fact]
+		public void FirmwareUpdateReportMacColumnShowsTheMacAddress()
+		{
+			var settings = new PrinterFirmwareUpdateReportTaskTableSettings("en", Guid.Empty.ToString(), "[]", "{\"includeMac\":true}");
+			var mac = settings.ColumnSettings.Single(c => c.Id == "macAddress");
+			Assert.Equal("macAddress", mac.Key);
+			var log = new FirmUpdateLog { IPv4Address = IPAddress.Parse("127.0.0.50"), MacAddress = "001A2B3C4D5E" };
+			Assert.Equal("001A2B3C4D5E", ((ExportSettings<FirmUpdateLog>)mac.ExportSettings).FormattedSelector(log));
 		}
 	}
 }

@@ -134,7 +134,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Models.Base
                 this.Column<string>(log => log.SerialNumber, this.X("firmwareupdatelog.logtable.serialnumber", null), false, true, null, "serialNumber", this.Query("SerialNumber", true, null), null, true),
                 this.Column<string>(log => log.ProductName, this.X("firmwareupdatelog.logtable.productname", null), false, true, null, "productName", this.Query("ProductName", true, null), null, true),
                 this.Column<IPAddress>(log => log.IPv4Address, this.X("firmwareupdatelog.logtable.ipv4address", null), false, true, null, "ipv4Address", this.Query("IPv4Address", true, null), null, true),
-                this.Column<IPAddress>(log => log.IPv4Address, this.X("firmwareupdatelog.logtable.macaddress", null), false, true, null, "macAddress", null, null, true),
+                this.Column<string>(log => log.MacAddress, this.X("firmwareupdatelog.logtable.macaddress", null), false, true, null, "macAddress", null, null, true),
                 this.Column<string>(log => log.FirmVersionCur, this.X("firmwareupdatelog.logtable.firmVersionCur", null), false, true, null, "firmVersionCur", this.Query("FirmVersionCur", true, null), null, true),
                 this.Column<string>(log => log.FirmVersionUpd, this.X("firmwareupdatelog.logtable.firmVersionUpd", null), false, true, null, "firmVersionUpd", this.Query("FirmVersionUpd", true, null), null, true),
                 this.Column<DateTime>(log => log.DeliveryTime, this.X("firmwareupdatelog.logtable.deliveryTime", null), false, true, null, "deliveryTime", this.Query("DeliveryTime", true, null), null, true),
