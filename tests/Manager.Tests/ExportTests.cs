@@ -48,5 +48,13 @@ namespace Manager.Tests
 			Assert.Equal("'=SUM(A1)", XlsxExporterSettings.Sanitize("\r\n=SUM(A1)"));
 		}
 
+		[Fact]
+		public void CsvExporterWithNullSettingsUsesTheDefaults()
+		{
+			var exporter = new CsvExporter<Row>(null);
+			exporter.Settings.Add("Name", r => r.Name);
+			using (var stream = exporter.Export(new[] { new Row { Name = "A" } }))
+				Assert.Equal("Name\r\nA\r\n", new StreamReader(stream).ReadToEnd());
+		}
 	}
 }

@@ -82,7 +82,7 @@ namespace Selnevel.BRIDEMEX.MC.Manager.Export
         {
             // Injection sanitizing is on for every delimiter except tab, so tab-separated output
             // keeps a leading =, +, - or @ as written.
-            SanitizeForInjection = settings.Delimiter != "\t";
+            SanitizeForInjection = this.Settings.Delimiter != "\t";
         }
 
         /// <summary>
