@@ -1,6 +1,9 @@
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.Notice;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Libraries;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Controllers;
 using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.StatusMonitor;
 using Dashboard = Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Dashboard;
 using Selnevel.BRIDEMEX.MC.TaskControl;
@@ -9,7 +12,9 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Principal;
 using System.Net;
+using System.Net.Http;
 using System.Net.NetworkInformation;
 using Xunit;
 
@@ -99,6 +104,36 @@ namespace Manager.Tests
 			var settings = "{\"deviceGroupId\":\"" + Guid.Empty + "\",\"printCounterType\":\"ColorVsWhiteBlack\",\"frequency\":\"Daily\"}";
 			var days = JsonConvert.DeserializeObject<List<Dashboard.PrintCounterPanelData>>(Seed.PanelData("PrintCounterPanel", "print-viewer", settings));
 			Assert.Equal(new[] { 20.0, 40.0 }, days.Last().Series.Select(v => v.Value));
+		}
+
+		/// <summary>A region's manager saves rules of his region's groups, but not over a rule of another region's group.</summary>
+		[Fact]
+		public void RuleOfAnotherRegionIsNotOverwrittenByARegionsManager()
+		{
+			var groups = new[] { ("rules floor a", "127.0.47"), ("rules floor b", "127.0.50") }.Select(r =>
+			{
+				var region = Seed.RegionAndUser(r.Item1, r.Item2, r.Item1);
+				using (var node = new NodeProvider())
+				{
+					var group = node.AddDeviceGroup(new StaticDeviceGroup { Name = r.Item1, AnyRegion = false });
+					node.UpdateDeviceGroupRegions(group.GroupId, new[] { region.RegionId });
+					return group.GroupId;
+				}
+			}).ToArray();
+			Func<Guid, PrinterUiNotificationRule> rule = g => new PrinterUiNotificationRule { Category = PrinterStatus.RuleCategory, Name = "floor b", GroupIds = new[] { g }, Sender = "Webhook",
+				Destination = "floor", Subject = "", Message = "", Language = "en", Options = new Dictionary<string, bool>(), UiConditions = new UiCondition[0] };
+			var other = rule(groups[1]);
+			using (var rules = new NotificationRuleProvider())
+				rules.SetNotification(other.ToNotificationRule());
+			var controller = new PrintersController { Request = new HttpRequestMessage(), User = new GenericPrincipal(new GenericIdentity("rules floor a"), new[] { "Manager" }) };
+
+			var own = rule(groups[0]);
+			own.Name = "floor a";
+			Assert.Equal("floor a", controller.SetNotificationRule(own).Name);
+			own.NotificationId = other.NotificationId;
+			Assert.Throws<McWebApiException>(() => controller.SetNotificationRule(own));
+			using (var rules = new NotificationRuleProvider())
+				Assert.Equal("floor b", rules.GetNotification(other.NotificationId).Name);
 		}
 	}
 }

@@ -422,6 +422,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.Printer.Controllers
             }
             using (var manager = new NotificationRuleProvider())
             {
+                var stored = PrinterUiNotificationRule.CreateFrom(manager.GetNotification(rule.NotificationId));
+                if (stored != null && !CanUserAccessNotificationRule(User.Identity.Name, stored))
+                {
+                    throw new McWebApiException(System.Net.HttpStatusCode.NotFound, "Failed to get notification rule.");
+                }
                 return PrinterUiNotificationRule.CreateFrom(manager.SetNotification(rule.ToNotificationRule()));
             }
         }
