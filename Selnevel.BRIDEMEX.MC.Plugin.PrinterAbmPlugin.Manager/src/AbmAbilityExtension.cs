@@ -20,7 +20,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager
             return new Filter()
             {
                 Name = "IsSupport",
-                Operation = Filter.Op.AND,
+                Operation = Filter.Op.Equal,
                 Values = new[] { abmAbility.Num0.ToString() }
             };
         }

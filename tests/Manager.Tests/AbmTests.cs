@@ -4,7 +4,11 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
+using Selnevel.BRIDEMEX.MC.Node;
+using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Tasks.ScheduleTaskRunner;
 using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
 using AddressBase = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddressBase;
 using EmailAddress = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.EmailAddress;
@@ -145,6 +149,20 @@ namespace Manager.Tests
 			Assert.Equal(4, group.AddressCounts);
 			Assert.Equal(new[] { tag + "fax", tag + "file", tag + "mail" },
 				rows("AddressGroup", "addressName", $"Normal/{book.BookId}").Cast<AddressInAddressBook>().Select(a => a.Address.Name).OrderBy(n => n));
+		}
+
+		/// <summary>The ability filter of an unsupporting ability selects a printer whose address books are not supported.</summary>
+		[Fact]
+		public void AbilityFilterOfAnUnsupportingAbilitySelectsAnUnsupportingPrinter()
+		{
+			var deviceId = PrinterPluginTests.AddPrinter("abm-unsupported", "127.0.0.1");
+			DeviceBase device;
+			using (var node = new NodeProvider())
+			{
+				node.SetResources(new List<AbmAbility> { new AbmAbility { DeviceId = deviceId, IsSupport = false, DevicePlatform = "NCA" } });
+				device = node.GetDevices().Single(d => d.DeviceId == deviceId);
+			}
+			Assert.Equal(deviceId, new[] { device }.FilterByAbility<AbmAbility>(new AbmAbility { IsSupport = false }.GetAbmAbilityFilter()).Single().DeviceBase.DeviceId);
 		}
 	}
 }
