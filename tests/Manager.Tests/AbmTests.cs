@@ -5,6 +5,7 @@ using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Commons.Import;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AbilityAcquire.Model;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelivery;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
@@ -149,6 +150,25 @@ namespace Manager.Tests
 			Assert.Equal(4, group.AddressCounts);
 			Assert.Equal(new[] { tag + "fax", tag + "file", tag + "mail" },
 				rows("AddressGroup", "addressName", $"Normal/{book.BookId}").Cast<AddressInAddressBook>().Select(a => a.Address.Name).OrderBy(n => n));
+		}
+
+		/// <summary>The set check of a book holding an e-mail address with no mail address, or a file address with no host, reports a value not filled.</summary>
+		[Fact]
+		public void SetCheckReportsAnAddressWithoutItsMailAddressOrHostAsNotFilled()
+		{
+			Func<AddressBase, bool> valueNotNull = address =>
+			{
+				using (var provider = new PrinterAbmProvider())
+				{
+					var ids = provider.AddOrUpdateAbkAddresses(new List<AddressBase> { address }, r => { });
+					var book = provider.SaveAddressBook(new AddressBook { BookId = Guid.NewGuid(), Name = "unfilled", Type = AddrBookType.Normal,
+						Addresses = ids.Select(id => new AddressBookAddress { AddressId = id }).ToList() });
+					return new AbmAddressBookSetChecker().GetCheckResult(Guid.NewGuid(), new List<AddressBookSetBook> {
+						new AddressBookSetBook { AddressBookId = book.BookId, Type = AddressBookSetBook.SetType.AddressBook01 } }).ValueNotNull;
+				}
+			};
+			Assert.False(valueNotNull(new EmailAddress { Name = "no mail" }));
+			Assert.False(valueNotNull(new Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.FileAddress { Name = "no host", Path = "/scans", Protocol = "ftp", UserName = "scan" }));
 		}
 
 		/// <summary>The ability filter of an unsupporting ability selects a printer whose address books are not supported.</summary>

@@ -404,7 +404,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         public bool CheckFileIsAsciiCodeValidity(DevicePlatform devicePlatform, FileAddress address)
         {
             // Only Nexus with ftp checks file fields for ASCII; NCA and other protocols always
-            // pass. An empty path is allowed, but a null host name throws.
+            // pass. An empty path or host name is allowed.
             if (devicePlatform == DevicePlatform.NEXUS && address.Protocol == "ftp" &&
                 (!IsStrAllAsciiCode(address.HostName) ||
                 (!string.IsNullOrEmpty(address.Path) && !IsStrAllAsciiCode(address.Path))))
@@ -423,10 +423,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         /// <returns>检查结果</returns>
         public bool CheckEmailValidity(DevicePlatform devicePlatform, EmailAddress address)
         {
-            // A null MailAddress throws here; CheckNotNullValidity is the check that reports empty
+            // A null MailAddress passes here; CheckNotNullValidity is the check that reports empty
             // values.
             if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.NEXUS) &&
-                address.MailAddress.Length > EMAIL_ADDRESS_MAX_LENGTH_FOR_NCA_NEXUS)
+                !string.IsNullOrEmpty(address.MailAddress) && address.MailAddress.Length > EMAIL_ADDRESS_MAX_LENGTH_FOR_NCA_NEXUS)
             {
                 return false;
             }
@@ -443,7 +443,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         public bool CheckIFaxValidity(DevicePlatform devicePlatform, IFaxAddress address)
         {
             if ((devicePlatform == DevicePlatform.NCA || devicePlatform == DevicePlatform.NEXUS) &&
-                address.MailAddress.Length > IFAX_ADDRESS_MAX_LENGTH_FOR_NCA_NEXUS)
+                !string.IsNullOrEmpty(address.MailAddress) && address.MailAddress.Length > IFAX_ADDRESS_MAX_LENGTH_FOR_NCA_NEXUS)
             {
                 return false;
             }
@@ -464,7 +464,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
                 case DevicePlatform.NCA:
                     // NCA limits the host to 120 characters for every protocol, counted as UTF-16
                     // chars.
-                    if (address.HostName.Length > FILE_HOST_MAX_LENGTH_FOR_NCA)
+                    if (!string.IsNullOrEmpty(address.HostName) && address.HostName.Length > FILE_HOST_MAX_LENGTH_FOR_NCA)
                     {
                         return false;
                     }
@@ -480,7 +480,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
                     {
                         // Nexus ftp host limit is 47 characters, much shorter than the 120 allowed
                         // for smb.
-                        if (address.HostName.Length > FILE_HOST_FTP_MAX_LENGTH_FOR_NEXUS)
+                        if (!string.IsNullOrEmpty(address.HostName) && address.HostName.Length > FILE_HOST_FTP_MAX_LENGTH_FOR_NEXUS)
                         {
                             return false;
                         }
@@ -496,7 +496,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
                     {
                         // smb lengths are measured in device bytes through GetLength, not in
                         // characters, so non-ASCII names reach the 120 limit sooner.
-                        if (GetLength(address.HostName) > FILE_HOST_SMB_MAX_LENGTH_FOR_NEXUS)
+                        if (!string.IsNullOrEmpty(address.HostName) && GetLength(address.HostName) > FILE_HOST_SMB_MAX_LENGTH_FOR_NEXUS)
                         {
                             return false;
                         }
@@ -697,9 +697,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.AddressBookDelive
         /// <returns>字符串是否是Ascii码</returns>
         private bool IsStrAllAsciiCode(string str)
         {
-            // Only printable ASCII, 0x20 to 0x7E, passes; tab, newline and DEL fail. An empty
-            // string passes, and a null string throws.
-            return str.All(c => c >= 0x20 && c <= 0x7E);
+            // Only printable ASCII, 0x20 to 0x7E, passes; tab, newline and DEL fail. An empty or
+            // null string passes; CheckNotNullValidity is the check that reports empty values.
+            return str == null || str.All(c => c >= 0x20 && c <= 0x7E);
         }
     }
 }
