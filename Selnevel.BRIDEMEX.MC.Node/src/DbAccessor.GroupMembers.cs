@@ -129,22 +129,25 @@ namespace Selnevel.BRIDEMEX.MC.Node
                 //Contain alert code filter
                 if (alertCodes.Any())
                 {
-                    // The caller's set is reused and filled in place, so ids found from alerts are
-                    // added to the ones passed in and the caller's set is changed.
-                    if (i_deviceIds == null)
-                    {
-                        i_deviceIds = new HashSet<Guid>();
-                    }
+                    // Ids found from alerts are collected in a set of their own and narrowed to the
+                    // ones passed in, as the other filters do; the caller's set is left unchanged.
+                    var alertDeviceIds = new HashSet<Guid>();
 
                     foreach (var fc in alertCodes)
                     {
                         foreach (Guid p in GetDevicesWithAlerts(fc.Key, fc.Value))
                         {
-                            i_deviceIds.Add(p);
+                            alertDeviceIds.Add(p);
                         }
                     }
 
-                    // No matching devices, whether passed in or found by alert, gives an empty
+                    if (i_deviceIds != null)
+                    {
+                        alertDeviceIds.IntersectWith(i_deviceIds);
+                    }
+                    i_deviceIds = alertDeviceIds;
+
+                    // No device that is found by alert (and passed in, if ids were) gives an empty
                     // result here, because an empty id set would otherwise match nothing further
                     // down anyway.
                     if (!i_deviceIds.Any())
