@@ -62,10 +62,10 @@ namespace Selnevel.BRIDEMEX.MC.Node
 
                 using (var provider = new NodeProvider())
                 {
-                    // A previous record marked SameAsPrev is overwritten in place. Otherwise a new
-                    // status row is added, so the history grows only after an unchanged run is
-                    // broken.
-                    if (prevStatus != null && prevStatus.SameAsPrev)
+                    // An unchanged status overwrites a previous record marked SameAsPrev in place.
+                    // Otherwise a new status row is added, so an unchanged run keeps one row and a
+                    // change after it gets a row of its own.
+                    if (prevStatus != null && prevStatus.SameAsPrev && newStatus.SameAsPrev)
                     {
                         provider.UpdateDeviceStatus(prevStatus.StatusId, newStatus);
                     }

@@ -9,6 +9,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.Scanner.Model;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using Selnevel.BRIDEMEX.MC.Tasks.Report;
 using System;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -34,6 +35,20 @@ namespace Manager.Tests
 				Assert.True(last.SameAsPrev);
 				Assert.Equal(new[] { 8 }, node.GetDeviceAlerts(id));
 			}
+		}
+
+		/// <summary>A changed status after an unchanged one is a row of its own: the unchanged run keeps its row.</summary>
+		[Fact]
+		public void AChangedStatusAfterAnUnchangedOneIsAddedAsANewRow()
+		{
+			var id = PrinterPluginTests.AddPrinter("SN0007", "127.0.0.37");
+			var jam = new AlertDto { PrtAlertCode = 8, PrtAlertSeverityLevel = 3, PrtAlertTrainingLevel = 3, PrtAlertGroup = 13 };
+			Report(id, new PrinterStatusDto { Status = DevStatus.Up, Alerts = { jam } });
+			Report(id, new PrinterStatusDto { Status = DevStatus.Up, Alerts = { jam } });
+			Report(id, new PrinterStatusDto { Status = DevStatus.Up });
+
+			using (var node = new NodeProvider())
+				Assert.Equal(new[] { false, true, false }, node.GetDeviceStatuses(id).Reverse().Select(s => s.SameAsPrev));
 		}
 
 		[Fact]
