@@ -88,6 +88,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
         private static int m_msgIdLowerCounter = 0;
         private HashSet<IPAddress> m_subtaskedAddrs = new HashSet<IPAddress>();
         private HashSet<IPAddress> m_skippedAddrs = new HashSet<IPAddress>();
+        private readonly object m_subtaskedAddrsLocker = new object();
 
         private ILookup<string, DeviceDTO> m_allPrintersMap;
         private List<IEnumerable<DeviceDTO>> m_groupedPrinters;
@@ -682,10 +683,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
                 return;
             }
 
-            if (m_subtaskedAddrs.Contains(setting.IpAddress) || m_skippedAddrs.Contains(setting.IpAddress))
+            lock (m_subtaskedAddrsLocker)
             {
-                s_logger.Debug("{0} is already sub-tasked, or not a printer.", setting.IpAddress);
-                return;
+                if (m_subtaskedAddrs.Contains(setting.IpAddress) || m_skippedAddrs.Contains(setting.IpAddress))
+                {
+                    s_logger.Debug("{0} is already sub-tasked, or not a printer.", setting.IpAddress);
+                    return;
+                }
             }
 
             if (setting.IsSnmpV1)
@@ -744,10 +748,13 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Agent.StatusMonitor
             // HashSet.Add returns false for a duplicate, so through this path an address gets at
             // most one subtask per cycle even when several probes or retries are answered. Every
             // device registered under that address is queued.
-            if (addToSubtaskedAddrs && !m_subtaskedAddrs.Add(addr))
+            lock (m_subtaskedAddrsLocker)
             {
-                s_logger.Debug("{0} is already subtasked.", addr.ToString());
-                return;
+                if (addToSubtaskedAddrs && !m_subtaskedAddrs.Add(addr))
+                {
+                    s_logger.Debug("{0} is already subtasked.", addr.ToString());
+                    return;
+                }
             }
 
             foreach (var printer in GetPrintersWithAddress(addr))
