@@ -484,8 +484,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.Commons
             catch (Exception ex)
             {
                 // A server-side failure is rethrown so callers can tell a device error apart from
-                // rejected credentials, which return false.
-                if (ex.Message.Equals(SERVER_ERROR))
+                // rejected credentials, which return false. The sign-in's Result wraps it in an
+                // AggregateException.
+                if ((ex is AggregateException ? ex.InnerException : ex).Message.Equals(SERVER_ERROR))
                 {
                     throw;
                 }

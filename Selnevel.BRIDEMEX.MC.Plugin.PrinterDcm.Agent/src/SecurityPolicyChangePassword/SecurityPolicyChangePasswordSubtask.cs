@@ -406,8 +406,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Agent.SecurityPolicyChangePassw
             {
                 // A server error is not a credential problem, so it is rethrown to stop credential
                 // probing instead of trying the next credential; matching is by exact message
-                // text.
-                if (ex.Message.Equals(SERVER_ERROR))
+                // text, of the inner exception where the token's Result wraps it in an
+                // AggregateException.
+                if ((ex is AggregateException ? ex.InnerException : ex).Message.Equals(SERVER_ERROR))
                 {
                     throw;
                 }

@@ -28,8 +28,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.Abm
             devModel == DevicePlatform.CoreOS ? 8000 : 80);
 
         /// <summary>
-        /// Exceptions with exactly this message escape CheckCredentialPermission instead of being
-        /// read as missing rights.
+        /// Exceptions with exactly this message, or an AggregateException wrapping one, escape
+        /// CheckCredentialPermission instead of being read as missing rights.
         /// </summary>
         public const string SERVER_ERROR = "Server Error";
 
@@ -103,7 +103,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.Commons.Abm
             }
             catch (Exception ex)
             {
-                if (ex.Message.Equals(SERVER_ERROR))
+                // The token's Result wraps the sign-in's failure in an AggregateException.
+                if ((ex is AggregateException ? ex.InnerException : ex).Message.Equals(SERVER_ERROR))
                 {
                     throw;
                 }
