@@ -596,10 +596,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterAbm.Agent.AddressBookDelivery
                         else if (isOnlyFaxAddrInAddrGroup)
                             return addressCount > FAX_MAX_COUNT_IN_ADDRESSBOOK;
 
-                        // FILE-only groups, and empty groups whose first matching flag is email,
-                        // fall into the branches above. A FILE-only group always reaches this line
-                        // and so fails here.
-                        return true;
+                        // Empty groups, whose first matching flag is email, fall into the branches
+                        // above. Mixed groups have already failed the type check, so only a
+                        // FILE-only group reaches this line, and file addresses have no group limit.
+                        return false;
                     };
 
                     // if not, NX1 response error from ABM I/F.
