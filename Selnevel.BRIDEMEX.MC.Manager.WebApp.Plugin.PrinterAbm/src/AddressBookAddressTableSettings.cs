@@ -75,10 +75,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models
                 Column(a => a.ButtonName, X("address.commom.buttonName"), true, AddrBookType.OneTouch == bookType,
                     null, "buttonName",
                     Query(w => w.ButtonName,
-                        Filter: bookType == AddrBookType.OneTouch ? Filter(FilterSettings.FilterType.Number) : null)),
+                        Filter: bookType == AddrBookType.OneTouch ? Filter(FilterSettings.FilterType.String) : null)),
                 Column(a => a.Address.Name, X("address.common.addressName"), AddrBookType.Normal == bookType && useDstNumber, true,
                     null, "addressName",
-                    Query(w => w.Address.Name, Filter: Filter(FilterSettings.FilterType.Number))),
+                    Query(w => w.Address.Name, Filter: Filter(FilterSettings.FilterType.String))),
                 Column(a => a.Address.AddressType, X("address.common.addressType"), false, true,
                     null, "addressType",
                     Query(

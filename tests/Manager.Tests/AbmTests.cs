@@ -117,7 +117,7 @@ namespace Manager.Tests
 		/// <summary>
 		/// The address tables as api/v1/tables serves them: the e-mail, fax and file tables list only their type's addresses,
 		/// filtered on the name column's key; a book's groups table (extras: book, type, numbers used) filtered on the group name,
-		/// and the book's addresses table (extras: type, book) on the address name.
+		/// and the book's addresses tables (extras: type, book; and book, type, numbers used) on the address name (text filters, as the button name's).
 		/// </summary>
 		[Fact]
 		public void AddressTablesListEachTypeAndFilterOnTheNameColumn()
@@ -150,6 +150,10 @@ namespace Manager.Tests
 			Assert.Equal(4, group.AddressCounts);
 			Assert.Equal(new[] { tag + "fax", tag + "file", tag + "mail" },
 				rows("AddressGroup", "addressName", $"Normal/{book.BookId}").Cast<AddressInAddressBook>().Select(a => a.Address.Name).OrderBy(n => n));
+			var oneTouchColumns = controller.GetTableSettings("AddressBookAddress", TablesController.Preference.Default, $"{book.BookId}/OneTouch/false").ColumnSettings;
+			Assert.All(new[] { "addressName", "buttonName" }, id => Assert.Equal("String", oneTouchColumns.Single(c => c.Id == id).QuerySettings.FilterSettings.Type));
+			Assert.Equal(new[] { tag + "fax", tag + "file", tag + "mail" },
+				rows("AddressBookAddress", "addressName", $"{book.BookId}/Normal/false").Cast<AddressInAddressBook>().Select(a => a.Address.Name).OrderBy(n => n));
 		}
 
 		/// <summary>The set check of a book holding an e-mail address with no mail address, or a file address with no host, reports a value not filled.</summary>
