@@ -33,9 +33,9 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
                     // below do not hit storage again.
                     var licensesForApp = provider.GetLicenseWithApp(storageProvider, null, language).ToList();
 
-                    // When sorting by caution the whole query is dropped, including any filters or
-                    // paging it carries, and every application is loaded.
-                    var applicationWithStatuss = provider.GetApplications(hasSortByQuery ? null : query).Select(app =>
+                    // When sorting by caution only the query's filters go to the provider; the sort
+                    // and the paging run on the rows below, once their caution is known.
+                    var applicationWithStatuss = provider.GetApplications(hasSortByQuery ? new Query(query.Filters?.ToList()) { Selectors = query.Selectors } : query).Select(app =>
                     {
                         var matchLicenses = licensesForApp.Where(l => l.ApplicationId == app.Id);
                         var releaseLicenses = matchLicenses.Where(l => l.Active);
@@ -54,9 +54,11 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models
 
                     if (hasSortByQuery)
                     {
-                        // A missing direction defaults to ascending, which orders by the enum's
-                        // declared values.
-                        applicationWithStatuss = (query?.Sort?.Ascending ?? true) ? applicationWithStatuss.OrderBy(a => a.Caution) : applicationWithStatuss.OrderByDescending(a => a.Caution);
+                        // The provider has applied the filters; clearing them leaves the caution sort
+                        // (by the enum's declared values) and the paging, and the query counts the
+                        // filtered rows for the table.
+                        query.Filters?.Clear();
+                        applicationWithStatuss = applicationWithStatuss.ToList().AsQueryable().ExecuteQuery(query);
                     }
                     // Materialised before the using block ends, since the lazy select would
                     // otherwise run after storageProvider is disposed.

@@ -12,6 +12,8 @@ using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certificates;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterAbm.Models;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDfu.Models.ReportTask.FirmwareUpdate;
+using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDam.Models;
+using Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.DTO.MA;
@@ -22,6 +24,7 @@ using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.Model;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.SecurityPolicyMonitor;
 using Selnevel.BRIDEMEX.MC.TaskControl;
 using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.AddrBookType;
+using DamApplication = Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model.Application;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -168,6 +171,27 @@ namespace Manager.Tests
 			var book = Assert.Single(controller.GetTableQueryResult("AddressBook", query, null).Data.Cast<AddressBookForTable>());
 			Assert.Equal(name, book.Name);
 			Assert.Equal(AddrBookType.OneTouch, book.Type);
+		}
+
+		/// <summary>
+		/// api/v1/tables/Application sorted by its caution column (computed, not stored): the name filter and the page still apply,
+		/// and the count is that of the filtered applications.
+		/// </summary>
+		[Fact]
+		public void ApplicationTableSortedByCautionIsFilteredAndPaged()
+		{
+			var name = "app-" + Guid.NewGuid().ToString("N");
+			using (var provider = new PrinterDamProvider())
+				foreach (var app in new[] { name, name, name, "other-" + name })
+					provider.AddOrUpdateApplication(new DamApplication { Id = Guid.NewGuid(), Name = app, Version = "1.0", FileName = "app.jar", LastModified = DateTime.UtcNow });
+			var controller = Controller("admin");
+			var columns = controller.GetTableSettings("Application", TablesController.Preference.Default, null).ColumnSettings;
+			var query = new Query(new List<Filter> { new Filter { Name = columns.Single(c => c.Id == "applicationName").QuerySettings.Key, Operation = Filter.Op.Equal, Values = new[] { name } } },
+				new Sort(columns.Single(c => c.Id == "caution").QuerySettings.Key), 1, 2);
+
+			var result = controller.GetTableQueryResult("Application", query, null);
+			Assert.Equal(new[] { name, name }, result.Data.Cast<ApplicationWithCaution>().Select(a => a.Application.Name));
+			Assert.Equal(3, result.Count);
 		}
 
 		/// <summary>
