@@ -281,11 +281,12 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
                 UserPanel updatedPanel;
                 using (var dashBoardProvider = new DashboardProvider())
                 {
-                    if (dashBoardProvider.GetUserPanel(panel.PanelId) == null)
+                    var storedPanel = dashBoardProvider.GetUserPanel(panel.PanelId);
+                    if (storedPanel == null)
                     {
                         throw new McWebApiException(HttpStatusCode.NotFound);
                     }
-                    if (!IsAdminOrApiOrMyself(dashBoardProvider.GetUserPanel(panel.PanelId).UserId) || !IsAdminOrApiOrMyself(panel.UserId))
+                    if (!IsAdminOrApiOrMyself(storedPanel.UserId) || !IsAdminOrApiOrMyself(panel.UserId))
                     {
                         throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
                     }
@@ -416,15 +417,16 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers
             {
                 using (var dashBoardProvider = new DashboardProvider())
                 {
-                    if (dashBoardProvider.GetUserPanel(panelId) == null)
+                    var storedPanel = dashBoardProvider.GetUserPanel(panelId);
+                    if (storedPanel == null)
                     {
                         throw new McWebApiException(HttpStatusCode.NotFound);
                     }
-                    if (!IsAdminOrApiOrMyself(dashBoardProvider.GetUserPanel(panelId).UserId))
+                    if (!IsAdminOrApiOrMyself(storedPanel.UserId))
                     {
                         throw new McWebApiException(HttpStatusCode.Forbidden, "Unauthorized.");
                     }
-                    if (currentOrder > 0 && dashBoardProvider.GetUserPanel(panelId).DisplayOrder != currentOrder)
+                    if (currentOrder > 0 && storedPanel.DisplayOrder != currentOrder)
                     {
                         throw new McWebApiException(HttpStatusCode.BadRequest);
                     }
