@@ -6,7 +6,8 @@ using System.Threading.Tasks;
 namespace Selnevel.PelneNex.Protocol.Snmp.Communication
 {
     /// <summary>
-    /// Listens on one UDP port on a background task until a one-byte stop datagram arrives from the
+    /// Listens on one UDP port on a thread of its own (not a pool thread, which its blocking
+    /// receive would hold for good) until a one-byte stop datagram arrives from the
     /// loopback address. Use StartReceiveMessage, then SourcePort or Stop.
     /// </summary>
     public class Receiver : IDisposable
@@ -25,7 +26,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Communication
         {
             // Set before the task starts so SourcePort can be read right after this call returns.
             m_started = true;
-            return Task.Run(() => ReceiveMessage(callback));
+            return Task.Factory.StartNew(() => ReceiveMessage(callback), TaskCreationOptions.LongRunning);
         }
 
         public int SourcePort
