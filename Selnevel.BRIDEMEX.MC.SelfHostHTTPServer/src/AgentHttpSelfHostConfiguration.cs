@@ -14,18 +14,22 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
 
         // Mono's WCF holds a pool thread for each pending receive: the default (100 per CPU) starves
         // the thread pool, and the service's own async calls (e.g. to the Manager) wait for threads.
+        // Four, whatever the CPUs: a request that waits on the other service (a notification, a
+        // subtask result the Manager hooks) holds one until that service answers, so a single one
+        // (half of two CPUs) leaves the Manager and the Agent waiting on each other, and more hold
+        // more of a small pool.
         public AgentHttpSelfHostConfiguration(string baseAddress)
             : base(baseAddress)
         {
             MaxReceivedMessageSize = GetMaxRxLength(DefaultMaxRxLength);
-            MaxConcurrentRequests = Math.Max(1, Environment.ProcessorCount / 2);
+            MaxConcurrentRequests = 4;
         }
 
         public AgentHttpSelfHostConfiguration(System.Uri baseAddress)
             : base(baseAddress)
         {
             MaxReceivedMessageSize = GetMaxRxLength(DefaultMaxRxLength);
-            MaxConcurrentRequests = Math.Max(1, Environment.ProcessorCount / 2);
+            MaxConcurrentRequests = 4;
         }
 
         protected override BindingParameterCollection OnConfigureBinding(HttpBinding httpBinding)
