@@ -45,9 +45,10 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
 
         protected virtual void BuildDataSource()
         {
-            // Service-mode ids are left out of the extras; the ascending order must match the
-            // extra columns built in MeterCaptureTableSettings.
-            var extras = Counters.Except(CounterDto.ServiceModeCouterIds).OrderBy(c => c).ToArray();
+            // Service-mode ids are left out of the extras; the list, the config defaults when none
+            // was given, and the ascending order must match the extra columns built in
+            // MeterCaptureTableSettings.
+            var extras = (Counters.Any() ? Counters : MeterCaptureTableSettings.GetDefaultCounters()).Except(CounterDto.ServiceModeCouterIds).OrderBy(c => c).ToArray();
             DataFrom<NodeProvider>((query, provider) =>
             {
                 return provider.GetDeviceLifeCounts(DeviceType, Guid.Empty, query)
