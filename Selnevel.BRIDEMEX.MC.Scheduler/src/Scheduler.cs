@@ -110,9 +110,17 @@ namespace Selnevel.BRIDEMEX.MC.Scheduler
         private void OnUpdateTimeoutEvent(object sender, ElapsedEventArgs e)
         {
             s_logger.Info("OnUpdateTimeoutEvent");
-            DeleteTimeoutTaskNotifications();
-            UpdateTimeoutTaskInstances();
-            m_updateTimeout.Start();
+            // The one-shot timer is started again even when a cleanup throws, so the next check
+            // still runs.
+            try
+            {
+                DeleteTimeoutTaskNotifications();
+                UpdateTimeoutTaskInstances();
+            }
+            finally
+            {
+                m_updateTimeout.Start();
+            }
         }
 
         private void UpdateCancelTaskNotifications()
