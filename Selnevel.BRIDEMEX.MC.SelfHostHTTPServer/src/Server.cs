@@ -40,8 +40,9 @@ namespace Selnevel.BRIDEMEX.MC.SelfHostHTTPServer
                 defaults: new { id = System.Web.Http.RouteParameter.Optional }
                 );
 
-            // Handlers are added in list order, and Web API runs them in that order.
-            foreach (var handler in m_config.MessageHandlers)
+            // Handlers are added in list order, and Web API runs them in that order; a
+            // configuration left without handlers adds none.
+            foreach (var handler in m_config.MessageHandlers ?? new DelegatingHandler[0])
             {
                 s_logger.Info("add handler to selfhost https server: {0}", handler.GetType().FullName);
                 config.MessageHandlers.Add(handler);
