@@ -140,6 +140,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Scanner
             catch (Exception e)
             {
                 s_logger.Warn("exception on timer process: {0}", e.Message);
+                // No subtask may be left to end the task, so it ends here.
+                EndTask();
             }
         }
 
