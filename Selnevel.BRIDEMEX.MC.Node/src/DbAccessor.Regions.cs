@@ -196,9 +196,8 @@ namespace Selnevel.BRIDEMEX.MC.Node
         #region deviceAlerts
         public IQueryable<Guid> GetDevicesWithAlerts(string deviceType, ICollection<int> alerts)
         {
-            // The join keeps only ids that still match a stored device. The deviceType argument is
-            // not used in the filter.
-            return db.SYS_DeviceAlerts.Where(a => alerts.Contains(a.AlertCode)).Select(a => a.DeviceId).Distinct().Join(db.SYS_Devices, a => a, b => b.DeviceId, (id, dev) => id);
+            // The join keeps only ids that still match a stored device of the given type.
+            return db.SYS_DeviceAlerts.Where(a => alerts.Contains(a.AlertCode)).Select(a => a.DeviceId).Distinct().Join(db.SYS_Devices.Where(d => d.DeviceType == deviceType), a => a, b => b.DeviceId, (id, dev) => id);
         }
 
         public void SetDeviceAlerts(Guid deviceId, ICollection<int> alerts)
