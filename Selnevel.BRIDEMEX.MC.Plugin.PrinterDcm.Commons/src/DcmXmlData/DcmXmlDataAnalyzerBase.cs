@@ -117,7 +117,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
         protected DcmXmlDataAnalyzerBase(XmlDocument dcmData, bool needSetDataPlatform)
         {
             DcmData = dcmData;
-            // When false, the caller has already run SetDeviceType, as CreateAnalyzer does.
+            // When false, DcmDataFormat stays UNKNOWN.
             if (needSetDataPlatform)
             {
                 SetDeviceType(DcmData);
@@ -131,19 +131,17 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
         /// <returns>解析器（<see cref="DcmXmlDataAnalyzerBase"/>）のインスタンス</returns>
         public static DcmXmlDataAnalyzerBase CreateAnalyzer(XmlDocument dcmData)
         {
-            // _DevicePlatform is static, so this also changes what DcmDataFormat reports on every
-            // existing analyzer.
-            SetDeviceType(dcmData);
-            switch (_DevicePlatform)
+            // Each analyzer keeps the platform of its own file.
+            switch (GetDeviceType(dcmData))
             {
                 case DevicePlatform.NADA_XPT:
-                    return new DcmXmlDataAnalyzerXpt(dcmData, false);
+                    return new DcmXmlDataAnalyzerXpt(dcmData, true);
                 case DevicePlatform.NCA:
-                    return new DcmXmlDataAnalyzerNca(dcmData, false);
+                    return new DcmXmlDataAnalyzerNca(dcmData, true);
                 case DevicePlatform.XPT_SFP:
-                    return new DcmXmlDataAnalyzerSfp(dcmData, false);
+                    return new DcmXmlDataAnalyzerSfp(dcmData, true);
                 case DevicePlatform.NEXUS:
-                    return new DcmXmlDataAnalyzerNexus(dcmData, false);
+                    return new DcmXmlDataAnalyzerNexus(dcmData, true);
                 default:
                     // UnSupportedDevice gives null; callers must check before use.
                     return null;
@@ -239,7 +237,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
         /// </summary>
         ///
         /// <param name="dcmData">デバイスのDevicePlatform</param>
-        private static void SetDeviceType(XmlDocument dcmData)
+        private void SetDeviceType(XmlDocument dcmData)
         {
             _DevicePlatform = GetDeviceType(dcmData);
         }
@@ -292,9 +290,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Commons.DcmXmlData
         private const string NAMESPACE_DCMXML = "http://www.selnevel.com/ns/active/deviceConfigurationManagement";
         private const string NAMESPACE_DCMXML_SIMPLE = "dcmName";
         /// <summary>
-        /// Shared by all instances and threads; holds the result of the latest SetDeviceType call.
+        /// This analyzer's platform, set by SetDeviceType.
         /// </summary>
-        private static DevicePlatform _DevicePlatform = DevicePlatform.UNKNOWN;
+        private DevicePlatform _DevicePlatform = DevicePlatform.UNKNOWN;
         private const string XPATH_DEVICE_CONFIGURATION = "./dcmName:device_configuration";
         private readonly string PASSWORD_XPATH = "/*[local-name()='device_configuration']/*[local-name()='dcm_settings']/*[local-name()='password']";
         private readonly string INVALID_DATA = "dcmdata.storageaction.exception.invalid.data";
