@@ -78,8 +78,8 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor.DcmNodes
         }
 
         /// <summary>
-        /// Keeps only nodes the spec knows with a non-empty first name, in input order; the cleanup
-        /// is applied to the node id itself, not to its display names.
+        /// Keeps only nodes the spec knows with a non-empty first name, in input order, each as its
+        /// display names cleaned and joined with " : ", as a leaf's Fullname in the tree.
         /// </summary>
         public static string[] NodesToNames(string[] nodes, string lang)
         {
@@ -94,7 +94,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterDcm.Manager.DscMonitor.DcmNodes
                     {
                         if(pathValue.PathNames.Any() && pathValue.PathNames.ElementAt(0).Length > 0)
                         {
-                            a.Add(n.Replace("-\\n", "").Replace("\\n", " "));
+                            a.Add(string.Join(" : ", pathValue.PathNames.Select(p => p.Replace("-\\n", "").Replace("\\n", " "))));
                         }
                     }
                     return a;
