@@ -384,6 +384,8 @@ namespace Selnevel.PelneNex.Protocol.SlpSAA
             if (disposing)
             {
                 // マネージオブジェクトを破棄する
+                // Stopped first, so no thread is left waiting on the disposed handle.
+                Stop();
                 foreach (Socket sock in m_socketList)
                 {
                     sock.Dispose();
