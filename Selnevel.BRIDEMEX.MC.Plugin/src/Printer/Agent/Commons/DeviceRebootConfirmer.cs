@@ -152,7 +152,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         /// Uptime受信
         /// </summary>
         /// <returns>Request時間</returns>
-        private Int32 ReceiveUptime()
+        private Int64 ReceiveUptime()
         {
             // build request
             SmopRequest request = new SmopRequest();
@@ -163,7 +163,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
                 // Receive Uptime
                 SmopResponse response = request.GetResponse(this.Address, this.SnmpParams, null);
                 ResponseOid oid = response.GetOid(this.OidName);
-                return int.Parse(oid.GetValueAsString());
+                return long.Parse(oid.GetValueAsString());
             }
             catch (Exception)
             {
@@ -265,7 +265,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons
         private SnmpParameters SnmpParams;
         private Action<bool> CallBack;
         private DateTime Epoch;
-        private int FirstCheckUpTime;
+        private long FirstCheckUpTime;
         private System.Timers.Timer RebootedChecker;
         private System.Timers.Timer TimeoutChecker;
         private bool disposedValue = false;
