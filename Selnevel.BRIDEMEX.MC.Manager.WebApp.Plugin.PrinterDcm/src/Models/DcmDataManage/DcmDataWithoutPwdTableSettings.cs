@@ -19,10 +19,10 @@ namespace Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.DcmDataMa
             DataFrom<PrinterDcmProvider>(
                 (query, provider) =>
                 {
-                    // Only a sort on Name is passed to the provider; every other request loads the
-                    // data with a null query.
+                    // Only a sort on Name is passed to the provider; every other request passes the
+                    // filters alone.
                     var supportRegionColumns = query?.Sort?.Name == nameof(DcmDataWithoutPwd.Name);
-                    var dcmData = provider.GetDcmDataWithoutPwd(supportRegionColumns ? query : null);
+                    var dcmData = provider.GetDcmDataWithoutPwd(supportRegionColumns ? query : new DbQuery(query?.Filters));
 
                     // map sorting columns
                     var mapping = new Dictionary<string, System.Func<DcmDataWithoutPwd, object>>
