@@ -25,8 +25,8 @@ namespace Common.Tests
 		public void Server_RoutesAttributeRoutes_AndTurnsExceptionsIntoErrorContent()
 		{
 			// The auth handlers (FormsAuthentication) are tried through the services' start: once loaded, Mono's
-			// System.Web reads the entry program's config, not this test assembly's.
-			var config = new ServerConfiguration { MessageHandlers = new DelegatingHandler[0] };
+			// System.Web reads the entry program's config, not this test assembly's. The configuration's handlers are left unset.
+			var config = new ServerConfiguration();
 			string address = "http://127.0.0.1:" + TestPorts.Free() + "/";
 			using (var server = new Server(config))
 			using (var client = new HttpClient())
