@@ -27,6 +27,12 @@ namespace Common.Tests
             Assert.True(analyzer.AnalyseDCMFile());
             Assert.Equal(0x41, analyzer.FileCommandIDs);
             Assert.Equal("b1c3fd9b-f373-4ffd-853c-9c115291e006-0100", analyzer.GetDeviceSpecId());
+
+            // An analyzer made later for another platform's file leaves this one's platform as it was.
+            var nca = new XmlDocument();
+            nca.LoadXml("<device_configuration><compact/></device_configuration>");
+            Assert.IsType<DcmXmlDataAnalyzerNca>(DcmXmlDataAnalyzerBase.CreateAnalyzer(nca));
+            Assert.Equal(DevicePlatform.NEXUS, analyzer.DcmDataFormat);
         }
 
         [Fact]
