@@ -2,11 +2,13 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Selnevel.BRIDEMEX.MC.CdsService.Model;
 using Selnevel.BRIDEMEX.MC.Commons.DbUtils;
+using Selnevel.BRIDEMEX.MC.Commons.ReflectionUtils;
 using Selnevel.BRIDEMEX.MC.DTO.MA;
 using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Controllers;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Node.Model;
+using Selnevel.BRIDEMEX.MC.Node.Storage;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Agent;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Models.Device;
 using Selnevel.BRIDEMEX.MC.Manager.WebApp.Plugin.PrinterDcm.Models.Certificates;
@@ -27,6 +29,7 @@ using AddrBookType = Selnevel.BRIDEMEX.MC.Plugin.PrinterAbmPlugin.Manager.Model.
 using DamApplication = Selnevel.BRIDEMEX.MC.Plugin.PrinterDamPlugin.Manager.Model.Application;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -192,6 +195,27 @@ namespace Manager.Tests
 			var result = controller.GetTableQueryResult("Application", query, null);
 			Assert.Equal(new[] { name, name }, result.Data.Cast<ApplicationWithCaution>().Select(a => a.Application.Name));
 			Assert.Equal(3, result.Count);
+		}
+
+		/// <summary>
+		/// api/v1/tables/DcmData sorted by its file-name column (the default sort, applied after loading): the name filter still
+		/// applies to the uploaded DCM data.
+		/// </summary>
+		[Fact]
+		public void DcmDataTableSortedByFileNameIsFilteredByName()
+		{
+			var name = "dcm-" + Guid.NewGuid().ToString("N");
+			var upload = new NamedInstanceFactory<StorageActionC>(StorageActionC.Postfix).Create("DcmData");
+			foreach (var dcm in new[] { name, "other-" + name })
+				upload.Process((path, file, stream) => new StorageManager().Save(path, file, stream), dcm + "/s3cret", dcm + ".dcm",
+					new MemoryStream(DcmTestData.EncryptedDcm("s3cret", "address_book_settings")), new GenericPrincipal(new GenericIdentity("admin"), new[] { "Admin" }), "127.0.0.1");
+			var controller = Controller("admin");
+			var columns = controller.GetTableSettings("DcmData", TablesController.Preference.Default, null).ColumnSettings;
+			var query = new Query(new[] { new Filter { Name = columns.Single(c => c.Id == "name").QuerySettings.Key, Operation = Filter.Op.Equal, Values = new[] { name } } },
+				new Sort(columns.Single(c => c.Id == "downloadDcmData").QuerySettings.Key));
+
+			var row = Assert.Single(controller.GetTableQueryResult("DcmData", query, null).Data.Cast<DcmDataWithoutPwd>());
+			Assert.Equal(name + ".dcm", row.StorageFile.FileName);
 		}
 
 		/// <summary>
