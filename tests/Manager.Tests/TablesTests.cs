@@ -99,6 +99,37 @@ namespace Manager.Tests
 		}
 
 		/// <summary>
+		/// api/v1/tables/MeterCapture/download/CSV/Printer/[]/false/false: with no counter list the meter table's extra columns are the
+		/// config's (app_data/mc.json) counters, exported with the printer's reading of each.
+		/// </summary>
+		[Fact]
+		public void MeterCaptureTableWithNoCounterListExportsTheConfigsExtraCounter()
+		{
+			var id = PrinterPluginTests.AddPrinter("SNT051", "127.0.51.10");
+			var at = DateTime.Now;
+			TaskControlProvider.HookSubtaskInstanceResult(new SubtaskInstanceDTO { DeviceId = id, Hooker = "Counter", Result = JsonConvert.SerializeObject(new DeviceCounterDto {
+				Reducer = "Printer", AtUtc = at.ToUniversalTime(), AtLocal = at, Counts = new Dictionary<string, long> { { "C00", 500 } }, ExtraJson = "{\"127\":42}" }) });
+			var config = Path.Combine(Directory.GetCurrentDirectory(), "app_data", "mc.json");
+			var kept = File.Exists(config) ? File.ReadAllText(config) : null;
+			Directory.CreateDirectory(Path.GetDirectoryName(config));
+			File.WriteAllText(config, "{\"counters\":[\"127\"]}");
+			try
+			{
+				var csv = Controller("admin").DownloadTableQueryResult("MeterCapture", ExportAs.CSV, new Query(), "Printer/[]/false/false").Content.ReadAsStringAsync().Result;
+				var lines = csv.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+				Assert.EndsWith(",127", lines[0]);
+				Assert.EndsWith(",42", lines.Single(l => l.Contains("SNT051")));
+			}
+			finally
+			{
+				if (kept == null)
+					File.Delete(config);
+				else
+					File.WriteAllText(config, kept);
+			}
+		}
+
+		/// <summary>
 		/// api/v1/tables/SecurityPolicyDeviceLogs/{deviceId}: the device's stored security-policy log with its audit's status.
 		/// </summary>
 		[Fact]
