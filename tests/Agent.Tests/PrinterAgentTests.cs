@@ -44,7 +44,9 @@ namespace Agent.Tests
 		static string Community(DeviceAuthInfoDto.AccessPrivilege i_privilege) => i_privilege == DeviceAuthInfoDto.AccessPrivilege.ReadOnly ? "public" : "private";
 
 		[Routable] public DeviceDTO GetDevice(Guid i_id) => i_id == Printer.DeviceId ? Printer : null;
-		[Routable] public ICollection<DeviceDTO> GetDevices() => new[] { Printer };
+		/// <summary>The Manager down: the device list is not fetched, as the Agent's client fails when no one answers.</summary>
+		public bool Unreachable;
+		[Routable] public ICollection<DeviceDTO> GetDevices() => Unreachable ? throw new System.Net.Http.HttpRequestException("the Manager can't be reached") : new[] { Printer };
 		[Routable] public CommSettingsDTO GetCommSettings() => new CommSettingsDTO { Timeout = 2, Retries = 1 };
 		[Routable] public bool IsInServicePeriods(DateTime i_local) => true;
 		[Routable] public bool SetDevicePowerState(Guid i_id, DevStatus i_state) => true;
@@ -198,6 +200,25 @@ namespace Agent.Tests
 			finally
 			{
 				m_agent.Tasks.Cancel(taskId);
+			}
+		}
+
+		/// <summary>A scheduled printer scan whose device list can't be fetched from the Manager ends and leaves the task list.</summary>
+		[Fact]
+		public void ScannerWhoseDeviceListFailsLeavesTheTaskList()
+		{
+			var taskId = Guid.NewGuid().ToString();
+			Manager.Unreachable = true;
+			try
+			{
+				m_agent.Tasks.Start("PrinterScanner", taskId);
+				for (int i = 0; i < 40 && m_agent.Tasks.ListTasks().Any(t => t.Task.TaskId == taskId); i++)
+					Thread.Sleep(250);
+				Assert.DoesNotContain(m_agent.Tasks.ListTasks(), t => t.Task.TaskId == taskId);
+			}
+			finally
+			{
+				Manager.Unreachable = false;
 			}
 		}
 
