@@ -89,6 +89,7 @@ namespace Agent.Tests
 		public readonly ManagerStandIn Manager = new ManagerStandIn();
 		public readonly TaskController Tasks;
 		readonly string m_dir = Path.Combine(Path.GetTempPath(), "printer-" + Guid.NewGuid().ToString("N"));
+		readonly string m_conf;
 		readonly int m_port;
 		Process m_snmpd;
 
@@ -98,7 +99,8 @@ namespace Agent.Tests
 			while (!File.Exists(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf")))
 				root = Path.GetDirectoryName(root.TrimEnd('/'));
 			Directory.CreateDirectory(m_dir);
-			File.Copy(Path.Combine(root, "stubs/snmpd/printer-snmpd.conf"), Path.Combine(m_dir, "printer.conf"));
+			m_conf = Path.Combine(root, "stubs/snmpd/printer-snmpd.conf");
+			File.Copy(m_conf, Path.Combine(m_dir, "printer.conf"));
 			using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 				m_port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
 			m_snmpd = StartPrinter();
@@ -115,11 +117,12 @@ namespace Agent.Tests
 			return AgentFixture.Start(m_dir, "snmpd", $"-f -Lo -C -c {m_dir}/printer.conf udp:127.0.0.1:{m_port}", "NET-SNMP version", ("SNMP_PERSISTENT_DIR", m_dir));
 		}
 
-		/// <summary>The stand-in printer going down and up again, as a restart does.</summary>
-		public void RestartPrinter()
+		/// <summary>The stand-in printer going down and up again, as a restart does, with i_conf's lines added to its conf.</summary>
+		public void RestartPrinter(params string[] i_conf)
 		{
 			m_snmpd.Kill();
 			m_snmpd.WaitForExit(5000);
+			File.WriteAllLines(Path.Combine(m_dir, "printer.conf"), File.ReadAllLines(m_conf).Concat(i_conf));
 			m_snmpd = StartPrinter();
 		}
 
@@ -239,6 +242,23 @@ namespace Agent.Tests
 			while (post.Status == SubtaskInstanceDTO.TaskStatus.RUNNING)
 				post = Manager.Next("PrinterPower", 120);
 			Assert.Equal(SubtaskInstanceDTO.TaskStatus.COMPLETED, post.Status);
+		}
+
+		/// <summary>
+		/// The restart confirmation of the jobs that restart a printer (DeviceRebootConfirmer) on a printer up more than about
+		/// 248 days, its sysUpTime past the signed int range of hundredths: that reading is the baseline, and the uptime falling
+		/// back as the printer restarts is seen within the first polls (before a stuck uptime would count as a restart).
+		/// </summary>
+		[Fact]
+		public void RebootConfirmerSeesAPrinterUpMoreThan248DaysRestart()
+		{
+			var read = Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.Snmp.SnmpParams.CreateSnmpParameters("", JsonConvert.SerializeObject(new SnmpV1CredentialDto { Community = "public" }), 1, 0).Single();
+			m_agent.RestartPrinter("override .1.3.6.1.2.1.1.3.0 timeticks 2500000000");
+			using (var confirmer = new Selnevel.BRIDEMEX.MC.Plugin.Printer.Agent.Commons.DeviceRebootConfirmer(IPAddress.Loopback, read))
+			{
+				m_agent.RestartPrinter();
+				Assert.True(confirmer.Confirm(500, 4000));
+			}
 		}
 
 		[Fact]
