@@ -9,6 +9,7 @@ using Selnevel.BRIDEMEX.MC.TaskControl.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using Xunit;
 using TaskStatus = Selnevel.BRIDEMEX.MC.DTO.MA.SubtaskInstanceDTO.TaskStatus;
@@ -151,6 +152,46 @@ namespace Manager.Tests
 			Assert.Equal(TaskStatus.CANCELED, SubtaskStatus(canceled));
 			using (var provider = new TaskControlProvider())
 				Assert.DoesNotContain(provider.GetAgentNotifications(), n => n.AgentId == canceled.AgentId);
+		}
+
+		[Fact]
+		public void SchedulerTimeoutCheckRunsAgainAfterACheckThrows()
+		{
+			// A target-zone run booked at 02:30 in its targets' latest zone is checked in the agents' earliest zone,
+			// here Los Angeles, which has no 02:30 on its spring-forward day: the check throws on that instance.
+			Agent pacific;
+			using (var node = new NodeProvider())
+				pacific = node.AddAgent(new Agent { AgentId = Guid.NewGuid(), Name = "pacific", IPAddress = IPAddress.Loopback, HttpPort = 1, HttpsPort = 1,
+					Timezone = TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles"), CreationDate = DateTime.UtcNow, IPv4Addresses = new List<long>() });
+			TaskInstance gap, first;
+			SubtaskInstance later;
+			using (var provider = new TaskControlProvider())
+			{
+				gap = provider.AddTaskInstance(new TaskInstance { TaskId = Guid.NewGuid(), OwnerClass = "Test", Name = "t", Target = ScheduledTask.TaskTarget.Agent,
+					UseTargetTZ = true, LocalDate = new DateTime(2026, 3, 8, 2, 30, 0), Status = TaskStatus.WAITING, CreatedDate = DateTime.UtcNow.AddHours(-5) });
+				first = AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow.AddHours(-4));
+				AddSubtask(provider, first);
+			}
+			try
+			{
+				using (new Scheduler(1))
+				{
+					// The first check times out the newer instance, then throws on the older one.
+					Until(() => Instance(first.InstanceId).EndedDate != null);
+					Assert.NotNull(Instance(first.InstanceId).EndedDate);
+					using (var provider = new TaskControlProvider())
+						later = AddSubtask(provider, AddInstance(provider, TaskStatus.WAITING, DateTime.UtcNow.AddHours(-4)));
+					Until(() => SubtaskStatus(later) == TaskStatus.TIMEOUT);
+				}
+				Assert.Equal(TaskStatus.TIMEOUT, SubtaskStatus(later));
+			}
+			finally
+			{
+				using (var provider = new TaskControlProvider())
+					provider.TaskEnded(gap.InstanceId, TaskStatus.CANCELED, null);
+				using (var node = new NodeProvider())
+					node.DeleteAgent(pacific.AgentId);
+			}
 		}
 	}
 }
