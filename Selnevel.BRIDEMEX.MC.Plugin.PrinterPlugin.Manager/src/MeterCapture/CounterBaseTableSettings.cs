@@ -3,6 +3,7 @@ using Selnevel.BRIDEMEX.MC.Manager.TableUtils;
 using Selnevel.BRIDEMEX.MC.Node;
 using Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Dto.Ma;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
@@ -45,10 +46,9 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
 
         protected virtual void BuildDataSource()
         {
-            // Service-mode ids are left out of the extras; the list, the config defaults when none
-            // was given, and the ascending order must match the extra columns built in
-            // MeterCaptureTableSettings.
-            var extras = (Counters.Any() ? Counters : MeterCaptureTableSettings.GetDefaultCounters()).Except(CounterDto.ServiceModeCouterIds).OrderBy(c => c).ToArray();
+            // Service-mode ids are left out of the extras; the ascending order must match the
+            // extra columns built in MeterCaptureTableSettings.
+            var extras = CountersOrDefaults().Except(CounterDto.ServiceModeCouterIds).OrderBy(c => c).ToArray();
             DataFrom<NodeProvider>((query, provider) =>
             {
                 return provider.GetDeviceLifeCounts(DeviceType, Guid.Empty, query)
@@ -58,6 +58,15 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
 
         protected virtual void BuildSettings()
         {
+        }
+
+        /// <summary>
+        /// The counter list, or the config's defaults when none was given: an explicit list
+        /// replaces the defaults entirely; the two are never merged.
+        /// </summary>
+        protected IEnumerable<int> CountersOrDefaults()
+        {
+            return Counters.Any() ? Counters : MeterCaptureTableSettings.GetDefaultCounters();
         }
     }
 }

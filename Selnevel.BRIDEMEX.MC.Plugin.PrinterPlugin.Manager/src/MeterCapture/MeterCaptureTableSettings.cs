@@ -93,9 +93,7 @@ namespace Selnevel.BRIDEMEX.MC.Plugin.PrinterPlugin.Manager.MeterCapture
 
             columnSettings.Add(Column<string>(x => x.Location, X("device.location")));
 
-            // An explicit counter list replaces the config defaults entirely; the two are never
-            // merged.
-            var counters = Counters.Any() ? Counters : GetDefaultCounters();
+            var counters = CountersOrDefaults();
             var extra = new List<ColumnSettings>();
             foreach (var counter in counters.Intersect(CounterDto.ServiceModeCouterIds))
             {
